@@ -1,0 +1,12 @@
+namespace VimApi
+{
+  /// <remarks/>
+  [System.Diagnostics.DebuggerStepThroughAttribute()]
+  [System.SerializableAttribute()]
+  [System.ComponentModel.DesignerCategoryAttribute("code")]
+  [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "4.8.3928.0")]
+  [System.Xml.Serialization.XmlTypeAttribute(Namespace = "urn:vim25")]
+  public class AlreadyUpgraded : VimApi.VimFault
+  {
+  }
+}

@@ -1,0 +1,12 @@
+namespace VimApi
+{
+  /// <remarks/>
+  [System.Xml.Serialization.XmlTypeAttribute(Namespace = "urn:vim25")]
+  [System.ComponentModel.DesignerCategoryAttribute("code")]
+  [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "4.8.3928.0")]
+  [System.SerializableAttribute()]
+  [System.Diagnostics.DebuggerStepThroughAttribute()]
+  public class CannotDisableDrsOnClustersWithVApps : VimApi.RuntimeFault
+  {
+  }
+}

@@ -1,0 +1,13 @@
+namespace VimApi
+{
+  /// <remarks/>
+  [System.ComponentModel.DesignerCategoryAttribute("code")]
+  [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "4.8.3928.0")]
+  [System.Diagnostics.DebuggerStepThroughAttribute()]
+  [System.Xml.Serialization.XmlTypeAttribute(Namespace = "urn:vim25")]
+  [System.SerializableAttribute()]
+  public class CannotPlaceWithoutPrerequisiteMoves : VimApi.VimFault
+  {
+
+  }
+}

@@ -1,0 +1,23 @@
+namespace VimApi {
+    using System.Xml.Serialization;
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "4.8.3928.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:vim25")]
+    public partial class DVSRollbackCapability : DynamicData {
+        
+        private bool rollbackSupportedField;
+        
+        /// <remarks/>
+        public bool rollbackSupported {
+            get {
+                return this.rollbackSupportedField;
+            }
+            set {
+                this.rollbackSupportedField = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,35 @@
+namespace VimApi {
+    using System.Xml.Serialization;
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "4.8.3928.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:vim25")]
+    public partial class DistributedVirtualSwitchHostProductSpec : DynamicData {
+        
+        private string productLineIdField;
+        
+        private string versionField;
+        
+        /// <remarks/>
+        public string productLineId {
+            get {
+                return this.productLineIdField;
+            }
+            set {
+                this.productLineIdField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public string version {
+            get {
+                return this.versionField;
+            }
+            set {
+                this.versionField = value;
+            }
+        }
+    }
+}

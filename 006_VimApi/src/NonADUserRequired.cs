@@ -1,0 +1,12 @@
+namespace VimApi
+{
+  /// <remarks/>
+  [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "4.8.3928.0")]
+  [System.SerializableAttribute()]
+  [System.Diagnostics.DebuggerStepThroughAttribute()]
+  [System.ComponentModel.DesignerCategoryAttribute("code")]
+  [System.Xml.Serialization.XmlTypeAttribute(Namespace = "urn:vim25")]
+  public class NonADUserRequired : VimApi.ActiveDirectoryFault
+  {
+  }
+}

@@ -1,0 +1,12 @@
+namespace VimApi
+{
+  /// <remarks/>
+  [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "4.8.3928.0")]
+  [System.SerializableAttribute()]
+  [System.Xml.Serialization.XmlTypeAttribute(Namespace = "urn:vim25")]
+  [System.Diagnostics.DebuggerStepThroughAttribute()]
+  [System.ComponentModel.DesignerCategoryAttribute("code")]
+  public class SolutionUserRequired : VimApi.SecurityError
+  {
+  }
+}

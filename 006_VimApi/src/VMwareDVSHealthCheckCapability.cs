@@ -1,0 +1,35 @@
+namespace VimApi {
+    using System.Xml.Serialization;
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "4.8.3928.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:vim25")]
+    public partial class VMwareDVSHealthCheckCapability : DVSHealthCheckCapability {
+        
+        private bool vlanMtuSupportedField;
+        
+        private bool teamingSupportedField;
+        
+        /// <remarks/>
+        public bool vlanMtuSupported {
+            get {
+                return this.vlanMtuSupportedField;
+            }
+            set {
+                this.vlanMtuSupportedField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public bool teamingSupported {
+            get {
+                return this.teamingSupportedField;
+            }
+            set {
+                this.teamingSupportedField = value;
+            }
+        }
+    }
+}

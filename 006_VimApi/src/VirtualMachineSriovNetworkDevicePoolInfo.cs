@@ -1,0 +1,36 @@
+namespace VimApi {
+    using System.Xml.Serialization;
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "4.8.3928.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:vim25")]
+    public partial class VirtualMachineSriovNetworkDevicePoolInfo : VirtualMachineSriovDevicePoolInfo {
+        
+        private string switchKeyField;
+        
+        private string switchUuidField;
+
+        /// <remarks/>
+        public string switchKey {
+            get {
+                return this.switchKeyField;
+            }
+            set {
+                this.switchKeyField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public string switchUuid {
+            get {
+                return this.switchUuidField;
+            }
+            set {
+                this.switchUuidField = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Xml.Serialization;
+
+namespace VimApi
+{
+    [Serializable]
+    [DebuggerStepThrough]
+    [DesignerCategory("code")]
+    [GeneratedCode("wsdl", "4.8.3928.0")]
+    [XmlType(Namespace = "urn:vim25")]
+    public class VirtualWDTOption : VirtualDeviceOption
+    {
+        private BoolOption runOnBootField;
+
+        public BoolOption runOnBoot
+        {
+            get
+            {
+                return this.runOnBootField;
+            }
+            set
+            {
+                this.runOnBootField = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+
+public sealed class ChangeElemComparer : System.Collections.IComparer
+{
+    /// <summary>
+    /// Casts throw if either argument is not an ADChangeElem; ordering is by the when field only.
+    /// </summary>
+    public int Compare(object a, object b)
+    {
+        var one = (Ellavan.ADA.Common.ADChangeElem)a;
+
+        var two = (Ellavan.ADA.Common.ADChangeElem)b;
+
+        var result =  (new DateTimeMinValueComparer()).Compare((one).when, (two).when);
+
+        return result;
+    }
+}

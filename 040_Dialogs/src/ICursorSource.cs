@@ -1,0 +1,7 @@
+/// <summary>
+/// Non-generic source of a cursor.
+/// </summary>
+internal interface ICursorSource
+{
+    ICursor GetCursor();
+}

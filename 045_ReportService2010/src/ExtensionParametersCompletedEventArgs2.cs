@@ -1,0 +1,24 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using Ellavan.AuditCore.ReportServerTool.ReportService2010;
+
+[DebuggerStepThrough]
+[GeneratedCode("System.Web.Services", "4.8.4084.0")]
+public sealed class ExtensionParametersCompletedEventArgs2 : AsyncCompletedEventArgs
+{
+    private object[] results;
+
+    internal ExtensionParametersCompletedEventArgs2(object[] results, Exception exception, bool cancelled, object userState)
+        : base(exception, cancelled, userState)
+    {
+        this.results = results;
+    }
+
+    public ExtensionParameter[] GetExtensionParameters()
+    {
+        base.RaiseExceptionIfNecessary();
+        return (ExtensionParameter[])results[0];
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+
+[DebuggerStepThrough]
+[GeneratedCode("System.Web.Services", "4.8.4084.0")]
+public sealed class StringArrayCompletedEventArgs3 : AsyncCompletedEventArgs
+{
+    private object[] results;
+
+    internal StringArrayCompletedEventArgs3(object[] results, Exception exception, bool cancelled, object userState)
+        : base(exception, cancelled, userState)
+    {
+        this.results = results;
+    }
+
+    public string[] GetNames()
+    {
+        base.RaiseExceptionIfNecessary();
+        return (string[])results[0];
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using LogonSessionManagement.Interfaces.Events;
+
+/// <summary>
+/// Core fields of a logon event: time, computer, logon and user information.
+/// </summary>
+internal interface ILogonEventData
+{
+	DateTime GetTimeCreated();
+	string GetComputerName();
+	LogonInfo GetLogonInfo();
+	LogonUserInfo GetUserInfo();
+}

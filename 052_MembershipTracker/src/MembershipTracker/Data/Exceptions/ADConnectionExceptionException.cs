@@ -1,0 +1,15 @@
+using System;
+using System.DirectoryServices;
+
+namespace MembershipTracker.Data.Exceptions
+{
+    [Serializable]
+    public class ADConnectionExceptionException: Exception
+    {
+        /// <summary>
+        /// Key under which the Data dictionary holds the directory path that failed to connect.
+        /// </summary>
+        public const string AdConnectionPathKey = "AD_CONNECTION_PATH";
+    }
+
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace MembershipTracker.Data.Exceptions
+{
+    [Serializable]
+    public class UsersNotFoundException : Exception
+    {
+        /// <summary>
+        /// Key under which the Data dictionary holds the user names that were not found.
+        /// </summary>
+        public const string UserNamesKey = "USER_NAMES";
+        public const string SourceAdressesKey = "SOURCE_ADRESSES";
+    }
+}

@@ -1,0 +1,23 @@
+namespace MembershipTracker.ErrorCollector
+{
+    /// <summary>
+    /// Stages of a refresh that can fail; each RefreshInfo carries one of these so callers can sort
+    /// errors by where they arose.
+    /// </summary>
+    public enum RefreshInfoGroup
+    {
+        InitialDomain,
+        Forest,
+        ListGC,
+        GlobalCatalog,
+        ListDomains,
+        Domain,
+        UserPropertyReading,
+        UserEnumeration,
+        UserTokenGroupsReading,
+        SomeUsersNotFound,
+        GroupPropertyReading,
+        GroupEnumeration,
+        SomeGroupsNotFound,
+    }
+}

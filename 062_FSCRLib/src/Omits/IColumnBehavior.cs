@@ -1,0 +1,15 @@
+using FSCRLib.UFunctions;
+using FSCRLib.ConfServer;
+
+namespace FSCRLib.Omits
+{
+    /// <summary>
+    /// Tells, for each column index, whether an empty string is parsed and whether wildcards are
+    /// supported.
+    /// </summary>
+    internal interface IColumnBehavior
+    {
+        bool ParseEmptyString( int p0 );
+        bool SupportWildcards( int p0 );
+    }
+}

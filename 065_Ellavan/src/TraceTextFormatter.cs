@@ -1,0 +1,27 @@
+using System.Threading;
+using System;
+
+internal static class TraceTextFormatter
+{
+    internal static string FormatLogMessage(string content)
+    {
+        return string.Format(
+            ResourceStrings.Lookup(1475276746),
+            Thread.CurrentThread.ManagedThreadId,
+            DateTime.Now,
+            content);
+    }
+
+    /// <summary>
+    /// This uses the same template as FormatLogMessage, but the time is formatted beforehand
+    /// instead of inside the template.
+    /// </summary>
+    internal static string FormatLogEntry(string content)
+    {
+        return string.Format(
+            ResourceStrings.Lookup(1475276746),
+            Thread.CurrentThread.ManagedThreadId,
+            DateTime.Now.ToString(ResourceStrings.Lookup(1475276778)),
+            content);
+    }
+}

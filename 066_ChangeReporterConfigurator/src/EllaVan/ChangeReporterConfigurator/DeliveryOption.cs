@@ -1,0 +1,12 @@
+namespace EllaVan.ChangeReporterConfigurator
+{
+    /// <summary>
+    /// Where a generated report is delivered.
+    /// </summary>
+    public enum DeliveryOption
+    {
+        AttachToEmail,
+        UploadToFileServer,
+        UploadToSharePoint
+    };
+}

@@ -1,0 +1,63 @@
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Globalization;
+using System.Resources;
+
+namespace EllaVan.ChangeReporterConfigurator.Resources
+{
+    [GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
+    [DebuggerNonUserCode]
+    public class ConfiguratorResource
+    {
+        private static ResourceManager resourceMan;
+
+        private static CultureInfo resourceCulture;
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public static ResourceManager ResourceManager
+        {
+            get
+            {
+                if (resourceMan == null)
+                {
+                    resourceMan = new ResourceManager("EllaVan.ChangeReporterConfigurator.Resources.ConfiguratorResource", typeof(ConfiguratorResource).Assembly);
+                }
+                return resourceMan;
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        public static CultureInfo Culture
+        {
+            get
+            {
+                return resourceCulture;
+            }
+            set
+            {
+                resourceCulture = value;
+            }
+        }
+
+        public static string CannotFoundProvidersError => ResourceManager.GetString("CannotFoundProvidersError", resourceCulture);
+
+        public static string CannotLoadAuditCoreServerMessage => ResourceManager.GetString("CannotLoadAuditCoreServerMessage", resourceCulture);
+
+        public static string CannotReadAuditedSystems => ResourceManager.GetString("CannotReadAuditedSystems", resourceCulture);
+
+        public static string CannotReadSMTPPasswordDescription => ResourceManager.GetString("CannotReadSMTPPasswordDescription", resourceCulture);
+
+        public static string CannotReadSMTPPasswordError => ResourceManager.GetString("CannotReadSMTPPasswordError", resourceCulture);
+
+        public static string DisabledTaskExceptionMessage => ResourceManager.GetString("DisabledTaskExceptionMessage", resourceCulture);
+
+        public static string LogEventEndNotificationSender => ResourceManager.GetString("LogEventEndNotificationSender", resourceCulture);
+
+        public static string LogEventStartNotificationSender => ResourceManager.GetString("LogEventStartNotificationSender", resourceCulture);
+
+        public static string RootNode => ResourceManager.GetString("RootNode", resourceCulture);
+
+        public static string UnableUpdateTaskMessage => ResourceManager.GetString("UnableUpdateTaskMessage", resourceCulture);
+    }
+}

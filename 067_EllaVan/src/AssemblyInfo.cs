@@ -1,0 +1,9 @@
+using System;
+
+internal static class AssemblyInfo
+{
+	public static Version GetVersion()
+	{
+		return System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
+	}
+}

@@ -1,0 +1,17 @@
+using Ellavan.SharePoint.Audit.Services.Interfaces.Events.ViewEvents;
+using Ellavan.SharePoint.Audit.Services.Interfaces.ListItemEvents.ViewEvents;
+
+namespace Ellavan.SharePoint.Audit.Services.Interfaces
+{
+    /// <summary>
+    /// Contravariant in TContext; covers views of lists, list items and other objects.
+    /// </summary>
+    public interface IContextViewEventVisitor<in TContext>
+    {
+        void Visit(TContext context, ListViewEvent source);
+
+        void Visit(TContext context, ListItemViewEvent source);
+
+        void Visit(TContext context, ViewEvent source);
+    }
+}

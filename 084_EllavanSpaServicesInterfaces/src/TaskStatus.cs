@@ -1,0 +1,8 @@
+namespace Ellavan.Spa.Services.Interfaces
+{
+	public enum TaskStatus
+	{
+		Running,
+		Completed
+	}
+}

@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using System.Data;
+using Ellavan.AuditCore.Node;
+using Ellavan.SQLA.Library.SQLSnapshot.Common.Details;
+
+/// <summary>
+/// Yields one detail per Agent job step, keyed by a path of instance, job name and step name.
+/// </summary>
+internal sealed class AgentJobStepsSource : TitledDetailProvider {
+    override protected string getName() { return "SQL Agent Job Steps"; }
+    override protected IEnumerable<Detail> EnumerateDetails() {
+        string prefix = InstanceName + @"\SQLAgent Job\";
+        // The reader stays open while details are yielded, so the caller must finish or dispose
+        // the enumeration to release it.
+        using (IDbCommand cmd = SQLConnection.GetSQLAgentJobSteps())
+        using (IDataReader reader = cmd.ExecuteReader()) {
+            while (reader.Read()) {
+                SQLAgentJobStepsDetail detail = new SQLAgentJobStepsDetail();
+                detail.server = InstanceName;
+                detail.job_name = reader["job_name"].ToString();
+                detail.name = reader["step_name"].ToString();
+                string path = prefix + detail.job_name + @"\" + detail.name;
+                // Excluded steps are skipped before any other column is read, so they cost no
+                // further conversion.
+                if (shouldStop(path)) continue;
+                detail.path = path;
+                detail.step_id = reader["step_id"].ToString();
+                detail.subsystem = reader["subsystem"].ToString();
+                detail.cmdexec_success_code = reader["cmdexec_success_code"].ToString();
+                detail.on_success_action = reader["on_success_action"].ToString();
+                detail.on_fail_action = reader["on_fail_action"].ToString();
+                detail.retry_attempts = reader["retry_attempts"].ToString();
+                detail.retry_interval = reader["retry_interval"].ToString();
+                detail.output_file_name = reader["output_file_name"].ToString();
+                detail.step_uid = reader["step_uid"].ToString();
+                yield return detail;
+            }
+        }
+    }
+
+}

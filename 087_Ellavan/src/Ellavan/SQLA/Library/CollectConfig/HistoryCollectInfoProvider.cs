@@ -1,0 +1,22 @@
+using System;
+using Ellavan.SQLA.Common.ScopeProvider;
+
+namespace Ellavan.SQLA.Library.CollectConfig
+{
+    public class HistoryCollectInfoProvider : CollectInfoProvider<HistoryCollectInfo>
+    {
+        protected override string FileName
+        {
+            get { return "History.dat"; }
+        }
+
+        /// <summary>
+        /// With no saved history state, LastTime is DateTime.MinValue, so the first run treats
+        /// every record as new.
+        /// </summary>
+        protected override HistoryCollectInfo GetDefault(IServer server)
+        {
+            return new HistoryCollectInfo {LastTime = DateTime.MinValue, ServerName = server.Id};
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace Ellavan.UAVR.ServerLib
+{
+    /// <summary>
+    /// Wraps the system clock so callers can swap in another clock.
+    /// </summary>
+    public class DateTimeOffsetProvider : IDateTimeOffsetProvider
+    {
+        public DateTimeOffset UtcNow => DateTimeOffset.UtcNow;
+
+        public DateTimeOffset Now => DateTimeOffset.Now;
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace Ellavan.UAVR.ServerLib
+{
+    /// <summary>
+    /// Wraps the system clock so callers can swap in another clock.
+    /// </summary>
+    public class DateTimeProvider : IDateTimeProvider
+    {
+        public DateTime UtcNow => DateTime.UtcNow;
+
+        public DateTime Now => DateTime.Now;
+    }
+}

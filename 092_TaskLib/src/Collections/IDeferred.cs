@@ -1,0 +1,11 @@
+namespace TaskLib.Collections
+{
+    /// <summary>
+    /// IsReady reports whether a deferred item may be run now.
+    /// </summary>
+    public interface IDeferred
+
+    {
+        bool IsReady { get;  }
+    }
+}

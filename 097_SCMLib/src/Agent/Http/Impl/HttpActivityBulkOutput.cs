@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using SCMLib.Agent.Http.Operations;
+
+namespace SCMLib.Agent.Http.Impl
+{
+	internal class HttpActivityBulkOutput : HttpBulkOutput
+	{
+		protected override void Write_(IEnumerable<byte[]> recordsSet)
+		{
+			SendAuditDataOperation.AuditDataPayload payload = new SendAuditDataOperation.AuditDataPayload();
+			payload.AgentId = AgentConfigurator.AgentId;
+			payload.MonitoringPlanId = mpId;
+
+			payload.Data = new List<byte[]>(recordsSet).ToArray();
+			agentOperationsHelper.SendAuditData(payload);
+		}
+	}
+}

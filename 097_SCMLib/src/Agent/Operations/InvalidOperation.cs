@@ -1,0 +1,14 @@
+using SCMLib.Agent;
+
+namespace SCMLib.Agent.Operations
+{
+    [ApprovedSecureOperation]
+    class InvalidOperation : QuickOperation<NotRequired, NotRequired>
+    {
+        protected override void PerformInternal(NotRequired aParam)
+        {
+            // Always throws, so a message naming this type never succeeds.
+            throw new AgentOperationException("This operation type is not valid");
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace SCMLib.Agent.Operations
+{
+	abstract class QuickOperation<TParam, TResult> : Operation<TParam, TResult>
+	{
+		/// <summary>
+		/// Quick operations run inline, so the result is ready as soon as Perform returns.
+		/// </summary>
+		protected override OperationResult<TResult> OperationResultInternal { get { return operationResult; } }
+	}
+}

@@ -1,0 +1,13 @@
+namespace SCMLib.EventAnalysis.Events.ObjectAccess.FileAccess
+{
+    /// <summary>
+    /// The parsing logic is the same as for the other file event formats.
+    /// </summary>
+    internal class W2kFileEvent : W2kOaEvent
+    {
+        protected override int ParseAccessMask(string accessMask)
+        {
+            return AdevtParser.ParseFileAccess(accessMask);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using SCMLib.Streams.Util;
+
+namespace SCMLib.HostImpl.AuditArchive
+{
+    /// <summary>
+    /// An output conveyer that also reports its batch size.
+    /// </summary>
+    public interface IBulkOutputConveyer<T> : IOutputConveyer<T>
+    {
+        long BulkSize { get; }
+    }
+}

@@ -1,0 +1,21 @@
+using SCMLib.ConfigurationManagement;
+using SCMLib.TaskInfo.Version3;
+
+namespace SCMLib.HostImpl
+{
+    public partial class WsaSoftwareProviderHandler : ICustomSettingHandler
+    {
+        #region ICustomSettingHandler Members
+
+        public string Path => MONITORING_PLAN_SOFTWARE_PROVIDER_PATH;
+
+        public void OnNodeChange(Ellavan.AuditCore.IACNode node, CTaskInfo ti)
+        {
+            // A null node is passed through unchanged. How it is handled is left to
+            // ConfigurationHelper.
+            ConfigurationHelper.GetSoftwareProviderSettingsFromNode(node, ti);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,12 @@
+using SCMLib.ServerSessions;
+
+namespace SCMLib.StateInTime.Library.EllavanLogging
+{
+    /// <summary>
+    /// Identifies which status component a health entry refers to.
+    /// </summary>
+    public interface IScopeInfo
+    {
+        StatusComponent Component { get; }
+    }
+}
