@@ -24,5 +24,10 @@ namespace Ellavan.Common.DataPathResolver
         /// ShortTerm sub folder within DSP common root.
         /// </summary>
         public static string ShortTerm => WellKnownDataPath.ShortTermFolderName;
+
+        /// <summary>
+        /// Folder that a relative configured base path is placed under; expanded by the caller.
+        /// </summary>
+        public static string ProgramFiles => @"%ProgramFiles%";
     }
 }

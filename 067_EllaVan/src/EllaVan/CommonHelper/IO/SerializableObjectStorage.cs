@@ -1,0 +1,38 @@
+namespace EllaVan.CommonHelper.IO
+{
+    using System.IO;
+
+    /// <summary>
+    /// Reads an object from a file through a serializer.
+    /// </summary>
+    /// <typeparam name="T">Serialized data type</typeparam>
+    public class SerializableObjectStorage<T> : IObjectReader<T>
+    {
+        private readonly string filePath;
+        private readonly ISerializer<T> serializer;
+
+        public SerializableObjectStorage(string filePath, ISerializer<T> serializer)
+        {
+            this.filePath = filePath;
+            this.serializer = serializer;
+        }
+
+        /// <summary>
+        /// Opens the file for each read and closes it before returning.
+        /// </summary>
+        public T Read()
+        {
+            using (var stream = new FileStream(this.filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                return this.serializer.Deserialize(stream);
+            }
+        }
+
+        /// <summary>
+        /// Nothing is held open between reads.
+        /// </summary>
+        public void Dispose()
+        {
+        }
+    }
+}
