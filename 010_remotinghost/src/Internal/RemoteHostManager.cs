@@ -174,7 +174,7 @@ namespace remotinghost.Internal
 
         private void GetRemoteActivator(string serverPipeId)
         {
-            this.SetHostActivator((RemoteActivatorServer)Activator.GetObject(typeof(RemoteActivatorServer), "ipc:" + serverPipeId + "/RemoteActivator"));
+            this.SetHostActivator((RemoteActivatorServer)Activator.GetObject(typeof(RemoteActivatorServer), "ipc://" + serverPipeId + "/RemoteActivator"));
         }
 
         private void ReleaseRemoteActivator()
