@@ -6,6 +6,11 @@ using LogonSessionManagement.Interfaces.Events;
 /// </summary>
 internal sealed class FullLogonEvent : LogonEventModel, EventRecord, ILogonEventData
 {
+  public FullLogonEvent(string computerNode, LogonSessionManagement.Events.EventLogRecord eventRecord)
+    : base(computerNode, eventRecord)
+  {
+  }
+
   private long GetLogonId()
   {
     return LogonIdParser.ParseLogonId(this.eventRecord.Strings[2]);

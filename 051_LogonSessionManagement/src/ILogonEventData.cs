@@ -6,7 +6,7 @@ using LogonSessionManagement.Interfaces.Events;
 /// </summary>
 internal interface ILogonEventData
 {
-	DateTime GetTimeCreated();
+	DateTime GetTimeWritten();
 	string GetComputerName();
 	LogonInfo GetLogonInfo();
 	LogonUserInfo GetUserInfo();

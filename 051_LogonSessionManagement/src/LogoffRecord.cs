@@ -1,4 +1,6 @@
 internal sealed partial class LogoffRecord : LogonEventModel, EventRecord, ILogonEventData {
+    public LogoffRecord(string computerNode, LogonSessionManagement.Events.EventLogRecord eventRecord) : base(computerNode, eventRecord) {
+    }
     /// <summary>
     /// Enum.Parse on string 4 throws if the text is not a LogonType name or number.
     /// </summary>

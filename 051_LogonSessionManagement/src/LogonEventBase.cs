@@ -2,6 +2,11 @@ using LogonSessionManagement.Interfaces.Events;
 
 internal abstract class LogonEventBase : LogonEventModel, ILogonEvent, ILogonEventData
 {
+  protected LogonEventBase(string computerNode, LogonSessionManagement.Events.EventLogRecord eventRecord)
+    : base(computerNode, eventRecord)
+  {
+  }
+
   private NetworkSourceInfo m_From;
 
   /// <summary>

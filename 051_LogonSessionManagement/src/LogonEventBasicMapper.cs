@@ -7,6 +7,11 @@ using System;
 /// </summary>
 internal sealed class LogonEventBasicMapper : LogonEventBase
 {
+	public LogonEventBasicMapper(string computerNode, LogonSessionManagement.Events.EventLogRecord eventRecord)
+		: base(computerNode, eventRecord)
+	{
+	}
+
 	private LogonSessionManagement.Interfaces.Events.LogonType ParseLogonType()
 	{
 		Type enumType = typeof(LogonSessionManagement.Interfaces.Events.LogonType);

@@ -94,7 +94,7 @@ internal sealed class LogonEventWriter : DisposableObject, IEventLogWriter
 	/// Stores with LogonType 0 and takes ComputerName and MAC from the event's network source. The
 	/// computer name goes into the UserName column.
 	/// </summary>
-	public void storeLogonEvent(ILogonEvent rec)
+	public void WriteLogonEvent(ILogonEvent rec)
 	{
 		this.cmdInsert.Parameters["@LogonType"].Value = 0;
 		this.cmdInsert.Parameters["@LogonTime"].Value = rec.GetTimeWritten();

@@ -50,7 +50,7 @@ internal sealed class LogonProcessor : DisposableObject, ILogonProcessingSession
 
         // With no filter, every logon event is saved.
         if (Filter == null || Filter.Matches(destination))
-            Writer.Save(destination);
+            Writer.WriteLogonEvent(destination);
     }
 
     void HandleLogoff(EventLogRecord src)

@@ -13,7 +13,7 @@ internal sealed partial class SessionRepository : QueryExecutor
     public IUserLogonSession FindSession(string[] executeParams, SessionQuery queryParams)
     {
         // Returns null when no row matches; otherwise only the first row returned is mapped.
-        IDictionary<string, Object> row = QueryRow(executeParams, GetQuery(queryParams));
+        IDictionary<string, Object> row = CollectionHelpers.FirstItemOrDefault(QueryRows(executeParams, GetQuery(queryParams)));
 
         return row == null ? null : MapValue(row);
     }

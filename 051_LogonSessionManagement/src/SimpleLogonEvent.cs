@@ -7,6 +7,11 @@ using LogonSessionManagement.Interfaces.Events;
 /// </summary>
 internal sealed class SimpleLogonEvent : LogonEventModel, EventRecord, ILogonEventData
 {
+  public SimpleLogonEvent(string computerNode, LogonSessionManagement.Events.EventLogRecord eventRecord)
+    : base(computerNode, eventRecord)
+  {
+  }
+
   private LogonType GetLogonType()
   {
     // Enum.Parse accepts either a member name or a number, and throws when string 3 matches

@@ -1,4 +1,6 @@
 internal sealed partial class UserLogoffRecord : LogonEventModel, EventRecord, ILogonEventData {
+    public UserLogoffRecord(string computerNode, LogonSessionManagement.Events.EventLogRecord eventRecord) : base(computerNode, eventRecord) {
+    }
     /// <summary>
     /// The logon ID comes from insertion string 3 and is parsed by LogonIdParser; a shorter Strings
     /// array throws when indexed.

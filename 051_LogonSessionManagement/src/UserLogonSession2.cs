@@ -66,7 +66,7 @@ internal sealed partial class UserLogonSession2 : IUserLogonSession
     {
       if (this.GetSessionInfo() == null)
         return new DateTime?();
-      return new DateTime?(this.GetSessionInfo().GetEventDate());
+      return new DateTime?(this.GetSessionInfo().GetTimeWritten());
     }
   }
 
@@ -76,7 +76,7 @@ internal sealed partial class UserLogonSession2 : IUserLogonSession
     {
       if (this.GetSourceInfo() == null)
         return new DateTime?();
-      return new DateTime?(this.GetSourceInfo().GetEventDate());
+      return new DateTime?(this.GetSourceInfo().GetTimeWritten());
     }
   }
 

@@ -54,9 +54,9 @@ namespace LogonSessionManagement
 		public ILogonProcessingSession OpenProcessingContext(string agentName)
 		{
 			LogonEventFactory agent = new LogonEventFactory(agentName);
-			// The writer uses a command from the shared repository connection, so the repository
+			// The writer uses the shared repository connection, so the repository
 			// must stay open while the processing context is used.
-			return new LogonProcessor(this._eventLogHandler, agent, new LogonEventWriter(this.GetNewDbConnector().Context.CreateCommand()), new RemoteAddressFilter());
+			return new LogonProcessor(this._eventLogHandler, agent, new LogonEventWriter(this.GetNewDbConnector().Context.GetConnection()), new RemoteAddressFilter());
 		}
 
 		protected override void ReleaseUnManagedResources()
@@ -70,13 +70,13 @@ namespace LogonSessionManagement
 		}
 
 		/// <summary>
-		/// SessionType.None does nothing and returns without opening the database.
+		/// SessionType.Undefined does nothing and returns without opening the database.
 		/// </summary>
 		public void DoRetention(DateTime retentionDate, SessionType type)
 		{
 			switch (type)
 			{
-				case LogonSessionManagement.Interfaces.LogonSession.SessionType.None:
+				case LogonSessionManagement.Interfaces.LogonSession.SessionType.Undefined:
 					return;
 			}
 			GetNewDbConnector().ApplyRetention(retentionDate, type);
@@ -86,7 +86,7 @@ namespace LogonSessionManagement
 		{
 			if (method == global::LogonSessionManagement.Retention.RetentionMethod.CopyToNewDb)
 				this.CopyToNewDatabase(conditions);
-			else if (method == global::LogonSessionManagement.Retention.RetentionMethod.DeleteWithCompress)
+			else if (method == global::LogonSessionManagement.Retention.RetentionMethod.Direct)
 			{
 				// The deletes run in one transaction: they are rolled back on error and the
 				// exception is rethrown.
@@ -116,7 +116,7 @@ namespace LogonSessionManagement
 			{
 				using (var connector = new LogonSessionRepository(tempDbPath))
 				{
-					RetentionScheduler scheduler = new RetentionScheduler(connector.Context.Connection);
+					RetentionScheduler scheduler = new RetentionScheduler(connector.Context.Factory);
 					var si = scheduler.Expire(conditions);
 					String initLogMessage = "Retention process must copy {0} to temp file {1}.";
 					Trace.TraceInformation(initLogMessage, Path.GetFileName(_DatabasePath), si.BuildLogText());
@@ -130,7 +130,7 @@ namespace LogonSessionManagement
 
 					// Sessions are read from the live database while the temp database is being
 					// filled.
-					var objs = this.GetNewDbConnector().GetWriter().GetSessions(new string[] { "wide_logon_session" }, si);
+					var objs = this.GetNewDbConnector().GetWriter().YieldSessions(new string[] { "wide_logon_session" }, si);
 
 					connector.BeginTransaction2();
 					try
@@ -139,13 +139,13 @@ namespace LogonSessionManagement
 						foreach (var o in objs)
 						{
 							cnt++;
-							connector.GetWriter().AddSessionWithEvents(o);
+							connector.GetWriter().SaveSession(o);
 						}
 						Trace.TraceInformation("Restore LogonSession, number of records: {0}", new object[] { cnt });
 
-						// The event handler cache is carried over before commit, so that the new
-						// file holds the same cached entries.
-						connector.GetReader().GetEventLogHandler().ApplyCache(this.GetNewDbConnector().GetReader().GetEventLogHandler().GetCache());
+						// The stored session id is carried over before commit, so that the new
+						// file goes on from the same id.
+						connector.GetReader().GetStore().SetSessionId(this.GetNewDbConnector().GetReader().GetStore().GetSessionId());
 						connector.EndTransaction(true);
 						// The live connection must be closed before File.Replace, or the file
 						// would still be in use.

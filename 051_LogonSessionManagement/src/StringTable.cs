@@ -1,0 +1,18 @@
+using System.Globalization;
+
+/// <summary>
+/// The obfuscator's string lookup, which was not shipped. Each call returns the id as invariant
+/// text: nothing is decoded.
+/// </summary>
+internal static class StringTable
+{
+	internal static string lo(int id)
+	{
+		return id.ToString(CultureInfo.InvariantCulture);
+	}
+
+	internal static string Get(int id)
+	{
+		return id.ToString(CultureInfo.InvariantCulture);
+	}
+}
