@@ -126,7 +126,7 @@ internal sealed class DirectoryConnection : DirectoryService, IDirectorySource, 
         {
             domainControllers = new List<IGlobalCatalogConnection>();
 
-            var dcs = GetForest().GetConnections();
+            var dcs = GetForestContext().GetConnections();
             foreach (IGlobalCatalogConnection dc in dcs)
             {
                 try
@@ -165,13 +165,13 @@ internal sealed class DirectoryConnection : DirectoryService, IDirectorySource, 
         if (objectSID != null)
             return objectSID;
         else
-            return objectSID = new SecurityIdentity(CreateEntry().GetPropertyFirstValue<byte[]>("objectSid"));
+            return objectSID = new SecurityIdentity(new ADPropertyBag2(CreateEntry().Properties).GetPropertyFirstValue<byte[]>("objectSid"));
     }
 
     /// <summary>
     /// Gets the forest context of the domain.
     /// </summary>
-    public IDomainContext GetForest()
+    public IDomainContext GetForestContext()
     {
         // The forest is looked up through the shared ForestLocator once per connection and reused.
         if (forest != null)

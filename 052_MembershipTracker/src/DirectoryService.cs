@@ -11,6 +11,8 @@ internal class DirectoryService : MembershipTracker.Common.DisposableObject, IDi
     protected readonly string LdapPath;
     private IADProperties properties;
     private DirectoryEntry entry;
+    protected DirectoryService() {
+    }
     public DirectoryService(string ldapPath) {
         LdapPath = ldapPath;
     }

@@ -61,7 +61,7 @@ internal sealed class DirectoryUserFactory : IMembershipWriter
 	/// If setting the groups throws, the new membership is disposed before rethrowing, so the
 	/// caller only ever gets a fully set object.
 	/// </summary>
-	public UserMembership CreateUserMember(IUser2 user, IEnumerable<SecurityIdentity> memberOf)
+	public UserMembership CreateMembership(IUser2 user, IEnumerable<SecurityIdentity> memberOf)
 	{
 		UserMembership disposable = new UserMembership(Guid.NewGuid(), user);
 		try

@@ -43,7 +43,7 @@ sealed partial class DomainGroupMembershipWorker : IConverter<SecurityIdentity, 
             StringResolver.GetString(1705630541),
             StringResolver.GetString(1705630381),
             StringResolver.GetString(1705630365)
-        });
+        }, System.DirectoryServices.SearchScope.Subtree);
         // The connection is closed before the results are read; reading then relies on the search
         // results the call already returned.
         _connection.Close();
@@ -53,8 +53,8 @@ sealed partial class DomainGroupMembershipWorker : IConverter<SecurityIdentity, 
         // membership are dropped.
         return new SafeEnumerable<ISearchResult>(results.GetEnumerator(), ReportSearchError)
             .Select(CreatePair)
-            .Where(pair => pair.Second() != null)
-            .Select(pair => pair.Second());
+            .Where(pair => pair.GetSecond() != null)
+            .Select(pair => pair.GetSecond());
     }
 
     public string GetDescription()
@@ -64,11 +64,11 @@ sealed partial class DomainGroupMembershipWorker : IConverter<SecurityIdentity, 
 
     void ReportSearchError(Exception exception)
     {
-        _errorSink.ReportError(RefreshInfoGroup.Membership, exception);
+        _errorSink.ReportError(RefreshInfoGroup.GroupEnumeration, exception);
     }
 
     void ReportResolveError(Exception exception)
     {
-        _errorSink.ReportError(RefreshInfoGroup.Group, exception);
+        _errorSink.ReportError(RefreshInfoGroup.GroupPropertyReading, exception);
     }
 }

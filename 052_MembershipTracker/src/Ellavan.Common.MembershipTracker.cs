@@ -91,13 +91,13 @@ internal sealed class MembershipRefresher : IMembershipSource
         IMappingResult<IUser, UserMembership> mapping = userMapper.MapUsersToGroups(users);
         // Users the directory could not find are reported as one error for the whole domain batch,
         // and resolution continues for the users that were found.
-        if (mapping.GetUnmappedLeftValues().Any())
+        if (mapping.GetLeftValues().Any())
         {
             string[] keys = mapping.GetKeys().ToArray();
-            string[] missingUsers = mapping.GetUnmappedLeftValues()
+            string[] missingUsers = mapping.GetLeftValues()
                 .Select(user => user.DomainName + StringResolver.GetString(1705629586) + user.UserName)
                 .ToArray();
-            errors.ReportError(RefreshInfoGroup.Users, new UsersNotFoundException(keys, missingUsers));
+            errors.ReportError(RefreshInfoGroup.SomeUsersNotFound, new UsersNotFoundException(keys, missingUsers));
         }
         // When no user in the batch was found there are no groups to resolve, so the empty result
         // returns early.
@@ -139,7 +139,7 @@ internal sealed class MembershipRefresher : IMembershipSource
             {
                 string[] keys = groupLookup.GetKeys().ToArray();
                 string[] missingSids = missingGroups.Select(identity => identity.ToSidString()).ToArray();
-                errors.ReportError(RefreshInfoGroup.Groups, new GroupNotFoundException(keys, missingSids));
+                errors.ReportError(RefreshInfoGroup.SomeGroupsNotFound, new GroupNotFoundException(keys, missingSids));
             }
         }
     }
@@ -179,7 +179,7 @@ internal sealed class SyncRunner<TKey, TValue>
     public void Run()
     {
         // Returns at once when nothing is left to map, so no connection is used.
-        if (!_mapping.GetUnmappedLeftValues().Any())
+        if (!_mapping.GetLeftValues().Any())
         {
             return;
         }
@@ -192,7 +192,7 @@ internal sealed class SyncRunner<TKey, TValue>
         {
             // Stops as soon as every key is mapped, so the remaining connections are never
             // contacted. The connection order decides which connection answers a key first.
-            if (!_mapping.GetUnmappedLeftValues().Any())
+            if (!_mapping.GetLeftValues().Any())
             {
                 return;
             }
@@ -202,17 +202,17 @@ internal sealed class SyncRunner<TKey, TValue>
 
     private void RunOnConnection(IDirectoryConnection connection)
     {
-        // A failing connection is reported as a connection error and the loop goes on with the
+        // A failing connection is reported as a global catalog error and the loop goes on with the
         // next connection; keys that stay unmapped can still be mapped by a later one.
-        ExceptionExtensions.ExecuteSafely(
+        ExceptionExtensions.Try(
             () =>
             {
                 IConverter<TKey, TValue> converter = _converterFactory(connection);
                 _mapping.Apply(converter);
                 TraceLogger.TraceInformation(StringResolver.GetString(1705630955),
-                    new object[] { connection.GetName(), _mapping.GetUnmappedLeftValues().Count() });
+                    new object[] { connection.GetName(), _mapping.GetLeftValues().Count() });
             },
-            exception => _errors.ReportError(RefreshInfoGroup.Connection,
+            exception => _errors.ReportError(RefreshInfoGroup.GlobalCatalog,
                 new ADConnectionExceptionException(connection.GetName(), exception)));
     }
 }
@@ -260,19 +260,19 @@ internal sealed class GroupMembershipFactory : IGroupMembershipFactory
         _domainMap = domainMap;
     }
 
-    public IGroupMembership Create(ISearchResult result)
+    public IGroupMembership CreateGroupMembership(ISearchResult result)
     {
         string domainName;
-        string groupName = result.GetEntry().GetPropertyFirstValue<string>(StringResolver.GetString(1705630390));
+        string groupName = result.GetProperties().GetPropertyFirstValue<string>(StringResolver.GetString(1705630390));
         // Results without a name, or without a path below, are skipped by returning null.
         if (string.IsNullOrEmpty(groupName))
         {
             return null;
         }
         domainName = string.Empty;
-        uint groupType = (uint)result.GetEntry().GetPropertyFirstValue<int>(StringResolver.GetString(1705630381));
-        SecurityIdentity identity = new SecurityIdentity(result.GetEntry().GetPropertyFirstValue<byte[]>(StringResolver.GetString(1705630541)));
-        string path = result.GetEntry().GetPropertyFirstValue<string>(StringResolver.GetString(1705630365));
+        uint groupType = (uint)result.GetProperties().GetPropertyFirstValue<int>(StringResolver.GetString(1705630381));
+        SecurityIdentity identity = new SecurityIdentity(result.GetProperties().GetPropertyFirstValue<byte[]>(StringResolver.GetString(1705630541)));
+        string path = result.GetProperties().GetPropertyFirstValue<string>(StringResolver.GetString(1705630365));
         if (string.IsNullOrEmpty(path))
         {
             return null;
@@ -298,7 +298,7 @@ internal sealed class GroupMembershipFactory : IGroupMembershipFactory
         }
         // Every call gets a new Guid, so the same group found in two runs produces two distinct
         // membership ids.
-        return new MembershipTracker.Data.GroupMembership(Guid.NewGuid(), new MembershipTracker.Data.Group(groupName, identity, domainName));
+        return new MembershipTracker.Data.GroupMembership(Guid.NewGuid(), new MembershipTracker.Data.Group(groupName, identity.ToSidString(), domainName));
     }
 
     private static bool IsBuiltinLocalGroup(uint groupType)
@@ -310,8 +310,8 @@ internal sealed class GroupMembershipFactory : IGroupMembershipFactory
 
     private bool TryParseAccountName(ISearchResult result, out string name, out string domainName)
     {
-        string accountName = result.GetEntry().GetPropertyFirstValue<string>(StringResolver.GetString(1705630799));
-        uint groupType = (uint)result.GetEntry().GetPropertyFirstValue<int>(StringResolver.GetString(1705630381));
+        string accountName = result.GetProperties().GetPropertyFirstValue<string>(StringResolver.GetString(1705630799));
+        uint groupType = (uint)result.GetProperties().GetPropertyFirstValue<int>(StringResolver.GetString(1705630381));
         if (string.IsNullOrEmpty(accountName))
         {
             name = null;
@@ -359,8 +359,8 @@ internal sealed class MembershipService
         MembershipMerger result = _source.BuildUserResults(users);
         using (IMembershipSession session = _store.OpenSession())
         {
-            session.AddMemberships(result.GetMemberships());
-            // Memberships are only persisted if Commit is reached; if AddMemberships throws, the
+            session.Store(result.GetMemberships());
+            // Memberships are only persisted if Commit is reached; if Store throws, the
             // session is disposed without committing.
             session.Commit();
         }

@@ -34,7 +34,7 @@ internal class KeyedLookup<T0, T1> : IMappingResult<T0, T1>
         // The description is recorded even when the configuration matches nothing.
         sourceNames.Add(configuration.GetDescription());
 
-        IEnumerable<T1> trackers = configuration.Convert(GetDomain());
+        IEnumerable<T1> trackers = configuration.Convert(GetLeftValues());
         FilterDomain(trackers);
     }
 
@@ -43,7 +43,7 @@ internal class KeyedLookup<T0, T1> : IMappingResult<T0, T1>
         return sourceNames;
     }
 
-    public IEnumerable<T0> GetDomain()
+    public IEnumerable<T0> GetLeftValues()
     {
         return primaryEntries.Values;
     }

@@ -37,7 +37,7 @@ internal sealed partial class MembershipLoader : IConverter<IUser, UserMembershi
             "name",
             "distinguishedName",
             "objectSid"
-        });
+        }, System.DirectoryServices.SearchScope.Subtree);
 
         // The connection is closed as soon as the search is issued; the results are enumerated
         // afterwards.
@@ -67,7 +67,7 @@ internal sealed partial class MembershipLoader : IConverter<IUser, UserMembershi
 
     void OnSearchError(Exception exception)
     {
-        _errors.ReportError(RefreshInfoGroup.UserSearch, exception);
+        _errors.ReportError(RefreshInfoGroup.UserEnumeration, exception);
     }
 
     static IEnumerable<SecurityIdentity> ToMemberships(ISearchResult linksRetriever)

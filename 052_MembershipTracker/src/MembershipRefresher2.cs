@@ -63,10 +63,10 @@ internal sealed class MembershipRefresher2 : IMembershipSource {
         MembershipTracker.Tracing.TraceLogger.TraceInformation(StringResolver.GetString(1705629430), new object[] { currentDomain.GetName() });
         IUserGroupMapper userMapper = new DomainUserImporter(currentDomain, userDomain.GetDomainPath(), errorSink, new DirectoryUserFactory(domainMap, userDomain.GetDomainPath()));
         IMappingResult<IUser, UserMembership> mapping = userMapper.MapUsersToGroups(users);
-        if (mapping.GetUnmappedValues().Any()) {
+        if (mapping.GetLeftValues().Any()) {
             string[] keys = mapping.GetKeys().ToArray();
-            string[] missingUsers = mapping.GetUnmappedValues().Select(user => user.DomainName + StringResolver.GetString(1705629586) + user.UserName).ToArray();
-            errorSink.ReportError(MembershipTracker.ErrorCollector.RefreshInfoGroup.Users, new MembershipTracker.Data.Exceptions.UsersNotFoundException(keys, missingUsers));
+            string[] missingUsers = mapping.GetLeftValues().Select(user => user.DomainName + StringResolver.GetString(1705629586) + user.UserName).ToArray();
+            errorSink.ReportError(MembershipTracker.ErrorCollector.RefreshInfoGroup.SomeUsersNotFound, new MembershipTracker.Data.Exceptions.UsersNotFoundException(keys, missingUsers));
         }
         // With no mapped users there is nothing to resolve groups for, so an empty array is
         // returned early.
@@ -93,7 +93,7 @@ internal sealed class MembershipRefresher2 : IMembershipSource {
             if (missingGroups.Count > 0) {
                 string[] keys = groupLookup.GetKeys().ToArray();
                 string[] missingGroupNames = missingGroups.Select(group => group.ToSidString()).ToArray();
-                errorSink.ReportError(MembershipTracker.ErrorCollector.RefreshInfoGroup.Groups, new MembershipTracker.Data.Exceptions.GroupNotFoundException(keys, missingGroupNames));
+                errorSink.ReportError(MembershipTracker.ErrorCollector.RefreshInfoGroup.SomeGroupsNotFound, new MembershipTracker.Data.Exceptions.GroupNotFoundException(keys, missingGroupNames));
             }
         }
     }

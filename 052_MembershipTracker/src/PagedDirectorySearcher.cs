@@ -8,6 +8,16 @@ using System.DirectoryServices;
 /// </summary>
 internal sealed class PagedDirectorySearcher : DirectorySearcher, IEnumerable<SearchResult>
 {
+    public PagedDirectorySearcher(DirectoryEntry searchRoot, string filter, string[] propertiesToLoad, SearchScope scope)
+        : base(searchRoot, filter, propertiesToLoad, scope)
+    {
+    }
+
+    public PagedDirectorySearcher(DirectoryEntry searchRoot, string filter, string[] propertiesToLoad)
+        : base(searchRoot, filter, propertiesToLoad)
+    {
+    }
+
     public IEnumerator<SearchResult> GetEnumerator()
     {
         this.PageSize = 1000;

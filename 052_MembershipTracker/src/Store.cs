@@ -57,4 +57,6 @@ internal interface IMembershipWriter
     /// Builds a snapshot from a user and the security identities of that user's groups.
     /// </summary>
     UserMembership CreateMembership(IUser2 user, IEnumerable<SecurityIdentity> groups);
+
+    IUser2 CreateUser(MembershipTracker.AD.IADProperties properties);
 }

@@ -18,6 +18,11 @@ internal sealed class UserMembership : IUserMembership, IDisposable
 
 	private readonly IList<IGroupMembership> GroupMemberships = new List<IGroupMembership>();
 
+	public UserMembership(Guid id, IUser2 user)
+		: this(id, user, DateTime.UtcNow)
+	{
+	}
+
 	private UserMembership(Guid id, IUser2 user, DateTime time)
 	{
 		if (user == null)
@@ -80,7 +85,7 @@ internal sealed class UserMembership : IUserMembership, IDisposable
 				continue;
 			}
 			list.Add(id);
-			GroupMemberships.Add(new GroupMembership(Guid.NewGuid(), new Group(id)));
+			GroupMemberships.Add(new GroupMembership(Guid.NewGuid(), new Group(string.Empty, id.ToSidString(), string.Empty)));
 		}
 		unresolvedSids = list;
 	}

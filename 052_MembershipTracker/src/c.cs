@@ -30,14 +30,14 @@ internal sealed class DomainRefresher<T0, T1> {
     /// </summary>
     public void Refresh() {
         MembershipTracker.Tracing.TraceLogger.TraceInformation(StringResolver.GetString(1705631532), source.GetName());
-        if (!System.Linq.Enumerable.Any(result.GetPendingItems())) {
+        if (!System.Linq.Enumerable.Any(result.GetLeftValues())) {
             return;
         }
 
         // The forest pass comes first. The direct domain query only handles items that no global
         // catalog resolved.
         RefreshFromForest(source);
-        if (!System.Linq.Enumerable.Any(result.GetPendingItems())) {
+        if (!System.Linq.Enumerable.Any(result.GetLeftValues())) {
             return;
         }
 
@@ -46,42 +46,42 @@ internal sealed class DomainRefresher<T0, T1> {
 
     private void RefreshFromForest(IDirectorySource directorySource) {
         // A failure while listing or walking the catalogs goes to the error sink under
-        // FindGCsFromForest and is not rethrown, so the domain pass in Refresh still runs.
-        ExceptionExtensions.TryExecute(() => {
+        // ListGC and is not rethrown, so the domain pass in Refresh still runs.
+        ExceptionExtensions.Try(() => {
             MembershipTracker.Tracing.TraceLogger.TraceInformation(StringResolver.GetString(1705630887));
             foreach (var catalog in directorySource.GetConnections()) {
                 // Checked before each catalog, so remaining catalogs are not contacted once
                 // nothing is pending.
-                if (!System.Linq.Enumerable.Any(result.GetPendingItems())) {
+                if (!System.Linq.Enumerable.Any(result.GetLeftValues())) {
                     return;
                 }
 
                 RefreshFromCatalog(catalog);
             }
-        }, error => errorSink.ReportError(MembershipTracker.ErrorCollector.RefreshInfoGroup.FindGCsFromForest, new ADConnectionExceptionException(directorySource.GetName(), error)));
+        }, error => errorSink.ReportError(MembershipTracker.ErrorCollector.RefreshInfoGroup.ListGC, new ADConnectionExceptionException(directorySource.GetName(), error)));
     }
 
     private void RefreshFromCatalog(IGlobalCatalogConnection catalog) {
         // Each catalog is wrapped on its own. One unreachable catalog is reported under
-        // FindUsersFromGC and the loop goes on to the next.
-        ExceptionExtensions.TryExecute(() => {
+        // GlobalCatalog and the loop goes on to the next.
+        ExceptionExtensions.Try(() => {
             var converter = converterFactory(catalog);
             result.Apply(converter);
             // Logs the pending count after this catalog, so progress per catalog shows in the
             // trace.
-            MembershipTracker.Tracing.TraceLogger.TraceInformation(StringResolver.GetString(1705630955), catalog.GetName(), System.Linq.Enumerable.Count(result.GetPendingItems()));
-        }, error => errorSink.ReportError(MembershipTracker.ErrorCollector.RefreshInfoGroup.FindUsersFromGC, new ADConnectionExceptionException(catalog.GetName(), error)));
+            MembershipTracker.Tracing.TraceLogger.TraceInformation(StringResolver.GetString(1705630955), catalog.GetName(), System.Linq.Enumerable.Count(result.GetLeftValues()));
+        }, error => errorSink.ReportError(MembershipTracker.ErrorCollector.RefreshInfoGroup.GlobalCatalog, new ADConnectionExceptionException(catalog.GetName(), error)));
     }
 
     private void RefreshFromDirectory(IDirectoryConnection connection) {
-        // Failures here are reported under FindUsersFromDomain rather than thrown, so Refresh
+        // Failures here are reported under Domain rather than thrown, so Refresh
         // always returns normally.
-        ExceptionExtensions.TryExecute(() => {
+        ExceptionExtensions.Try(() => {
             MembershipTracker.Tracing.TraceLogger.TraceInformation(StringResolver.GetString(1705631606));
             var converter = converterFactory(connection);
             result.Apply(converter);
-            MembershipTracker.Tracing.TraceLogger.TraceInformation(StringResolver.GetString(1705631577), connection.GetName(), System.Linq.Enumerable.Count(result.GetPendingItems()));
-        }, error => errorSink.ReportError(MembershipTracker.ErrorCollector.RefreshInfoGroup.FindUsersFromDomain, new ADConnectionExceptionException(connection.GetName(), error)));
+            MembershipTracker.Tracing.TraceLogger.TraceInformation(StringResolver.GetString(1705631577), connection.GetName(), System.Linq.Enumerable.Count(result.GetLeftValues()));
+        }, error => errorSink.ReportError(MembershipTracker.ErrorCollector.RefreshInfoGroup.Domain, new ADConnectionExceptionException(connection.GetName(), error)));
     }
 }
 

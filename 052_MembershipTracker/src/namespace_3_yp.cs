@@ -33,7 +33,7 @@ internal sealed class MembershipWriter : IMembershipSession, System.IDisposable 
         command.AddParameter(StringResolver.GetString(1705628073), System.Data.DbType.String);
     }
 
-    public void Write(System.Collections.Generic.IEnumerable<IUserMembership> memberships) {
+    public void Store(System.Collections.Generic.IEnumerable<IUserMembership> memberships) {
         // User-level parameters are set once per membership and kept across its group rows. Only
         // the group parameters change per row, and one row is executed per group.
         foreach (var membership in memberships) {

@@ -7,6 +7,11 @@ namespace MembershipTracker.AD {
         private string userName;
         private string password;
         private System.DirectoryServices.AuthenticationTypes authType;
+        /// <summary>
+        /// Binds the way a DirectoryEntry does by default (Secure).
+        /// </summary>
+        public ADCredentials(string userName, string password) : this(userName, password, System.DirectoryServices.AuthenticationTypes.Secure) {
+        }
         public ADCredentials(string userName, string password, System.DirectoryServices.AuthenticationTypes authType) {
             SetUserName(userName);
             SetPassword(password);

@@ -10,6 +10,12 @@ namespace MembershipTracker.Data.Exceptions
         /// Key under which the Data dictionary holds the directory path that failed to connect.
         /// </summary>
         public const string AdConnectionPathKey = "AD_CONNECTION_PATH";
+
+        public ADConnectionExceptionException(string connectionPath, Exception innerException)
+            : base(null, innerException)
+        {
+            Data[AdConnectionPathKey] = connectionPath;
+        }
     }
 
 }

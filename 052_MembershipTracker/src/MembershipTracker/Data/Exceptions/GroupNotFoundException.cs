@@ -10,5 +10,11 @@ namespace MembershipTracker.Data.Exceptions
         /// </summary>
         public const string SourceSidsKey = "TOKEN_GROUPS_SOURCE_SIDS";
         public const string SourceAdressesKey = "SOURCE_ADRESSES";
+
+        public GroupNotFoundException(string[] sourceAddresses, string[] sourceSids)
+        {
+            Data[SourceAdressesKey] = sourceAddresses;
+            Data[SourceSidsKey] = sourceSids;
+        }
     }
 }

@@ -10,5 +10,11 @@ namespace MembershipTracker.Data.Exceptions
         /// </summary>
         public const string UserNamesKey = "USER_NAMES";
         public const string SourceAdressesKey = "SOURCE_ADRESSES";
+
+        public UsersNotFoundException(string[] sourceAddresses, string[] userNames)
+        {
+            Data[SourceAdressesKey] = sourceAddresses;
+            Data[UserNamesKey] = userNames;
+        }
     }
 }
