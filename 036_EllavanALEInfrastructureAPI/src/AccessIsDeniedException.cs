@@ -9,5 +9,15 @@ namespace Ellavan.ALE.Infrastructure.API
     /// Shared message text for access-denied failures.
     /// </summary>
     public static readonly string CommonMessage = "Please, check SQL Server and/or Network Account permissions";
+
+    public AccessIsDeniedException(string message)
+      : base(message)
+    {
+    }
+
+    public AccessIsDeniedException(string message, Exception innerException)
+      : base(message, innerException)
+    {
+    }
   }
 }

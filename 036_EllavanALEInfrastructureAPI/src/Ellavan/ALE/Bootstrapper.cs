@@ -61,7 +61,7 @@ namespace Ellavan.ALE
     {
       var loadingDirectories = this.GetLoadingDirectories();
       // One installer per folder; only assemblies matching the mask are scanned.
-      var installers = loadingDirectories.Select(x => FromAssembly.InDirectory(new Castle.MicroKernel.Registration.AssemblyFilter(x, "ASSEMBLY_MASK_PLACEHOLDER")))
+      var installers = loadingDirectories.Select(x => FromAssembly.InDirectory(new Castle.MicroKernel.Registration.AssemblyFilter(x, "Ellavan.ALE.*")))
         .ToArray();
 
       this.Container.Install(installers);
