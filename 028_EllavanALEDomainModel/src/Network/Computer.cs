@@ -21,6 +21,27 @@ namespace Ellavan.ALE.DomainModel.Network
 				configuration.Platform, _configuration.HostName, configuration.Addresses.ToAleFormat(), configuration.Role));
 		}
 
+		/// <summary>
+		/// A computer known only by its name, from an event or a directory entry.
+		/// </summary>
+		public Computer(string hostName)
+			: this(hostName, PlatformName.Unknown, ComputerRole.Computer)
+		{
+		}
+
+		/// <summary>
+		/// A computer known only by its address; the address is also its name.
+		/// </summary>
+		public Computer(IPAddress address)
+			: this(Configuration(address.ToString(), address, PlatformName.Unknown, ComputerRole.Computer))
+		{
+		}
+
+		public Computer(string hostName, PlatformName platform, ComputerRole role)
+			: this(Configuration(hostName, IPAddress.None, platform, role))
+		{
+		}
+
 		public string Name
 		{
 			/*

@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+using Ellavan.ALE.DomainModel.Network;
+
+namespace Ellavan.ALE.DomainModel.ActiveDirectory
+{
+    /// <summary>
+    /// Лес Active Directory, которому принадлежит домен.
+    /// </summary>
+    public interface IForest
+    {
+        Guid GetId();
+
+        IEnumerable<Computer> GetExchangeServers();
+
+        IEnumerable<Computer> GetDomainControllers(string domainName);
+    }
+}
