@@ -15,6 +15,10 @@ namespace LocalPolicyEditor
         [DllImport("Advapi32.dll", EntryPoint = "LsaClose")]
         private static extern int LsaClose(IntPtr p0);
 
+        public LSASafeHandle() : base(true)
+        {
+        }
+
         public static void ThrowExceptionForWin32Error(int res)
         {
             if (res != 0)
