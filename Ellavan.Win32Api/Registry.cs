@@ -28,6 +28,12 @@ namespace Ellavan.Win32Api
 
         [DllImport("advapi32.dll")]
         public static extern int RegCloseKey(IntPtr hKey);
+
+        [DllImport("advapi32.dll", CharSet = CharSet.Unicode)]
+        public static extern int RegLoadKey(IntPtr hKey, string lpSubKey, string lpFile);
+
+        [DllImport("advapi32.dll", CharSet = CharSet.Unicode)]
+        public static extern int RegUnLoadKey(IntPtr hKey, string lpSubKey);
     }
 
     public static class Win32Error

@@ -64,8 +64,8 @@ namespace Ellavan.Registry
         /// </summary>
         private static PlatformInfo GetComputerPlatforomRegistry(string computerName)
         {
-            RegistryKey registryKey = null;
-            RegistryKey registryKey2 = null;
+            Microsoft.Win32.RegistryKey registryKey = null;
+            Microsoft.Win32.RegistryKey registryKey2 = null;
             Object arch = null;
             try
             {
@@ -75,7 +75,7 @@ namespace Ellavan.Registry
                 }
                 else
                 {
-                    registryKey = RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, computerName);
+                    registryKey = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, computerName);
                 }
                 // Returns null rather than throwing when the key is absent, hence the check below.
                 registryKey2 = registryKey.OpenSubKey("SYSTEM\\CurrentControlSet\\Control\\Session Manager\\Environment");
@@ -106,7 +106,7 @@ namespace Ellavan.Registry
 
             return new PlatformInfo(
                 int.Parse(sInfo.major_version.ToString() + sInfo.minor_version.ToString()),
-                (string.Compare(arch.ToString(), "AMD64", true) == 0) ? 32 : 64);
+                (string.Compare(arch.ToString(), "AMD64", true) == 0) ? 64 : 32);
         }
 
         public int Version

@@ -4,6 +4,10 @@ namespace Ellavan.Registry
 {
     public class Win32ErrorException : Win32Exception
     {
+        public Win32ErrorException(int error) : base(error)
+        {
+        }
+
         public override string ToString()
         {
             // Adds the numeric native error code on a new line after the base text.

@@ -1,6 +1,6 @@
 #region
 
-using Ellavan.Win32Api.Security;
+using static Ellavan.Win32Api.Security;
 using System;
 using System.Collections.Generic;
 using System.Security;

@@ -4,7 +4,7 @@ using System.Security.AccessControl;
 using System.Text;
 using Microsoft.Win32;
 using Ellavan.RegistryKey;
-using Ellavan.Win32Api.Security;
+using static Ellavan.Win32Api.Security;
 using Ellavan.Registry;
 using Ellavan.Win32Api;
 
