@@ -151,7 +151,7 @@ namespace Ellavan.AuditCore.Internal
         {
             // Binary data is read through the fixed-size multi-value path, so it comes back as one
             // byte array rather than as a scalar.
-            return InternalNodeUtils.GetAttrFixedMV<byte>(GetNodeHandle(), m_name, AttributeType.atBinary);
+            return InternalNodeUtils.GetAttrFixedMV<byte>(GetNodeHandle(), m_name, AttributeType.atBlob);
         }
 
 
@@ -162,7 +162,7 @@ namespace Ellavan.AuditCore.Internal
         {
             // Strings have a separate reader from fixed-size element types because their elements
             // are not all the same size.
-            return InternalNodeUtils.GetAttrMVString(GetNodeHandle(), m_name, AttributeType.atMVString);
+            return InternalNodeUtils.GetAttrMVString(GetNodeHandle(), m_name, AttributeType.atMVString16);
         }
 
         /// <summary>
@@ -210,7 +210,7 @@ namespace Ellavan.AuditCore.Internal
         /// </summary>
         public virtual Guid[] GetMVGuid()
         {
-            return InternalNodeUtils.GetAttrFixedMV<Guid>(GetNodeHandle(), m_name, AttributeType.atMVGuid);
+            return InternalNodeUtils.GetAttrFixedMV<Guid>(GetNodeHandle(), m_name, AttributeType.atMVUuid);
         }
 
         /// <summary>

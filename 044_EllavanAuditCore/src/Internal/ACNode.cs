@@ -449,13 +449,13 @@ namespace Ellavan.AuditCore.Internal
 
 		public byte[] GetAttributeBinary(string attrName)
 		{
-			return InternalNodeUtils.GetAttrFixedMV<byte>(m_hNode, attrName, AttributeType.atBinary);
+			return InternalNodeUtils.GetAttrFixedMV<byte>(m_hNode, attrName, AttributeType.atBlob);
 		}
 
 		public byte[] GetAttributeBinary(string attrName, byte[] defValue)
 		{
 			byte[] result = null;
-			HRes hRes = InternalNodeUtils.GetAttrFixedMV<byte>(m_hNode, attrName, AttributeType.atBinary, out result);
+			HRes hRes = InternalNodeUtils.GetAttrFixedMV<byte>(m_hNode, attrName, AttributeType.atBlob, out result);
 			hRes.CheckIgnoring(HRes.E_NOT_FOUND);
 			return (!hRes.Succeeded() ? defValue : result);
 		}
@@ -464,91 +464,91 @@ namespace Ellavan.AuditCore.Internal
 		{
 			// A multi-valued type is formed by OR-ing the element type with atMV, for example
 			// atString | atMV for an array of strings.
-			return InternalNodeUtils.GetAttrMVString(m_hNode, attrName, AttributeType.atString | AttributeType.atMV);
+			return InternalNodeUtils.GetAttrMVString(m_hNode, attrName, AttributeType.atString16 | AttributeType.atFlagMultiValue);
 		}
 
 		public string[] GetAttributeMVString(string attrName, string[] defValue)
 		{
 			string[] result = null;
-			HRes hRes = InternalNodeUtils.GetAttrMVString(m_hNode, attrName, AttributeType.atString | AttributeType.atMV, out result);
+			HRes hRes = InternalNodeUtils.GetAttrMVString(m_hNode, attrName, AttributeType.atString16 | AttributeType.atFlagMultiValue, out result);
 			hRes.CheckIgnoring(HRes.E_NOT_FOUND);
 			return (!hRes.Succeeded() ? defValue : result);
 		}
 
 		public int[] GetAttributeMVInt32(string attrName)
 		{
-			return InternalNodeUtils.GetAttrFixedMV<int>(m_hNode, attrName, AttributeType.aInt32 | AttributeType.atMV);
+			return InternalNodeUtils.GetAttrFixedMV<int>(m_hNode, attrName, AttributeType.atInt32 | AttributeType.atFlagMultiValue);
 		}
 
 		public int[] GetAttributeMVInt32(string attrName, int[] defValue)
 		{
 			int[] result = null;
-			HRes hRes = InternalNodeUtils.GetAttrFixedMV<int>(m_hNode, attrName, AttributeType.aInt32 | AttributeType.atMV, out result);
+			HRes hRes = InternalNodeUtils.GetAttrFixedMV<int>(m_hNode, attrName, AttributeType.atInt32 | AttributeType.atFlagMultiValue, out result);
 			hRes.CheckIgnoring(HRes.E_NOT_FOUND);
 			return (!hRes.Succeeded() ? defValue : result);
 		}
 
 		public uint[] GetAttributeMVUInt32(string attrName)
 		{
-			return InternalNodeUtils.GetAttrFixedMV<uint>(m_hNode, attrName, AttributeType.atUInt32 | AttributeType.atMV);
+			return InternalNodeUtils.GetAttrFixedMV<uint>(m_hNode, attrName, AttributeType.atUInt32 | AttributeType.atFlagMultiValue);
 		}
 
 		public uint[] GetAttributeMVUInt32(string attrName, uint[] defValue)
 		{
 			uint[] result = null;
-			HRes hRes = InternalNodeUtils.GetAttrFixedMV<uint>(m_hNode, attrName, AttributeType.atUInt32 | AttributeType.atMV, out result);
+			HRes hRes = InternalNodeUtils.GetAttrFixedMV<uint>(m_hNode, attrName, AttributeType.atUInt32 | AttributeType.atFlagMultiValue, out result);
 			hRes.CheckIgnoring(HRes.E_NOT_FOUND);
 			return (!hRes.Succeeded() ? defValue : result);
 		}
 
 		public long[] GetAttributeMVInt64(string attrName)
 		{
-			return InternalNodeUtils.GetAttrFixedMV<long>(m_hNode, attrName, AttributeType.aInt64 | AttributeType.atMV);
+			return InternalNodeUtils.GetAttrFixedMV<long>(m_hNode, attrName, AttributeType.atInt64 | AttributeType.atFlagMultiValue);
 		}
 
 		public long[] GetAttributeMVInt64(string attrName, long[] defValue)
 		{
 			long[] result = null;
-			HRes hRes = InternalNodeUtils.GetAttrFixedMV<long>(m_hNode, attrName, AttributeType.aInt64 | AttributeType.atMV, out result);
+			HRes hRes = InternalNodeUtils.GetAttrFixedMV<long>(m_hNode, attrName, AttributeType.atInt64 | AttributeType.atFlagMultiValue, out result);
 			hRes.CheckIgnoring(HRes.E_NOT_FOUND);
 			return (!hRes.Succeeded() ? defValue : result);
 		}
 
 		public ulong[] GetAttributeMVUInt64(string attrName)
 		{
-			return InternalNodeUtils.GetAttrFixedMV<ulong>(m_hNode, attrName, AttributeType.atUInt64 | AttributeType.atMV);
+			return InternalNodeUtils.GetAttrFixedMV<ulong>(m_hNode, attrName, AttributeType.atUInt64 | AttributeType.atFlagMultiValue);
 		}
 
 		public ulong[] GetAttributeMVUInt64(string attrName, ulong[] defValue)
 		{
 			ulong[] result = null;
-			HRes hRes = InternalNodeUtils.GetAttrFixedMV<ulong>(m_hNode, attrName, AttributeType.atUInt64 | AttributeType.atMV, out result);
+			HRes hRes = InternalNodeUtils.GetAttrFixedMV<ulong>(m_hNode, attrName, AttributeType.atUInt64 | AttributeType.atFlagMultiValue, out result);
 			hRes.CheckIgnoring(HRes.E_NOT_FOUND);
 			return (!hRes.Succeeded() ? defValue : result);
 		}
 
 		public bool[] GetAttributeMVBool(string attrName)
 		{
-			return InternalNodeUtils.GetAttrFixedMV<bool>(m_hNode, attrName, AttributeType.atBool | AttributeType.atMV);
+			return InternalNodeUtils.GetAttrFixedMV<bool>(m_hNode, attrName, AttributeType.atBool | AttributeType.atFlagMultiValue);
 		}
 
 		public bool[] GetAttributeMVBool(string attrName, bool[] defValue)
 		{
 			bool[] result = null;
-			HRes hRes = InternalNodeUtils.GetAttrFixedMV<bool>(m_hNode, attrName, AttributeType.atBool | AttributeType.atMV, out result);
+			HRes hRes = InternalNodeUtils.GetAttrFixedMV<bool>(m_hNode, attrName, AttributeType.atBool | AttributeType.atFlagMultiValue, out result);
 			hRes.CheckIgnoring(HRes.E_NOT_FOUND);
 			return (!hRes.Succeeded() ? defValue : result);
 		}
 
 		public Guid[] GetAttributeMVGuid(string attrName)
 		{
-			return InternalNodeUtils.GetAttrFixedMV<Guid>(m_hNode, attrName, AttributeType.atGuid | AttributeType.atMV);
+			return InternalNodeUtils.GetAttrFixedMV<Guid>(m_hNode, attrName, AttributeType.atUuid | AttributeType.atFlagMultiValue);
 		}
 
 		public Guid[] GetAttributeMVGuid(string attrName, Guid[] defValue)
 		{
 			Guid[] result = null;
-			HRes hRes = InternalNodeUtils.GetAttrFixedMV<Guid>(m_hNode, attrName, AttributeType.atGuid | AttributeType.atMV, out result);
+			HRes hRes = InternalNodeUtils.GetAttrFixedMV<Guid>(m_hNode, attrName, AttributeType.atUuid | AttributeType.atFlagMultiValue, out result);
 			hRes.CheckIgnoring(HRes.E_NOT_FOUND);
 			return (!hRes.Succeeded() ? defValue : result);
 		}

@@ -331,7 +331,7 @@ namespace Ellavan.AuditCore.Internal
 		public static HRes GetAttrGuid(ACNodeHandle hNode, string attrName, out Guid val)
 		{
 			Guid[] guids;
-			HRes res = GetAttrFixedMV(hNode, attrName, AttributeType.atGuid, out guids);
+			HRes res = GetAttrFixedMV(hNode, attrName, AttributeType.atUuid, out guids);
 			if (res.Succeeded())
 			{
 				// On success the array is taken to have at least one element. A zero-byte value
@@ -346,7 +346,7 @@ namespace Ellavan.AuditCore.Internal
 		public static Guid GetAttrGuid(ACNodeHandle hNode, string attrName)
 		{
 			Guid[] guids;
-			Hrx res = (Hrx)GetAttrFixedMV<Guid>(hNode, attrName, AttributeType.atGuid, out guids);
+			Hrx res = (Hrx)GetAttrFixedMV<Guid>(hNode, attrName, AttributeType.atUuid, out guids);
 			// guids may be null if the call fails and Hrx did not throw.
 			return guids[0];
 		}
@@ -495,7 +495,7 @@ namespace Ellavan.AuditCore.Internal
 			// empty array gives a null pointer with size 0.
 			fixed (byte* ptr = binary)
 			{
-				Hrx res = (Hrx)NativeMethods.AcnSetAttribute(hNode, attrName, AttributeType.atBinary, ptr, bufSize);
+				Hrx res = (Hrx)NativeMethods.AcnSetAttribute(hNode, attrName, AttributeType.atBlob, ptr, bufSize);
 			}
 		}
 
@@ -553,12 +553,19 @@ namespace Ellavan.AuditCore.Internal
 			}
 		}
 
+		public static void SetAttrValue(ACNodeHandle hNode, string attrName, Guid val)
+		{
+			// A single Guid goes as one 16-byte value of type atUuid.
+			UIntPtr bufSize = (UIntPtr)(ulong)Marshal.SizeOf(typeof(Guid));
+			Hrx res = (Hrx)NativeMethods.AcnSetAttribute(hNode, attrName, AttributeType.atUuid, new Guid[] { val }, bufSize);
+		}
+
 		public static void SetAttrValue(ACNodeHandle hNode, string attrName, Guid[] vals)
 		{
 			// Marshal.SizeOf(Guid) is 16, so 3 GUIDs send 48 bytes. The array is marshalled as a
 			// blittable block.
 			UIntPtr bufSize = (UIntPtr)(ulong)(vals.Length * Marshal.SizeOf(typeof(Guid)));
-			Hrx res = (Hrx)NativeMethods.AcnSetAttribute(hNode, attrName, AttributeType.atMVGuid, vals, bufSize);
+			Hrx res = (Hrx)NativeMethods.AcnSetAttribute(hNode, attrName, AttributeType.atMVUuid, vals, bufSize);
 		}
 
 		#endregion SetAttribute

@@ -1,6 +1,5 @@
 using System;
 using Ellavan.AuditCore;
-using AuditArchiveAPI;
 
 namespace Ellavan.AuditCore.Internal.AuditArchive
 {

@@ -1,4 +1,3 @@
-using Dormeto.AuditCore.Internal.Blob;
 using Ellavan.AuditCore.NodeSerialization;
 using System;
 using System.Collections.Generic;
