@@ -78,8 +78,7 @@ namespace Ellavan.AuditCore
 
         static string MakeMessage(int code)
         {
-            string text = new System.ComponentModel.Win32Exception(code).Message;
-            return string.Format(CultureInfo.InvariantCulture, "0x{0:X8}: {1}", code, text);
+            return string.Format(CultureInfo.InvariantCulture, "Error 0x{0:X8}", code);
         } // Hrx.MakeMessage
     } // class Hrx
 

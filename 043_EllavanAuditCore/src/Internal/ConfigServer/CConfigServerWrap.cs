@@ -373,8 +373,9 @@ namespace Ellavan.AuditCore.Internal.ConfigServer
         /// <returns>list of child nodes for the given parent</returns>
         public virtual ICollection<IACNode> RetrieveByParentPath(string pathToParent, uint maxDepth)
         {
-            // The true flag matches the children of pathToParent, not the node at that path.
-            IACNode filter = PathFilter.MakeFilter(pathToParent, true);
+            // The true flag matches the children of pathToParent, not the node at that path;
+            // maxDepth limits each child's tree.
+            IACNode filter = PathFilter.MakeFilter(pathToParent, true, maxDepth);
 
             return RetrieveByFilter(filter);
         }
