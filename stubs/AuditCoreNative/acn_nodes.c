@@ -32,13 +32,14 @@ static void node_free(Node *n)
     for (i = 0; i < n->nkids; i++) {
         Node *k = n->kids[i];
         /* a child someone still holds keeps its place as a root under the same path */
-        if (k->refs > 1) {
+        if (k->refs > 1 && !k->ownPath) {
             if (path == NULL)
                 path = node_path(n);
             free(k->prefix);
             k->prefix = xstrdup(path);
         }
         k->parent = NULL;
+        k->ownPath = 0;
         node_release(k);
     }
     free(path);
@@ -81,6 +82,7 @@ void node_add_child(Node *parent, Node *child)
     }
     parent->kids[parent->nkids++] = child;
     child->parent = parent;
+    child->ownPath = 0;
     free(child->prefix);
     child->prefix = NULL;
 }
@@ -105,7 +107,7 @@ Node *node_child_by_name(const Node *n, const char *name)
 
 char *node_parent_path(const Node *n)
 {
-    if (n->parent)
+    if (n->parent && !n->ownPath)
         return node_path(n->parent);
     return xstrdup(n->prefix ? n->prefix : "");
 }

@@ -53,6 +53,7 @@ typedef struct Node {
     char         *name;      /* UTF-8, may be NULL */
     char         *type;      /* UTF-8, may be NULL */
     char         *prefix;    /* path to parent of a node that has no parent node */
+    int           ownPath;   /* keeps prefix under a parent (node data inside a modification) */
     struct Node  *parent;    /* not counted */
     struct Node **kids;      /* each counted */
     size_t        nkids, capkids;

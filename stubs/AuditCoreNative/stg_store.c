@@ -505,7 +505,11 @@ static Node *modification_node(const char *path, uint32_t mask, const Node *data
     node_set_u32_attr(m, "ChangesMask", mask);
     if (data) {
         Node *d = node_clone(data, depth);
+        char *pp = node_parent_path(data);
         node_add_child(m, d);
+        /* the data keeps the path it has in the store */
+        d->prefix = pp;
+        d->ownPath = 1;
         node_release(d);
     }
     return m;

@@ -154,6 +154,7 @@ namespace Security.Tests.AuditCore
                 Assert.Equal("System/ManagedObjects/MO1", changed.Path);
                 Assert.Equal(EnumNodeModifyContent.enmcAttributesModified, changed.ModifyMask);
                 Assert.Equal(6, changed.ModifiedData.GetAttributeInt32("Index"));
+                Assert.Equal("System/ManagedObjects/MO1", changed.ModifiedData.Path);
 
                 seen.Clear();
                 server.DeleteByPath("System/ManagedObjects/MO2");
