@@ -1,5 +1,4 @@
 using System;
-using Ellavan.Spa.Common.Func;
 
 namespace Ellavan.Spa.Common
 {

@@ -5,7 +5,6 @@ namespace Ellavan.Spa.Common
     using System.Collections.Generic;
     using System.Diagnostics.CodeAnalysis;
     using System.Linq;
-    using Ellavan.Spa.Common.Extensions;
 
 
     /// <summary>

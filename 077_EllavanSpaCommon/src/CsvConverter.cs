@@ -6,7 +6,7 @@ namespace Ellavan.Spa.Common
 	{
 		public static string ToCsv(Version version)
 		{
-			return Obsolete.Meissa_9_96.CsvHelper.Join(
+			return CsvHelper.Join(
 				version.Major.ToString(),
 				version.Minor.ToString(),
 				version.Build.ToString(),
@@ -19,7 +19,7 @@ namespace Ellavan.Spa.Common
 		/// </summary>
 		public static Version ToVersion(string csv)
 		{
-			string[] elements = Obsolete.Meissa_9_96.CsvHelper.Split(csv, 4);
+			string[] elements = CsvHelper.Split(csv, 4);
 			return new Version(
 				int.Parse(elements[0]),
 				int.Parse(elements[1]),

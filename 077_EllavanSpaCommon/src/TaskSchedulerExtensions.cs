@@ -28,7 +28,7 @@ namespace Ellavan.Spa.Common
 			}
 		}
 
-		internal static bool RemoveTask(HashSet<ResourceWrapper<Task>> tasks, ResourceWrapper<Task> task, ILockPolicy lockPolicy, bool dispose)
+		internal static bool RemoveTask(this HashSet<ResourceWrapper<Task>> tasks, ResourceWrapper<Task> task, ILockPolicy lockPolicy, bool dispose)
 		{
 			bool removed;
 

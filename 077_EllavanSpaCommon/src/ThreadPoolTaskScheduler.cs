@@ -8,7 +8,6 @@ namespace Ellavan.Spa.Common
     using global::Common.Logging;
 
     using Ellavan.Spa.Common;
-    using Ellavan.Spa.Services.Interfaces;
 
     /// <summary>
     /// Runs each task once on the thread pool. A task sits in the scheduled set until a worker

@@ -8,7 +8,6 @@ namespace Ellavan.Spa.Common
     using global::Common.Logging;
 
     using Ellavan.Spa.Common;
-    using Ellavan.Spa.Services.Interfaces;
 
     /// <summary>
     /// Takes on the scheduling a task.

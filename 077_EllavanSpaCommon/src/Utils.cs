@@ -340,6 +340,10 @@ namespace Ellavan.Spa.Common
             return exception.Message;
         }
 
+        // WAIT_ABANDONED_0 and WAIT_TIMEOUT, as WaitForMultipleObjects returns them.
+        public const uint WaitAbondonedMutex0 = 0x00000080;
+        public const uint WaitTimeout = 0x00000102;
+
         /// <summary>
         /// Returns WAIT_OBJECT_0 plus the index of the signalled handle, or WAIT_TIMEOUT. count
         /// must not exceed handles.Length, and Win32 allows at most 64 handles.

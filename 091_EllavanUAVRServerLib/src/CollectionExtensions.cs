@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Ellavan.UAVR.ServerLib
+namespace Ellavan.Spa.Common
 {
     public static class CollectionExtensions
     {

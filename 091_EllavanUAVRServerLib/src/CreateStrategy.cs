@@ -1,4 +1,4 @@
-namespace Ellavan.UAVR.ServerLib
+namespace Ellavan.Spa.Common
 {
     public static class CreateStrategy
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Ellavan.UAVR.ServerLib
+namespace Ellavan.Spa.Common
 {
     /// <summary>
     /// Wraps the system clock so callers can swap in another clock.

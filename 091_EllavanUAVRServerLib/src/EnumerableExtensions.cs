@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-namespace Ellavan.UAVR.ServerLib
+namespace Ellavan.Spa.Common
 {
 	public static class EnumerableExtensions
 	{
@@ -39,7 +39,7 @@ namespace Ellavan.UAVR.ServerLib
 			}
 		}
 
-		public static HashSet<T> ToHashSet<T>(this IEnumerable<T> source)
+		public static HashSet<T> ConvertToHashSet<T>(this IEnumerable<T> source)
 		{
 			if (source == null)
 				throw new ArgumentNullException("source");

@@ -43,7 +43,7 @@ namespace Ellavan.Spa.Common.Services
 		{
 			var config = new WcfClientConfiguration(configuration);
 			var service = typeof(TChannel);
-			var endpoint = config.GetServiceEndpoint(service);
+			var endpoint = config.GetServiceEndpoint(service, null);
 			if (endpoint == null) 
 			{
 				throw new ConfigurationErrorsException(String.Format(CultureInfo.CurrentCulture, "Cannot find an endpoint channel for the contract: {0}.", service.FullName));

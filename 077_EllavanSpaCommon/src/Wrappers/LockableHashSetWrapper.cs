@@ -2,7 +2,6 @@
 
 using System;
 using System.Collections.Generic;
-using Ellavan.Spa.Common.Extensions;
 
 #endregion
 
