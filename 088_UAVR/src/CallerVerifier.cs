@@ -42,6 +42,15 @@ internal static class CallerVerifier
         return true;
     }
 
+    /// <summary>
+    /// The 64-bit value the cipher holds; this frame is the one CallingFromCurrentAssembly checks.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal static long ReadKey()
+    {
+        return cipher.Decrypt();
+    }
+
     private static int GetToken(Type type)
     {
         return type.MetadataToken;

@@ -1,6 +1,6 @@
 using log4net;
 using Ellavan.Common.DataPathResolver;
-using Ellavan.UAVR.Common.Helpers.FileLocations;
+using Ellavan.UAVR.Common.Helpers;
 using System.IO;
 
 namespace UAVR.Common

@@ -9,6 +9,8 @@ namespace Ellavan.UAVR.Common.Helpers
     /// </summary>
     public static class FileLocations
     {
+        public static readonly string DIRSEPARATOR = Path.DirectorySeparatorChar.ToString();
+
         public static string AgentConfiguration
         {
             // Lives under the common application data folder, not under DataRootPath, so it does

@@ -1,0 +1,11 @@
+using System;
+
+namespace UAVR.Common.Impersonation
+{
+    public class ImpersonationException : Exception
+    {
+        public ImpersonationException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
+    }
+}
