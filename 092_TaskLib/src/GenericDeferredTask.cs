@@ -55,6 +55,14 @@ namespace TaskLib
 		/// construction, and stays ready for good.
 		/// </summary>
 		public bool IsReady => DateTime.Now.Subtract(this.createdAt) > this.timespan;
+
+		/// <summary>
+		/// Runs the wrapped task once it is taken back from the deferred queue.
+		/// </summary>
+		public TaskExecutionStatusEnum Execute()
+		{
+			return this.task.Execute();
+		}
 		#endregion
 
 	}
