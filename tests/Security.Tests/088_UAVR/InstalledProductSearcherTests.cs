@@ -47,5 +47,16 @@ namespace Security.Tests.UavrCommon
             Assert.True(searcher.HasError);
             Assert.Contains(searcher.Errors, e => e.Message.Contains(@"Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall"));
         }
+
+        [Fact]
+        public void AnUnreadableRemoteRegistryFailsOnceThenListsNothing()
+        {
+            // Mono has no remote registry, so opening another machine's HKLM fails here.
+            IInstalledProductSearcher searcher = new InstalledProductSearcherFactory().MakeSearcher("uavr-remote-host");
+
+            Assert.IsType<RemoteInstalledProductSearcher>(searcher);
+            Assert.Throws<ProductSearchException>(() => searcher.CheckIsInstalled(displayName));
+            Assert.Empty(searcher.InstalledProducts);
+        }
     }
 }
