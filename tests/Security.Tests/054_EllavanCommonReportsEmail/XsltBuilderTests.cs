@@ -68,7 +68,7 @@ namespace Security.Tests.ReportsEmail
             foreach (var value in new[] { "<title>Event Log Collector - host-a</title>", "ELC", "Warning",
                 "<td>Modified</td>", "<td>File</td>", @"<td>\share\a.txt</td>", @"<td>DOM\alice</td>", "<td>fs01</td>",
                 "<td>" + item.TimeString + "</td>", "<th>Workstation</th>", "ws-7 (00-11-22)",
-                "Size: 10 -&gt; 20", "Members: added bob: removed eve", "Owner: carol", @"Path: attempted \share\b.txt",
+                "Size: 10 -&gt; 20", "Members: added bob; removed eve", "Owner: carol", @"Path: attempted \share\b.txt",
                 "<td>42</td>" })
                 Assert.Contains(value, html);
             Assert.DoesNotContain("No changes were detected.", html);
