@@ -9,6 +9,11 @@ namespace Ellavan.Common.AuditCore.AuditArchive.Membership
     /// </summary>
     public class ActivityRecordNodeBuilder : AuditArchive.ActivityRecordNodeBuilder
     {
+        public ActivityRecordNodeBuilder(ICreationPolicy<IACNode> creationPolicy)
+            : base(creationPolicy)
+        {
+        }
+
         public Guid? MembershipId { get; set; }
 
         protected override IACNode GetAccountNode(IReadOnlyAccount source)

@@ -1,6 +1,5 @@
 using System;
 using Ellavan.AuditCore;
-using Ellavan.Common.AuditCore.AuditArchive.Contracts;
 using Ellavan.Common.AuditCore.AuditArchive.Interfaces;
 using Ellavan.Common.AuditCore.AuditArchive.Interfaces.Membership;
 

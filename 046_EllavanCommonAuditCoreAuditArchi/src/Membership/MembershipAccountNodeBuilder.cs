@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using Ellavan.AuditCore;
-using Ellavan.Common.AuditCore.AuditArchive.Contracts;
 using Ellavan.Common.AuditCore.AuditArchive.Interfaces;
 using Ellavan.Common.AuditCore.AuditArchive.Interfaces.Membership;
 
