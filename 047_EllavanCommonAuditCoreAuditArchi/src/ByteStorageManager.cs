@@ -81,7 +81,7 @@ public class ByteStorageManager : IStorageManager<byte[]>, IDisposable
     }
   }
 
-  private string GetMutexName() => $"Global{'̊'}{this.name}";
+  private string GetMutexName() => $"Global\\{this.name}";
 
   public int GetNumForBuffer() => this.GetNextStorageNumber(false);
 
@@ -134,9 +134,8 @@ public class ByteStorageManager : IStorageManager<byte[]>, IDisposable
     }
     catch
     {
-      if (createdNew)
-        mutex.ReleaseMutex();
-      mutex.Close();
+      // Where the rights cannot be set (Mono has no rights on named objects) the mutex is kept:
+      // a released and closed one returned here failed at the caller's next WaitOne/ReleaseMutex.
     }
     return mutex;
   }
@@ -145,7 +144,7 @@ public class ByteStorageManager : IStorageManager<byte[]>, IDisposable
   /// A backslash in a kernel object name separates the namespace, so any backslash in the name is
   /// replaced.
   /// </summary>
-  private static string GetGlobalMutexName(string name) => $"Global{'̊'}{name.Replace('\\', '/')}";
+  private static string GetGlobalMutexName(string name) => $"Global\\{name.Replace('\\', '/')}";
 
   /// <summary>
   /// Because this is an iterator, the lock is taken on the first MoveNext and held until

@@ -182,18 +182,18 @@ namespace Ellavan.Common.AuditCore.AuditArchive.Storages {
         private byte[] EncodeNode(IACNode node)
         {
             // Serialize to bytes.
-            var data = GetSerializer().Serialize(node, NodeSerializationOpts.Base64, true);
+            var data = GetSerializer().Serialize(node, NodeSerializationOpts.nsoBinaryBase64, true);
             return data.GetData();
         }
 
         private IACNodeDeserializer GetDeserializer()
         {
-            return deserializer ?? (deserializer = ACNodeFactory.MakeDeserializer(NodeSerializationFormat.Line));
+            return deserializer ?? (deserializer = ACNodeFactory.MakeDeserializer(NodeSerializationFormat.nsfBinary));
         }
 
         private IACNodeSerializer GetSerializer()
         {
-            return serializer ?? (serializer = ACNodeFactory.MakeSerializer(NodeSerializationFormat.Line));
+            return serializer ?? (serializer = ACNodeFactory.MakeSerializer(NodeSerializationFormat.nsfBinary));
         }
 
         private string GetFileName(int bufferNum, long position)
