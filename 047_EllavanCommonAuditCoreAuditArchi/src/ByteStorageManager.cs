@@ -134,8 +134,8 @@ public class ByteStorageManager : IStorageManager<byte[]>, IDisposable
     }
     catch
     {
-      // Where the rights cannot be set (Mono has no rights on named objects) the mutex is kept:
-      // a released and closed one returned here failed at the caller's next WaitOne/ReleaseMutex.
+      // Where the rights cannot be set (Mono has no rights on named objects) the mutex is kept;
+      // returned released and closed, it failed the caller's next WaitOne or ReleaseMutex.
     }
     return mutex;
   }
