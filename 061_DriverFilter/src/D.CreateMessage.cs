@@ -6,6 +6,8 @@ using System.Globalization;
 
 sealed class ProcessEventHandler : EventRecordBase
 {
+    internal ProcessEventHandler(IntPtr data, int size) : base(data, size) { }
+
     /// <summary>
     /// Trying to process message body
     /// </summary>

@@ -9,6 +9,8 @@ using System.Globalization;
 /// </summary>
 sealed class FileEventHandler : EventRecordBase
 {
+    internal FileEventHandler(IntPtr data, int size) : base(data, size) { }
+
     private const int StatusAccessDenied = unchecked((int)0xC0000022);
     private const int StatusObjectNameNotFound = unchecked((int)0xC0000034);
     private const int StatusObjectPathNotFound = unchecked((int)0xC000003A);

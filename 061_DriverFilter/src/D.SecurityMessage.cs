@@ -9,6 +9,8 @@ using System.Globalization;
 /// </summary>
 sealed class SecurityEventHandler : EventRecordBase
 {
+    internal SecurityEventHandler(IntPtr data, int size) : base(data, size) { }
+
     /// <summary>
     /// Trying to process message body
     /// </summary>

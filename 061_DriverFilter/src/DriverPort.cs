@@ -70,7 +70,7 @@ static partial class DriverPort
             FilterConfiguration portConfiguration = configuration;
             // The configuration is loaded after the handler is attached and before receiving
             // starts.
-            ConfigLoader.Load(portConfiguration);
+            ConfigLoader.Set(portConfiguration);
 
             // The current thread is stored before it suspends, so ResumeListener can find it.
             filterPort.StartReceiving(1);
@@ -133,7 +133,7 @@ static partial class DriverPort
         #endregion Structs
     }
 
-    private static class ReplyLayout
+    internal static class ReplyLayout
     {
         #region Classes
         [StructLayout(LayoutKind.Sequential, Pack = 1)]

@@ -10,6 +10,8 @@ using DriverFilter.CommonTypes;
 /// </summary>
 internal sealed class EventMessageHandler : EventRecordBase
 {
+	internal EventMessageHandler(IntPtr data, int size) : base(data, size) { }
+
 	protected override void ParsePayload(IntPtr pMessage, int dwMessageSize, int dwReplySize)
 	{
 		try

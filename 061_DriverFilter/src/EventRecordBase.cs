@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Globalization;
 using DriverFilter;
+using CommonTypes = DriverFilter.CommonTypes;
 
 /// <summary>
 /// One driver message turned into an audit record; subclasses parse the operation-specific part
@@ -41,7 +42,7 @@ abstract internal class EventRecordBase
         try
         {
             // Stops before PtrToStructure reads past a buffer smaller than the header.
-            if (ptrSize < Marshal.SizeOf(typeof(Protocol.Messages.MessageHeader2)))
+            if (ptrSize < Marshal.SizeOf(typeof(DriverProtocol.Structures.MessageHeader2)))
             {
                 Logger.LogErrorToEventLog("Error (TreeParser::TreeParser)",
                     "The size of the tree data is less than the size of the tree header structure.");
@@ -50,11 +51,11 @@ abstract internal class EventRecordBase
                 return;
             }
 
-            Protocol.Messages.MessageHeader2 cHeader = (Protocol.Messages.MessageHeader2)Marshal.PtrToStructure(ptr, typeof(Protocol.Messages.MessageHeader2));
+            DriverProtocol.Structures.MessageHeader2 cHeader = (DriverProtocol.Structures.MessageHeader2)Marshal.PtrToStructure(ptr, typeof(DriverProtocol.Structures.MessageHeader2));
 
             // The place where the data of the file name begins.
             IntPtr ptrFileName = (IntPtr)(ptr.ToInt64()
-                + Marshal.SizeOf(typeof(Protocol.Messages.MessageHeader2)) + cHeader.FileNameOffset);
+                + Marshal.SizeOf(typeof(DriverProtocol.Structures.MessageHeader2)) + cHeader.FileNameOffset);
 
             // The offset is checked against the whole message size, though the name data begins
             // after the header.
@@ -141,8 +142,8 @@ abstract internal class EventRecordBase
             // The subclass gets the data right after the header and its size; it runs from the
             // base constructor, so subclass field initializers and constructor body have not yet
             // run.
-            ParsePayload(IntPtr.Add(ptr, Marshal.SizeOf(typeof(Protocol.Messages.MessageHeader2))),
-                ptrSize - Marshal.SizeOf(typeof(Protocol.Messages.MessageHeader2)), cHeader.FileNameLength);
+            ParsePayload(IntPtr.Add(ptr, Marshal.SizeOf(typeof(DriverProtocol.Structures.MessageHeader2))),
+                ptrSize - Marshal.SizeOf(typeof(DriverProtocol.Structures.MessageHeader2)), cHeader.FileNameLength);
         }
         catch (Exception e)
         {

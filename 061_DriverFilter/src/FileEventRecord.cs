@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using DriverFilter;
+using CommonTypes = DriverFilter.CommonTypes;
 
 /// <summary>
 /// Parses the operation-specific part of a file event message.
@@ -31,7 +32,7 @@ sealed internal class FileEventRecord : EventRecordBase
         {
             PortStatistics.IncrementCounter08();
 
-            int recordSize = Marshal.SizeOf(typeof(Protocol.Messages.OperationRecord));
+            int recordSize = Marshal.SizeOf(typeof(DriverProtocol.Structures.OperationRecord));
             // The record must exactly fill the space left after the name; any other size means a
             // layout mismatch, so nothing is parsed.
             if (dataSize - fileNameLen != recordSize)
@@ -44,14 +45,14 @@ sealed internal class FileEventRecord : EventRecordBase
                 return;
             }
 
-            Protocol.Messages.OperationRecord extra = (Protocol.Messages.OperationRecord)Marshal.PtrToStructure(ptr, typeof(Protocol.Messages.OperationRecord));
+            DriverProtocol.Structures.OperationRecord extra = (DriverProtocol.Structures.OperationRecord)Marshal.PtrToStructure(ptr, typeof(DriverProtocol.Structures.OperationRecord));
             // FileId is set before the switch because the disposition case reads it.
             FileId = extra.Context.FileId;
 
             switch (extra.Operation)
             {
                 case 5:
-                    eventType = CommonTypes.EventId.SetLinkInformation;
+                    eventType = CommonTypes.EventId.CreateLink;
                     AddTargetName(ptr, fileNameLen, extra.LinkInfo.IsValid, extra.LinkInfo.ReplaceIfExists,
                         extra.LinkInfo.NameOffset, extra.LinkInfo.NameLength);
                     break;
@@ -136,7 +137,7 @@ sealed internal class FileEventRecord : EventRecordBase
             {
                 if (nameOffset + nameLength <= fileNameLen)
                 {
-                    IntPtr ptrName = new IntPtr(ptr.ToInt64() + Marshal.SizeOf(typeof(Protocol.Messages.OperationRecord)) + nameOffset);
+                    IntPtr ptrName = new IntPtr(ptr.ToInt64() + Marshal.SizeOf(typeof(DriverProtocol.Structures.OperationRecord)) + nameOffset);
                     // The length is in bytes and the text is UTF-16, so 20 bytes give 10
                     // characters.
                     string name = Marshal.PtrToStringUni(ptrName, nameLength / 2);

@@ -1,4 +1,5 @@
 using DriverDefinitions;
+using static DriverProtocol.Structures;
 using System;
 using System.Runtime.InteropServices;
 

@@ -235,7 +235,7 @@ internal sealed class FilterPort : IDisposable
     /// The buffer is sized from MessageBuffer, not from ReplyMessage, so StructureToPtr must not
     /// write more bytes than that size.
     /// </summary>
-    public void ReplyToMessage(ReplyMessage message)
+    public void ReplyToMessage(DriverPort.ReplyLayout.ReplyMessage message)
     {
         // <summary>
         // This function sends reply message to the driver.

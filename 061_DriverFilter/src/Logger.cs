@@ -144,4 +144,37 @@ static class Logger
             logMutex.ReleaseMutex();
         }
     }
+
+    internal static void WriteLog(string source, string message)
+    {
+        Write(source, message);
+    }
+
+    internal static void QuickLog(string source, string message)
+    {
+        Write(source, message);
+    }
+
+    internal static void LogEvent(string source, string message)
+    {
+        Write(source, message);
+    }
+
+    internal static void Error(string source, string message)
+    {
+        Write(source, message);
+    }
+
+    /// <summary>
+    /// Writes to the service log and to the Application event log under the given source.
+    /// </summary>
+    internal static void LogErrorToEventLog(string source, string message)
+    {
+        Write(source, message);
+        try
+        {
+            EventLog.WriteEntry(source, message, EventLogEntryType.Error);
+        }
+        catch { }
+    }
 }

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.ServiceProcess;
 
 using DriverFilter.CommonTypes;
+using DriverMessageHeader = DriverProtocol.Structures.DriverMessageHeader;
 
 /// <summary>
 /// Maps each driver message to an event record by syscall number, filters the records through the
@@ -22,7 +23,7 @@ internal static class PacketDispatcher
         switch (header.mSyscall)
         {
             case 102:
-                entry = new DeleteFileHandler(data, size);
+                entry = new ProcessEventHandler(data, size);
                 break;
 
             // Syscall 109 is dropped without a record or a log entry.
@@ -30,7 +31,7 @@ internal static class PacketDispatcher
                 return null;
 
             case 101:
-                entry = new CreateFileHandler(data, size);
+                entry = new FileEventHandler(data, size);
                 break;
 
             case 105:
@@ -42,7 +43,7 @@ internal static class PacketDispatcher
                 break;
 
             case 107:
-                entry = new SetInformationHandler(data, size);
+                entry = new SecurityEventHandler(data, size);
                 break;
 
             case 106:

@@ -10,6 +10,8 @@ using DriverFilter.CommonTypes;
 /// </summary>
 internal sealed class PortStatusListener : EventRecordBase
 {
+    internal PortStatusListener(IntPtr data, int size) : base(data, size) { }
+
     protected override void ParsePayload(IntPtr OldFilePath, int i_FPLen, int i_FNLen)
     {
         try

@@ -9,6 +9,8 @@ using DriverFilter.CommonTypes;
 /// </summary>
 internal sealed class QueryEaHandler : EventRecordBase
 {
+    internal QueryEaHandler(IntPtr data, int size) : base(data, size) { }
+
     // Methods.
 
     // Message cracker.
@@ -42,6 +44,8 @@ internal sealed class QueryEaHandler : EventRecordBase
 /// </summary>
 internal sealed class QueryInformationHandler : EventRecordBase
 {
+    internal QueryInformationHandler(IntPtr data, int size) : base(data, size) { }
+
     // Methods.
 
     // Message cracker.

@@ -96,6 +96,8 @@ namespace DriverFilter.CommonTypes
 
         ReadWriteBlocked = 1225,
 
+        ProcessFileAccess = 1228,
+
         /// <summary>
         /// Obsolete with error set to true makes any use of these members a compile error, while
         /// the numeric values stay reserved so no live member reuses them.
