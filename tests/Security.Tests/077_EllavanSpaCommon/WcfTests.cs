@@ -41,7 +41,7 @@ namespace Security.Tests.SpaCommon
 
     public class EchoClient : ClientBaseEx<IEchoService>, IEchoService
     {
-        public EchoClient(Configuration configuration) : base(configuration) { }
+        public EchoClient(System.Configuration.Configuration configuration) : base(configuration) { }
 
         public string Echo(string text) => Channel.Echo(text);
 
@@ -80,7 +80,7 @@ namespace Security.Tests.SpaCommon
 
         // The client's settings come from a configuration file of its own, as the agents keep
         // them, not from the test runner's configuration.
-        private Configuration ClientConfiguration()
+        private System.Configuration.Configuration ClientConfiguration()
         {
             string file = Path.Combine(dir, "client.config");
             File.WriteAllText(file,
