@@ -1,6 +1,3 @@
-using Ellavan.SharePoint.Audit.Services.Interfaces.Events;
-using Ellavan.SharePoint.Audit.Services.Interfaces.ListItemEvents;
-using Ellavan.SharePoint.Audit.Services.Interfaces.Events.SPAuditEvents;
 
 namespace Ellavan.SharePoint.Audit.Services.Interfaces
 {

@@ -1,5 +1,3 @@
-using Ellavan.SharePoint.Audit.Services.Interfaces.Events;
-using Ellavan.SharePoint.Audit.Services.Interfaces.Events.SecurityEvents;
 
 namespace Ellavan.SharePoint.Audit.Services.Interfaces
 {

@@ -1,5 +1,3 @@
-using Ellavan.SharePoint.Audit.Services.Interfaces.Events.ViewEvents;
-using Ellavan.SharePoint.Audit.Services.Interfaces.ListItemEvents.ViewEvents;
 
 namespace Ellavan.SharePoint.Audit.Services.Interfaces
 {

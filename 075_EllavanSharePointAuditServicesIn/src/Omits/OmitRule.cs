@@ -14,12 +14,12 @@ namespace Ellavan.SharePoint.Audit.Services.Interfaces.Omits
         public OmitAction Action { get; private set; }
 
         /// <summary>
-        /// Rejects Unknown and null strings but accepts empty ones. Deserialization does not run
+        /// Rejects None (no action) and null strings but accepts empty ones. Deserialization does not run
         /// these checks.
         /// </summary>
         public OmitRule(OmitAction omitAction, string whoOmit, string urlOmit)
         {
-            if (omitAction == OmitAction.Unknown)
+            if (omitAction == OmitAction.None)
             {
                 throw new ArgumentException("omitAction");
             }
