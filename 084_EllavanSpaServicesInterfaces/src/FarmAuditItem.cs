@@ -62,6 +62,8 @@ namespace Ellavan.Spa.Services.Interfaces
             {
                 throw new ArgumentNullException("visitor");
             }
+
+            visitor.Visit(this);
         }
 
         /// <summary>

@@ -48,6 +48,8 @@ namespace Ellavan.Spa.Services.Interfaces
         {
             if (visitor == null)
                 throw new ArgumentNullException("visitor");
+
+            visitor.Visit(this);
         }
 
         public override bool IsEmpty
