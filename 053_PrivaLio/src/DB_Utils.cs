@@ -23,6 +23,16 @@ namespace PrivaLio
     /// </summary>
     public class DB_Utils
     {
+        /// <summary>
+        /// The product key's subkey that holds the database settings.
+        /// </summary>
+        public const string HKLM = "Database";
+
+        /// <summary>
+        /// The stored procedure that deletes the snapshots older than @AgedTime in batches.
+        /// </summary>
+        public const string FULLDELETEOLDSNAPSHOTSPROCNAME = "FullDeleteOldSnapshots";
+
         #region Private and Protected variables and fields.
 
         /// <summary>

@@ -31,7 +31,7 @@ namespace PrivaLio {
         /// except the root-container warning, which falls back to the form text.
         /// </summary>
         public SelectOUChild(System.Windows.Forms.ListView lvList, bool allTypesAllowed, string rootADsPath, string productDisplayNameTitle)
-            : this(lvList, allTypesAllowed, rootADsPath)
+            : this(lvList, allTypesAllowed, rootADsPath, null, null, PrivaLio.DirectoryObjectPicker.SelectionDialogType.OU)
         {
             this.productDisplayNameTitle = productDisplayNameTitle;
         }

@@ -153,7 +153,7 @@ namespace PrivaLio
 			{
 				if (currentType == SelectionDialogType.OU)
 				{
-					SelectOUChild selectOUChild = new SelectOUChild(listItems, containers: false, root, prodDisplName);
+					SelectOUChild selectOUChild = new SelectOUChild(listItems, allTypesAllowed: false, root, prodDisplName);
 					selectOUChild.Icon = base.Icon;
 					selectOUChild.ShowIcon = base.ShowIcon;
 					selectOUChild.ShowDialog(this);
@@ -161,7 +161,7 @@ namespace PrivaLio
 				}
 				if (currentType == SelectionDialogType.Container)
 				{
-					SelectOUChild selectOUChild2 = new SelectOUChild(listItems, containers: true, root, prodDisplName);
+					SelectOUChild selectOUChild2 = new SelectOUChild(listItems, allTypesAllowed: true, root, prodDisplName);
 					selectOUChild2.Icon = base.Icon;
 					selectOUChild2.ShowIcon = base.ShowIcon;
 					selectOUChild2.ShowDialog(this);
@@ -169,7 +169,7 @@ namespace PrivaLio
 				}
 				if (currentType == SelectionDialogType.Service)
 				{
-					SelectOUChild selectOUChild3 = new SelectOUChild(listItems, containers: true, root, LocalizedResources.ResourceText184(), LocalizedResources.ResourceText185(), currentType, prodDisplName);
+					SelectOUChild selectOUChild3 = new SelectOUChild(listItems, allTypesAllowed: true, root, LocalizedResources.ResourceText184(), LocalizedResources.ResourceText185(), currentType, prodDisplName);
 					selectOUChild3.Icon = base.Icon;
 					selectOUChild3.ShowIcon = base.ShowIcon;
 					selectOUChild3.ShowDialog(this);
@@ -177,7 +177,7 @@ namespace PrivaLio
 				}
 				if (currentType == SelectionDialogType.Server)
 				{
-					SelectOUChild selectOUChild4 = new SelectOUChild(listItems, containers: true, root, LocalizedResources.ResourceText180(), LocalizedResources.ResourceText181(), currentType, prodDisplName);
+					SelectOUChild selectOUChild4 = new SelectOUChild(listItems, allTypesAllowed: true, root, LocalizedResources.ResourceText180(), LocalizedResources.ResourceText181(), currentType, prodDisplName);
 					selectOUChild4.Icon = base.Icon;
 					selectOUChild4.ShowIcon = base.ShowIcon;
 					selectOUChild4.ShowDialog(this);
@@ -185,7 +185,7 @@ namespace PrivaLio
 				}
 				if (currentType == SelectionDialogType.Computer)
 				{
-					SelectOUChild selectOUChild5 = new SelectOUChild(listItems, containers: true, root, LocalizedResources.ResourceText180(), LocalizedResources.ResourceText181(), currentType, prodDisplName);
+					SelectOUChild selectOUChild5 = new SelectOUChild(listItems, allTypesAllowed: true, root, LocalizedResources.ResourceText180(), LocalizedResources.ResourceText181(), currentType, prodDisplName);
 					selectOUChild5.Icon = base.Icon;
 					selectOUChild5.ShowIcon = base.ShowIcon;
 					selectOUChild5.ShowDialog(this);

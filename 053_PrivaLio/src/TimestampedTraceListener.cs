@@ -4,6 +4,10 @@ using System.Threading;
 
 internal sealed class TimestampedTraceListener : TextWriterTraceListener
 {
+    public TimestampedTraceListener(string fileName) : base(fileName)
+    {
+    }
+
     /// <summary>
     /// Only WriteLine is stamped, so Write calls pass through without thread id or time.
     /// DateTime.Now uses local time formatted in the current culture.

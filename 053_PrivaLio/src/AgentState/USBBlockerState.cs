@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
-using EllaVanFSMUIConsole;
 using PrivaLio.UB;
 
 #endregion

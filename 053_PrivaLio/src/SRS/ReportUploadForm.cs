@@ -564,7 +564,7 @@ namespace PrivaLio.SRS
             InitializeComponent();
             // The window close button is disabled, so the dialog button is the only way to end the
             // dialog and its result is always set by CancelButton_Click.
-            ControlForm.DisableCloseButton(Handle);
+            SystemMenuHelper.SetCloseButtonEnabled(this, false);
         }
 
         private delegate void ShowErrorDelegate(string text);

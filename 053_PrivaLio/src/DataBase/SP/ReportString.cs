@@ -4,11 +4,8 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using System.Web.UI;
 using Microsoft.Win32;
-using PrivaLio.Common;
 using PrivaLio.CommonData.Common;
 using PrivaLio.DataBase.SQLCR;
-using PrivaLio.Records;
-using Usr_Manage;
 
 /** @file */
 namespace PrivaLio.DataBase.SP

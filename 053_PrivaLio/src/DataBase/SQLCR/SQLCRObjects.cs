@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using PrivaLio.CommonData.Common;
-using PrivaLio.Records;
 
 namespace PrivaLio.DataBase.SQLCR
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Diagnostics;
-using PrivaLio.Common;
-using PrivaLio.WinNTSecurity.Common;
 
 namespace PrivaLio.Database.TimeoutManagement
 {

@@ -1,0 +1,59 @@
+namespace PrivaLio
+{
+    /// <summary>
+    /// Kind of a recorded change; the numbers are stored in the change tables. The act values are
+    /// mailbox actions.
+    /// </summary>
+    public enum ChangeType
+    {
+        ctNone = 0,
+        ctAdd = 1,
+        ctRemove = 2,
+        ctModify = 3,
+        actFolderOpen = 200,
+        actFolderCreated,
+        actFolderDeleted,
+        actFolderMoveCopy,
+        actFolderMoveCopyBetweenMBX,
+        actAllFolderContentsDeleted,
+        actMessageOpened,
+        actMessageCreatedAndSaved,
+        actChangedMessageSaved,
+        actMessageDeleted,
+        actMessageMoveCopy,
+        actMessageMoveCopyBetweenMBX,
+        actMessageSubmit
+    }
+
+    /// <summary>
+    /// Whether an audited access succeeded or failed.
+    /// </summary>
+    public enum EventType
+    {
+        etSuccess = 1,
+        etFailure = 2
+    }
+
+    /// <summary>
+    /// What a WMI audit string of a system-configuration change refers to.
+    /// </summary>
+    public enum WMIAuditType
+    {
+        None,
+        Registry,
+        LinkRegistry,
+        LinkRegistryByChangesType,
+        ServiceCM,
+        ScheduledTasks,
+        MSIInstaller,
+        PlugPlay,
+        LUG
+    }
+
+    /// <summary>
+    /// Kind of value of a service-control-manager change.
+    /// </summary>
+    public enum WMISCMValueType
+    {
+    }
+}

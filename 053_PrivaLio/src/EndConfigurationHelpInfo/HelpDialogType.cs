@@ -1,0 +1,9 @@
+namespace PrivaLio.EndConfigurationHelpInfo
+{
+    /// <summary>
+    /// Kind of help dialog.
+    /// </summary>
+    public enum HelpDialogType
+    {
+    }
+}

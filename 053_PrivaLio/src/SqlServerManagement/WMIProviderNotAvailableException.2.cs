@@ -1,0 +1,11 @@
+using System;
+
+namespace PrivaLio.SqlServerManagement
+{
+    public partial class WMIProviderNotAvailableException
+    {
+        public WMIProviderNotAvailableException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
+    }
+}
