@@ -26,7 +26,7 @@ namespace Ellavan.SQLA.Helper.CS.Configuration
         {
             // A deep copy is returned, so edits to the result never reach this wrapper's node, and
             // the caller owns the copy.
-            return settingsNode.CloneNode(deep: true);
+            return settingsNode.CloneNode(true);
         }
         public void Dispose()
         {
@@ -47,7 +47,7 @@ namespace Ellavan.SQLA.Helper.CS.Configuration
             }
             if (settingsNode.CheckAttribute("IsUsed") == null)
             {
-                settingsNode.SetAttribute("IsUsed", pValue: true);
+                settingsNode.SetAttribute("IsUsed", true);
             }
             if (settingsNode.CheckAttribute("ArchiveRetentionPeriodInDays") == null)
             {

@@ -86,7 +86,7 @@ namespace Ellavan.SQLA.Helper.CS.Configuration
             }
             if (processorNode.CheckAttribute("Enabled") == null)
             {
-                processorNode.SetAttribute("Enabled", pValue: false);
+                processorNode.SetAttribute("Enabled", false);
             }
             if (processorNode.CheckAttribute("EventType") == null)
             {
@@ -101,7 +101,7 @@ namespace Ellavan.SQLA.Helper.CS.Configuration
             if (processorNode.CheckAttribute("IsAG") == null)
             {
                 // Missing IsAG defaults to true while Enabled defaults to false.
-                processorNode.SetAttribute("IsAG", pValue: true);
+                processorNode.SetAttribute("IsAG", true);
             }
             if (processorNode.CheckAttribute("CommandExecuteTimeoutInSeconds") == null)
             {
@@ -110,7 +110,7 @@ namespace Ellavan.SQLA.Helper.CS.Configuration
         }
         public IACNode GetNode()
         {
-            return processorNode.CloneNode(deep: true);
+            return processorNode.CloneNode(true);
         }
         public void Dispose()
         {

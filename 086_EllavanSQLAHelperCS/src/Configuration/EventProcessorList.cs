@@ -46,7 +46,7 @@ namespace Ellavan.SQLA.Helper.CS.Configuration
         }
         public IACNode GetNode()
         {
-            return listNode.CloneNode(deep: true);
+            return listNode.CloneNode(true);
         }
         public void Dispose()
         {

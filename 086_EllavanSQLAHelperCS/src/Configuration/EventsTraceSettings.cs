@@ -57,7 +57,7 @@ namespace Ellavan.SQLA.Helper.CS.Configuration
         }
         public IACNode GetNode()
         {
-            return settingsNode.CloneNode(deep: true);
+            return settingsNode.CloneNode(true);
         }
         public void Dispose()
         {

@@ -25,13 +25,13 @@ namespace Ellavan.SQLA.Helper.CS.Configuration
             {
                 string nodeType = itemNode.GetNodeType();
                 StringComparer ordinal = StringComparer.Ordinal;
-                if (ordinal.Compare(nodeType, "Database") == 0)
+                if (ordinal.Compare(nodeType, Constants.SqlaServerItemType) == 0)
                 {
-                    return ItemType.Database;
+                    return ItemType.Server;
                 }
-                // Any node type other than exactly "Database" (ordinal comparison) is treated as a
-                // replica, including unknown types.
-                return ItemType.AlwaysOn;
+                // Any node type other than exactly "sqlserver" (ordinal comparison) is treated as
+                // an availability group, including unknown types.
+                return ItemType.AvailabilityGroup;
             }
         }
         public string ItemTypeDescription
@@ -40,7 +40,7 @@ namespace Ellavan.SQLA.Helper.CS.Configuration
             {
                 switch (ItemType)
                 {
-                    case ItemType.Database:
+                    case ItemType.Server:
                         return "Database";
                     default:
                         return "Replica";
@@ -73,7 +73,7 @@ namespace Ellavan.SQLA.Helper.CS.Configuration
         }
         public IACNode GetNode()
         {
-            return itemNode.CloneNode(deep: true);
+            return itemNode.CloneNode(true);
         }
         public void Dispose()
         {

@@ -47,7 +47,7 @@ namespace Ellavan.SQLA.Helper.CS.Configuration
             {
                 // New addresses start disabled with an empty address, so a freshly prepared entry
                 // stays inactive until both are set.
-                addressNode.SetAttribute("Enabled", pValue: false);
+                addressNode.SetAttribute("Enabled", false);
             }
             if (addressNode.CheckAttribute("Address") == null)
             {
@@ -57,7 +57,7 @@ namespace Ellavan.SQLA.Helper.CS.Configuration
         public IACNode GetNode()
         {
             // A deep copy is returned; MailAddressList.Add stores this copy, not the wrapped node.
-            return addressNode.CloneNode(deep: true);
+            return addressNode.CloneNode(true);
         }
         public void Dispose()
         {

@@ -44,7 +44,7 @@ namespace Ellavan.SQLA.Helper.CS.Configuration
         }
         public IACNode GetNode()
         {
-            return listNode.CloneNode(deep: true);
+            return listNode.CloneNode(true);
         }
         public void Dispose()
         {

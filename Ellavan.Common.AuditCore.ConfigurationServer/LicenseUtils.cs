@@ -1,0 +1,87 @@
+using System;
+using System.Globalization;
+using Ellavan.AuditCore;
+
+namespace Ellavan.Common.AuditCore.ConfigurationServer
+{
+    /// <summary>
+    /// Reads licences from the licences node (Constants.LicensesNodePath): each audited system's
+    /// child holds a LicenseInfo node with Type and ExpirationDate (ISO UTC text, or INT_MAX for
+    /// none), as the configurator writes them.
+    /// </summary>
+    public static class LicenseUtils
+    {
+        private const string TrialType = "Trial";
+        private const string FreewareType = "Freeware";
+        private const string UnavailableType = "Unavailable";
+
+        private sealed class LicenseInfo : ILicenseInfo
+        {
+            public string Type { get; set; }
+            public DateTime ExpirationDate { get; set; }
+        }
+
+        /// <summary>
+        /// A system with no licence node reads as Unavailable.
+        /// </summary>
+        public static ILicenseInfo GetLicenseInfo(this IACNode licensesNode, string auditSystem)
+        {
+            using (IACNode systemNode = licensesNode.CheckChildByName(auditSystem))
+            using (IACNode infoNode = systemNode?.CheckChildByName("LicenseInfo"))
+            {
+                if (infoNode == null)
+                    return new LicenseInfo { Type = UnavailableType, ExpirationDate = DateTime.MaxValue };
+
+                string expiration = infoNode.GetAttributeString("ExpirationDate", "INT_MAX");
+                return new LicenseInfo
+                {
+                    Type = infoNode.GetAttributeString("Type", UnavailableType),
+                    ExpirationDate = expiration.Equals("INT_MAX", StringComparison.OrdinalIgnoreCase)
+                        ? DateTime.MaxValue
+                        : DateTime.Parse(expiration, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal)
+                };
+            }
+        }
+
+        /// <summary>
+        /// Time left until the licence expires (negative once past); null when it never expires.
+        /// </summary>
+        public static TimeSpan? DaysLeft(this ILicenseInfo licenseInfo)
+        {
+            DateTime expiration = ((LicenseInfo)licenseInfo).ExpirationDate;
+            if (expiration == DateTime.MaxValue)
+                return null;
+            return expiration - DateTime.UtcNow;
+        }
+
+        public static bool IsExpired(this ILicenseInfo licenseInfo)
+        {
+            TimeSpan? left = DaysLeft(licenseInfo);
+            return left.HasValue && left.Value <= TimeSpan.Zero;
+        }
+
+        public static bool IsEvaluation(this ILicenseInfo licenseInfo)
+        {
+            return licenseInfo.Type == TrialType;
+        }
+
+        public static bool IsFreeware(this ILicenseInfo licenseInfo)
+        {
+            return licenseInfo.Type == FreewareType;
+        }
+
+        public static bool IsUnavailable(this ILicenseInfo licenseInfo)
+        {
+            return licenseInfo.Type == UnavailableType;
+        }
+
+        /// <summary>
+        /// The licence server marks the licences node OutOfCompliance when the licences in use
+        /// exceed those bought.
+        /// </summary>
+        public static bool IsOutOfCompliance(this IACNode licensesNode)
+        {
+            return licensesNode.GetAttributeBool("OutOfCompliance", false);
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using Ellavan.AuditCore;
+
+namespace Ellavan.SQLA.Common.ScopeProvider
+{
+    /// <summary>
+    /// The account of a scope item: its own Account node, or the managed object's default account
+    /// when the item has none or asks for the default (DefaultAccount, as in the sibling products'
+    /// account nodes).
+    /// </summary>
+    public class AccountInfo : IAccountInfo, IDisposable
+    {
+        private IACNode acNode;
+
+        public AccountInfo(IACNode accountNode, IACNode defaultAccountNode)
+        {
+            // A deep clone is kept either way; the constructor takes ownership of both inputs.
+            acNode = (accountNode == null || accountNode.GetAttributeBool("DefaultAccount", false))
+                ? defaultAccountNode.CloneNode(true)
+                : accountNode.CloneNode(true);
+            accountNode?.Dispose();
+            defaultAccountNode.Dispose();
+        }
+
+        public string UserName => acNode.GetAttributeString("UserName", string.Empty);
+
+        public string Password => acNode.GetAttributeString("Password", string.Empty);
+
+        public void Dispose()
+        {
+            acNode?.Dispose();
+        }
+    }
+}

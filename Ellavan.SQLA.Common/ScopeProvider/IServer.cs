@@ -1,0 +1,12 @@
+namespace Ellavan.SQLA.Common.ScopeProvider
+{
+    /// <summary>
+    /// A SQL Server instance found for a scope item; GroupId names its availability group.
+    /// </summary>
+    public interface IServer
+    {
+        string Name { get; }
+        string GroupId { get; }
+        bool IsAgEndPoint { get; }
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+
+namespace Ellavan.SQLA.Common.ScopeProvider
+{
+    /// <summary>
+    /// A SQL Server instance and the databases found on it. Two servers are the same when their
+    /// names (in any case) and groups match, so a scope provider keeps one entry per server.
+    /// </summary>
+    public class Server : IServer
+    {
+        private readonly List<string> _databases = new List<string>();
+
+        public Server(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+
+        public string GroupId { get; }
+
+        public bool IsAgEndPoint { get; }
+
+        public IEnumerable<string> Databases => _databases;
+
+        public void AddDatabases(IEnumerable<string> dbNames)
+        {
+            if (dbNames != null)
+                _databases.AddRange(dbNames);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is Server other
+                && StringComparer.OrdinalIgnoreCase.Equals(Name, other.Name)
+                && StringComparer.OrdinalIgnoreCase.Equals(GroupId ?? string.Empty, other.GroupId ?? string.Empty);
+        }
+
+        public override int GetHashCode()
+        {
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(Name ?? string.Empty);
+        }
+
+        public override string ToString()
+        {
+            return Name;
+        }
+    }
+}
