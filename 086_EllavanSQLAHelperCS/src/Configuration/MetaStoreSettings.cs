@@ -21,7 +21,7 @@ namespace Ellavan.SQLA.Helper.CS.Configuration
         {
             // The options child may be null; only ActivityRecordCount guards against that, the
             // retry properties below would throw on a null node.
-            _metaStoreOptionsNode = _metaStoreNode.GetChildByName("MetaStoreOptions");
+            _metaStoreOptionsNode = _metaStoreNode.CheckChildByName("MetaStoreOptions");
         }
 
         public int ActivityRecordCount
