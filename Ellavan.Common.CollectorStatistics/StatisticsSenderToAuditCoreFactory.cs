@@ -53,7 +53,6 @@ namespace Ellavan.Common.CollectorStatistics
                 using (IACNode tree = ACNodeFactory.CreateNode(StatisticsRootPath))
                 {
                     IACNode record = tree.AddChild(root.Frame).AddChild(Guid.NewGuid().ToString(), root.Name);
-                    record.SetAttribute("Sent", DateTime.UtcNow.ToString("o"));
                     Fill(record, statistics);
                     string path = StatisticsRootPath + "/" + root.Frame + "/" + record.Name;
                     try
