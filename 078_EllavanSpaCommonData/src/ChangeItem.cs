@@ -5,6 +5,10 @@ namespace Ellavan.Spa.Common.Data
 	/// </summary>
 	public class ChangeItem<T>
 	{
+		public ChangeItem()
+		{
+		}
+
 		public ChangeItem(T defaultValue)
 		{
 			OldValue = defaultValue;

@@ -50,7 +50,7 @@ namespace Ellavan.Spa.Common.Data
                 throw new InvalidOperationException(String.Format(
                     CultureInfo.CurrentCulture, "Can't creare zip file '{0}' because it's alredy exists.", newPath));
 
-            ZipUtils.AddDirectoryToArchive(folder, newPath);
+            ZipUtils.AddDirectoryToArchive(folder, newPath, null);
             // Set only after archiving returns, so a failed archive leaves the earlier output
             // unchanged.
             m_output = newPath;

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using Common.Logging;
 using Ellavan.Common.Compression;
-using Ellavan.Spa.Common.Utils;
 
 namespace Ellavan.Spa.Common.Data
 {
@@ -70,7 +69,7 @@ namespace Ellavan.Spa.Common.Data
 				return
 					new DataStorageItem<string, T, long>(
 						item.Name,
-						new DeferredCompressedDataSet<T>(_zipFileName, item.Name, _dataSetAccessorFactory, serializer, preparedTraits));
+						new CompressedNavigableDataSetAccessor<T>(_zipFileName, item.Name, _dataSetAccessorFactory, serializer, preparedTraits));
 			}
 		}
 
@@ -96,7 +95,7 @@ namespace Ellavan.Spa.Common.Data
 				throw new ArgumentException(Messages.ArgumentExceptionMsg2, "file");
 			}
 
-			using (ResourceWrapper<ZipArchiveStream> archiveStream = ZipUtils.OpenZipOutputStream(file))
+			using (ResourceWrapper<ZipArchiveStream> archiveStream = ZipUtils.OpenZipOutputStream(_zipFileName))
 			{
 				ZipUtils.AddFileToZip(file, cleanedName, archiveStream.Get());
 

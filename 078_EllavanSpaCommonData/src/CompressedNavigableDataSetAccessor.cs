@@ -93,7 +93,7 @@ namespace Ellavan.Spa.Common.Data
 				// between calls.
 				using (var archive = CreateZipArchive())
 				{
-					return archive.GetFileEntry(_entryFilePath) != null;
+					return ZipUtils.GetFileEntry(archive, _entryFilePath) != null;
 				}
 			}
 		}

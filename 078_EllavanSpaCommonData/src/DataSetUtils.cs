@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 
-using Ellavan.Spa.Common.Utils;
 
 namespace Ellavan.Spa.Common.Data
 {

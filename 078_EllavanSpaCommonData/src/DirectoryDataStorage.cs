@@ -38,8 +38,8 @@ namespace Ellavan.Spa.Common.Data
                 .Select(x =>
                 {
                     string key = GetFileName(x);
-                    return new DataStorageItem<string, T, long>(key, _dataSetAccessorFactory.GetDataSet(x, serializer, traits)
-                        .SafeCast<INavigableDataSetAccessor<T, long>>());
+                    return new DataStorageItem<string, T, long>(key, Utils.SafeCast<INavigableDataSetAccessor<T, long>>(
+                        _dataSetAccessorFactory.GetDataSet(x, serializer, traits)));
                 });
 
         private static string GetFileName(string fullPath)

@@ -12,6 +12,14 @@ namespace Ellavan.Spa.Common.Data
 	public class JsonObjectSerializer<T> : IObjectSerializer<T> where T : class
 	{
 		/// <summary>
+		/// Uses a serializer for T with default settings.
+		/// </summary>
+		public JsonObjectSerializer()
+			: this(new DataContractJsonSerializer(typeof(T)))
+		{
+		}
+
+		/// <summary>
 		/// Создает экземпляр <see cref="JsonObjectSerializer{T}"/>.
 		/// </summary>
 		/// <param name="serializer">Сериализатор.</param>

@@ -12,6 +12,11 @@ namespace Ellavan.Spa.Common.Data
     public abstract class PersistentKeyedCollection<TKey, TValue> : PersistentCollection<SerializableKeyValuePair<TKey, TValue>>,
                             IPersistentKeyedCollection<TKey, TValue>
     {
+        protected PersistentKeyedCollection(ILockPolicy lockPolicy, IDataSetAccessor<SerializableKeyValuePair<TKey, TValue>> accessor)
+            : base(lockPolicy, accessor)
+        {
+        }
+
         #region Методы
 
         protected abstract void AddCore(TKey key, TValue value);

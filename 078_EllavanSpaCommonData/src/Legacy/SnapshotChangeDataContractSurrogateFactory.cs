@@ -18,7 +18,7 @@ namespace Ellavan.Spa.Common.Data.Legacy
         /// </summary>
         public IDataContractSurrogate Create()
         {
-            DataContractSerializerSettingsTypesPool knownTypesPool = new DataContractSerializerSettingsTypesPool();
+            AuditDataContractSurrogate knownTypesPool = new AuditDataContractSurrogate();
             // Registers one adapter per older type; each maps the private deserialization type to
             // its current counterpart through the matching CreateFrom overload.
             AddSurrogates(knownTypesPool);
@@ -28,22 +28,22 @@ namespace Ellavan.Spa.Common.Data.Legacy
             return knownTypesPool;
         }
 
-        private static void AddKnownNativeTypes(DataContractSerializerSettingsTypesPool knownTypesPool)
+        private static void AddKnownNativeTypes(AuditDataContractSurrogate knownTypesPool)
         {
-            knownTypesPool.Add(typeof(SingleProperty));
-            knownTypesPool.Add(typeof(MultipleProperty));
-            knownTypesPool.Add(typeof(SingleChangeDetail));
-            knownTypesPool.Add(typeof(MultiChangeDetail));
+            knownTypesPool.AddKnownType(typeof(SingleProperty));
+            knownTypesPool.AddKnownType(typeof(MultipleProperty));
+            knownTypesPool.AddKnownType(typeof(SingleChangeDetail));
+            knownTypesPool.AddKnownType(typeof(MultiChangeDetail));
         }
 
-        private static void AddSurrogates(DataContractSerializerSettingsTypesPool knownTypesPool)
+        private static void AddSurrogates(AuditDataContractSurrogate knownTypesPool)
         {
             // The lambdas bind by overload resolution on the private nested types, so renaming or
             // removing a nested type silently changes which CreateFrom is chosen.
-            knownTypesPool.AddSurrogate(new ContextCreationPolicyAdapter<Ellavan.Spa.Common.Data.Snapshot.SingleProperty, SingleProperty>(x => CreateFrom(x)));
-            knownTypesPool.AddSurrogate(new ContextCreationPolicyAdapter<Ellavan.Spa.Common.Data.Snapshot.MultipleProperty, MultipleProperty>(x => CreateFrom(x)));
-            knownTypesPool.AddSurrogate(new ContextCreationPolicyAdapter<Ellavan.Spa.Common.Data.SingleChangeDetail, SingleChangeDetail>(x => CreateFrom(x)));
-            knownTypesPool.AddSurrogate(new ContextCreationPolicyAdapter<Ellavan.Spa.Common.Data.MultiChangeDetail, MultiChangeDetail>(x => CreateFrom(x)));
+            knownTypesPool.AddContextCreator(new ContextCreationPolicyAdapter<Ellavan.Spa.Common.Data.Snapshot.SingleProperty, SingleProperty>(x => CreateFrom(x)));
+            knownTypesPool.AddContextCreator(new ContextCreationPolicyAdapter<Ellavan.Spa.Common.Data.Snapshot.MultipleProperty, MultipleProperty>(x => CreateFrom(x)));
+            knownTypesPool.AddContextCreator(new ContextCreationPolicyAdapter<Ellavan.Spa.Common.Data.SingleChangeDetail, SingleChangeDetail>(x => CreateFrom(x)));
+            knownTypesPool.AddContextCreator(new ContextCreationPolicyAdapter<Ellavan.Spa.Common.Data.MultiChangeDetail, MultiChangeDetail>(x => CreateFrom(x)));
         }
 
         #region DataContract Conversions
@@ -86,6 +86,11 @@ namespace Ellavan.Spa.Common.Data.Legacy
         [DataContract(Namespace = "http://schemas.datacontract.org/2004/07/EllaVan.Spcr.Common.Data.Snapshot", Name = "SingleProperty")]
         private sealed class SingleProperty : Ellavan.Spa.Common.Data.Snapshot.SnapshotProperty
         {
+            public SingleProperty(string displayName, string name)
+                : base(displayName, name)
+            {
+            }
+
             public override void Accept(IPropertyVisitor v)
             {
                 // Instances only live between deserialization and conversion, so visiting is never
@@ -134,6 +139,11 @@ namespace Ellavan.Spa.Common.Data.Legacy
         [DataContract(Namespace = "http://schemas.datacontract.org/2004/07/EllaVan.Spcr.Common.Data", Name = "SingleChangeDetail")]
         private sealed class SingleChangeDetail : ChangeDetail
         {
+            public SingleChangeDetail(string displayName, string name)
+                : base(displayName, name)
+            {
+            }
+
             [DataMember]
             public string OldValue { get; set; }
             [DataMember]
