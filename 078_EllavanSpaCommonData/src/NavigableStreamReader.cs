@@ -132,10 +132,11 @@ namespace Ellavan.Spa.Common.Data
             string line = base.ReadLine();
             if (line != null)
             {
-                // Assumes each line ended with Environment.NewLine; a file using a different line
-                // ending makes the tracked position drift.
+                // Assumes each line ended with CR LF, the record separator data sets write (not
+                // Environment.NewLine, which is LF alone off Windows); a file using a different
+                // line ending makes the tracked position drift.
                 position += CurrentEncoding.GetByteCount(line);
-                position += CurrentEncoding.GetByteCount(Environment.NewLine);
+                position += CurrentEncoding.GetByteCount("\r\n");
             }
             return line;
         }

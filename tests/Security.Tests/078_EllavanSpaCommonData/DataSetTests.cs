@@ -67,6 +67,32 @@ namespace Security.Tests.SpaCommonData
         }
 
         [Fact]
+        public void AReaderResumesAtAPositionTakenEarlier()
+        {
+            using (var temp = new TempFolder())
+            {
+                var accessor = new DataSetAccessorFactory(new Version(1, 0), Utf8)
+                    .GetDataSet<SerializableKeyValuePair<string, int>>(temp.Combine("events.dat"), false);
+                Write(accessor, 1, 2, 3);
+
+                long position;
+                using (var reader = accessor.OpenFileForRead())
+                {
+                    reader.GetNextRecord();
+                    position = reader.GetPosition();
+                }
+
+                using (var reader = accessor.OpenFileForRead())
+                {
+                    reader.SetPosition(position);
+                    Assert.Equal(2, reader.GetNextRecord().Value);
+                    Assert.Equal(3, reader.GetNextRecord().Value);
+                    Assert.True(reader.IsEof());
+                }
+            }
+        }
+
+        [Fact]
         public void OpenOrCreateAppendsToTheExistingFileAndCreatesAMissingOne()
         {
             using (var temp = new TempFolder())
