@@ -54,19 +54,21 @@ namespace Security.Tests.SpaCommon
         {
             var fired = new List<DateTime>();
             var signal = new AutoResetEvent(false);
+            var tasks = new List<Task>();
             using (var scheduler = new TimerTaskScheduler(TimeSpan.FromMilliseconds(100)))
             {
                 // Periodic work re-arms the scheduler after each run, as the services do.
                 for (int round = 0; round < 2; round++)
                 {
                     var armed = DateTime.UtcNow;
-                    scheduler.SafeExecute(new Task(() => { lock (fired) fired.Add(DateTime.UtcNow); signal.Set(); }));
+                    tasks.Add(new Task(() => { lock (fired) fired.Add(DateTime.UtcNow); signal.Set(); }));
+                    scheduler.SafeExecute(tasks.Last());
                     Assert.False(scheduler.IsEmpty);
                     Assert.True(signal.WaitOne(5000));
                     Assert.True(fired.Last() - armed >= TimeSpan.FromMilliseconds(90));
                 }
 
-                SpinWait.SpinUntil(() => scheduler.IsEmpty, 5000);
+                SpinWait.SpinUntil(() => scheduler.IsEmpty && tasks.All(t => t.IsCompleted), 5000);
                 Assert.True(scheduler.IsEmpty);
             }
 
