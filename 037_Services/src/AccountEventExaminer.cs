@@ -50,7 +50,7 @@ internal sealed class AccountEventExaminer : IAccountEventQuery
 
     #region IAccountEventQuery
 
-    public IEnumerable<FailedLogonEvent> CollectFailedLogonsEvents(IDomain domain, User user, Computer dc, CancellationToken token)
+    public IEnumerable<FailedLogonEvent> QueryFailedLogonEvents(IDomain domain, User user, Computer dc, CancellationToken token)
     {
         Logger.Info(ErrorMessages.GetResourceString05().AsFormat(dc.GetLogName()));
         // Stays null only if the query throws. The catch always rethrows, so Count below is
@@ -82,7 +82,7 @@ internal sealed class AccountEventExaminer : IAccountEventQuery
 
         FailedLogonEvent CreateFailedLogon(EventLogItem eventLogItem)
         {
-            return _eventFactory.CreateEvent<FailedLogonEvent>(domain.Forest, eventLogItem, dc);
+            return _eventFactory.CreateEvent<FailedLogonEvent>((IComputerProvider)domain.Forest, eventLogItem, dc);
         }
     }
 
@@ -102,10 +102,10 @@ internal sealed class AccountEventExaminer : IAccountEventQuery
 
         CollectLockoutEventsForDomain(domain, user, domainControllerAndEvents, token);
 
-        // Picks events reported by a controller flagged as PDC but not as lockout source, whose
+        // Picks events reported by a controller flagged as PDC (no role marks the lockout source here), whose
         // reporting controller has not been queried yet. Grouping by that controller queries each
         // one once, and keeps the second pass from adding a key that already exists.
-        var noLockoutEvents = domainControllerAndEvents.SelectMany(_ => _.Value).Where(_ => _.SourceEvent.Role.HasFlag(DomainRole.PrimaryDomainController) && !_.SourceEvent.Role.HasFlag(DomainRole.LockoutSource) && !domainControllerAndEvents.ContainsKey(_.SourceEvent)).GroupBy(_ => _.SourceEvent).ToList();
+        var noLockoutEvents = domainControllerAndEvents.SelectMany(_ => _.Value).Where(_ => _.SourceEvent.Role.HasFlag(ComputerRole.PDC) && !domainControllerAndEvents.ContainsKey(_.SourceEvent)).GroupBy(_ => _.SourceEvent).ToList();
 
         // The second pass runs only when such controllers exist. Their results are merged into the
         // same dictionary.
@@ -207,21 +207,21 @@ internal sealed class AccountEventExaminer : IAccountEventQuery
         {
             // Returning null for a non-matching event lets the filter below drop it without ending
             // the sequence.
-            return query.Execute().WithCancellation(token).Select(eventLogItem =>
+            return query.Execute().WithCancellation(token).Select<EventLogItem, AccountEvent>(eventLogItem =>
                 {
 
                     switch (eventLogItem.Id)
                     {
                         case 4740:
                         {
-                            var lockoutEvent = _eventFactory.CreateEvent<LockoutEvent>(forest, eventLogItem, computer);
+                            var lockoutEvent = _eventFactory.CreateEvent<LockoutEvent>((IComputerProvider)forest, eventLogItem, computer);
                             // A 4740 is kept only when its target SID is this user's. The name
                             // filter alone can match another domain's account with the same name.
                             return lockoutEvent.UserSid == userSid ? lockoutEvent : null;
                         }
                         case 4625:
                         {
-                            var failedLogonEvent = _eventFactory.CreateEvent<FailedLogonEvent>(forest, eventLogItem, computer);
+                            var failedLogonEvent = _eventFactory.CreateEvent<FailedLogonEvent>((IComputerProvider)forest, eventLogItem, computer);
 
                             if (IsFailedLogon(domain, failedLogonEvent))
                             {
@@ -231,7 +231,7 @@ internal sealed class AccountEventExaminer : IAccountEventQuery
                         }
                         case 4771:
                         {
-                            var krbAuthEvent = _eventFactory.CreateEvent<KerberosAuthenticationFailedEvent>(forest, eventLogItem, computer);
+                            var krbAuthEvent = _eventFactory.CreateEvent<KerberosAuthenticationFailedEvent>((IComputerProvider)forest, eventLogItem, computer);
 
                             // Only revoked-credential and pre-authentication failures for this
                             // user's SID count. Other Kerberos failure codes are dropped.
@@ -243,7 +243,7 @@ internal sealed class AccountEventExaminer : IAccountEventQuery
                         }
                         case 4776:
                         {
-                            var ntlmValidationMyDCEvent = _eventFactory.CreateEvent<NTLMValidationCredentialsEvent>(forest, eventLogItem, computer);
+                            var ntlmValidationMyDCEvent = _eventFactory.CreateEvent<NTLMValidationCredentialsEvent>((IComputerProvider)forest, eventLogItem, computer);
 
                             // Only wrong-password and locked-out codes are kept. This case does
                             // not compare the SID.

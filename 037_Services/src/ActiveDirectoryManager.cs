@@ -69,16 +69,16 @@ internal sealed class ActiveDirectoryManager : IActiveDirectoryManager, IPrincip
         }
     }
 
-    public PrincipalContext GetContext(string domainName, Credentials credentials)
+    public PrincipalContext CreatePrincipalContext(string domainName, Credentials credentials)
     {
         // The current user's identity is used without a password rather than passing stored
         // credentials.
         if (credentials.User.IsCurrent)
             return GetPrincipalContext(domainName);
-        return GetContext(domainName, credentials.User.NTAccount.Value, credentials.Password);
+        return CreatePrincipalContext(domainName, credentials.User.NTAccount.Value, credentials.Password);
     }
 
-    public PrincipalContext GetContext(string domainName, string userName, string password)
+    public PrincipalContext CreatePrincipalContext(string domainName, string userName, string password)
     {
         try
         {
@@ -126,7 +126,7 @@ internal sealed class ActiveDirectoryManager : IActiveDirectoryManager, IPrincip
         }
     }
 
-    public Guid GetDomainGuid(string domain, string subpath, Credentials credentials)
+    public Guid GetObjectGuid(string domain, string subpath, Credentials credentials)
     {
         string domainPath = @"LDAP://" + domain + StringDecoder.GetString(1751749714) + subpath;
         // Reading Guid binds to the directory, so connection or credential errors surface here;

@@ -44,7 +44,7 @@ internal sealed partial class ActiveDirectoryUserManager : IUserManager
 			userName.AccountName.IsEqual(adminCredentials.User.UserPrincipalName))
 			return adminCredentials.User;
 		// The lookup binds with the domain's admin credentials, not the caller's.
-		using ( PrincipalContext context = _acctMgmtFactory.Create(domain.DomainName, adminCredentials) )
+		using ( PrincipalContext context = _acctMgmtFactory.CreatePrincipalContext(domain.DomainName, adminCredentials) )
 			return FindUser(userName.AccountName, context, GetIdentityType(userName.Type));
 	}
 
@@ -81,7 +81,7 @@ internal sealed partial class ActiveDirectoryUserManager : IUserManager
 	{
 		try
 		{
-			using ( PrincipalContext ctx = _acctMgmtFactory.Create(user.DomainName, creds) )
+			using ( PrincipalContext ctx = _acctMgmtFactory.CreatePrincipalContext(user.DomainName, creds) )
 				GetUserPrincipal(ctx, user.Name, IdentityType.SamAccountName)
 				           .UnlockAccount();
 		}
@@ -164,7 +164,7 @@ internal sealed partial class ActiveDirectoryUserManager : IUserManager
 		{ ValidateLdapCredentials(userDomain, userName.AccountName, password); }
 		catch ( System.Runtime.InteropServices.COMException ex )
 		{ processUnauthorized(userName.AccountName, userName.DomainName, userDomain, identityType, ex); }
-		using ( PrincipalContext context = _acctMgmtFactory.Create(userName.DomainName, userName.AccountName, password) )
+		using ( PrincipalContext context = _acctMgmtFactory.CreatePrincipalContext(userName.DomainName, userName.AccountName, password) )
 			return new Credentials(FindUser(userName.AccountName, context, identityType), password);
 	}
 
@@ -174,7 +174,7 @@ internal sealed partial class ActiveDirectoryUserManager : IUserManager
 	/// </summary>
 	[NotNull] public object GetUserEntry([NotNull] User user, [NotNull] Credentials userCredentials, out IDisposable disposable)
 	{
-		PrincipalContext ctx = _acctMgmtFactory.Create(user.DomainName, userCredentials);
+		PrincipalContext ctx = _acctMgmtFactory.CreatePrincipalContext(user.DomainName, userCredentials);
 		try
 		{
 			var obj = GetUserPrincipal(ctx, user.NTAccount.Value, IdentityType.SamAccountName).GetUnderlyingObject();

@@ -97,10 +97,10 @@ internal sealed class ComputerLockoutExaminer : ExaminerBase
                 .ToList();
             // Phone issues are appended after computer issues, so they come later in the result.
             result.AddRange(examiningResult.PhoneIssues
-                .Select(phoneIssue => new Couple<Computer, OriginReasonComponent[]>(
+                .Select(phoneIssue => new Pair2<Computer, OriginReasonComponent[]>(
                     ConvertConfigToComputer(phoneIssue.Configuration), phoneIssue.OriginReasons))
                 .SelectMany(
-                    c => c.GetSecond().Select(issue => new OriginReason(issue.Name, c.GetFirst(),
+                    c => c.Second().Select(issue => new OriginReason(issue.Name, c.First(),
                         ConvertToBusiness(issue.Issues), issue.Severity))));
             invokeAfterCallback();
             return result;

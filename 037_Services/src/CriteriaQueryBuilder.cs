@@ -112,27 +112,27 @@ internal sealed class CriteriaQueryBuilder : IStringQueryBuilder
     {
         switch (@operator)
         {
-            case CriteriaOperator.EqualTo:
+            case CriteriaOperator.Equals:
                 return StringDecoder.GetString(1751749798);
 
-            case CriteriaOperator.NotEqualTo:
+            case CriteriaOperator.NotEquals:
                 return StringDecoder.GetString(1751749790);
 
-            case CriteriaOperator.GreaterThan:
+            case CriteriaOperator.More:
                 return StringDecoder.GetString(1751749781);
 
-            case CriteriaOperator.LessThan:
+            case CriteriaOperator.Less:
                 return StringDecoder.GetString(1751749773);
 
-            case CriteriaOperator.GreaterThanOrEqualTo:
+            case CriteriaOperator.MoreOrEquals:
                 return StringDecoder.GetString(1751749764);
 
-            case CriteriaOperator.Contains:
+            case CriteriaOperator.Matches:
                 return StringDecoder.GetString(1751750012);
 
             // This operator shares its operator text with GreaterThanOrEqualTo; only the value is
             // treated differently, in AppendCriteria.
-            case CriteriaOperator.EqualOrLesserThan:
+            case CriteriaOperator.LessOrEquals:
                 return StringDecoder.GetString(1751749764);
 
             default:
@@ -156,7 +156,7 @@ internal sealed class CriteriaQueryBuilder : IStringQueryBuilder
     {
         // This case is checked before the bool and DateTime cases, so its value is always escaped
         // text placed between the same prefix and suffix.
-        if (criteria.Operator == CriteriaOperator.EqualOrLesserThan)
+        if (criteria.Operator == CriteriaOperator.LessOrEquals)
         {
             AppendCriteria(criteria, StringDecoder.GetString(1751749937) + EscapeSearchString(criteria.Value.ToString()) + StringDecoder.GetString(1751749937));
             return;

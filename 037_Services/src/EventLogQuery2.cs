@@ -136,7 +136,7 @@ internal sealed class EventLogQuery2 : IStringQuery<EventLogItem>, IQuery<EventL
                 // translated without changing its meaning.
                 if (criteria.Operator != CriteriaOperator.Equals)
                     throw new InvalidOperationException("Then searching for 'UserId' only with Equals operator is supported.");
-                return new Criteria("NTAccountName", criteria.Value, CriteriaOperator.Like);
+                return new Criteria("NTAccountName", criteria.Value, CriteriaOperator.Matches);
             case EventLogItemCriteriaFields.Id:
             case EventLogItemCriteriaFields.LogName:
                 return criteria;

@@ -8,6 +8,8 @@ internal interface IDomainInfoProvider
     /// </summary>
     TimeZoneInfo GetTimeZone(string name, Credentials credentials);
 
+    string GetOSVersion(string name, Credentials credentials);
+
     string GetDomainName(string name, Credentials credentials);
 
     string GetNetBiosName(string name, Credentials credentials);

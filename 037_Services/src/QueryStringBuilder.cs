@@ -53,15 +53,15 @@ internal sealed class QueryStringBuilder : IStringQueryBuilder
                 return "=";
             case CriteriaOperator.NotEquals:
                 return "<>";
-            case CriteriaOperator.Greater:
+            case CriteriaOperator.More:
                 return ">";
             case CriteriaOperator.Less:
                 return "<";
-            case CriteriaOperator.NotGreater:
+            case CriteriaOperator.LessOrEquals:
                 return "<=";
-            case CriteriaOperator.NotLess:
+            case CriteriaOperator.MoreOrEquals:
                 return ">=";
-            case CriteriaOperator.StringContains:
+            case CriteriaOperator.Matches:
                 return "LIKE";
             default:
                 throw new ArgumentException($"Not supported criteria operator '{oper}'");

@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using SessionState = Ellavan.ALE.Services.API.TerminalServicing.ConnectionState;
 
 /// <summary>
 /// Field order and types must mirror the native session record, because instances are read directly

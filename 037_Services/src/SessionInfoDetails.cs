@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using SessionState = Ellavan.ALE.Services.API.TerminalServicing.ConnectionState;
 
 /// <summary>
 /// This layout is read directly from the WTSSessionInfo buffer. The inline string sizes and field

@@ -59,25 +59,14 @@ internal sealed class StringQueryBuilder : IStringQueryBuilder
 	{
 		switch (@operator)
 		{
-			case CriteriaOperator.Equal:
+			case CriteriaOperator.Equals:
 				return "=";
 
-			case CriteriaOperator.NotEqual:
+			case CriteriaOperator.NotEquals:
 				return "!=";
 
-			case CriteriaOperator.StartWith:
-				// LIKE is emitted without wildcards; the caller's value has to carry any pattern
-				// characters.
-				return "LIKE";
-			case CriteriaOperator.EndWith:
-				return "ENDSWITH";
-			case CriteriaOperator.Contains:
+			case CriteriaOperator.Matches:
 				return "CONTAINS";
-
-			case CriteriaOperator.NotStartWith:
-				return "NOT LIKE";
-			case CriteriaOperator.NotEndWith:
-				return "NOT ENDSWITH";
 		}
 
 		// Any operator added to CriteriaOperator without a case here fails at query build time.

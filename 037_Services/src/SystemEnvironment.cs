@@ -91,7 +91,7 @@ internal sealed class SystemEnvironment : IEnvironment
 
 		try
 		{
-			using (IStringQuery<IQueryObject> query = _wmiManager.Query(MachineName, this.GetCurrentCredentials(), "Win32_OperatingSystem", WmiConstant.Namespace.CIMV2))
+			using (IStringQuery<IQueryObject> query = _wmiManager.Query(MachineName, this.GetCurrentCredentials(), WmiConstant.Namespace.CIMV2, "Win32_OperatingSystem"))
 			{
 				IQueryObject result = query.ExecuteForOne();
 

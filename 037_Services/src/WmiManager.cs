@@ -21,7 +21,7 @@ sealed class WmiManager : IWmiManager
         string query)
     {
         // NotSet leaves the authentication level to WMI defaults.
-        return this.Query(computer, credentials, wmiNamespace, query, AuthenticationLevel.NotSet);
+        return this.Query(computer, credentials, wmiNamespace, query, AuthenticationLevel.Default);
     }
 
     public IStringQuery<IQueryObject> Query(Computer computer, Credentials credentials, string wmiNamespace,
@@ -39,7 +39,7 @@ sealed class WmiManager : IWmiManager
         // Hosts given only by name are always treated as remote, so explicit credentials apply
         // unless they are the current user's.
         IStringQuery<IQueryObject> result = this.CreateQuery(hostName, credentials, false, wmiNamespace, query,
-            AuthenticationLevel.NotSet);
+            AuthenticationLevel.Default);
 
         return result;
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Ellavan.ALE.DomainModel.Network;
+using Ellavan.ALE.DomainModel.Security;
 
 namespace Ellavan.ALE.DomainModel.ActiveDirectory
 {
@@ -9,6 +10,8 @@ namespace Ellavan.ALE.DomainModel.ActiveDirectory
     /// </summary>
     public interface IForest
     {
+        Credentials Credentials { get; }
+
         Guid GetId();
 
         IEnumerable<Computer> GetExchangeServers();

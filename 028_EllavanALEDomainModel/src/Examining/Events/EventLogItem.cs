@@ -8,6 +8,11 @@ namespace Ellavan.ALE.DomainModel.Examining.Events
     public struct EventLogItem
     {
         /// <summary>
+        /// What the Security log writes for a field that has no value.
+        /// </summary>
+        public const string PropertyEmptyValue = "-";
+
+        /// <summary>
         /// Идентификатор события.
         /// </summary>
         public int Id { get; set; }

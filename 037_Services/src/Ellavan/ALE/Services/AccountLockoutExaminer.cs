@@ -67,7 +67,7 @@ namespace Ellavan.ALE.Services
         {
             var originReasons = computersReasons.OfType<OriginReason>().ToList();
             var failedReasons = computersReasons.OfType<FailedExaminationReason>().Distinct(new DelegateComparer<FailedExaminationReason>(
-                (r, w) => r.Workstation == w.Workstation && r.Description == w.Description)).ToList();
+                (r, w) => r.Workstation == w.Workstation && r.Description == w.Description, r => r.Description == null ? 0 : r.Description.GetHashCode())).ToList();
             // Anything other than origin or failure reasons is discarded here, and failure
             // duplicates with the same workstation and description collapse to one; the list is
             // rebuilt only when either changed its size.

@@ -102,7 +102,7 @@ namespace Ellavan.ALE.Services.ActiveDirectory
                 // does not handle.
                 string userPath = ActiveDirectoryExtensions.RemoveEscapedSymbols(entry.Path.Substring(entry.Path.IndexOf(StringDecoder.GetString(1751749629), StringComparison.OrdinalIgnoreCase)));
 
-                DirectoryContext context = _adService.GetContext(Context.DomainName, Context.AdminCredentials, DirectoryContextType.Domain);
+                DirectoryContext context = _adService.GetDirectoryContext(Context.DomainName, Context.AdminCredentials, DirectoryContextType.Domain);
 
                 using (var adDomain = ActiveDirectoryDomain.GetDomain(context))
                 {
@@ -210,7 +210,7 @@ namespace Ellavan.ALE.Services.ActiveDirectory
             {
                 SettingsHolder domainRootDSE = null;
                 string forestName;
-                using (ActiveDirectoryDomain domain = ActiveDirectoryDomain.GetDomain(_adService.GetContext(domainName, credentials, DirectoryContextType.Domain)))
+                using (ActiveDirectoryDomain domain = ActiveDirectoryDomain.GetDomain(_adService.GetDirectoryContext(domainName, credentials, DirectoryContextType.Domain)))
                 {
                     domainRootDSE = _adService.GetServerInfo(domain.Name, credentials);
                     forestName = domain.Forest.Name;
@@ -224,7 +224,7 @@ namespace Ellavan.ALE.Services.ActiveDirectory
                 }
 
                 using (ActiveDirectoryForest forest = ActiveDirectoryForest.GetForest(
-                        _adService.GetContext(forestName, credentials, DirectoryContextType.Forest)))
+                        _adService.GetDirectoryContext(forestName, credentials, DirectoryContextType.Forest)))
                 {
                     // When the domain is the forest root, its rootDSE is reused, which saves a
                     // second server query.
@@ -263,7 +263,7 @@ namespace Ellavan.ALE.Services.ActiveDirectory
                 else
                 {
                     forest = ActiveDirectoryForest.GetForest(new DirectoryContext(DirectoryContextType.Forest, adminName, adminPassword));
-                    adminCredentials = _userManager.Authentificate(forest.Name, adminName, adminPassword);
+                    adminCredentials = _userManager.Authentificate(forest.Name, UserName.Parse(adminName), adminPassword);
                 }
 
                 SettingsHolder forestRootDSE = _adService.GetServerInfo(forest.Name, adminCredentials);

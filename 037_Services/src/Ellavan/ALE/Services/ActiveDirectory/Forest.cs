@@ -49,7 +49,7 @@ namespace Ellavan.ALE.Services.ActiveDirectory
         public Credentials Credentials { get; }
 
         public Guid GetId() =>
-            _adService.GetForestGuid(_forestInfo.GetHost(), _forestInfo.GetContext().GetSecondValue(), Credentials);
+            _adService.GetObjectGuid(_forestInfo.GetHost(), _forestInfo.GetContext().GetSecondValue(), Credentials);
 
         public IEnumerable<Computer> GetExchangeServers() =>
             GetExchangeServerNames().Select(GetComputerByName);
@@ -346,7 +346,7 @@ namespace Ellavan.ALE.Services.ActiveDirectory
             Logger.Debug($"Searching domain controllers of the {domainName} domain");
             try
             {
-                using (Domain domain = Domain.GetDomain(_adService.GetDomainContext(domainName, Credentials,
+                using (var domain = System.DirectoryServices.ActiveDirectory.Domain.GetDomain(_adService.GetDirectoryContext(domainName, Credentials,
                     DirectoryContextType.Domain)))
                 {
                     // The PDC is told apart by comparing each controller name with the PDC role

@@ -85,7 +85,7 @@ namespace Ellavan.ALE.Services.Examining
 
 			// Workstation events are gathered across all servers and grouped by source computer,
 			// so a workstation reported by two servers gets one examination.
-			var groups = dc.Select(r => new {r.Key, Events = r.Value.Where(e => (e.SourceEvent.Role & WorkstationStates.Workstation) == WorkstationStates.Workstation).ToList()}).ToList()
+			var groups = dc.Select(r => new {r.Key, Events = r.Value.Where(e => (e.SourceEvent.Role & ComputerRole.Workstation) == ComputerRole.Workstation).ToList()}).ToList()
 				.SelectMany(r => r.Events).GroupBy(e => e.SourceEvent)
 				.ToList();
 
@@ -131,7 +131,7 @@ namespace Ellavan.ALE.Services.Examining
 				return GetRemoteComputerExaminer(workstation, serverEvents);
 			}
 
-			return new ExaminingComputerContext(_context, workstation, _computerManagerCreator, _eventsCollector, serverEvents, _examiners, _networkManager, _logManager, _workItemsExecutor);
+			return new ExaminingComputerContext(_context, workstation, _computerManagerCreator, () => _eventsCollector.QueryFailedLogonEvents(_context.Domain, _context.Client, workstation, _context.CancellationToken).ToList(), serverEvents, _examiners, _networkManager, _logManager, _workItemsExecutor);
         }
 
         private IComputerExamination GetRemoteComputerExaminer(Computer computer, IEnumerable<AccountEvent> serverEvents)

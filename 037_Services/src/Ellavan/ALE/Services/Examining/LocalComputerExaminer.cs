@@ -56,7 +56,7 @@ namespace Ellavan.ALE.Services.Examining
                 context,                 
 				currentComputer,
 				computerManagerCreator,
-				eventsCollector,
+				() => eventsCollector.QueryFailedLogonEvents(context.Domain, context.Client, currentComputer, CancellationToken.None).ToList(),
                 GetServerEvents(currentComputer, context, data.ServerEvents, eventFactory),
 				examiners,
 				networkManager,
@@ -174,7 +174,7 @@ namespace Ellavan.ALE.Services.Examining
 			// Every item must carry one of the four ids below; any other id throws
 			// ArgumentOutOfRangeException when the sequence is enumerated, not when this method
 			// returns, so the failure surfaces inside the examiner that reads the events.
-			return serverItems.Where(r => true).Select(r =>
+			return serverItems.Where(r => true).Select<EventLogItem, AccountEvent>(r =>
             {
                 switch (r.Id)
                 {

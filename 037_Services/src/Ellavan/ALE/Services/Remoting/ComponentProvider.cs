@@ -65,7 +65,7 @@ namespace Ellavan.ALE.Services.Remoting
         /// </summary>
         public T[] GetComponents<T>(int executionSessionId)
         {
-            Logger.Debug($"Getting \"{typeof(T).Name.MakePluralIfRequired()}\" for computer \"{_computer.GetLogName()}\"...");
+            Logger.Debug($"Getting \"{typeof(T).Name.MakePluralIfRequired(0)}\" for computer \"{_computer.GetLogName()}\"...");
 
             return GetComponents<T, object>(executionSessionId, null);
         }
@@ -182,7 +182,7 @@ namespace Ellavan.ALE.Services.Remoting
             }
             catch (ServiceException exception)
             {
-                throw new ServiceException(ErrorMessages.GetResourceString15().AsFormat(type.Name.MakePluralIfRequired(), _computer.GetLogName()), exception);
+                throw new ServiceException(ErrorMessages.GetResourceString15().AsFormat(type.Name.MakePluralIfRequired(0), _computer.GetLogName()), exception);
             }            
         }
 

@@ -61,6 +61,27 @@ namespace Ellavan.ALE.Services.ActiveDirectory.Queries
 
         }
 
+        public override System.Collections.Generic.IEnumerable<IQueryObject> Execute(string queryString)
+        {
+            Logger.Debug("Executing LDAP query: " + queryString);
+            searcher.Filter = queryString;
+
+            try
+            {
+                // The results are read out before the collection is disposed.
+                using (SearchResultCollection results = searcher.FindAll())
+                    return System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(System.Linq.Enumerable.Cast<SearchResult>(results), getActiveDirectoryObjectFromSearchResult));
+            }
+            catch (Exception e)
+                when (e is COMException ||
+                e is ActiveDirectoryServerDownException ||
+                e is ActiveDirectoryOperationException ||
+                e is ActiveDirectoryObjectNotFoundException)
+            {
+                throw new ServiceException(StringExtensions.AsFormat(ErrorMessages.GetResourceString49(), rootEntry.Path), e);
+            }
+        }
+
         protected override void Dispose(bool disposing)
         {
             // The searcher and root entry are disposed here whatever the value of disposing, so
