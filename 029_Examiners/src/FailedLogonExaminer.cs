@@ -32,7 +32,7 @@ internal sealed class FailedLogonExaminer : IExaminer
         {
             // With failure auditing off, no events are recorded, so an empty result says nothing
             // about the computer.
-            if ((context.Manager.AuditPolicy.Logon & AuditPolicyFlags.Failure) != AuditPolicyFlags.Failure)
+            if ((context.Manager.AuditPolicy.Logon & AuditEventOption.Failure) != AuditEventOption.Failure)
                 Logger.Error(Res.AuditPolicyAdvisor_EnableLogon_Message.AsFormat(context.TargetComputer.GetLogName()));
             return OriginReason.None;
         }

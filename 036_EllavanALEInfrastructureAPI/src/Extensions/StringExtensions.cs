@@ -15,12 +15,13 @@ namespace Ellavan.ALE.Infrastructure.API.Extensions
         public static bool IsEqual(this string first, string second) => string.Compare(first, second, StringComparison.OrdinalIgnoreCase) == 0;
 
         /// <summary>
-        /// False when either argument is null; an empty substring matches any non-null source.
+        /// False when either argument is null; the pattern is a case-insensitive regular
+        /// expression, so an empty one matches any non-null source.
         /// </summary>
         public static bool Match(this string sourceString, string substring) =>
             substring != null
             && sourceString != null
-            && sourceString.IndexOf(substring, StringComparison.OrdinalIgnoreCase) > -1;
+            && System.Text.RegularExpressions.Regex.IsMatch(sourceString, substring, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
         public static string AsFormat(this string format, params object[] args) => string.Format(CultureInfo.CurrentCulture, format, args);
 

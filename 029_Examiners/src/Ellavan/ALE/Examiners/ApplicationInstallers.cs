@@ -13,7 +13,7 @@ namespace Ellavan.ALE.Examiners
 		{
 // The name must stay unique among IExaminer registrations; Windsor rejects a second component with
 // the same name.
-container.Register( Component.For<IExaminer>().Named( "TS DHCP examiner" ).ImplementedBy<TsDhcpExaminer.TsDhcpExaminer>());
+container.Register( Component.For<IExaminer>().Named( "TS DHCP examiner" ).ImplementedBy<FailedLogonExaminer>());
 
 		}
 	}
