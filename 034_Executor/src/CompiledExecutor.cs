@@ -8,13 +8,15 @@ using Castle.Windsor;
 internal sealed class ApplicationFolders : IApplicationDirectory
 {
     private readonly string m_ApplicationFolder;
+    private readonly string m_LibrariesFolder;
     public ApplicationFolders()
     {
         ApplicationDirectory appDir = new ApplicationDirectory();
-        // Resolves one level above the directory reported by ApplicationDirectory, so Logs,
-        // Components and ReferenceAssemblies are looked up as siblings of that directory rather
-        // than inside it.
-        m_ApplicationFolder = System.IO.Path.GetFullPath(System.IO.Path.Combine(appDir.ApplicationFolder, "..\\"));
+        // Resolves one level above the directory reported by ApplicationDirectory, so Logs and
+        // Examiners are looked up as siblings of that directory (the Libraries folder the
+        // executor is deployed in) rather than inside it.
+        m_LibrariesFolder = appDir.ApplicationFolder;
+        m_ApplicationFolder = System.IO.Path.GetFullPath(System.IO.Path.Combine(appDir.ApplicationFolder, ".."));
     }
 
     public string ApplicationFolder { get { return m_ApplicationFolder; } }
@@ -27,9 +29,9 @@ internal sealed class ApplicationFolders : IApplicationDirectory
     /// </summary>
     public string ResultsFolder { get { throw new NotSupportedException(); } }
 
-    public string ExaminersFolder { get { return System.IO.Path.Combine(ApplicationFolder, "Components"); } }
+    public string ExaminersFolder { get { return System.IO.Path.Combine(ApplicationFolder, ApplicationDirectory.ExaminersFolderName); } }
 
-    public string LibrariesFolder { get { return System.IO.Path.Combine(ApplicationFolder, "ReferenceAssemblies"); } }
+    public string LibrariesFolder { get { return m_LibrariesFolder; } }
 
     public string CommonFolder { get { throw new NotSupportedException(); } }
 }

@@ -37,7 +37,7 @@ namespace Ellavan.ALE.Executor
                 {
                     result = InvokeComponentReader(componentType, argument);
 
-                    SetTransferObjectProperty(transferObject, result, "Structure");
+                    SetTransferObjectProperty(transferObject, result, "Components");
                 }
                 catch (Exception ex)
                 {
@@ -45,19 +45,19 @@ namespace Ellavan.ALE.Executor
 
                     Logger.Debug(errorDescription);
 
-                    // HasExceptions is set only when the chain holds no ALE exception; for an ALE
-                    // exception only Reason and Description are filled.
+                    // IsUnhandledError is set only when the chain holds no ALE exception; for an ALE
+                    // exception only Error and ErrorTrace are filled.
                     if (ex.ExtractAleException() == null)
                     {
-                        transferObject.HasExceptions = true;
+                        transferObject.IsUnhandledError = true;
                     }
 
                     Exception deepestException = ex.ExtractLowestException();  //getting root of the exception chain
 
-                    // Reason holds the root cause message, while Description keeps the full chain
+                    // Error holds the root cause message, while ErrorTrace keeps the full chain
                     // with stack traces.
-                    transferObject.Reason = deepestException.Message;
-                    transferObject.Description = errorDescription;
+                    transferObject.Error = deepestException.Message;
+                    transferObject.ErrorTrace = errorDescription;
                 }
             }
             return transferObject;
@@ -81,7 +81,7 @@ namespace Ellavan.ALE.Executor
 
         private object InvokeComponentReader(Type componentType, object argument)
         {
-            const string methodName = "Read";
+            const string methodName = "Create";
             object componentReader;
             {
                 if (argument == null)
@@ -91,7 +91,7 @@ namespace Ellavan.ALE.Executor
                 else
                 {
                     Type argType = argument.GetType();
-                    // Single requires exactly one public Read overload that takes parameters;
+                    // Single requires exactly one public Create overload that takes parameters;
                     // adding a second one makes this throw.
                     componentReader = m_ReaderFactory.GetType().GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)
                         .Single(method => method.Name.IsEqual(methodName) && method.GetParameters().Any())
@@ -102,7 +102,7 @@ namespace Ellavan.ALE.Executor
 
             try
             {
-                return componentReader.GetType().GetMethod("GetStructure").Invoke(componentReader, new object[] { });
+                return componentReader.GetType().GetMethod("GetComponents").Invoke(componentReader, new object[] { });
             }
             finally
             {
