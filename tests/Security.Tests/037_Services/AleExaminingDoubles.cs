@@ -75,8 +75,13 @@ namespace Security.Tests.AleServices
         public int UserSessionId => throw new NotSupportedException();
         public IComponentProvider ComponentProvider => throw new NotSupportedException();
 
-        public IQuery<T> QueryItems<T>() =>
-            new ItemsQuery<T>(new ListReader<T>(items.TryGetValue(typeof(T), out var list) ? (T[])list : new T[0]));
+        public int Queries { get; private set; }
+
+        public IQuery<T> QueryItems<T>()
+        {
+            Queries++;
+            return new ItemsQuery<T>(new ListReader<T>(items.TryGetValue(typeof(T), out var list) ? (T[])list : new T[0]));
+        }
     }
 
     internal sealed class TestComputerContext : IExaminingComputerContext
