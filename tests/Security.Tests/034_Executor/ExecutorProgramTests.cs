@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Xml.Serialization;
 using Ellavan.ALE.DomainModel.Network;
 using Ellavan.ALE.Infrastructure.API.Remoting;
+using Security.Tests.AleServices;
 using Xunit;
 
 namespace Security.Tests.AleExecutor
@@ -15,7 +16,13 @@ namespace Security.Tests.AleExecutor
 
         public ExecutorProgramTests() => Directory.CreateDirectory(dir);
 
-        public void Dispose() => Directory.Delete(dir, true);
+        private readonly AttachedAppenders appenders = new AttachedAppenders();
+
+        public void Dispose()
+        {
+            appenders.Dispose();
+            Directory.Delete(dir, true);
+        }
 
         // Program.Main of the Executor, started as the engine starts it on the examined computer.
         private static void RunExecutor(params string[] args)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Security.Principal;
 using System.Threading;
 using Castle.MicroKernel.Registration;
@@ -12,6 +13,7 @@ using Ellavan.ALE.DomainModel.Examining.Events;
 using Ellavan.ALE.DomainModel.Network;
 using Ellavan.ALE.DomainModel.Network.Configurations;
 using Ellavan.ALE.DomainModel.Security;
+using Ellavan.ALE.Infrastructure.API.Logging;
 using Ellavan.ALE.Services.API.Examining;
 using Ellavan.ALE.Services.API.Network;
 using Ellavan.ALE.Services.API.Queries;
@@ -111,6 +113,23 @@ namespace Security.Tests.AleServices
             register?.Invoke(container);
             container.Install(installer);
             return container.ResolveAll<IExaminer>();
+        }
+    }
+
+    // Bootstrapping attaches the container's log appenders to the process-wide Logger for good; a
+    // test that bootstraps detaches them again, so later tests see the Logger as it was.
+    internal sealed class AttachedAppenders : IDisposable
+    {
+        private static readonly FieldInfo Appenders = typeof(Logger).GetField("loggerAppenders", BindingFlags.NonPublic | BindingFlags.Static);
+
+        private readonly List<ILogAppender> before = Current();
+
+        private static List<ILogAppender> Current() => new List<ILogAppender>((IEnumerable<ILogAppender>)Appenders.GetValue(null));
+
+        public void Dispose()
+        {
+            foreach (var appender in Current().Except(before))
+                Logger.RemoveAppender(appender);
         }
     }
 }

@@ -19,7 +19,13 @@ namespace Security.Tests.AleServices
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "ale-services-" + Guid.NewGuid().ToString("N"));
 
-        public void Dispose() => Directory.Delete(dir, true);
+        private readonly AttachedAppenders appenders = new AttachedAppenders();
+
+        public void Dispose()
+        {
+            appenders.Dispose();
+            Directory.Delete(dir, true);
+        }
 
         private sealed class Progress : IProgressIndicator
         {
