@@ -52,9 +52,9 @@ internal sealed class AuditArchiveAccountStore : IAuditArchiveAccountService
         {
             // Save to CS DB using AC API
             // Save the data from Audit Configuration DataStore into the Configuration Storage
-            this.configServer.Store(this.csRootLevel);
+            this.configServer.Store(this.csRootLevel, EnumStoreMode.esmUpdate);
             // Runs only if the first store succeeded.
-            this.configServer.Store(this.csSettingsNode);
+            this.configServer.Store(this.csSettingsNode, EnumStoreMode.esmUpdate);
 
         }
         catch (Hrx ex)

@@ -30,12 +30,12 @@ internal sealed class SettingsChangeSubscription : ConfigurationSubscription
         // The mask asks for more kinds of change than Trigger acts on, so the rest are dropped in
         // Trigger.
         var subscription = subscriptionsMgr.CreateSubscription(
-            EnumSubscribeOptions.EnumSubscribeWholeTree,
-            EnumNodeModifyContent.enumNodeModifiedData |
-            EnumNodeModifyContent.enumNodeModifiedChild |
-            EnumNodeModifyContent.enumNodeAdded |
-            EnumNodeModifyContent.enumNodeModifiedAttributes |
-            EnumNodeModifyContent.enumNodeRemoved,
+            EnumSubscribeOptions.ecsoRecursiveAddRemove,
+            EnumNodeModifyContent.enmcAttributesModified |
+            EnumNodeModifyContent.enmcChildrenAdded |
+            EnumNodeModifyContent.enmcNodeCreated |
+            EnumNodeModifyContent.enmcAttributesModified |
+            EnumNodeModifyContent.enmcNodeDeleted,
             "/auditobject/archiveinvestigation",
             callback);
         return subscription;
@@ -45,8 +45,8 @@ internal sealed class SettingsChangeSubscription : ConfigurationSubscription
     {
         // Compares the whole mask for equality, not single flags, so a modification that combines
         // added or removed with another flag does not trigger.
-        if (modifyMask == EnumNodeModifyContent.enumNodeAdded ||
-            modifyMask == EnumNodeModifyContent.enumNodeRemoved)
+        if (modifyMask == EnumNodeModifyContent.enmcNodeCreated ||
+            modifyMask == EnumNodeModifyContent.enmcNodeDeleted)
             return path.StartsWith(@"/auditobject/archiveinvestigation", StringComparison.OrdinalIgnoreCase);
         return false;
     }
@@ -72,12 +72,12 @@ internal sealed class NodeChangeSubscription : ConfigurationSubscription
     private static IConfigServerSubscription CreateSubscription(IConfigSubscriptionsMgr subscriptionsMgr, SubscriptionCallback_t callback= null)
     {
         var subscription = subscriptionsMgr.CreateSubscription(
-            EnumSubscribeOptions.EnumSubscribeWholeTree,
-            EnumNodeModifyContent.enumNodeModifiedData |
-            EnumNodeModifyContent.enumNodeModifiedChild |
-            EnumNodeModifyContent.enumNodeAdded |
-            EnumNodeModifyContent.enumNodeModifiedAttributes |
-            EnumNodeModifyContent.enumNodeRemoved,
+            EnumSubscribeOptions.ecsoRecursiveAddRemove,
+            EnumNodeModifyContent.enmcAttributesModified |
+            EnumNodeModifyContent.enmcChildrenAdded |
+            EnumNodeModifyContent.enmcNodeCreated |
+            EnumNodeModifyContent.enmcAttributesModified |
+            EnumNodeModifyContent.enmcNodeDeleted,
             "auditobject/data-collection-vis-tree",
             callback);
         return subscription;
@@ -87,8 +87,8 @@ internal sealed class NodeChangeSubscription : ConfigurationSubscription
     {
         // Unlike IsTreeChanged, this tests single flags, so a combined mask still matches when
         // child-modified or removed is among its flags.
-        if (EnumHelper.HasFlag(modification.ModifyMask, EnumNodeModifyContent.enumNodeModifiedChild) ||
-            EnumHelper.HasFlag(modification.ModifyMask, EnumNodeModifyContent.enumNodeRemoved))
+        if (modification.ModifyMask.HasFlag(EnumNodeModifyContent.enmcChildrenAdded) ||
+            modification.ModifyMask.HasFlag(EnumNodeModifyContent.enmcNodeDeleted))
         {
             // Only a modified node of the looked-up node type triggers.
             bool result = modification.ModifiedData.NodeType.Equals(ResourceLookup.lu(-1910860970));

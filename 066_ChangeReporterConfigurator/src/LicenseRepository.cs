@@ -1,10 +1,8 @@
 using Ellavan.AuditCore;
-using Ellavan.Common.Dal;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using Ellavan.CommonHelper;
 using EllaVan.CommonHelper;
 using EllaVan.ChangeReporterConfigurator;
 
@@ -33,7 +31,7 @@ sealed class LicenseRepository : ILicensesService
             return false;
 
         info = ReadLicense(
-            node.GetChildByName(NodeNameEnum.LicenseInfo()));
+            node.GetChildByName(LicensesConfigStorePaths.LicenseInfoNodeName));
         return true;
     }
 
@@ -98,22 +96,22 @@ sealed class LicenseRepository : ILicensesService
     
     LicenseInfo ReadLicense(IACNode node)
     {
-        var type = LicenseTypeConvertor.ConvertTo(node.GetAttributeString(NodeNameEnum.LicenseType()));
+        var type = LicenseTypeConvertor.ConvertTo(node.GetAttributeString(LicensesConfigStorePaths.TypeAttribute));
         var id = new Guid(node.Name);
-        var lastTrialDateNode = node.CheckAttribute(NodeNameEnum.LastTrialExpirationDate());
+        var lastTrialDateNode = node.CheckAttribute(LicensesConfigStorePaths.LastTrialExpirationDateAttribute);
         var info = new LicenseInfo
         {
             Id = id,
-            CounterName = node.GetAttributeString(NodeNameEnum.LicenseName()),
-            AuditedSystem = node.GetAttributeGuid(NodeNameEnum.LicenseAuditedSystem()),
-            CompanyName = node.GetAttributeString(NodeNameEnum.LicenseCompanyName()),
+            CounterName = node.GetAttributeString(LicensesConfigStorePaths.CounterNameAttribute),
+            AuditedSystem = node.GetAttributeGuid(LicensesConfigStorePaths.DataSourceAttribute),
+            CompanyName = node.GetAttributeString(LicensesConfigStorePaths.CompanyNameAttribute),
             Type = type,
-            ExpirationDate = convertDate(node.GetAttributeString(NodeNameEnum.LicenseExpiredate())),
+            ExpirationDate = convertDate(node.GetAttributeString(LicensesConfigStorePaths.ExpirationDateAttribute)),
             MaintenanceExpirationDate =
-                convertDate(node.GetAttributeString(NodeNameEnum.LicenseMaintenanceExpiredate())),
-            LicenseCount = convertLicensesCount(node.GetAttributeString(NodeNameEnum.LicenseCount())),
-            Version = new Version(node.GetAttributeString(NodeNameEnum.LicenseVersion())),
-            IssuedAt = convertDate(node.GetAttributeString(NodeNameEnum.LicenseIssuedAt())),
+                convertDate(node.GetAttributeString(LicensesConfigStorePaths.MaintenanceExpirationDateAttribute)),
+            LicenseCount = convertLicensesCount(node.GetAttributeString(LicensesConfigStorePaths.LicenseCountAttribute)),
+            Version = new Version(node.GetAttributeString(LicensesConfigStorePaths.VersionAttribute)),
+            IssuedAt = convertDate(node.GetAttributeString(LicensesConfigStorePaths.IssuedAtAttribute)),
             LastTrialExpirationDate = lastTrialDateNode == null ? default(DateTime?) : convertDate(lastTrialDateNode.GetString()),
         };
         return info;
@@ -121,26 +119,26 @@ sealed class LicenseRepository : ILicensesService
 
     void AddLicense(IACNode parent, LicenseInfo info)
     {
-        parent.SetType(NodeNameEnum.LicenseInfo());
-        parent.SetAttribute(NodeNameEnum.LicenseCompanyName(), info.CompanyName);
-        parent.SetAttribute(NodeNameEnum.LicenseType(), EllaVan.ChangeReporterConfigurator.LicenseTypeConvertor.ConvertTo(info.Type));
-        parent.SetAttribute(NodeNameEnum.LicenseExpiredate(), convertDate(info.ExpirationDate));
-        parent.SetAttribute(NodeNameEnum.LicenseMaintenanceExpiredate(), convertDate(info.MaintenanceExpirationDate));
+        parent.SetType(LicensesConfigStorePaths.LicenseInfoNodeName);
+        parent.SetAttribute(LicensesConfigStorePaths.CompanyNameAttribute, info.CompanyName);
+        parent.SetAttribute(LicensesConfigStorePaths.TypeAttribute, EllaVan.ChangeReporterConfigurator.LicenseTypeConvertor.ConvertTo(info.Type));
+        parent.SetAttribute(LicensesConfigStorePaths.ExpirationDateAttribute, convertDate(info.ExpirationDate));
+        parent.SetAttribute(LicensesConfigStorePaths.MaintenanceExpirationDateAttribute, convertDate(info.MaintenanceExpirationDate));
         // int.MaxValue is stored as the text INT_MAX, and convertLicensesCount maps it back.
-        parent.SetAttribute(NodeNameEnum.LicenseCount(), info.LicenseCount == int.MaxValue ? "INT_MAX" : info.LicenseCount.ToString());
+        parent.SetAttribute(LicensesConfigStorePaths.LicenseCountAttribute, info.LicenseCount == int.MaxValue ? "INT_MAX" : info.LicenseCount.ToString());
         // Only major.minor is stored, for example 5.3.1 becomes "5.3". new Version in ReadLicense
         // accepts that form.
-        parent.SetAttribute(NodeNameEnum.LicenseVersion(), info.Version.ToString(2));
+        parent.SetAttribute(LicensesConfigStorePaths.VersionAttribute, info.Version.ToString(2));
     }
     
     IACNode ReadOrCreateAuditedSystemNode(Guid accountContainerId) => 
         RetrieveRootNode()
             .TryGetChildNode(accountContainerId.ToString())
-            .TryGetChildNode(NodeNameEnum.LicenseInfo());
+            .TryGetChildNode(LicensesConfigStorePaths.LicenseInfoNodeName);
     
     IACNode RetrieveRootNode()
     {
-        return _configServer.RetrieveByPath(Ellavan.ChangeReporterConfigurator.Common.Const.CONFIG_DATA_LICENSE_COUNTER_KEY);
+        return _configServer.RetrieveByPath(LicensesConfigStorePaths.LicenseCountersNodeName);
     }
 
     int convertLicensesCount(string count)
@@ -178,7 +176,7 @@ sealed class LicenseRepository : ILicensesService
             if (_configServer.RetrieveByPathIfExists(parent.Path) == null)
                 node = parent;
                 
-            _configServer.Store(node, EnumStoreMode.UpdateAll);
+            _configServer.Store(node, EnumStoreMode.esmUpdate);
         }
         catch (Hrx ex)
         {
@@ -190,7 +188,7 @@ sealed class LicenseRepository : ILicensesService
 
     IACNode RetrieveRootNode2()
     {
-        return _configServer.RetrieveByPath(Ellavan.ChangeReporterConfigurator.Common.Const.CONFIG_DATA_LICENSE_USAGE_KEY);
+        return _configServer.RetrieveByPath(LicensesConfigStorePaths.LicenseUsageNodeName);
     }
 
     IEnumerable<LicenseUsageInfo> ReadLicenseUsages(IACNode node)
@@ -227,7 +225,7 @@ sealed class LicenseRepository : ILicensesService
     bool IsTotalCountNode(IACNode node)
     {
         return node.Name.Equals(
-            Ellavan.ChangeReporterConfigurator.Common.Const.CONFIG_DATA_TOTAL_COUNT_KEY, StringComparison.OrdinalIgnoreCase);
+            LicensesConfigStorePaths.TotalLicenseCountNodeName, StringComparison.OrdinalIgnoreCase);
     }
 
     IACNode GetSelectedNode(IACNode node)
@@ -243,9 +241,9 @@ sealed class LicenseRepository : ILicensesService
     LicenseUsageInfo ReadLicense(IACNode node, IACNode filteredNode, IACNode sourceNode)
     {
         var type = filteredNode.Name.Equals(
-            Ellavan.ChangeReporterConfigurator.Common.Const.CONFIG_DATA_TOTAL_COUNT_KEY, StringComparison.OrdinalIgnoreCase)
+            LicensesConfigStorePaths.TotalLicenseCountNodeName, StringComparison.OrdinalIgnoreCase)
             ? LicenseUsageType.ByTotal
-            : LicenseUsageType.ByManagedObject;
+            : LicenseUsageType.ByScopeItem;
         return new LicenseUsageInfo
         {
             Type = type,
@@ -253,10 +251,10 @@ sealed class LicenseRepository : ILicensesService
                 ? Guid.Empty
                 : new Guid(filteredNode.Name),
             AuditedSystem = new Guid(node.GetName()),
-            CounterName = sourceNode.GetAttributeString(NodeNameEnum.LicenseName()),
-            LicenseCount = sourceNode.GetAttributeInt32(NodeNameEnum.LicenseCount()),
+            CounterName = sourceNode.GetAttributeString(LicensesConfigStorePaths.CounterNameAttribute),
+            LicenseCount = sourceNode.GetAttributeInt32(LicensesConfigStorePaths.LicenseCountAttribute),
             ExcludedCount =
-                sourceNode.GetAttributeInt32(Ellavan.ChangeReporterConfigurator.Common.Const.CONFIG_DATA_EXCLUDED_COUNT_KEY, 0),
+                sourceNode.GetAttributeInt32(LicensesConfigStorePaths.ExcludeCountAttribute, 0),
         };
     }
 

@@ -24,4 +24,12 @@ sealed class LockedConfigStore : IExpressionInvoker
             _originalProcessor.Invoke2(action);
         }
     }
+
+    public T Invoke2<T>(Expression<Func<T>> func)
+    {
+        lock (Locker)
+        {
+            return _originalProcessor.Invoke2(func);
+        }
+    }
 }

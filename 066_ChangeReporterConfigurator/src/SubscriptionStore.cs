@@ -69,13 +69,39 @@ internal sealed class SubscriptionStore : ISubscriptionsCsStoreService
     }
 
     /// <summary>
+    /// Reads every subscription under the root the same way; a null root gives an empty
+    /// SubscriptionsRoot, and a subscription that fails to read is recorded in readErrors and left
+    /// out while the rest load.
+    /// </summary>
+    public SubscriptionsRoot ReadSubscriptions(IACNode root, IACNode devicesNode, IList<SubscriptionErrorException> readErrors)
+    {
+        var subscriptions = new List<SubscriptionModel>();
+
+        if (root != null)
+        {
+            this.nodeHandler.Handle(root);
+
+            foreach (var subscriptionNode in root.GetChildrenDict().Values)
+            {
+                var subscription = this.ReadSubscription(subscriptionNode, devicesNode, readErrors);
+                if (subscription != null)
+                {
+                    subscriptions.Add(subscription);
+                }
+            }
+        }
+
+        return new SubscriptionsRoot(this, subscriptions);
+    }
+
+    /// <summary>
     /// The last run time is copied into the schedule child first, so the store of the whole
     /// subscription node includes it. In the other order, the stored value would be stale.
     /// </summary>
     public void Save(SubscriptionModel model)
     {
         this.UpdateLastRunTime(model);
-        this.configServer.Store(model.DataNode);
+        this.configServer.Store(model.DataNode, EnumStoreMode.esmUpdate);
     }
 
     /// <summary>
@@ -267,7 +293,7 @@ internal sealed class SubscriptionStore : ISubscriptionsCsStoreService
         {
             DateTimeNow = DateTime.Now;
             scheduleRoot.SetAttribute(ConfigStorePaths.SubscriptionScheduleStartDateTimeAttribute, DateTimeNow.ToUniversalTime().ToBinary());
-            this.configServer.Store(scheduleRoot);
+            this.configServer.Store(scheduleRoot, EnumStoreMode.esmUpdate);
         }
 
         result.ScheduleInfo.StartDate = DateTimeNow.Date;

@@ -18,6 +18,12 @@ sealed class TraceWrapper : IExpressionInvoker
         _inner.Invoke2(expression);
     }
 
+    public T Invoke2<T>(Expression<Func<T>> expression)
+    {
+        TraceCall(expression);
+        return _inner.Invoke2(expression);
+    }
+
     void TraceCall<T>(Expression<T> expression)
     {
         // A body that is not a method call makes the cast null and throws.

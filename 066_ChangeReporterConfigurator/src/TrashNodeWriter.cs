@@ -37,7 +37,7 @@ internal sealed class TrashNodeWriter
             // with it.
             _nodeHandler.Handle(trash);
 
-            _configServer.Store(trash, EnumStoreMode.Default);
+            _configServer.Store(trash, EnumStoreMode.esmUpdate);
         }
         catch (Hrx ex)
         {

@@ -6,7 +6,7 @@ namespace EllaVan.ChangeReporterConfigurator
 	/// Contains information about audited systems which are configured in meta store
 	/// database.
 	/// </summary>
-	public class AuditedSystemMetaStoreData
+	public partial class AuditedSystemMetaStoreData
 	{
 		/// <summary>
 		/// Initializes a new instance of the

@@ -2,17 +2,12 @@ using System;
 
 namespace EllaVan.ChangeReporterConfigurator
 {
-    public class AuditedSystemMetaStoreData
+    /// <summary>
+    /// The constructor of the same form is in AuditedSystemMetaStoreData.2.cs; it sets Id and
+    /// DatabaseCollectorCode, which are the node's Guid name and its collector code.
+    /// </summary>
+    public partial class AuditedSystemMetaStoreData
     {
-        /// <summary>
-        /// The internal name is the node's Guid name, and the system id comes from its collector
-        /// code.
-        /// </summary>
-        public AuditedSystemMetaStoreData(Guid internalName, int auditedSystemId)
-        {
-            this.InternalName = internalName;
-            this.AuditedSystemId = auditedSystemId;
-        }
 
         public Guid InternalName { get; set; }
 

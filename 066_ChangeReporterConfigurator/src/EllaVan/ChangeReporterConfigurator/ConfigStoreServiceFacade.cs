@@ -131,6 +131,8 @@ namespace EllaVan.ChangeReporterConfigurator
         public static readonly string RetentionEnabledAttribute = @"Enabled";
         public static readonly string RetentionDaysAttribute = @"Days";
 
+        public static readonly string ReportPresetMetaStoresName = @"ReportPresetMetaStores";
+
         public static readonly string MetaInformationRootName = @"MetaInformation";
         public static readonly string MetaInformationCollectorsName = @"Collectors";
         public static readonly string MetaInformationCollectorInternalNameAttribute = @"InternalName";
@@ -258,10 +260,10 @@ namespace EllaVan.ChangeReporterConfigurator
                 var repository = new FileRepository(new XmlFile(new PathProvider()));
                 _auditedSystemsMetaStoreService = new AuditedSystemsMetaStoreService(ReadMetaInformationNode());
                 _storeMgr = new ReadWriteConfigStoreMgr(_storeProvider, ReadMetaInformationNode(), repository);
-                _subscriptionsService = new SubscriptionsService(_storeProvider, repository, ReadMetaInformationNode(), ConfigServer);
-                _licensesService = new LicensesService(ConfigServer);
-                _auditArchiveAccountService = new AuditArchiveAccountService(ConfigServer, GetAuditArchiveSettingsNode());
-                _auditContainerService = new AuditContainerService(ReadManagedObjectsRootNode());
+                _subscriptionsService = new SubscriptionStore(new SilentNodeListener(), new ExceptionWrappingStore(), ReadMetaInformationNode(), ConfigServer);
+                _licensesService = new LicenseRepository(ConfigServer);
+                _auditArchiveAccountService = new AuditArchiveAccountStore(ConfigServer, GetAuditArchiveSettingsNode());
+                _auditContainerService = new ContainerReader(ReadManagedObjectsRootNode());
             }
             catch (Hrx ex)
             {
@@ -299,10 +301,10 @@ namespace EllaVan.ChangeReporterConfigurator
         
         private readonly IConfigStoreProvider _storeProvider;
         private readonly ReadWriteConfigStoreMgr _storeMgr;
-        private readonly SubscriptionsService _subscriptionsService;
-        private readonly LicensesService _licensesService;
-        private readonly AuditArchiveAccountService _auditArchiveAccountService;
-        private readonly AuditContainerService _auditContainerService;
+        private readonly SubscriptionStore _subscriptionsService;
+        private readonly LicenseRepository _licensesService;
+        private readonly AuditArchiveAccountStore _auditArchiveAccountService;
+        private readonly ContainerReader _auditContainerService;
         private readonly AuditedSystemsMetaStoreService _auditedSystemsMetaStoreService;
         private readonly ConfigStore _storeCfg = new ConfigStore();
 

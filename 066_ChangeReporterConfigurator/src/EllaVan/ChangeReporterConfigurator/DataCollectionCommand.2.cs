@@ -6,7 +6,7 @@ namespace EllaVan.ChangeReporterConfigurator
     /// A start or stop request with its target and time; Start is 0, so a new command defaults to
     /// Start.
     /// </summary>
-    public class DataCollectionCommand
+    public partial class DataCollectionCommand
     {
         public enum State
         {

@@ -2,25 +2,12 @@ using System;
 
 namespace EllaVan.ChangeReporterConfigurator
 {
-    public class DataCollectionCommand
+    /// <summary>
+    /// The State enum (values match the stored command strings Start and Stop), Command, Identifier
+    /// and CommandDateTime (local time, converted from the stored UTC value) are in
+    /// DataCollectionCommand.2.cs, which holds the same members.
+    /// </summary>
+    public partial class DataCollectionCommand
     {
-        /// <summary>
-        /// Values match the stored command strings Start and Stop.
-        /// </summary>
-        public enum State
-        {
-            Start,
-
-            Stop
-        }
-
-        public State Command { get; set; }
-
-        public Guid Identifier { get; set; }
-
-        /// <summary>
-        /// Local time, converted from the stored UTC value.
-        /// </summary>
-        public DateTime CommandDateTime { get; set; }
     }
 }

@@ -126,7 +126,7 @@ namespace EllaVan.ChangeReporterConfigurator
                     node = parentNode;
                 }
 
-                this.configServer.Store(node, EnumStoreMode.Force);
+                this.configServer.Store(node, EnumStoreMode.esmOverride);
             }
             catch (Hrx e)
             {

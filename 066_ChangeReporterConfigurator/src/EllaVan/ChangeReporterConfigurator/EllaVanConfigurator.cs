@@ -181,9 +181,9 @@ namespace EllaVan.ChangeReporterConfigurator
         {
             return subscriptionsManager.CreateSubscription
                                                 (
-                                                    EnumSubscribeOptions.SubtreeSync
+                                                    EnumSubscribeOptions.ecsoRecursiveAddRemove
                                                     ,
-                                                    EnumNodeModifyContent.Settings
+                                                    EnumNodeModifyContent.enmcAttributesModified
                                                     ,
                                                     ConfigStorePaths.ScheduleSettingsPath, callback
                                                 );
@@ -202,7 +202,7 @@ namespace EllaVan.ChangeReporterConfigurator
         private static bool IsMatchingModification(string path, EnumNodeModifyContent modifyMask)
         {
             // Other modification masks are ignored, even on the watched path.
-            if ((modifyMask == EnumNodeModifyContent.SelfAndSubtree) || (modifyMask == EnumNodeModifyContent.Settings))
+            if ((modifyMask == EnumNodeModifyContent.enmcAllChanges) || (modifyMask == EnumNodeModifyContent.enmcAttributesModified))
             {
                 // The subscription covers the whole subtree, but only the node itself matches,
                 // compared without regard to case; changes to child nodes do not trigger.

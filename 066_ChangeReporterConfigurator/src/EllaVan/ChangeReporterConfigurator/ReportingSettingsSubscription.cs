@@ -42,17 +42,17 @@ namespace EllaVan.ChangeReporterConfigurator
 
         private static IConfigServerSubscription CreateSQLReportingSettingsSubscription(IConfigSubscriptionsMgr subscriptionManager, SubscriptionCallback_t callback)
         {
-            return subscriptionManager.CreateSubscription(EnumSubscribeOptions.WithChildren, EnumNodeModifyContent.NodeModified, ConfigStorePaths.SQLReportingSettingsPath, callback);
+            return subscriptionManager.CreateSubscription(EnumSubscribeOptions.ecsoSendModifiedData, EnumNodeModifyContent.enmcAttributesModified, ConfigStorePaths.SQLReportingSettingsPath, callback);
         }
 
         private static IConfigServerSubscription CreateManagedObjectsSubscription(IConfigSubscriptionsMgr subscriptionManager, SubscriptionCallback_t callback)
         {
-            return subscriptionManager.CreateSubscription(EnumSubscribeOptions.Deleted | EnumSubscribeOptions.NodeCreated | EnumSubscribeOptions.NodeDestroyed | EnumSubscribeOptions.NodeModified, EnumNodeModifyContent.SubtreeModified, ConfigStorePaths.ManagedObjectsPath, callback);
+            return subscriptionManager.CreateSubscription(EnumSubscribeOptions.ecsoRecursiveAddRemove | EnumSubscribeOptions.ecsoSendModifiedData, EnumNodeModifyContent.enmcAllChanges, ConfigStorePaths.ManagedObjectsPath, callback);
         }
 
         private static IConfigServerSubscription CreatePresetMetaStoreSubscription(IConfigSubscriptionsMgr subscriptionManager, SubscriptionCallback_t callback)
         {
-            return subscriptionManager.CreateSubscription(EnumSubscribeOptions.Deleted | EnumSubscribeOptions.NodeModified, EnumNodeModifyContent.SubtreeModified, PRESETS_SECTION_PATH, callback);
+            return subscriptionManager.CreateSubscription(EnumSubscribeOptions.ecsoRecursiveAddRemove | EnumSubscribeOptions.ecsoSendModifiedData, EnumNodeModifyContent.enmcAllChanges, PRESETS_SECTION_PATH, callback);
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace EllaVan.ChangeReporterConfigurator
         private static bool IsManagedObjectPath(string path, EnumNodeModifyContent modifyMask)
         {
             return path.StartsWith(ConfigStorePaths.ManagedObjectsPath, StringComparison.OrdinalIgnoreCase)
-                   && (modifyMask == EnumNodeModifyContent.Deleted || modifyMask == EnumNodeModifyContent.Saved);
+                   && (modifyMask == EnumNodeModifyContent.enmcNodeDeleted || modifyMask == EnumNodeModifyContent.enmcNodeCreated);
         }
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace EllaVan.ChangeReporterConfigurator
         private static bool IsPresetMetaStorePath(string path, EnumNodeModifyContent modifyMask, IACNode modifiedData)
         {
             return path.StartsWith(PRESETS_SECTION_PATH, StringComparison.OrdinalIgnoreCase) &&
-                   modifyMask == EnumNodeModifyContent.NodeModified &&
+                   modifyMask == EnumNodeModifyContent.enmcAttributesModified &&
                    modifiedData.NodeType == ConfigStorePaths.SQLReportingSettingsRootName;
         }
 
@@ -85,7 +85,7 @@ namespace EllaVan.ChangeReporterConfigurator
         {
             return modifiedData != null &&
                     modifiedData.NodeType == ConfigStorePaths.SQLReportingSettingsRootName &&
-                    (modifyMask == EnumNodeModifyContent.NodeModified || IsManagedObjectPath(path, modifyMask) || IsPresetMetaStorePath(path, modifyMask, modifiedData));
+                    (modifyMask == EnumNodeModifyContent.enmcAttributesModified || IsManagedObjectPath(path, modifyMask) || IsPresetMetaStorePath(path, modifyMask, modifiedData));
         }
     }
 }

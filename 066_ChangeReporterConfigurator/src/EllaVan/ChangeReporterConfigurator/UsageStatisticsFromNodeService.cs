@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using Ellavan.AuditCore;
-using EllaVan.ChangeReporterConfigurator.UsageStatisticsSettingsStructure;
 
 namespace EllaVan.ChangeReporterConfigurator
 {
@@ -22,20 +21,20 @@ namespace EllaVan.ChangeReporterConfigurator
         {
             this.configServer = configServer;
             // Only the root node is used; the other constructor arguments are ignored.
-            this.usageStatisticsNode = rootConfigServerNode.GetChildByName(UsageStatisticsNodeNames.ProductUsageStatisticsNodeName);
+            this.usageStatisticsNode = rootConfigServerNode.GetChildByName(UsageStatisticsConfigStorePaths.UsageStatisticsNodeName);
         }
 
         public UsageStatistics Read()
         {
             var settings = new UsageStatistics();
-            settings.Enabled = this.usageStatisticsNode.GetAttributeBool(UsageStatisticsNodeAttributes.EnabledAttribute);
+            settings.Enabled = this.usageStatisticsNode.GetAttributeBool(UsageStatisticsConfigStorePaths.EnabledAttribute);
             return settings;
         }
 
         public void Update(UsageStatistics usageStatistics)
         {
             // Changes the node in memory only; nothing reaches the store until Save runs.
-            this.usageStatisticsNode.SetAttribute(UsageStatisticsNodeAttributes.EnabledAttribute, usageStatistics.Enabled);
+            this.usageStatisticsNode.SetAttribute(UsageStatisticsConfigStorePaths.EnabledAttribute, usageStatistics.Enabled);
         }
 
         public void Save()
@@ -46,7 +45,7 @@ namespace EllaVan.ChangeReporterConfigurator
 
                 Trace.TraceInformation(traceMessage);
                 // Force mode writes the node whether or not it already exists in the store.
-                this.configServer.Store(this.usageStatisticsNode, EnumStoreMode.Force);
+                this.configServer.Store(this.usageStatisticsNode, EnumStoreMode.esmOverride);
             }
             catch (Hrx e)
             {

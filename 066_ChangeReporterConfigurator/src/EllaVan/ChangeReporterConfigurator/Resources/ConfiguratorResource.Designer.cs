@@ -59,5 +59,33 @@ namespace EllaVan.ChangeReporterConfigurator.Resources
         public static string RootNode => ResourceManager.GetString("RootNode", resourceCulture);
 
         public static string UnableUpdateTaskMessage => ResourceManager.GetString("UnableUpdateTaskMessage", resourceCulture);
+
+        public static string ApiObjectNodeName => ResourceManager.GetString("ApiObjectNodeName", resourceCulture);
+
+        public static string ContainerNameAttribute => ResourceManager.GetString("ContainerNameAttribute", resourceCulture);
+
+        public static string EventSourceName => ResourceManager.GetString("EventSourceName", resourceCulture);
+
+        public static string LicenseTypeEnterprise => ResourceManager.GetString("LicenseTypeEnterprise", resourceCulture);
+
+        public static string LicenseTypeFreeware => ResourceManager.GetString("LicenseTypeFreeware", resourceCulture);
+
+        public static string LicenseTypeTrial => ResourceManager.GetString("LicenseTypeTrial", resourceCulture);
+
+        public static string LicenseTypeUnavailable => ResourceManager.GetString("LicenseTypeUnavailable", resourceCulture);
+
+        public static string PublicApiEnabledAttribute => ResourceManager.GetString("PublicApiEnabledAttribute", resourceCulture);
+
+        public static string PublicApiPortAttribute => ResourceManager.GetString("PublicApiPortAttribute", resourceCulture);
+
+        public static string PublicApiProtocolAttribute => ResourceManager.GetString("PublicApiProtocolAttribute", resourceCulture);
+
+        public static string PublicApiProtocolHttpValue => ResourceManager.GetString("PublicApiProtocolHttpValue", resourceCulture);
+
+        public static string PublicApiProtocolHttpsValue => ResourceManager.GetString("PublicApiProtocolHttpsValue", resourceCulture);
+
+        public static string PublicApiStoreAttribute => ResourceManager.GetString("PublicApiStoreAttribute", resourceCulture);
+
+        public static string PublicApiThumbprintAttribute => ResourceManager.GetString("PublicApiThumbprintAttribute", resourceCulture);
     }
 }
