@@ -97,7 +97,8 @@ sealed class LicenseRepository : ILicensesService
     LicenseInfo ReadLicense(IACNode node)
     {
         var type = LicenseTypeConvertor.ConvertTo(node.GetAttributeString(LicensesConfigStorePaths.TypeAttribute));
-        var id = new Guid(node.Name);
+        // The licence node is the audited system's LicenseInfo child; the record is keyed by its parent.
+        var id = new Guid(node.GetParent().Name);
         var lastTrialDateNode = node.CheckAttribute(LicensesConfigStorePaths.LastTrialExpirationDateAttribute);
         var info = new LicenseInfo
         {
@@ -121,6 +122,10 @@ sealed class LicenseRepository : ILicensesService
     {
         parent.SetType(LicensesConfigStorePaths.LicenseInfoNodeName);
         parent.SetAttribute(LicensesConfigStorePaths.CompanyNameAttribute, info.CompanyName);
+        // ReadLicense requires the counter name, audited system and issue date as well.
+        parent.SetAttribute(LicensesConfigStorePaths.CounterNameAttribute, info.CounterName);
+        parent.SetAttribute(LicensesConfigStorePaths.DataSourceAttribute, info.AuditedSystem);
+        parent.SetAttribute(LicensesConfigStorePaths.IssuedAtAttribute, convertDate(info.IssuedAt));
         parent.SetAttribute(LicensesConfigStorePaths.TypeAttribute, EllaVan.ChangeReporterConfigurator.LicenseTypeConvertor.ConvertTo(info.Type));
         parent.SetAttribute(LicensesConfigStorePaths.ExpirationDateAttribute, convertDate(info.ExpirationDate));
         parent.SetAttribute(LicensesConfigStorePaths.MaintenanceExpirationDateAttribute, convertDate(info.MaintenanceExpirationDate));
@@ -258,5 +263,5 @@ sealed class LicenseRepository : ILicensesService
         };
     }
 
-    LicenseInfo ReadLicense(KeyValuePair<string, IACNode> pair) => ReadLicense(pair.Value);
+    LicenseInfo ReadLicense(KeyValuePair<string, IACNode> pair) => ReadLicense(pair.Value.GetChildByName(LicensesConfigStorePaths.LicenseInfoNodeName));
 }

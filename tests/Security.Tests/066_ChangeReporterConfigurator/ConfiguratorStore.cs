@@ -1,5 +1,6 @@
 using System;
 using Ellavan.AuditCore;
+using EllaVan.ChangeReporterConfigurator;
 using Security.Tests.AuditCore;
 
 namespace Security.Tests.ChangeReporterConfigurator
@@ -21,7 +22,7 @@ namespace Security.Tests.ChangeReporterConfigurator
             Configuration.AddChild("ManagedObjects");
             IACNode common = Configuration.AddChild("CommonSettings");
             common.AddChild("SmtpSettings");
-            common.AddChild("AuditArchiveSettings");
+            common.AddChild("AuditArchiveSettings").SetAttribute("UseCustomAccount", false);
             common.AddChild("SQLReportingSettings");
             common.AddChild("Retention");
             common.AddChild("AccountInfo");
@@ -45,6 +46,22 @@ namespace Security.Tests.ChangeReporterConfigurator
         protected IACNode Common(string name)
         {
             return Configuration.GetChildByName("CommonSettings").GetChildByName(name);
+        }
+
+        /// <summary>
+        /// LicenseRepository.Add and DataCollectionCommandManager reach the node they store through
+        /// parent nodes whose handles they drop, then ask for its parent; the store stand-in cuts a
+        /// node from its parent once those handles are collected. The calls that allocate on first
+        /// use (resources, tracing, ISO dates) are made and a collection is run first, so none falls
+        /// inside the call.
+        /// </summary>
+        protected static void SettleBeforeChainedStore()
+        {
+            LicenseTypeConvertor.ConvertTo(LicenseInfo.LicenseType.Enterprise);
+            EllaVan.CommonHelper.IsoDateTimeParser.ToString(DateTime.UtcNow);
+            System.Diagnostics.Trace.TraceInformation("settle");
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
         }
 
         protected void StoreConfiguration()
