@@ -115,5 +115,46 @@ namespace Security.Tests.ChangeReporterConfigurator
                 Assert.Single(configurator.NoCriticalErrors);
             }
         }
+    
+        [Fact]
+        public void ReadsWeeklyAndMonthlySchedulesMergesRecipientsAndFallsBackToEmailDelivery()
+        {
+            Guid weekly = Guid.NewGuid(), monthly = Guid.NewGuid();
+            using (IACNode subscriptions = Server.RetrieveByPath("Analytics UI/Subscriptions"))
+            {
+                AddSubscription(subscriptions, weekly, "Weekly", false);
+                IACNode w = subscriptions.GetChildByName(weekly.ToString("B"));
+                w.AddChild("Schedule").AddChild("WeeklyType").SetAttribute("DayOfWeek", new[] { (int)DayOfWeek.Monday, (int)DayOfWeek.Friday });
+                IACNode twice = w.GetChildByName("EmailRecipients").AddChild(Guid.NewGuid().ToString());
+                twice.SetAttribute("Value", "ADMIN@example.test");
+                twice.SetAttribute("Enabled", false);
+                w.GetChildByName("SubscriptionDelivery").SetAttribute("Option", 7);
+
+                AddSubscription(subscriptions, monthly, "Monthly", false);
+                IACNode m = subscriptions.GetChildByName(monthly.ToString("B")).AddChild("Schedule").AddChild("MonthlyType");
+                m.SetAttribute("DayOfMonth", 15);
+                m.SetAttribute("Month", new[] { 3, 9 });
+                Server.Store(subscriptions, EnumStoreMode.esmUpdate);
+            }
+
+            using (var configurator = new EllaVan.ChangeReporterConfigurator.ChangeReporterConfigurator())
+            {
+                configurator.LoadConfiguration();
+                Assert.Empty(configurator.NoCriticalErrors);
+                var loaded = configurator.Configuration.Subscriptions.Subscriptions.ToDictionary(s => s.Id);
+
+                SubscriptionModel w = loaded[weekly];
+                var days = Assert.IsType<WeekScheduleInfo>(w.Schedule.ScheduleInfo.ScheduleDateInfo).Days;
+                Assert.Equal("Monday Friday", string.Join(" ", days.Where(d => d.Value).Select(d => d.Key)));
+                Assert.Equal(7, days.Count);
+                EmailRecipient recipient = Assert.Single(w.EmailRecipients);
+                Assert.True(recipient.Enabled);
+                Assert.Equal(DeliveryOption.AttachToEmail, w.Delivery.Option);
+
+                var month = Assert.IsType<MonthScheduleInfo>(loaded[monthly].Schedule.ScheduleInfo.ScheduleDateInfo);
+                Assert.Equal(15, month.DayOfMonth);
+                Assert.Equal("March September", string.Join(" ", month.Months.Where(d => d.Value).Select(d => d.Key)));
+            }
+        }
     }
 }

@@ -53,6 +53,46 @@ namespace Security.Tests.ChangeReporterConfigurator
             }
         }
 
+        static void AddUsage(IACNode system, string scope, int count, int excluded)
+        {
+            IACNode counter = system.AddChild(scope).AddChild("Counter");
+            counter.SetAttribute("CounterName", "Mailboxes");
+            counter.SetAttribute("LicenseCount", count);
+            counter.SetAttribute("ExcludeCount", excluded);
+        }
+
+        [Fact]
+        public void LicenceUsageSumsTheGivenScopeItemsUnlessATotalIsStored()
+        {
+            Guid perObject = Guid.NewGuid(), withTotal = Guid.NewGuid(), mo1 = Guid.NewGuid(), mo2 = Guid.NewGuid(), mo3 = Guid.NewGuid();
+            using (IACNode usage = ACNodeFactory.CreateNode("LicenseUsage"))
+            {
+                IACNode first = usage.AddChild(perObject.ToString());
+                AddUsage(first, mo1.ToString(), 10, 1);
+                AddUsage(first, mo2.ToString(), 5, 2);
+                AddUsage(first, mo3.ToString(), 100, 0);
+                IACNode second = usage.AddChild(withTotal.ToString());
+                AddUsage(second, mo1.ToString(), 10, 0);
+                AddUsage(second, "TotalLicenseCount", 42, 3);
+                Server.Store(usage, EnumStoreMode.esmReplace);
+            }
+
+            using (var configurator = new EllaVan.ChangeReporterConfigurator.ChangeReporterConfigurator())
+            {
+                ILicensesService licences = configurator.GetLicensesService();
+                Assert.True(licences.TryRead(perObject, new[] { mo1, mo2 }, out LicenseUsageInfo sum));
+                Assert.Equal(15, sum.LicenseCount);
+                Assert.Equal(3, sum.ExcludedCount);
+
+                Assert.True(licences.TryRead(withTotal, new[] { mo1 }, out int total));
+                Assert.Equal(42, total);
+                Assert.True(licences.TryRead(withTotal, out System.Collections.Generic.IEnumerable<LicenseUsageInfo> entries));
+                Assert.Equal(LicenseUsageType.ByTotal, Assert.Single(entries).Type);
+
+                Assert.False(licences.TryRead(Guid.NewGuid(), new[] { mo1 }, out int _));
+            }
+        }
+
         [Fact]
         public void AuditArchiveAccountServiceReadsUpdatesAndSavesTheAccount()
         {
