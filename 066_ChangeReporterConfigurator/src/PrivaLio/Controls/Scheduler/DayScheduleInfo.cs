@@ -9,8 +9,16 @@ namespace PrivaLio.Controls.Scheduler
     {
         public int Day { get; set; }
 
+        /// <summary>
+        /// A schedule that never runs has no next run: DateTime.MaxValue.
+        /// </summary>
         public override DateTime NextRun(DateTime lastRunTime, DateTime startTime, DateTime currentTime)
         {
+            if (!this.IsValidSchedule)
+            {
+                return DateTime.MaxValue;
+            }
+
             DateTime run = startTime;
             while (run < currentTime)
             {
@@ -25,6 +33,11 @@ namespace PrivaLio.Controls.Scheduler
         /// </summary>
         public override bool RunLosted(DateTime lastRunTime, DateTime startTime, DateTime currentTime)
         {
+            if (!this.IsValidSchedule)
+            {
+                return false;
+            }
+
             for (DateTime run = startTime; run < currentTime; run = run.AddDays(this.Day))
             {
                 if (run > lastRunTime)

@@ -11,8 +11,16 @@ namespace PrivaLio.Controls.Scheduler
     {
         public SerializableDictionary<DayOfWeek, bool> Days { get; } = new SerializableDictionary<DayOfWeek, bool>();
 
+        /// <summary>
+        /// A schedule that never runs has no next run: DateTime.MaxValue.
+        /// </summary>
         public override DateTime NextRun(DateTime lastRunTime, DateTime startTime, DateTime currentTime)
         {
+            if (!this.IsValidSchedule)
+            {
+                return DateTime.MaxValue;
+            }
+
             DateTime run = startTime;
             while (run < currentTime || !this.IsPicked(run))
             {
@@ -28,6 +36,11 @@ namespace PrivaLio.Controls.Scheduler
         /// </summary>
         public override bool RunLosted(DateTime lastRunTime, DateTime startTime, DateTime currentTime)
         {
+            if (!this.IsValidSchedule)
+            {
+                return false;
+            }
+
             for (DateTime run = startTime; run < currentTime; run = run.AddDays(1))
             {
                 if (run > lastRunTime && this.IsPicked(run))
