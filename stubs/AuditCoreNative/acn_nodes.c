@@ -18,10 +18,26 @@ Node *node_new(const char *name, const char *type)
     return n;
 }
 
+/* A node that someone holds beside its parent keeps that parent alive, so GetParent still
+ * answers after the caller has dropped the parent. The release comes last: it may free n. */
+static void node_sync_held(Node *n)
+{
+    Node *want = (n->parent != NULL && n->refs > 1) ? n->parent : NULL;
+    Node *old = n->held;
+    if (old == want)
+        return;
+    n->held = want;
+    if (want)
+        node_addref(want);
+    if (old)
+        node_release(old);
+}
+
 void node_addref(Node *n)
 {
     g_lock();
     n->refs++;
+    node_sync_held(n);
     g_unlock();
 }
 
@@ -60,6 +76,8 @@ void node_release(Node *n)
     g_lock();
     if (--n->refs == 0)
         node_free(n);
+    else
+        node_sync_held(n);
     g_unlock();
 }
 
@@ -85,6 +103,7 @@ void node_add_child(Node *parent, Node *child)
     child->ownPath = 0;
     free(child->prefix);
     child->prefix = NULL;
+    node_sync_held(child);
 }
 
 void node_remove_child_at(Node *parent, size_t i)

@@ -54,7 +54,8 @@ typedef struct Node {
     char         *type;      /* UTF-8, may be NULL */
     char         *prefix;    /* path to parent of a node that has no parent node */
     int           ownPath;   /* keeps prefix under a parent (node data inside a modification) */
-    struct Node  *parent;    /* not counted */
+    struct Node  *parent;    /* not counted, but see held */
+    struct Node  *held;      /* the parent, counted while someone beside it holds this node */
     struct Node **kids;      /* each counted */
     size_t        nkids, capkids;
     Attr         *attrs;

@@ -48,22 +48,6 @@ namespace Security.Tests.ChangeReporterConfigurator
             return Configuration.GetChildByName("CommonSettings").GetChildByName(name);
         }
 
-        /// <summary>
-        /// LicenseRepository.Add and DataCollectionCommandManager reach the node they store through
-        /// parent nodes whose handles they drop, then ask for its parent; the store stand-in cuts a
-        /// node from its parent once those handles are collected. The calls that allocate on first
-        /// use (resources, tracing, ISO dates) are made and a collection is run first, so none falls
-        /// inside the call.
-        /// </summary>
-        protected static void SettleBeforeChainedStore()
-        {
-            LicenseTypeConvertor.ConvertTo(LicenseInfo.LicenseType.Enterprise);
-            EllaVan.CommonHelper.IsoDateTimeParser.ToString(DateTime.UtcNow);
-            System.Diagnostics.Trace.TraceInformation("settle");
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
-        }
-
         protected void StoreConfiguration()
         {
             Server.Store(Configuration, EnumStoreMode.esmUpdate);

@@ -24,19 +24,16 @@ namespace Security.Tests.ChangeReporterConfigurator
             var manager = new DataCollectionCommandManager(Server);
             DateTime before = DateTime.Now.AddSeconds(-1);
 
-            SettleBeforeChainedStore();
             manager.AddStart(customer, ou);
             Assert.True(manager.TryGetCommand(customer, ou, out DataCollectionCommand start));
             Assert.Equal(DataCollectionCommand.State.Start, start.Command);
             Assert.InRange(start.CommandDateTime, before, DateTime.Now.AddSeconds(1));
 
-            SettleBeforeChainedStore();
             manager.AddStop(customer, ou);
             Assert.True(manager.TryGetCommand(customer, ou, out DataCollectionCommand stop));
             Assert.Equal(DataCollectionCommand.State.Stop, stop.Command);
             Assert.NotEqual(start.Identifier, stop.Identifier);
 
-            SettleBeforeChainedStore();
             manager.AddStart(customer, otherOu);
             manager.Remove(new[] { ou });
             Assert.False(manager.TryGetCommand(customer, ou, out _));

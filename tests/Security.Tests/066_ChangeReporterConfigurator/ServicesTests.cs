@@ -20,7 +20,6 @@ namespace Security.Tests.ChangeReporterConfigurator
             using (var configurator = new EllaVan.ChangeReporterConfigurator.ChangeReporterConfigurator())
             {
                 ILicensesService service = configurator.GetLicensesService();
-                SettleBeforeChainedStore();
                 service.Add(new LicenseInfo
                 {
                     AuditedSystem = system,
