@@ -45,7 +45,7 @@ namespace Ellavan.Vma.Common
         #endregion
         public static bool CheckLicense()
         {
-            var license = new LicenseManager().GetLicense();
+            var license = new LicenseManager(Ellavan.AuditCore.ConfigServerFactory.GetInstance()).GetLicense();
             // An expired or unavailable license fails the check; either flag alone is enough.
             if (license.IsExpired || license.IsUnavailable)
             {

@@ -141,12 +141,12 @@ namespace Ellavan.Vma.Common
                               if (strA == null)
                               {
                                   newObj = new CRVMObject(strB);
-                                  item.ctChangeType = ChangeType.ctAdded;
+                                  item.ctChangeType = ChangeType.ctAdd;
                               }
                               if (strB == null)
                               {
                                   newObj = new CRVMObject(strA);
-                                  item.ctChangeType = ChangeType.ctRemoved;
+                                  item.ctChangeType = ChangeType.ctRemove;
                               }
                               if (newObj != null)
                               {
@@ -157,7 +157,7 @@ namespace Ellavan.Vma.Common
                                       item.strObjectType = newObj.m_strObjectType;
                                       item.WhenChanged = newObj.GetWhenChanged();
                                       item.strObjectGuid = newObj.m_guid;
-                                      if (item.ctChangeType == ChangeType.ctAdded)
+                                      if (item.ctChangeType == ChangeType.ctAdd)
                                       {
                                           foreach (CRVMProp prop2 in newObj.m_arrProps.Values)
                                           {
@@ -184,7 +184,7 @@ namespace Ellavan.Vma.Common
                                       // Only reported changes are added to the result; TryCollect
                                       // pairs an add with an earlier remove of the same id, and
                                       // the pair is compared as one modified object.
-                                      if (this.AddChange((item.ctChangeType == ChangeType.ctAdded) ? null : newObj, (item.ctChangeType == ChangeType.ctAdded) ? newObj : null, item, changes, minVersion, maxVersion, auditedObjects1, auditedObjects2, ref otherUnchanged))
+                                      if (this.AddChange((item.ctChangeType == ChangeType.ctAdd) ? null : newObj, (item.ctChangeType == ChangeType.ctAdd) ? newObj : null, item, changes, minVersion, maxVersion, auditedObjects1, auditedObjects2, ref otherUnchanged))
                                       {
                                           newElement = newObj;
                                           oldElement = this.TryCollect(newObj, item, dependentObjectChanges, deletedDependentObjChanges, changes);
@@ -193,7 +193,7 @@ namespace Ellavan.Vma.Common
                                               // ComparePair wants the old object first; on a
                                               // remove the object just read is the old one, so the
                                               // pair is swapped.
-                                              if (item.ctChangeType == ChangeType.ctRemoved)
+                                              if (item.ctChangeType == ChangeType.ctRemove)
                                               {
                                                   CRVMObject obj3 = newElement;
                                                   newElement = oldElement;
@@ -332,7 +332,7 @@ namespace Ellavan.Vma.Common
                                           {
                                               CRVMChangeElem elem2 = new CRVMChangeElem();
                                               obj7.FillFields(null);
-                                              elem2.ctChangeType = ChangeType.ctAdded;
+                                              elem2.ctChangeType = ChangeType.ctAdd;
                                               elem2.strObjectPath = obj7.m_strObjectPath;
                                               elem2.strObjectType = obj7.m_strObjectType;
                                               elem2.WhenChanged = obj7.GetWhenChanged();
@@ -372,7 +372,7 @@ namespace Ellavan.Vma.Common
                                           {
                                               CRVMChangeElem elem3 = new CRVMChangeElem();
                                               obj8.FillFields(null);
-                                              elem3.ctChangeType = ChangeType.ctRemoved;
+                                              elem3.ctChangeType = ChangeType.ctRemove;
                                               elem3.strObjectPath = obj8.m_strObjectPath;
                                               elem3.strObjectType = obj8.m_strObjectType;
                                               elem3.WhenChanged = obj8.GetWhenChanged();
@@ -437,7 +437,7 @@ namespace Ellavan.Vma.Common
                               }
                               // Only modified entries that have no details left are dropped; adds
                               // and removes stay even with no details.
-                              if ((elem4.ctChangeType == ChangeType.ctModified) && (elem4.arrDetails.Count == 0))
+                              if ((elem4.ctChangeType == ChangeType.ctModify) && (elem4.arrDetails.Count == 0))
                               {
                                   changes.changes.RemoveAt(i);
                                   removed++;
@@ -511,15 +511,15 @@ namespace Ellavan.Vma.Common
               if (collected.TryGetValue(id, out _collected))
               {
                   var elemToChange = _collected.Item2;
-                  elemToChange.ctChangeType = ChangeType.ctCollectedObject;
+                  elemToChange.ctChangeType = VmaChangeType.ctCollectedObject;
                   // The single detail records the path on the removed side as the old value and
                   // the path on the added side as the new value.
-                  elemToChange.arrDetails = new ArrayList() { new CRVMChangeDetails() { strPropNameVMWare = "collectedobject", strPropName = "collectedobject", strNewVal = change.ctChangeType == ChangeType.ctAdded ? change.strObjectPath : elemToChange.strObjectPath, strOldVal = change.ctChangeType == ChangeType.ctRemoved ? change.strObjectPath : elemToChange.strObjectPath } };
-                  if (change.ctChangeType == ChangeType.ctAdded)
+                  elemToChange.arrDetails = new ArrayList() { new CRVMChangeDetails() { strPropNameVMWare = "collectedobject", strPropName = "collectedobject", strNewVal = change.ctChangeType == ChangeType.ctAdd ? change.strObjectPath : elemToChange.strObjectPath, strOldVal = change.ctChangeType == ChangeType.ctRemove ? change.strObjectPath : elemToChange.strObjectPath } };
+                  if (change.ctChangeType == ChangeType.ctAdd)
                   {
                       elemToChange.strObjectGuid = change.strObjectGuid;
                   }
-                  if (change.ctChangeType == ChangeType.ctRemoved)
+                  if (change.ctChangeType == ChangeType.ctRemove)
                   {
                       elemToChange.strObjectPath = change.strObjectPath;
                   }
@@ -553,13 +553,13 @@ namespace Ellavan.Vma.Common
               if (change.arrDetails.Count == 0)
               {
                   reverted = change;
-                  reverted.ctChangeType = ChangeType.ctReverted;
+                  reverted.ctChangeType = VmaChangeType.ctReverted;
               }
               // otherwise, report the flags change separately
               else
               {
                   reverted = new CRVMChangeElem();
-                  reverted.ctChangeType = ChangeType.ctReverted;
+                  reverted.ctChangeType = VmaChangeType.ctReverted;
                   reverted.strObjectGuid = change.strObjectGuid;
                   reverted.strObjectPath = change.strObjectPath;
                   reverted.strObjectType = change.strObjectType;
@@ -586,7 +586,7 @@ namespace Ellavan.Vma.Common
           var serverName = change.arrDetails.OfType<CRVMChangeDetails>().Where(x => x.strPropNameVMWare.Equals("ServerName;Class.props.Prop.Value", StringComparison.OrdinalIgnoreCase) && (x.strOldVal != x.strNewVal) && (x.strOldVal != null) && (x.strNewVal != null)).SingleOrDefault();
           if (serverName != null)
           {
-              change.ctChangeType = ChangeType.ctCollectedObject;
+              change.ctChangeType = VmaChangeType.ctCollectedObject;
           }
       }
 
@@ -647,12 +647,12 @@ namespace Ellavan.Vma.Common
               {
                   CRVMChangeDetails details = (CRVMChangeDetails) change.arrDetails[i];
                   string item = change.strObjectType + "$" + details.strPropName;
-                  if (((change.ctChangeType == ChangeType.ctAdded) && !_crvmObjectHandler.ReportProperty(item, true)) || ((change.ctChangeType == ChangeType.ctModified) && _crvmObjectHandler.OmitUpgrade(item, minVersion, maxVersion)))
+                  if (((change.ctChangeType == ChangeType.ctAdd) && !_crvmObjectHandler.ReportProperty(item, true)) || ((change.ctChangeType == ChangeType.ctModify) && _crvmObjectHandler.OmitUpgrade(item, minVersion, maxVersion)))
                   {
                       change.arrDetails.RemoveAt(i);
                       _crvmObjectHandler.checkDetail2Keep(change, details, item, true);
                   }
-                  else if ((change.ctChangeType != ChangeType.ctAdded) && this.filterOutEqual(details.strOldVal, details.strNewVal))
+                  else if ((change.ctChangeType != ChangeType.ctAdd) && this.filterOutEqual(details.strOldVal, details.strNewVal))
                   {
                       change.arrDetails.RemoveAt(i);
                   }
@@ -663,7 +663,7 @@ namespace Ellavan.Vma.Common
                       // two different raw values equal, so equality is checked again after it.
                       details.strOldVal = ((oldObj == null) || (details.strOldVal == null)) ? null : _crvmObjectHandler.MapPropertyValueAndStripUnmapped(oldObj, item + "$" + details.strOldVal, details.strOldVal, changes.conf_info);
                       details.strNewVal = ((newObject != null) && (details.strNewVal != null)) ? _crvmObjectHandler.MapPropertyValueAndStripUnmapped(newObject, item + "$" + details.strNewVal, details.strNewVal, changes.conf_info) : null;
-                      if ((change.ctChangeType != ChangeType.ctAdded) && this.filterOutEqual(details.strOldVal, details.strNewVal))
+                      if ((change.ctChangeType != ChangeType.ctAdd) && this.filterOutEqual(details.strOldVal, details.strNewVal))
                       {
                           change.arrDetails.RemoveAt(i);
                       }
@@ -675,7 +675,7 @@ namespace Ellavan.Vma.Common
                           // first when the old value is empty.
                           details.strPropName = _crvmObjectHandler.MapPropertyName(string.IsNullOrEmpty(details.strOldVal) ? new CRVMObject[] { newObject, oldObj } : new CRVMObject[] { oldObj, newObject }, item) ?? details.strPropName;
                           this.ProcessMixedProperty(details);
-                          if (change.ctChangeType == ChangeType.ctAdded)
+                          if (change.ctChangeType == ChangeType.ctAdd)
                           {
                               details.bOldEmpty = false;
                               if (string.IsNullOrEmpty(details.strNewVal))
@@ -719,7 +719,7 @@ namespace Ellavan.Vma.Common
 
               // Checked after merging, since filtering and merging can leave a modification with
               // nothing to report.
-              if ((change.ctChangeType == ChangeType.ctModified) && (change.arrDetails.Count == 0))
+              if ((change.ctChangeType == ChangeType.ctModify) && (change.arrDetails.Count == 0))
               {
                   unchangedCount++;
                   return false;
@@ -750,17 +750,17 @@ namespace Ellavan.Vma.Common
               }
               switch (change.ctChangeType)
               {
-                  case ChangeType.ctRemoved:
+                  case ChangeType.ctRemove:
                       changes.removed++;
                       break;
 
-                  case ChangeType.ctAdded:
+                  case ChangeType.ctAdd:
                       changes.added++;
                       break;
 
-                  case ChangeType.ctReverted:
-                  case ChangeType.ctModified:
-                  case ChangeType.ctCollectedObject:
+                  case VmaChangeType.ctReverted:
+                  case ChangeType.ctModify:
+                  case VmaChangeType.ctCollectedObject:
                       changes.modified++;
                       break;
 

@@ -7,10 +7,8 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Text.RegularExpressions;
 using PrivaLio;
-using PrivaLio.Data;
 using PrivaLio.DataBase;
 using PrivaLio.DataBase.CRVM;
-using PrivaLio.Data.DataSets;
 
 namespace Ellavan.Vma.Common
 {
@@ -29,7 +27,7 @@ namespace Ellavan.Vma.Common
 
     [Serializable]
     [DebuggerDisplay("{m_strObjectType} : {m_guid} - {m_strObjectPath}")]
-    public class CRVMObject
+    public partial class CRVMObject
     {
         private enum PropertyChange
         {
@@ -226,7 +224,7 @@ namespace Ellavan.Vma.Common
                 if (ceRet == null)
                     ceRet = new CRVMChangeElem();
 
-                ceRet.ctChangeType = ChangeType.Modified;
+                ceRet.ctChangeType = ChangeType.ctModify;
                 ceRet.strObjectPath = crvm2.m_strObjectPath;
                 ceRet.strObjectType = this.m_strObjectType;
                 ceRet.WhenChanged = crvm2.GetWhenChanged();

@@ -12,6 +12,7 @@ namespace Ellavan.Vma.Common
     using System.Text;
     using System.Text.RegularExpressions;
     using System.Threading;
+    using TraceHelper = Ellavan.Vma.Common.Logging.TraceHelper;
 
     public class CRVMObjectHandler
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Ellavan.Vma.Common.UsageStatistics.UsageStatisticsSender;
+using static Ellavan.Vma.Common.UsageStatistics.UsageStatisticsSender;
 using Ellavan.Vma.Common.Configurations;
 using Ellavan.Vma.Common.UsageStatistics;
 

@@ -6,7 +6,7 @@ namespace Ellavan.Vma.Common
 	/// <summary>
 	/// Parses an event log line of key=value pairs separated by tab, newline or semicolon.
 	/// </summary>
-	internal class ELEntry
+	internal partial class ELEntry
 	{
 		public string m_str;
 		public Hashtable m_props;

@@ -1,6 +1,6 @@
 using System;
 using System.Threading;
-using Ellavan.Common.Services.Threading;
+using SCMLib.StateInTime.Library.Common.Threading;
 using Ellavan.Vma.Common.Logging;
 using VimApi;
 

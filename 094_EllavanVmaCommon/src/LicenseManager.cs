@@ -68,7 +68,7 @@ namespace Ellavan.Vma.Common
                         usageNode.AddChild(mo);
                         // Each new level is stored before its child is added, so the parent exists
                         // on the server before the child is written.
-                        m_configServer.Store(usageNode, Ellavan.AuditCore.EnumStoreMode.Write);
+                        m_configServer.Store(usageNode, Ellavan.AuditCore.EnumStoreMode.esmUpdate);
                     }
 
                     scopeItem = mo.CheckChildByName(scopeItemID);
@@ -76,7 +76,7 @@ namespace Ellavan.Vma.Common
                     {
                         scopeItem = ACNodeFactory.CreateNode(scopeItemID);
                         mo.AddChild(scopeItem);
-                        m_configServer.Store(mo, Ellavan.AuditCore.EnumStoreMode.Write);
+                        m_configServer.Store(mo, Ellavan.AuditCore.EnumStoreMode.esmUpdate);
                     }
 
                     scopeItemUsage = scopeItem.CheckChildByName(this.m_scopeNodeTypeGuid);
@@ -84,13 +84,13 @@ namespace Ellavan.Vma.Common
                     {
                         scopeItemUsage = ACNodeFactory.CreateNode(this.m_scopeNodeTypeGuid, "Licensed Scope Item Usage");
                         scopeItem.AddChild(scopeItemUsage);
-                        m_configServer.Store(scopeItem, Ellavan.AuditCore.EnumStoreMode.Write);
+                        m_configServer.Store(scopeItem, Ellavan.AuditCore.EnumStoreMode.esmUpdate);
                     }
 
                     // Overwrites the previous count each call; it does not add to it.
                     scopeItemUsage.SetAttribute("UsedCurrently", usages);
                     scopeItemUsage.SetAttribute("DepartmentGuid", m_scopeNodeTypeGuidGuid);
-                    m_configServer.Store(scopeItemUsage, Ellavan.AuditCore.EnumStoreMode.Write);
+                    m_configServer.Store(scopeItemUsage, Ellavan.AuditCore.EnumStoreMode.esmUpdate);
                 }
                 finally
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using Ellavan.Spa.Common;
 
 namespace Ellavan.Vma.Common
 {

@@ -5,26 +5,13 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 
-using Microsoft.VirtualManager.DB;
-using Ellavan.Audit;
 using Ellavan.AuditCore;
-using Ellavan.AuditCore.Services;
-using Ellavan.AuditStore;
 using Ellavan.Common;
 using Ellavan.Common.Logger.Client;
-using Ellavan.GenericEventHandling;
-using Ellavan.GenericEventHandling.Data.Access;
-using Ellavan.GenericEventHandling.Data.Access.Managers.Interfaces;
-using Ellavan.GenericEventHandling.Data.Access.Managers.Services;
-using Ellavan.Helpers;
-using Ellavan.Interop.PublicTypes;
 using Ellavan.Vma.Common.Configurations;
-using Ellavan.Vma.Common.CrvHandlers.VMware;
-using Ellavan.Vma.Common.Utilities;
 
 using PrivaLio;
 using PrivaLio.DataBase.CRVM;
-using VIM25;
 
 namespace Ellavan.Vma.Common
 {
@@ -146,7 +133,7 @@ namespace Ellavan.Vma.Common
                 
                 //Remove changes for fake VM Create event
                 if (elem.strObjectType == ActivityRecordObjectType.VIRTUALMACHINE &&
-                    elem.ctChangeType == ChangeType.ChangeTypeModified)
+                    elem.ctChangeType == ChangeType.ctModify)
                 {
                     // For modified VMs, a listed VMware property with a null old or new value is
                     // removed, since a value that appears or vanishes here is not a real edit.
@@ -173,7 +160,7 @@ namespace Ellavan.Vma.Common
                 }
 
                 //Remove changes without details
-                if (elem.ctChangeType == ChangeType.ChangeTypeModified && elem.arrDetails.Count == 0)
+                if (elem.ctChangeType == ChangeType.ctModify && elem.arrDetails.Count == 0)
                 {
                     changes.changes.RemoveAt(c);
                     changes.modified--;
@@ -196,20 +183,20 @@ namespace Ellavan.Vma.Common
                 // trace level.
                 if (OmitStoreHelper.IsActivityRecordOmitted(monitoringPlan, serverName, elem, out int id, out bool logged))
                 {
-                    (elem.ctChangeType == ChangeType.ChangeTypeRead ? (Action<string>)Logger.Debug : Logger.TraceVerbose)(
+                    (elem.ctChangeType == VmaChangeType.ChangeTypeRead ? (Action<string>)Logger.Debug : Logger.TraceVerbose)(
                         $"Changes filtered out by Omit (rule type: {elem.ctChangeType}, target type: {elem.strObjectType}, target path: {elem.strObjectPath}, logged: {(logged ? "yes" : "no")}, id: {id})");
                     changes.changes.RemoveAt(c);
                     switch (elem.ctChangeType)
                     {
-                        case ChangeType.ChangeTypeAdd:
+                        case ChangeType.ctAdd:
                             changes.added--;
                             break;
-                        case ChangeType.ChangeTypeRem:
+                        case ChangeType.ctRemove:
                             changes.removed--;
                             break;
-                        case ChangeType.ChangeTypeModified:
-                        case ChangeType.ChangeTypeAttachHW:
-                        case ChangeType.ChangeTypeDetachHW:
+                        case ChangeType.ctModify:
+                        case VmaChangeType.ChangeTypeAttachHW:
+                        case VmaChangeType.ChangeTypeDetachHW:
                             changes.modified--;
                             break;
                         default:

@@ -5,10 +5,10 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using Ellavan.AuditCore;
-using Ellavan.AuditCore.Container;
 using Ellavan.Vma.Common.Configurations;
 using Ellavan.Vma.Common.Logging;
 using Ellavan.Vma.Common.Provider;
+using Ellavan.Spa.Common.Provider;
 
 namespace Ellavan.Vma.Common
 {
@@ -378,7 +378,7 @@ namespace Ellavan.Vma.Common
 
 		private void StoreStatusNode( IACNode statusNode, bool createOrUpdate )
 		{
-			configServerProvider.Get().Store( statusNode, createOrUpdate ? EnumStoreMode.CreateOrUpdate | EnumStoreMode.UseCustomPackage : default( EnumStoreMode ) );
+			configServerProvider.Get().Store( statusNode, createOrUpdate ? EnumStoreMode.esmUpdate : default( EnumStoreMode ) );
 			TraceHelper.TraceDebug( "Stored status node: \n " + statusNode.ToStringPresentation(true) );
 		}
 

@@ -124,13 +124,13 @@ namespace Ellavan.Vma.Common
                             // equal to the number of entries. Other change types add no count.
                             switch (ch.ctChangeType)
                             {
-                                case ChangeType.REMOVED_OBJECT:
+                                case ChangeType.ctRemove:
                                     changes.removed++;
                                     break;
-                                case ChangeType.ADDED_OBJECT:
+                                case ChangeType.ctAdd:
                                     changes.added++;
                                     break;
-                                case ChangeType.UPDATED_OBJECT:
+                                case ChangeType.ctModify:
                                     changes.modified++;
                                     break;
                             }
@@ -420,18 +420,18 @@ namespace Ellavan.Vma.Common
 
             string objectName = null;
             // Event types not listed below stay UNKNOWN.
-            dynUserPath.ctChangeType = ChangeType.UNKNOWN;
+            dynUserPath.ctChangeType = ChangeType.ctNone;
             switch (ele.GetStringProperty(ELEntry.EL_EVENTTYPE))
             {
                 case VI3_EVENT_TASK_LOGON_USER:
-                    dynUserPath.ctChangeType = ChangeType.LOGON;
+                    dynUserPath.ctChangeType = VmaChangeType.LOGON;
                     break;
                 case VI3_EVENT_TASK_LOGOFF_USER:
-                    dynUserPath.ctChangeType = ChangeType.LOGOFF;
+                    dynUserPath.ctChangeType = VmaChangeType.LOGOFF;
                     break;
                 case VI3_EVENT_TASK_FAILURE_LOGON:
                 case VI3_EVENT_TASK_FAILURE:
-                    dynUserPath.ctChangeType = ChangeType.FAILED_LOGON;
+                    dynUserPath.ctChangeType = VmaChangeType.FAILED_LOGON;
                     var detailsMsg = ele.GetStringProperty(ELEntry.EL_DETAILSMSG);
                     if (!string.IsNullOrEmpty(detailsMsg))
                     {
@@ -448,7 +448,7 @@ namespace Ellavan.Vma.Common
                     // For task-complete events, any status other than the logon marker is recorded
                     // as a failed logon. The session name comes from the CN in the details.
                     dynUserPath.ctChangeType = (ele.GetStringProperty(ELEntry.EL_STATUS) == ELEntry.EL_LOGON_TYPE_LOGON)?
-                                                    ChangeType.LOGON : ChangeType.FAILED_LOGON;
+                                                    VmaChangeType.LOGON : VmaChangeType.FAILED_LOGON;
                     objectName = ParseUserLogoffString(ele.GetStringProperty(ELEntry.EL_DETAILSMSG));
                     break;
             }
@@ -523,7 +523,7 @@ namespace Ellavan.Vma.Common
             var username = AD_Utils.UnescapeString(ele.GetStringProperty(ELEntry.EL_USERNAME));
             ch.when = SnapshotHelper.ParseDateTime(
                 AD_Utils.UnescapeString(ele.GetStringProperty(ELEntry.EL_EVENTDATETIME)));
-            ch.ctChangeType = ChangeType.UPDATED_OBJECT;
+            ch.ctChangeType = ChangeType.ctModify;
             var eventTypeString = ele.GetStringProperty(ELEntry.EL_EVENTTYPE);
             switch(eventTypeString)
             {
@@ -774,13 +774,13 @@ namespace Ellavan.Vma.Common
                     var objName = ele.GetStringProperty(ELEntry.EL_OBJNAME);
                     if (string.IsNullOrEmpty(objName) == false)
                     {
-                        if (prevChange.ctChangeType == ChangeType.MOVED_OBJECT && prevChange.strObjectGuid.Contains(objName))
+                        if (prevChange.ctChangeType == VmaChangeType.MOVED_OBJECT && prevChange.strObjectGuid.Contains(objName))
                         {
                             found = true;
                             SetWhoChangedChange(prevChange, ele, false, false);
                             continue;
                         }
-                        if (prevChange.ctChangeType == ChangeType.UPDATED_OBJECT && prevChange.strObjectType == VirtualObject_VMVHost)
+                        if (prevChange.ctChangeType == ChangeType.ctModify && prevChange.strObjectType == VirtualObject_VMVHost)
                         {
                             CRVMChangeDetails cd = prevChange.PropsTbl[PROP_CLUSTER] as CRVMChangeDetails;
                             if (cd != null && string.IsNullOrEmpty(cd.strNewVal) == false && cd.strNewVal.Contains(objName))
@@ -799,7 +799,7 @@ namespace Ellavan.Vma.Common
                         ele.GetStringProperty(ELEntry.EL_KEYWORD) == "Detached_LUN")
                     {
                         var symLink = ele.GetStringProperty(ELEntry.EL_OBJNAME);
-                        if (string.IsNullOrEmpty(symLink) == false && prevChange.ctChangeType == ChangeType.REMOVED_OBJECT &&
+                        if (string.IsNullOrEmpty(symLink) == false && prevChange.ctChangeType == ChangeType.ctRemove &&
                             prevChange.strObjectGuid.Contains(symLink))
                         {
                             found = true;
@@ -812,7 +812,7 @@ namespace Ellavan.Vma.Common
                 if (ele.GetStringProperty(ELEntry.EL_EVENTTYPE) == VI3_EVENT_TASK_VMOTION)
                 {
                     var datacenter = ele.GetStringProperty(ELEntry.EL_DATACENTER);
-                    if (string.IsNullOrEmpty(datacenter) == false && prevChange.ctChangeType == ChangeType.ADDED_OBJECT)
+                    if (string.IsNullOrEmpty(datacenter) == false && prevChange.ctChangeType == ChangeType.ctAdd)
                     {
                         if (prevChange.strObjectGuid.Contains(datacenter))
                         {
@@ -850,7 +850,7 @@ namespace Ellavan.Vma.Common
                 if (ele.GetStringProperty(ELEntry.EL_EVENTTYPE) == VI3_EVENT_TASK_REMOVE_OBJ)
                 {
                     var datacenter = ele.GetStringProperty(ELEntry.EL_DATACENTER);
-                    if (string.IsNullOrEmpty(datacenter) == false && prevChange.ctChangeType == ChangeType.REMOVED_OBJECT)
+                    if (string.IsNullOrEmpty(datacenter) == false && prevChange.ctChangeType == ChangeType.ctRemove)
                     {
                         if (prevChange.strObjectGuid.Contains(datacenter))
                         {
@@ -876,7 +876,7 @@ namespace Ellavan.Vma.Common
                 if (ele.GetStringProperty(ELEntry.EL_EVENTTYPE) == VI3_EVENT_TASK_CREATE_VM)
                 {
                     var objectName = ele.GetStringProperty(ELEntry.EL_FOLDERNAME);
-                    if (string.IsNullOrEmpty(objectName) == false && prevChange.ctChangeType == ChangeType.ADDED_OBJECT &&
+                    if (string.IsNullOrEmpty(objectName) == false && prevChange.ctChangeType == ChangeType.ctAdd &&
                         prevChange.strObjectGuid.Contains(objectName))
                     {
                         found = true;
@@ -890,13 +890,13 @@ namespace Ellavan.Vma.Common
                     var hostName = ele.GetStringProperty(ELEntry.EL_HOST);
                     if (string.IsNullOrEmpty(hostName) == false)
                     {
-                        if (prevChange.ctChangeType == ChangeType.REMOVED_OBJECT && prevChange.strObjectGuid.Contains(hostName))
+                        if (prevChange.ctChangeType == ChangeType.ctRemove && prevChange.strObjectGuid.Contains(hostName))
                         {
                             found = true;
                             SetWhoChangedChange(prevChange, ele, false, false);
                             continue;
                         }
-                        if (prevChange.strObjectType == VirtualObject_VM && prevChange.ctChangeType == ChangeType.UPDATED_OBJECT)
+                        if (prevChange.strObjectType == VirtualObject_VM && prevChange.ctChangeType == ChangeType.ctModify)
                         {
                             CRVMChangeDetails cd = prevChange.PropsTbl[PROP_HOST] as CRVMChangeDetails;
                             if (cd != null && cd.strOldVal != null && cd.strOldVal.Contains(hostName))
@@ -930,9 +930,9 @@ namespace Ellavan.Vma.Common
                 if (prevChange.strObjectType == VirtualObject_VM &&
                     getObjectName(prevChange.strObjectGuid) == ele.GetStringProperty(ELEntry.EL_VMNAME))
                 {
-                    if (prevChange.ctChangeType == ChangeType.UPDATED_OBJECT ||
-                        prevChange.ctChangeType == ChangeType.MOVED_OBJECT ||
-                        prevChange.ctChangeType == ChangeType.RENAMED_OBJECT)
+                    if (prevChange.ctChangeType == ChangeType.ctModify ||
+                        prevChange.ctChangeType == VmaChangeType.MOVED_OBJECT ||
+                        prevChange.ctChangeType == VmaChangeType.RENAMED_OBJECT)
                     {
                         found = true;
                         SetWhoChangedChange(prevChange, ele, false, false);
@@ -944,8 +944,8 @@ namespace Ellavan.Vma.Common
                         // happens when the change has no user yet, when a removal is dated before
                         // the event, or when an addition is dated after it.
                         if (prevChange.hWhoChanged.Count == 0 ||
-                            (prevChange.ctChangeType == ChangeType.REMOVED_OBJECT && prevChange.when < eventDate ||
-                             prevChange.ctChangeType == ChangeType.ADDED_OBJECT && prevChange.when > eventDate))
+                            (prevChange.ctChangeType == ChangeType.ctRemove && prevChange.when < eventDate ||
+                             prevChange.ctChangeType == ChangeType.ctAdd && prevChange.when > eventDate))
                         {
                             found = true;
                             SetWhoChangedChange(prevChange, ele, true, false);
@@ -1107,7 +1107,7 @@ namespace Ellavan.Vma.Common
                 prevChange = change;
                 if (prevChange.strObjectType != VirtualObject_VM)
                     continue;
-                if (prevChange.ctChangeType == ChangeType.UPDATED_OBJECT)
+                if (prevChange.ctChangeType == ChangeType.ctModify)
                 {
                     if (getObjectName(prevChange.strObjectGuid) == ele.GetStringProperty(ELEntry.EL_VMNAME))
                     {
@@ -1128,7 +1128,7 @@ namespace Ellavan.Vma.Common
                 prevChange = change;
                 if (prevChange.strObjectType != VirtualObject_VM)
                     continue;
-                if (prevChange.ctChangeType == ChangeType.ADDED_OBJECT)
+                if (prevChange.ctChangeType == ChangeType.ctAdd)
                 {
                     if (getObjectName(prevChange.strObjectGuid) == ele.GetStringProperty(ELEntry.EL_VMNAME))
                     {
@@ -1149,7 +1149,7 @@ namespace Ellavan.Vma.Common
                 prevChange = change;
                 if (prevChange.strObjectType != VirtualObject_VM)
                     continue;
-                if (prevChange.ctChangeType == ChangeType.REMOVED_OBJECT)
+                if (prevChange.ctChangeType == ChangeType.ctRemove)
                 {
                     if (getObjectName(prevChange.strObjectGuid) == ele.GetStringProperty(ELEntry.EL_VMNAME))
                     {

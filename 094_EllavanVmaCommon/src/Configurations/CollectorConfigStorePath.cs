@@ -34,6 +34,7 @@ namespace Ellavan.Vma.Common.Configurations
         /// </summary>
         public const string SslProtocolMask =  "SslProtocolMask"; 
         public static string CollectorGuid = "CollectorGuid";
+        public static string CollectorsRootPath = "/Collectors/";
         public static int CollectorProductCode = 2;
         public static string AuditConfigurationRootName = "AuditConfiguration";
         public static string AuditConfigurationUserNameAttribute = "UserName";

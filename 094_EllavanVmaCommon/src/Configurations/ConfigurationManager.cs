@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Security;
 using Ellavan.AuditCore;
-using Ellavan.Common.Services.Security;
 
 namespace Ellavan.Vma.Common.Configurations
 {
@@ -123,7 +122,7 @@ namespace Ellavan.Vma.Common.Configurations
         public void SetCollectorConfiguration(IACNode collectorNode, CollectorConfiguration configuration)
         {
             CollectorConfigurationBuilder.Update(collectorNode, configuration);
-            _configServer.Store(collectorNode, EnumStoreMode.Ensure);
+            _configServer.Store(collectorNode, EnumStoreMode.esmUpdate);
         }
 
         public Dictionary<string, string> GetScopeItems(string moGuid)

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using Ellavan.Spa.Common;
 
 namespace Ellavan.Vma.Common.Logging
 {

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
+using Ellavan.Spa.Services.Interfaces;
+using Ellavan.Spa.Common;
 
 namespace Ellavan.Vma.Common.Logging
 {

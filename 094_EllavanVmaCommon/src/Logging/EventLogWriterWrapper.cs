@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using Ellavan.Vma.Common.Properties;
+using Ellavan.Spa.Common;
 
 namespace Ellavan.Vma.Common.Logging
 {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Ellavan.Spa.Services.Interfaces;
 
 namespace Ellavan.Vma.Common.Logging
 {

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using Ellavan.Spa.Services.Interfaces;
 
 namespace Ellavan.Vma.Common.Logging
 {

@@ -1,4 +1,5 @@
 using System;
+using Ellavan.Spa.Common.Provider;
 
 namespace Ellavan.Vma.Common.Provider
 {

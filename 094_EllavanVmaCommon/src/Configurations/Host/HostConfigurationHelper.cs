@@ -2,7 +2,6 @@ namespace Ellavan.Vma.Common.Configurations.Host
 {
     using System.IO;
 
-    using Constants = Ellavan.Vma.Common.Configurations.Host.Constants;
 
     /// <summary>
     /// Opens the per-host map file under the system-wide mutex named in Constants.MapFile.

@@ -1,0 +1,21 @@
+using System;
+
+namespace Ellavan.Vma.Common
+{
+    /// <summary>
+    /// Outcome of a collection run as flags: the levels the run reached (Success, Warning, Error,
+    /// Cancelled). DataProviderMask marks a result that the health data provider has not set.
+    /// Written from its callers (EnumHelper, LoggingHelper, StatusUpdater, the e-mail providers).
+    /// </summary>
+    [Flags]
+    public enum CollectResult
+    {
+        None = 0,
+        Success = 1,
+        Warning = 2,
+        Error = 4,
+        Cancelled = 8,
+        All = Success | Warning | Error | Cancelled,
+        DataProviderMask = 0x100
+    }
+}

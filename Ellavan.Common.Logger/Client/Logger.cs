@@ -1,0 +1,60 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Ellavan.Common.Logger.ObjectModel;
+using TraceLevel = Ellavan.Common.Logger.ObjectModel.TraceLevel;
+
+namespace Ellavan.Common.Logger.Client
+{
+    /// <summary>
+    /// The process-wide logger of the product's tools: messages go to the .NET trace listeners,
+    /// verbose and debug ones only when the level set by the last directory listener lets them.
+    /// A directory listener adds a trace listener that writes "Name.log" in its folder, starting
+    /// over (keeping the previous file as "Name.1.log" and so on, up to FilesCount files) once
+    /// the file reaches LogSize.
+    /// </summary>
+    public static class Logger
+    {
+        private static TraceLevel level = TraceLevel.Info;
+
+        public static bool IsDebug()
+        {
+            return level >= TraceLevel.Debug;
+        }
+
+        public static void Debug(string message)
+        {
+            if (level >= TraceLevel.Debug)
+                Trace.WriteLine(message, "Debug");
+        }
+
+        public static void TraceVerbose(string message)
+        {
+            if (level >= TraceLevel.Verbose)
+                Trace.WriteLine(message, "Verbose");
+        }
+
+        public static void AddDirectoryListener(DirectoryListenerInfo info)
+        {
+            level = info.Level;
+            if (string.IsNullOrEmpty(info.Path))
+                return;
+            Directory.CreateDirectory(info.Path);
+            string file = Path.Combine(info.Path, info.Name + ".log");
+            if (File.Exists(file) && new FileInfo(file).Length >= info.LogSize)
+            {
+                for (int i = info.FilesCount - 1; i >= 1; i--)
+                {
+                    string older = Path.Combine(info.Path, info.Name + "." + i + ".log");
+                    string newer = i == 1 ? file : Path.Combine(info.Path, info.Name + "." + (i - 1) + ".log");
+                    if (File.Exists(older))
+                        File.Delete(older);
+                    if (File.Exists(newer))
+                        File.Move(newer, older);
+                }
+            }
+            Trace.Listeners.Add(new TextWriterTraceListener(file, info.Name));
+            Trace.AutoFlush = true;
+        }
+    }
+}
