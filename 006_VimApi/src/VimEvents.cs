@@ -196,13 +196,9 @@ namespace VimApi {
         
         private int keyField;
         
-        private int chainIdField;
-        
         private System.DateTime createdTimeField;
         
         private string userNameField;
-        
-        private string fullFormattedMessageField;
         
         /// <remarks/>
         public int key {
@@ -211,16 +207,6 @@ namespace VimApi {
             }
             set {
                 this.keyField = value;
-            }
-        }
-        
-        /// <remarks/>
-        public int chainId {
-            get {
-                return this.chainIdField;
-            }
-            set {
-                this.chainIdField = value;
             }
         }
         
@@ -241,16 +227,6 @@ namespace VimApi {
             }
             set {
                 this.userNameField = value;
-            }
-        }
-        
-        /// <remarks/>
-        public string fullFormattedMessage {
-            get {
-                return this.fullFormattedMessageField;
-            }
-            set {
-                this.fullFormattedMessageField = value;
             }
         }
         

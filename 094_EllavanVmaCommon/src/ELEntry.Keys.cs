@@ -1,8 +1,9 @@
 namespace Ellavan.Vma.Common
 {
     /// <summary>
-    /// The keys of an event-file line and the logon markers ELEntry's readers ask for. Their
-    /// texts were not shipped, so each holds its own name.
+    /// The keys of an event-file line and the logon markers ELEntry's readers ask for. The event's
+    /// key, creation time and user are the names VI3EventsCollector writes them under (the
+    /// Event members); the other texts were not shipped, so each holds its own name.
     /// </summary>
     internal partial class ELEntry
     {
@@ -15,12 +16,12 @@ namespace Ellavan.Vma.Common
         public const string EL_DETAILSTYPE = "EL_DETAILSTYPE";
         public const string EL_DVPORT = "EL_DVPORT";
         public const string EL_DVSWITCH = "EL_DVSWITCH";
-        public const string EL_EVENTDATETIME = "EL_EVENTDATETIME";
+        public const string EL_EVENTDATETIME = "createdTime";
         public const string EL_EVENTTYPE = "EL_EVENTTYPE";
         public const string EL_FOLDERNAME = "EL_FOLDERNAME";
         public const string EL_HOST = "EL_HOST";
         public const string EL_KEYWORD = "EL_KEYWORD";
-        public const string EL_KT = "EL_KT";
+        public const string EL_KT = "key";
         public const string EL_LOGONDC = "EL_LOGONDC";
         public const string EL_LOGONFOLDER = "EL_LOGONFOLDER";
         public const string EL_LOGON_TYPE_FAILED_LOGON = "EL_LOGON_TYPE_FAILED_LOGON";
@@ -36,7 +37,7 @@ namespace Ellavan.Vma.Common
         public const string EL_STATUS = "EL_STATUS";
         public const string EL_SUSER = "EL_SUSER";
         public const string EL_SYMLINKED = "EL_SYMLINKED";
-        public const string EL_USERNAME = "EL_USERNAME";
+        public const string EL_USERNAME = "userName";
         public const string EL_VCENTER = "EL_VCENTER";
         public const string EL_VMNAME = "EL_VMNAME";
     }

@@ -419,9 +419,9 @@ namespace Ellavan.Vma.Common
         private static string GetEventDataString(Event e)
         {
             StringBuilder sb = new StringBuilder();
-            // The output line is "[TypeName;" followed by all public properties as name:value
+            // The output line is "[TypeName;" followed by all public properties as name=value
             // pairs joined by ";". Nested objects are flattened with dotted names, such as
-            // "vm.name:x".
+            // "vm.name=x".
             sb.Append($"[{e.GetType().Name};");
             sb.Append(GetObjectDataString(e, String.Empty));
 
@@ -449,14 +449,14 @@ namespace Ellavan.Vma.Common
                 }
 
                 var value3 = String.Empty;
-                // Null values, and values that are the object itself, are written as "name:" with
+                // Null values, and values that are the object itself, are written as "name=" with
                 // nothing after it. Skipping the self value prevents endless recursion on a
                 // property that returns its owner.
                 if (value != null && value != parent)
                 {
                     if (value.GetType() == typeof(System.DateTime))
                     {
-                        value3 = $"{propertyName}:{SnapshotHelper.DateTimeToString((DateTime)value)}";
+                        value3 = $"{propertyName}={SnapshotHelper.DateTimeToString((DateTime)value)}";
                     }
                     else if (value.GetType().IsClass && value.GetType() != typeof(string))
                     {
@@ -464,12 +464,12 @@ namespace Ellavan.Vma.Common
                     }
                     else
                     {
-                        value3 = $"{propertyName}:{AD_Utils.EscapeString(value.ToString())}";
+                        value3 = $"{propertyName}={AD_Utils.EscapeString(value.ToString())}";
                     }
                 }
                 else
                 {
-                    value3 = $"{propertyName}:";
+                    value3 = $"{propertyName}=";
                 }
 
                 if (sb.Length != 0)
@@ -670,8 +670,8 @@ namespace Ellavan.Vma.Common
         private static Event[] ReadPrevEvents(VimService vimService, ManagedObjectReference oCollector, int pageSize)
         {
             // The server returns a backward page; reversing it gives the events from oldest to
-            // newest.
-            return vimService.ReadPreviousEvents(oCollector, pageSize).Reverse().ToArray();
+            // newest. Past the oldest event the answer holds no events, which reads as null.
+            return (vimService.ReadPreviousEvents(oCollector, pageSize) ?? new Event[0]).Reverse().ToArray();
         }
     }
 }
