@@ -46,15 +46,14 @@ namespace Ellavan.Vma.Common
               int collectedDuplicates = 0;
               int removed = 0;
               int otherUnchanged = 0;
-              // The format string has four placeholders but only two arguments are passed.
-              Trace.TraceInformation("Opening objects state snapshots from files {0} ({1} Bytes) and {2} ({3} Bytes)", new object[] { new FileInfo(fname1).Length, new FileInfo(fname2).Length });
+              Trace.TraceInformation("Opening objects state snapshots from files {0} ({1} Bytes) and {2} ({3} Bytes)", new object[] { fname1, new FileInfo(fname1).Length, fname2, new FileInfo(fname2).Length });
               string file1 = null;
               string file2 = null;
               try
               {
                   file1 = this.DecompressFile(fname1);
                   file2 = this.DecompressFile(fname2);
-                  Trace.TraceInformation("Sorting objects state snapshots from files {0} ({1} Bytes) and {2} ({3} Bytes)", new object[] { new FileInfo(file1).Length, new FileInfo(file2).Length });
+                  Trace.TraceInformation("Sorting objects state snapshots from files {0} ({1} Bytes) and {2} ({3} Bytes)", new object[] { file1, new FileInfo(file1).Length, file2, new FileInfo(file2).Length });
                   using (StreamReader reader = new StreamReader(file1, System.Text.Encoding.Unicode))
                   {
                       using (StreamReader reader2 = new StreamReader(file2, System.Text.Encoding.Unicode))

@@ -2,10 +2,11 @@ namespace Ellavan.Vma.Common
 {
     /// <summary>
     /// The snapshot record format CRVMObject reads, which was not shipped with the part. A record
-    /// is "id\~path\~type\name=value\name=value...": fields end with DELIMETER followed by
+    /// is "id\path\type\name=value\name=value...": fields end with DELIMETER followed by
     /// Contract.QAM.PathDelimiter, properties are split by DELIMETER and their name and value by
     /// NameValuePairDelimiter. The backslash and "=" follow the "\had_object_class=" entry that
-    /// CRVMObject itself looks for; "~" is the character that entry's value stops at.
+    /// CRVMObject itself looks for; CRVMObject steps one character past a field end, so the path
+    /// delimiter adds nothing to the backslash.
     /// </summary>
     public static class CRVMConstants
     {
@@ -18,7 +19,7 @@ namespace Ellavan.Vma.Common
     {
         public static class QAM
         {
-            public const string PathDelimiter = "~";
+            public const string PathDelimiter = "";
 
             public const string NameValuePairDelimiter = "=";
         }
