@@ -5,6 +5,13 @@ using Xunit;
 
 namespace Security.Tests.CommonHelper
 {
+    /// <summary>Timer callbacks run on the thread pool; these tests run alone so that busy tests can't starve them.</summary>
+    [CollectionDefinition("Timers", DisableParallelization = true)]
+    public class TimersCollection
+    {
+    }
+
+    [Collection("Timers")]
     public class TimerTests
     {
         private sealed class Signal : IWatchdogSignal

@@ -9,6 +9,7 @@ using TaskStatus = Ellavan.Spa.Common.TaskStatus;
 
 namespace Security.Tests.SpaCommon
 {
+    [Collection("Timers")]
     public class SchedulerTests
     {
         [Fact]
