@@ -12,8 +12,8 @@ namespace Ellavan.AuditCore
 
     /// <summary>
     /// Client of the AuditCore Windows service, which takes requests for its named handlers (usage
-    /// statistics upload, AD queries) over its RPC interface. Written from this part's callers;
-    /// its home is Ellavan.AuditCore (042). The service and its RPC interface are not here, so
+    /// statistics upload, AD queries) over its RPC interface. Written from 094's callers. The
+    /// service and its RPC interface are not here, so
     /// opening a handler stops with NotSupportedException, which the callers report.
     /// </summary>
     public static class CServiceClient
