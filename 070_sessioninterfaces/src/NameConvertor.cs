@@ -55,14 +55,14 @@ namespace sessioninterfaces
         {
             switch( targetFormat )
             {
-                case NameFormat.AD:
+                case NameFormat.TitleCase:
                     return ConvertAdName( value );
 
                 case NameFormat.Regular:
                     return ConvertRegularName( value );
             }
 
-            // Reached for any NameFormat value other than AD or Regular.
+            // Reached for any NameFormat value other than TitleCase or Regular.
             throw new ArgumentException( "Incorrect name format specified!" );
         }
 

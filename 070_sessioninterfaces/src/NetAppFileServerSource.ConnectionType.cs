@@ -1,4 +1,5 @@
 using sessioninterfaces;
+using ComputerCollectionTypes = sessioninterfaces.ComputerCollectionTypes;
 
 /// <summary>
 /// NetApp connection type together with its display name

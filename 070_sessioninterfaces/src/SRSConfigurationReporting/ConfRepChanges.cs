@@ -2,6 +2,7 @@ using System;
 using System.Xml.XPath;
 using System.Xml.Serialization;
 
+using PrivaLio;
 using PrivaLio.DataBase;
 using PrivaLio.Xml;
 

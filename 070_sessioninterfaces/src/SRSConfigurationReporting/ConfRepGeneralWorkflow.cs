@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using System.Globalization;
+using PrivaLio;
 using PrivaLio.DataBase;
 using sessioninterfaces.SRSConfigurationReporting.TemeoutManagement;
 
@@ -89,7 +90,7 @@ public class ConfRepGeneralWorkflow : IConfRepGeneralWorkflow
         Trace.TraceInformation(ResourceLoader.ResolveString(520486350), (object) confRepPropertyValue.Value);
         switch (item.ObjectChangeType)
         {
-          case ChangeType.Add:
+          case ChangeType.ctAdd:
             // Add items must come grouped by ObjectGUID. If one GUID shows up again after another
             // GUID's group, a second object row is added for it.
             if (currentGuid == string.Empty)
@@ -127,13 +128,13 @@ public class ConfRepGeneralWorkflow : IConfRepGeneralWorkflow
               obj.ObjectPath = confRepPropertyValue.Value.ToString();
             values.Add(confRepPropertyValue);
             continue;
-          case ChangeType.Delete:
+          case ChangeType.ctRemove:
             // ContainsKey uses the default comparer, so this lookup is case-sensitive, unlike the
             // Add branch. Delete items do not close or break the current Add group.
             if (this.dDoubledProperties.ContainsKey(confRepPropertyValue.ObjectProperty.ObjectPropertyName))
               databaseOperator.AddUpdateProperty(confRepPropertyValue, this.sManagedObject);
             continue;
-          case ChangeType.Update:
+          case ChangeType.ctModify:
             continue;
           default:
             continue;

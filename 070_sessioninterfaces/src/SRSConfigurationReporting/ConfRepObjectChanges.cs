@@ -1,3 +1,4 @@
+using PrivaLio;
 using PrivaLio.DataBase;
 
 namespace sessioninterfaces.SRSConfigurationReporting;
