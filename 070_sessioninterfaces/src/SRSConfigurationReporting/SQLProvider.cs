@@ -5,6 +5,6 @@ namespace sessioninterfaces.SRSConfigurationReporting
     /// </summary>
     public static class SQLProvider
     {
-        public static string sProvider = "SQLNCLI10";
+        public static string sProvider = "System.Data.SqlClient";
     }
 }
