@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using sessioninterfaces;
 using sessioninterfaces.Forms;
@@ -31,16 +33,33 @@ namespace Security.Tests.SessionInterfaces
             File.WriteAllText(Path.Combine(source, "b.csv"), "b");
             string target = Path.Combine(dir, "copy");
 
+            // The copy runs on the form's background worker; progress and completion come back
+            // through the thread's context. Mono ties every WinForms context to the first UI thread
+            // of the process (other tests may own it), so they come on pool threads here, and the
+            // test waits for the copied files rather than for the form to close itself.
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            string copiedA = Path.Combine(target, "reports", "a.csv");
+            string copiedB = Path.Combine(target, "reports", "b.csv");
             using (var copier = new DirectoryCopier())
             {
                 copier.Mode = Mode.Copy;
                 copier.SourceItems = new[] { source };
                 copier.Destination = target;
-                copier.ShowDialog();
+                copier.Show();
+                Assert.True(copier.Visible);
+                var clock = Stopwatch.StartNew();
+                while (!(File.Exists(copiedB) && File.Exists(copiedA) && new FileInfo(copiedA).Length == 5000) && clock.Elapsed < TimeSpan.FromSeconds(30))
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(20);
+                }
+                copier.Close();
             }
+            SynchronizationContext.SetSynchronizationContext(previous);
 
-            Assert.Equal(new string('a', 5000), File.ReadAllText(Path.Combine(target, "reports", "a.csv")));
-            Assert.Equal("b", File.ReadAllText(Path.Combine(target, "reports", "b.csv")));
+            Assert.Equal(new string('a', 5000), File.ReadAllText(copiedA));
+            Assert.Equal("b", File.ReadAllText(copiedB));
             Assert.True(File.Exists(Path.Combine(source, "a.csv")));
         }
 
