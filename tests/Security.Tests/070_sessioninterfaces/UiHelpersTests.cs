@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Security.Tests.SessionInterfaces
 {
-    [Collection("sessioninterfaces licence banner")]
+    [Collection("WinForms")]
     public class UiHelpersTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "si-ui-" + Guid.NewGuid().ToString("N"));

@@ -9,7 +9,17 @@ using Xunit;
 
 namespace Security.Tests.SetupCustomActionsTests
 {
+    /// <summary>
+    /// Tests that open forms run alone, one after another: Mono keeps one WinForms message queue
+    /// for the process, and a prompt answered by a test must be the only form open.
+    /// </summary>
+    [CollectionDefinition("WinForms", DisableParallelization = true)]
+    public class WinFormsCollection
+    {
+    }
+
     // A process with a name of its own: a copy of sleep.
+    [Collection("WinForms")]
     public class RestrictedProcessesTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "ca-" + Guid.NewGuid().ToString("N"));
