@@ -31,9 +31,9 @@ namespace PrivaLio
 
         internal const string STR_ERROR = "Error";
         internal const string STR_ERROR_GET_OS = "Failed to get the operating system version: ";
-        internal const string STR_ERR_UNHANDLED = "An unexpected error occurred.";
-        internal const string STR_ERR_UNHANDLED_TRACE_FILE = "See the trace file for details.";
-        internal const string STR_ERR_UNHANDLED_RESTART = "An unexpected error occurred. The application will be restarted.";
-        internal const string STR_ERR_UNHANDLED_RESTART_ADDED = "See the trace file for details.";
+        internal const string STR_ERR_UNHANDLED = "An unexpected error occurred: {1}";
+        internal const string STR_ERR_UNHANDLED_TRACE_FILE = "See the trace files in {0} for details.";
+        internal const string STR_ERR_UNHANDLED_RESTART = "An unexpected error occurred: {0}";
+        internal const string STR_ERR_UNHANDLED_RESTART_ADDED = "Restart the application.";
     }
 }

@@ -1,28 +1,14 @@
-namespace PrivaLio
+namespace PrivaLio.DataBase
 {
     /// <summary>
-    /// Kind of a recorded change; the numbers are stored in the change tables. The act values are
-    /// mailbox actions.
+    /// Kind of a recorded change; the numbers are stored in the change tables.
     /// </summary>
     public enum ChangeType
     {
         ctNone = 0,
         ctAdd = 1,
         ctRemove = 2,
-        ctModify = 3,
-        actFolderOpen = 200,
-        actFolderCreated,
-        actFolderDeleted,
-        actFolderMoveCopy,
-        actFolderMoveCopyBetweenMBX,
-        actAllFolderContentsDeleted,
-        actMessageOpened,
-        actMessageCreatedAndSaved,
-        actChangedMessageSaved,
-        actMessageDeleted,
-        actMessageMoveCopy,
-        actMessageMoveCopyBetweenMBX,
-        actMessageSubmit
+        ctModify = 3
     }
 
     /// <summary>

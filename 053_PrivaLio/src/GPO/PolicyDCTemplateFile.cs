@@ -267,11 +267,9 @@ namespace PrivaLio.GPO
                         str_uturep = str_uturep.Replace("Unicode=", string.Empty);
                         if (str_uturep.StartsWith("yes", StringComparison.CurrentCultureIgnoreCase))
                         {
-                            // The flag is accepted only when the remaining text, once every "yes"
-                            // is removed from the lowercased text, equals "yes". So "Unicode=yes"
-                            // leaves an empty string and is rejected, while "yesyes" leaves "yes"
-                            // and is accepted.
-                            str_uturep = str_uturep.ToLower().Replace("yes", string.Empty);
+                            // The flag is accepted only when the remaining text, lowercased and
+                            // without spaces, is exactly "yes", as in "Unicode=yes".
+                            str_uturep = str_uturep.ToLower().Replace(" ", string.Empty);
                             if (str_uturep == "yes")
                             {
                                 break;

@@ -113,7 +113,7 @@ namespace PrivaLio.TamperProof
 								if( lastLine.StartsWith(SignaturePrefix) )
 								{
 									if( lastLine.Length > SignaturePrefix.Length )
-										result = encoding.GetBytes(lastLine.Substring(SignaturePrefix.Length));
+										result = Convert.FromBase64String(lastLine.Substring(SignaturePrefix.Length));
 								}
 								else
 									result = new byte[]{};
@@ -139,7 +139,7 @@ namespace PrivaLio.TamperProof
 					{
 						sw.Write(Environment.NewLine);
 						sw.Write(SignaturePrefix);
-						sw.Write(encoding.GetString(signatureToWnite));
+						sw.Write(Convert.ToBase64String(signatureToWnite));
 					}
 					break;
 				case SignaturePlace.Top:
