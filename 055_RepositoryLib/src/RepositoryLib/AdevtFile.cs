@@ -5,6 +5,8 @@ namespace RepositoryLib
 {
     public class AdevtFile : IComparable<AdevtFile>, IEquatable<AdevtFile>
     {
+        public const string AUDIT_FILE_EXT = ".evt";
+
         public DateTime StartDateTime;
         public DateTime EndDateTime;
         public string ComputerName = String.Empty;
