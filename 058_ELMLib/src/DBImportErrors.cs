@@ -5,7 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using ELMLib.Helpers;
-using ELMLib.Logging;
+using Ellavan.UAVR.Common.EventLog;
 using PrivaLio;
 using sessioninterfaces;
 

@@ -7,8 +7,10 @@ using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 using ELMLib.License;
-using ELMLib.Logging;
+using Ellavan.UAVR.Common.EventLog;
 using PrivaLio;
+using Ellavan.Common.Reports.Email;
+using sessioninterfaces;
 
 namespace ELMLib
 {
@@ -162,7 +164,7 @@ namespace ELMLib
 			if (healthProvider.GetDailyLogEventsSummary().ContainsKey(LogEventLevel.Error) ||
 				healthProvider.GetLogEventsSummary().ContainsKey(LogEventLevel.Error))
 			{
-				return Ellavan.Common.Reports.Email.Models.CollectionState.CollectionFailed;
+				return Ellavan.Common.Reports.Email.Models.CollectionState.Error;
 			}
 
 			// Reached only when no Error was found above, so in effect this returns warnings when
@@ -170,10 +172,10 @@ namespace ELMLib
 			if (healthProvider.GetLogEventsSummary().ContainsKey(LogEventLevel.Error) ||
 				healthProvider.GetLogEventsSummary().ContainsKey(LogEventLevel.Warn))
 			{
-				return Ellavan.Common.Reports.Email.Models.CollectionState.CollectionWarnings;
+				return Ellavan.Common.Reports.Email.Models.CollectionState.Warning;
 			}
 
-			return Ellavan.Common.Reports.Email.Models.CollectionState.CollectionSucceeded;
+			return Ellavan.Common.Reports.Email.Models.CollectionState.None;
 		}
 
 		/// <summary>
@@ -187,7 +189,7 @@ namespace ELMLib
 				CollectorSiteCode = "ELM",
 				DisplayWorkstation = false,
 				Computer = this.computerName,
-				License = LicenseHelper.GetEmailModelLicense(licenseManager)
+				License = ELMLib.License.LicenseHelper.GetEmailModelLicense(licenseManager)
 			};
 	}
 }

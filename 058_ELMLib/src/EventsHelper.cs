@@ -1,3 +1,5 @@
+using Ellavan.UAVR.Common.EventLog;
+
 namespace ELMLib
 {
 	/// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using RepositoryLib;
+using LogonSessionManagement.Events;
 
 
 namespace ELMLib

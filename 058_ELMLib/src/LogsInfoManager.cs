@@ -6,7 +6,7 @@ using System.IO;
 using System.Xml.Serialization;
 using System.Diagnostics;
 using ELMLib.Helpers;
-using ELMLib.Logging;
+using Ellavan.UAVR.Common.EventLog;
 
 namespace ELMLib
 {

@@ -205,6 +205,11 @@ namespace ELMLib
             }
         }
 
+        public string RuleDirName
+        {
+            get { return "Rules"; }
+        }
+
         private string registryRootName;
 
         public string RegistryRootName

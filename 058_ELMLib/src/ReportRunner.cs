@@ -6,7 +6,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 using sessioninterfaces;
-using sessioninterfaces.ELM_Methods;
+using static sessioninterfaces.ELM_Methods;
 using ELMLib.Helpers;
 
 namespace ELMLib
@@ -21,7 +21,7 @@ namespace ELMLib
         public event ReportRunnerProgressStatusEvent On_change_status;
 
         readonly sessioninterfaces.ELM_Methods.QuietReporingFile quietReporingFile;
-        SessionReportRunnerStatus status = SessionReportRunnerStatus.WARNING;
+        SessionReportRunnerStatus status = SessionReportRunnerStatus.rsFailed;
         public SessionReportRunnerStatus Status
         {
             get { return status; }
@@ -60,7 +60,7 @@ namespace ELMLib
                     }
                 }
 
-                this.status = SessionReportRunnerStatus.RUNNING;
+                this.status = SessionReportRunnerStatus.rsRunning;
                 if (On_change_status != null)
                     On_change_status(this.Status);
 
@@ -94,13 +94,13 @@ namespace ELMLib
                 // overwriting the CANCELED status.
                 if (!IsStoped && File.Exists(quietReporingFile.ReportPath))
                 {
-                    this.status = SessionReportRunnerStatus.COMPLETED;
+                    this.status = SessionReportRunnerStatus.rsCompleted;
                     if (On_change_status != null)
                         On_change_status(this.Status);
                 }
                 else if (!IsStoped)
                 {
-                    this.status = SessionReportRunnerStatus.WARNING;
+                    this.status = SessionReportRunnerStatus.rsFailed;
                     _errorText = ELMLib.Properties.Resources.messageToolErrorAccessFile +
                                         psi.Arguments.Substring(7);
 
@@ -110,7 +110,7 @@ namespace ELMLib
             }
             catch (Exception ex)
             {
-                this.status = SessionReportRunnerStatus.WARNING;
+                this.status = SessionReportRunnerStatus.rsFailed;
                 _errorText = "Cannot run report creator: " + ex.Message;
                 if (On_change_status != null)
                     On_change_status(this.Status);
@@ -127,7 +127,7 @@ namespace ELMLib
 
             p.Kill();
             p.WaitForExit();
-            this.status = SessionReportRunnerStatus.CANCELED;
+            this.status = SessionReportRunnerStatus.rsStopped;
             IsStoped = true;
             try
             {

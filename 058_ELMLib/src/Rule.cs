@@ -1,6 +1,7 @@
 namespace ELMLib
 {
   using RepositoryLib;
+  using LogonSessionManagement.Events;
   using System;
   using System.Collections.Generic;
   using System.IO;

@@ -184,12 +184,12 @@ namespace ELMLib
 						}
 					}
 				}
-				else if (sessioninterfaces.Shared_Methods.GetTraceLevelFromReg(sessioninterfaces.eSessionProvider.ELMPlugin))
+				else if (sessioninterfaces.Shared_Methods.GetTraceLevelFromReg(sessioninterfaces.eSessionProvider.espEventManager))
 					Trace.TraceWarning("There are no rules at all");
 			}
 			else
 			{
-				if (sessioninterfaces.Shared_Methods.GetTraceLevelFromReg(sessioninterfaces.eSessionProvider.ELMPlugin))
+				if (sessioninterfaces.Shared_Methods.GetTraceLevelFromReg(sessioninterfaces.eSessionProvider.espEventManager))
 					Trace.TraceWarning("There are no rules at all. The folder " + m_folderPath + " doesn't exist");
 			}
 		}

@@ -17,5 +17,18 @@ namespace ELMLib
             }
             return ss;
         }
+
+        public static string SecureStringToString(SecureString value)
+        {
+            IntPtr ptr = System.Runtime.InteropServices.Marshal.SecureStringToGlobalAllocUnicode(value);
+            try
+            {
+                return System.Runtime.InteropServices.Marshal.PtrToStringUni(ptr);
+            }
+            finally
+            {
+                System.Runtime.InteropServices.Marshal.ZeroFreeGlobalAllocUnicode(ptr);
+            }
+        }
     }
 }

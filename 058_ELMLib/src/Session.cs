@@ -67,7 +67,7 @@ namespace ELMLib
 		[XmlIgnore]
 		public eSessionProvider Provider
 		{
-			get { return eSessionProvider.ELMPlugin; }
+			get { return eSessionProvider.espEventManager; }
 		}
 
 		public string Description
@@ -103,7 +103,7 @@ namespace ELMLib
 		[XmlIgnore]
 		public ProviderParameterStyle ParameterStyle
 		{
-			get { return ProviderParameterStyle.NameValueCollection; }
+			get { return ProviderParameterStyle.ppsCompCollectionELM; }
 		}
 
 		[XmlIgnore]
@@ -139,15 +139,15 @@ namespace ELMLib
             // value, negative ones included, is a failure.
             if (logStatusString.ErrorCode == 0)
             {
-                logStatusString.Status = SessionStatus.Successful;
+                logStatusString.Status = SessionStatus.ssSuccess;
             }
             else if ((logStatusString.ErrorCode >= 7700) && (logStatusString.ErrorCode <= 8000))
             {
-                logStatusString.Status = SessionStatus.Warning;
+                logStatusString.Status = SessionStatus.ssWarning;
             }
             else
             {
-                logStatusString.Status = SessionStatus.Failed;
+                logStatusString.Status = SessionStatus.ssError;
             }
 
 

@@ -73,13 +73,13 @@ namespace ELMLib
 			{
 				sessionsList.Clear();
 				Trace.TraceWarning("There are no sessions at all folder does not present: " + path);
-				providerInitStatus = ProviderInitStatus.RunNotPossible;
+				providerInitStatus = ProviderInitStatus.psError;
 			}
 
 			// Having no visible session makes a run impossible even when the folder exists and
 			// hidden sessions loaded.
 			if (sessionsList.Count == 0)
-				providerInitStatus = ProviderInitStatus.RunNotPossible;
+				providerInitStatus = ProviderInitStatus.psError;
 		}
 
 		public void DeleteSession(string repositoryPath, String managedObject, IChangeReporterSession session)

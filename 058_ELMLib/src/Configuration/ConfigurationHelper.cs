@@ -19,7 +19,7 @@ namespace ELMLib.Configuration
             {
                 accountNode.SetAttribute("Username", userName);
                 accountNode.SetAttribute("Password", password);
-                cs.Store(accountNode, EnumStoreMode.SMNonRecursive);
+                cs.Store(accountNode, EnumStoreMode.esmUpdate);
             }
         }
 

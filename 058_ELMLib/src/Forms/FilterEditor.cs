@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using PrivaLio;
 using RepositoryLib;
+using LogonSessionManagement.Events;
 
 namespace ELMLib.Forms
 {
@@ -40,7 +41,7 @@ namespace ELMLib.Forms
         private TextBox txtComputer;
         private CheckBox chkCategory;
         private TextBox txtUser;
-        private CNumericTextBox txtCategory;
+        private TextBox txtCategory;
         private CheckBox chkSource;
         private CheckBox chkComputer;
         private TextBox txtSource;
@@ -110,8 +111,8 @@ namespace ELMLib.Forms
             chkError.Checked = (_filter.EventType & EventType.EVENTLOG_ERROR_TYPE) == EventType.EVENTLOG_ERROR_TYPE;
             chkAuditSuccess.Checked = (_filter.EventType & EventType.EVENTLOG_AUDIT_SUCCESS) == EventType.EVENTLOG_AUDIT_SUCCESS;
             chkAuditFailure.Checked = (_filter.EventType & EventType.EVENTLOG_AUDIT_FAILURE) == EventType.EVENTLOG_AUDIT_FAILURE;
-            chkCritical.Checked = (_filter.FullEventType & NewEventLogRecord.EventTypeList.CRITICAL) != 0;
-            chkVerbose.Checked = (_filter.FullEventType & NewEventLogRecord.EventTypeList.VERBOSE) != 0;
+            chkCritical.Checked = (_filter.FullEventType & NewEventLogRecord.EventTypeList.Critical) != 0;
+            chkVerbose.Checked = (_filter.FullEventType & NewEventLogRecord.EventTypeList.Verbose) != 0;
             txtName.Text = _filter.Name;
             txtDescription.Text = _filter.Description;
             var eventIds = string.Empty;
@@ -481,44 +482,44 @@ namespace ELMLib.Forms
             if (chkInformation.Checked)
             {
                 _filter.EventType |= EventType.EVENTLOG_INFORMATION_TYPE;
-                // Information sets the SUCCESS bit in FullEventType and adds two level entries,
+                // Information sets the Information bit in FullEventType and adds two level entries,
                 // where every other type adds one.
-                _filter.FullEventType |= NewEventLogRecord.EventTypeList.SUCCESS;
+                _filter.FullEventType |= NewEventLogRecord.EventTypeList.Information;
                 levels.Add(ac.iz(1664235868));
                 levels.Add(ac.iz(1664235891));
             }
             if (chkWarning.Checked)
             {
                 _filter.EventType |= EventType.EVENTLOG_WARNING_TYPE;
-                _filter.FullEventType |= NewEventLogRecord.EventTypeList.WARNING;
+                _filter.FullEventType |= NewEventLogRecord.EventTypeList.Warning;
                 levels.Add(ac.iz(1664235899));
             }
             if (chkError.Checked)
             {
                 _filter.EventType |= EventType.EVENTLOG_ERROR_TYPE;
-                _filter.FullEventType |= NewEventLogRecord.EventTypeList.ERROR;
+                _filter.FullEventType |= NewEventLogRecord.EventTypeList.Error;
                 levels.Add(ac.iz(1664235907));
             }
             if (chkAuditSuccess.Checked)
             {
                 _filter.EventType |= EventType.EVENTLOG_AUDIT_SUCCESS;
-                _filter.FullEventType |= NewEventLogRecord.EventTypeList.AUDIT_SUCCESS;
+                _filter.FullEventType |= NewEventLogRecord.EventTypeList.AuditSuccess;
                 levels.Add("8");
             }
             if (chkAuditFailure.Checked)
             {
                 _filter.EventType |= EventType.EVENTLOG_AUDIT_FAILURE;
-                _filter.FullEventType |= NewEventLogRecord.EventTypeList.AUDIT_FAILURE;
+                _filter.FullEventType |= NewEventLogRecord.EventTypeList.AuditFaulire;
                 levels.Add("16");
             }
             if (chkCritical.Checked)
             {
-                _filter.FullEventType |= NewEventLogRecord.EventTypeList.CRITICAL;
+                _filter.FullEventType |= NewEventLogRecord.EventTypeList.Critical;
                 levels.Add(ac.iz(1664235915));
             }
             if (chkVerbose.Checked)
             {
-                _filter.FullEventType |= NewEventLogRecord.EventTypeList.VERBOSE;
+                _filter.FullEventType |= NewEventLogRecord.EventTypeList.Verbose;
                 levels.Add(ac.iz(1664235923));
             }
             // Level is a separator-joined list of the ticked levels; it is an empty string when no
@@ -707,7 +708,7 @@ namespace ELMLib.Forms
             txtComputer = new TextBox();
             chkCategory = new CheckBox();
             txtUser = new TextBox();
-            txtCategory = new CNumericTextBox();
+            txtCategory = new TextBox();
             chkSource = new CheckBox();
             chkComputer = new CheckBox();
             txtSource = new TextBox();

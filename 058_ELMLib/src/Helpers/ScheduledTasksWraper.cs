@@ -47,7 +47,7 @@ namespace ELMLib.Helpers
 
                     // First run is one minute from now, then every 10 minutes for 1430 minutes, so
                     // each day's window ends 10 minutes before the next day starts.
-                    task.Triggers.Add(new DailyTrigger(Convert.ToInt16(nextEndTime.Hour), Convert.ToInt16(nextEndTime.Minute)) { DurationMinutes = 1430, IntervalMinutes = 10 });
+                    task.Triggers.Add(new DailyTrigger(Convert.ToInt16(nextEndTime.Hour), Convert.ToInt16(nextEndTime.Minute), 1) { DurationMinutes = 1430, IntervalMinutes = 10 });
                 }
 
                 task.Save();

@@ -3,6 +3,8 @@ using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Security.Principal;
+using Ellavan.UAVR.Common.Impersonation;
+using UAVR.Common.Impersonation;
 
 namespace ELMLib.Impersonation
 {

@@ -1,5 +1,7 @@
 using System;
 using System.Security;
+using Ellavan.UAVR.Common.Impersonation;
+using UAVR.Common.Impersonation;
 
 namespace ELMLib.Impersonation
 {

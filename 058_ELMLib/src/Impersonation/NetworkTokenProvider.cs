@@ -1,4 +1,6 @@
 using System.Net;
+using Ellavan.UAVR.Common.Impersonation;
+using UAVR.Common.Impersonation;
 
 namespace ELMLib.Impersonation
 {

@@ -1,4 +1,3 @@
-using Ellavan.AuditCore.Interfaces;
 using Lorvera = Ellavan.Common.Reports.Email.Models;
 
 namespace ELMLib.License

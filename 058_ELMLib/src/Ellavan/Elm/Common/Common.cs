@@ -155,7 +155,7 @@ namespace Ellavan.Elm.Common
 		{
 			m_machineName = machineName;
 			// This instance owns the manager handle, and Close and Dispose both act on it.
-			m_handle = new ServiceHandle(OpenSCManager(machineName, serviceAccessRights, additionalServiceAccessRights));
+			m_handle = new ServiceHandle(OpenSCManager(machineName, serviceAccessRights, additionalServiceAccessRights), true);
 		}
 
 		/// <summary>
@@ -222,7 +222,7 @@ namespace Ellavan.Elm.Common
 		public void DeleteService(string serviceName)
 		{
 			// The handle is closed when the using block ends, even after a failed delete.
-			using (ServiceHandle service = new ServiceHandle(OpenServiceHandle(serviceName, Methods.ServiceAccessRightsEx.Delete, Array.Empty<Methods.ServiceAccessRightsEx>())))
+			using (ServiceHandle service = new ServiceHandle(OpenServiceHandle(serviceName, Methods.ServiceAccessRightsEx.Delete, Array.Empty<Methods.ServiceAccessRightsEx>()), true))
 			{
 				if (!Methods.DeleteService(service.GetHandle()))
 				{
@@ -525,7 +525,7 @@ namespace ELMLib.Configuration
 		{
 			// When Use_Default_Account is true the shared default account node is used. A deep
 			// clone is kept either way, so the inputs can be released.
-			acNode = (nodeInstance.GetAttributeBool("Use_Default_Account") ? nodeDefaultAccount.CloneNode(deep: true) : nodeInstance.CloneNode(deep: true));
+			acNode = (nodeInstance.GetAttributeBool("Use_Default_Account") ? nodeDefaultAccount.CloneNode(bRecursive: true) : nodeInstance.CloneNode(bRecursive: true));
 			// The constructor takes ownership of both nodes and disposes them, so callers must not
 			// use them afterwards.
 			nodeInstance.Dispose();

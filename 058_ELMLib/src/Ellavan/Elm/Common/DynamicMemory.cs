@@ -1,4 +1,5 @@
 using System;
+using Ellavan.Spa.Common;
 
 namespace Ellavan.Elm.Common
 {

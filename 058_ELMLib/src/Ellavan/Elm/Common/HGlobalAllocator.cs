@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices; 
+using Ellavan.Spa.Common;
 
 namespace Ellavan.Elm.Common
 {

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace ELMLib
+{
+	internal static class EnumerableExtensions
+	{
+		internal static bool HasElements<T>(this IEnumerable<T> items)
+		{
+			return items != null && items.Any();
+		}
+	}
+}
