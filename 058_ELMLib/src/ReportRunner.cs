@@ -12,8 +12,8 @@ using ELMLib.Helpers;
 namespace ELMLib
 {
     /// <summary>
-    /// Runs ReportCreatorApp.exe in quiet mode without a window and reports RUNNING, then
-    /// COMPLETED, WARNING or CANCELED through On_change_status.
+    /// Runs ReportCreatorApp.exe in quiet mode without a window and reports rsRunning, then
+    /// rsCompleted, rsFailed or rsStopped through On_change_status.
     /// </summary>
     public class ReportRunner
     {
