@@ -10,7 +10,7 @@ using System.Reflection;
 // with the /str option, or rebuild your VS project.
 [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
 [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-internal sealed class DialogTexts {
+internal sealed partial class DialogTexts {
     
     private static global::System.Resources.ResourceManager resourceMan;
     

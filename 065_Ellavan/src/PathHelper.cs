@@ -49,6 +49,11 @@ internal static class PathHelper
         return path;
     }
 
+    public static string ConvertToFullPath(string path)
+    {
+        return Path.GetFullPath(path);
+    }
+
     public static bool Is64BitProcess()
     {
         if (System.IntPtr.Size == 8)

@@ -66,7 +66,7 @@ sealed class RotatingFileTraceListener : TraceListener
             try
             {
                 tl = new TextWriterTraceListener(
-                    fileSystem.OpenFile(
+                    fileSystem.FileStreamConstructor(
                         strTraceFile,
                         CreateProductFileSecurity()));
             }
@@ -75,7 +75,7 @@ sealed class RotatingFileTraceListener : TraceListener
                 string newFileName = GetNewFilePath(strTraceFile);
 
                 tl = new TextWriterTraceListener(
-                    fileSystem.OpenFile(
+                    fileSystem.FileStreamConstructor(
                         newFileName,
                         CreateProductFileSecurity()));
 

@@ -24,4 +24,12 @@ internal static class TraceTextFormatter
             DateTime.Now.ToString(ResourceStrings.Lookup(1475276778)),
             content);
     }
+
+    /// <summary>
+    /// Runs of spaces become one space.
+    /// </summary>
+    internal static string DeleteDoubleSpaces(string content)
+    {
+        return content == null ? null : System.Text.RegularExpressions.Regex.Replace(content, " {2,}", " ");
+    }
 }

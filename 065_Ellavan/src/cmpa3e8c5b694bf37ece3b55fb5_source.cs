@@ -25,7 +25,7 @@ internal sealed class DataPathResolver2 : Ellavan.Common.DataPathResolver.IDataP
         {
             this.baseDataPath = Path.Combine(Environment.ExpandEnvironmentVariables(ResourceStrings.Lookup(1475265564)), this.baseDataPath);
         }
-        this.baseDataPath = PathHelper.en(this.baseDataPath);
+        this.baseDataPath = PathHelper.ConvertToFullPath(this.baseDataPath);
     }
 
     public string GetBaseDataPath()
@@ -40,7 +40,7 @@ internal sealed class DataPathResolver2 : Ellavan.Common.DataPathResolver.IDataP
         subPath = Environment.ExpandEnvironmentVariables(subPath);
         if (System.IO.Path.IsPathRooted(subPath))
         {
-            return PathHelper.en(subPath);
+            return PathHelper.ConvertToFullPath(subPath);
         }
         string text;
         string path;
@@ -51,7 +51,7 @@ internal sealed class DataPathResolver2 : Ellavan.Common.DataPathResolver.IDataP
         string text2 = (!text.Equals(string.Empty)) ? System.IO.Path.Combine(Environment.ExpandEnvironmentVariables(this.aliases[text]), path) : path;
         // A relative result is placed under the base data path; an alias that expands to a rooted
         // path is used without the base.
-        return PathHelper.en(System.IO.Path.IsPathRooted(text2) ? text2 : System.IO.Path.Combine(this.GetBaseDataPath(), text2));
+        return PathHelper.ConvertToFullPath(System.IO.Path.IsPathRooted(text2) ? text2 : System.IO.Path.Combine(this.GetBaseDataPath(), text2));
     }
 
     private static bool StartsWithPath(string path, string basePath)

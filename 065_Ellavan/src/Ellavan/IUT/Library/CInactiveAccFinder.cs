@@ -12,6 +12,8 @@ using System.Threading;
 
 using Ellavan.IUT.Library.Extensions;
 using Ellavan.IUT.Library.Factories;
+using Ellavan.PEA.Library.Factories;
+using ImpersonationContext = Ellavan.PEA.Library.ImpersonationContext;
 
 using Microsoft.Win32;
 using PrivaLio;
@@ -118,7 +120,7 @@ namespace Ellavan.IUT.Library
         {
             this.GetImpersonatedCredentials();
             if (this._accessToken != null)
-                return new ImpersonationContext(this._accessToken);
+                return new ImpersonationContext(new Ellavan.PEA.Library.ImpersonationToken(this._accessToken.GetHandle()));
             else
                 return null;
         }
@@ -1482,9 +1484,9 @@ namespace Ellavan.IUT.Library
 		{
             if (_lstTmpPropsToRead == null)
             {
-                CustomMailReportIut cMailRep;
+                PrivaLio.ADInactUserTracker.CustomMailReportIUT cMailRep;
                 string[] lstPropsToLoad = null;
-                cMailRep = new CustomMailReportIut(_reportTemplate, FullVersion);
+                cMailRep = new PrivaLio.ADInactUserTracker.CustomMailReportIUT(_reportTemplate, FullVersion);
                 if (cMailRep.PropNames != null)
                 {
                     lstPropsToLoad = cMailRep.PropNames;

@@ -38,7 +38,7 @@ namespace Ellavan.IUT.Library
 	{
 		public static ICollectorPathsProvider GetDataSourcePathProvider()
 		{
-			return new RegistryCollectorPathsProvider(RegistryDataPathResolver.CreateInstance());
+			return new DefaultCollectorPathsProvider(RegistryDataPathResolver.CreateInstance());
 		}
 
 		public static ICollectorPathsProvider GetDataSourceDefaultPathProvider()

@@ -72,7 +72,7 @@ namespace Ellavan.IUT.Library
 				accountsNode.SetAttribute("Account_Name", userName);
 				accountsNode.SetAttribute("Account_Password", password);
 				// Overwrite mode replaces the stored node so both attributes are written together.
-				configServer.Store(accountsNode, Ellavan.AuditCore.EnumStoreMode.Overwrite);
+				configServer.Store(accountsNode, Ellavan.AuditCore.EnumStoreMode.esmOverride);
 			}
 		}
 

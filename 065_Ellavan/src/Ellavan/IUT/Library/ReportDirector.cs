@@ -14,7 +14,7 @@ namespace Ellavan.IUT.Library
         /// list is sorted in place, so the caller's order changes. Disabled users are kept only
         /// when they carry out-of-office report text.
         /// </summary>
-        public static void Construct(ReportBuilder builder, ArrayList users, CustomMailReportIut columns)
+        public static void Construct(ReportBuilder builder, ArrayList users, PrivaLio.ADInactUserTracker.CustomMailReportIUT columns)
         {
             SUserInfo user = new SUserInfo();
             var rowValues = new List<string>(columns.ParseColumnsBody);

@@ -1,4 +1,5 @@
 using Ellavan.IUT.Library.Factories;
+using Ellavan.PEA.Library.Factories;
 using PrivaLio;
 using PrivaLio.TaskScheduler;
 using PrivaLio.Utility;
@@ -225,8 +226,8 @@ namespace Ellavan.IUT.Library
             string msgstr;
             try
             {
-                VerifyMail.SmartMailVerify(admins, smtpserver, smtpport, sFrom, LocalizedStrings.GetLocalizedString15(),
-                    userName, userPwd, auth, ssl, sslImplicit);
+                VerifyMail.Verify(admins, smtpserver, smtpport, sFrom, LocalizedStrings.GetLocalizedString15(),
+                    userName, userPwd, ssl, sslImplicit);
             }
             catch (Exception ex)
             {

@@ -16,7 +16,7 @@ using Ellavan.PEA.Library.Extensions;
 using Ellavan.PEA.Library.Factories;
 using Stopwatch = System.Diagnostics.Stopwatch;
 using Trace = System.Diagnostics.Trace;
-using SessionInterfaces = Ellavan.PELVEVO.SessionInterfaces;
+using SessionInterfaces = sessioninterfaces;
 
 namespace Ellavan.PEA.Library
 {

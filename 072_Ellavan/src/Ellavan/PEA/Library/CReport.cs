@@ -55,7 +55,7 @@ namespace Ellavan.PEA.Library
             }
             else
             {
-                return new CustomMailReportPen();
+                return new CustomMailReportPen(string.Empty, adminEmail);
             }
         }
 

@@ -51,7 +51,7 @@ namespace Ellavan.PEA.Library
                 moAccountNode.SetAttribute( c.PASSWORD_ATTR, password );
                 // The login and password are only set on the node in memory until this call stores
                 // them.
-                configServer.Store( moAccountNode, EnumStoreMode.Empty );
+                configServer.Store( moAccountNode, EnumStoreMode.esmUpdate );
             }
         }
 

@@ -13,20 +13,11 @@ using System.Windows.Forms;
 using System.DirectoryServices.ActiveDirectory;
 using System.Xml;
 using PrivaLio;
-using Ellavan.Logging;
 using sessioninterfaces;
 using ActiveDs;
-using LMI = Ellavan.PasswordExpirationNotifier.LocalMachineInformation;
 using System.Data.SqlClient;
 using System.Data;
-using Ellavan.Utilities.PEA;
-using Ellavan.AuditCore.ConfigServer;
 using System.DirectoryServices;
-using Ellavan.DeploymentConfiguratorService;
-using Ellavan.Utilities;
-using Ellavan.Utilities.EntityModels;
-using Ellavan.Common.ActiveDirectory.Contracts;
-using Ellavan.Common.AuditCore.ConfigurationServer;
 using Ellavan.PEA.Library;
 
 
@@ -109,7 +100,7 @@ namespace Ellavan.PEA.Library
 		private bool fSmtpUseSSL;
 		private string strSmtpUserName = string.Empty;
 		private string strSmtpUserFrom = string.Empty;
-		private Ellavan.Utilities.PEA.Credentials credentials = new Utilities.PEA.Credentials();
+		private Credentials credentials = new Credentials();
 		private bool useSSLImplicit;
 
 		private bool? notifyManagersOnlyAboutAccounts;
@@ -153,7 +144,7 @@ namespace Ellavan.PEA.Library
 
 		public string SmtpPassOld { get => strSmtpPassOld; set => strSmtpPassOld = value; }
 		public string SmtpPassForStore { get => AD_Utils.EncodeString(strSmtpPass); set => strSmtpPass = AD_Utils.DecodeString(value); }
-		public Ellavan.Utilities.PEA.Credentials Credentials { get => credentials; set => credentials = value; }
+		public Credentials Credentials { get => credentials; set => credentials = value; }
 		public bool SmtpAuth { get => fSmtpAuth; set => fSmtpAuth = value; }
 		[XmlIgnore]
 		public string SmtpPass { get => strSmtpPass; set => strSmtpPass = value; }
@@ -655,12 +646,12 @@ namespace Ellavan.PEA.Library
 	{
 		public static ICollectorPathsProvider GetDataSourcePathProvider()
 		{
-			return new RegistryCollectorPathsProvider(Common.DataPathResolver.RegistryDataPathResolver.CreateInstance());
+			return new CollectorDataPaths(Common.DataPathResolver.RegistryDataPathResolver.CreateInstance());
 		}
 
 		public static ICollectorPathsProvider GetDataSourceDefaultPathProvider()
 		{
-			return new DefaultCollectorPathsProvider(Common.DataPathResolver.DefaultDataPathResolver.Instance);
+			return new CollectorDataPaths(Common.DataPathResolver.DefaultDataPathResolver.Instance);
 		}
 	}
 

@@ -97,7 +97,7 @@ namespace Ellavan.PEA.Library
 		/// </summary>
 		public static string GetPlatform()
 		{
-			OSBits.Platform platform = OSBits.Platform.UNKNOWN;
+			OSBits.Platform platform = OSBits.Platform.Unknown;
 			string retVal = string.Empty;
 
 			try

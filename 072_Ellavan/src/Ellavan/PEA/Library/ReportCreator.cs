@@ -14,7 +14,7 @@ namespace Ellavan.PEA.Library
         /// <summary>
         /// Starts as Error, so Status reads Error until Run begins.
         /// </summary>
-        private SessionReportRunnerStatus m_status = SessionReportRunnerStatus.reportRunnerStatusError;
+        private SessionReportRunnerStatus m_status = SessionReportRunnerStatus.rsFailed;
         private ReportRunnerProgressStatusEvent m_onChangeStatus;
         private string m_errorText = string.Empty;
 
@@ -62,7 +62,7 @@ namespace Ellavan.PEA.Library
                     File.Delete(fileName);
                 }
 
-                m_status = SessionReportRunnerStatus.reportRunnerStatusRunning;
+                m_status = SessionReportRunnerStatus.rsRunning;
 
 
                 if (m_onChangeStatus != null)
@@ -97,13 +97,13 @@ namespace Ellavan.PEA.Library
                 // other than 1 with no file counts as an error.
                 if (File.Exists(m_reportFileName))
                 {
-                    m_status = SessionReportRunnerStatus.reportRunnerStatusSuccess;
+                    m_status = SessionReportRunnerStatus.rsCompleted;
                     if (m_onChangeStatus != null)
                         m_onChangeStatus(Status);
                 }
                 else
                 {
-                    m_status = SessionReportRunnerStatus.reportRunnerStatusError;
+                    m_status = SessionReportRunnerStatus.rsFailed;
                     errorText = "PEA engine run unsuccessfully: " + processInfo.Arguments.Substring(7);
                     if (m_onChangeStatus != null)
                         m_onChangeStatus(Status);
@@ -111,7 +111,7 @@ namespace Ellavan.PEA.Library
             }
             catch (Exception ex)
             {
-                m_status = SessionReportRunnerStatus.reportRunnerStatusError;
+                m_status = SessionReportRunnerStatus.rsFailed;
                 errorText = "Failed to run PEA engine: " + ex.Message;
                 if (m_onChangeStatus != null)
                     m_onChangeStatus(Status);
@@ -120,7 +120,7 @@ namespace Ellavan.PEA.Library
         public void Stop()
         {
             if (m_onChangeStatus != null)
-                m_onChangeStatus(SessionReportRunnerStatus.reportRunnerStatusStopped);
+                m_onChangeStatus(SessionReportRunnerStatus.rsStopped);
             // Raises Stopped before deleting. File.Delete does nothing if the file is missing, but
             // throws if Initialize was never called and the name is null.
             File.Delete(m_reportFileName);

@@ -1,3 +1,5 @@
+using Ellavan.PEA.Library.Events;
+
 namespace Ellavan.IUT.Library.Events
 {
     /// <summary>

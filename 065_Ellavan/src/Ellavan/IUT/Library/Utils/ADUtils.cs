@@ -9,6 +9,7 @@ using System.Security.Principal;
 using System.Text;
 using System.Windows.Forms;
 using Ellavan.IUT.Library.Factories;
+using Ellavan.PEA.Library.Factories;
 using PrivaLio;
 using PrivaLio.DirectoryObjectPicker;
 
@@ -181,7 +182,7 @@ namespace Ellavan.IUT.Library.Utils
             {
                 // The SelectOUChild forms get listView1 itself and add entries to it directly.
                 // They do not go through the duplicate check below.
-                if (m_DialogType == SelectionDialogType.GPOList_SOM)
+                if (m_DialogType == SelectionDialogType.GPOList)
                 {
                     var SELFormChild = new SelectOUChild(listView1, false, UsersContainer, m_prodDisplName)
                     {

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.DirectoryServices;
 using System.Runtime.InteropServices;
 using Ellavan.IUT.Library.Factories;
+using Ellavan.PEA.Library.Factories;
 
 namespace Ellavan.IUT.Library.Utils
 {
@@ -53,6 +54,10 @@ namespace Ellavan.IUT.Library.Utils
 		/// The dialog type decides which input is shown: a text box for File and Exchange, a
 		/// service combo box for Services unless the all-services box is checked.
 		/// </summary>
+		public SelectOUChild( ListView lvList, bool allTypesAllowed, String rootADsPath ) : this( lvList, allTypesAllowed, rootADsPath, null, null, PrivaLio.DirectoryObjectPicker.SelectionDialogType.OUs )
+		{
+		}
+
 		public SelectOUChild( ListView lvList, bool allTypesAllowed, String rootADsPath, String strText, String strTitle, PrivaLio.DirectoryObjectPicker.SelectionDialogType type )
 		{
 			//

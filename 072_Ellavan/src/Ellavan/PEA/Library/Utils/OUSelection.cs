@@ -1,5 +1,6 @@
 using PrivaLio;
 using PrivaLio.DirectoryObjectPicker;
+using DirectoryObjectPicker = PrivaLio.DirectoryObjectPicker;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -156,7 +157,7 @@ namespace Ellavan.PEA.Library.Utils
 				// lstbxObjects. The remaining types use the object picker.
 				if (this._dialogType == SelectionDialogType.OUs)
 				{
-					new SelectOUChild(this.lstbxObjects, bptreeToParentObject: false, this._rootCtrl, this._productDispName)
+					new SelectOUChild(this.lstbxObjects, allTypesAllowed: false, this._rootCtrl, this._productDispName)
 					{
 						Icon = base.Icon,
 						ShowIcon = base.ShowIcon
@@ -164,7 +165,7 @@ namespace Ellavan.PEA.Library.Utils
 				}
 				else if (this._dialogType == SelectionDialogType.ChildOUs)
 				{
-					new SelectOUChild(this.lstbxObjects, bptreeToParentObject: true, this._rootCtrl, this._productDispName)
+					new SelectOUChild(this.lstbxObjects, allTypesAllowed: true, this._rootCtrl, this._productDispName)
 					{
 						Icon = base.Icon,
 						ShowIcon = base.ShowIcon
@@ -172,7 +173,7 @@ namespace Ellavan.PEA.Library.Utils
 				}
 				else if (this._dialogType == SelectionDialogType.ContainersAndOUs)
 				{
-					new SelectOUChild(this.lstbxObjects, bptreeToParentObject: true, this._rootCtrl, OUSSaveLoad.getStaticOuLdapString(), OUSSaveLoad.getStaticContainerLdapString(), this._dialogType, this._productDispName)
+					new SelectOUChild(this.lstbxObjects, allTypesAllowed: true, this._rootCtrl, OUSSaveLoad.getStaticOuLdapString(), OUSSaveLoad.getStaticContainerLdapString(), this._dialogType, this._productDispName)
 					{
 						Icon = base.Icon,
 						ShowIcon = base.ShowIcon
@@ -180,7 +181,7 @@ namespace Ellavan.PEA.Library.Utils
 				}
 				else if (this._dialogType == SelectionDialogType.ComputersOUAndForDynamic)
 				{
-					new SelectOUChild(this.lstbxObjects, bptreeToParentObject: true, this._rootCtrl, OUSSaveLoad.getComputerOuLdapString(), OUSSaveLoad.getComputerContainerLdapString(), this._dialogType, this._productDispName)
+					new SelectOUChild(this.lstbxObjects, allTypesAllowed: true, this._rootCtrl, OUSSaveLoad.getComputerOuLdapString(), OUSSaveLoad.getComputerContainerLdapString(), this._dialogType, this._productDispName)
 					{
 						Icon = base.Icon,
 						ShowIcon = base.ShowIcon
@@ -188,7 +189,7 @@ namespace Ellavan.PEA.Library.Utils
 				}
 				else if (this._dialogType == SelectionDialogType.ComputersOU)
 				{
-					new SelectOUChild(this.lstbxObjects, bptreeToParentObject: true, this._rootCtrl, OUSSaveLoad.getComputerOuLdapString(), OUSSaveLoad.getComputerContainerLdapString(), this._dialogType, this._productDispName)
+					new SelectOUChild(this.lstbxObjects, allTypesAllowed: true, this._rootCtrl, OUSSaveLoad.getComputerOuLdapString(), OUSSaveLoad.getComputerContainerLdapString(), this._dialogType, this._productDispName)
 					{
 						Icon = base.Icon,
 						ShowIcon = base.ShowIcon

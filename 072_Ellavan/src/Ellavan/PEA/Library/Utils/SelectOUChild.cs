@@ -47,6 +47,11 @@ namespace Ellavan.PEA.Library.Utils
         private Label lblTextInfo;
         private CheckBox cbListView;
         private ComboBox cbBoxView;
+        public SelectOUChild(ListView lvList, bool allTypesAllowed, string rootADsPath)
+            : this(lvList, allTypesAllowed, rootADsPath, null, null, SelectionDialogType.OUs)
+        {
+        }
+
         public SelectOUChild(ListView lvList, bool allTypesAllowed, string rootADsPath, string strText, string strTitle, SelectionDialogType type)
         {
             //
