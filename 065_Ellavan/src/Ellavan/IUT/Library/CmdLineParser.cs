@@ -17,12 +17,12 @@ namespace Ellavan.IUT.Library
 
 
 		/// <summary>
-		/// Writes the whole task to a file and returns only "-profileid=&lt;Profile&gt;", so that
-		/// file must exist before the returned line is used.
+		/// Writes the whole task to a file and returns only "-xmlcfg=&lt;Profile&gt;", the line
+		/// ParseParams loads that file back from.
 		/// </summary>
 		public static string GenerateCmdLine(CTaskInfo ti)
 		{
-			string str = "-profileid=" + ti.Profile;
+			string str = "-xmlcfg=" + ti.Profile;
 			string str1 = XmlUtility.Obj2XmlStr<CTaskInfo>(ti);
 			string taskinfoFilePath = HelperFunc.GetTaskinfoFilePath(ti);
 			File.WriteAllText(taskinfoFilePath, str1);

@@ -354,7 +354,7 @@ namespace Ellavan.PEA.Library
 		private static string PARAM_SMSEXPIRATIONSCHEDULE = "nSmsExpPeriodNotify";
 		public static string GenerateCmdLine(CTaskInfo ti)
 		{
-			return String.Format("{0}=\"{1}\"", PARAM_LOADTASKINFO, ti.Profile.ConvertNormalToEncodedManObjName());
+			return String.Format("-{0}=\"{1}\"", PARAM_LOADTASKINFO, ti.Profile.ConvertNormalToEncodedManObjName());
 		}
 
 		public static bool ParseParams(string strParams, ref CTaskInfo ti)
