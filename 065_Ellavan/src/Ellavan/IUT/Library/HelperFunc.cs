@@ -51,10 +51,10 @@ namespace Ellavan.IUT.Library
 		/// </summary>
 		public static object GetRegistryValue(string name)
 		{
-			string subKey = Path.GetDirectoryName(name);
-			using (RegistryKey key = Registry.LocalMachine.OpenSubKey(string.IsNullOrEmpty(subKey) ? ProductRegistryKey : ProductRegistryKey + "\\" + subKey))
+			int split = name.LastIndexOf('\\');
+			using (RegistryKey key = Registry.LocalMachine.OpenSubKey(split < 0 ? ProductRegistryKey : ProductRegistryKey + "\\" + name.Substring(0, split)))
 			{
-				return key?.GetValue(name.Substring(name.LastIndexOf('\\') + 1));
+				return key?.GetValue(name.Substring(split + 1));
 			}
 		}
 	}

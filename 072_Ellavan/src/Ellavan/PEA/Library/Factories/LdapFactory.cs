@@ -3,8 +3,7 @@ using System.DirectoryServices;
 namespace Ellavan.PEA.Library.Factories
 {
     /// <summary>
-    /// Opens directory entries with Kerberos/NTLM, signed and sealed when the collector settings
-    /// ask for it, and as the task's account when the task has one.
+    /// Opens directory entries with Kerberos/NTLM, as the task's account when the task has one.
     /// </summary>
     public static class LdapFactory
     {
@@ -42,8 +41,6 @@ namespace Ellavan.PEA.Library.Factories
         private static AuthenticationTypes GetAuthenticationTypes(bool useSSL)
         {
             AuthenticationTypes types = AuthenticationTypes.Secure;
-            if (ConfigurationHelper.IsSigningAndSealing())
-                types |= AuthenticationTypes.Signing | AuthenticationTypes.Sealing;
             if (useSSL)
                 types |= AuthenticationTypes.SecureSocketsLayer;
             return types;
