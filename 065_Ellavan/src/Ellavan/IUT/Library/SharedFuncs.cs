@@ -147,7 +147,7 @@ namespace Ellavan.IUT.Library
 
         public static string CreateProgress()
         {
-            return Shared_Methods.GetProviderVariable(eSessionProvider.SESSION_PROVIDER_IU_ProgressPath);
+            return Shared_Methods.GetProviderVariable(eSessionProvider.espIUT);
         }
 
         public static string GetDataPath()

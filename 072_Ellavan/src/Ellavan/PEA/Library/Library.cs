@@ -366,7 +366,7 @@ namespace Ellavan.PEA.Library
 		{
 			int pos;
 			bool bRes = true;
-			fullver = AD_Utils.IsFullVersion(sessioninterfaces.Shared_Methods.GetProviderProductCode(eSessionProvider.SCOM));
+			fullver = AD_Utils.IsFullVersion(sessioninterfaces.Shared_Methods.GetProviderProductCode(eSessionProvider.espPen));
 			foreach (String s in arrParams)
 			{
 				if (s.Length > 0 && s[0] != '-')
