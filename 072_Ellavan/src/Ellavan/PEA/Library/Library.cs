@@ -13,20 +13,11 @@ using System.Windows.Forms;
 using System.DirectoryServices.ActiveDirectory;
 using System.Xml;
 using PrivaLio;
-using Ellavan.Logging;
 using sessioninterfaces;
 using ActiveDs;
-using LMI = Ellavan.PasswordExpirationNotifier.LocalMachineInformation;
 using System.Data.SqlClient;
 using System.Data;
-using Ellavan.Utilities.PEA;
-using Ellavan.AuditCore.ConfigServer;
 using System.DirectoryServices;
-using Ellavan.DeploymentConfiguratorService;
-using Ellavan.Utilities;
-using Ellavan.Utilities.EntityModels;
-using Ellavan.Common.ActiveDirectory.Contracts;
-using Ellavan.Common.AuditCore.ConfigurationServer;
 using Ellavan.PEA.Library;
 
 
@@ -109,7 +100,7 @@ namespace Ellavan.PEA.Library
 		private bool fSmtpUseSSL;
 		private string strSmtpUserName = string.Empty;
 		private string strSmtpUserFrom = string.Empty;
-		private Ellavan.Utilities.PEA.Credentials credentials = new Utilities.PEA.Credentials();
+		private Credentials credentials = new Credentials();
 		private bool useSSLImplicit;
 
 		private bool? notifyManagersOnlyAboutAccounts;
@@ -153,7 +144,7 @@ namespace Ellavan.PEA.Library
 
 		public string SmtpPassOld { get => strSmtpPassOld; set => strSmtpPassOld = value; }
 		public string SmtpPassForStore { get => AD_Utils.EncodeString(strSmtpPass); set => strSmtpPass = AD_Utils.DecodeString(value); }
-		public Ellavan.Utilities.PEA.Credentials Credentials { get => credentials; set => credentials = value; }
+		public Credentials Credentials { get => credentials; set => credentials = value; }
 		public bool SmtpAuth { get => fSmtpAuth; set => fSmtpAuth = value; }
 		[XmlIgnore]
 		public string SmtpPass { get => strSmtpPass; set => strSmtpPass = value; }
@@ -363,7 +354,7 @@ namespace Ellavan.PEA.Library
 		private static string PARAM_SMSEXPIRATIONSCHEDULE = "nSmsExpPeriodNotify";
 		public static string GenerateCmdLine(CTaskInfo ti)
 		{
-			return String.Format("{0}=\"{1}\"", PARAM_LOADTASKINFO, ti.Profile.ConvertNormalToEncodedManObjName());
+			return String.Format("-{0}=\"{1}\"", PARAM_LOADTASKINFO, ti.Profile.ConvertNormalToEncodedManObjName());
 		}
 
 		public static bool ParseParams(string strParams, ref CTaskInfo ti)
@@ -375,7 +366,7 @@ namespace Ellavan.PEA.Library
 		{
 			int pos;
 			bool bRes = true;
-			fullver = AD_Utils.IsFullVersion(sessioninterfaces.Shared_Methods.GetProviderProductCode(eSessionProvider.SCOM));
+			fullver = AD_Utils.IsFullVersion(sessioninterfaces.Shared_Methods.GetProviderProductCode(eSessionProvider.espPen));
 			foreach (String s in arrParams)
 			{
 				if (s.Length > 0 && s[0] != '-')
@@ -655,12 +646,12 @@ namespace Ellavan.PEA.Library
 	{
 		public static ICollectorPathsProvider GetDataSourcePathProvider()
 		{
-			return new RegistryCollectorPathsProvider(Common.DataPathResolver.RegistryDataPathResolver.CreateInstance());
+			return new CollectorDataPaths(Common.DataPathResolver.RegistryDataPathResolver.CreateInstance());
 		}
 
 		public static ICollectorPathsProvider GetDataSourceDefaultPathProvider()
 		{
-			return new DefaultCollectorPathsProvider(Common.DataPathResolver.DefaultDataPathResolver.Instance);
+			return new CollectorDataPaths(Common.DataPathResolver.DefaultDataPathResolver.Instance);
 		}
 	}
 
