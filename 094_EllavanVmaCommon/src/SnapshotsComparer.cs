@@ -11,6 +11,7 @@ using Ellavan.Common.Logger.Client;
 using Ellavan.Vma.Common.Configurations;
 
 using PrivaLio;
+using PrivaLio.DataBase;
 using PrivaLio.DataBase.CRVM;
 
 namespace Ellavan.Vma.Common

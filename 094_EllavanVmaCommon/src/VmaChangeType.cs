@@ -1,4 +1,4 @@
-using PrivaLio;
+using PrivaLio.DataBase;
 
 namespace Ellavan.Vma.Common
 {

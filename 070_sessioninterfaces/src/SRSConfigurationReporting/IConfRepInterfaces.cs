@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using PrivaLio;
+using PrivaLio.DataBase;
 
 namespace sessioninterfaces.SRSConfigurationReporting
 {

@@ -31,7 +31,8 @@ namespace Security.Tests.RemotingHostTests
                     parent.Kill();
                     Assert.True(host.WaitForExit(10000));
                     Assert.Equal(0, host.ExitCode);
-                    Assert.Equal(string.Empty, host.StandardError.ReadToEnd());
+                    // Mono's X11 driver may note that it could not set X locale modifiers; the host itself writes nothing.
+                    Assert.Equal(string.Empty, host.StandardError.ReadToEnd().Replace("Could not set X locale modifiers\n", string.Empty));
                 }
                 finally
                 {

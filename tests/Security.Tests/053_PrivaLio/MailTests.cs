@@ -13,7 +13,7 @@ using Xunit;
 namespace Security.Tests.PrivaLioTests
 {
     // VerifyMail shows a message box, so it shares the forms collection.
-    [Collection("PrivaLio forms")]
+    [Collection("WinForms")]
     public class MailTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "pl-mail-" + Guid.NewGuid().ToString("N"));

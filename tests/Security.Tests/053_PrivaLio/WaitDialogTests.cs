@@ -8,7 +8,7 @@ using Xunit;
 namespace Security.Tests.PrivaLioTests
 {
     // Forms run their message loops on the test thread; Mono's WinForms takes one such loop at a time.
-    [Collection("PrivaLio forms")]
+    [Collection("WinForms")]
     public class WaitDialogTests
     {
         private sealed class Connection

@@ -10,13 +10,16 @@ namespace Security.Tests.RepositoryLib
         private static readonly DateTime Start = new DateTime(2026, 3, 1, 8, 0, 0, DateTimeKind.Utc);
         private static readonly DateTime End = new DateTime(2026, 3, 1, 9, 30, 0, DateTimeKind.Utc);
 
+        // The archive keeps the files in \computer\log\ folders; AdevtFile reads the file name alone,
+        // in the flat form computer-log-range (the program runs with MONO_IOMAP=all, as on Windows).
         [Fact]
         public void ArchiveFileNameParsesIntoItsFieldsAndIsMadeBackFromThem()
         {
             string name = AdevtFile.CreateFileName("PC1", "Security", 100, Start, 250, End);
-            Assert.Equal("\\PC1\\Security\\100-" + Repository.TimeToDWORD(Start) + "-250-" + Repository.TimeToDWORD(End) + AdevtFile.AUDIT_FILE_EXT, name);
+            string range = "100-" + Repository.TimeToDWORD(Start) + "-250-" + Repository.TimeToDWORD(End);
+            Assert.Equal("\\PC1\\Security\\" + range + AdevtFile.AUDIT_FILE_EXT, name);
 
-            var file = new AdevtFile(name);
+            var file = new AdevtFile("PC1-Security-" + range + AdevtFile.AUDIT_FILE_EXT);
             Assert.Equal("PC1", file.ComputerName);
             Assert.Equal("Security", file.EventLogName);
             Assert.Equal(100u, file.StartRecordNumber);
@@ -29,8 +32,7 @@ namespace Security.Tests.RepositoryLib
         [Fact]
         public void OutputFolderOfTheLogIsCollapsedForParsingAndRestored()
         {
-            string name = AdevtFile.CreateFileName("PC1", "ADEVT\\OUT\\Security", 1, Start, 2, End);
-            var file = new AdevtFile(name);
+            var file = new AdevtFile("PC1-ADEVT\\OUT\\Security-1-" + Repository.TimeToDWORD(Start) + "-2-" + Repository.TimeToDWORD(End) + AdevtFile.AUDIT_FILE_EXT);
             Assert.Equal("PC1", file.ComputerName);
             Assert.Equal("ADEVT\\OUT\\Security", file.EventLogName);
         }

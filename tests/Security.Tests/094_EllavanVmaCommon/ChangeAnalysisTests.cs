@@ -6,7 +6,7 @@ using System.Threading;
 using Ellavan.Common.Compression;
 using Ellavan.Vma.Common;
 using Ellavan.Vma.Common.Configurations;
-using PrivaLio;
+using PrivaLio.DataBase;
 using PrivaLio.DataBase.CRVM;
 using Xunit;
 
