@@ -7,12 +7,6 @@ namespace Ellavan.Common.PrivaLio
 {
     public class LicenseOperator
     {
-        /// <summary>
-        /// The product's licence check, PrivaLio's LicenseHelper. It is found by name where setup
-        /// runs; where it cannot be loaded no licence counts as valid.
-        /// </summary>
-        private const string LicenseHelperTypeName = "PrivaLio.LicenseHelper, PrivaLio";
-
         public class CheckCollector
         {
             /// <summary>
@@ -31,20 +25,12 @@ namespace Ellavan.Common.PrivaLio
         /// </summary>
         public static int CheckLicenses(List<CheckCollector> collectors, Session session)
         {
-            Type licenseHelper = Type.GetType(LicenseHelperTypeName);
-            if (licenseHelper == null)
-            {
-                session.Log("License check '{0}' could not be loaded", LicenseHelperTypeName);
-                return 1;
-            }
-
             foreach (CheckCollector collector in collectors)
             {
                 try
                 {
                     // No UI: the installer shows the result itself.
-                    object helper = Activator.CreateInstance(licenseHelper, collector.Suffix, collector.Suffix, new[] { collector.Suffix }, false, true);
-                    bool valid = (bool)licenseHelper.GetMethod("CheckLicense", Type.EmptyTypes).Invoke(helper, null);
+                    bool valid = new global::PrivaLio.LicenseHelper(collector.Suffix, collector.Suffix, new[] { collector.Suffix }, false, true).CheckLicense();
                     session.Log("License of {0} valid: {1}", collector.Suffix, valid);
                     if (valid)
                         return 0;
