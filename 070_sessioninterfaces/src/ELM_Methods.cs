@@ -13,6 +13,11 @@ namespace sessioninterfaces
         public class QuietReporingFile
         {
             public string ReportPath { get; set; }
+
+            /// <summary>
+            /// The event log the report is made of.
+            /// </summary>
+            public string eventlog { get; set; }
         }
 
         /// <summary>
