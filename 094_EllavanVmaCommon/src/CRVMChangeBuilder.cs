@@ -510,7 +510,7 @@ namespace Ellavan.Vma.Common
               if (collected.TryGetValue(id, out _collected))
               {
                   var elemToChange = _collected.Item2;
-                  elemToChange.ctChangeType = VmaChangeType.ctCollectedObject;
+                  elemToChange.ctChangeType = ChangeType.ctCollectedObject;
                   // The single detail records the path on the removed side as the old value and
                   // the path on the added side as the new value.
                   elemToChange.arrDetails = new ArrayList() { new CRVMChangeDetails() { strPropNameVMWare = "collectedobject", strPropName = "collectedobject", strNewVal = change.ctChangeType == ChangeType.ctAdd ? change.strObjectPath : elemToChange.strObjectPath, strOldVal = change.ctChangeType == ChangeType.ctRemove ? change.strObjectPath : elemToChange.strObjectPath } };
@@ -552,13 +552,13 @@ namespace Ellavan.Vma.Common
               if (change.arrDetails.Count == 0)
               {
                   reverted = change;
-                  reverted.ctChangeType = VmaChangeType.ctReverted;
+                  reverted.ctChangeType = ChangeType.ctReverted;
               }
               // otherwise, report the flags change separately
               else
               {
                   reverted = new CRVMChangeElem();
-                  reverted.ctChangeType = VmaChangeType.ctReverted;
+                  reverted.ctChangeType = ChangeType.ctReverted;
                   reverted.strObjectGuid = change.strObjectGuid;
                   reverted.strObjectPath = change.strObjectPath;
                   reverted.strObjectType = change.strObjectType;
@@ -585,7 +585,7 @@ namespace Ellavan.Vma.Common
           var serverName = change.arrDetails.OfType<CRVMChangeDetails>().Where(x => x.strPropNameVMWare.Equals("ServerName;Class.props.Prop.Value", StringComparison.OrdinalIgnoreCase) && (x.strOldVal != x.strNewVal) && (x.strOldVal != null) && (x.strNewVal != null)).SingleOrDefault();
           if (serverName != null)
           {
-              change.ctChangeType = VmaChangeType.ctCollectedObject;
+              change.ctChangeType = ChangeType.ctCollectedObject;
           }
       }
 
@@ -757,9 +757,9 @@ namespace Ellavan.Vma.Common
                       changes.added++;
                       break;
 
-                  case VmaChangeType.ctReverted:
+                  case ChangeType.ctReverted:
                   case ChangeType.ctModify:
-                  case VmaChangeType.ctCollectedObject:
+                  case ChangeType.ctCollectedObject:
                       changes.modified++;
                       break;
 

@@ -184,7 +184,7 @@ namespace Ellavan.Vma.Common
                 // trace level.
                 if (OmitStoreHelper.IsActivityRecordOmitted(monitoringPlan, serverName, elem, out int id, out bool logged))
                 {
-                    (elem.ctChangeType == VmaChangeType.ChangeTypeRead ? (Action<string>)Logger.Debug : Logger.TraceVerbose)(
+                    (elem.ctChangeType == ChangeType.ChangeTypeRead ? (Action<string>)Logger.Debug : Logger.TraceVerbose)(
                         $"Changes filtered out by Omit (rule type: {elem.ctChangeType}, target type: {elem.strObjectType}, target path: {elem.strObjectPath}, logged: {(logged ? "yes" : "no")}, id: {id})");
                     changes.changes.RemoveAt(c);
                     switch (elem.ctChangeType)
@@ -196,8 +196,8 @@ namespace Ellavan.Vma.Common
                             changes.removed--;
                             break;
                         case ChangeType.ctModify:
-                        case VmaChangeType.ChangeTypeAttachHW:
-                        case VmaChangeType.ChangeTypeDetachHW:
+                        case ChangeType.ChangeTypeAttachHW:
+                        case ChangeType.ChangeTypeDetachHW:
                             changes.modified--;
                             break;
                         default:

@@ -424,14 +424,14 @@ namespace Ellavan.Vma.Common
             switch (ele.GetStringProperty(ELEntry.EL_EVENTTYPE))
             {
                 case VI3_EVENT_TASK_LOGON_USER:
-                    dynUserPath.ctChangeType = VmaChangeType.LOGON;
+                    dynUserPath.ctChangeType = ChangeType.LOGON;
                     break;
                 case VI3_EVENT_TASK_LOGOFF_USER:
-                    dynUserPath.ctChangeType = VmaChangeType.LOGOFF;
+                    dynUserPath.ctChangeType = ChangeType.LOGOFF;
                     break;
                 case VI3_EVENT_TASK_FAILURE_LOGON:
                 case VI3_EVENT_TASK_FAILURE:
-                    dynUserPath.ctChangeType = VmaChangeType.FAILED_LOGON;
+                    dynUserPath.ctChangeType = ChangeType.FAILED_LOGON;
                     var detailsMsg = ele.GetStringProperty(ELEntry.EL_DETAILSMSG);
                     if (!string.IsNullOrEmpty(detailsMsg))
                     {
@@ -448,7 +448,7 @@ namespace Ellavan.Vma.Common
                     // For task-complete events, any status other than the logon marker is recorded
                     // as a failed logon. The session name comes from the CN in the details.
                     dynUserPath.ctChangeType = (ele.GetStringProperty(ELEntry.EL_STATUS) == ELEntry.EL_LOGON_TYPE_LOGON)?
-                                                    VmaChangeType.LOGON : VmaChangeType.FAILED_LOGON;
+                                                    ChangeType.LOGON : ChangeType.FAILED_LOGON;
                     objectName = ParseUserLogoffString(ele.GetStringProperty(ELEntry.EL_DETAILSMSG));
                     break;
             }
@@ -774,7 +774,7 @@ namespace Ellavan.Vma.Common
                     var objName = ele.GetStringProperty(ELEntry.EL_OBJNAME);
                     if (string.IsNullOrEmpty(objName) == false)
                     {
-                        if (prevChange.ctChangeType == VmaChangeType.MOVED_OBJECT && prevChange.strObjectGuid.Contains(objName))
+                        if (prevChange.ctChangeType == ChangeType.MOVED_OBJECT && prevChange.strObjectGuid.Contains(objName))
                         {
                             found = true;
                             SetWhoChangedChange(prevChange, ele, false, false);
@@ -931,8 +931,8 @@ namespace Ellavan.Vma.Common
                     getObjectName(prevChange.strObjectGuid) == ele.GetStringProperty(ELEntry.EL_VMNAME))
                 {
                     if (prevChange.ctChangeType == ChangeType.ctModify ||
-                        prevChange.ctChangeType == VmaChangeType.MOVED_OBJECT ||
-                        prevChange.ctChangeType == VmaChangeType.RENAMED_OBJECT)
+                        prevChange.ctChangeType == ChangeType.MOVED_OBJECT ||
+                        prevChange.ctChangeType == ChangeType.RENAMED_OBJECT)
                     {
                         found = true;
                         SetWhoChangedChange(prevChange, ele, false, false);

@@ -8,7 +8,17 @@ namespace PrivaLio.DataBase
         ctNone = 0,
         ctAdd = 1,
         ctRemove = 2,
-        ctModify = 3
+        ctModify = 3,
+        ctReverted = 4,
+        ctCollectedObject = 5,
+        MOVED_OBJECT = 6,
+        RENAMED_OBJECT = 7,
+        LOGON = 8,
+        LOGOFF = 9,
+        FAILED_LOGON = 10,
+        ChangeTypeRead = 11,
+        ChangeTypeAttachHW = 12,
+        ChangeTypeDetachHW = 13
     }
 
     /// <summary>
