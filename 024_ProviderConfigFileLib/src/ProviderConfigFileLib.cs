@@ -56,7 +56,7 @@ namespace ProviderConfigFileLib
 
             ti.bUseAuth = configInfo.Configuration.Settings.SMTPSettings.UseSmtpAuthChecked;
             ti.strUserName = configInfo.Configuration.Settings.SMTPSettings.UserName;
-            ti.strUserPassword = configInfo.Configuration.Settings.SMTPSettings.FIPSUnencryptedUserPassword;
+            ti.strUserPassword = configInfo.Configuration.Settings.SMTPSettings.UnencryptedUserPassword;
             ti.bUseSSL = configInfo.Configuration.Settings.SMTPSettings.UseSSL;
             ti.bUseSSLImplicit = configInfo.Configuration.Settings.SMTPSettings.UseSSLImpliced;
         }
