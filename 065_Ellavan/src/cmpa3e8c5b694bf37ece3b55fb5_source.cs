@@ -160,7 +160,7 @@ internal sealed class UserImpersonator : IResultProvider
     }
 }
 
-internal sealed class AccessToken : IDisposable
+internal sealed class AccessToken : ELMLib.Impersonation.IImpersonationToken
 {
     private IntPtr handle;
     internal AccessToken(IntPtr userHandle)
@@ -171,6 +171,11 @@ internal sealed class AccessToken : IDisposable
     public IntPtr GetHandle()
     {
         return this.handle;
+    }
+
+    public IntPtr TokenHandle
+    {
+        get { return this.handle; }
     }
 
     public void Dispose()

@@ -13,7 +13,7 @@ using System.Threading;
 using Ellavan.IUT.Library.Extensions;
 using Ellavan.IUT.Library.Factories;
 using Ellavan.PEA.Library.Factories;
-using ImpersonationContext = Ellavan.PEA.Library.ImpersonationContext;
+using ImpersonationContext = ELMLib.Impersonation.ImpersonationContext;
 
 using Microsoft.Win32;
 using PrivaLio;
@@ -120,7 +120,7 @@ namespace Ellavan.IUT.Library
         {
             this.GetImpersonatedCredentials();
             if (this._accessToken != null)
-                return new ImpersonationContext(new Ellavan.PEA.Library.ImpersonationToken(this._accessToken.GetHandle()));
+                return new ImpersonationContext(this._accessToken);
             else
                 return null;
         }

@@ -5,6 +5,7 @@ using System.IO;
 using Ellavan.PEA.Library.Events;
 using Ellavan.PEA.Library.License;
 using PrivaLio;
+using ImpersonationToken = ELMLib.Impersonation.ImpersonationToken;
 
 namespace Ellavan.PEA.Library
 {
