@@ -82,10 +82,10 @@ namespace GpoReporting
 
         private IEnumerable<GpoSettings> GetPolicies(IGPMDomain objDomain, PolicyIdCmdArgumentContainer objPolicyIdContainer)
         {
-            // Only the File action type selects policies by id; any other type, or a null
+            // Only the Include action type selects policies by id; any other type, or a null
             // container, treats the listed ids as exclusions, and a null container returns every
             // policy.
-            if (objPolicyIdContainer != null && objPolicyIdContainer.CmdTypeArgument == PolicyIdCmdActionType.File)
+            if (objPolicyIdContainer != null && objPolicyIdContainer.CmdTypeArgument == PolicyIdCmdActionType.Include)
             {
                 return GetPoliciesById(objDomain, objPolicyIdContainer);
             }

@@ -1,0 +1,7 @@
+namespace GPReportingLib
+{
+    public enum ReportType
+    {
+        Html
+    }
+}
