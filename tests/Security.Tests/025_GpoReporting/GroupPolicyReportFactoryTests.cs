@@ -49,15 +49,15 @@ namespace Security.Tests.GpoReporting
             public void OverallStatus() { }
         }
 
-        sealed class Message : GPMStatusMessage
+        sealed class StatusMessage : GPMStatusMessage
         {
             public string Message { get; set; }
         }
 
         sealed class Messages : GPMStatusMsgCollection
         {
-            readonly Message[] items;
-            public Messages(string[] texts) { items = texts.Select(t => new Message { Message = t }).ToArray(); }
+            readonly StatusMessage[] items;
+            public Messages(string[] texts) { items = texts.Select(t => new StatusMessage { Message = t }).ToArray(); }
             public int Count => items.Length;
             public IEnumerator GetEnumerator() => items.GetEnumerator();
         }
@@ -81,7 +81,7 @@ namespace Security.Tests.GpoReporting
             }
         }
 
-        sealed class Domain : GPM, IGPM2, IGPMDomain
+        sealed class TestDomain : GPM, IGPM2, IGPMDomain
         {
             public readonly List<Policy> All = new List<Policy>();
             public string DomainController => "dc1.corp.test";
@@ -111,7 +111,7 @@ namespace Security.Tests.GpoReporting
             }
         }
 
-        readonly Domain domain = new Domain();
+        readonly TestDomain domain = new TestDomain();
         readonly Generator generator = new Generator();
 
         GroupPolicyReportFactory Factory()
