@@ -659,9 +659,8 @@ namespace Ellavan.Vma.Common
             {
                 nextEvents = oDynamicProperties[0].val as Event[];
             }
-            // The reset moves the collector back to the latest position, so the following
-            // ReadPreviousEvents calls start from the newest event. The events from latestPage may
-            // then be read again; duplicates are not removed here.
+            // The reset moves the collector's view to just before the latest page, so the
+            // following ReadPreviousEvents calls go on with the events older than that page.
             vimService.ResetCollector(oCollector);
             isUpDirection = false;
             return nextEvents;

@@ -240,6 +240,7 @@ void xml_write_node(Buf *b, const Node *n, size_t maxDepth, int savePath, int sa
 typedef struct Xr {
     const char *p, *end;
     int restoreTypes;
+    int bad;            /* a tag could not be read to its end: the XML is malformed */
 } Xr;
 
 static void xr_skip_ws(Xr *x)
@@ -335,8 +336,10 @@ static int xr_tag(Xr *x, Tag *t)
 {
     size_t k = 0;
     memset(t, 0, sizeof *t);
-    if (!xr_next_tag(x))
+    if (!xr_next_tag(x)) {
+        x->bad |= x->p < x->end;
         return 0;
+    }
     x->p++;
     if (x->p < x->end && *x->p == '/') {
         t->closing = 1;
@@ -353,7 +356,7 @@ static int xr_tag(Xr *x, Tag *t)
         Buf v = {0};
         xr_skip_ws(x);
         if (x->p >= x->end)
-            return 0;
+            return x->bad = 1, 0;
         if (*x->p == '/') {
             t->selfClosing = 1;
             x->p++;
@@ -367,14 +370,14 @@ static int xr_tag(Xr *x, Tag *t)
         while (x->p < x->end && *x->p != '=')
             x->p++;
         if (x->p + 1 >= x->end)
-            return 0;
+            return x->bad = 1, 0;
         q = x->p[1];
         if (q != '"' && q != '\'')
-            return 0;
+            return x->bad = 1, 0;
         {
             const char *vs = x->p + 2, *ve = memchr(vs, q, (size_t)(x->end - vs));
             if (ve == NULL)
-                return 0;
+                return x->bad = 1, 0;
             unescape(&v, vs, (size_t)(ve - vs));
             buf_putc(&v, 0);
             if (t->nattr < 4) {
@@ -505,6 +508,7 @@ static HRESULT xr_node(Xr *x, Tag *t, Node **out)
     Node *n = node_new(tag_attr(t, "Name"), tag_attr(t, "Type"));
     const char *path = tag_attr(t, "Path");
     HRESULT hr = S_OK;
+    int closed = t->selfClosing;
     if (path)
         n->prefix = path_normalize(path);
     if (!t->selfClosing) {
@@ -512,6 +516,7 @@ static HRESULT xr_node(Xr *x, Tag *t, Node **out)
         while (hr >= 0 && xr_tag(x, &c)) {
             if (c.closing) {
                 tag_free(&c);
+                closed = 1;
                 break;
             }
             if (strcmp(c.name, "Attribute") == 0)
@@ -528,6 +533,8 @@ static HRESULT xr_node(Xr *x, Tag *t, Node **out)
             tag_free(&c);
         }
     }
+    if (hr >= 0 && !closed)
+        hr = E_INVALID_DATA;    /* the input ended inside the node */
     if (hr < 0) {
         node_release(n);
         n = NULL;
@@ -561,6 +568,8 @@ HRESULT xml_read_nodes(const char *text, size_t len, int restoreTypes, Node ***n
             hr = E_INVALID_DATA;
         tag_free(&t);
     }
+    if (hr >= 0 && x.bad)
+        hr = E_INVALID_DATA;
     return hr;
 }
 

@@ -108,7 +108,7 @@ void    xml_write_node(Buf *b, const Node *n, size_t maxDepth, int savePath, int
 HRESULT xml_read_nodes(const char *text, size_t len, int restoreTypes, Node ***nodes, size_t *count);
 
 /* components (components.c) */
-enum { COMP_CFG_PROXY = 1, COMP_ARCHIVE_WRITER, COMP_OPGROUP, COMP_RETRIEVAL, COMP_SUBSCRIPTION };
+enum { COMP_CFG_PROXY = 1, COMP_ARCHIVE_WRITER, COMP_OPGROUP, COMP_RETRIEVAL, COMP_SUBSCRIPTION, COMP_SERVICE_HANDLER };
 typedef struct Comp {
     int   kind;
     int   refs;

@@ -202,8 +202,12 @@ namespace VCenterStub
                         break;
                     }
                 case "ResetCollector":
-                    Find(target).Position = Find(target).Events.Count;
-                    break;
+                    {
+                        // The view goes just before the latest page.
+                        Collector c = Find(target);
+                        c.Position = Math.Max(0, c.Events.Count - c.PageSize);
+                        break;
+                    }
                 case "ReadPreviousEvents":
                     {
                         Collector c = Find(target);

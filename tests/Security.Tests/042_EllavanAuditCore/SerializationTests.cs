@@ -88,11 +88,14 @@ namespace Security.Tests.AuditCore
             }
         }
 
-        [Fact]
-        public void DamagedInputFails()
+        [Theory]
+        [InlineData(NodeSerializationFormat.nsfBinary, "ACNB\x05\0")]
+        [InlineData(NodeSerializationFormat.nsfXml, "<Nodes><Node Name=\"a\"><Attr")]
+        [InlineData(NodeSerializationFormat.nsfXml, "<Nodes><Node Name=\"a\"><Attribute Name=\"x\">1</Attribute>")]
+        public void DamagedInputFails(NodeSerializationFormat format, string input)
         {
-            var deserializer = ACNodeFactory.MakeDeserializer(NodeSerializationFormat.nsfBinary);
-            Assert.Throws<Hrx>(() => deserializer.DeserializeAll(Encoding.ASCII.GetBytes("ACNB\x05\0"), NodeDeSerializationOpts.None));
+            var deserializer = ACNodeFactory.MakeDeserializer(format);
+            Assert.Throws<Hrx>(() => deserializer.DeserializeAll(Encoding.ASCII.GetBytes(input), NodeDeSerializationOpts.None));
         }
     }
 }

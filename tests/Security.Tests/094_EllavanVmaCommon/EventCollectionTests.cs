@@ -82,13 +82,13 @@ namespace Security.Tests.VmaCommon
                 // The name ends with the last event's ticks and key.
                 Assert.EndsWith("." + new DateTime(2026, 3, 1, 10, 5, 0, DateTimeKind.Utc).Ticks + ".5.evt", eventsFile);
                 string[] lines = ReadEventsFile(eventsFile);
-                // Event 2 has no user; the licence EventEx stays. The latest page and the backward
-                // reads after the reset both bring the events, so each is written twice.
-                Assert.Equal(new[] { "[Event;", "[Event;", "[EventEx;", "[EventEx;", "[Event;", "[Event;", "[Event;", "[Event;" },
+                // Event 2 has no user; the licence EventEx stays. The latest page brings the events and
+                // the backward read after the reset goes on before it, so each is written once.
+                Assert.Equal(new[] { "[Event;", "[EventEx;", "[Event;", "[Event;" },
                     lines.Select(l => l.Substring(0, l.IndexOf(';') + 1)));
                 Assert.Contains("userName=VSPHERE\\admin", lines[0]);
                 Assert.Equal(new[] { "RetrieveServiceContent", "Login", "CreateCollectorForEvents", "SetCollectorPageSize", "RetrieveProperties",
-                    "ResetCollector", "ReadPreviousEvents", "ReadPreviousEvents", "DestroyCollector", "Logout" }, vcenter.Calls);
+                    "ResetCollector", "ReadPreviousEvents", "DestroyCollector", "Logout" }, vcenter.Calls);
             }
         }
     }
