@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Xml.Serialization;
@@ -45,6 +46,34 @@ namespace Security.Tests.AleExecutor
             Assert.True(result.IsUnhandledError);
             Assert.Contains("advapi32", result.Error);
             Assert.Contains("AuditSystemPolicyReader", result.ErrorTrace);
+        }
+
+        [Fact]
+        public void AnExecutorRunLogsIntoItsSessionsFileAndNothingToStderr()
+        {
+            // The program as the engine starts it, with its own config; the session is the file's folder.
+            var session = "session-" + Guid.NewGuid().ToString("N");
+            var file = Path.Combine(dir, session, "result.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Ellavan.ALE.Executor.exe");
+            var start = new ProcessStartInfo("mono", $"\"{exe}\" {typeof(AuditPolicy).FullName} \"{file}\"") { UseShellExecute = false, RedirectStandardError = true };
+            string stderr;
+            using (var process = Process.Start(start))
+            {
+                stderr = process.StandardError.ReadToEnd();
+                process.WaitForExit();
+            }
+
+            var log = Path.Combine(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)), "Logs", session + ".log");
+            try
+            {
+                Assert.Equal("", stderr);
+                Assert.Contains("DEBUG Executing: " + typeof(AuditPolicy).FullName, File.ReadAllText(log));
+            }
+            finally
+            {
+                File.Delete(log);
+            }
         }
 
         [Fact]

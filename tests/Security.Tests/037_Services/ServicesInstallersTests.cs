@@ -4,6 +4,7 @@ using System.Linq;
 using Castle.MicroKernel.Registration;
 using Ellavan.ALE;
 using Ellavan.ALE.DomainModel.Network;
+using Ellavan.ALE.DomainModel.Security;
 using Ellavan.ALE.Examiners.Servicing;
 using Ellavan.ALE.Infrastructure.API.Application;
 using Ellavan.ALE.Infrastructure.API.Services;
@@ -63,7 +64,13 @@ namespace Security.Tests.AleServices
                 var lockoutExaminer = creator.CreateExaminer(context);
                 Assert.Equal("AccountLockoutExaminer", lockoutExaminer.GetType().Name);
                 creator.Release(lockoutExaminer);
-                Assert.NotNull(container.Resolve<IDomainProvider>());
+                // The domain factory builds a Domain for the name and credentials passed; here it
+                // stops where the Domain opens the directory (Mono has no DirectoryContext).
+                var domains = container.Resolve<IDomainProvider>();
+                var credentials = new Credentials(new User("corp.local", "admin", null, User.NobodySid), "secret");
+                var domainError = Record.Exception(() => domains.GetDomain("corp.local", credentials)).GetBaseException();
+                Assert.IsType<NotImplementedException>(domainError);
+                Assert.Contains("Domain.CreateForest (System.String domainName, Ellavan.ALE.DomainModel.Security.Credentials credentials)", domainError.StackTrace);
 
                 // A computer's services are read through the engine's computer manager and the
                 // plug-in's reader; here the path stops at the Service Control Manager (advapi32).

@@ -107,7 +107,7 @@ namespace Ellavan.ALE.Services
                 .For<IProcess>().Named("_remoteProcess").ImplementedBy<ProcessWrapper>().LifeStyle.Transient)
 
                 .Register(Component
-                .For<IDomainProvider>().Named("_domainProviderFactory").AsFactory())
+                .For<IDomainProvider>().Named("_domainProviderFactory").AsFactory(new DefaultTypedFactoryComponentSelector(getMethodsResolveByName: false)))
 
                 .Register(Component
                 .For<IDomain>().Named("_domain").ImplementedBy<Domain>().LifeStyle.Transient)
