@@ -16,6 +16,7 @@ namespace Ellavan.Spa.Core.Configurations.Interfaces
 			Url = url;
 			ObjectType = type;
 			AuditType = auditType;
+			Guid = Guid.NewGuid();
 		}
 
 		public CustomAuditItem(CustomAuditItem other)
@@ -25,7 +26,14 @@ namespace Ellavan.Spa.Core.Configurations.Interfaces
 			Url = other.Url;
 			ObjectType = other.ObjectType;
 			AuditType = other.AuditType;
+			Guid = other.Guid;
 		}
+
+		/// <summary>
+		/// The item's key in AuditConfiguration.SelectedItems when it is first stored; a new item
+		/// gets a new one, a copy keeps it. Not part of equality.
+		/// </summary>
+		public Guid Guid { get; set; }
 
 		public string Url
 		{

@@ -1,14 +1,13 @@
 using System.Collections.Generic;
 using Ellavan.Spa.Core.Configurations.Interfaces.Nodes;
 using Ellavan.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
-using Ellavan.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems.ScopeItems;
 
 namespace Ellavan.Spa.Core.Common.Configurations.Nodes
 {
     /// <summary>
     /// Same simple name as its base class, so the base is referenced fully qualified.
     /// </summary>
-    public class CollectorItemNode2 : Ellavan.Spa.Common.Core.Configurations.Nodes.CollectorItemNode2, ICollectorItemNode
+    public partial class CollectorItemNode2 : Ellavan.Spa.Common.Core.Configurations.Nodes.CollectorItemNode2, ICollectorItemNode
     {
         /// <summary>
         /// Iterator body runs lazily; each enumeration yields exactly one name, the SharePoint

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Ellavan.AuditCore;
 using Ellavan.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
 using Ellavan.Spa.Common.Core;
@@ -11,7 +12,7 @@ namespace Ellavan.Spa.Core.Common.Configurations.Nodes
     /// Shares its simple name with the base class, so the base must stay fully qualified;
     /// unqualified, the name would resolve to this class itself.
     /// </summary>
-    public class CollectorItemNode2 : Ellavan.Spa.Common.Core.Configurations.Nodes.CollectorItemNode2, ICollectorItemNode
+    public partial class CollectorItemNode2 : Ellavan.Spa.Common.Core.Configurations.Nodes.CollectorItemNode2, ICollectorItemNode
     {
         public CollectorItemNode2(IACNode source, Boolean ownsNode)
             : base(source, ownsNode)
@@ -47,7 +48,7 @@ namespace Ellavan.Spa.Core.Common.Configurations.Nodes
 
         public IACNode GetSharePointEventRetentionNode()
         {
-            return Source.FindChildByName(SpaCollectorNode.ScopeItems.Item.Retention.Name, GetRetentionNodeNames());
+            return GetRetentionNodeNames().Select(name => Source.FindChildByName(name, GetSharePointEventRetentionNodesPath())).FirstOrDefault(node => node != null);
         }
 
         public IACNode GetSpaConfigurationNode()

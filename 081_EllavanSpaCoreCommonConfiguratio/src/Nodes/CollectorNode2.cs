@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Ellavan.AuditCore;
 using Ellavan.Spa.Core.Configurations.Interfaces.Nodes;
+using Ellavan.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
 
 namespace Ellavan.Spa.Core.Common.Configurations.Nodes
 {
@@ -11,7 +12,7 @@ namespace Ellavan.Spa.Core.Common.Configurations.Nodes
         {
         }
 
-        public IACNode GetMembershipNode() => Source.CheckChildByName(AuditedSystems.SpaCollectorNode.Membership.Name);
+        public IACNode GetMembershipNode() => Source.CheckChildByName(SpaCollectorNode.Membership.Name);
 
         /// <summary>
         /// The cast names the Common ICollectorNode explicitly because the imported ICollectorNode
@@ -21,6 +22,6 @@ namespace Ellavan.Spa.Core.Common.Configurations.Nodes
             Ellavan.Spa.Common.Core.Configurations.Nodes.NodeUtils.GetItemNodes(
                 (Ellavan.Spa.Common.Core.Configurations.Nodes.ICollectorNode)this,
                 itemValue,
-                AuditedSystems.SpaCollectorNode.ScopeItems.Item.NodeType);
+                SpaCollectorNode.ScopeItems.Item.NodeType);
     }
 }

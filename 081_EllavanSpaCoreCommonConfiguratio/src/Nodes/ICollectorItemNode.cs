@@ -4,7 +4,6 @@ using Ellavan.AuditCore;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Core.Configurations.Interfaces.Nodes;
 using Ellavan.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
-using Ellavan.Spa.Core.Configurations.Interfaces.Nodes.AuditProviders;
 using Ellavan.Spa.Common.Core.Configurations.Nodes;
 
 namespace Ellavan.Spa.Core.Common.Configurations.Nodes
@@ -23,7 +22,7 @@ namespace Ellavan.Spa.Core.Common.Configurations.Nodes
     /// <summary>
     /// Adds SPA-specific node access on top of the common collector item node.
     /// </summary>
-    public class CollectorItemNode2 : Spa.Common.Core.Configurations.Nodes.CollectorItemNode2, ICollectorItemNode
+    public partial class CollectorItemNode2 : Spa.Common.Core.Configurations.Nodes.CollectorItemNode2, ICollectorItemNode
     {
         /// <summary>
         /// Relative names of the retention nodes for collected SharePoint events. There is

@@ -1,6 +1,5 @@
 using Ellavan.AuditCore;
 using Ellavan.Spa.Core.Configurations.Interfaces.Nodes;
-using Ellavan.Spa.Core.Configurations.Interfaces.Nodes.AuditProviders;
 using Ellavan.Spa.Common.Core.Configurations.Nodes;
 
 namespace Ellavan.Spa.Core.Common.Configurations.Nodes

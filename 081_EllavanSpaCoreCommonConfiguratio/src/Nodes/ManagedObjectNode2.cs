@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using Ellavan.AuditCore;
 using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Core.Configurations.Interfaces.Nodes;
+using Ellavan.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
+using ManagedObjects = Ellavan.Spa.Common.Core.Configurations.Interfaces.Nodes.ManagedObjects;
 
 namespace Ellavan.Spa.Core.Common.Configurations.Nodes
 {
@@ -22,13 +24,13 @@ namespace Ellavan.Spa.Core.Common.Configurations.Nodes
         /// </summary>
         private static readonly IEnumerable<string> spaCollectorNodePath = new List<string>
         {
-           AuditedSystems.SpaCollectorNode.Name 
+           SpaCollectorNode.Name 
         };
 
         public IACNode GetSpaCollectorNode() =>
-            Source.GetChildByName(AuditedSystems.Name, spaCollectorNodePath, false);
+            Source.GetChildByName(ManagedObjects.Item.AuditedSystems.Name, spaCollectorNodePath, false);
         public IACNode TryGetSpaCollectorNode() =>
-            Source.FindChildByName(AuditedSystems.Name, spaCollectorNodePath);
+            Source.FindChildByName(ManagedObjects.Item.AuditedSystems.Name, spaCollectorNodePath);
 
         /// <summary>
         /// The child's name is taken from the default Membership settings template.

@@ -1,0 +1,12 @@
+using System;
+
+namespace Ellavan.Spa.Common.Core.Configurations.Interfaces
+{
+    [Flags]
+    public enum EmailReportType
+    {
+        UnknownType = 0,
+        CanceledAccessRules = 0x1,
+        DailyAuditingError = 0x2
+    }
+}
