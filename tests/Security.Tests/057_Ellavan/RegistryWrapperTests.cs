@@ -63,7 +63,7 @@ namespace Security.Tests.EllavanRegistry
             }
 
             string type = typeof(MonoHandleKey).FullName;
-            string[] mine = lines.All.Where(l => l.Contains(type) || l.Contains("Opening subkey")).ToArray();
+            string[] mine = lines.All.Where(l => l != null && (l.Contains(type) || l.Contains("Opening subkey"))).ToArray();
             Assert.Contains(mine, l => l.Contains("Opening subkey 'Uninstall\\App1'."));
             Assert.Contains(mine, l => l.Contains($"Operation OpenSubkey of object {type} finished successfully in"));
             Assert.Contains(mine, l => l.Contains($"Operation GetValue of object {type} finished successfully in"));
