@@ -94,13 +94,15 @@ internal class CatalogItemAdapter : ICatalogItemAccessor
 		if (context == null)
 			throw new ArgumentNullException(StringResolver.GetString(-1851565858));
 
-		PathReference = path;
+		_pathReference = path;
 		_context = context;
 	}
 
-	public string Path => Context().ItemPath;
+	private readonly IItemPath _pathReference;
 
-	public IItemPath PathReference { get; private set; }
+	public string Path() => Context().ItemPath;
+
+	public IItemPath PathReference() => _pathReference;
 
 	public bool IsRoot => false;
 

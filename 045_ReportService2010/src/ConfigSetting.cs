@@ -16,6 +16,11 @@ internal sealed class ConfigSetting<T0> : NamedEntry
 
     private T0 defaultValue;
 
+    public ConfigSetting(string name, string description)
+        : base(name, description)
+    {
+    }
+
     public ConfigSetting(string name, string description, T0 defaultValue)
         : base(name, description)
     {

@@ -9,7 +9,7 @@ internal sealed class ConsoleTreePrinter : CounterBase {
 	/// <summary>
 	/// Prints the command description, its options and every option group, then returns 0.
 	/// </summary>
-	public override int Execute() {
+	public override int GetCount() {
 		System.Text.StringBuilder text = new System.Text.StringBuilder();
 
 		text.AppendLine(ProgramCommand.Description);
@@ -63,13 +63,13 @@ internal sealed class ConsoleTreePrinter : CounterBase {
 	private static string GetOption(NamedEntry entry, int width) {
 		System.Text.StringBuilder result = new System.Text.StringBuilder();
 		// Same alignment rule as the option list, but measured within one option set only.
-		string padding = new string(' ', width - entry.Name.Length + 4);
-		bool hasDefault = entry.HasDefault;
+		string padding = new string(' ', width - entry.Name().Length + 4);
+		bool hasDefault = entry.HasDefault();
 		// Entries with a default also show that default, converted to text.
 		if (hasDefault) {
-			result.AppendFormat(ResourceStrings.GetMessage12(), new object[] { entry.Name, padding, entry.Description, System.Convert.ToString(entry.GetDefaultValue()) });
+			result.AppendFormat(ResourceStrings.GetMessage12(), new object[] { entry.Name(), padding, entry.Description(), System.Convert.ToString(entry.GetDefaultValue()) });
 		} else {
-			result.AppendFormat(ResourceStrings.GetMessage11(), entry.Name, padding, entry.Description);
+			result.AppendFormat(ResourceStrings.GetMessage11(), entry.Name(), padding, entry.Description());
 		}
 
 		string text = result.ToString();
@@ -84,9 +84,9 @@ internal sealed class ConsoleTreePrinter : CounterBase {
 		result.AppendFormat(ResourceStrings.GetMessage10(), optionSet.GetDescription());
 		int width = 0;
 		foreach (NamedEntry entry in optionSet.GetItems()) {
-			bool longer = entry.Name.Length > width;
+			bool longer = entry.Name().Length > width;
 			if (longer) {
-				width = entry.Name.Length;
+				width = entry.Name().Length;
 			}
 		}
 

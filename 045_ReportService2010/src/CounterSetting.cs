@@ -15,6 +15,6 @@ internal class CounterSetting : CounterBase
     public override int GetCount()
     {
         // Each call runs the printer again rather than returning a cached count.
-        return treePrinter.Execute();
+        return treePrinter.GetCount();
     }
 }

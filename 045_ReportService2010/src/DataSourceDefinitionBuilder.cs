@@ -10,6 +10,11 @@ using Ellavan.AuditCore.ReportServerTool.ReportService2010;
 /// </summary>
 internal sealed class DataSourceDefinitionBuilder : NamedReference, DataSourceModel, ICatalogItemAccessor
 {
+    public DataSourceDefinitionBuilder(string fileName)
+        : base(fileName, DirectoryPath.CreateEncoded(fileName))
+    {
+    }
+
     private static string GetExtension(XmlDocument document)
     {
         using (new Log.LogScope(StringResolver.GetString(-1851569057), Log.LogLevel.Debug))

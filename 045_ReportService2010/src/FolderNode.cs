@@ -129,7 +129,7 @@ internal sealed class FolderNode : NamedReference, ICatalogItem, ICatalogItemAcc
     private void AddChildFolder(FolderNode folder)
     {
         // Keyed by the source path text; two folders with the same key make Dictionary.Add throw.
-        childFolders.Add(folder.Source().Text(), folder);
+        childFolders.Add(folder.Source().Value, folder);
     }
 
     public bool ContainsChildFolder(IItemPath path)
@@ -139,7 +139,7 @@ internal sealed class FolderNode : NamedReference, ICatalogItem, ICatalogItemAcc
         {
             throw new ArgumentNullException(StringResolver.GetString(-1851569568));
         }
-        bool result = childFolders.ContainsKey(path.Text());
+        bool result = childFolders.ContainsKey(path.Value);
         return result;
     }
 
@@ -151,7 +151,7 @@ internal sealed class FolderNode : NamedReference, ICatalogItem, ICatalogItemAcc
             throw new ArgumentNullException(StringResolver.GetString(-1851569641));
         }
         // Throws KeyNotFoundException when absent; call ContainsChildFolder first.
-        ICatalogItem result = childFolders[path.Text()];
+        ICatalogItem result = childFolders[path.Value];
         return result;
     }
 
@@ -177,7 +177,7 @@ internal sealed class FolderNode : NamedReference, ICatalogItem, ICatalogItemAcc
     {
         // Duplicate source path text makes Add throw, unlike reports, where duplicates are
         // skipped.
-        dataSources.Add(dataSource.Source().Text(), dataSource);
+        dataSources.Add(dataSource.Source().Value, dataSource);
     }
 
     public bool ContainsDataSource(IItemPath path)
@@ -187,7 +187,7 @@ internal sealed class FolderNode : NamedReference, ICatalogItem, ICatalogItemAcc
         {
             throw new ArgumentNullException(StringResolver.GetString(-1851569654));
         }
-        bool result = dataSources.ContainsKey(path.Text());
+        bool result = dataSources.ContainsKey(path.Value);
         return result;
     }
 
@@ -199,7 +199,7 @@ internal sealed class FolderNode : NamedReference, ICatalogItem, ICatalogItemAcc
             throw new ArgumentNullException(StringResolver.GetString(-1851569663));
         }
         // Throws KeyNotFoundException when absent; call ContainsDataSource first.
-        DataSourceModel result = dataSources[path.Text()];
+        DataSourceModel result = dataSources[path.Value];
         return result;
     }
 
@@ -358,7 +358,7 @@ internal sealed class FolderNode : NamedReference, ICatalogItem, ICatalogItemAcc
 
     private static bool ShouldBeHidden(CatalogFolder folder)
     {
-        bool result = folder.PathReference().Path() == StringResolver.GetString(-1851571131);
+        bool result = folder.PathReference().Value == StringResolver.GetString(-1851571131);
         return result;
     }
 
@@ -487,7 +487,7 @@ internal sealed class FolderNode : NamedReference, ICatalogItem, ICatalogItemAcc
             }
             IConfigSource existing = target.GetReport(report.GetId());
             // A moved report is removed and recreated, not updated in place.
-            bool moved = report.Source().Path() != existing.Source().Path();
+            bool moved = report.Source().Value != existing.Source().Value;
             if (moved)
             {
                 RepublishReport(target, report, false);

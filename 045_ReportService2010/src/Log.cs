@@ -42,7 +42,7 @@ internal static partial class Log
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private LogLevel level;
 
-        public LogScope(string name, LogLevel level = LogLevel.Info)
+        public LogScope([System.Runtime.CompilerServices.CallerMemberName] string name = null, LogLevel level = LogLevel.Info)
         {
             if (name == null)
             {

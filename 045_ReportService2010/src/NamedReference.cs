@@ -22,16 +22,20 @@ internal class NamedReference : ICatalogItemAccessor
 		{
 			throw new System.ArgumentNullException(StringResolver.GetString(-1851570519));
 		}
-		Key = key;
-		Source = source;
+		this.key = key;
+		this.source = source;
 	}
 
 	/// <summary>
 	/// Set only by the constructor, so the key never changes after construction.
 	/// </summary>
-	public string Key { get; private set; }
+	private readonly string key;
 
-	public IItemPath Source { get; private set; }
+	private readonly IItemPath source;
+
+	public string Key() => key;
+
+	public IItemPath Source() => source;
 
 	public bool IsEnabled
 	{

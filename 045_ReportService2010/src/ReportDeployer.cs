@@ -55,7 +55,7 @@ internal sealed class ReportDeployer : TaskBase
 
                 FolderNode node = new FolderNode(localPath, settings.isHidden.GetValue(), settings.isInherited.GetValue(), settings.propagationMode.GetValue());
                 CatalogFolder folder = new CatalogFolder(context, folderPath, settings.isHidden.GetValue());
-                node.Deploy(folder, settings.isEnabled.GetValue());
+                node.Apply(folder, settings.isEnabled.GetValue());
             }
             catch (Exception ex)
             {

@@ -3,6 +3,7 @@ using System.Web.Services.Protocols;
 using System.Xml.Serialization;
 
 
+namespace Ellavan.AuditCore.ReportServerTool.ReportService2010 {
 public sealed partial class ReportServerSoapClient : System.Web.Services.Protocols.SoapHttpClientProtocol {
     
     /// <remarks/>
@@ -142,4 +143,5 @@ public sealed partial class ReportServerSoapClient : System.Web.Services.Protoco
     
     /// <remarks/>
     public event ItemEventHandler01 itemEvent01;
+}
 }

@@ -4,6 +4,7 @@ using System.Web.Services.Protocols;
 using System.Xml.Serialization;
 
 
+namespace Ellavan.AuditCore.ReportServerTool.ReportService2010 {
 public sealed partial class ReportServerSoapClient : System.Web.Services.Protocols.SoapHttpClientProtocol {
     
     /// <remarks/>
@@ -67,4 +68,5 @@ public sealed partial class ReportServerSoapClient : System.Web.Services.Protoco
         }
         return false;
     }
+}
 }

@@ -7,6 +7,7 @@ using System.Threading;
 using Ellavan.AuditCore.ReportServerTool.ReportService2010;
 
 
+namespace Ellavan.AuditCore.ReportServerTool.ReportService2010 {
 /// <remarks/>
 [System.Xml.Serialization.XmlIncludeAttribute(typeof(DataSourceDefinitionOrReference))]
 [System.Xml.Serialization.XmlIncludeAttribute(typeof(ExpirationDefinition))]
@@ -413,34 +414,6 @@ public sealed partial class ReportServerSoapClient : System.Web.Services.Protoco
     
     private ServiceEventHandler75 serviceHandlers75;
     
-    private InvokeNoArgsCompletedEventHandler invokeNoArgsCompleted;
-    
-    private DataSourcesCompletedHandler listParameterStatesCompleted;
-    
-    private CreateReportEditSessionCompletedEventHandler createReportEditSessionCompleted;
-    
-    private CreateLinkedItemCompletedEventHandler createLinkedItemCompleted;
-    
-    private SetItemLinkCompletedEventHandler setItemLinkCompleted;
-    
-    private GetItemLinkCompletedEventHandler getItemLinkCompleted;
-    
-    private ReportUploadedHandler listExecutionSettingsCompleted;
-    
-    private SetExecutionOptionsCompletedEventHandler setExecutionOptionsCompleted;
-    
-    private GetExecutionOptionsCompletedEventHandler getExecutionOptionsCompleted;
-    
-    private UpdateItemExecutionSnapshotCompletedEventHandler updateItemExecutionSnapshotCompleted;
-    
-    private SetCacheOptionsCompletedEventHandler setCacheOptionsCompleted;
-    
-    private GetCacheOptionsCompletedEventHandler getCacheOptionsCompleted;
-    
-    private FlushCacheCompletedEventHandler flushCacheCompleted;
-    
-    private CreateItemHistorySnapshotCompletedEventHandler createItemHistorySnapshotCompleted;
-    
     private ServiceEventHandler90 serviceHandlers90;
     
     private ServiceEventHandler91 serviceHandlers91;
@@ -760,4 +733,5 @@ public sealed partial class ReportServerSoapClient : System.Web.Services.Protoco
             current = System.Threading.Interlocked.CompareExchange(ref this.scheduleHandlers, updated, expected);
         } while (!object.ReferenceEquals(current, expected));
     }
+}
 }

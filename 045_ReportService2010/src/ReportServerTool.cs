@@ -68,11 +68,11 @@ internal class TaskBase : CounterSetting {
     }
 
     private Log.ILogWriter CreateWriter() {
-        Log.Fields.Add(Log.LogField.Time);
+        Log.Fields.Add(Log.LogField.Timestamp);
         Log.Fields.Add(Log.LogField.Level);
         // Only fills in a path when none was given, so an explicit log file setting always wins
         // over the time-stamped default in the temp folder.
-        if (!options.LogFile.HasValue()) {
+        if (!options.LogFile.IsValueSet()) {
             options.LogFile.SetValue(GetDefaultLogPath());
         }
         Log.ILogWriter logWriter;

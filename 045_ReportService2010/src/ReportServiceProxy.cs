@@ -188,7 +188,7 @@ internal sealed class ReportServiceProxy : CatalogContext
         {
             Log.LogInfo("reportPath: " + definition.Key());
             Log.LogInfo("name: " + name);
-            Log.LogInfo("definition.Length: " + definition.Source().GetPath());
+            Log.LogInfo("definition.Length: " + definition.Source().Value);
 
             Warning[] itemWarnings = null;
             try
@@ -196,7 +196,7 @@ internal sealed class ReportServiceProxy : CatalogContext
                 // The overwrite flag is true, so an existing report of the same name is replaced;
                 // the warnings come back through the out parameter.
                 var catalogItem = _rs.CreateCatalogItem(TypeId.Report,
-                    definition.Source().GetPath(), name, true, definition.GetContents(), definition.GetProperties(), out itemWarnings);
+                    definition.Source().Value, name, true, definition.GetContents(), definition.GetProperties(), out itemWarnings);
                 // Server warnings are only logged and never stop the upload.
                 Trace(itemWarnings);
 
@@ -231,14 +231,14 @@ internal sealed class ReportServiceProxy : CatalogContext
         {
             Log.LogInfo("reportPath: " + definition.Key());
             Log.LogInfo("name: " + name);
-            Log.LogInfo("definition.Length: " + definition.Source().GetPath());
+            Log.LogInfo("definition.Length: " + definition.Source().Value);
 
             // The definition is loaded through the settings object only when one was given to the
             // constructor.
             var dataSourceDefinition = (_logger == null) ? definition.Load() : definition.LoadFrom(_logger);
             // Overwrite is true; faults from this call are not translated and reach the caller as
             // SoapException.
-            var catalogItem = _rs.CreateDataSource(definition.Source().GetPath(), name, true,
+            var catalogItem = _rs.CreateDataSource(definition.Source().Value, name, true,
                 dataSourceDefinition, null);
 
             return new CatalogItemHandle(catalogItem, this);

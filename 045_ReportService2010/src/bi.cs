@@ -12,7 +12,7 @@ using System.Xml.Schema;
 		private readonly Dictionary<string,CatalogFolder > childFolders =new Dictionary<string, CatalogFolder>();
 		private readonly Dictionary<Guid,ConfigurationStore > reports =new Dictionary<Guid, ConfigurationStore>();
 		private readonly Dictionary<string,DataSourceItem > dataSources =new Dictionary<string, DataSourceItem>();
-		public CatalogFolder(CatalogContext context,string path,bool populate=true):base(ReportName.FromPath(path),context.GetItem(path))
+		public CatalogFolder(CatalogContext context,string path,bool populate=true):base(ReportName.FromPath(path),context.FindItem(path))
 		{
 			if( context==null) {
 				throw new ArgumentNullException(StringResolver.GetString(-1851571734));
@@ -25,7 +25,7 @@ using System.Xml.Schema;
 				PopulateChildren();
 			}
 		}
-		private CatalogFolder(CatalogEntry entry ,bool populate=true):base(ReportName.FromPath(entry.Path()),entry){
+		private CatalogFolder(CatalogEntry entry ,bool populate=true):base(ReportName.FromPath(entry.ItemPath),entry){
 			if( entry==null) {
 				throw new ArgumentNullException(StringResolver.GetString(-1851571784));
 			}
@@ -64,19 +64,19 @@ using System.Xml.Schema;
 			if(name==null){
 				throw new ArgumentNullException(StringResolver.GetString(-1851571879));
 			}
-			return this .childFolders.ContainsKey(name.Path());
+			return this .childFolders.ContainsKey(name.Value);
 		}
 		public ICatalogItem GetChildFolder(IItemPath name){
 			if( name==null){
 				throw new ArgumentNullException(StringResolver.GetString(-1851571892));
 			}
-			return this .childFolders[name.Path()];
+			return this .childFolders[name.Value];
 		}
 		public ICatalogItem CreateChildFolder(IItemPath name){
 			if(name==null){
 				throw new ArgumentNullException(StringResolver.GetString(-1851571901));
 			}
-			return new CatalogFolder(Context().Catalog().CreateFolder(PathUtility.JoinPath(new string[]{Path(),name.Path()})));
+			return new CatalogFolder(Context().Service.CreateFolder(PathUtility.JoinPath(new string[]{Path(),name.Value})));
 		}
 		public IEnumerable<ICatalogItem>EnumerateChildFolders(){
 			foreach(var _ in this .childFolders.Values){
@@ -89,8 +89,8 @@ using System.Xml.Schema;
 			if(file==null){
 				throw new ArgumentNullException(StringResolver.GetString(-1851571850));
 			}
-			var entry=Context().Catalog().CreateReport(file,Path());
-			var report=new ConfigurationStore(entry.Path(),entry);
+			var entry=Context().Service.CreateReport(file,Path());
+			var report=new ConfigurationStore(entry.ItemPath,entry);
 			AddReport(report);return report;
 		}
 		public void RemoveReport(Guid id){
@@ -109,20 +109,20 @@ using System.Xml.Schema;
 			if(name==null){
 				throw new ArgumentNullException(StringResolver.GetString(-1851571859));
 			}
-			return this .dataSources.ContainsKey(name.Path());
+			return this .dataSources.ContainsKey(name.Value);
 		}
 		public DataSourceModel GetDataSource(IItemPath name){
 			if(name==null){
 				throw new ArgumentNullException(StringResolver.GetString(-1851571872));
 			}
-			return this .dataSources[name.Path()];
+			return this .dataSources[name.Value];
 		}
 		public DataSourceItem CreateDataSource(DataSourceDefinitionBuilder definition){
 			if(definition==null){
 				throw new ArgumentNullException(StringResolver.GetString(-1851571945));
 			}
-			var entry=Context().Catalog().CreateDataSource(definition,Path());
-			var dataSource=new DataSourceItem(entry.Path(),entry);
+			var entry=Context().Service.CreateDataSource(definition,Path());
+			var dataSource=new DataSourceItem(entry.ItemPath,entry);
 			return dataSource;
 		}
 		public IEnumerable<DataSourceModel>EnumerateDataSources(){
@@ -130,7 +130,7 @@ using System.Xml.Schema;
 				yield return _;
 			}
 		}
-		private void AddChildFolder(CatalogFolder folder)=>childFolders.Add(folder.PathReference().Path(),folder);
+		private void AddChildFolder(CatalogFolder folder)=>childFolders.Add(folder.PathReference().Value,folder);
 		private void AddChildFolder(CatalogEntry entry)=>AddChildFolder(new CatalogFolder(entry,ShouldPopulate()));
 		private void AddReport(ConfigurationStore report){
 			using(new Log.LogScope(StringResolver.GetString(-1851571958),Log.LogLevel.Debug))
@@ -148,19 +148,19 @@ using System.Xml.Schema;
 				reports.Add(id.Value,report);
 			}
 		}
-		private void AddReport(CatalogEntry entry)=>AddReport(new ConfigurationStore(entry.Path(),entry));
+		private void AddReport(CatalogEntry entry)=>AddReport(new ConfigurationStore(entry.ItemPath,entry));
 
-		private void AddDataSource(DataSourceItem dataSource )=>dataSources.Add(dataSource.PathReference().Path(),dataSource);
-		private void AddDataSource(CatalogEntry entry)=>AddDataSource(new DataSourceItem(entry.Path(),entry));
+		private void AddDataSource(DataSourceItem dataSource )=>dataSources.Add(dataSource.PathReference().Value,dataSource);
+		private void AddDataSource(CatalogEntry entry)=>AddDataSource(new DataSourceItem(entry.ItemPath,entry));
 		public void LoadItem(CatalogEntry entry ){
 			if(entry==null){
 				throw new ArgumentNullException(StringResolver.GetString(-1851571933));
 			}
 			using(new Log.LogScope(StringResolver.GetString(-1851571498),Log.LogLevel.Debug))
 			{
-				Log.LogInfo(StringResolver.GetString(-1851571474)+entry.Kind());
-				Log.LogInfo(StringResolver.GetString(-1851571556)+entry.Path());
-				switch(entry.Kind()){
+				Log.LogInfo(StringResolver.GetString(-1851571474)+entry.Kind);
+				Log.LogInfo(StringResolver.GetString(-1851571556)+entry.ItemPath);
+				switch(entry.Kind){
 					case ItemKind.Directory: 
 						AddChildFolder(entry);break;
 					case ItemKind.Report:  

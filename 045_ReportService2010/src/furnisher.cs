@@ -604,7 +604,7 @@ internal sealed class ConfigurationStore : CatalogItemAdapter, IConfigSource, IC
 	{
 		if (!settings.ContainsKey(name))
 		{
-			settings[name] = Context().GetRequiredValue(name);
+			settings[name] = Context().GetProperty(name);
 		}
 	}
 
@@ -665,6 +665,10 @@ internal sealed class ConfigurationStore : CatalogItemAdapter, IConfigSource, IC
 		}
 		return guid.Value;
 	}
+
+	IItemPath IConfigSource.Source() => PathReference();
+
+	string IConfigSource.GetRequiredName() => GetRequiredDefaultValue();
 
 	public Guid? GetOptionalGuid()
 	{

@@ -5,6 +5,42 @@ namespace Ellavan.AuditCore.ReportServerTool.ReportService2010 {
     using System.Xml.Serialization;
 
     public sealed partial class ReportServerSoapClient : System.Web.Services.Protocols.SoapHttpClientProtocol {
+        private CreateLinkedItemCompletedEventHandler createLinkedItemHandler;
+
+        private CreateReportEditSessionCompletedEventHandler createReportEditSessionHandler;
+
+        private GenerateModelCompletedEventHandler generateModelCompletedHandler;
+
+        private GetItemDataSourcePromptsCompletedEventHandler getItemDataSourcePromptsCompletedHandler;
+
+        private GetItemHistoryOptionsCompletedEventHandler getItemHistoryOptionsHandler;
+
+        private GetItemLinkCompletedEventHandler getItemLinkHandler;
+
+        private GetModelItemPermissionsCompletedEventHandler getModelItemPermissionsCompletedHandler;
+
+        private GetModelItemPoliciesCompletedEventHandler getModelItemPoliciesCompletedHandler;
+
+        private GetPoliciesCompletedEventHandler getPoliciesCompletedHandler;
+
+        private GetSubscriptionPropertiesCompletedEventHandler getSubscriptionPropertiesHandler;
+
+        private ListItemTypesCompletedEventHandler listItemTypesHandler;
+
+        private ListMimeTypesCompletedEventHandler listMimeTypesHandler;
+
+        private ListTasksCompletedEventHandler listTasksCompletedHandler;
+
+        private SetItemHistoryOptionsCompletedEventHandler setItemHistoryOptionsHandler;
+
+        private SetItemLinkCompletedEventHandler setItemLinkHandler;
+
+        private SetModelItemPoliciesCompletedEventHandler setModelItemPoliciesCompletedHandler;
+
+        private SetPoliciesCompletedEventHandler setPoliciesCompletedHandler;
+
+        private SetSubscriptionPropertiesCompletedEventHandler setSubscriptionPropertiesHandler;
+
         /// <summary>
         /// Adds a callback to the GetItemHistoryOptions completion list without taking a lock.
         /// Delegates are immutable, so every change builds a new combined delegate and publishes it
