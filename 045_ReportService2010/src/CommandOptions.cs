@@ -64,7 +64,7 @@ internal sealed class ServerConnection : OptionSet
     /// <summary>
     /// Without an account the process's own credentials are used.
     /// </summary>
-    public CatalogContext GetService()
+    public Service GetService()
     {
         NetworkCredential credential = CredentialCache.DefaultNetworkCredentials;
         if (account.IsValueSet())
@@ -74,19 +74,34 @@ internal sealed class ServerConnection : OptionSet
             EnvironmentHelper.SplitQualifiedName(account.GetValue(), out user, out domain);
             credential = new NetworkCredential(user, EnvironmentHelper.UnprotectString(password.GetValue()), domain);
         }
-        return new ReportServiceProxy(new Uri(url.GetValue()), credential);
+        return new Service(new Uri(url.GetValue()), credential);
+    }
+
+    internal sealed class Service
+    {
+        public Service(Uri address, NetworkCredential credential)
+        {
+            Address = address;
+            Credential = credential;
+        }
+
+        public Uri Address { get; private set; }
+
+        public NetworkCredential Credential { get; private set; }
     }
 }
 
 /// <summary>
-/// The SQL Server instance and login from the common settings (with the login's password, protected for the
-/// current logon): its client starts a named task there, an SQL Server Agent job.
+/// The SQL Server instance and login from the common settings, with the login's password (protected for the
+/// current logon) and the product's database: its client starts a named task there, an SQL Server Agent job,
+/// and with a database given the data sources deployed to the catalog are pointed at it.
 /// </summary>
 internal sealed class FileWriter : OptionSet
 {
     private readonly ConfigSetting<string> address;
     private readonly ConfigSetting<string> account;
     public readonly ConfigSetting<string> password = new ConfigSetting<string>("sqlpassword", "SQL Server password, protected for this logon");
+    public readonly ConfigSetting<string> database = new ConfigSetting<string>("database", "Database the deployed data sources connect to");
 
     public FileWriter(ConfigSetting<string> address, ConfigSetting<string> account)
         : base("sql", "SQL Server login")
@@ -94,6 +109,7 @@ internal sealed class FileWriter : OptionSet
         this.address = address;
         this.account = account;
         Add(password);
+        Add(database);
     }
 
     public TaskClient GetClient()
@@ -115,15 +131,25 @@ internal sealed class FileWriter : OptionSet
     }
 
     /// <summary>
-    /// The catalog the deployment works on: the report server's.
+    /// The report server's catalog; with a database given, its data sources connect to that database
+    /// on this instance (with the login, or with Windows credentials when there is none).
     /// </summary>
-    public CatalogContext OpenCatalog(CatalogContext service)
+    public CatalogContext OpenCatalog(ServerConnection.Service service)
     {
-        if (service == null)
+        if (!database.IsValueSet())
         {
-            throw new ArgumentNullException(nameof(service));
+            return new ReportServiceProxy(service.Address, service.Credential);
         }
-        return service;
+        DataSourceSettings settings = new DataSourceSettings();
+        settings.SetDataSource(address.GetValue());
+        settings.SetInitialCatalog(database.GetValue());
+        settings.SetWindowsCredentials(!account.IsValueSet());
+        if (account.IsValueSet())
+        {
+            settings.SetUserName(account.GetValue());
+            settings.SetPassword(EnvironmentHelper.UnprotectString(password.GetValue()));
+        }
+        return new ReportServiceProxy(service.Address, service.Credential, settings);
     }
 
     internal sealed class TaskClient
