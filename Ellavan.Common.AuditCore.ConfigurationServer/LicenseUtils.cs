@@ -19,6 +19,8 @@ namespace Ellavan.Common.AuditCore.ConfigurationServer
         {
             public string Type { get; set; }
             public DateTime ExpirationDate { get; set; }
+            public int? LicenseCount { get; set; }
+            public DateTime? MaintenanceExpirationDate { get; set; }
         }
 
         /// <summary>
@@ -30,7 +32,7 @@ namespace Ellavan.Common.AuditCore.ConfigurationServer
             using (IACNode infoNode = systemNode?.CheckChildByName("LicenseInfo"))
             {
                 if (infoNode == null)
-                    return new LicenseInfo { Type = UnavailableType, ExpirationDate = DateTime.MaxValue };
+                    return new LicenseInfo { Type = UnavailableType, ExpirationDate = DateTime.MaxValue, LicenseCount = 0 };
 
                 string expiration = infoNode.GetAttributeString("ExpirationDate", "INT_MAX");
                 return new LicenseInfo
@@ -38,9 +40,31 @@ namespace Ellavan.Common.AuditCore.ConfigurationServer
                     Type = infoNode.GetAttributeString("Type", UnavailableType),
                     ExpirationDate = expiration.Equals("INT_MAX", StringComparison.OrdinalIgnoreCase)
                         ? DateTime.MaxValue
-                        : DateTime.Parse(expiration, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal)
+                        : DateTime.Parse(expiration, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal),
+                    LicenseCount = ReadCount(infoNode.GetAttributeString("LicenseCount", "INT_MAX")),
+                    MaintenanceExpirationDate = ReadDate(infoNode.GetAttributeString("MaintenanceExpirationDate", "INT_MAX"))
                 };
             }
+        }
+
+        /// <summary>
+        /// The licence's count as the configurator writes it: INT_MAX (unlimited) reads as null.
+        /// </summary>
+        private static int? ReadCount(string count)
+        {
+            if (count.Equals("INT_MAX", StringComparison.OrdinalIgnoreCase))
+                return null;
+            return int.Parse(count, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// An ISO UTC date as the configurator writes it: INT_MAX (never) reads as null.
+        /// </summary>
+        private static DateTime? ReadDate(string date)
+        {
+            if (date.Equals("INT_MAX", StringComparison.OrdinalIgnoreCase))
+                return null;
+            return DateTime.Parse(date, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
         }
 
         /// <summary>

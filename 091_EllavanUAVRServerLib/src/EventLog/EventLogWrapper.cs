@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using Ellavan.Spa.Common;
 
 namespace Ellavan.UAVR.ServerLib.EventLog
 {

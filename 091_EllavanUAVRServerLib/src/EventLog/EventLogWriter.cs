@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 
+using Ellavan.Spa.Common;
 using Ellavan.UAVR.Common.EventLog;
 
 namespace Ellavan.UAVR.ServerLib.EventLog
@@ -41,7 +42,7 @@ namespace Ellavan.UAVR.ServerLib.EventLog
 
 			// Empty keys are not cached, so records with no parameters and no extended strings are
 			// never suppressed.
-			if (!String.IsNullOrEmpty(key) && (record.Level == LogEventLevel.Warning || record.Level == LogEventLevel.Error))
+			if (!String.IsNullOrEmpty(key) && (record.Level == LogEventLevel.Warn || record.Level == LogEventLevel.Error))
 			{
 				_messageTimeouts.AddOrUpdate(key, String.Empty);
 			}
@@ -89,7 +90,7 @@ namespace Ellavan.UAVR.ServerLib.EventLog
 				case LogEventLevel.Info:
 				case LogEventLevel.Debug:
 					return EventLogEntryType.Information;
-				case LogEventLevel.Warning:
+				case LogEventLevel.Warn:
 					return EventLogEntryType.Warning;
 				case LogEventLevel.Error:
 				case LogEventLevel.Fatal:
@@ -102,7 +103,7 @@ namespace Ellavan.UAVR.ServerLib.EventLog
 
 		private static DictionaryCache<string, string, MultithreadedModel<MonitorResourceLock>> CreateMessageTimeoutsHelper(TimeSpan timeout)
 		{
-			return new DictionaryCache<string, string, MultithreadedModel<MonitorResourceLock>>(new TimeoutHelperFactory<MultithreadedModel<MonitorResourceLock>>(timeout), new DefaultExpirationPolicyFactory(true));
+			return new DictionaryCache<string, string, MultithreadedModel<MonitorResourceLock>>(new TimeoutHelperFactory<MultithreadedModel<MonitorResourceLock>>(timeout), true, new DefaultExpirationPolicyFactory(true), null);
 		}
 	}
 }

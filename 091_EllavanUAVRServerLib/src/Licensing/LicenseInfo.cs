@@ -1,5 +1,4 @@
 using Ellavan.AuditCore;
-using Ellavan.AuditCore.ConfigServer;
 using Ellavan.Common.AuditCore.ConfigurationServer;
 using Ellavan.UAVR.ConfigServer;
 using sessioninterfaces;
@@ -21,7 +20,7 @@ namespace Ellavan.UAVR.ServerLib.Licensing
         public LicenseInfo()
         {
             // The node is disposed when the block ends, so both values must be read inside it.
-            using (var node = ConfigServerFactory.GetInstance().RetrieveByPath(Common.AuditCore.ConfigurationServer.Constants.LicensesNodePath))
+            using (var node = ConfigServerFactory.GetInstance().RetrieveByPath(Ellavan.Common.AuditCore.ConfigurationServer.Constants.LicensesNodePath))
             {
                 _licenseInfo = LicenseUtils.GetLicenseInfo(node, ConfigurationModel.ConfigSettingsConstants.CollectorGuid);
                 _isOutOfCompliance = LicenseUtils.IsOutOfCompliance(node);

@@ -8,7 +8,7 @@ using System;
 using System.Diagnostics;
 using System.Net;
 using Ellavan.UAVR.ServerLib.Properties;
-using Ellavan.UAVR.Common.Helpers.FileLocations;
+using static Ellavan.UAVR.Common.Helpers.FileLocations;
 
 namespace Ellavan.UAVR.ServerLib.Configuration.Loaders
 {

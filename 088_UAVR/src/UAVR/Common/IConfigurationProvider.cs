@@ -1,0 +1,10 @@
+namespace UAVR.Common
+{
+    /// <summary>
+    /// Builds the current configuration from where it is kept.
+    /// </summary>
+    public interface IConfigurationProvider<T>
+    {
+        T GetActualConfiguration();
+    }
+}
