@@ -162,6 +162,7 @@ namespace Security.Tests.UAVRServerLib
                 Assert.Single(changes);
                 Thread.Sleep(500);
                 Assert.Single(changes);
+                changed.Reset();
 
                 root.GetChildByName("ManagedObjects").GetChildByName(Servers).SetAttribute("Name", "Renamed");
                 Store();
