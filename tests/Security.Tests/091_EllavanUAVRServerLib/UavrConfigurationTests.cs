@@ -120,6 +120,7 @@ namespace Security.Tests.UAVRServerLib
             Assert.Null(config.Find(Broken));
             LogEventInfo error = Assert.Single(events.Records);
             Assert.Equal((2007, LogEventLevel.Error, Broken), (error.Id, error.Level, error.Parameters[0]));
+            Assert.StartsWith("Unable to add this Monitored Object", error.Parameters[2]);
         }
 
         [Fact]
@@ -175,7 +176,7 @@ namespace Security.Tests.UAVRServerLib
                 tracker.TryReadConfiguration();
                 Assert.Equal("Renamed", tracker.Configuration.Find(Servers).DisplayName);
                 LogEventInfo warning = events.Records.Skip(before).First(r => r.Level == LogEventLevel.Warn);
-                Assert.Equal(2005, warning.Id);
+                Assert.Equal((2005, "Unable to update the Ellavan Auditor configuration"), (warning.Id, warning.Parameters[0]));
                 Assert.Equal(2, changes.Count);
             }
             finally
