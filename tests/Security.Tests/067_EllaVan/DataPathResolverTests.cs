@@ -10,6 +10,7 @@ namespace Security.Tests.CommonHelper
     /// <summary>
     /// Writes the Data360Dsp key in Mono's file-backed registry and removes it afterwards.
     /// </summary>
+    [Collection("AuditCore store")]
     public class DataPathResolverTests : IDisposable
     {
         private const string KeyPath = @"SOFTWARE\Ellavan\Data360Dsp";
