@@ -2,32 +2,16 @@ using System;
 using System.Security;
 using System.Diagnostics;
 
-using EllaVan.Logging;
 using EllaVan.CommonHelper;
 using EllaVan.CommonHelper.Tracing;
-using EllaVan.CommonHelper.ThreadStatistics;
 using EllaVan.ChangeReporterConfigurator;
 
 using Ellavan.AuditCore;
-using ChangeReporterTrace = EllaVan.ChangeReporterConfigurator.ChangeReporterTrace;
-
 
 using EllaVan.CommonHelper.ServicePointManager;
 
-using EllaVan.CommonHelper.Parsing.Xml;
-
-using EllaVan.AuditCore.Filter;
-
-using EllaVan.AuditCore.Node;
-
 using Ellavan.PELVEVO.MSPHelper;
 using MSPHelper = Ellavan.PELVEVO.MSPHelper;
-
-using EllaVan.CommonHelper.Parsing.Csv;
-
-using EllaVan.CommonHelper.Parsing;
-
-using EllaVan.AuditCore.AuditSchema.Serialize;
 
 internal sealed class Program
 {

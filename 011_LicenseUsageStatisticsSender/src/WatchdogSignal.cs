@@ -37,7 +37,7 @@ internal sealed class WatchdogSignal : IWatchdogSignal
 
 	private void StoreNode()
 	{
-		_configurationServer.Store(_nodeWithLastActivityTime, EnumStoreMode.Overwrite);
+		_configurationServer.Store(_nodeWithLastActivityTime, EnumStoreMode.esmOverride);
 	}
 
 	private readonly IConfigServer _configurationServer;
