@@ -31,7 +31,6 @@ namespace Security.Tests.LicenseUsageStatisticsSender
         {
             Received = Path.Combine(Dir, "received");
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Dir, "eventlog"));
-            Environment.SetEnvironmentVariable("ALLUSERSPROFILE", Path.Combine(Dir, "profile"));
             Registry.LocalMachine.DeleteSubKeyTree(ConsoleRegistryAccessor.ConsoleKeyPath, false);
             ConsoleRegistryAccessor.SetValue("DisableSending", "False");
         }
@@ -40,27 +39,36 @@ namespace Security.Tests.LicenseUsageStatisticsSender
         {
             Registry.LocalMachine.DeleteSubKeyTree(ConsoleRegistryAccessor.ConsoleKeyPath, false);
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", null);
-            Environment.SetEnvironmentVariable("ALLUSERSPROFILE", null);
             base.Dispose();
         }
 
         protected static string Exe(string name) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
 
-        protected static int Run(string exe, out string output)
+        /// <summary>
+        /// Runs a program to its end; its traces come back through Mono's console trace listener.
+        /// </summary>
+        protected static int Run(string exe, out string output, out string traces)
         {
-            using (Process process = Process.Start(new ProcessStartInfo(Exe(exe))
+            var start = new ProcessStartInfo(Exe(exe))
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
-            }))
+                RedirectStandardError = true,
+            };
+            start.EnvironmentVariables["MONO_TRACE_LISTENER"] = "Console.Error";
+            using (Process process = Process.Start(start))
             {
+                var error = process.StandardError.ReadToEndAsync();
                 output = process.StandardOutput.ReadToEnd();
                 Assert.True(process.WaitForExit(60000));
+                traces = error.Result;
                 return process.ExitCode;
             }
         }
 
-        protected static int RunSender() => Run("Ellavan.PELVEVO.LicenseUsageStatisticsSender.exe", out _);
+        protected string Traces;
+
+        protected int RunSender() => Run("Ellavan.PELVEVO.LicenseUsageStatisticsSender.exe", out _, out Traces);
 
         protected void StoreWatchdogNode()
         {
@@ -72,18 +80,18 @@ namespace Security.Tests.LicenseUsageStatisticsSender
             }
         }
 
+        protected void StoreNoLicences()
+        {
+            using (IACNode counters = ACNodeFactory.CreateNode("LicenseCounters"))
+                Server.Store(counters, EnumStoreMode.esmReplace);
+            using (IACNode usage = ACNodeFactory.CreateNode("LicenseUsage"))
+                Server.Store(usage, EnumStoreMode.esmReplace);
+        }
+
         protected string LastActivityTime()
         {
             using (IACNode ihl = Server.RetrieveByPath("SystemSettings/PELVEVOAssociatedProducts/IHL"))
                 return ihl.GetAttributeString("LAST_ACTIVITY_TIME", null);
-        }
-
-        protected string Traces()
-        {
-            string profile = Path.Combine(Dir, "profile");
-            return Directory.Exists(profile)
-                ? string.Concat(Directory.GetFiles(profile, "*", SearchOption.AllDirectories).Select(File.ReadAllText))
-                : string.Empty;
         }
     }
 
@@ -137,9 +145,11 @@ namespace Security.Tests.LicenseUsageStatisticsSender
         {
             Guid otherSystem = Guid.NewGuid(), container = Guid.NewGuid();
             StoreLicences(otherSystem);
-            IACNode systems = Configuration.GetChildByName("ManagedObjects").AddChild(container.ToString()).AddChild("AuditedSystems");
-            systems.AddChild(ExchangeOnline.ToString());
-            systems.AddChild(otherSystem.ToString());
+            IACNode mo = Configuration.GetChildByName("ManagedObjects").AddChild(container.ToString());
+            mo.SetAttribute("Name", "Head office");
+            IACNode systems = mo.AddChild("AuditedSystems");
+            systems.AddChild(ExchangeOnline.ToString()).AddChild("ScopeItems");
+            systems.AddChild(otherSystem.ToString()).AddChild("ScopeItems");
             StoreConfiguration();
             StoreWatchdogNode();
             using (IACNode msp = ACNodeFactory.CreateNode("SystemSettings"))
@@ -155,6 +165,7 @@ namespace Security.Tests.LicenseUsageStatisticsSender
                 Assert.Equal(0, RunSender());
             }
 
+            Assert.True(Directory.GetFiles(Received).Length > 0, Traces);
             XElement report = XElement.Load(Assert.Single(Directory.GetFiles(Received)));
             Assert.Equal("3.0", (string)report.Element("Version"));
             Assert.Equal("install-1", (string)report.Element("EllavanAuditorInstanceIdentificator"));
@@ -183,10 +194,7 @@ namespace Security.Tests.LicenseUsageStatisticsSender
         public void AFailedSendStoresTheDateAndAfterTwoDaysLogsEvent2222()
         {
             StoreWatchdogNode();
-            using (IACNode counters = ACNodeFactory.CreateNode("LicenseCounters"))
-                Server.Store(counters, EnumStoreMode.esmReplace);
-            using (IACNode usage = ACNodeFactory.CreateNode("LicenseUsage"))
-                Server.Store(usage, EnumStoreMode.esmReplace);
+            StoreNoLicences();
             var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             closed.Start();
             int port = ((System.Net.IPEndPoint)closed.LocalEndpoint).Port;
@@ -208,6 +216,8 @@ namespace Security.Tests.LicenseUsageStatisticsSender
 
         static List<EventLogEntry> Entries()
         {
+            if (!EventLog.Exists("Application"))
+                return new List<EventLogEntry>();
             using (var log = new EventLog("Application"))
                 return log.Entries.Cast<EventLogEntry>().ToList();
         }
@@ -216,19 +226,29 @@ namespace Security.Tests.LicenseUsageStatisticsSender
         public void WithoutTheWatchdogNodeMainTracesTheErrorAndEnds()
         {
             Assert.Equal(0, RunSender());
-            Assert.Contains("SystemSettings/PELVEVOAssociatedProducts/IHL", Traces());
+            Assert.Contains("Error: 0 : Ellavan.AuditCore.Hrx", Traces);
+            Assert.Contains("at WatchdogSignal..ctor", Traces);
+            Assert.EndsWith("The watchdog manager thread has stopped.", Traces.Trim());
         }
 
         [Fact]
         public void TheProcessLauncherStartsAnotherCopy()
         {
             StoreWatchdogNode();
+            StoreNoLicences();
+            using (var server = new MspServer(Received))
+            {
+                ConsoleRegistryAccessor.SetValue(AddressValueName, server.Url);
 
-            MspLicenseUsageStatisticsProcessLauncher.Start();
+                MspLicenseUsageStatisticsProcessLauncher.Start();
 
-            for (int i = 0; i < 300 && LastActivityTime() == null; i++)
-                Thread.Sleep(100);
-            Assert.NotNull(LastActivityTime());
+                // The copy runs the whole program: its watchdog stamps the node and its report arrives.
+                for (int i = 0; i < 300 && Directory.GetFiles(Received).Length == 0; i++)
+                    Thread.Sleep(100);
+                Assert.NotEmpty(Directory.GetFiles(Received));
+                Assert.NotNull(LastActivityTime());
+                Thread.Sleep(1000);
+            }
         }
     }
 }

@@ -18,7 +18,7 @@ namespace EllaVan.ChangeReporterConfigurator
                                                             { new Guid("16BA127E-74FA-4981-971E-AE45A88C929E"), "Microsoft Teams" },
                                                             { new Guid("5E0BCE36-6086-4FD0-9608-2F73F3283C5B"), "OneDrive" },
                                                             { new Guid("5EA87417-8FDE-4285-BBC4-792658E21551"), "SharePoint Online" },
-                                                            { new Guid("A063PE06-6086-4BE0-9608-2F73F3283360"), "Azure AD" }
+                                                            { new Guid("A0630E06-6086-4BE0-9608-2F73F3283360"), "Azure AD" }
                                                         };
 
         /// <summary>
