@@ -19,7 +19,7 @@ namespace Security.Tests.LicenseUsageStatisticsSender
     /// <summary>
     /// The sender as it is started: its program in a process of its own, on the configuration store
     /// of the test, with the MSP address and DisableSending=False (no random wait) under the
-    /// console's key, the event log and the traces in the test's folder.
+    /// console's key and the event log in the test's folder.
     /// </summary>
     public abstract class SenderRun : ConfiguratorStore, IDisposable
     {
@@ -204,6 +204,11 @@ namespace Security.Tests.LicenseUsageStatisticsSender
             Assert.Equal(0, RunSender());
             Assert.True(ConsoleRegistryAccessor.TryGetValue("SendStatisticRegisteredDate", out string first));
             Assert.Equal(DateTime.Now.ToShortDateString(), first);
+            Assert.Empty(Entries());
+
+            // Two calendar days after the first failure it still waits; the third logs the event.
+            ConsoleRegistryAccessor.SetValue("SendStatisticRegisteredDate", DateTime.Now.AddDays(-2).ToShortDateString());
+            Assert.Equal(0, RunSender());
             Assert.Empty(Entries());
 
             ConsoleRegistryAccessor.SetValue("SendStatisticRegisteredDate", DateTime.Now.AddDays(-3).ToShortDateString());
