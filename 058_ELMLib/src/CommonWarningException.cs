@@ -11,5 +11,10 @@ namespace ELMLib
 			: base(message)
 		{
 		}
+
+		public CommonWarningException(string message, Exception innerException)
+			: base(message, innerException)
+		{
+		}
 	}
 }

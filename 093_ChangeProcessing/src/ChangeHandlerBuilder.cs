@@ -3,6 +3,7 @@ using Ellavan.AuditCore;
 using Ellavan.Vma.Common;
 using Ellavan.Vma.Common.Configurations;
 using Ellavan.Vma.Common.Logging;
+using CommonWarningException = ELMLib.CommonWarningException;
 
 
 /// <summary>
@@ -69,16 +70,16 @@ internal sealed class ChangeHandlerBuilder
 
     private IChangeBatchSink CreateWriterTask()
     {
-        var emailBufferPath = _config.SavePath();
+        var emailBufferPath = _config.SavePath;
         // The mail buffer sits in its own folder derived from the save path, apart from the
         // archive buffer under SavePath/FolderName.
-        var barrier = Ellavan.Vma.Common.Configurations.EmailConfigurationHelper.GetEmailBufferPath(emailBufferPath, _config.FolderName());
-        return new BufferingChangeHandler(barrier, _config.FolderName(), _cancellationToken);
+        var barrier = Ellavan.Vma.Common.Configurations.EmailConfigurationHelper.GetEmailBufferPath(emailBufferPath, _config.FolderName);
+        return new BufferingChangeHandler(barrier, _config.FolderName, _cancellationToken);
     }
 
     private void HandleWarning(CommonWarningException ex)
     {
-        var event9 = Ellavan.Vma.Common.Logging.EventsHelper.GetCommonWarningEvent(string.Format(Messages.GetExceptionFormat(), ex.Message), _config.ServerName());
+        var event9 = Ellavan.Vma.Common.Logging.EventsHelper.GetCommonWarningEvent(string.Format(Messages.GetExceptionFormat(), ex.Message), _config.ServerName);
         _healthDataProvider.AppendRecord(event9);
         System.Diagnostics.Trace.TraceError(ex.ToString());
     }
@@ -88,13 +89,13 @@ internal sealed class ChangeHandlerBuilder
     /// </summary>
     private void HandleGlobalError()
     {
-        var event9 = Ellavan.Vma.Common.Logging.EventsHelper.GetCommonWarningEvent(Messages.GetWarningMessage(), _config.ServerName());
+        var event9 = Ellavan.Vma.Common.Logging.EventsHelper.GetCommonWarningEvent(Messages.GetWarningMessage(), _config.ServerName);
         _healthDataProvider.AppendRecord(event9);
     }
 
     private void HandleError(Exception ex)
     {
-        var event9 = Ellavan.Vma.Common.Logging.EventsHelper.GetCommonErrorEvent(string.Format(Messages.GetExceptionFormat(), ex.Message), _config.ServerName());
+        var event9 = Ellavan.Vma.Common.Logging.EventsHelper.GetCommonErrorEvent(string.Format(Messages.GetExceptionFormat(), ex.Message), _config.ServerName);
         _healthDataProvider.AppendRecord(event9);
         System.Diagnostics.Trace.TraceError(ex.ToString());
     }

@@ -61,7 +61,7 @@ internal sealed class ChangesConsumer : ICrvmChangesConsumer
 		{
 			// This only sets up the lazy query; nothing is built until WriteData enumerates it.
 			nodes = this.BuildNodes(crvmChanges);
-			this._writer.WriteData(nodes);
+			this._writer.SaveChanges(nodes);
 		}
 		finally
 		{

@@ -3,6 +3,7 @@ using Ellavan.Vma.ChangeProcessing;
 using Ellavan.Vma.Common;
 using Ellavan.Vma.Common.Configurations;
 using Ellavan.Vma.Common.Logging;
+using CommonWarningException = ELMLib.CommonWarningException;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,7 +23,7 @@ internal sealed class SnapshotChangeHandler : IChangeBatchSink
     private Action _failed;
     private Action _finished;
     private Action<Exception> _error;
-    private Action<Ellavan.Vma.Common.CommonWarningException> _warning;
+    private Action<CommonWarningException> _warning;
 
 
     public SnapshotChangeHandler(TaskDescriptor configuration, DateTime sessionTime, AuditArchiveConfiguration archiveConfiguration, IHealthDataProvider healthDataProvider, CancellationToken cancellationToken)
@@ -125,28 +126,28 @@ internal sealed class SnapshotChangeHandler : IChangeBatchSink
         } while (!ReferenceEquals(orig, expected));
     }
 
-    public void AddWarningHandler(Action<Ellavan.Vma.Common.CommonWarningException> handler)
+    public void AddWarningHandler(Action<CommonWarningException> handler)
     {
-        Action<Ellavan.Vma.Common.CommonWarningException> orig = _warning;
-        Action<Ellavan.Vma.Common.CommonWarningException> expected;
-        Action<Ellavan.Vma.Common.CommonWarningException> handlerComb;
+        Action<CommonWarningException> orig = _warning;
+        Action<CommonWarningException> expected;
+        Action<CommonWarningException> handlerComb;
         do
         {
             expected = orig;
-            handlerComb = (Action<Ellavan.Vma.Common.CommonWarningException>)Delegate.Combine(expected, handler);
+            handlerComb = (Action<CommonWarningException>)Delegate.Combine(expected, handler);
             orig = Interlocked.CompareExchange(ref _warning, handlerComb, expected);
         } while (!ReferenceEquals(orig, expected));
     }
 
-    public void RemoveWarningHandler(Action<Ellavan.Vma.Common.CommonWarningException> handler)
+    public void RemoveWarningHandler(Action<CommonWarningException> handler)
     {
-        Action<Ellavan.Vma.Common.CommonWarningException> orig = _warning;
-        Action<Ellavan.Vma.Common.CommonWarningException> expected;
-        Action<Ellavan.Vma.Common.CommonWarningException> handlerRemove;
+        Action<CommonWarningException> orig = _warning;
+        Action<CommonWarningException> expected;
+        Action<CommonWarningException> handlerRemove;
         do
         {
             expected = orig;
-            handlerRemove = (Action<Ellavan.Vma.Common.CommonWarningException>)Delegate.Remove(expected, handler);
+            handlerRemove = (Action<CommonWarningException>)Delegate.Remove(expected, handler);
             orig = Interlocked.CompareExchange(ref _warning, handlerRemove, expected);
         } while (!ReferenceEquals(orig, expected));
     }
@@ -155,17 +156,17 @@ internal sealed class SnapshotChangeHandler : IChangeBatchSink
     {
         try
         {
-            var processor = new ChangeProcessor(System.IO.Path.Combine(_configuration.SavePath(), _configuration.FolderName()), CollectorConfigStorePaths.AcNodesBufferName, _configuration.FolderName(), _archiveConfiguration, new BufferErrorHandler(), _healthDataProvider, _cancellationToken);
+            var processor = new ChangeProcessor(System.IO.Path.Combine(_configuration.SavePath, _configuration.FolderName), CollectorConfigStorePaths.AcNodesBufferName, _configuration.FolderName, _archiveConfiguration, new BufferErrorHandler(), _healthDataProvider, _cancellationToken);
 
             // With an empty or null batch nothing is buffered, but finished is still raised and
             // older buffers are still replayed.
             if (null != processedChanges && processedChanges.Any())
             {
-                processor.StoreToBuffer(processedChanges, _sessionTime, _configuration.ServerName());
+                processor.StoreToBuffer(processedChanges, _sessionTime, _configuration.ServerName);
                 // Finished is raised once the batch is safely buffered, before it is stored into
                 // the archive; a later archive failure does not undo it.
                 this.RaiseFinished();
-                processor.StoreFromBuffer(_sessionTime, _configuration.ServerName(), _configuration.ManagedObjectGuid(), _configuration.CollectorGuid());
+                processor.StoreFromBuffer(_sessionTime, _configuration.ServerName, _configuration.ManagedObjectGuid, _configuration.CollectorGuid);
             }
             else
             {
@@ -227,7 +228,7 @@ internal sealed class SnapshotChangeHandler : IChangeBatchSink
         {
             try
             {
-                processor.StoreFromBuffer(snapshotTime, _configuration.ServerName(), _configuration.ManagedObjectGuid(), _configuration.CollectorGuid());
+                processor.StoreFromBuffer(snapshotTime, _configuration.ServerName, _configuration.ManagedObjectGuid, _configuration.CollectorGuid);
             }
             catch (OperationCanceledException)
             {

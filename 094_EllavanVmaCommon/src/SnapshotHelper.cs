@@ -9,8 +9,8 @@ namespace Ellavan.Vma.Common
     /// <summary>
     /// Names and times of the snapshot files, written from its callers in this part (the event
     /// collector and analyzer, the change builder). A snapshot file is named after its UTC time,
-    /// "yyyyMMddHHmmss.crvm", and gets "tmp_" before its name while it is being written; its
-    /// events file adds ".evt". The first lines of a snapshot are meta lines, "#name=value", for
+    /// "yyyy-MM-dd-HH-mm-ss.crvm" (093 finds its time-named buffer folders by that pattern), and
+    /// gets "tmp_" before its name while it is being written; its events file adds ".evt". The first lines of a snapshot are meta lines, "#name=value", for
     /// the format version, the target and the audited object types (comma-separated). Times in
     /// event files are round-trip (ISO 8601) text.
     /// </summary>
@@ -18,7 +18,7 @@ namespace Ellavan.Vma.Common
     {
         private const string TempMark = "tmp_";
         private const string MetaInfoPrefix = "#";
-        private const string FileTimeFormat = "yyyyMMddHHmmss";
+        private const string FileTimeFormat = "yyyy-MM-dd-HH-mm-ss";
 
         public static string GetSnapshotFileExt()
         {
@@ -28,6 +28,14 @@ namespace Ellavan.Vma.Common
         public static string GetEventsFileExt()
         {
             return "evt";
+        }
+
+        /// <summary>
+        /// The snapshot file name for a time, e.g. "2026-03-01-10-05-00.crvm".
+        /// </summary>
+        public static string ConstructFileName(DateTime time)
+        {
+            return time.ToUniversalTime().ToString(FileTimeFormat, CultureInfo.InvariantCulture) + "." + GetSnapshotFileExt();
         }
 
         public static string RemoveTempMark(string fileName)

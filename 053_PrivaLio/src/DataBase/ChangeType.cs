@@ -18,7 +18,9 @@ namespace PrivaLio.DataBase
         FAILED_LOGON = 10,
         ChangeTypeRead = 11,
         ChangeTypeAttachHW = 12,
-        ChangeTypeDetachHW = 13
+        ChangeTypeDetachHW = 13,
+        GroupChanged = 14,
+        GroupMembershipChanged = 15
     }
 
     /// <summary>

@@ -93,8 +93,8 @@ namespace Security.Tests.VmaCommon
 
         (string, string) WebServerResized()
         {
-            string previous = Snapshot("20260301000000", Vm("vm-1", "web01", "1024"), Vm("vm-2", "db01", "2048"));
-            string current = Snapshot("20260302000000", Vm("vm-1", "web01", "4096"), Vm("vm-3", "app01", "512"));
+            string previous = Snapshot("2026-03-01-00-00-00", Vm("vm-1", "web01", "1024"), Vm("vm-2", "db01", "2048"));
+            string current = Snapshot("2026-03-02-00-00-00", Vm("vm-1", "web01", "4096"), Vm("vm-3", "app01", "512"));
             DateTime at = new DateTime(2026, 3, 1, 12, 0, 0, DateTimeKind.Utc);
             Events(current, at.AddHours(1), EventLine(6, at.AddHours(-1), "VSPHERE\\ops", "vm-9"), EventLine(7, at, "VSPHERE\\admin", "vm-1"),
                 EventLine(8, at.AddHours(2), "VSPHERE\\late", "vm-1"));
@@ -133,8 +133,8 @@ namespace Security.Tests.VmaCommon
         [Fact]
         public void ComparesSnapshotsIntoAddedRemovedAndModifiedObjects()
         {
-            string previous = Snapshot("20260301000000", Vm("vm-1", "web01", "1024"), Vm("vm-2", "db01", "2048"));
-            string current = Snapshot("20260302000000", Vm("vm-1", "web01", "4096"), Vm("vm-3", "app01", "512"));
+            string previous = Snapshot("2026-03-01-00-00-00", Vm("vm-1", "web01", "1024"), Vm("vm-2", "db01", "2048"));
+            string current = Snapshot("2026-03-02-00-00-00", Vm("vm-1", "web01", "4096"), Vm("vm-3", "app01", "512"));
 
             CRVMChanges changes = Compare(previous, current);
 

@@ -72,7 +72,7 @@ namespace Security.Tests.VmaCommon
                 connection.Connect(10000);
                 var statistics = new CrvmUsageStatistics("mo", "item", false);
                 var snapshot = new VI3Snapshot(statistics, new DateTime(2026, 3, 1, 0, 0, 0, DateTimeKind.Utc), new DateTime(2026, 3, 2, 0, 0, 0, DateTimeKind.Utc));
-                string snapshotFile = Path.Combine(dir, "20260302000000.crvm");
+                string snapshotFile = Path.Combine(dir, "2026-03-02-00-00-00.crvm");
 
                 VI3EventsCollector.CollectEvents(snapshotFile, connection.Connection.Service, connection.Connection.ServiceContent,
                     snapshot, new EventLogWriter(new EventLog()), false, "127.0.0.1", null, CancellationToken.None);

@@ -31,6 +31,9 @@ namespace Ellavan.Vma.ChangeProcessing
       set => _timeoutGetter = value;
     }
 
+    public string PutOneRecord(IACNode node) =>
+      Perform(() => _subject.PutOneRecord(node));
+
     public void PutRecordsBulk(IACNode containerNode) =>
       Perform(() => _subject.PutRecordsBulk(containerNode));
 
@@ -87,6 +90,6 @@ namespace Ellavan.Vma.ChangeProcessing
       } while (timeout >= 0);
     }
 
-    private IACNode MakeRecordsBulkContainer() => _subject.MakeRecordsBulkContainer();
+    public IACNode MakeRecordsBulkContainer() => _subject.MakeRecordsBulkContainer();
   }
 }

@@ -11,6 +11,7 @@ using Ellavan.AuditCore;
 using Ellavan.Common.AuditCore.AuditArchive;
 using Ellavan.Vma.Common;
 using Ellavan.Vma.Common.Logging;
+using CommonWarningException = ELMLib.CommonWarningException;
 using ActivityRecordNames = Ellavan.Common.AuditCore.AuditArchive.Names.ActivityRecord;
 
 namespace Ellavan.Vma.ChangeProcessing

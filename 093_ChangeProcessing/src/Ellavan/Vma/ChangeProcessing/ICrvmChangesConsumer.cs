@@ -2,7 +2,6 @@ using Ellavan.Vma.Common;
 using Ellavan.Vma.Common.Configurations;
 using Ellavan.Vma.Common.Logging;
 using PrivaLio.DataBase.CRVM;
-using Ellavan.Vma.Common.Plugin;
 
 namespace Ellavan.Vma.ChangeProcessing
 {
