@@ -12,7 +12,7 @@ using Ellavan.Vma.Common.Configurations;
 using Ellavan.Vma.Common.Logging;
 using Ellavan.Vma.Common.UsageStatistics;
 using Ellavan.Vma.Host.Properties;
-using Ellavan.Common.Services.Threading;
+using SCMLib.StateInTime.Library.Common.Threading;
 using Ellavan.Common.DataPathResolver;
 using System.Threading;
 
@@ -35,7 +35,7 @@ internal static class CollectorProgram
         StatusUpdater statusUpdater = null;
         // Starts as ERROR so any exit before Collect returns is reported as a failure.
         // Cancellation adds CANCELLED to this value.
-        CollectResult collectResult = CollectResult.ERROR;
+        CollectResult collectResult = CollectResult.Error;
         try
         {
             // Catch mode sends UI-thread exceptions to OnThreadException, which logs the error and
@@ -138,7 +138,7 @@ internal static class CollectorProgram
                 var currentActivityId = CreateTracing(isSIT, vmaClientHost, lockedString, out dataPathResolver);
                 hostParameters.LogMessage(false);
 
-                cancelToken = AppCommon.WatchCancellation(true, ref cancelChecker);
+                cancelToken = AppCommon.WatchCancellation(true, out cancelChecker);
                 Trace.TraceInformation(String.Format(Resources.CreateDataCollectingActivitiesFormat,
                     SIT_AlreadyLocked,
                     !isSIT ? String.Format(Resources.SummaryLockStatusFormat, short_AlreadyLocked) : string.Empty,
@@ -276,7 +276,7 @@ internal static class CollectorProgram
         catch (OperationCanceledException)
         {
             Trace.TraceError("Data collection has been cancelled.");
-            collectResult |= CollectResult.CANCELLED;
+            collectResult |= CollectResult.Cancelled;
         }
         catch (Exception e)
         {
@@ -451,7 +451,7 @@ internal static class CollectorProgram
 
     private static ILicenseManager FactoryLicenseManager()
     {
-        return new LicenseManager();
+        return new LicenseManager(ConfigServerFactory.GetInstance());
     }
 
     private static IDataPathResolver GetVmaListsDataPathResolver()

@@ -19,6 +19,9 @@ using Ellavan.Vma.Common.UsageStatistics;
 using CrvmUsageStatistics = Ellavan.Vma.Common.CrvmUsageStatistics;
 using System.Security.AccessControl;
 using System.Security.Principal;
+using Ellavan.Spa.Services.Interfaces;
+using Ellavan.Vma.Host.Properties;
+using Constants = Ellavan.Vma.Common.Configurations.Host.Constants;
 
 internal sealed class DataCollector
 {
@@ -231,7 +234,7 @@ internal sealed class DataCollector
         }
         catch (OperationCanceledException)
         {
-            activeScopesResult |= CollectResult.Canceled;
+            activeScopesResult |= CollectResult.Cancelled;
 
             Trace.TraceInformation(Resources.TaskCanceled);
         }
@@ -322,10 +325,10 @@ internal sealed class DataCollector
                     // EndInvoke must be called exactly once per BeginInvoke. A replaced handle is
                     // only ended when it shows as completed on a later pass.
                     var result = action.EndInvoke(pendingPair.Value);
-                    // Only results that carry every bit of CollectResult.Errors lead to a retry. A
+                    // Only results that carry every bit of CollectResult.Error lead to a retry. A
                     // result with warnings alone, or with only part of Errors, is recorded as
                     // final straight away.
-                    if ((result & CollectResult.Errors) == CollectResult.Errors)
+                    if ((result & CollectResult.Error) == CollectResult.Error)
                     {
                         // Trying to decrease API protocol version to execute collection
                         if (attempt[pendingPair.Key] + 1 < apiInfos.Length)
@@ -454,7 +457,7 @@ internal sealed class DataCollector
             }
             else
             {
-                return (CollectResult.Warnings, canContinue);
+                return (CollectResult.Warning, canContinue);
             }
         }
         catch (OperationCanceledException)
@@ -474,7 +477,7 @@ internal sealed class DataCollector
             // The second value is true only for the error code stored in
             // EmptyForeignScopeErrorCode. Only then do the email buffers get deleted after a
             // failure while building the notification.
-            return (CollectResult.Warnings,
+            return (CollectResult.Warning,
                 ex is Hrx &&
                 ((Hrx)ex).ErrorCode == EmptyForeignScopeErrorCode);
         }
@@ -496,14 +499,14 @@ internal sealed class DataCollector
             }
         }
 
-        if (logEventsSummary.ContainsKey(LogEventLevel.Critical) && logEventsSummary[LogEventLevel.Critical] > 0)
+        if (logEventsSummary.ContainsKey(LogEventLevel.Fatal) && logEventsSummary[LogEventLevel.Fatal] > 0)
         {
             result |= CollectResult.ErrorsAndWarnings;
         }
 
-        if (logEventsSummary.ContainsKey(LogEventLevel.Warning) && logEventsSummary[LogEventLevel.Warning] > 0)
+        if (logEventsSummary.ContainsKey(LogEventLevel.Warn) && logEventsSummary[LogEventLevel.Warn] > 0)
         {
-            result |= CollectResult.Warnings;
+            result |= CollectResult.Warning;
         }
 
         return result;
@@ -520,9 +523,9 @@ internal sealed class DataCollector
             result |= CollectResult.ErrorsAndWarnings;
         }
 
-        if (aScopesResults.Values.Any(@value => @value.HasFlag(CollectResult.Warnings)))
+        if (aScopesResults.Values.Any(@value => @value.HasFlag(CollectResult.Warning)))
         {
-            result |= CollectResult.Warnings;
+            result |= CollectResult.Warning;
         }
 
         if (aScopesResults.Values.Any(@value => @value.HasFlag(CollectResult.Critical)))
@@ -535,7 +538,7 @@ internal sealed class DataCollector
 
     private void WriteFailedScopeCollections(Dictionary<ScopeItem, CollectResult> aScopesResults)
     {
-        var problemScopes = aScopesResults.Where(@result => @result.Value.HasFlag(CollectResult.Errors));
+        var problemScopes = aScopesResults.Where(@result => @result.Value.HasFlag(CollectResult.Error));
 
         foreach (var scope in problemScopes)
         {
@@ -551,7 +554,7 @@ internal sealed class DataCollector
         {
             healthDataProvider.AppendRecord(EventsHelper.GetTaskCompletedWithErrorsEvent());
         }
-        else if (aResult.HasFlag(CollectResult.Warnings))
+        else if (aResult.HasFlag(CollectResult.Warning))
         {
             healthDataProvider.AppendRecord(EventsHelper.GetTaskCompletedWithWarningsEvent());
         }
@@ -798,11 +801,11 @@ internal sealed class DataCollector
             case SendStatus.Busy: //handled elswhere
                 break;
 
-            case SendStatus.Success:
+            case SendStatus.Accepted:
                 warning = Resources2.GetResourceString03();
                 break;
 
-            case SendStatus.Failure:
+            case SendStatus.Error:
                 if (aSendResult.RecepientsStatus.Any(@item => !string.IsNullOrEmpty(@item.Error)))
                 {
                     foreach (var item in aSendResult.RecepientsStatus.Where(@item => !string.IsNullOrEmpty(@item.Error)))

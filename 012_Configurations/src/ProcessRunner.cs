@@ -7,6 +7,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Ellavan.Vma.Common;
+using Constants = Ellavan.Vma.Common.Configurations.Host.Constants;
 
 /// <summary>
 /// Runs one PowerShell command, skipping it when the same command already holds the exclusive lock.

@@ -1,5 +1,5 @@
 using System;
-using Ellavan.Common.Services.Threading;
+using SCMLib.StateInTime.Library.Common.Threading;
 using Ellavan.Vma.Host.Properties;
 
 sealed class SingleInstanceGuard : IDisposable

@@ -3,6 +3,9 @@ using System.Configuration;
 
 public sealed class VersionElement : ConfigurationElement {
     
+    public VersionElement() {
+    }
+    
     /// <summary>
     /// instanceType is stored as MajorNumber; the values go through the element's property bag, not
     /// fields.

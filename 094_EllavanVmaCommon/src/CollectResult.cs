@@ -5,7 +5,8 @@ namespace Ellavan.Vma.Common
     /// <summary>
     /// Outcome of a collection run as flags: the levels the run reached (Success, Warning, Error,
     /// Cancelled). DataProviderMask marks a result that the health data provider has not set.
-    /// Written from its callers (EnumHelper, LoggingHelper, StatusUpdater, the e-mail providers).
+    /// Written from its callers (EnumHelper, LoggingHelper, StatusUpdater, the e-mail providers, the
+    /// Vma host: a critical scope, an unknown or interrupted worker, an expired licence).
     /// </summary>
     [Flags]
     public enum CollectResult
@@ -15,6 +16,11 @@ namespace Ellavan.Vma.Common
         Warning = 2,
         Error = 4,
         Cancelled = 8,
+        Critical = 0x10,
+        Unknown = 0x20,
+        Interrupted = 0x40,
+        LicenseExpired = 0x80,
+        ErrorsAndWarnings = Error | Warning,
         All = Success | Warning | Error | Cancelled,
         DataProviderMask = 0x100
     }

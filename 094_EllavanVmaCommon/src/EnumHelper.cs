@@ -29,7 +29,7 @@ namespace Ellavan.Vma.Common
         /// Lists every named flag set in the value except None, comma separated, e.g. "A,B"; gives
         /// an empty string when none match.
         /// </summary>
-        public static string DetailedInfo(CollectResult result)
+        public static string DetailedInfo(this CollectResult result)
         {
             IEnumerable<CollectResult> values = (from System.Enum i in Enum.GetValues(typeof(CollectResult))
                 where !i.Equals(CollectResult.None) && ((Enum)result).HasFlag(i)

@@ -9,6 +9,8 @@ namespace Ellavan.Vma.Common.Email.Sender
         IsNull,
         Accepted,
         Busy,
-        Error
+        Error,
+        Disabled,
+        NotConfigured
     }
 }
