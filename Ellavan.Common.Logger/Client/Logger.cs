@@ -9,8 +9,8 @@ namespace Ellavan.Common.Logger.Client
     /// <summary>
     /// The process-wide logger of the product's tools: messages go to the .NET trace listeners,
     /// verbose and debug ones only when the level set by the last directory listener lets them.
-    /// A directory listener adds a trace listener that writes "Name.log" in its folder, starting
-    /// over (keeping the previous file as "Name.1.log" and so on, up to FilesCount files) once
+    /// A directory listener adds a trace listener that writes "Name.log" (or the file its name masks)
+    /// in its folder, starting over (keeping the previous file as "Name.1.log" and so on, up to FilesCount files) once
     /// the file reaches LogSize.
     /// </summary>
     public static class Logger
@@ -40,13 +40,13 @@ namespace Ellavan.Common.Logger.Client
             if (string.IsNullOrEmpty(info.Path))
                 return;
             Directory.CreateDirectory(info.Path);
-            string file = Path.Combine(info.Path, info.Name + ".log");
+            string file = Path.Combine(info.Path, FileName(info.Name, string.Empty));
             if (File.Exists(file) && new FileInfo(file).Length >= info.LogSize)
             {
                 for (int i = info.FilesCount - 1; i >= 1; i--)
                 {
-                    string older = Path.Combine(info.Path, info.Name + "." + i + ".log");
-                    string newer = i == 1 ? file : Path.Combine(info.Path, info.Name + "." + (i - 1) + ".log");
+                    string older = Path.Combine(info.Path, FileName(info.Name, "." + i));
+                    string newer = i == 1 ? file : Path.Combine(info.Path, FileName(info.Name, "." + (i - 1)));
                     if (File.Exists(older))
                         File.Delete(older);
                     if (File.Exists(newer))
@@ -55,6 +55,17 @@ namespace Ellavan.Common.Logger.Client
             }
             Trace.Listeners.Add(new TextWriterTraceListener(file, info.Name));
             Trace.AutoFlush = true;
+        }
+
+        /// <summary>
+        /// A name given as a mask ("Host.{0:yyyyMMdd}.log{1}") is filled with today's date and the
+        /// file's number; a plain name gets the number and ".log".
+        /// </summary>
+        private static string FileName(string name, string number)
+        {
+            return name.Contains("{0")
+                ? string.Format(name, DateTime.Now, number)
+                : name + number + ".log";
         }
     }
 }

@@ -112,7 +112,14 @@ namespace SCMLib.StateInTime.Library.Common.Threading
 			MutexSecurity securitySettings = new MutexSecurity();
 			MutexAccessRule rule = GetMutexAccessRuleForAllowEveryone();
 			securitySettings.AddAccessRule( rule );
-			mutex.SetAccessControl( securitySettings );
+			try
+			{
+				mutex.SetAccessControl( securitySettings );
+			}
+			catch ( PlatformNotSupportedException )
+			{
+				// Mono keeps no access list on a named mutex: every process may open it already.
+			}
 			return mutex;
 		}
 
