@@ -40,6 +40,9 @@ namespace Ellavan.Common.AuditCore.AuditArchive.Storages {
 
             this.name = name;
             this.errorHandler = errorHandler;
+            // Callers name the suffix after a folder ("Reading <plan>\<item>"): its separators
+            // stay out of the file name.
+            fileNameSuffix = fileNameSuffix.Replace('\\', '_').Replace('/', '_');
             this.fileNameSuffix = fileNameSuffix;
             this.enumerateLatestStoragesFirst = enumerateLatestStoragesFirst;
             storageDirectory = Directory.CreateDirectory(storagePath);

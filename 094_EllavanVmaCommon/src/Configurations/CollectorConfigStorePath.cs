@@ -33,7 +33,11 @@ namespace Ellavan.Vma.Common.Configurations
         /// This is the only const here; the other names are mutable static fields.
         /// </summary>
         public const string SslProtocolMask =  "SslProtocolMask"; 
-        public static string CollectorGuid = "CollectorGuid";
+        /// <summary>
+        /// The VMware collector's id: its node under a plan's audited systems and the audit system
+        /// of its records, which 093 reads as a Guid (it stood here as the text "CollectorGuid").
+        /// </summary>
+        public static string CollectorGuid = "6A1C3E0B-9F2D-4C57-8E41-2B7D9A5C0F13";
         public static string CollectorsRootPath = "/Collectors/";
         public static int CollectorProductCode = 2;
         public static string AuditConfigurationRootName = "AuditConfiguration";
