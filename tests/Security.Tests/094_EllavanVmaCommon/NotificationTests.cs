@@ -23,7 +23,7 @@ namespace Security.Tests.VmaCommon
     public class NotificationTests : StoreFolderTest
     {
         /// <summary>Takes one message per connection and keeps its DATA text.</summary>
-        sealed class SmtpListener : IDisposable
+        internal sealed class SmtpListener : IDisposable
         {
             readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             readonly Thread thread;
