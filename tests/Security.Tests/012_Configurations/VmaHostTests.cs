@@ -12,6 +12,7 @@ using Ellavan.Spa.Services.Interfaces;
 using Ellavan.Vma.Common;
 using Ellavan.Vma.Common.Api;
 using Ellavan.Vma.Common.Configurations;
+using Ellavan.Vma.Common.Configurations.Host;
 using Ellavan.Vma.Common.Logging;
 using Security.Tests.AuditCore;
 using Xunit;
@@ -196,6 +197,31 @@ namespace Security.Tests.VmaHost
             // The message around the command line is hidden text, so only the arguments read plain.
             string error = LogText.Split('\n').Single(l => l.Contains(" Error: "));
             Assert.EndsWith("not-a-guid", error);
+        }
+
+        [Fact]
+        public void StaleStateOfAContainerNoLongerInTheHostIsFoundAndRemoved()
+        {
+            string containers = Path.Combine(Dir, "containers");
+            string state = Path.Combine(Dir, "objectsProvenance", "c-old", "VmaHost");
+            Directory.CreateDirectory(Path.Combine(containers, "c-old"));
+            Directory.CreateDirectory(Path.Combine(containers, "c-kept"));
+            Directory.CreateDirectory(state);
+            File.WriteAllText(Path.Combine(state, "a.xml"), "<objectProvenance><objectName>other-host</objectName></objectProvenance>");
+            File.WriteAllText(Path.Combine(state, "b.xml"), "<objectProvenance><objectName>vc01</objectName></objectProvenance>");
+            var keys = new[] { new HostItemKey { ContainerId = "c-kept" } };
+            var health = new HealthLog();
+
+            Assert.False(Maintenance.StaleStateCleaner.TryCheckAndRemoveStale("c-kept", "vc01", keys, Dir, containers, health));
+            Assert.True(Maintenance.StaleStateCleaner.TryCheckAndRemoveStale("c-old", "vc01", keys, Dir, containers, health));
+            Maintenance.StaleStateCleaner.DeleteStateSafely("c-old", Dir);
+            Assert.False(Directory.Exists(state));
+
+            // State files that can all not be read are reported to the health log.
+            Directory.CreateDirectory(state);
+            File.WriteAllText(Path.Combine(state, "broken.xml"), "<objectProvenance>");
+            Assert.False(Maintenance.StaleStateCleaner.TryCheckAndRemoveStale("c-old", "vc01", keys, Dir, containers, health));
+            Assert.Equal(LogEventLevel.Error, health.Records.Single().Level);
         }
     }
 }
