@@ -33,8 +33,8 @@ internal static class CollectorProgram
         IHealthDataProvider healthDataProvider = null;
         IResultCollector resultCollector = null;
         StatusUpdater statusUpdater = null;
-        // Starts as ERROR so any exit before Collect returns is reported as a failure.
-        // Cancellation adds CANCELLED to this value.
+        // Starts as Error so any exit before Collect returns is reported as a failure.
+        // Cancellation adds Cancelled to this value.
         CollectResult collectResult = CollectResult.Error;
         try
         {

@@ -149,7 +149,7 @@ internal sealed class DataCollector
                 generalScopesResult = CalculateGeneralTaskResult(scopesResults);
 
                 // A cancellation after collection skips writing the result file. The
-                // OperationCanceledException handler then adds Canceled to the result.
+                // OperationCanceledException handler then adds Cancelled to the result.
                 cancellationToken.ThrowIfCancellationRequested();
 
                 // save collect result
@@ -462,7 +462,7 @@ internal sealed class DataCollector
         }
         catch (OperationCanceledException)
         {
-            // A cancellation is rethrown so that Collect can add the Canceled flag. Otherwise the
+            // A cancellation is rethrown so that Collect can add the Cancelled flag. Otherwise the
             // general handler below would turn it into a warning.
             throw;
         }
@@ -489,7 +489,7 @@ internal sealed class DataCollector
 
         var logEventsSummary = healthDataProvider.GetLogEventsSummary();
 
-        // A level counts only when it is present with a positive total. Error and Critical both
+        // A level counts only when it is present with a positive total. Error and Fatal both
         // map to ErrorsAndWarnings.
         if (logEventsSummary.ContainsKey(LogEventLevel.Error))
         {
