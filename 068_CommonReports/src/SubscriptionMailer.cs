@@ -79,12 +79,12 @@ internal sealed partial class SubscriptionMailer
     public void SendErrorReports(SubscriptionsRoot root, SMTPSettings smtpSettings, string macAddress, IEnumerable<SubscriptionDeliveryErrorInfo> failures, bool removeFailedSubscriptions)
     {
         var enabledSubscriptions = GetEnabledSubscriptions(root.Subscriptions);
-        // Only credential failures are reported; every other error type is ignored here.
-        IEnumerable<SubscriptionDeliveryErrorInfo> credentialFailures = 
-            failures.Where((failure) => { return failure.ErrorType == SubscriptionDeliveryErrorInfo.DeliveryErrorType.CredentialsFailure; });
+        // Only failures to prepare a report (render errors) are reported; send failures are not.
+        IEnumerable<SubscriptionDeliveryErrorInfo> credentialFailures =
+            failures.Where((failure) => { return failure.ErrorType == SubscriptionDeliveryErrorInfo.DeliveryErrorType.RenderReport; });
 
         IEnumerable<string> distinctRecipients = GetDistinctRecipients(enabledSubscriptions);
-        // Every enabled recipient is visited, but only those tied to a credential failure are
+        // Every enabled recipient is visited, but only those tied to a render failure are
         // mailed.
         foreach (var recipient in distinctRecipients)
         {
@@ -99,7 +99,7 @@ internal sealed partial class SubscriptionMailer
         IEnumerable<SubscriptionDeliveryErrorInfo> failuresByRecipient = 
             EnumerateFailsForRecipient(credentialFailures, recipient);
         
-        // Recipients with no credential failures get no mail; without this return, First below
+        // Recipients with no render failures get no mail; without this return, First below
         // would throw on an empty list.
         if (failuresByRecipient.Count() == 0) { return; }
 

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Threading;
 using System.IO;
 using System.Diagnostics;
-using Ellavan.Common.PrivaLio;
 using EllaVan.CommonHelper;
 
 namespace EllaVan.SQLReportViewer

@@ -41,7 +41,7 @@ namespace EllaVan.SQLReportViewer
         {
             // The impersonator is built from the reporting settings, so the database is reached
             // under that identity rather than the caller's.
-            var impersonator = EllaVan.CommonHelper.ImpersonationFactory.CreateImpersonator(_sqlSettings.User, _sqlSettings.Password, _sqlSettings.IsIntegratedSecurityEnabled);
+            var impersonator = new ELMLib.Impersonation.ImpersonatorFactory().CreateDataBaseImpersonator(_sqlSettings.IsIntegratedSecurityEnabled, _sqlSettings.User, ELMLib.SecureStringServices.StringToSecureString(_sqlSettings.Password));
             // Impersonation starts before the connection is created so that integrated security
             // authenticates as the impersonated account.
             impersonator.Impersonate();

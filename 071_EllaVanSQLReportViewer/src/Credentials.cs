@@ -3,7 +3,7 @@ namespace EllaVan.SQLReportViewer
 	/// <summary>
 	/// Plain holder for a user name and password; both stay mutable after construction.
 	/// </summary>
-	public class Credentials : ICredentials
+	public partial class Credentials : System.Net.ICredentials
 	{
 		private string _userName;
         private string _password;

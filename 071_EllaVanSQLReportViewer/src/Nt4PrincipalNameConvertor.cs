@@ -19,7 +19,7 @@ namespace EllaVan.SQLReportViewer
         /// </summary>
         public string Nt4PrincipalName(string principalName)
         {
-            IImpersonator impersonator = ImpersonationFactory.CreateImpersonator(this._userName, this._password, true);
+            var impersonator = new ELMLib.Impersonation.ImpersonatorFactory().CreateDataBaseImpersonator(true, this._userName, ELMLib.SecureStringServices.StringToSecureString(this._password));
             impersonator.Impersonate();
             try
             {

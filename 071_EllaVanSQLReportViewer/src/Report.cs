@@ -1,6 +1,6 @@
 namespace EllaVan.SQLReportViewer
 {
-    using EllaVan.SQLReportViewer.ReportExecutionService;
+    using EllaVan.SQLReportViewer.ReportingService;
     using System;
     using System.Collections.Generic;
     using System.Xml;

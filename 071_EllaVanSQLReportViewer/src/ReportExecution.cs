@@ -68,7 +68,7 @@ namespace EllaVan.SQLReportViewer
             return new DataSourcePrompt[0];
         }
 
-        public IEnumerable<Extension> GetRenderingExtensions()
+        public Extension[] GetRenderingExtensions()
         {
             Extension[] extensionArray = this._service.ListRenderingExtensions();
             return extensionArray;

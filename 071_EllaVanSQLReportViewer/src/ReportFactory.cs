@@ -194,7 +194,7 @@ namespace EllaVan.SQLReportViewer
             {
                 return list;
             }
-            LinkedReportsController linkedReportsController = LinkedReportsController.Load(customProperty);
+            LinkedReportsConfiguration linkedReportsController = LinkedReportsController.Load(customProperty);
             // Links whose .rdl file is missing on disk are silently left out.
             foreach (LinkedReport linkedReport in linkedReportsController.LinkedReports)
             {

@@ -122,6 +122,16 @@ namespace EllaVan.SQLReportViewer
         }
 
         /// <summary>
+        /// Renders the report at the report server path in the given format, with the parameters
+        /// set; extension gets the file extension the server gives the output.
+        /// </summary>
+        public byte[] RenderReport(string reportPath, string format, IEnumerable<EllaVan.ChangeReporterConfigurator.ReportParameter> parameters, out string extension, string deviceInfo = null)
+        {
+            Warning[] warnings;
+            return ReportExecutionTier.RenderReport(reportPath, parameters, format, out extension, out warnings, deviceInfo);
+        }
+
+        /// <summary>
         /// Returns all rendering extensions in report execution service
         /// </summary>
         /// <returns></returns>

@@ -29,11 +29,11 @@ namespace EllaVan.SQLReportViewer
             // the share runs as the archive account.
             var reportData = ReadReportFile(reportFile);
             var extension = Path.GetExtension(reportFile);
-            var impersonator = ImpersonationFactory
-                                .CreateImpersonator(
+            var impersonator = new ELMLib.Impersonation.ImpersonatorFactory()
+                                .CreateDataBaseImpersonator(
+                                    AuditArchiveAccount.UseCustomAccount,
                                     AuditArchiveAccount.AccountName,
-                                    AuditArchiveAccount.AccountPassword,
-                                    AuditArchiveAccount.UseCustomAccount);
+                                    ELMLib.SecureStringServices.StringToSecureString(AuditArchiveAccount.AccountPassword));
             impersonator.Impersonate();
             try
             {

@@ -33,7 +33,7 @@ namespace EllaVan.SQLReportViewer
     /// <summary>
     /// Builds the HTML e-mail body that summarizes one or more subscriptions.
     /// </summary>
-    public static class SubscriptionBodyTemplate
+    public static partial class SubscriptionBodyTemplate
     {
         public static string GetSubscriptionBody(Dictionary<SubscriptionModel, string> subscriptions, bool addReportDescription, IReportReader reportReader)
         {
@@ -68,7 +68,7 @@ namespace EllaVan.SQLReportViewer
             {
                 summary.Append(GetSubscriptionDetails(subscription, addReportDescription, reportReader));
 
-                if (subscription.Delivery.Option == DeliveryOption.SaveFile)
+                if (subscription.Delivery.Option == DeliveryOption.UploadToFileServer)
                 {
                     summary.Append("<tr>");
                     summary.Append("<td class=\"tHeader\">");

@@ -256,7 +256,7 @@ namespace EllaVan.SQLReportViewer
 				Trace.TraceInformation("DeliveryOption: " + subscriptionModel.Delivery.Option.ToString());
 				// Only the File option uploads and yields a link. For Email the link stays empty
 				// and the saved file is attached instead.
-				if (subscriptionModel.Delivery.Option == DeliveryOption.File)
+				if (subscriptionModel.Delivery.Option == DeliveryOption.UploadToFileServer)
 				{
 					uncLink = UploadReport(message, subscriptionModel, reportToFileServerUploader, reportUploadNameHelper);
 					Trace.TraceInformation("UNC link: " + uncLink);
@@ -275,7 +275,7 @@ namespace EllaVan.SQLReportViewer
 
 						deliveries[emailRecipient.Email].Subject = emailSubjectNameConvertor.GetEmailSubjectName(subscriptionModel);
 
-						if (subscriptionModel.Delivery.Option == DeliveryOption.Email)
+						if (subscriptionModel.Delivery.Option == DeliveryOption.AttachToEmail)
 						{
 							Trace.TraceInformation("Attach report to Email subject: {0}, recipient:{1}", subscriptionModel.Name, emailRecipient.Email);
 							deliveries[emailRecipient.Email].Attachments.Add(new SubscriptionAttachment(message, reportUploadNameHelper.GetAttachmentFileName()));
@@ -304,7 +304,7 @@ namespace EllaVan.SQLReportViewer
 			var report = reportReader.TryRead(subscriptionModel);
 			if (report == null)
 			{
-				throw new ArgumentException(string.Format(Subscription.UnableToLoadReport, subscriptionModel.Id));
+				throw new ArgumentException(string.Format(Resources.Subscription.UnableToLoadReport, subscriptionModel.Id));
 			}
 
 			return report;
@@ -361,7 +361,7 @@ namespace EllaVan.SQLReportViewer
 						subscriptionNames.Append(subscriptionModel.Name);
 					}
 
-					this.EventLogger.LogError(Subscription.ErrorReportSending, email, subscriptionNames.ToString(), e.Message);
+					this.EventLogger.LogError(Resources.Subscription.ErrorReportSending, email, subscriptionNames.ToString(), e.Message);
 					Trace.TraceInformation("Error sending e-mail to: {0}\r\n{1}", email, e.ToString());
 					MarkReportSendingErrors(subscriptionDelivery.Subscriptions.Keys, e.Message);
 				}
@@ -424,26 +424,26 @@ namespace EllaVan.SQLReportViewer
 			var hostName = SubscriptionBodyTemplate.GetHostName();
 
 			var licenseExcedeedTemplateHtml = hasExceededLicense
-				 ? string.Format(Subscription.LicenseExcedeedTemplate, Subscription.LicenseExcedeed)
+				 ? string.Format(Resources.Subscription.LicenseExcedeedTemplate, Resources.Subscription.LicenseExcedeed)
 				 : string.Empty;
 
-			return string.Format(Subscription.MailHtmlTemplate, SubscriptionBodyTemplate.GetCssStyles(), GetErrorSubscriptionBody(subscriptionErrors, hostName), hostName, licenseExcedeedTemplateHtml);
+			return string.Format(Resources.Subscription.MailHtmlTemplate, SubscriptionBodyTemplate.GetCssStyles(), GetErrorSubscriptionBody(subscriptionErrors, hostName), hostName, licenseExcedeedTemplateHtml);
 		}
 
 		private static string GetErrorSubscriptionBody(IEnumerable<KeyValuePair<string, SubscriptionModel>> subscriptionErrors, string reportServer)
 		{
 			StringBuilder resultHtmlBuilder = new StringBuilder();
-			resultHtmlBuilder.Append(string.Format(Subscription.MailHtmlErrorHeader, reportServer));
+			resultHtmlBuilder.Append(string.Format(Resources.Subscription.MailHtmlErrorHeader, reportServer));
 
 			// One error gets the singular header, and zero or many get the plural. The sequence is
 			// enumerated twice, here and at the ToList below.
 			if (subscriptionErrors.Count() == 1)
 			{
-				resultHtmlBuilder.Append(Subscription.STR_SUBSCRIPTION_MAIL_BODY_HEADER_ONE);
+				resultHtmlBuilder.Append(Resources.Subscription.STR_SUBSCRIPTION_MAIL_BODY_HEADER_ONE);
 			}
 			else
 			{
-				resultHtmlBuilder.Append(Subscription.STR_SUBSCRIPTION_MAIL_BODY_HEADER_MTONE);
+				resultHtmlBuilder.Append(Resources.Subscription.STR_SUBSCRIPTION_MAIL_BODY_HEADER_MTONE);
 			}
 
 			resultHtmlBuilder.Append(SubscriptionBodyTemplate.BR);

@@ -23,5 +23,13 @@ namespace PrivaLio.Controls.Scheduler
         {
             return DateTime.DaysInMonth(year, month);
         }
+
+        /// <summary>
+        /// The day of date at the time of day of time.
+        /// </summary>
+        public static DateTime UniteDateTime(DateTime date, DateTime time)
+        {
+            return date.Date + time.TimeOfDay;
+        }
     }
 }

@@ -15,5 +15,18 @@ namespace PrivaLio.Controls.Scheduler
         public DateTime LastRun { get; set; }
 
         public ScheduleDateBase ScheduleDateInfo { get; set; }
+
+        /// <summary>
+        /// Whether a run fell due between the last run and now.
+        /// </summary>
+        public bool RunLosted()
+        {
+            return this.ScheduleDateInfo.RunLosted(this.LastRun, DateInfoConverter.UniteDateTime(this.StartDate, this.StartTime), DateTime.Now);
+        }
+
+        public DateTime NextRun()
+        {
+            return this.ScheduleDateInfo.NextRun(this.LastRun, DateInfoConverter.UniteDateTime(this.StartDate, this.StartTime), DateTime.Now);
+        }
     }
 }

@@ -7,6 +7,8 @@ namespace EllaVan.ChangeReporterConfigurator
     {
         AttachToEmail,
         UploadToFileServer,
-        UploadToSharePoint
+        UploadToSharePoint,
+        // Mailed in a batch of its own, after the regular subscriptions.
+        Urgent
     };
 }

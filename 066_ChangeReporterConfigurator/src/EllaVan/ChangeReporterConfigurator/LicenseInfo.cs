@@ -12,7 +12,9 @@ namespace EllaVan.ChangeReporterConfigurator
             Trial = 0,
             Enterprise,
             Freeware,
-            Unavailable
+            Unavailable,
+            // Licensed by the number of audited objects (LicenseCount).
+            MNCAs
         }
 
         private Guid _id;

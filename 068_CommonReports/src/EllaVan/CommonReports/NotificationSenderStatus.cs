@@ -34,7 +34,7 @@ namespace EllaVan.CommonReports
         }
         private void SaveNode()
         {
-            this.configServer.Store(this.node, ConfigServerConstants.StOpImmediate);
+            this.configServer.Store(this.node, EnumStoreMode.esmUpdate);
         }
     }
 }

@@ -1,0 +1,7 @@
+namespace EllaVan.SQLReportViewer
+{
+    public interface IItemValidatorFactory
+    {
+        IManagedObjectItemsValidator GetValidator(ReportType reportType, bool hasAuditedSystem);
+    }
+}

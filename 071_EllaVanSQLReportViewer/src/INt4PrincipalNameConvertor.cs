@@ -1,0 +1,7 @@
+namespace EllaVan.SQLReportViewer
+{
+    public interface INt4PrincipalNameConvertor
+    {
+        string Nt4PrincipalName(string principalName);
+    }
+}

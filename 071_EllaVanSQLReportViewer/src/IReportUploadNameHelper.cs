@@ -1,0 +1,9 @@
+namespace EllaVan.SQLReportViewer
+{
+    public interface IReportUploadNameHelper
+    {
+        string GetAttachmentFileName();
+
+        string GetUploadFileName();
+    }
+}
