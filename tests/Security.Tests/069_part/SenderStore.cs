@@ -104,6 +104,16 @@ namespace Security.Tests.NotificationSender
             }
         }
 
+        /// <summary>
+        /// The HTML text of a mail without attachments (its one part is base64 encoded).
+        /// </summary>
+        protected static string Body(SmtpListener.Message message)
+        {
+            string data = message.Data.Replace("\r", string.Empty);
+            string encoded = data.Substring(data.IndexOf("\n\n", StringComparison.Ordinal));
+            return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(encoded.Replace("\n", string.Empty)));
+        }
+
         protected IACNode Stored(string path)
         {
             return Server.RetrieveByPathIfExists(path);
