@@ -132,7 +132,8 @@ namespace Security.Tests.NotificationSender
         {
             ReportServer.Dispose();
             Smtp.Dispose();
-            Registry.LocalMachine.DeleteSubKeyTree(ReportsKey, false);
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(ReportsKey, true))
+                key?.DeleteValue("ReportsPath", false);
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", null);
             Environment.SetEnvironmentVariable("ALLUSERSPROFILE", null);
             base.Dispose();
