@@ -214,7 +214,7 @@ namespace EllaVan.SQLReportViewer
             {
                 return null;
             }
-            return ReportFactory.Create(baseDirectory, path2, path, false);
+            return ReportFactory.Create(baseDirectory, path, path2, false);
         }
 
         private static string CombineLinkedReport(string baseDirectory, string path)
