@@ -194,7 +194,7 @@ namespace EllaVan.SQLReportViewer
             {
                 return list;
             }
-            LinkedReportsController linkedReportsController = LinkedReportsController.Load(customProperty);
+            LinkedReportsConfiguration linkedReportsController = LinkedReportsController.Load(customProperty);
             // Links whose .rdl file is missing on disk are silently left out.
             foreach (LinkedReport linkedReport in linkedReportsController.LinkedReports)
             {
@@ -214,7 +214,7 @@ namespace EllaVan.SQLReportViewer
             {
                 return null;
             }
-            return ReportFactory.Create(baseDirectory, path2, path, false);
+            return ReportFactory.Create(baseDirectory, path, path2, false);
         }
 
         private static string CombineLinkedReport(string baseDirectory, string path)
