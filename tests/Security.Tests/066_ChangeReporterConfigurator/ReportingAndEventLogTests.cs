@@ -38,6 +38,7 @@ namespace Security.Tests.ChangeReporterConfigurator
         }
     }
 
+    [Collection("AuditCore store")]
     public class EventLoggerTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "eventlog-" + Guid.NewGuid().ToString("N"));

@@ -12,6 +12,7 @@ using Xunit;
 
 namespace Security.Tests.UAVRServerLib
 {
+    [Collection("AuditCore store")]
     public class ServerTests
     {
         [Fact]
