@@ -24,13 +24,13 @@ internal sealed class ApplicationRunner
     public RunResult Execute(string[] commandLineArgs)
     {
         // Exactly zero remaining days stops the run before any argument is parsed.
-        if (this.licenseInfo.LicenseRemainingDays == 0) return RunResult.InvalidLicense;
+        if (this.licenseInfo.LicenseRemainingDays == 0) return RunResult.LicenseError;
 
         ParseCommandLineArgs(commandLineArgs);
 
         // Parsed values go through the input view model, so its validation decides whether the
         // arguments are usable.
-        if (this.userInput.HasErrors) return RunResult.ParseError;
+        if (this.userInput.HasErrors) return RunResult.UserInputError;
 
         try
         {
@@ -47,9 +47,9 @@ internal sealed class ApplicationRunner
 
         // Input errors or a service error reported during the examination still count as a parse
         // error.
-        if (this.userInput.HasErrors || !string.IsNullOrEmpty(this.userInput.ServiceError)) return RunResult.ParseError;
+        if (this.userInput.HasErrors || !string.IsNullOrEmpty(this.userInput.ServiceError)) return RunResult.UserInputError;
 
-        return RunResult.Success;
+        return RunResult.NoError;
     }
 
     private void ParseCommandLineArgs(string[] commandLineArgs)

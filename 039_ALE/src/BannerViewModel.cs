@@ -18,9 +18,9 @@ internal sealed class BannerViewModel : ViewModelBase
 
     public bool ShowBanner
     {
-        // Visible only while not dismissed and the account state reports the last alert as
-        // accepted; dismissing never overrides that check.
-        get { return _showBanner && _accountState.WasLastAlertAccepted(); }
+        // Visible only while not dismissed and the account state reports the licence as
+        // activated; dismissing never overrides that check.
+        get { return _showBanner && _accountState.IsActivated(); }
         set { SetProperty(ref _showBanner, value, nameof(ShowBanner)); }
     }
 

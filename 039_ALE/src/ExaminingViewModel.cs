@@ -16,6 +16,7 @@ using Ellavan.ALE.Infrastructure.API.Services;
 using Ellavan.ALE.ViewModels.Common;
 using System.Windows;
 using DomainUserName = Ellavan.ALE.DomainModel.Security.UserName;
+using Localization = Ellavan.ALE.Localization;
 
 internal sealed partial class ExaminingViewModel : ViewModelBase, IUserInputViewModel, INotifyDataErrorInfo
 {
@@ -272,7 +273,7 @@ internal sealed partial class ExaminingViewModel : ViewModelBase, IUserInputView
             // that account is neither locked out nor disabled.
             if (!IsCurrentExaminer)
             {
-                credentials = _userManager.Authentificate(domain, AdminName, AdminPassword);
+                credentials = _userManager.Authentificate(domain, DomainUserName.Parse(AdminName), AdminPassword);
             }
             else
             {
@@ -452,16 +453,16 @@ internal sealed partial class ExaminingViewModel : ViewModelBase, IUserInputView
 
     private void OnAllDaysRemainingPropertyChanged(object sender, PropertyChangedEventArgs args)
     {
-        // Only a change of AllDaysRemaining reaches IsEnabled; other licence property changes are
+        // Only a change of LicenseRemainingDays reaches IsEnabled; other licence property changes are
         // ignored.
-        if (args.PropertyName == Reflector<DomainData>.Name(_ => _.AllDaysRemaining))
+        if (args.PropertyName == Reflector<ILicenseViewModel>.Name(_ => _.LicenseRemainingDays))
             RaisePropertyChanged(_ => IsEnabled);
     }
 
 
     private void OnRemoteUpdateInfoAvailablePropertyChanged(object sender, PropertyChangedEventArgs args)
     {
-        if (args.PropertyName == Reflector<RemoteUpdater>.Name(_ => _.RemoteUpdateInfoAvailable))
+        if (args.PropertyName == Reflector<INotificationState>.Name(_ => _.Notification))
             RaisePropertyChanged(_ => IsEnabled);
     }
 

@@ -1,7 +1,7 @@
 internal interface IAccountState
 {
-    bool IsLocked();
-    bool IsDisabled();
+    bool IsTrial();
+    bool IsActivated();
     bool IsSuspended();
     /// <summary>
     /// The failure count, returned alongside the lock, disable and suspend flags.

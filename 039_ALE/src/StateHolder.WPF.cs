@@ -37,7 +37,7 @@ internal sealed class ExaminingViewModel3 : ViewModelBase, IStateHolder
         this.userInteraction = injectedUserInteraction;
         this.delayer = injectedDelayerService;
         // Screens start at the main agreement when settings require it, otherwise at user input.
-        this.examiningState = settings.RequiredEula ? ExaminingState.MainEula : ExaminingState.UserInput;
+        this.examiningState = settings.RequiredEula ? ExaminingState.MainEula : ExaminingState.Initialize;
         // Remembers the screen to return to when leaving Settings.
         this.examiningStateObsolete = this.examiningState;
         this.examineCommand = new AsyncCancellableRelayCommand<LockoutExaminingResult>(PerformLockoutExamining, null);
@@ -140,7 +140,7 @@ internal sealed class ExaminingViewModel3 : ViewModelBase, IStateHolder
                 // refreshed after it changes.
                 OpenSettingsCommand.RaiseCanExecuteChanged();
                 RaisePropertyChanged("Title");
-            });
+            }, nameof(State));
     }
 
     private void Close()

@@ -139,6 +139,11 @@ namespace Ellavan.ALE.DomainModel.Network
 
 		public IConfiguration ReadConfiguration() => _configuration;
 
+		/// <summary>
+		/// A phone (or other mobile device) found through its logons, not a domain computer.
+		/// </summary>
+		public bool IsPhone() => Role.HasFlag(ComputerRole.Phone);
+
 		public bool Equals(Computer other)
 		{
 			if (null == other)

@@ -29,6 +29,22 @@ namespace Ellavan.ALE
             }
         }
 
+		public static string EllavanWebsiteLink
+        {
+            get 
+            {
+                return ResourceManager.GetString("EllavanWebsiteLink", resourceCulture);
+            }
+        }
+
+		public static string HelpCenterLink
+        {
+            get 
+            {
+                return ResourceManager.GetString("HelpCenterLink", resourceCulture);
+            }
+        }
+
 		public static string AcceptButtonName
         {
             get 
