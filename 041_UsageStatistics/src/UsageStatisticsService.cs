@@ -156,12 +156,13 @@ internal sealed class UsageStatisticsService : IDateRangeService
     private Dictionary<ComputerRole, int> GetComputersRolesCount(IEnumerable<StatisticsOrigin> origins)
     {
         // Removes repeats of the same computer within one investigation, so a computer seen in two
-        // investigations is counted twice. The comparer supplies only equality, so Distinct
-        // depends on DelegateComparer's hash for correct grouping.
+        // investigations is counted twice. The hash combines the same two ids the equality
+        // compares.
         var computers = origins
             .Distinct(new DelegateComparer<StatisticsOrigin>((o1, o2) => o1.InvestigationId == o2.InvestigationId
                 ? o1.ComputerId == o2.ComputerId
-                : false))
+                : false,
+                o => o.InvestigationId ^ o.ComputerId))
             .Select(o => o.Computer);
 
         return GetComputersRolesCount(computers);

@@ -7,7 +7,7 @@ namespace Ellavan.ALE.UsageStatistics
 {
     /// <summary>
     /// Registers the usage-statistics components in the container; each component gets a distinct
-    /// name because two of them share IBackgroundService and two share IEventLogProvider.
+    /// name because two of them share IBackgroundService.
     /// </summary>
     public class StatisticsInstallers : IWindsorInstaller
     {
@@ -19,12 +19,12 @@ namespace Ellavan.ALE.UsageStatistics
             container
                 .Register(
                     Component
-                        .For<IBackgroundService, IEventLogProvider>()
+                        .For<IBackgroundService>()
                         .Named("StatisticsCollector")
                         .ImplementedBy<LockoutStatisticsService>(),
 
                     Component
-                        .For<IComputerInventory, IEventLogProvider>()
+                        .For<IComputerInventory>()
                         .Named("StatisticsComputerServiceNotifier")
                         .ImplementedBy<ComputerHandlerSelector>(),
 
