@@ -5,6 +5,8 @@ using System.Collections.ObjectModel;
 using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
+using System.Net;
+using Ellavan.ALE.Infrastructure.API.Services;
 using Ellavan.ALE.UsageStatistics.Entities;
 
 namespace Security.Tests.AleUsageStatistics
@@ -51,5 +53,21 @@ namespace Security.Tests.AleUsageStatistics
             {
             }
         }
+    }
+
+    internal sealed class TestEnvironment : IEnvironment
+    {
+        public DateTime NowDateTime => new DateTime(2026, 12, 13, 12, 0, 0);
+        public Version AleVersion => new Version(1, 0);
+        public string AccountName => throw new NotSupportedException();
+        public string DomainName => throw new NotSupportedException();
+        public string UserName => throw new NotSupportedException();
+        public string MachineName => throw new NotSupportedException();
+        public string HostName => throw new NotSupportedException();
+        public IReadOnlyCollection<IPAddress> AddressList => throw new NotSupportedException();
+        public string OSVersion => "Test OS";
+        public string OSDrive => throw new NotSupportedException();
+        public string ClrVersion => throw new NotSupportedException();
+        public TimeZoneInfo TimeZone => TimeZoneInfo.Local;
     }
 }

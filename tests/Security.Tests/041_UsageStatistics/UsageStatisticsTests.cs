@@ -20,41 +20,41 @@ namespace Security.Tests.AleUsageStatistics
 {
     public class UsageStatisticsTests
     {
-        private static readonly DateTime Week = new DateTime(2026, 11, 30);
+        internal static readonly DateTime Week = new DateTime(2026, 11, 30);
         private readonly ListStatisticsContext context = new ListStatisticsContext();
         private readonly TestEnvironment environment = new TestEnvironment();
 
         // Three investigations in the week (alice twice, bob once) and one after it, with their origins.
-        private void StoreWeek()
+        internal static void StoreWeek(ListStatisticsContext context)
         {
-            var ws01 = Computer(1, "ws01", "Windows 10", ComputerRole.Workstation);
-            var ws02 = Computer(2, "ws02", "Windows 10", ComputerRole.Workstation);
-            var dc1 = Computer(3, "dc1", "Windows Server 2019", ComputerRole.Domain | ComputerRole.CA);
-            var alice1 = Investigation(1, "S-1-5-21-1", 60, 3, Week.AddDays(1));
-            var alice2 = Investigation(2, "S-1-5-21-1", 120, 5, Week.AddDays(2));
-            var bob = Investigation(3, "S-1-5-21-2", 30, 1, Week.AddDays(7));
-            var later = Investigation(4, "S-1-5-21-3", 900, 9, Week.AddDays(8));
-            Origin(alice1, ws01, StatisticsOriginType.ActiveDirectory, ProblemSeverity.Low);
-            Origin(alice1, ws01, StatisticsOriginType.ActiveDirectory, ProblemSeverity.High);
-            Origin(alice2, dc1, StatisticsOriginType.Exchange, ProblemSeverity.Medium);
-            Origin(alice2, dc1, StatisticsOriginType.System, ProblemSeverity.High);
-            Origin(bob, ws02, StatisticsOriginType.ActiveDirectory, ProblemSeverity.Low);
-            Origin(later, dc1, StatisticsOriginType.Exchange, ProblemSeverity.High);
+            var ws01 = Computer(context, 1, "ws01", "Windows 10", ComputerRole.Workstation);
+            var ws02 = Computer(context, 2, "ws02", "Windows 10", ComputerRole.Workstation);
+            var dc1 = Computer(context, 3, "dc1", "Windows Server 2019", ComputerRole.Domain | ComputerRole.CA);
+            var alice1 = Investigation(context, 1, "S-1-5-21-1", 60, 3, Week.AddDays(1));
+            var alice2 = Investigation(context, 2, "S-1-5-21-1", 120, 5, Week.AddDays(2));
+            var bob = Investigation(context, 3, "S-1-5-21-2", 30, 1, Week.AddDays(7));
+            var later = Investigation(context, 4, "S-1-5-21-3", 900, 9, Week.AddDays(8));
+            Origin(context, alice1, ws01, StatisticsOriginType.ActiveDirectory, ProblemSeverity.Low);
+            Origin(context, alice1, ws01, StatisticsOriginType.ActiveDirectory, ProblemSeverity.High);
+            Origin(context, alice2, dc1, StatisticsOriginType.Exchange, ProblemSeverity.Medium);
+            Origin(context, alice2, dc1, StatisticsOriginType.System, ProblemSeverity.High);
+            Origin(context, bob, ws02, StatisticsOriginType.ActiveDirectory, ProblemSeverity.Low);
+            Origin(context, later, dc1, StatisticsOriginType.Exchange, ProblemSeverity.High);
         }
 
-        private StatisticsComputer Computer(int id, string name, string os, ComputerRole role) =>
+        private static StatisticsComputer Computer(ListStatisticsContext context, int id, string name, string os, ComputerRole role) =>
             context.Computers.Add(new StatisticsComputer { Id = id, HostName = name, OSVersion = os, Role = role });
 
-        private StatisticsInvestigation Investigation(int id, string sid, double duration, byte days, DateTime end) =>
+        private static StatisticsInvestigation Investigation(ListStatisticsContext context, int id, string sid, double duration, byte days, DateTime end) =>
             context.Investigations.Add(new StatisticsInvestigation { Id = id, UserSid = sid, Duration = duration, DaysRange = days, EndDate = end });
 
-        private void Origin(StatisticsInvestigation investigation, StatisticsComputer computer, StatisticsOriginType type, ProblemSeverity severity) =>
+        private static void Origin(ListStatisticsContext context, StatisticsInvestigation investigation, StatisticsComputer computer, StatisticsOriginType type, ProblemSeverity severity) =>
             context.Origins.Add(new StatisticsOrigin { Investigation = investigation, InvestigationId = investigation.Id, Computer = computer, ComputerId = computer.Id, Type = type, Severity = severity });
 
         [Fact]
         public void TheWeeksSummaryCountsItsInvestigationsUsersDurationsSeveritiesAndRoles()
         {
-            StoreWeek();
+            StoreWeek(context);
 
             var summary = new UsageStatisticsService(context, environment).BuildSummary(Week);
 
@@ -80,7 +80,7 @@ namespace Security.Tests.AleUsageStatistics
         [InlineData(9, 16, false)]
         public void AnInvestigationEndingInTheRangeOverlapsIt(int from, int to, bool overlapping)
         {
-            StoreWeek();
+            StoreWeek(context);
             context.Investigations.Remove(context.Investigations.Single(i => i.Id == 3));
 
             Assert.Equal(overlapping, new UsageStatisticsService(context, environment).IsOverlapping(Week.AddDays(from), Week.AddDays(to)));
@@ -89,7 +89,7 @@ namespace Security.Tests.AleUsageStatistics
         [Fact]
         public void TheCountersCountEveryStoredComputerByOSAndRole()
         {
-            StoreWeek();
+            StoreWeek(context);
 
             var counters = new UsageStatisticsService(context, environment).CreateDateRangeQuery();
 
@@ -146,22 +146,6 @@ namespace Security.Tests.AleUsageStatistics
             var result = new LockoutExaminingResult();
             result.AddReason(new OriginReason("Active Directory", new Computer("WS01"), new[] { new PotentialProblem("Saved password", ProblemSeverity.High) }, ProblemSeverity.High));
             return result;
-        }
-
-        private sealed class TestEnvironment : IEnvironment
-        {
-            public DateTime NowDateTime => new DateTime(2026, 12, 13, 12, 0, 0);
-            public Version AleVersion => new Version(1, 0);
-            public string AccountName => throw new NotSupportedException();
-            public string DomainName => throw new NotSupportedException();
-            public string UserName => throw new NotSupportedException();
-            public string MachineName => throw new NotSupportedException();
-            public string HostName => throw new NotSupportedException();
-            public IReadOnlyCollection<IPAddress> AddressList => throw new NotSupportedException();
-            public string OSVersion => "Test OS";
-            public string OSDrive => throw new NotSupportedException();
-            public string ClrVersion => throw new NotSupportedException();
-            public TimeZoneInfo TimeZone => TimeZoneInfo.Local;
         }
 
         // The examining state of the desktop program: its examine command runs the given engine
