@@ -35,21 +35,14 @@ internal sealed class StatisticsContext : DbContext, IStatisticsContext, IStatis
     {
     }
 
-    public DbSet<StatisticsInvestigation> InvestigationSet { get; set; }
+    // EF fills these sets when the context is made.
+    public IDbSet<StatisticsInvestigation> Investigations { get; set; }
 
-    public DbSet<StatisticsOrigin> OriginSet { get; set; }
+    public IDbSet<StatisticsOrigin> Origins { get; set; }
 
-    public DbSet<StatisticsComputer> ComputerSet { get; set; }
+    public IDbSet<StatisticsComputer> Computers { get; set; }
 
-    public DbSet<StatisticsSettingsProperty> SettingSet { get; set; }
-
-    public IDbSet<StatisticsInvestigation> Investigations => InvestigationSet;
-
-    public IDbSet<StatisticsOrigin> Origins => OriginSet;
-
-    public IDbSet<StatisticsComputer> Computers => ComputerSet;
-
-    public IDbSet<StatisticsSettingsProperty> StatisticsSettings => SettingSet;
+    public IDbSet<StatisticsSettingsProperty> StatisticsSettings { get; set; }
 
     public IDisposable BeginSettingsSession(bool flag)
     {
