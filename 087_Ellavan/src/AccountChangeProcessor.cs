@@ -9,6 +9,8 @@ using Ellavan.SQLA.Common.Utils;
 using Ellavan.SQLA.Library;
 using Ellavan.SQLA.Library.Common;
 using Ellavan.SQLA.Common;
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
+using AD_Utils = PrivaLio.AD_Utils;
 
 #region Fix Changes Names
 
@@ -38,7 +40,7 @@ internal sealed class AccountChangeProcessor
         this.ct = ct;
         // Set on a static member, so it affects every DirectoryRecord in the process, not just
         // this processor.
-        DirectoryRecord.waitForFlush = false;
+        DirectoryRecord.IsLoaded = false;
     }
     #endregion
     #region Private Methods
@@ -254,7 +256,7 @@ internal sealed class AccountChangeProcessor
             }
             DirectoryRecord di1 = new DirectoryRecord(current1);
             DirectoryRecord di2 = new DirectoryRecord(current2);
-            int num = string.Compare(di1.ObjectGuid, di2.ObjectGuid, StringComparison.OrdinalIgnoreCase);
+            int num = string.Compare(di1.Path, di2.Path, StringComparison.OrdinalIgnoreCase);
             // file2 is behind in sort order, so its guid cannot appear in file1 and the object is
             // new.
             if (num > 0)
@@ -272,9 +274,9 @@ internal sealed class AccountChangeProcessor
             }
             // Both records are parsed before diffing; a null result means no difference, and
             // nothing is reported.
-            di1.InitNeedle();
-            di2.InitNeedle();
-            SQLChange obj = di1.GetChanges(di2);
+            di1.ParseAttributes();
+            di2.ParseAttributes();
+            SQLChange obj = di1.BuildChange(di2);
             if (obj != null)
             {
                 answer.Add(obj);
@@ -289,30 +291,30 @@ internal sealed class AccountChangeProcessor
     private static SQLChange ConstructHashInfo(DirectoryRecord di)
     {
         // The record is parsed first so path, type, guid and id are available.
-        di.InitNeedle();
+        di.ParseAttributes();
         SQLChange item = new SQLChange
         {
-            ctChangeType = ChangeType.ctCreate,
+            ctChangeType = ChangeType.ctAdd,
             strObjectPath = di.ObjectPath,
             strObjectType = di.ObjectType
         };
         item.when = Ellavan.SQLA.Common.Utils.Repository_Utils.ParseDateTime(item.WhenChanged);
-        item.strObjectGuid = di.ObjectGuid;
+        item.strObjectGuid = di.Path;
         item.ObjectId = di.ObjectId;
         return item;
     }
 
     private static SQLChange RemoveHashInfo(DirectoryRecord di)
     {
-        di.InitNeedle();
+        di.ParseAttributes();
         SQLChange item = new SQLChange
         {
-            ctChangeType = ChangeType.ctDelete,
+            ctChangeType = ChangeType.ctRemove,
             strObjectPath = di.ObjectPath,
             strObjectType = di.ObjectType
         };
         item.when = Ellavan.SQLA.Common.Utils.Repository_Utils.ParseDateTime(item.WhenChanged);
-        item.strObjectGuid = di.ObjectGuid;
+        item.strObjectGuid = di.Path;
         item.ObjectId = di.ObjectId;
         return item;
     }

@@ -4,7 +4,12 @@ using Ellavan.SQLA.Library.SQLSnapshot.Common.Details;
 
 internal sealed class AgentJobObjectCollector : TitledDetailProvider
 {
-  protected override string Title => ResourceStrings2.GetString(-49776714);
+  public AgentJobObjectCollector(string serverName, Ellavan.SQLA.Library.TxtConfig.OmitStoreList omitStoreList, Ellavan.SQLA.Library.DatabaseManagment.ICommandRepository commandRepository, Ellavan.Spa.Common.CancellationToken cancellationToken)
+      : base(serverName, omitStoreList, commandRepository, cancellationToken)
+  {
+  }
+
+  protected override string GetSnapshotObjectType() => ResourceStrings2.GetString(-49776714);
 
   /// <summary>
   /// Runs lazily: no query executes until the caller enumerates, and the command and reader are
@@ -13,7 +18,7 @@ internal sealed class AgentJobObjectCollector : TitledDetailProvider
   protected override IEnumerable<Detail> EnumerateDetails()
   {
     string jobsPath = this.ServerName + ResourceStrings2.GetString(-49778196);
-    using (IDbCommand command = this.CommandFactory.GetSQLAgentJobs())
+    using (IDbCommand command = this.CommandRepository.GetSQLAgentJobs())
     using (IDataReader dataReader = command.ExecuteReader(CommandBehavior.Default))
     {
       while (dataReader.Read())
@@ -26,7 +31,7 @@ internal sealed class AgentJobObjectCollector : TitledDetailProvider
         string str = jobsPath + x.name;
         // Skipped before any other column is read or any schedule query runs, so excluded jobs
         // cost nothing further.
-        if (this.IsExcluded(str))
+        if (this.IsOmitted(str))
           continue;
         x.path = str;
         x.job_id = dataReader[ResourceStrings2.GetString(-49778457)].ToString();
@@ -59,7 +64,7 @@ internal sealed class AgentJobObjectCollector : TitledDetailProvider
   private List<string> GetScheduleNames(string jobId)
   {
     List<string> stringList = new List<string>();
-    using (IDbCommand command = this.CommandFactory.GetSQLAgentSchedulesByJob(jobId))
+    using (IDbCommand command = this.CommandRepository.GetSQLAgentSchedulesByJob(jobId))
     using (IDataReader dataReader = command.ExecuteReader(CommandBehavior.Default))
     {
       while (dataReader.Read())

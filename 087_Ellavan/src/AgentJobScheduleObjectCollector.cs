@@ -11,26 +11,31 @@ using Ellavan.SQLA.Library.SQLSnapshot.Common.Details;
 /// </summary>
 internal sealed class AgentJobScheduleObjectCollector : TitledDetailProvider
 {
+    public AgentJobScheduleObjectCollector(string serverName, Ellavan.SQLA.Library.TxtConfig.OmitStoreList omitStoreList, Ellavan.SQLA.Library.DatabaseManagment.ICommandRepository commandRepository, Ellavan.Spa.Common.CancellationToken cancellationToken)
+        : base(serverName, omitStoreList, commandRepository, cancellationToken)
+    {
+    }
+
     #region SQLCollector protected members
 
-    protected override string CollectorType()
+    protected override string GetSnapshotObjectType()
     {
         return "SQLA_JOBS_SCHEDULES";
     }
 
     protected override IEnumerable<Detail> EnumerateDetails()
     {
-        string agentPath = string.Concat(Instance, ResourceStrings2.GetString(-49777027));
+        string agentPath = string.Concat(ServerName, ResourceStrings2.GetString(-49777027));
         // The query runs lazily, on the first MoveNext. Both usings dispose the reader and command
         // when enumeration ends or the caller stops early.
-        using (IDbCommand command = observed.GetSQLAgentJobsSchedules())
+        using (IDbCommand command = CommandRepository.GetSQLAgentJobsSchedules())
         {
             using (IDataReader reader = command.ExecuteReader())
             {
                 while (reader.Read())
                 {
                     SQLAgentJobsSchedulesDetail aux = new SQLAgentJobsSchedulesDetail();
-                    aux.server = Instance;
+                    aux.server = ServerName;
                     // A DBNull name becomes an empty string, so the path is the bare agent path.
                     aux.name = reader["name"].ToString();
                     string path = agentPath + aux.name;
@@ -38,7 +43,7 @@ internal sealed class AgentJobScheduleObjectCollector : TitledDetailProvider
                     // Paths depend only on the instance and the name. A later row whose name
                     // matches an already collected path is skipped, so only the first schedule
                     // with a given name is yielded.
-                    if (this.IsAlreadyCollected(path))
+                    if (this.IsOmitted(path))
                     {
                         continue;
                     }

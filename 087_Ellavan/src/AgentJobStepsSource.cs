@@ -1,28 +1,32 @@
 using System.Collections.Generic;
 using System.Data;
-using Ellavan.AuditCore.Node;
 using Ellavan.SQLA.Library.SQLSnapshot.Common.Details;
 
 /// <summary>
 /// Yields one detail per Agent job step, keyed by a path of instance, job name and step name.
 /// </summary>
 internal sealed class AgentJobStepsSource : TitledDetailProvider {
-    override protected string getName() { return "SQL Agent Job Steps"; }
+    public AgentJobStepsSource(string serverName, Ellavan.SQLA.Library.TxtConfig.OmitStoreList omitStoreList, Ellavan.SQLA.Library.DatabaseManagment.ICommandRepository commandRepository, Ellavan.Spa.Common.CancellationToken cancellationToken)
+        : base(serverName, omitStoreList, commandRepository, cancellationToken)
+    {
+    }
+
+    override protected string GetSnapshotObjectType() { return "SQL Agent Job Steps"; }
     override protected IEnumerable<Detail> EnumerateDetails() {
-        string prefix = InstanceName + @"\SQLAgent Job\";
+        string prefix = ServerName + @"\SQLAgent Job\";
         // The reader stays open while details are yielded, so the caller must finish or dispose
         // the enumeration to release it.
-        using (IDbCommand cmd = SQLConnection.GetSQLAgentJobSteps())
+        using (IDbCommand cmd = CommandRepository.GetSQLAgentJobSteps())
         using (IDataReader reader = cmd.ExecuteReader()) {
             while (reader.Read()) {
                 SQLAgentJobStepsDetail detail = new SQLAgentJobStepsDetail();
-                detail.server = InstanceName;
+                detail.server = ServerName;
                 detail.job_name = reader["job_name"].ToString();
                 detail.name = reader["step_name"].ToString();
                 string path = prefix + detail.job_name + @"\" + detail.name;
                 // Excluded steps are skipped before any other column is read, so they cost no
                 // further conversion.
-                if (shouldStop(path)) continue;
+                if (IsOmitted(path)) continue;
                 detail.path = path;
                 detail.step_id = reader["step_id"].ToString();
                 detail.subsystem = reader["subsystem"].ToString();

@@ -4,14 +4,17 @@ using Ellavan.SQLA.Library.SQLSnapshot.Common.Details;
 
 sealed class AppRoleDetailSource : SqlObjectCollectorBase
 {
-    protected override string ObjectTypeName
+    public AppRoleDetailSource(string serverName, string dbName, Ellavan.SQLA.Library.TxtConfig.OmitStoreList omitStoreList, Ellavan.SQLA.Library.DatabaseManagment.ICommandRepository commandRepository, Ellavan.Spa.Common.CancellationToken cancellationToken)
+        : base(serverName, dbName, omitStoreList, commandRepository, cancellationToken)
     {
-        get { return ResourceStrings2.GetString(-49780205); }
     }
 
-    protected override IEnumerable<Detail> GetDetails()
+    protected override string GetSnapshotObjectType()
+    { return ResourceStrings2.GetString(-49780205); }
+
+    protected override IEnumerable<Detail> EnumerateDetails()
     {
-        string server = serverName;
+        string server = ServerName;
 
         string db = databaseName;
 
@@ -19,7 +22,7 @@ sealed class AppRoleDetailSource : SqlObjectCollectorBase
         // server-and-database path.
         string basePath = string.Concat(server, ResourceStrings2.GetString(-49780101), db, ResourceStrings2.GetString(-49780155));
 
-        using (IDbCommand cmd = dataAccess.GetAPPRoles(db))
+        using (IDbCommand cmd = CommandRepository.GetAPPRoles(db))
         using (IDataReader reader = cmd.ExecuteReader(CommandBehavior.Default))
         {
             // Iterator method: the command and reader stay open until the caller finishes or
@@ -36,7 +39,7 @@ sealed class AppRoleDetailSource : SqlObjectCollectorBase
 
                 // Checked before any other column is read, so excluded roles trigger no schema or
                 // extended-property queries.
-                if (IsExcluded(recPath))
+                if (IsOmitted(recPath))
                     continue;
 
                 detRet.path = recPath;
@@ -45,9 +48,9 @@ sealed class AppRoleDetailSource : SqlObjectCollectorBase
 
                 detRet.default_schema_name = reader[ResourceStrings2.GetString(-49780215)].ToString();
 
-                detRet.modify_date = DateConverter.convertToDateTime(reader[ResourceStrings2.GetString(-49776675)]);
+                detRet.modify_date = DateConverter.ToDateString(reader[ResourceStrings2.GetString(-49776675)]);
 
-                detRet.create_date = DateConverter.convertToDateTime(reader[ResourceStrings2.GetString(-49779810)]);
+                detRet.create_date = DateConverter.ToDateString(reader[ResourceStrings2.GetString(-49779810)]);
 
                 detRet.database_id = GetDatabaseId();
 

@@ -10,6 +10,7 @@ using Ellavan.SQLA.Library.Helpers;
 using Ellavan.SQLA.Library.SQLSnapshot.Common.Details;
 using Ellavan.SQLA.Library.TxtConfig;
 using Logger = Ellavan.Common.Logger;
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 
 /// <summary>
 /// Yields one detail per database that is in the given list, not omitted, online, not a system
@@ -29,20 +30,18 @@ internal sealed class DatabaseDetailSource : DetailProviderBase
         _dbList = dbList;
     }
 
-    protected override string Name
-    {
-        get { return "MSSQLServer"; }
-    }
+    protected override string GetSnapshotObjectType()
+    { return "MSSQLServer"; }
 
     /// <summary>
     /// Grabs details of all DB on server
     /// </summary>
     /// <returns></returns>
-    protected override IEnumerable<Detail> GetDetails()
+    protected override IEnumerable<Detail> EnumerateDetails()
     {
         string pathDB = ServerName + @"\Databases\";
 
-        using (var cmdDatabases = CommandFactory.GetDatabases())
+        using (var cmdDatabases = CommandRepository.GetDatabases())
         using (IDataReader rdrDatabases = cmdDatabases.ExecuteReader())
         {
             while (rdrDatabases.Read())
@@ -69,7 +68,7 @@ internal sealed class DatabaseDetailSource : DetailProviderBase
                 }
                 else
                 {
-                    Logger.Client.Logger.TraceInformation($"{GetCurrentMethod()}: Skipping database which is in {databaseState} state ({databaseUserAccess}).");
+                    Logger.Client.Logger.TraceInformation($"{System.Reflection.MethodBase.GetCurrentMethod().Name}: Skipping database which is in {databaseState} state ({databaseUserAccess}).");
                 }
 
                 // Null means a system database or a failed read, and that database is simply left
@@ -131,9 +130,9 @@ internal sealed class DatabaseDetailSource : DetailProviderBase
         {
             // The format string has only two placeholders, so the exception text is not included
             // in this message; LogLatestSQLCommand records it.
-            Logger.Client.Logger.TraceWarning(string.Format("DBSS.GetServerData: {0} exception: {1}", GetCurrentMethod(),
+            Logger.Client.Logger.TraceWarning(string.Format("DBSS.GetServerData: {0} exception: {1}", System.Reflection.MethodBase.GetCurrentMethod().Name,
                                                             databaseName, exp));
-            LogLatestSQLCommand("DBSS.GetServerData exception for db: " + databaseName, exp);
+            LogError(exp);
 
             return null; /* Continue with next DB :-) */
         }
@@ -147,7 +146,7 @@ internal sealed class DatabaseDetailSource : DetailProviderBase
     /// <param name="databaseDetail">target database's details</param>
     private void GetDatabaseInfo(string databaseName, DatabaseDetail databaseDetail)
     {
-        using (var cmdDbInfo = CommandFactory.GetDbInfo(databaseName))
+        using (var cmdDbInfo = CommandRepository.GetDbInfo(databaseName))
         using (var rdrDbInfo = cmdDbInfo.ExecuteReader())
         {
             // Only the first row is read; the query is expected to return exactly one row for the
@@ -171,9 +170,9 @@ internal sealed class DatabaseDetailSource : DetailProviderBase
     /// <param name="databaseDetail">target database's details</param>
     private void GetDatabaseCreateDate(string databaseName, DatabaseDetail databaseDetail)
     {
-        using (var cmdDate = CommandFactory.GetDbCreateDate(databaseName, databaseDetail.database_id))
+        using (var cmdDate = CommandRepository.GetDbCreateDate(databaseName, databaseDetail.database_id))
         {
-            databaseDetail.create_date = DateConverter.ConvertTipForSQLServer2008(cmdDate.ExecuteScalar());
+            databaseDetail.create_date = DateConverter.ToDateString(cmdDate.ExecuteScalar());
             // Modify date is set equal to create date; no separate modify time is queried.
             databaseDetail.modify_date = databaseDetail.create_date;
         }
@@ -186,7 +185,7 @@ internal sealed class DatabaseDetailSource : DetailProviderBase
     /// <param name="databaseDetail">target database's details</param>
     private void GetDatabaseSpaceUsed(string databaseName, DatabaseDetail databaseDetail)
     {
-        using (var cmdSpace = CommandFactory.GetDbSpaceUsed(databaseName))
+        using (var cmdSpace = CommandRepository.GetDbSpaceUsed(databaseName))
         using (var rdrSpace = cmdSpace.ExecuteReader())
         {
             rdrSpace.Read();
@@ -205,7 +204,7 @@ internal sealed class DatabaseDetailSource : DetailProviderBase
     /// <param name="databaseDetail">target database's details</param>
     private void GetDatabaseFiles(string databaseName, DatabaseDetail databaseDetail)
     {
-        using (var cmdFiles = CommandFactory.GetDbFiles(databaseName))
+        using (var cmdFiles = CommandRepository.GetDbFiles(databaseName))
         using (var rdrFiles = cmdFiles.ExecuteReader())
         {
             while (rdrFiles.Read())
@@ -233,7 +232,7 @@ internal sealed class DatabaseDetailSource : DetailProviderBase
     /// <param name="databaseDetail">target database's details</param>
     private void GetDatabaseLastBackup(string databaseName, DatabaseDetail databaseDetail)
     {
-        using (var cmdBackup = CommandFactory.GetDbLastBackup(databaseName))
+        using (var cmdBackup = CommandRepository.GetDbLastBackup(databaseName))
             using (var rdrBackups = cmdBackup.ExecuteReader())
             {
                 while (rdrBackups.Read())
@@ -253,12 +252,12 @@ internal sealed class DatabaseDetailSource : DetailProviderBase
     private void GetDatabasePermissions(DatabaseDetail detail)
     {
         // The 0 and "ONLINE" arguments match the state filter applied in GetDetails.
-        using (var cmdDBPermissions = CommandFactory.GetSelectPermissions(detail.name, 0, "ONLINE"))
+        using (var cmdDBPermissions = CommandRepository.GetSelectPermissions(detail.name, 0, "ONLINE"))
         using (var rdrDBPermissions = cmdDBPermissions.ExecuteReader())
         {
             while (rdrDBPermissions.Read())
             {
-                detail.permissions.Add(DateConverter.ObjectToPermission(rdrDBPermissions));
+                detail.permissions.Add(DateConverter.DescribeRecord(rdrDBPermissions));
             }
         }
     }
@@ -269,12 +268,12 @@ internal sealed class DatabaseDetailSource : DetailProviderBase
     /// <param name="detail">target database's details</param>
     private void GetDatabaseExtProperties(DatabaseDetail detail)
     {
-        using (var cmdDBExtProp = CommandFactory.GetDBExtProp(detail.name, 0, "ONLINE"))
+        using (var cmdDBExtProp = CommandRepository.GetDBExtProp(detail.name, 0, "ONLINE"))
         using (var rdrDBExtProp = cmdDBExtProp.ExecuteReader())
         {
             while (rdrDBExtProp.Read())
             {
-                detail.ext_properties.Add(DateConverter.OjectToExtProperty(rdrDBExtProp));
+                detail.ext_properties.Add(DateConverter.FormatRecordKey(rdrDBExtProp));
             }
         }
     }

@@ -8,12 +8,17 @@ using Ellavan.SQLA.Library.SQLSnapshot.Common.Details;
 /// </summary>
 internal sealed class DatabaseUserDetails : SqlObjectCollectorBase
 {
-  protected override string TypePath => ResourceStrings2.GetString(-49782214);
-
-  protected override IEnumerable<Detail> GetDetails()
+  public DatabaseUserDetails(string serverName, string dbName, Ellavan.SQLA.Library.TxtConfig.OmitStoreList omitStoreList, Ellavan.SQLA.Library.DatabaseManagment.ICommandRepository commandRepository, Ellavan.Spa.Common.CancellationToken cancellationToken)
+      : base(serverName, dbName, omitStoreList, commandRepository, cancellationToken)
   {
-    string path = ServerAliasName + ResourceStrings2.GetString(-49780101) + databaseName + ResourceStrings2.GetString(-49782227);
-    using (IDbCommand command = CommandFactory.GetDBUsers(databaseName))
+  }
+
+  protected override string GetSnapshotObjectType() => ResourceStrings2.GetString(-49782214);
+
+  protected override IEnumerable<Detail> EnumerateDetails()
+  {
+    string path = ServerName + ResourceStrings2.GetString(-49780101) + databaseName + ResourceStrings2.GetString(-49782227);
+    using (IDbCommand command = CommandRepository.GetDBUsers(databaseName))
     {
       using (IDataReader reader = command.ExecuteReader())
       {
@@ -21,18 +26,18 @@ internal sealed class DatabaseUserDetails : SqlObjectCollectorBase
         {
           DBUserDetail dbUserDetail = new DBUserDetail();
           dbUserDetail.db = databaseName;
-          dbUserDetail.server = ServerAliasName;
+          dbUserDetail.server = ServerName;
           dbUserDetail.name = reader[ResourceStrings2.GetString(-49805617)].ToString();
           string str = path + ResourceStrings2.GetString(-49797470) + dbUserDetail.name + ResourceStrings2.GetString(-49802220);
           // Excluded users are skipped before the schema, role and property lookups, so no extra
           // queries run for them.
-          if (Exclude_Check(str))
+          if (IsOmitted(str))
             continue;
           dbUserDetail.path = str;
           dbUserDetail.principal_id = reader[ResourceStrings2.GetString(-49780164)].ToString();
           dbUserDetail.default_schema_name = reader[ResourceStrings2.GetString(-49780215)].ToString();
-          dbUserDetail.modify_date = DateConverter.GetStringDate(reader[ResourceStrings2.GetString(-49779162)]);
-          dbUserDetail.create_date = DateConverter.GetStringDate(reader[ResourceStrings2.GetString(-49779810)]);
+          dbUserDetail.modify_date = DateConverter.ToDateString(reader[ResourceStrings2.GetString(-49779162)]);
+          dbUserDetail.create_date = DateConverter.ToDateString(reader[ResourceStrings2.GetString(-49779810)]);
           dbUserDetail.database_id = GetDatabaseId();
           // These lookups run while the user reader is still open, so the connection has to allow
           // a second command alongside an open reader.
@@ -53,7 +58,7 @@ internal sealed class DatabaseUserDetails : SqlObjectCollectorBase
   private List<string> Get_user_roles(string principal_id)
   {
     List<string> stringList = new List<string>();
-    using (IDbCommand dbUserRoleMemebers = CommandFactory.GetDbUserRoleMemebers(databaseName, principal_id))
+    using (IDbCommand dbUserRoleMemebers = CommandRepository.GetDbUserRoleMemebers(databaseName, principal_id))
     {
       using (IDataReader reader = dbUserRoleMemebers.ExecuteReader())
       {

@@ -1,5 +1,4 @@
 using Ellavan.SQLA.Library.SQLSnapshot.Common.Details;
-using Ellavan.SQLA.SQLConnectorLib.SQL.Predefined;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -10,35 +9,40 @@ using System.Data;
 /// </summary>
 sealed class DbRoleCollector : SqlObjectCollectorBase
 {
-    protected override string getKeyWord()
+    public DbRoleCollector(string serverName, string dbName, Ellavan.SQLA.Library.TxtConfig.OmitStoreList omitStoreList, Ellavan.SQLA.Library.DatabaseManagment.ICommandRepository commandRepository, Ellavan.Spa.Common.CancellationToken cancellationToken)
+        : base(serverName, dbName, omitStoreList, commandRepository, cancellationToken)
+    {
+    }
+
+    protected override string GetSnapshotObjectType()
     {
         return ResourceStrings2.GetString(-49778742);
     }
-    protected override IEnumerable<Detail> GetDetails()
+    protected override IEnumerable<Detail> EnumerateDetails()
     {
-        String prefix = serverName + ResourceStrings2.GetString(-49780101) + databaseName + ResourceStrings2.GetString(-49778934);
-        using (IDbCommand cmd = CommandFactory.GetDBRoles(databaseName))
+        String prefix = ServerName + ResourceStrings2.GetString(-49780101) + databaseName + ResourceStrings2.GetString(-49778934);
+        using (IDbCommand cmd = CommandRepository.GetDBRoles(databaseName))
         {
             using (IDataReader reader = cmd.ExecuteReader())
             {
                 while (reader.Read())
                 {
                     DbDbRoleDetail detail = new DbDbRoleDetail();
-                    detail.server = serverName;
+                    detail.server = ServerName;
                     detail.db = databaseName;
                     detail.name = reader[ResourceStrings2.GetString(-49805617)].ToString();
                     String type = prefix + detail.name;
                     // The exclusion check needs only server, database and name, so an excluded
                     // role skips every further query for its owner, schemas, members and
                     // properties.
-                    if (IsExcluded(type))
+                    if (IsOmitted(type))
                     {
                         continue;
                     }
                     detail.path = type;
                     detail.principal_id = reader[ResourceStrings2.GetString(-49780164)].ToString();
-                    detail.modify_date = DateConverter.Convert(reader[ResourceStrings2.GetString(-49776675)]);
-                    detail.create_date = DateConverter.Convert(reader[ResourceStrings2.GetString(-49779810)]);
+                    detail.modify_date = DateConverter.ToDateString(reader[ResourceStrings2.GetString(-49776675)]);
+                    detail.create_date = DateConverter.ToDateString(reader[ResourceStrings2.GetString(-49779810)]);
                     detail.owner = getOwnerPrincipal(reader[ResourceStrings2.GetString(-49778720)].ToString());
                     detail.database_id = GetDatabaseId();
                     // These lookups run their own commands while the outer role reader is still
@@ -54,7 +58,7 @@ sealed class DbRoleCollector : SqlObjectCollectorBase
     private String getOwnerPrincipal(String data)
     {
         String result = "";
-        using (IDbCommand cmd = CommandFactory.GetOwnerPrincipal(databaseName, data))
+        using (IDbCommand cmd = CommandRepository.GetOwnerPrincipal(databaseName, data))
         {
             // ExecuteScalar returns null when the query yields no row, and ToString on that
             // throws; an owner id with no match therefore ends the whole enumeration.
@@ -69,7 +73,7 @@ sealed class DbRoleCollector : SqlObjectCollectorBase
     private List<String> GetDbDbRoleRoleMembers(String id)
     {
         List<String> list = new List<String>();
-        using (IDbCommand cmd = CommandFactory.GetDbDbRoleRoleMembers(databaseName, id))
+        using (IDbCommand cmd = CommandRepository.GetDbDbRoleRoleMembers(databaseName, id))
         {
             using (IDataReader reader = cmd.ExecuteReader())
             {

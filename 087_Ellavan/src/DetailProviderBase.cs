@@ -7,6 +7,7 @@ using Ellavan.SQLA.Library.SQLSnapshot.Interfaces;
 using Ellavan.SQLA.Library.TxtConfig;
 using Ellavan.SQLA.Common;
 using Ellavan.SQLA.Library.SQLSnapshot.Common.Details;
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 
 /// <summary>
 /// Base for collectors that stream the details of one snapshot object type from a server.

@@ -21,7 +21,7 @@ sealed class DirectoryRecord
       RawKey = sRowValue;
       // Path is the unescaped text before the first '#', or the whole key when there is no '#'.
       int index = RawKey.IndexOf('#');
-      Path = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(index == -1 ? RawKey : RawKey.Remove(RawKey.IndexOf('#')));
+      Path = PrivaLio.AD_Utils.UnescapeString(index == -1 ? RawKey : RawKey.Remove(RawKey.IndexOf('#')));
 
       // The file is read once per process, so later edits to it are not seen. IsLoaded is set even
       // when the file is missing, so a missing file leaves the list empty and is not checked
@@ -123,7 +123,7 @@ sealed class DirectoryRecord
             else
               attrString += sVal.Trim();
 
-            if (!Ellavan.SQLA.Common.Utils.AD_Utils.IsInWildcards(attrString, ((System.String) de.Key)))
+            if (!PrivaLio.AD_Utils.IsInWildcards(attrString, ((System.String) de.Key)))
               continue;
             arrAbsent.Add(sVal);
           }
@@ -152,7 +152,7 @@ sealed class DirectoryRecord
       try
       {
         System.String strPattern = System.String.Format(ResourceStrings2.GetString(-49799350), oNewAttrs.ObjectType, oAttr.name);
-        if (!IgnoreList.Cast<System.Collections.DictionaryEntry>().Any(de => Ellavan.SQLA.Common.Utils.AD_Utils.IsInWildcards(strPattern, de.Key.ToString())))
+        if (!IgnoreList.Cast<System.Collections.DictionaryEntry>().Any(de => PrivaLio.AD_Utils.IsInWildcards(strPattern, de.Key.ToString())))
           RemoveMatchingEntries(oAttr, oNewAttrs.ObjectType);
         else
           return true;

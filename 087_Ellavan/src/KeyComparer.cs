@@ -14,10 +14,10 @@ internal sealed class KeyComparer : EqualityComparer<ChangeKey>
 	{
 		if (x == null && y == null) return true;
 		if (x == null || y == null) return false;
-		if (!this.equality(x.GetId(), y.GetId())) return false;
-		if (x.GetDate() != y.GetDate()) return false;
+		if (!this.equality(x.GetCategory(), y.GetCategory())) return false;
+		if (x.GetModified() != y.GetModified()) return false;
 		if (!this.equality(x.GetName(), y.GetName())) return false;
-		if (!this.equality(x.GetOwner(), y.GetOwner())) return false;
+		if (!this.equality(x.GetDescription(), y.GetDescription())) return false;
 		return true;
 	}
 
@@ -28,7 +28,7 @@ internal sealed class KeyComparer : EqualityComparer<ChangeKey>
 	public override int GetHashCode(ChangeKey x)
 	{
 		if (x == null) return 0;
-		int code = 0 ^ this.hashCode(x.GetId()) ^ x.GetDate().GetHashCode() ^ this.hashCode(x.GetName()) ^ this.hashCode(x.GetOwner());
+		int code = 0 ^ this.hashCode(x.GetCategory()) ^ x.GetModified().GetHashCode() ^ this.hashCode(x.GetName()) ^ this.hashCode(x.GetDescription());
 		return code;
 	}
 

@@ -186,4 +186,16 @@ internal sealed class Messages {
     internal static string LocalizedText38() {
         return GetResourceManager().GetString(ResourceStrings2.GetString(-49789557), resourceCulture);
     }
+    
+    internal static string Backup_Object_Type {
+        get {
+            return GetResourceManager().GetString("Backup_Object_Type", resourceCulture);
+        }
+    }
+    
+    internal static string Restore_Object_Type {
+        get {
+            return GetResourceManager().GetString("Restore_Object_Type", resourceCulture);
+        }
+    }
 }

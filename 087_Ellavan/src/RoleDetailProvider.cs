@@ -3,7 +3,12 @@ using Ellavan.SQLA.Library.SQLSnapshot.Common.Details;
 
 internal sealed class RoleDetailProvider : DetailProviderBase
 {
-    protected override string GetOBJName()
+    public RoleDetailProvider(string serverName, Ellavan.SQLA.Library.TxtConfig.OmitStoreList omitStoreList, Ellavan.SQLA.Library.DatabaseManagment.ICommandRepository commandRepository, Ellavan.Spa.Common.CancellationToken cancellationToken)
+        : base(serverName, omitStoreList, commandRepository, cancellationToken)
+    {
+    }
+
+    protected override string GetSnapshotObjectType()
     {
         return "SQLServer";
     }
@@ -11,28 +16,28 @@ internal sealed class RoleDetailProvider : DetailProviderBase
     protected override IEnumerable<Detail> EnumerateDetails()
     {
         // Paths take the form "Server:RoleName", for example "SRV01:auditors".
-        var roleMap = $"{Server}:";
-        using (var roles = commandRepository.GetRoles())
+        var roleMap = $"{ServerName}:";
+        using (var roles = CommandRepository.GetRoles())
         using (var reader = roles.ExecuteReader())
         {
             while (reader.Read())
             {
                 var item = new ServerRoleDetail();
 
-                item.server = Server;
+                item.server = ServerName;
                 item.name = reader["name"].ToString();
 
                 var path = roleMap + item.name;
 
                 // Roles whose path is already in the selection are skipped before any member query
                 // runs, so a repeated role never costs a second round trip.
-                if (ExistInSelection(path))
+                if (IsOmitted(path))
                     continue;
 
                 item.path = path;
                 item.principal_id = reader["principal_id"].ToString();
-                item.modify_date = DateConverter.ParseDate(reader["modify_date"]);
-                item.create_date = DateConverter.ParseDate(reader["create_date"]);
+                item.modify_date = DateConverter.ToDateString(reader["modify_date"]);
+                item.create_date = DateConverter.ToDateString(reader["create_date"]);
 
                 // Members are read while the outer role reader is still open, so each call opens a
                 // second command per role; this relies on the pool giving that command its own
@@ -51,7 +56,7 @@ internal sealed class RoleDetailProvider : DetailProviderBase
     {
         var result = new List<string>();
 
-        using (var roles = commandRepository.GetServerRoleRoleMembers(principal_id))
+        using (var roles = CommandRepository.GetServerRoleRoleMembers(principal_id))
         using (var reader = roles.ExecuteReader())
         {
             while (reader.Read())

@@ -5,19 +5,22 @@ using Ellavan.SQLA.Library.SQLSnapshot.Common.Details;
 
 internal sealed class ServerDetailProvider : DetailProviderBase
 {
-    protected override string Title
+    public ServerDetailProvider(string serverName, Ellavan.SQLA.Library.TxtConfig.OmitStoreList omitStoreList, Ellavan.SQLA.Library.DatabaseManagment.ICommandRepository commandRepository, Ellavan.Spa.Common.CancellationToken cancellationToken)
+        : base(serverName, omitStoreList, commandRepository, cancellationToken)
     {
-        get { return ResourceStrings2.GetString(-49780853); }
     }
+
+    protected override string GetSnapshotObjectType()
+    { return ResourceStrings2.GetString(-49780853); }
 
     /// <summary>
     /// Yields at most one detail, since the reader is opened with SingleRow.
     /// </summary>
-    protected override IEnumerable<Detail> GetDetails()
+    protected override IEnumerable<Detail> EnumerateDetails()
     {
         string serverPath = this.ServerName + ResourceStrings2.GetString(-49799912);
 
-        using (IDbCommand command = this.CommandFactory.GetServers())
+        using (IDbCommand command = this.CommandRepository.GetServers())
         using (IDataReader reader = command.ExecuteReader(CommandBehavior.SingleRow))
         {
             while (reader.Read())
@@ -30,10 +33,10 @@ internal sealed class ServerDetailProvider : DetailProviderBase
                 // The exclusion check runs before the extra collation, status, configuration and
                 // permission queries, so excluded instances cost none of them.
                 string detailPath = serverPath + instance.name;
-                if (IsDetailExcludedByPath(detailPath)) continue;
+                if (IsOmitted(detailPath)) continue;
 
                 instance.path = detailPath;
-                instance.modify_date = DateConverter.ToDateTimeUTC(reader["modify_date"]);
+                instance.modify_date = DateConverter.ToDateString(reader["modify_date"]);
                 instance.server_version = reader[ResourceStrings2.GetString(-49780817)].ToString();
                 instance.server_edition = reader[ResourceStrings2.GetString(-49780807)].ToString();
                 instance.collation = GetCollation();
@@ -48,7 +51,7 @@ internal sealed class ServerDetailProvider : DetailProviderBase
 
     private string GetCollation()
     {
-        using (IDbCommand command = this.CommandFactory.GetServerCollation())
+        using (IDbCommand command = this.CommandRepository.GetServerCollation())
         {
             // ExecuteScalar returns null when the query yields no rows, and ToString on it then
             // throws.
@@ -58,7 +61,7 @@ internal sealed class ServerDetailProvider : DetailProviderBase
 
     private string[] GetStatus(string serverName)
     {
-        using (IDbCommand command = this.CommandFactory.GetServerStatus(serverName))
+        using (IDbCommand command = this.CommandRepository.GetServerStatus(serverName))
         using (IDataReader reader = command.ExecuteReader(CommandBehavior.Default))
         {
             // The result of Read is not checked, so an empty result makes the following column
@@ -73,7 +76,7 @@ internal sealed class ServerDetailProvider : DetailProviderBase
     private List<ServerInstanceConfig> GetConfigurations()
     {
         List<ServerInstanceConfig> configurations = new List<ServerInstanceConfig>();
-        using (IDbCommand command = this.CommandFactory.GetServersConfguration())
+        using (IDbCommand command = this.CommandRepository.GetServersConfguration())
         using (IDataReader reader = command.ExecuteReader(CommandBehavior.Default))
         {
             while (reader.Read())
@@ -90,12 +93,12 @@ internal sealed class ServerDetailProvider : DetailProviderBase
     {
         List<string> permissions = new List<string>();
         // The argument 100 is passed to the command factory as given.
-        using (IDbCommand command = this.CommandFactory.GetServerPermissions(ResourceStrings2.GetString(-49785487), 100, ResourceStrings2.GetString(-49800353)))
+        using (IDbCommand command = this.CommandRepository.GetServerPermissions(ResourceStrings2.GetString(-49785487), 100, ResourceStrings2.GetString(-49800353)))
         using (IDataReader reader = command.ExecuteReader(CommandBehavior.Default))
         {
             while (reader.Read())
             {
-                permissions.Add(DateConverter.ReadPermission(reader));
+                permissions.Add(DateConverter.DescribeRecord(reader));
             }
         }
         return permissions;

@@ -39,7 +39,7 @@ internal sealed class ServerSnapshotProcessor : ISnapshotDetailProcessor
 
     private void CreateActions()
     {
-        _actions.Add(DetailsType.ServerInstance, item => ProcessDetail((ServerInstanceDetail)item));
+        _actions.Add(DetailsType.Server_Instance, item => ProcessDetail((ServerInstanceDetail)item));
         _actions.Add(DetailsType.Database, item => ProcessDetail((DatabaseDetail)item));
         _actions.Add(DetailsType.Login, item => ProcessDetail((LoginDetail)item));
     }

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
 using System.Text;
+using AD_Utils = PrivaLio.AD_Utils;
 
 /// <summary>
 /// Converts rows from an open SqlDataReader into '#'-separated text lines. One instance holds a
@@ -66,7 +67,7 @@ internal sealed class SnapshotScriptWriter
 				_reader = _command.ExecuteReader();
 				// The trace log type picks the row handler. Any value other than AllChanges or
 				// Filtered falls through to the default-constraint handler.
-				if (traceLogType == TraceLogType.AllChanges)
+				if (traceLogType == TraceLogType.All)
 					ProcessAllChanges(ref writer);
 				else if (traceLogType == TraceLogType.Filtered)
 					ProcessFilteredChanges(ref writer);
@@ -1737,7 +1738,7 @@ internal sealed class SnapshotScriptWriter
 		{
 			return false;
 		}
-		string header = ResourceStrings2.GetString(-49803045) + database + ResourceStrings2.GetString(-49782354) + DetailsType.DB_Function.ToString() + ResourceStrings2.GetString(-49761792) + name + ResourceStrings2.GetString(-49782354);
+		string header = ResourceStrings2.GetString(-49803045) + database + ResourceStrings2.GetString(-49782354) + DetailsType.DB_Functions.ToString() + ResourceStrings2.GetString(-49761792) + name + ResourceStrings2.GetString(-49782354);
 		AppendHeader(header, serverName + ResourceStrings2.GetString(-49780101) + database + ResourceStrings2.GetString(-49759564) + name);
 		AppendDetails(string.Empty, ResourceStrings2.GetString(-49778814), ResourceStrings2.GetString(-49772444), statement);
 		return true;
@@ -1750,7 +1751,7 @@ internal sealed class SnapshotScriptWriter
 		{
 			return false;
 		}
-		string header = ResourceStrings2.GetString(-49803045) + database + ResourceStrings2.GetString(-49782354) + DetailsType.DB_Function.ToString() + ResourceStrings2.GetString(-49761792) + name + ResourceStrings2.GetString(-49782354);
+		string header = ResourceStrings2.GetString(-49803045) + database + ResourceStrings2.GetString(-49782354) + DetailsType.DB_Functions.ToString() + ResourceStrings2.GetString(-49761792) + name + ResourceStrings2.GetString(-49782354);
 		AppendHeader(header, serverName + ResourceStrings2.GetString(-49780101) + database + ResourceStrings2.GetString(-49759564) + name);
 		AppendDetails(string.Empty, ResourceStrings2.GetString(-49778814), ResourceStrings2.GetString(-49772361), statement);
 		return true;

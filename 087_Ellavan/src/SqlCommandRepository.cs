@@ -4,6 +4,7 @@ using Ellavan.SQLA.Library.DatabaseManagment;
 using Ellavan.SQLA.Common;
 using System.Data.SqlClient;
 using Ellavan.SQLA.Library.ServerSessions.Version2;
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 
 internal sealed class SqlCommandRepository : ICommandRepository
 {

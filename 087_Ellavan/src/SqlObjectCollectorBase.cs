@@ -4,6 +4,7 @@ using System.Data;
 using Ellavan.SQLA.Library.SQLSnapshot.Common.Details;
 using Ellavan.SQLA.Library.TxtConfig;
 using Ellavan.SQLA.Common;
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 
 /// <summary>
 /// Base for collectors scoped to a single database; the description and full name both combine the
@@ -13,9 +14,9 @@ internal abstract class SqlObjectCollectorBase : DetailProviderBase
 {
     protected readonly string databaseName;
 
-    protected abstract override string GetTargetName();
+    protected abstract override string GetSnapshotObjectType();
 
-    protected abstract override IEnumerable<Detail> GetDetails();
+    protected abstract override IEnumerable<Detail> EnumerateDetails();
 
     public SqlObjectCollectorBase(string serverString, string dbName, OmitStoreList omitStoreList, ICommandRepository cmdRepository, CancellationToken cancellationToken)
         : base(serverString, omitStoreList, cmdRepository, cancellationToken)
@@ -23,20 +24,20 @@ internal abstract class SqlObjectCollectorBase : DetailProviderBase
         databaseName = dbName;
     }
 
-    protected override string BuildDescription()
+    protected override string BuildErrorPrefix()
     {
         string scriptFormat = ResourceStrings3.GetLocalizedText01();
-        string preScript = GetTargetName();
+        string preScript = GetSnapshotObjectType();
         // The format string's first slot takes the target name and the second takes the
         // server-qualified database name.
-        string script = string.Format(scriptFormat, preScript, SourceDb + ResourceStrings2.GetString(-49781210) + databaseName + ResourceStrings2.GetString(-49801193));
+        string script = string.Format(scriptFormat, preScript, ServerName + ResourceStrings2.GetString(-49781210) + databaseName + ResourceStrings2.GetString(-49801193));
         return script;
     }
 
-    protected override string BuildFullName()
+    protected override string GetLogContext()
     {
-        return ResourceStrings2.GetString(-49781190) + SourceDb + ResourceStrings2.GetString(-49778806) + databaseName +
-               ResourceStrings2.GetString(-49799912) + GetTargetName() + ResourceStrings2.GetString(-49782354);
+        return ResourceStrings2.GetString(-49781190) + ServerName + ResourceStrings2.GetString(-49778806) + databaseName +
+               ResourceStrings2.GetString(-49799912) + GetSnapshotObjectType() + ResourceStrings2.GetString(-49782354);
     }
 
     /// <summary>
@@ -45,7 +46,7 @@ internal abstract class SqlObjectCollectorBase : DetailProviderBase
     protected string GetDatabaseId()
     {
         string dbID;
-        using (IDbCommand cmd = CommandFactory.GetDBID(databaseName))
+        using (IDbCommand cmd = CommandRepository.GetDBID(databaseName))
         {
             dbID = cmd.ExecuteScalar().ToString();
         }
@@ -58,7 +59,7 @@ internal abstract class SqlObjectCollectorBase : DetailProviderBase
     protected List<string> ReadSelectPermissions(int dbID, string dbOwner)
     {
         List<string> principals = new List<string>();
-        using (IDbCommand cmd = CommandFactory.GetSelectPermissions(databaseName, dbID, dbOwner))
+        using (IDbCommand cmd = CommandRepository.GetSelectPermissions(databaseName, dbID, dbOwner))
         {
             // The reader is disposed in finally before the command, so the command is never
             // disposed while its reader is still open.
@@ -68,7 +69,7 @@ internal abstract class SqlObjectCollectorBase : DetailProviderBase
             {
                 while (permissionsDR.Read())
                 {
-                    principals.Add(DateConverter.ProcessPrincipal(permissionsDR));
+                    principals.Add(DateConverter.DescribeRecord(permissionsDR));
                 }
             }
             finally
@@ -87,7 +88,7 @@ internal abstract class SqlObjectCollectorBase : DetailProviderBase
     protected List<string> ReadOwnedSchemas(string principalName)
     {
         List<string> principals = new List<string>();
-        using (IDbCommand cmd = CommandFactory.GetOwnedSchemas(databaseName, principalName))
+        using (IDbCommand cmd = CommandRepository.GetOwnedSchemas(databaseName, principalName))
         {
             IDataReader extpermissionsDR = cmd.ExecuteReader(CommandBehavior.Default);
 
@@ -113,7 +114,7 @@ internal abstract class SqlObjectCollectorBase : DetailProviderBase
     protected List<string> ReadDatabaseExtendedProperties(int dbID, string dbOwner)
     {
         List<string> principals = new List<string>();
-        using (IDbCommand cmd = CommandFactory.GetDBExtProp(databaseName, dbID, dbOwner))
+        using (IDbCommand cmd = CommandRepository.GetDBExtProp(databaseName, dbID, dbOwner))
         {
             IDataReader extpermissionsDR = cmd.ExecuteReader(CommandBehavior.Default);
 
@@ -121,7 +122,7 @@ internal abstract class SqlObjectCollectorBase : DetailProviderBase
             {
                 while (extpermissionsDR.Read())
                 {
-                    principals.Add(DateConverter.ProcessExtPrincipal(extpermissionsDR));
+                    principals.Add(DateConverter.FormatRecordKey(extpermissionsDR));
                 }
             }
             finally

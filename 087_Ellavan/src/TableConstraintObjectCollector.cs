@@ -8,25 +8,30 @@ using Ellavan.SQLA.Library.SQLSnapshot.Common.Details;
 /// </summary>
 internal sealed class TableConstraintObjectCollector : SqlObjectCollectorBase
 {
-	protected override string GetCatalogName()
+	public TableConstraintObjectCollector(string serverName, string dbName, Ellavan.SQLA.Library.TxtConfig.OmitStoreList omitStoreList, Ellavan.SQLA.Library.DatabaseManagment.ICommandRepository commandRepository, Ellavan.Spa.Common.CancellationToken cancellationToken)
+	    : base(serverName, dbName, omitStoreList, commandRepository, cancellationToken)
+	{
+	}
+
+	protected override string GetSnapshotObjectType()
 	{
 		return ResourceStrings2.GetString(-49779620);
 	}
 
-	protected override IEnumerable<Detail> GetDetails()
+	protected override IEnumerable<Detail> EnumerateDetails()
 	{
-		string pathPrefix = this.serverName + ResourceStrings2.GetString(-49780101) + this.databaseName + ResourceStrings2.GetString(-49779976);
+		string pathPrefix = this.ServerName + ResourceStrings2.GetString(-49780101) + this.databaseName + ResourceStrings2.GetString(-49779976);
 		string namePrefix = pathPrefix;
 		// Each command and its reader stay open until the caller finishes enumerating or stops
 		// early. The second query only runs after the first reader is disposed.
-		using (IDbCommand command = this.session.GetTableConstraints(this.databaseName))
+		using (IDbCommand command = this.CommandRepository.GetTableConstraints(this.databaseName))
 		{
 			foreach (DBTableConstraintsDetail detail in this.EnumerateConstraints(command, namePrefix, pathPrefix))
 			{
 				yield return detail;
 			}
 		}
-		using (IDbCommand command = this.session.GetTableCheckConstraints(this.databaseName))
+		using (IDbCommand command = this.CommandRepository.GetTableCheckConstraints(this.databaseName))
 		{
 			foreach (DBTableConstraintsDetail detail in this.EnumerateConstraints(command, namePrefix, pathPrefix))
 			{
@@ -44,7 +49,7 @@ internal sealed class TableConstraintObjectCollector : SqlObjectCollectorBase
 			while (reader.Read())
 			{
 				DBTableConstraintsDetail dbtableConstraintsDetail = new DBTableConstraintsDetail();
-				dbtableConstraintsDetail.server = this.serverName;
+				dbtableConstraintsDetail.server = this.ServerName;
 				dbtableConstraintsDetail.db = this.databaseName;
 				dbtableConstraintsDetail.name = reader[ResourceStrings2.GetString(-49805617)].ToString();
 				dbtableConstraintsDetail.object_id = reader[ResourceStrings2.GetString(-49805587)].ToString();
@@ -65,7 +70,7 @@ internal sealed class TableConstraintObjectCollector : SqlObjectCollectorBase
 				});
 				// Excluded constraints yield nothing, and their dates, flags and definition are
 				// never read.
-				if (this.IsExcluded(namePrefix))
+				if (this.IsOmitted(namePrefix))
 				{
 					continue;
 				}

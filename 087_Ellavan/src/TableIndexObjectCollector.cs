@@ -7,7 +7,12 @@ using Ellavan.SQLA.Library.SQLSnapshot.Common.Details;
 
 internal sealed class TableIndexObjectCollector : SqlObjectCollectorBase
 {
-    protected override string TargetType()
+    public TableIndexObjectCollector(string serverName, string dbName, Ellavan.SQLA.Library.TxtConfig.OmitStoreList omitStoreList, Ellavan.SQLA.Library.DatabaseManagment.ICommandRepository commandRepository, Ellavan.Spa.Common.CancellationToken cancellationToken)
+        : base(serverName, dbName, omitStoreList, commandRepository, cancellationToken)
+    {
+    }
+
+    protected override string GetSnapshotObjectType()
     {
         return "table_index";
     }
@@ -16,7 +21,7 @@ internal sealed class TableIndexObjectCollector : SqlObjectCollectorBase
     /// This is an iterator, so nothing runs until it is enumerated. The command and reader are
     /// disposed when enumeration finishes or is abandoned.
     /// </summary>
-    protected override IEnumerable<Detail> GetDetails()
+    protected override IEnumerable<Detail> EnumerateDetails()
     {
         string filePath;
 
@@ -26,16 +31,16 @@ internal sealed class TableIndexObjectCollector : SqlObjectCollectorBase
             yield break;
         }
 
-        string databaseLocation = Server + "_" + this.databaseName + "_";
+        string databaseLocation = ServerName + "_" + this.databaseName + "_";
 
-        using (IDbCommand command = this.Customizer.GetTableIndexes(this.databaseName))
+        using (IDbCommand command = this.CommandRepository.GetTableIndexes(this.databaseName))
         using (IDataReader sqlDataReader = command.ExecuteReader())
         {
             while (sqlDataReader.Read())
             {
                 DBTableIndexesDetail details = new DBTableIndexesDetail();
 
-                details.server = Server;
+                details.server = ServerName;
                 details.db = this.databaseName;
                 details.name = sqlDataReader["name"].ToString();
                 details.table_object_id = sqlDataReader["object_id"].ToString();
@@ -48,7 +53,7 @@ internal sealed class TableIndexObjectCollector : SqlObjectCollectorBase
                 filePath = databaseLocation + details.schema_name + "_" + details.table_name + "_" + details.name;
 
                 // An index whose path fails the size check is skipped entirely and never yielded.
-                if (this.CheckSizeConstraint(filePath))
+                if (this.IsOmitted(filePath))
                 {
                     continue;
                 }
@@ -98,7 +103,7 @@ internal sealed class TableIndexObjectCollector : SqlObjectCollectorBase
     {
         List<string> columns = new List<string>();
 
-        using (IDbCommand command = this.Customizer.GetTableIndexesColumns(this.databaseName, objectId, indexId, isIncludedColumn))
+        using (IDbCommand command = this.CommandRepository.GetTableIndexesColumns(this.databaseName, objectId, indexId, isIncludedColumn))
         {
             IDataReader sqlReader = command.ExecuteReader(CommandBehavior.Default);
 

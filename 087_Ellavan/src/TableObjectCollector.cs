@@ -6,6 +6,11 @@ using Ellavan.SQLA.Library.SQLSnapshot.Common.Details;
 
 internal sealed class TableObjectCollector : SqlObjectCollectorBase
 {
+    public TableObjectCollector(string serverName, string dbName, Ellavan.SQLA.Library.TxtConfig.OmitStoreList omitStoreList, Ellavan.SQLA.Library.DatabaseManagment.ICommandRepository commandRepository, Ellavan.Spa.Common.CancellationToken cancellationToken)
+        : base(serverName, dbName, omitStoreList, commandRepository, cancellationToken)
+    {
+    }
+
     #region Overriden methods
 
     protected override string GetSnapshotObjectType()
@@ -17,7 +22,7 @@ internal sealed class TableObjectCollector : SqlObjectCollectorBase
     /// Yields one DBTableDetail per table row. The file group, data space and permission queries
     /// run per table while the table reader is still open.
     /// </summary>
-    protected override IEnumerable<Detail> GetDetails()
+    protected override IEnumerable<Detail> EnumerateDetails()
     {
         String pathPrefix = this.ServerName + ResourceStrings2.GetString(-49780101) + this.databaseName + ResourceStrings2.GetString(-49779976);
         using (var tablesReader = CommandRepository.GetTables(databaseName))

@@ -20,6 +20,11 @@ internal sealed class TreeNode
         this.target = target;
     }
 
+    public TreeNode(string id, string name, string category, string icon, string tooltip)
+        : this(id, name, category, icon, tooltip, string.Empty)
+    {
+    }
+
     public string GetTarget()
     {
         return target;

@@ -5,23 +5,28 @@ using Ellavan.SQLA.Library.SQLSnapshot.Common.Details;
 
 internal sealed class ViewColumnObjectCollector : SqlObjectCollectorBase
 {
-	protected override string Type => ResourceStrings2.GetString(-49782068);
-
-	protected override IEnumerable<Detail> GetDetails()
+	public ViewColumnObjectCollector(string serverName, string dbName, Ellavan.SQLA.Library.TxtConfig.OmitStoreList omitStoreList, Ellavan.SQLA.Library.DatabaseManagment.ICommandRepository commandRepository, Ellavan.Spa.Common.CancellationToken cancellationToken)
+	    : base(serverName, dbName, omitStoreList, commandRepository, cancellationToken)
 	{
-		string serv = zp;
+	}
+
+	protected override string GetSnapshotObjectType() => ResourceStrings2.GetString(-49782068);
+
+	protected override IEnumerable<Detail> EnumerateDetails()
+	{
+		string serv = ServerName;
 		string db = databaseName;
 		string fullViewsPathPrexix = string.Concat(serv, ResourceStrings2.GetString(-49780101), db, ResourceStrings2.GetString(-49782257));
 		string path = fullViewsPathPrexix;
 		// If the prefix covering all views of this database is filtered out, the query is never
 		// run and nothing is yielded.
-		if (zx(path))
+		if (IsOmitted(path))
 		{
 			yield break;
 		}
 		// The reader stays open while each detail is yielded, so the connection is held until the
 		// caller finishes or disposes the enumeration.
-		using (IDbCommand comm = CommandFactory.GetDBViewColumns(databaseName))
+		using (IDbCommand comm = CommandRepository.GetDBViewColumns(databaseName))
 		using (IDataReader osr = comm.ExecuteReader(CommandBehavior.Default))
 		{
 			while (osr.Read())
@@ -36,7 +41,7 @@ internal sealed class ViewColumnObjectCollector : SqlObjectCollectorBase
 				// The full path is built before any other column is read, so a filtered-out column
 				// costs no further reads and no extra queries.
 				path = string.Concat(fullViewsPathPrexix, dBViewColumnDetail.schema_name, ResourceStrings2.GetString(-49801193), dBViewColumnDetail.view_name, ResourceStrings2.GetString(-49780008), dBViewColumnDetail.name);
-				if (zx(path))
+				if (IsOmitted(path))
 				{
 					continue;
 				}
@@ -49,7 +54,7 @@ internal sealed class ViewColumnObjectCollector : SqlObjectCollectorBase
 				dBViewColumnDetail.collation_name = osr[ResourceStrings2.GetString(-49780358)].ToString();
 				dBViewColumnDetail.is_nullable = osr[ResourceStrings2.GetString(-49780415)].ToString();
 				dBViewColumnDetail.is_ansi_padded = osr[ResourceStrings2.GetString(-49780397)].ToString();
-				dBViewColumnDetail.is_computed = DateConverter.abd(osr[ResourceStrings2.GetString(-49780418)].ToString());
+				dBViewColumnDetail.is_computed = DateConverter.EqualsLiteralText(osr[ResourceStrings2.GetString(-49780418)].ToString());
 				dBViewColumnDetail.xml_collection_id = osr[ResourceStrings2.GetString(-49780451)].ToString();
 				// The value read here is passed to FillRule as the rule object id, not used as a
 				// type name.
@@ -90,7 +95,7 @@ internal sealed class ViewColumnObjectCollector : SqlObjectCollectorBase
 
 	private string GetSystemTypeName(string typeId)
 	{
-		using IDbCommand comm = CommandFactory.GetSystemTypeName(databaseName, typeId);
+		using IDbCommand comm = CommandRepository.GetSystemTypeName(databaseName, typeId);
 		// ExecuteScalar returns null when there are no rows, so calling ToString on it throws; a
 		// type id must always resolve to a row.
 		string text = comm.ExecuteScalar().ToString();
@@ -99,14 +104,14 @@ internal sealed class ViewColumnObjectCollector : SqlObjectCollectorBase
 
 	private string GetComputedText(string viewId, string columnId)
 	{
-		using IDbCommand comm = CommandFactory.GetComputedText(databaseName, viewId, columnId);
+		using IDbCommand comm = CommandRepository.GetComputedText(databaseName, viewId, columnId);
 		string text = comm.ExecuteScalar().ToString();
 		return text;
 	}
 
 	private string GetFullText(string viewId, string columnId)
 	{
-		using IDbCommand comm = CommandFactory.GetFullText(databaseName, viewId, columnId);
+		using IDbCommand comm = CommandRepository.GetFullText(databaseName, viewId, columnId);
 		// The column counts as full-text whenever the query returns any row; a null result is the
 		// only "no" case.
 		if (comm.ExecuteScalar() != null)
@@ -120,7 +125,7 @@ internal sealed class ViewColumnObjectCollector : SqlObjectCollectorBase
 
 	private void FillXmlSchemaNamespace(DBViewColumnDetail viewColumnDetail)
 	{
-		using IDbCommand comm = CommandFactory.GetXmlSchemaNamespace(databaseName, viewColumnDetail.xml_collection_id);
+		using IDbCommand comm = CommandRepository.GetXmlSchemaNamespace(databaseName, viewColumnDetail.xml_collection_id);
 		using IDataReader osr = comm.ExecuteReader(CommandBehavior.Default);
 		// Only the first row is used; with no row, the namespace fields stay unset.
 		if (osr.Read())
@@ -138,7 +143,7 @@ internal sealed class ViewColumnObjectCollector : SqlObjectCollectorBase
 		// several rows, the last one wins.
 		if (!defaultConstraint.Equals(ResourceStrings2.GetString(-49800353)))
 		{
-			using IDbCommand comm = CommandFactory.GetDefaultConstraint(databaseName, defaultConstraint);
+			using IDbCommand comm = CommandRepository.GetDefaultConstraint(databaseName, defaultConstraint);
 			using IDataReader iDataReader = comm.ExecuteReader(CommandBehavior.Default);
 			while (iDataReader.Read())
 			{
@@ -154,7 +159,7 @@ internal sealed class ViewColumnObjectCollector : SqlObjectCollectorBase
 	/// </summary>
 	private void FillRule(DBViewColumnDetail viewColumnDetail, string ruleObjectId)
 	{
-		using IDbCommand comm = CommandFactory.GetRule(databaseName, ruleObjectId);
+		using IDbCommand comm = CommandRepository.GetRule(databaseName, ruleObjectId);
 		using IDataReader iDataReader = comm.ExecuteReader(CommandBehavior.Default);
 		if (iDataReader.Read())
 		{

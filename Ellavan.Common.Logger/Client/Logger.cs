@@ -34,6 +34,21 @@ namespace Ellavan.Common.Logger.Client
                 Trace.WriteLine(message, "Verbose");
         }
 
+        public static void TraceInformation(string message)
+        {
+            Trace.TraceInformation(message);
+        }
+
+        public static void TraceWarning(string message)
+        {
+            Trace.TraceWarning(message);
+        }
+
+        public static void TraceError(string message)
+        {
+            Trace.TraceError(message);
+        }
+
         public static void AddDirectoryListener(DirectoryListenerInfo info)
         {
             level = info.Level;

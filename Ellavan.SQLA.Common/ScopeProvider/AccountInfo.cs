@@ -22,6 +22,19 @@ namespace Ellavan.SQLA.Common.ScopeProvider
             defaultAccountNode.Dispose();
         }
 
+        /// <summary>
+        /// The default account of a managed object: its streams node, as the scope provider's items
+        /// fall back to.
+        /// </summary>
+        public static AccountInfo GetAccountInfoSettings(string managedObjectGuid)
+        {
+            IConfigServer cs = ConfigServerFactory.GetInstance();
+            using (IACNode streams = cs.RetrieveByPath("monitoringobjects/" + managedObjectGuid + "/streams"))
+            {
+                return new AccountInfo(null, streams.CloneNode(true));
+            }
+        }
+
         public string UserName => acNode.GetAttributeString("UserName", string.Empty);
 
         public string Password => acNode.GetAttributeString("Password", string.Empty);

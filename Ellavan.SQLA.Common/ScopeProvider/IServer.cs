@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Ellavan.SQLA.Common.ScopeProvider
 {
     /// <summary>
@@ -8,5 +10,8 @@ namespace Ellavan.SQLA.Common.ScopeProvider
         string Name { get; }
         string GroupId { get; }
         bool IsAgEndPoint { get; }
+        string Id { get; }
+        bool IsAgMember { get; }
+        IEnumerable<string> Databases { get; }
     }
 }

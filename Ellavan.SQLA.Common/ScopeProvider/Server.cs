@@ -22,6 +22,13 @@ namespace Ellavan.SQLA.Common.ScopeProvider
 
         public bool IsAgEndPoint { get; }
 
+        /// <summary>
+        /// The server is known by its name; a member of a group is the same server.
+        /// </summary>
+        public string Id => Name;
+
+        public bool IsAgMember => !string.IsNullOrEmpty(GroupId);
+
         public IEnumerable<string> Databases => _databases;
 
         public void AddDatabases(IEnumerable<string> dbNames)

@@ -5,6 +5,7 @@ using System.Linq;
 using Ellavan.SQLA.Common;
 using Ellavan.SQLA.Library.Common;
 using Ellavan.SQLA.Library.SQLTrace;
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 
 namespace Ellavan.SQLA.Library.ChangeBuilder
 {

@@ -9,16 +9,6 @@ using Ellavan.SQLA.Library.ServerSessions.Version2;
 
 namespace Ellavan.SQLA.Library.CollectConfig
 {
-	/// <summary>
-	/// The type parameter lets each provider persist its own subclass in its own file.
-	/// </summary>
-	public interface ICollectInfoProvider<T> where T : CollectInfo
-	{
-		T Load(IServer server);
-
-		void UpdateLastTime(IServer server, DateTime lastTime);
-	}
-
 	public abstract class CollectInfoProvider<T> : ICollectInfoProvider<T> where T : CollectInfo
 	{
 		protected readonly TaskInfo TaskInfo;

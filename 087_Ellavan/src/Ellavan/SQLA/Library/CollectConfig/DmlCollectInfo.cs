@@ -1,5 +1,4 @@
 using System;
-using Ellavan.SQLA.Common.CollectConfig;
 
 namespace Ellavan.SQLA.Library.CollectConfig
 {

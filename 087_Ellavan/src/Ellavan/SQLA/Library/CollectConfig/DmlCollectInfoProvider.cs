@@ -1,10 +1,15 @@
 using System;
 using Ellavan.SQLA.Common.ScopeProvider;
+using Ellavan.SQLA.Library.ServerSessions.Version2;
 
 namespace Ellavan.SQLA.Library.CollectConfig
 {
     public class DmlCollectInfoProvider : CollectInfoProvider<DmlCollectInfo>
     {
+        public DmlCollectInfoProvider(TaskInfo taskInfo) : base(taskInfo)
+        {
+        }
+
         protected override string FileName
         {
             get { return "Dml.dat"; }

@@ -5,7 +5,6 @@ using Ellavan.SQLA.Common.Utils;
 using Ellavan.SQLA.Library.Common;
 using Ellavan.SQLA.Library.CollectConfig;
 using Ellavan.SQLA.Library.DatabaseManagment;
-using Ellavan.SQLA.Library.MSsql;
 using Ellavan.SQLA.Library.Properties;
 using Ellavan.SQLA.Library.ServerSessions;
 using Ellavan.SQLA.Library.ServerSessions.Version2;
@@ -32,11 +31,11 @@ namespace Ellavan.SQLA.Library.DMLAudit
         private readonly string _localSessionDir;
         private readonly string _auditQueueFile;
         private readonly EventWriter _eventWriter;
-        private readonly Common.CancellationToken _cancellationToken;
+        private readonly Ellavan.Spa.Common.CancellationToken _cancellationToken;
         private readonly int _dmlCollectCommandTimeout;
         private readonly int _maxChanges = 100;
 
-        public DMLAuditCollector(string serverName, TaskInfo taskInfo, ICollectInfoProvider<DmlCollectInfo> collectInfoProvider, EventWriter eventWriter, ConnectionFactory connectionFactory, Common.CancellationToken cancellationToken)
+        public DMLAuditCollector(string serverName, TaskInfo taskInfo, ICollectInfoProvider<DmlCollectInfo> collectInfoProvider, EventWriter eventWriter, ConnectionFactory connectionFactory, Ellavan.Spa.Common.CancellationToken cancellationToken)
         {
             _serverName = serverName;
             _taskInfo = taskInfo;
@@ -528,7 +527,7 @@ namespace Ellavan.SQLA.Library.DMLAudit
             }
         }
 
-        public static IEnumerable<SQLChange> LoadCollectedInfoFromTrace(string traceLog, string triggersFileName, string serverName, string sessionDir, Common.CancellationToken cancellationToken)
+        public static IEnumerable<SQLChange> LoadCollectedInfoFromTrace(string traceLog, string triggersFileName, string serverName, string sessionDir, Ellavan.Spa.Common.CancellationToken cancellationToken)
         {
             Trace.TraceInformation("DMLAuditCollector for " + serverName + ": Loading from trace log file " + traceLog + ", DML triggers info file " + triggersFileName);
             cancellationToken.ThrowIfCancellationRequested();

@@ -8,6 +8,8 @@ using Ellavan.SQLA.Common;
 using Ellavan.SQLA.Common.Utils;
 using Ellavan.SQLA.Library.Common;
 using Ellavan.SQLA.Library.DatabaseManagment;
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
+using AD_Utils = PrivaLio.AD_Utils;
 
 
 namespace Ellavan.SQLA.Library.DMLAudit
@@ -121,7 +123,7 @@ namespace Ellavan.SQLA.Library.DMLAudit
                 // name, it is reported as changed for a modify, or when both the before and after
                 // values are non-empty. For example, an insert with before "" and after "7" is
                 // reported as added.
-                details.ReportChangeType = !string.IsNullOrEmpty(ColumnName) && (ChangeType == ChangeType.ctModify || (!string.IsNullOrEmpty(BeforeValue) && !string.IsNullOrEmpty(AfterValue))) ? ReportChangeType.ctAttributeChanged : ReportChangeType.ctAttributeAdded;
+                details.ReportChangeType = !string.IsNullOrEmpty(ColumnName) && (ChangeType == ChangeType.ctModify || (!string.IsNullOrEmpty(BeforeValue) && !string.IsNullOrEmpty(AfterValue))) ? ReportChangeType.SetTo : ReportChangeType.Is;
                 // A row-level entry has no column, so the row count takes the place of both the
                 // old and the new value. For example, RowsCount 5 gives "5" and "5" under the
                 // property "rows count".

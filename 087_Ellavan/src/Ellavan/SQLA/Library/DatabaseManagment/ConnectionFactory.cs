@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Ellavan.SQLA.Common;
-using Ellavan.SQLA.Common.Impersonation;
+using ELMLib.Impersonation;
 using Ellavan.SQLA.Common.ScopeProvider;
 
 namespace Ellavan.SQLA.Library.DatabaseManagment

@@ -1,6 +1,6 @@
 using System.Data;
 using System.Data.SqlClient;
-using Ellavan.SQLA.Common.Impersonation;
+using ELMLib.Impersonation;
 
 namespace Ellavan.SQLA.Library.DatabaseManagment
 { 

@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using Ellavan.Common.Logger.Client;
 using Ellavan.SQLA.Common;
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 
 namespace Ellavan.SQLA.Library.DatabaseManagment
 {

@@ -6,6 +6,7 @@ using Ellavan.Common.AuditCore.AuditArchive.Models;
 using Ellavan.SQLA.Common.ScopeProvider;
 using Ellavan.SQLA.Common.Utils;
 using Ellavan.SQLA.Library.Common;
+using AD_Utils = PrivaLio.AD_Utils;
 
 namespace Ellavan.SQLA.Library.Helpers
 {
@@ -156,7 +157,7 @@ namespace Ellavan.SQLA.Library.Helpers
         nameValues.Add(related);
         readOnlyNameValues.Add(related);
       }
-      if (itemInfo.ItemType == ItemType.IaCluster)
+      if (itemInfo.ItemType == ItemType.AvailabilityGroup)
       {
         PropertyNameValue related = CreateRelatedRealName(itemInfo.AgName);
         nameValues.Add(related);

@@ -1,7 +1,7 @@
-using Ellavan.SQLA.Common.SQLB.Library;
 using Ellavan.SQLA.Common.Utils;
 using System;
 using System.Linq;
+using AD_Utils = PrivaLio.AD_Utils;
 
 namespace Ellavan.SQLA.Library.Helpers
 {

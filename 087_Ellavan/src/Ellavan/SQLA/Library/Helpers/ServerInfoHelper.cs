@@ -1,5 +1,4 @@
 using Ellavan.SQLA.Common.ScopeProvider;
-using Ellavan.SQLA.Common.SQLB.Library;
 using Ellavan.SQLA.Library.DatabaseManagment;
 using System;
 using System.Data;

@@ -5,7 +5,6 @@ namespace Ellavan.SQLA.Library.Properties
     using System.Diagnostics;
     using System.Globalization;
     using System.Resources;
-    using Ellavan.SQLA.Common.SQLB.Library;
 
     [DebuggerNonUserCode(), GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     public class EventLogResources

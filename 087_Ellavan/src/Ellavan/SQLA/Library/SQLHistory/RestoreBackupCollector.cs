@@ -1,5 +1,4 @@
 using Ellavan.SQLA.Common.ErrorReporting;
-using Ellavan.SQLA.Common.SQLB.Library;
 using Ellavan.SQLA.Library.CollectConfig;
 using Ellavan.SQLA.Library.Common;
 using Ellavan.SQLA.Library.DatabaseManagment;
@@ -25,7 +24,7 @@ namespace Ellavan.SQLA.Library.SQLHistory
 
         private readonly Ellavan.SQLA.Library.DatabaseManagment.ConnectionFactory connectionFactory;
 
-        private readonly Ellavan.SQLA.Common.CancellationToken cancellationToken;
+        private readonly Ellavan.Spa.Common.CancellationToken cancellationToken;
 
         private readonly string serverName;
 
@@ -37,7 +36,7 @@ namespace Ellavan.SQLA.Library.SQLHistory
 
         private HistoryCollectInfo historyCollectInfo;
 
-        public RestoreBackupCollector(Ellavan.SQLA.Common.ScopeProvider.IServer server, TaskInfo taskInfo, Ellavan.SQLA.Library.CollectConfig.ICollectInfoProvider<HistoryCollectInfo> collectInfoProvider, EventWriter eventWriter, Ellavan.SQLA.Library.DatabaseManagment.ConnectionFactory connectionFactory, Ellavan.SQLA.Common.CancellationToken cancellationToken)
+        public RestoreBackupCollector(Ellavan.SQLA.Common.ScopeProvider.IServer server, TaskInfo taskInfo, Ellavan.SQLA.Library.CollectConfig.ICollectInfoProvider<HistoryCollectInfo> collectInfoProvider, EventWriter eventWriter, Ellavan.SQLA.Library.DatabaseManagment.ConnectionFactory connectionFactory, Ellavan.Spa.Common.CancellationToken cancellationToken)
         {
             this.server = server;
             this.taskInfo = taskInfo;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Linq;
 using Ellavan.SQLA.Common.ScopeProvider;
 using Ellavan.SQLA.Library.Common;
 using Ellavan.SQLA.Library.DatabaseManagment;

@@ -17,6 +17,11 @@ namespace Ellavan.SQLA.Library.SQLHistory
     /// </summary>
     public sealed class SQLHistoryBackup : SQLHistory
     {
+        public SQLHistoryBackup(IServer server, OmitStoreList omitStore, ConnectionFactory connectionFactory)
+            : base(server, omitStore, connectionFactory)
+        {
+        }
+
         #region public
         /// <summary>
         /// Close runs in finally, so the connection is released even when reading the history

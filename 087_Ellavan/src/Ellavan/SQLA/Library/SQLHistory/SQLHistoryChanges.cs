@@ -116,7 +116,7 @@ namespace Ellavan.SQLA.Library.SQLHistory
         /// </summary>
         private SQLChangeCollection CollectChanges(DateTime dateTo)
         {
-            var list = new SQLChangeCollection();
+            var list = new SQLChangeCollection(new List<SQLChange>());
 
             // Types are processed in the order they were registered, and the results are added in
             // that order.

@@ -9,7 +9,7 @@ using Ellavan.SQLA.Common.ScopeProvider;
 using Ellavan.SQLA.Library.SQLSnapshot.Common;
 using Ellavan.SQLA.Library.SQLSnapshot.Common.SnapshotTask;
 using Ellavan.SQLA.Library.SQLSnapshot.Interfaces;
-using CancellationToken = Ellavan.SQLA.Common.CancellationToken;
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 
 namespace Ellavan.SQLA.Library.SQLSnapshot
 {

@@ -21,7 +21,7 @@ using Ellavan.SQLA.Library.SQLSnapshot.Interfaces;
 using Ellavan.SQLA.Library.SQLSnapshot.SQLDumper;
 using Ellavan.SQLA.Library.SQLTrace;
 using Ellavan.SQLA.Library.TxtConfig;
-using CancellationToken = Ellavan.SQLA.Common.CancellationToken;
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 
 namespace Ellavan.SQLA.Library.SQLSnapshot
 {

@@ -5,6 +5,7 @@ using Ellavan.SQLA.Library.DatabaseManagment;
 using Ellavan.SQLA.Library.SQLSnapshot.Common;
 using Ellavan.SQLA.Library.SQLSnapshot.Interfaces;
 using Ellavan.SQLA.Library.TxtConfig;
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 
 namespace Ellavan.SQLA.Library.SQLSnapshot
 {
@@ -47,7 +48,7 @@ namespace Ellavan.SQLA.Library.SQLSnapshot
 				DetailsType.Login => new LoginObjectCollector(_serverName, _omitStore, _commandRepository, _cancellationToken), 
 				DetailsType.Server_Role => new RoleDetailProvider(_serverName, _omitStore, _commandRepository, _cancellationToken), 
 				DetailsType.Server_Instance => new ServerDetailProvider(_serverName, _omitStore, _commandRepository, _cancellationToken), 
-				DetailsType.Database => new DatabaseDetailSource(_serverName, _server.Databases, _omitStore, _commandRepository, _cancellationToken), 
+				DetailsType.Database => new DatabaseDetailSource(_serverName, new System.Collections.Generic.HashSet<string>(_server.Databases), _omitStore, _commandRepository, _cancellationToken), 
 				DetailsType.Credential => new CredentialDetails(_serverName, _omitStore, _commandRepository, _cancellationToken), 
 				DetailsType.SQLAgent_Job => new AgentJobObjectCollector(_serverName, _omitStore, _commandRepository, _cancellationToken), 
 				DetailsType.SQLAgent_Job_Step => new AgentJobStepsSource(_serverName, _omitStore, _commandRepository, _cancellationToken), 

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Ellavan.SQLA.Common.LogManager;
 using Ellavan.SQLA.Common.ScopeProvider;
 using Ellavan.SQLA.Library.SQLSnapshot.Common;
 using Ellavan.SQLA.Library.SQLSnapshot.Common.Details;

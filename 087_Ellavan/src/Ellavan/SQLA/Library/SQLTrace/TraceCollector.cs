@@ -114,7 +114,7 @@ namespace Ellavan.SQLA.Library.SQLTrace
             return Path.Combine(folder, fileName);
         }
 
-        public List<System.Collections.Generic.KeyValuePair<System.Guid, Ellavan.SQLA.Library.Common.SQLChange>> CompareEvent(List<System.Collections.Generic.KeyValuePair<System.Guid, Ellavan.SQLA.Library.Common.SQLChange>> arr, string pathPatch, Ellavan.SQLA.Common.CancellationToken cancellationToken)
+        public List<System.Collections.Generic.KeyValuePair<System.Guid, Ellavan.SQLA.Library.Common.SQLChange>> CompareEvent(List<System.Collections.Generic.KeyValuePair<System.Guid, Ellavan.SQLA.Library.Common.SQLChange>> arr, string pathPatch, Ellavan.Spa.Common.CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
             // A null input yields null, not an empty list. A load failure yields an empty list,
@@ -144,7 +144,7 @@ namespace Ellavan.SQLA.Library.SQLTrace
                     _changeKeys.Clear();
                     try
                     {
-                        change.strObjectPath = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(change.strObjectPath);
+                        change.strObjectPath = PrivaLio.AD_Utils.UnescapeString(change.strObjectPath);
                         switch (change.ctChangeType)
                         {
                             case Ellavan.SQLA.Library.Common.ChangeType.ctAdd:
@@ -185,11 +185,11 @@ namespace Ellavan.SQLA.Library.SQLTrace
             foreach (ChangeKey key in _changeKeys)
             {
                 SQLChange copy = source.Value.ShallowCopy();
-                copy.ChangedBy = key.aae();
-                copy.@when = key.aaf();
-                copy.WhenChanged = Ellavan.SQLA.Common.Utils.Repository_Utils.DateTimeToString(key.aaf());
-                copy.Workstation = key.aah();
-                copy.ApplicationName = key.aag();
+                copy.ChangedBy = key.GetName();
+                copy.@when = key.GetModified();
+                copy.WhenChanged = Ellavan.SQLA.Common.Utils.Repository_Utils.DateTimeToString(key.GetModified());
+                copy.Workstation = key.GetDescription();
+                copy.ApplicationName = key.GetCategory();
                 yield return new KeyValuePair<Guid, SQLChange>(source.Key, copy);
             }
         }
@@ -198,7 +198,7 @@ namespace Ellavan.SQLA.Library.SQLTrace
         /// Filters the loaded events down to the two statement object types. The comparison ignores
         /// case, unlike the exact matching used for changes elsewhere.
         /// </summary>
-        public List<SQLTraceEvent> LoadStmtEvents(Ellavan.SQLA.Common.CancellationToken cancellationToken)
+        public List<SQLTraceEvent> LoadStmtEvents(Ellavan.Spa.Common.CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
             List<SQLTraceEvent> result = new List<SQLTraceEvent>();
@@ -224,7 +224,7 @@ namespace Ellavan.SQLA.Library.SQLTrace
         /// TraceFileName is appended to TraceListFile on every call. Repeated calls therefore
         /// reread the same file and append its events to _traceEvents again.
         /// </summary>
-        private bool LoadTraceEvents(string pathPatch, Ellavan.SQLA.Common.CancellationToken cancellationToken)
+        private bool LoadTraceEvents(string pathPatch, Ellavan.Spa.Common.CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
             try
@@ -254,8 +254,8 @@ namespace Ellavan.SQLA.Library.SQLTrace
                             // fields throws IndexOutOfRange and abandons the rest of that file.
                             string[] fields = line.Split('#');
 
-                            traceEvent.strObjectGuid = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(fields[0]);
-                            string objectPath = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(fields[1]);
+                            traceEvent.strObjectGuid = PrivaLio.AD_Utils.UnescapeString(fields[0]);
+                            string objectPath = PrivaLio.AD_Utils.UnescapeString(fields[1]);
                             if (!string.IsNullOrEmpty(pathPatch))
                             {
                                 int index;
@@ -283,31 +283,31 @@ namespace Ellavan.SQLA.Library.SQLTrace
                                         string key = pair[0];
                                         if (key == ResourceStrings2.GetString(-49799416))
                                         {
-                                            traceEvent.strObjectType = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(pair[1]).Trim();
+                                            traceEvent.strObjectType = PrivaLio.AD_Utils.UnescapeString(pair[1]).Trim();
                                         }
                                         else if (key == ResourceStrings2.GetString(-49773600))
                                         {
-                                            traceEvent.SetType(Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(pair[1]).Trim());
+                                            traceEvent.SetType(PrivaLio.AD_Utils.UnescapeString(pair[1]).Trim());
                                         }
                                         else if (key == ResourceStrings2.GetString(-49802863))
                                         {
-                                            traceEvent.who = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(pair[1]).Trim();
+                                            traceEvent.who = PrivaLio.AD_Utils.UnescapeString(pair[1]).Trim();
                                         }
                                         else if (key == ResourceStrings2.GetString(-49773582))
                                         {
-                                            traceEvent.@when = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(pair[1]).Trim();
+                                            traceEvent.@when = PrivaLio.AD_Utils.UnescapeString(pair[1]).Trim();
                                         }
                                         else if (key == ResourceStrings2.GetString(-49773625))
                                         {
-                                            traceEvent.details = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(pair[1]).Trim();
+                                            traceEvent.details = PrivaLio.AD_Utils.UnescapeString(pair[1]).Trim();
                                         }
                                         else if (key == ResourceStrings2.GetString(-49802522))
                                         {
-                                            traceEvent.workstation = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(pair[1]).Trim();
+                                            traceEvent.workstation = PrivaLio.AD_Utils.UnescapeString(pair[1]).Trim();
                                         }
                                         else if (key == ResourceStrings2.GetString(-49773611))
                                         {
-                                            traceEvent.appName = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(pair[1]).Trim();
+                                            traceEvent.appName = PrivaLio.AD_Utils.UnescapeString(pair[1]).Trim();
                                         }
                                     }
                                 }
@@ -607,8 +607,8 @@ namespace Ellavan.SQLA.Library.SQLTrace
         {
             foreach (SQLChangeDetail detail in change.arrDetails)
             {
-                detail.strNewVal = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(detail.strNewVal);
-                detail.strOldVal = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(detail.strOldVal);
+                detail.strNewVal = PrivaLio.AD_Utils.UnescapeString(detail.strNewVal);
+                detail.strOldVal = PrivaLio.AD_Utils.UnescapeString(detail.strOldVal);
                 if (detail.strPropName.Equals(ResourceStrings2.GetString(-49781611), StringComparison.OrdinalIgnoreCase))
                 {
                     change = MatchByDetails(change, ResourceStrings2.GetString(-49773683) + detail.strNewVal);
@@ -644,8 +644,8 @@ namespace Ellavan.SQLA.Library.SQLTrace
         {
             foreach (SQLChangeDetail detail in change.arrDetails)
             {
-                detail.strNewVal = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(detail.strNewVal);
-                detail.strOldVal = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(detail.strOldVal);
+                detail.strNewVal = PrivaLio.AD_Utils.UnescapeString(detail.strNewVal);
+                detail.strOldVal = PrivaLio.AD_Utils.UnescapeString(detail.strOldVal);
                 if (detail.strPropName == ResourceStrings2.GetString(-49767815))
                 {
                     if (detail.strNewVal == ResourceStrings2.GetString(-49803522))
@@ -697,8 +697,8 @@ namespace Ellavan.SQLA.Library.SQLTrace
         {
             foreach (SQLChangeDetail detail in change.arrDetails)
             {
-                detail.strNewVal = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(detail.strNewVal);
-                detail.strOldVal = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(detail.strOldVal);
+                detail.strNewVal = PrivaLio.AD_Utils.UnescapeString(detail.strNewVal);
+                detail.strOldVal = PrivaLio.AD_Utils.UnescapeString(detail.strOldVal);
                 if (detail.strPropName == ResourceStrings2.GetString(-49767771))
                 {
                     change = MatchByDetails(change, ResourceStrings2.GetString(-49773896));
@@ -716,8 +716,8 @@ namespace Ellavan.SQLA.Library.SQLTrace
             {
                 // RemoveString unescapes again after the UnescapeString here. Values with nested
                 // escapes are therefore decoded twice.
-                detail.strNewVal = RemoveString(Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(detail.strNewVal));
-                detail.strOldVal = RemoveString(Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(detail.strOldVal));
+                detail.strNewVal = RemoveString(PrivaLio.AD_Utils.UnescapeString(detail.strNewVal));
+                detail.strOldVal = RemoveString(PrivaLio.AD_Utils.UnescapeString(detail.strOldVal));
                 if (detail.strPropName == ResourceStrings2.GetString(-49767720))
                 {
                     change = MatchListStatement(change, detail.strNewVal, detail.strOldVal);
@@ -739,8 +739,8 @@ namespace Ellavan.SQLA.Library.SQLTrace
         {
             foreach (SQLChangeDetail detail in change.arrDetails)
             {
-                detail.strNewVal = RemoveString(Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(detail.strNewVal));
-                detail.strOldVal = RemoveString(Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(detail.strOldVal));
+                detail.strNewVal = RemoveString(PrivaLio.AD_Utils.UnescapeString(detail.strNewVal));
+                detail.strOldVal = RemoveString(PrivaLio.AD_Utils.UnescapeString(detail.strOldVal));
                 if (detail.strPropName == ResourceStrings2.GetString(-49767782))
                 {
                     change = MatchByDetails(change, ResourceStrings2.GetString(-49773944));
@@ -768,8 +768,8 @@ namespace Ellavan.SQLA.Library.SQLTrace
         {
             foreach (SQLChangeDetail detail in change.arrDetails)
             {
-                detail.strNewVal = RemoveString(Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(detail.strNewVal));
-                detail.strOldVal = RemoveString(Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(detail.strOldVal));
+                detail.strNewVal = RemoveString(PrivaLio.AD_Utils.UnescapeString(detail.strNewVal));
+                detail.strOldVal = RemoveString(PrivaLio.AD_Utils.UnescapeString(detail.strOldVal));
                 if (detail.strPropName.ToLower().Contains(ResourceStrings2.GetString(-49774004)))
                 {
                     change = MatchTypedGrant(change, detail.strNewVal, detail.strOldVal);
@@ -797,8 +797,8 @@ namespace Ellavan.SQLA.Library.SQLTrace
         {
             foreach (SQLChangeDetail detail in change.arrDetails)
             {
-                detail.strNewVal = RemoveString(Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(detail.strNewVal));
-                detail.strOldVal = RemoveString(Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(detail.strOldVal));
+                detail.strNewVal = RemoveString(PrivaLio.AD_Utils.UnescapeString(detail.strNewVal));
+                detail.strOldVal = RemoveString(PrivaLio.AD_Utils.UnescapeString(detail.strOldVal));
                 if (detail.strPropName.ToLower().Contains(ResourceStrings2.GetString(-49774004)))
                 {
                     change = MatchTypedGrant(change, detail.strNewVal, detail.strOldVal);
@@ -822,8 +822,8 @@ namespace Ellavan.SQLA.Library.SQLTrace
         {
             foreach (SQLChangeDetail detail in change.arrDetails)
             {
-                detail.strNewVal = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(detail.strNewVal).Trim();
-                detail.strOldVal = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(detail.strOldVal).Trim();
+                detail.strNewVal = PrivaLio.AD_Utils.UnescapeString(detail.strNewVal).Trim();
+                detail.strOldVal = PrivaLio.AD_Utils.UnescapeString(detail.strOldVal).Trim();
                 if (detail.strPropName.ToLower().Contains(ResourceStrings2.GetString(-49774004)))
                 {
                     change = MatchGrantStatement(change, detail.strNewVal, detail.strOldVal);
@@ -869,8 +869,8 @@ namespace Ellavan.SQLA.Library.SQLTrace
         {
             foreach (SQLChangeDetail detail in change.arrDetails)
             {
-                detail.strNewVal = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(detail.strNewVal);
-                detail.strOldVal = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(detail.strOldVal);
+                detail.strNewVal = PrivaLio.AD_Utils.UnescapeString(detail.strNewVal);
+                detail.strOldVal = PrivaLio.AD_Utils.UnescapeString(detail.strOldVal);
                 if (detail.strPropName.Equals(ResourceStrings2.GetString(-49768102), StringComparison.OrdinalIgnoreCase))
                 {
                     change = MatchPermissionStatement(change, ResourceStrings2.GetString(-49774290) + detail.strNewVal);
@@ -897,8 +897,8 @@ namespace Ellavan.SQLA.Library.SQLTrace
             string objectName = change.strObjectPath.Substring(change.strObjectPath.IndexOf(ResourceStrings2.GetString(-49780008)) + 9);
             foreach (SQLChangeDetail detail in change.arrDetails)
             {
-                detail.strNewVal = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(detail.strNewVal).Trim();
-                detail.strOldVal = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(detail.strOldVal).Trim();
+                detail.strNewVal = PrivaLio.AD_Utils.UnescapeString(detail.strNewVal).Trim();
+                detail.strOldVal = PrivaLio.AD_Utils.UnescapeString(detail.strOldVal).Trim();
                 string permission = detail.strPropName;
                 if (permission == ResourceStrings2.GetString(-49768064))
                 {
@@ -937,8 +937,8 @@ namespace Ellavan.SQLA.Library.SQLTrace
         {
             foreach (SQLChangeDetail detail in change.arrDetails)
             {
-                detail.strNewVal = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(detail.strNewVal).Trim();
-                detail.strOldVal = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(detail.strOldVal).Trim();
+                detail.strNewVal = PrivaLio.AD_Utils.UnescapeString(detail.strNewVal).Trim();
+                detail.strOldVal = PrivaLio.AD_Utils.UnescapeString(detail.strOldVal).Trim();
                 if (detail.strPropName == ResourceStrings2.GetString(-49781561))
                 {
                     change = MatchContainedStatement(change, detail.strNewVal, detail.strOldVal);
@@ -1200,15 +1200,15 @@ namespace Ellavan.SQLA.Library.SQLTrace
             // skipping 7 characters.
             if (string.IsNullOrEmpty(change.ChangedBy))
             {
-                string parentPath = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(change.strObjectPath + ResourceStrings2.GetString(-49782227));
+                string parentPath = PrivaLio.AD_Utils.UnescapeString(change.strObjectPath + ResourceStrings2.GetString(-49782227));
                 for (int index = 0; index < _traceEvents.Count; index++)
                 {
                     SQLTraceEvent traceEvent = (SQLTraceEvent)_traceEvents[index];
-                    if (traceEvent.strObjectType == ResourceStrings2.GetString(-49782214) && Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(traceEvent.strObjectPath).Contains(parentPath))
+                    if (traceEvent.strObjectType == ResourceStrings2.GetString(-49782214) && PrivaLio.AD_Utils.UnescapeString(traceEvent.strObjectPath).Contains(parentPath))
                     {
                         // Writes the unescaped path back into the shared event list, so later
                         // matches see the unescaped form.
-                        traceEvent.strObjectPath = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(traceEvent.strObjectPath);
+                        traceEvent.strObjectPath = PrivaLio.AD_Utils.UnescapeString(traceEvent.strObjectPath);
                         string name = RemoveString(traceEvent.strObjectPath.Substring(traceEvent.strObjectPath.IndexOf(ResourceStrings2.GetString(-49774195)) + 7));
 
                         if (newValue.Contains(name) || oldValue.Contains(name))
@@ -1341,12 +1341,12 @@ namespace Ellavan.SQLA.Library.SQLTrace
                         {
                             if (oldValue.Length > 0 && newValue.Length > 0)
                             {
-                                string value = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(newValue).Trim();
+                                string value = PrivaLio.AD_Utils.UnescapeString(newValue).Trim();
                                 matched = traceEvent.details.Contains(ResourceStrings2.GetString(-49772726)) && traceEvent.details.Contains(value);
                             }
                             else if (oldValue.Length > 0)
                             {
-                                string value = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(oldValue).Trim();
+                                string value = PrivaLio.AD_Utils.UnescapeString(oldValue).Trim();
                                 string statement = ResourceStrings2.GetString(-49770735) + value;
                                 // For removals the containment is reversed: the reconstructed
                                 // statement must contain the event's whole details.
@@ -1354,7 +1354,7 @@ namespace Ellavan.SQLA.Library.SQLTrace
                             }
                             else if (newValue.Length > 0)
                             {
-                                string value = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(newValue).Trim();
+                                string value = PrivaLio.AD_Utils.UnescapeString(newValue).Trim();
                                 matched = traceEvent.details.Contains(ResourceStrings2.GetString(-49772793)) && traceEvent.details.Contains(value);
                             }
                             if (matched)
@@ -1385,13 +1385,13 @@ namespace Ellavan.SQLA.Library.SQLTrace
                         {
                             if (oldValue.Length > 0)
                             {
-                                string value = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(oldValue).Trim();
+                                string value = PrivaLio.AD_Utils.UnescapeString(oldValue).Trim();
                                 string statement = ResourceStrings2.GetString(-49770735) + value;
                                 matched = traceEvent.details.Contains(ResourceStrings2.GetString(-49772763)) && statement.Contains(traceEvent.details.Trim());
                             }
                             else if (newValue.Length > 0)
                             {
-                                string value = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(newValue).Trim();
+                                string value = PrivaLio.AD_Utils.UnescapeString(newValue).Trim();
                                 matched = traceEvent.details.Contains(ResourceStrings2.GetString(-49772793)) && traceEvent.details.Contains(value);
                             }
                             else
@@ -1399,7 +1399,7 @@ namespace Ellavan.SQLA.Library.SQLTrace
                                 // Reached only when both values are empty. The value is then
                                 // empty, so Contains is always true and the keyword test alone
                                 // decides.
-                                string value = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(newValue).Trim();
+                                string value = PrivaLio.AD_Utils.UnescapeString(newValue).Trim();
                                 matched = traceEvent.details.Contains(ResourceStrings2.GetString(-49772726)) && traceEvent.details.Contains(value);
                             }
                             if (matched)
@@ -1429,11 +1429,11 @@ namespace Ellavan.SQLA.Library.SQLTrace
                             string list = string.Empty;
                             if (oldValue.Length > 0)
                             {
-                                list = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(oldValue).Trim();
+                                list = PrivaLio.AD_Utils.UnescapeString(oldValue).Trim();
                             }
                             else if (newValue.Length > 0)
                             {
-                                list = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(newValue).Trim();
+                                list = PrivaLio.AD_Utils.UnescapeString(newValue).Trim();
                             }
                             // With both values empty, the list is "" and Split yields one empty
                             // item. Contains("") is always true, so every event with the prefix
@@ -1486,12 +1486,12 @@ namespace Ellavan.SQLA.Library.SQLTrace
                         {
                             if (oldValue.Length > 0)
                             {
-                                string value = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(oldValue).Trim();
+                                string value = PrivaLio.AD_Utils.UnescapeString(oldValue).Trim();
                                 matched = traceEvent.details.Contains(value);
                             }
                             if (!matched && newValue.Length > 0)
                             {
-                                string value = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(newValue).Trim();
+                                string value = PrivaLio.AD_Utils.UnescapeString(newValue).Trim();
                                 matched = traceEvent.details.Contains(value);
                             }
                             if (matched)
@@ -2452,7 +2452,7 @@ namespace Ellavan.SQLA.Library.SQLTrace
         {
             if (!string.IsNullOrEmpty(res))
             {
-                res = Ellavan.SQLA.Common.Utils.AD_Utils.UnescapeString(res.Trim());
+                res = PrivaLio.AD_Utils.UnescapeString(res.Trim());
                 if (res.StartsWith(ResourceStrings2.GetString(-49797470)))
                 {
                     res = res.Remove(0, 1);
@@ -2491,7 +2491,7 @@ namespace Ellavan.SQLA.Library.SQLTrace
             {
                 return false;
             }
-            return Ellavan.SQLA.Common.Utils.AD_Utils.IsInWildcards(pattern, path);
+            return PrivaLio.AD_Utils.IsInWildcards(pattern, path);
         }
 
         private void WriteTraces(string traceName, string traceFilterName, string traceStmtName, int traceCountFile, bool firstCollection)

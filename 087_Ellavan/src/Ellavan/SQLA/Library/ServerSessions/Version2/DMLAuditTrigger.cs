@@ -233,7 +233,7 @@ namespace Ellavan.SQLA.Library.ServerSessions.Version2
 			// on.
 			if (!omits.UseInclude || !useTriggerOmit)
 				return string.Empty;
-			return GetMustIncludeString(omits.IncludeList[OmitActionType.OmitRow], 6, true);
+			return GetMustIncludeString(omits.IncludeList[OmitActionType.Dml], 6, true);
 		}
 
 		private static string GetExcludeString(OmitInfoList omits, bool useTriggerOmit)
@@ -242,7 +242,7 @@ namespace Ellavan.SQLA.Library.ServerSessions.Version2
 				return string.Empty;
 			// Exclude entries are indented ten spaces and marked with 0; include entries use six
 			// spaces and 1.
-			return GetMustIncludeString(omits.ExcludeList[OmitActionType.OmitRow], 10, false);
+			return GetMustIncludeString(omits.ExcludeList[OmitActionType.Dml], 10, false);
 		}
 
 		private static string GetMustIncludeString(List<IOmitValue> list, int before, bool isSkip)

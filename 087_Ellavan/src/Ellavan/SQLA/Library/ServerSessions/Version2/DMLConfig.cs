@@ -43,13 +43,13 @@ namespace Ellavan.SQLA.Library.ServerSessions.Version2
 			if (node.CheckAttribute("Enabled") == null)
 				node.SetAttribute("Enabled", false);
 			if (node.CheckAttribute("MaxRows") == null)
-				node.SetAttribute("MaxRows", (int)DMLAuditMaximumRows.None);
+				node.SetAttribute("MaxRows", (int)DMLAuditMaximumRows.RowAll);
 			if (node.CheckAttribute("CommandExecuteTimeoutInSeconds") == null)
 				node.SetAttribute("CommandExecuteTimeoutInSeconds", 60);
 			if (node.CheckAttribute("UseTriggerOmit") == null)
 				node.SetAttribute("UseTriggerOmit", true);
 			if (node.CheckAttribute("Mode") == null)
-				node.SetAttribute("Mode", (int)DMLMode.Classic);
+				node.SetAttribute("Mode", (int)DMLMode.Trigger);
 		}
 
 		public int CommandExecuteTimeoutInSeconds

@@ -5,7 +5,6 @@ using System.Linq;
 using Ellavan.AuditCore;
 using Ellavan.Common.Compression;
 using Ellavan.SQLA.Common.ScopeProvider;
-using Ellavan.SQLA.Helper.CS.Common;
 using Ellavan.SQLA.Helper.CS.Configuration;
 using Ellavan.SQLA.Helper.CS.Helpers;
 using Ellavan.SQLA.Library.VegaConfiguration;
