@@ -15,7 +15,7 @@ namespace Ellavan.SQLA.Library.DMLAudit
     /// <summary>
     /// Builds the DML audit triggers of one server from the tables and columns of its snapshot and
     /// the DML rules of the task, saves them with the session and installs them on the server.
-    /// A table is audited when an Include rule names it (an empty rule field matches any) and no
+    /// A table is audited when an Include rule names it (an empty or "any" rule field matches any) and no
     /// Exclude rule without a column names it; an Exclude rule with a column leaves that column out.
     /// </summary>
     public class DMLAuditManager : ISnapshotDetailProcessor
@@ -119,7 +119,7 @@ namespace Ellavan.SQLA.Library.DMLAudit
 
         private static bool Same(string ruleValue, string value)
         {
-            return string.IsNullOrEmpty(ruleValue) || string.Equals(ruleValue, value, StringComparison.OrdinalIgnoreCase);
+            return string.IsNullOrEmpty(ruleValue) || ruleValue == "any" || string.Equals(ruleValue, value, StringComparison.OrdinalIgnoreCase);
         }
     }
 }

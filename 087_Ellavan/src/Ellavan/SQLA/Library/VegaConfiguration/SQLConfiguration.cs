@@ -8,7 +8,7 @@ namespace Ellavan.SQLA.Library.VegaConfiguration
     /// <summary>
     /// The SQL auditing settings of one managed object, read from its node in the configuration
     /// server ("monitoringobjects/&lt;id&gt;", named by its Name attribute). Each section is a child
-    /// node; a missing one is added with its defaults.
+    /// node; a missing one is added with its defaults. The DML rules are read at once.
     /// </summary>
     public class SQLConfiguration : IDisposable
     {
@@ -18,6 +18,7 @@ namespace Ellavan.SQLA.Library.VegaConfiguration
         {
             m_node = node;
             DMLConfig = new DMLConfig(Section("DMLConfig"));
+            DMLConfig.ReadConfig();
             EventProcessors = new EventProcessorList(Section("EventProcessors"));
             EventsProcessingConfig = new EventProcessingConfig(Section("EventProcessingConfig"));
             EventsTraceSettings = new EventsTraceSettings(Section("EventsTraceSettings"));
