@@ -13,7 +13,7 @@ namespace Ellavan.SQLA.Helper.CS.Configuration
         private bool _UseInclude;
 
         /// <summary>
-        /// Both dictionaries hold a list for All, Logons, Reads, Changes and Backup up front, so
+        /// Both dictionaries hold a list for All, Logons, Reads, Changes, Backup and Dml up front, so
         /// lookups by these keys never miss even when the configuration is empty.
         /// </summary>
         public Dictionary<OmitActionType,List<IOmitValue>> IncludeList = new Dictionary<OmitActionType, List<IOmitValue>>() {
@@ -21,7 +21,8 @@ namespace Ellavan.SQLA.Helper.CS.Configuration
             { OmitActionType.Logons,new List<IOmitValue>()},
             { OmitActionType.Reads  ,new List<IOmitValue>()},
             { OmitActionType.Changes,new List<IOmitValue>()},
-            { OmitActionType.Backup,new List<IOmitValue>()}
+            { OmitActionType.Backup,new List<IOmitValue>()},
+            { OmitActionType.Dml,new List<IOmitValue>()}
         };
 
         public Dictionary<OmitActionType, List<IOmitValue>> ExcludeList = new Dictionary<OmitActionType, List<IOmitValue>>() {
@@ -29,7 +30,8 @@ namespace Ellavan.SQLA.Helper.CS.Configuration
             { OmitActionType.Logons,new List<IOmitValue>()},
             { OmitActionType.Reads  ,new List<IOmitValue>()},
             { OmitActionType.Changes,new List<IOmitValue>()},
-            { OmitActionType.Backup,new List<IOmitValue>()}
+            { OmitActionType.Backup,new List<IOmitValue>()},
+            { OmitActionType.Dml,new List<IOmitValue>()}
         };
 
         public OmitInfoList(IACNode node)
@@ -149,8 +151,7 @@ namespace Ellavan.SQLA.Helper.CS.Configuration
         private void InitializeValue(Dictionary<OmitActionType, List<IOmitValue>> oi,OmitActionType act, IOmitValue value)
         {
             // An entry lands in every list whose key is a flag contained in the action; an All
-            // action therefore fills each list, while Dml has no list of its own and only reaches
-            // lists whose flags it holds.
+            // action therefore fills each list.
             foreach (var itm in oi)
             {
                 if (!act.HasFlag(itm.Key))

@@ -6,6 +6,7 @@ using Ellavan.AuditCore;
 using Ellavan.Spa.Common;
 using Ellavan.SQLA.Common.ErrorReporting;
 using Ellavan.SQLA.Common.ScopeProvider;
+using Ellavan.SQLA.Helper.CS.Configuration;
 using Ellavan.SQLA.Library;
 using Ellavan.SQLA.Library.Common;
 using Ellavan.SQLA.Library.DMLAudit;
@@ -83,5 +84,36 @@ namespace Security.Tests.SQLALibrary
             Assert.Equal(new DateTime(2024, 3, 4, 5, 6, 7), change.when);
             Assert.Equal("-49773813", change.arrDetails.Single().strNewVal);
         }
-    }
+    
+        [Fact]
+        public void TriggerScriptIsBuiltWithTheDmlOmits()
+        {
+            using (IACNode mos = ACNodeFactory.CreateNode("monitoringobjects"))
+            {
+                IACNode mo = mos.AddChild("mo1");
+                mo.AddChild("scope");
+                mo.AddChild("streams");
+                IACNode omit = mo.AddChild("omit");
+                omit.SetAttribute("UseExclude", true);
+                IACNode list = omit.AddChild("ExcludeList");
+                IACNode dml = list.AddChild("o1");
+                dml.SetAttribute("OmitAction", "DML");
+                dml.SetAttribute("Who", "etl");
+                IACNode logons = list.AddChild("o2");
+                logons.SetAttribute("OmitAction", "Logons");
+                logons.SetAttribute("Who", "night");
+                ConfigServerFactory.GetInstance().Store(mos, EnumStoreMode.esmUpdate);
+            }
+
+            using (var taskInfo = new TaskInfo("mo1"))
+            {
+                var trigger = new DMLAuditTrigger("Sales", "dbo", "Orders");
+                trigger.PKeys.Add("Id");
+                // The script's text is hidden; building it reads the DML omits.
+                Assert.NotEmpty(trigger.GetCreateScript(DMLAuditMaximumRows.RowAll, taskInfo.UIOmit, true));
+
+                Assert.Equal(new[] { "etl" }, taskInfo.UIOmit.ExcludeList[OmitActionType.Dml].Select(v => v.Who));
+            }
+        }
+}
 }
