@@ -7,7 +7,10 @@ using Ellavan.Spa.Common;
 using Ellavan.SQLA.Common.ErrorReporting;
 using Ellavan.SQLA.Common.ScopeProvider;
 using Ellavan.SQLA.Library;
+using Ellavan.SQLA.Library.ChangeBuilder;
+using Ellavan.SQLA.Library.Common;
 using Ellavan.SQLA.Library.SQLSnapshot;
+using Ellavan.SQLA.Library.SQLSnapshot.Common.Details;
 using Ellavan.SQLA.Library.SQLSnapshot.Common;
 using Ellavan.SQLA.Library.SQLSnapshot.Interfaces;
 using Ellavan.SQLA.Library.SQLSnapshot.SQLDumper;
@@ -79,5 +82,38 @@ namespace Security.Tests.SQLALibrary
             Assert.Throws<InvalidOperationException>(() => factory.CreateServerObjectCollector(DetailsType.DB_Table));
             Assert.Throws<InvalidOperationException>(() => factory.CreateDatabaseObjectCollector(DetailsType.Login, "Sales"));
         }
-    }
+    
+        string Snapshot(string name, params LoginDetail[] logins)
+        {
+            var saver = new DataSaver(new Server("SQL01"), Path.Combine(dir, name));
+            saver.StartSession();
+            var dumper = new SqlDumper(saver);
+            foreach (var login in logins)
+                dumper.ProcessDetail(login);
+            dumper.SortDump();
+            return saver.SnapshotFullName;
+        }
+
+        static LoginDetail LoginAt(string name, string disabled)
+        {
+            return new LoginDetail { server = "SQL01", name = name, path = @"SQL01\Logins\" + name, is_disabled = disabled };
+        }
+
+        [Fact]
+        public void TwoSnapshotsComparedGiveTheAddedRemovedAndChangedObjects()
+        {
+            string before = Snapshot("1", LoginAt("app", "0"), LoginAt("sa", "0"));
+            string after = Snapshot("2", LoginAt("app", "1"), LoginAt("bob", "0"));
+
+            var changes = new DdlChangesBuilder(before, after, CancellationToken.None)
+                .MakeChanges(new List<Tuple<string, string>>(), null)
+                .Select(c => c.Item2).OrderBy(c => c.strObjectPath).ToList();
+
+            Assert.Equal(new[] { @"SQL01\Logins\app", @"SQL01\Logins\bob", @"SQL01\Logins\sa" }, changes.Select(c => c.strObjectPath));
+            Assert.Equal(new[] { ChangeType.ctModify, ChangeType.ctAdd, ChangeType.ctRemove }, changes.Select(c => c.ctChangeType).ToArray());
+            SQLChangeDetail disabled = Assert.Single(changes[0].arrDetails);
+            Assert.Equal(("is_disabled", "0", "1"), (disabled.strPropName, disabled.strOldVal, disabled.strNewVal));
+            Assert.Equal("Login", changes[1].strObjectType);
+        }
+}
 }
