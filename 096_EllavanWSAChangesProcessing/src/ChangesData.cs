@@ -1,5 +1,4 @@
 using Ellavan.WSA.Common;
-using Ellavan.AuditCore.Node;
 using System;
 
 namespace Ellavan.WSA.ChangesProcessing

@@ -11,7 +11,6 @@ using SCMLib.Agent.TaskState;
 using SCMLib.Agent.TaskState.Version0;
 using SCMLib.Agent.PlanState;
 using SCMLib.Agent.PlanState.Version0;
-using SCMLib.SCAgent;
 using Ellavan.Common.Logger.Client;
 using SCMLib.Throttling;
 

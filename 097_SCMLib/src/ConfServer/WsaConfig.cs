@@ -1,7 +1,5 @@
-using SCMLib.ConfServer.Settings;
 using SCMLib.TaskInfo.Version3;
 using SCMLib.ConfServer.TreeTranslator;
-using SCMLib.ConfServer.Rights;
 namespace SCMLib.ConfServer {
 	/// <summary>
 	/// This object holds all configuration element for

@@ -1,15 +1,11 @@
 using CommonLib.TaskInfo.Version3;
 using Ellavan.AuditCore;
-using Ellavan.Visualizer;
-using Ellavan.WSA.ChangesProcessing.Common;
 using Ellavan.WSA.Common;
 using SCMLib.ConfServer;
 using SCMLib.Impl;
 using SCMLib.Omits;
 using SCMLib.ServerAnalysis;
-using SCMLib.SoftwareProvider;
 using SCMLib.TaskInfo.Version3;
-using SCMLib.Utils;
 using System;
 using System.Collections;
 using System.Collections.Generic;

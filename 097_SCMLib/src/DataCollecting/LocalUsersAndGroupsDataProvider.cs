@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ellavan.Parsers;
 using EllaVan.Parsers;
 using SCMLib.ServerAnalysis;
 using WMISnapShot;

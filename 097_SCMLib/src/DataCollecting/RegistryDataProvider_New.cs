@@ -7,7 +7,6 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using Microsoft.Win32;
 using Ellavan;
-using Ellavan.Common.Wmi;
 using Ellavan.Registry;
 using Ellavan.WSA.Common;
 using PrivaLio;

@@ -9,14 +9,12 @@ using Microsoft.Win32;
 using EllaVan;
 using EllaVan.Parsers;
 using System.Security.Principal;
-using SCMLib.DataCollecting.Common;
 using SCMLib.HostImpl;
 using SCMLib.Omits;
 using SCMLib.Properties;
 using SCMLib.StateInTime.Library.Common.Lock;
 using SCMLib.StateInTime.Library.Common.Retry;
 using SCMLib.TaskInfo.Version3;
-using SCMLib.Win32Api;
 using Ellavan.Registry;
 using Ellavan.WSA.Common;
 

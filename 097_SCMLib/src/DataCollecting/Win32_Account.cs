@@ -4,8 +4,6 @@ using System.DirectoryServices;
 using System.Security.Principal;
 using PrivaLio;
 using SCMLib.ServerAnalysis;
-using SCMLib.Diagnostics;
-using SCMLib.Win32Api;
 
 namespace SCMLib.DataCollecting
 {

@@ -1,5 +1,4 @@
 using Ellavan;
-using Ellavan.AuditCore.ConfigServer;
 using Ellavan.Registry;
 using SCMLib.Properties;
 using System;

@@ -6,7 +6,6 @@ using System.Collections;
 
 using SCMLib.ServerAnalysis.Native.NativeMethods;
 using SCMLib.ServerAnalysis;
-using SCMLib.Win32Api;
 using ActiveDs;
 
 namespace SCMLib.DataCollecting

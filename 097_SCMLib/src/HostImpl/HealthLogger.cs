@@ -1,7 +1,6 @@
 using SCMLib.LogManagement;
 using SCMLib.ServerSessions;
 using SCMLib.ServerSessions.Listeners;
-using SCMLib.ServerSessions.Omits;
 using EventId = SCMLib.LogManagement.EventId;
 
 namespace SCMLib.HostImpl

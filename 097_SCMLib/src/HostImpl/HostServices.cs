@@ -4,11 +4,8 @@ using SCMLib.ServerSessions;
 using SCMLib.ConfServer;
 using SCMLib.LogManagement;
 using SCMLib.ServerSessions.Listeners;
-using SCMLib.ConfServer.Corba;
 using SCMLib.ConfServer.DataCollection;
-using SCMLib.ServerSessions.Omits;
 using SCMLib.Throttling;
-using SCMLib.CollectionJob;
 
 namespace SCMLib.HostImpl
 {

@@ -3,17 +3,11 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Collections.Generic;
 using SCMLib.ServerSessions.Listeners;
-using SCMLib.StreamLib.Writer;
-using SCMLib.StreamLib.Reader;
-using SCMLib.StreamLib.Storage;
 using SCMLib.HostImpl.AuditArchive;
 using SCMLib.Streams.Util;
-using SCMLib.Win32;
 using Ellavan.AuditCore;
-using SCMLib.SharedOperations;
 using SCMLib.HostImpl;
 using SCMLib.TaskInfo.Version3;
-using SCMLib.DbAccess;
 
 namespace SCMLib.HostImpl
 {

@@ -18,8 +18,6 @@ using SCMLib.Omits;
 using SCMLib.EventAnalysis.Filters;
 using System.Net;
 using SCMLib.ServerSessions.Version3;
-using SCMLib.EventAnalysis.Normalization;
-using SCMLib.WinApiUtils;
 using SCMLib.Agent;
 
 namespace SCMLib.HostImpl

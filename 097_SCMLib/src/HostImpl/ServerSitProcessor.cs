@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using Ellavan.Utilities;
 using Ellavan.WSA.Common;
 using SCMLib.ConfServer.DataCollection;
 using SCMLib.EventAnalysis.Filters;
@@ -12,7 +11,6 @@ using SCMLib.Omits;
 using SCMLib.ServerAnalysis;
 using SCMLib.ServerSessions;
 using SCMLib.ServerSessions.Listeners;
-using SCMLib.StateInTime.StorageManager;
 using SCMLib.Streams.Util;
 using SCMLib.ThreadManagement;
 

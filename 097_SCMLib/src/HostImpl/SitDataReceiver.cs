@@ -4,7 +4,6 @@ using System.Linq;
 using Ellavan.Common.Compression;
 using SCMLib.ServerSessions;
 using SCMLib.ServerSessions.Version4;
-using SCMLib.StateInTime.StorageManager;
 using SCMLib.Streams.Util;
 
 namespace SCMLib.HostImpl

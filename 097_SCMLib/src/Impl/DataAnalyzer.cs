@@ -4,7 +4,6 @@ using SCMLib.DatabaseManagement;
 using SCMLib.EventAnalysis;
 using SCMLib.EventAnalysis.Filters;
 using SCMLib.Omits;
-using SCMLib.ProgressIndication;
 using SCMLib.ServerSessions;
 using SCMLib.ServerSessions.Listeners;
 using SCMLib.ServerSessions.Version4;

@@ -1,6 +1,5 @@
 using System;
 
-using SCMLib.Util;
 
 namespace SCMLib.Impl
 {

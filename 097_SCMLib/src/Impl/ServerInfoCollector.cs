@@ -16,15 +16,10 @@ using SCMLib.DataCollectors.EventLog;
 using SCMLib.EventAnalysis.Rules;
 using SCMLib.EventAnalysis.Filters.Comparers;
 using SCMLib.TaskInfo.Version3;
-using SCMLib.DataSecurity;
-using SCMLib.FileSystem;
 using SCMLib.Omits;
-using SCMLib.SecurityObjects;
 using SCMLib.UsageStatistics;
-using SCMLib.Registry;
 using SCMLib.HostImpl;
 using SCMLib.Properties;
-using SCMLib.Report;
 using Ellavan.WSA.Common;
 
 namespace SCMLib.Impl

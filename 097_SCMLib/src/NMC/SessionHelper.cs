@@ -5,7 +5,6 @@ namespace SCMLib.NMC
 	using System.IO;
 	
 	using SCMLib.NMC.NmcSessions.Version2;
-	using SCMLib.Sessions.NmcSessions;
 	using SCMLib.TaskInfo.Version3;
 	
 	/// <summary>

@@ -4,7 +4,6 @@ using System.Data;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.Linq;
-using SCMLib.Logging;
 using SCMLib.EventAnalysis.Streams;
 using SCMLib.ServerAnalysis;
 

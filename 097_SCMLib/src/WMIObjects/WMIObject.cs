@@ -1,4 +1,3 @@
-using SCMLib.Logging;
 using System;
 using System.Collections.Generic;
 

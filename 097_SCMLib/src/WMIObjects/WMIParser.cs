@@ -13,9 +13,7 @@ using SCMLib.DataCollecting.FileShares;
 using SCMLib.EventAnalysis;
 using SCMLib.EventAnalysis.Locales;
 using SCMLib.EventAnalysis.Rules;
-using SCMLib.EllavanAPI;
 using SCMLib.Properties;
-using SCMLib.WmiWrappers;
 
 namespace SCMLib.WMIObjects
 {

@@ -9,7 +9,6 @@ using SCMLib.ServerAnalysis;
 using IO = System.IO;
 using SCMLib.Agent.Http.Impl;
 using SCMLib.Throttling;
-using SCMLib.SCAgent.Impl;
 using SCMLib.Agent.Config.Version0;
 
 namespace SCMLib.Agent.Impl

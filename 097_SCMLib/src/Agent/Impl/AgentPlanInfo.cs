@@ -4,21 +4,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceProcess;
 using Ellavan.WSA.Common;
-using SCMLib.Agent.Paths;
 using SCMLib.Agent.PlanConfig;
 using SCMLib.Agent.PlanConfig.Version3;
 using SCMLib.Agent.PlanState.Version0;
-using SCMLib.Agent.RdsMonitor;
 using SCMLib.ConfServer.DataCollection;
 using SCMLib.HostImpl;
-using SCMLib.IntermediateResult;
-using SCMLib.IntermediateResult.Version1;
 using SCMLib.Omits;
 using SCMLib.ServerSessions;
 using SCMLib.ServerSessions.Listeners;
 using SCMLib.Streams.Util;
-using SCMLib.WeakAuthentication.Version0;
-using SCMLib.ShrPoint;
 using Ellavan.Common;
 
 namespace SCMLib.Agent.Impl

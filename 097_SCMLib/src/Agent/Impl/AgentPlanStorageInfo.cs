@@ -4,7 +4,6 @@ using System;
 using SCMLib.Agent.Http.Impl;
 using SCMLib.HostImpl;
 using SCMLib.HostImpl.AuditArchive;
-using SCMLib.IntermediateResult.Version0;
 using SCMLib.ServerSessions;
 using SCMLib.Storage;
 using SCMLib.Streams.Util;

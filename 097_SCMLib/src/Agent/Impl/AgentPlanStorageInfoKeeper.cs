@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using SCMLib.Agent.Http.Impl;
-using SCMLib.Files;
 using SCMLib.HostImpl;
 using SCMLib.HostImpl.AuditArchive;
 using SCMLib.ServerSessions.Listeners;

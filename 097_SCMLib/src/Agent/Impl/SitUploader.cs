@@ -6,13 +6,9 @@ using System.Threading;
 using Ellavan.WSA.Common;
 using SCMLib.Agent.Http;
 using SCMLib.Agent.Http.Operations;
-using SCMLib.Files;
-using SCMLib.Serialization;
 using SCMLib.ServerSessions;
 using SCMLib.ServerSessions.Listeners;
-using SCMLib.ServerSessions.SystemSnapshots;
 using SCMLib.ServerSessions.Version4;
-using SCMLib.StateInTime.StorageManager;
 
 namespace SCMLib.Agent.Impl
 {

@@ -4,7 +4,6 @@ using System.IO;
 using System.IO.Pipes;
 using System.Linq;
 using System.Text;
-using SCMLib.SCAgent.NamedPipe.Transport;
 
 namespace SCMLib.Agent.NamedPipe
 {

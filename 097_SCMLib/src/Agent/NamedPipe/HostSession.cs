@@ -6,7 +6,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using Microsoft.Win32.SafeHandles;
-using SCMLib.SCAgent.NamedPipe.Transport;
 
 namespace SCMLib.Agent.NamedPipe
 {

@@ -1,5 +1,4 @@
 using System;
-using SCMLib.Remoting.Server.Sessions;
 
 namespace SCMLib.Agent.Operations
 {

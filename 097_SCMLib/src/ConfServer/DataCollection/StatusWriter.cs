@@ -1,6 +1,5 @@
 using System;
 using Ellavan.AuditCore;
-using SCMLib.Utility;
 
 namespace SCMLib.ConfServer.DataCollection
 {

@@ -5,7 +5,6 @@ using System.Net;
 using System.Runtime.InteropServices;
 using System.IO;
 using System.Collections;
-using Ellavan.Utilities;
 
 namespace SCMLib.DataCollecting.DNS_Api
 {

@@ -4,10 +4,8 @@ using System.Net;
 using System.Runtime.InteropServices;
 using System.Text;
 using SCMLib.EventAnalysis.Events;
-using SCMLib.EventAnalysis.ValueChanges.Internal;
 using SCMLib.DatabaseManagement;
 using System.Collections.Generic;
-using SCMLib.CollectedData;
 
 namespace SCMLib.DataCollecting.DNS_Api
 {

@@ -8,12 +8,7 @@ using System.Security;
 
 using SCMLib.ServerSessions.Listeners;
 using SCMLib.ServerSessions;
-using SCMLib.ServerSessions.Task.Version3;
 using SCMLib.TaskInfo.Version3;
-using SCMLib.AccountManagement;
-using SCMLib.OperationManagement;
-using SCMLib.ServHelper;
-using SCMLib.Common;
 
 namespace SCMLib.DataCollectors.EventLog
 {

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using SCMLib.AccountManagement;
-using SCMLib.OperationManagement;
 using CollectEngineLib;
-using SCMLib.AuditData;
 using System.IO;
 using System.Diagnostics;
 using SCMLib.EventAnalysis.Events;
@@ -13,8 +10,6 @@ using SCMLib.EventLogManagement.EventTracing;
 using SCMLib.EventLogManagement.EventTracing.PLA;
 using SCMLib.ServerSessions.Listeners;
 using SCMLib.ServerSessions;
-using SCMLib.ServerSessions.Task.Version3;
-using SCMLib.Common;
 
 namespace SCMLib.DataCollectors.EventLog
 {

@@ -5,21 +5,15 @@ using System.Text;
 using System.Threading;
 using System.Runtime.InteropServices;
 
-using SCMLib.AccountManagement;
 using CollectEngineLib;
 
 using SCMLib.ServerSessions.Listeners;
-using SCMLib.ServHelper;
-using SCMLib.OperationManagement;
-using SCMLib.Common;
 using SCMLib.DataCollectors.EventLog;
 using SCMLib.ServerSessions;
-using SCMLib.AuditConfigurator.EventLogSettings;
 using SCMLib.AuditConfigurator;
 using SCMLib.TaskInfo.Version3;
 
 using EventCollectorLib;
-using SCMLib.ServerSessions.Task.Version3;
 
 namespace SCMLib.DataCollectors.EventLog
 {

@@ -1,6 +1,5 @@
 using SCMLib.Streams;
 using SCMLib.Streams.Util;
-using SCMLib.ActiveDirectoryObjects.Adapters;
 using SCMLib.WMIObjects;
 using SCMLib.TaskInfo.Version3;
 using SCMLib.EventAnalysis.Events;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using DbManagement;
 using SCMLib.DatabaseManagement;
 
 namespace SCMLib.EventAnalysis.Events

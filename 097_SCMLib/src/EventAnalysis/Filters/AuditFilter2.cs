@@ -3,7 +3,6 @@ using SCMLib.Streams.Util.Filters;
 using SCMLib.TaskInfo.Version3;
 using SCMLib.EventAnalysis.Rules;
 using SCMLib.WMIObjects;
-using SCMLib.Types;
 
 namespace SCMLib.EventAnalysis.Filters
 {

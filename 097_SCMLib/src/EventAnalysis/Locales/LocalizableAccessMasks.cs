@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel; 
 using System.Resources;
+using SCMLib.WMIObjects;
 
 
 namespace SCMLib.EventAnalysis.Locales

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Net.Sockets;
-using SCMLib.AsyncTcpClient;
 
 namespace SCMLib.HostImpl.Queue
 {

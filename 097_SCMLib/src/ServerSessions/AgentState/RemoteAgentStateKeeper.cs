@@ -8,7 +8,6 @@ using System.Text;
 using System.Collections.Concurrent;
 using SCMLib.Agent;
 using SCMLib.Agent.Http.Impl;
-using SCMLib.Agent.ControlMessages;
 using SCMLib.Agent.PlanState.Version0;
 using SCMLib.HostImpl;
 using SCMLib.ServerSessions.AgentState.Version1;

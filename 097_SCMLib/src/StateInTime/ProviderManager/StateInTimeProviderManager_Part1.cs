@@ -18,7 +18,6 @@ using SCMLib.StateInTime.Library.EllavanLogging;
 using SCMLib.StateInTime.Library.SnapshotSync;
 using SCMLib.StateInTime.SessionProvider;
 using SCMLib.StateInTime.StorageAuditConfiguration;
-using SCMLib.StateInTime.StorageManager;
 using SCMLib.StaticReports;
 using SCMLib.StaticReports.DataBase;
 using SCMLib.ThreadManagement;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 
+using Ellavan.WSA.Common;
 using SCMLib.RiskAssessment;
 using SCMLib.ServerSessions;
 using SCMLib.StateInTime.Helpers;

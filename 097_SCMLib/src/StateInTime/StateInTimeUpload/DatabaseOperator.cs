@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.Common;
 using SCMLib.StateInTime.Library;
 using SCMLib.StateInTime.Library.EllavanLogging;
-using SCMLib.StateInTime.StateInTimeSearch;
 using System.Data.SqlClient;
 using System.Security.Principal;
 

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 
-using Ellavan.Utilities;
 using SCMLib.StateInTime.StateInTimeUpload;
-using SCMLib.StateInTime.WSAConnectors.SqlDatabaseScm;
 
 namespace SCMLib.StaticReports.DataBase
 {

@@ -4,7 +4,6 @@ using SCMLib.StateInTime.StateInTimeUpload;
 using System.Net.Mail;
 using SCM.OfflineRegistry;
 using RegistryHive = SCM.OfflineRegistry.RegistryHive;
-using SCMLib.Interfaces;
 using System.Security.Cryptography;
 
 namespace SCMLib.StaticReports.DataBase

@@ -1,7 +1,6 @@
 using System;
 using SCMLib.Agent.PlanConfig.Version3;
 using SCMLib.Agent.Operations;
-using SCMLib.ExternalCommunication;
 using SCMLib.HostImpl;
 using Ellavan.WSA.Common;
 

@@ -1,7 +1,6 @@
 using System;
 using Ellavan.WSA.Common;
 using SCMLib.Agent.Operations;
-using SCMLib.ExternalCommunication;
 using SCMLib.HostImpl;
 
 // ReSharper disable once CheckNamespace

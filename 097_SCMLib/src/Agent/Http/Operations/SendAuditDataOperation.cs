@@ -1,6 +1,5 @@
 using System;
 using SCMLib.Agent.Operations;
-using SCMLib.ExternalCommunication;
 using SCMLib.HostImpl;
 using Ellavan.WSA.Common;
 

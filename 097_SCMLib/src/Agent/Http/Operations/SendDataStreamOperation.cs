@@ -2,7 +2,6 @@ using System;
 
 using Ellavan.WSA.Common;
 using SCMLib.Agent.Operations;
-using SCMLib.ExternalCommunication;
 using SCMLib.HostImpl;
 
 // ReSharper disable once CheckNamespace

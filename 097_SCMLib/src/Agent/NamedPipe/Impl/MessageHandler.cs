@@ -4,7 +4,6 @@ using System.IO.Pipes;
 using System.Security.Principal;
 using System.Threading;
 using SCMLib.ThreadManagement;
-using SCMLib.SCAgent.NamedPipe.Impl.OpManagers;
 using System.Security.AccessControl;
 
 namespace SCMLib.Agent.NamedPipe.Impl

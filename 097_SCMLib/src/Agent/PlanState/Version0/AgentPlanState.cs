@@ -1,5 +1,4 @@
 using SCMLib.ConfServer.DataCollection;
-using SCMLib.KnowledgeBase.MP.Configuration.PowerShell;
 using SCMLib.NMC.PlanState.Version0;
 using System;
 using System.Runtime.Serialization;

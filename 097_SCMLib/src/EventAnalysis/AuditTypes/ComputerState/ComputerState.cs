@@ -1,6 +1,5 @@
 using SCMLib.DatabaseManagement;
 using SCMLib.EventAnalysis.Events;
-using SCMLib.InteropStructures;
 using SCMLib.Streams.Util;
 using SCMLib.TaskInfo.Version3;
 using SCMLib.WMIObjects;

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Collections.Generic;
-using SCMLib.ActiveDirectoryObjects.Adapters;
 using SCMLib.EventAnalysis.Events;
 using SCMLib.EventAnalysis.Filters;
 using SCMLib.WMIObjects;

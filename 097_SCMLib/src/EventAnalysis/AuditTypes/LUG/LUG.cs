@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SCMLib.DatabaseManagement;
-using SCMLib.EventAnalysis.AuditTypes.GroupManagement.Common;
 using SCMLib.EventAnalysis.Events;
 using SCMLib.EventAnalysis.Filters;
 using SCMLib.EventAnalysis.Filters.Comparers;

@@ -39,9 +39,9 @@ namespace SCMLib.EventAnalysis.AuditTypes.Registry
         /// events first, then the optional W2K8 filter, then OutputConveyer, which does the
         /// merging.
         /// </summary>
-        public Streams.Util.IOutputConveyer<_ParsedEventBase> Analyze(Streams.Util.IOutputConveyer<ExtChange> outputConveyer, ICollection<ExtChange> extChanges)
+        public SCMLib.Streams.Util.IOutputConveyer<_ParsedEventBase> Analyze(SCMLib.Streams.Util.IOutputConveyer<ExtChange> outputConveyer, ICollection<ExtChange> extChanges)
         {
-            Streams.Util.IOutputConveyer<RegistryEvent> result = new OutputConveyer(outputConveyer, extChanges);
+            SCMLib.Streams.Util.IOutputConveyer<RegistryEvent> result = new OutputConveyer(outputConveyer, extChanges);
             Filter<RegistryEvent>  patchFilter =  null;
             // Only the W2K8 log format gets the extra filter; other formats pass events straight
             // to the merging conveyer.
@@ -109,7 +109,7 @@ namespace SCMLib.EventAnalysis.AuditTypes.Registry
         {
             if (from.Details.Count > 0)
             {
-                Streams.Util.HashSet20<IScDetail> toNames = new SCMLib.Streams.Util.HashSet20<IScDetail>(new SCMLib.EventAnalysis.Filters.Comparers.PropertiesNameComparer());
+                SCMLib.Streams.Util.HashSet20<IScDetail> toNames = new SCMLib.Streams.Util.HashSet20<IScDetail>(new SCMLib.EventAnalysis.Filters.Comparers.PropertiesNameComparer());
 
                 // Names come from the log change, and the found change's details are checked
                 // against them.
@@ -258,12 +258,12 @@ namespace SCMLib.EventAnalysis.AuditTypes.Registry
         }
         #endregion
         #region FirstStepOutputConveyer
-        sealed class FirstStepOutputConveyer : Streams.Util.IOutputConveyer<_ParsedEventBase>
+        sealed class FirstStepOutputConveyer : SCMLib.Streams.Util.IOutputConveyer<_ParsedEventBase>
         {
             readonly WinLog _logType;
             readonly BaseNode _node;
-            readonly Streams.Util.IOutputConveyer<RegistryEvent> _outConveyer;
-            public FirstStepOutputConveyer(Streams.Util.IOutputConveyer<RegistryEvent> outputConveyer, BaseNode node, WinLog logType)
+            readonly SCMLib.Streams.Util.IOutputConveyer<RegistryEvent> _outConveyer;
+            public FirstStepOutputConveyer(SCMLib.Streams.Util.IOutputConveyer<RegistryEvent> outputConveyer, BaseNode node, WinLog logType)
             {
                 _outConveyer = outputConveyer;
                 _logType = logType;
@@ -321,7 +321,7 @@ namespace SCMLib.EventAnalysis.AuditTypes.Registry
         #endregion
 
         #region OutputConveyer
-        sealed class OutputConveyer : Streams.Util.IOutputConveyer<RegistryEvent>
+        sealed class OutputConveyer : SCMLib.Streams.Util.IOutputConveyer<RegistryEvent>
         {
             /// <summary>
             /// Key and link changes are indexed by object path, ignoring case. Value changes are
@@ -330,8 +330,8 @@ namespace SCMLib.EventAnalysis.AuditTypes.Registry
             readonly Dictionary<string, List<ExtChange>> _registryKeyGuidMap = new Dictionary<string, List<ExtChange>>(StringComparer.OrdinalIgnoreCase);
             readonly List<ExtChange> _registryValueGuidMap = new List<ExtChange>();
             readonly Dictionary<string, List<ExtChange>> _registryLinkGuidMap = new Dictionary<string, List<ExtChange>>(StringComparer.OrdinalIgnoreCase);
-            readonly Streams.Util.IOutputConveyer<ExtChange> _outputConveyer;
-            public OutputConveyer(Streams.Util.IOutputConveyer<ExtChange> outputConveyer, ICollection<ExtChange> extChanges)
+            readonly SCMLib.Streams.Util.IOutputConveyer<ExtChange> _outputConveyer;
+            public OutputConveyer(SCMLib.Streams.Util.IOutputConveyer<ExtChange> outputConveyer, ICollection<ExtChange> extChanges)
             {
                 _outputConveyer = outputConveyer;
                 foreach(ExtChange extChange in extChanges)

@@ -30,7 +30,7 @@ namespace SCMLib.EventAnalysis.AuditTypes.RemovableStorages
         }
         #endregion
 
-		public Streams.Util.IOutputConveyer<_ParsedEventBase> Analyze(Streams.Util.IOutputConveyer<ExtChange> outputConveyer, SCMLib.EventAnalysis.Filters.EventTimeFilter filter, ICollection<ExtChange> extChanges)
+		public SCMLib.Streams.Util.IOutputConveyer<_ParsedEventBase> Analyze(SCMLib.Streams.Util.IOutputConveyer<ExtChange> outputConveyer, SCMLib.EventAnalysis.Filters.EventTimeFilter filter, ICollection<ExtChange> extChanges)
 		{
 			return new OutputConveyer(outputConveyer, extChanges, filter);
 		}

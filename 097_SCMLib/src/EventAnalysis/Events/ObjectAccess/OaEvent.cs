@@ -1,5 +1,4 @@
 using System;
-using DbManagement;
 using SCMLib.DatabaseManagement;
 
 namespace SCMLib.EventAnalysis.Events.ObjectAccess

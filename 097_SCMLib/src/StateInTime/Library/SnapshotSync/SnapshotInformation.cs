@@ -1,4 +1,3 @@
-using SCMLib.StateInTime.Common.Log;
 
 namespace SCMLib.StateInTime.Library.SnapshotSync
 {

@@ -3,7 +3,6 @@ using System;
 using SCMLib.Agent;
 using SCMLib.Agent.Http.Impl;
 using SCMLib.Agent.Operations;
-using SCMLib.ExternalCommunication;
 using SCMLib.HostImpl;
 using Ellavan.WSA.Common;
 

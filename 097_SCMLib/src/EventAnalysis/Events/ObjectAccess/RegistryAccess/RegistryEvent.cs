@@ -1,5 +1,4 @@
 using System;
-using DbManagement;
 using SCMLib.DatabaseManagement;
 using SCMLib.ServerAnalysis;
 

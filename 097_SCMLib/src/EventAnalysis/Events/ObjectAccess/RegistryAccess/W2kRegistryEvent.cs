@@ -1,4 +1,3 @@
-using DbManagement;
 
 namespace SCMLib.EventAnalysis.Events.ObjectAccess.RegistryAccess
 {

@@ -1,0 +1,9 @@
+using System;
+using System.Collections.Generic;
+
+namespace SCMLib.Agent.PlanConfig
+{
+    public enum TransitionMode
+    {
+    }
+}

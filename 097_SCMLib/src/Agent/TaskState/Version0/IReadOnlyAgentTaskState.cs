@@ -1,0 +1,9 @@
+using System;
+using System.Collections.Generic;
+
+namespace SCMLib.Agent.TaskState.Version0
+{
+    public interface IReadOnlyAgentTaskState
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+using System.Collections.Generic;
+
+namespace SCMLib.DataCollecting.DNS_Api
+{
+    public struct DNS_RECORD_FLAGS
+    {
+    }
+}

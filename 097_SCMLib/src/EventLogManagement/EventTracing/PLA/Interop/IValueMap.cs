@@ -1,0 +1,9 @@
+using System;
+using System.Collections.Generic;
+
+namespace SCMLib.EventLogManagement.EventTracing.PLA.Interop
+{
+    public interface IValueMap
+    {
+    }
+}

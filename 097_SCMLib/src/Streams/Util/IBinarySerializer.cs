@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using System.IO;
+
+namespace SCMLib.Streams.Util
+{
+    /// <summary>
+    /// Stores items as bytes and reads back the items a stream holds.
+    /// </summary>
+    public interface IBinarySerializer<T>
+    {
+        byte[] ToByteArray(T obj);
+        IEnumerable<T> ReadFromStream(Stream stream);
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+using System.Collections.Generic;
+
+namespace SCMLib.Streams.Util.Readers
+{
+    public class ZipReader<T>
+    {
+    }
+}

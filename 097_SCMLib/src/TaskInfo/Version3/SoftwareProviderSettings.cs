@@ -1,0 +1,9 @@
+using System;
+using System.Collections.Generic;
+
+namespace SCMLib.TaskInfo.Version3
+{
+    public class SoftwareProviderSettings
+    {
+    }
+}
