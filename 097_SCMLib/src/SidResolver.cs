@@ -60,10 +60,10 @@ namespace SCMLib
 		private sealed class Entity
 		{
 			private string _name;
-			private ServerAnalysis.SidNameUse _sidNameUse;
+			private ServerAnalysis.Native.SID_NAME_USE _sidNameUse;
 
 
-			public Entity( string name, ServerAnalysis.SidNameUse sidNameUse )
+			public Entity( string name, ServerAnalysis.Native.SID_NAME_USE sidNameUse )
 			{
 				_name = name;
 				_sidNameUse = sidNameUse;
@@ -76,7 +76,7 @@ namespace SCMLib
 			}
 
 
-			public SidNameUse Type
+			public SCMLib.ServerAnalysis.Native.SID_NAME_USE Type
 			{
 				get { return _sidNameUse; }
 			}
@@ -161,7 +161,7 @@ namespace SCMLib
 		/// </returns>
 		public bool ResolveSid( SecurityIdentifier sidIden, out string name )
 		{
-			return ResolveSid( sidIden, out name, out SidNameUse _ );
+			return ResolveSid( sidIden, out name, out SCMLib.ServerAnalysis.Native.SID_NAME_USE _ );
 		}
 		
 		
@@ -179,7 +179,7 @@ namespace SCMLib
 		/// </param>
 		/// <returns>True if the SID has resolved successfully, false - otherwise.
 		/// </returns>
-		public bool ResolveSid( SecurityIdentifier sidIden, out string name, out SidNameUse sidType )
+		public bool ResolveSid( SecurityIdentifier sidIden, out string name, out SCMLib.ServerAnalysis.Native.SID_NAME_USE sidType )
 		{
 			if ( sidIden == null )
 			{

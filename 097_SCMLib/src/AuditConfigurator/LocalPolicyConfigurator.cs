@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Principal;
-using Ellavan.PELVEVO.SessionInterfaces;
 
 namespace SCMLib.AuditConfigurator
 {

@@ -1,4 +1,3 @@
-using CommonLib.TaskInfo.Version3;
 using Ellavan.AuditCore;
 using Ellavan.WSA.Common;
 using SCMLib.ConfServer;
@@ -15,7 +14,6 @@ using System.Management;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Principal;
-using WinLog = CommonLib.WinLog;
 
 namespace SCMLib.ConfigurationManagement
 {

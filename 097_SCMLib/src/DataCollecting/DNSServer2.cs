@@ -6,7 +6,6 @@ using System.Net;
 using System.Runtime.InteropServices;
 using SCMLib.DataCollecting.DNS_Api;
 using SCMLib.Impersonation;
-using Funcs = SCMLib.RecordBuilderFuncs;
 
 namespace SCMLib.DataCollecting
 {

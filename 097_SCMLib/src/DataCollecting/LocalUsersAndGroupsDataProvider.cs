@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using EllaVan.Parsers;
 using SCMLib.ServerAnalysis;
-using WMISnapShot;
+using static SCMLib.DataCollecting.WMISnapShot;
 
 namespace SCMLib.DataCollecting
 {

@@ -11,9 +11,6 @@ using SCMLib.DataCollecting;
 using SCMLib.DataCollecting.FileShares;
 using SCMLib.Omits;
 using SCMLib.StateInTime.Library.Common.Retry;
-using StateInTime.Logger;
-using StateInTime.StateDefinition.Variables.Simple;
-using StateInTime.StateDefinition.Variables.Simple.NTFSPermissions.Impl;
 using RegistryHive = Microsoft.Win32.RegistryHive;
 namespace SCMLib.DataCollecting
 {

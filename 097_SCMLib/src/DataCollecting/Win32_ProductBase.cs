@@ -16,7 +16,7 @@ namespace SCMLib.DataCollecting
         public const string uninstallKeyPath = @"Microsoft\Windows\CurrentVersion\Uninstall";
         public const string uninstallWow6432nodeKeyPath = @"WoW6432Node\Microsoft\Windows\CurrentVersion\Uninstall";
 
-        private PrivaLio.HashSet<string> installedFor;
+        private System.Collections.Generic.HashSet<string> installedFor;
 
         /// <summary>
         /// The key must have a DisplayName, since its value is read without a check;
@@ -29,7 +29,7 @@ namespace SCMLib.DataCollecting
             SetName(key.GetValue("DisplayName").ToString());
             SetVersion(key.ValueExists("DisplayVersion") ? key.GetValue("DisplayVersion").ToString() : string.Empty);
             sourceServer = sourceCollectServer;
-            SetInstalledFor(new PrivaLio.HashSet<string>());
+            SetInstalledFor(new System.Collections.Generic.HashSet<string>());
         }
 
         /// <summary>
@@ -222,7 +222,7 @@ namespace SCMLib.DataCollecting
             values["Version"] = value;
         }
 
-        public PrivaLio.HashSet<string> InstalledFor
+        public System.Collections.Generic.HashSet<string> InstalledFor
         {
             get
             {
@@ -230,7 +230,7 @@ namespace SCMLib.DataCollecting
             }
         }
 
-        void SetInstalledFor(PrivaLio.HashSet<string> value)
+        void SetInstalledFor(System.Collections.Generic.HashSet<string> value)
         {
             installedFor = value;
         }

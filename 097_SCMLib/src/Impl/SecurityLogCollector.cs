@@ -20,7 +20,7 @@ using SCMLib.Properties;
 using LogType = SCMLib.AuditConfigurator.LogType;
 using Configuration = SCMLib.TaskInfo.Version3.Configuration;
 using LastEventInfo = SCMLib.DataCollectors.EventLog.LastEventInfo;
-using LogNames = Ellavan.WSA.Library.Properties.LogNames;
+using LogNames = SCMLib.Properties.LogNames;
 using Resources = SCMLib.Properties.Resources;
 #endregion
 

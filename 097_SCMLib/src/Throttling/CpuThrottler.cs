@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Threading;
-using Win32Unicode;
 
 using remotinghost;
 

@@ -4,7 +4,6 @@ using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Policy;
 using System.Threading;
-using Funcs = SCMLib.Agent.Funcs;
 using SCMLib.ServerAnalysis;
 using IO = System.IO;
 using SCMLib.Agent.Http.Impl;

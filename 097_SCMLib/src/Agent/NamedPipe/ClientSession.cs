@@ -11,7 +11,7 @@ namespace SCMLib.Agent.NamedPipe
     /// Client end of the pipe: one connection per session, messages split into transport packets
     /// and rejoined on receipt.
     /// </summary>
-    internal class ClientSession : SCMLib.Agent.NamedPipe.Session
+    internal class ClientSession : SCMLib.Agent.Session
     {
         #region Fields
         private readonly ITransportLevelPacketParser _parser;

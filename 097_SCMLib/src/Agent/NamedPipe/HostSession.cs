@@ -13,7 +13,7 @@ namespace SCMLib.Agent.NamedPipe
     /// Server end of one pipe instance; the dispatcher polls it for data and expires it after 60
     /// seconds without a message.
     /// </summary>
-    internal class HostSession : SCMLib.Agent.NamedPipe.Session
+    internal class HostSession : SCMLib.Agent.Session
     {
         #region Fields
         protected DateTime lastMessageTime;

@@ -1,9 +1,15 @@
-using System;
-using System.Collections.Generic;
+using SCMLib.EventAnalysis.Events;
 
-namespace SCMLib.DataCollecting.DNS_Api
+namespace SCMLib.DataCollecting
 {
-    public class DnsInstanceEvent
+    /// <summary>
+    /// A DNS server event about a zone, as parsed from the event log; its user and domain are the
+    /// record's own.
+    /// </summary>
+    internal class DnsInstanceEvent : ParsedEventBase
     {
+        protected override void SetKeys()
+        {
+        }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using FSCRBase.Common.Serializable;
 using Ellavan.Common.Compression.Zlib.Deflate;
 namespace SCMLib.EventAnalysis.Streams
 {

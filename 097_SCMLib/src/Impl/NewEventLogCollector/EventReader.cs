@@ -210,7 +210,7 @@ namespace SCMLib.Impl.NewEventLogCollector
                 serverName, logPath, logPosition.RecordNumber,
                 logPosition.TimeWritten.ToLocalTime().ToString("s", CultureInfo.InvariantCulture));
 
-            string fileName = PrivaLio.EventFilter.ReplaceInvalidFileNameChars(logName);
+            string fileName = EventFilter.ReplaceInvalidFileNameChars(logName);
             fileName = MakeLogFileName(fileName, logPosition, logPosition);
             File.Create(Path.Combine(LocalFolderPath, fileName)).Close();
             return new EventLogFile(fileName, serverName, logName, 0)
@@ -226,7 +226,7 @@ namespace SCMLib.Impl.NewEventLogCollector
         /// A remote export writes under a random name on the target share, which is then polled and
         /// moved to localFilePath. A local export writes straight to localFilePath.
         /// </summary>
-        public bool TryExportEventLogFiltred(PrivaLio.EventFilter filter, out string localFilePath)
+        public bool TryExportEventLogFiltred(EventFilter filter, out string localFilePath)
         {
             localFilePath = Path.Combine(LocalFolderPath, filter.EventLogFileName) + ".evt";
 
@@ -349,7 +349,7 @@ namespace SCMLib.Impl.NewEventLogCollector
                 return null;
             }
 
-            string fileName = MakeLogFileName(PrivaLio.EventFilter.ReplaceInvalidFileNameChars(logName), fromPosition, toPosition);
+            string fileName = MakeLogFileName(EventFilter.ReplaceInvalidFileNameChars(logName), fromPosition, toPosition);
             string destFileName = Path.Combine(LocalFolderPath, fileName);
 
             try
@@ -531,7 +531,7 @@ namespace SCMLib.Impl.NewEventLogCollector
         /// Returns false once attempts are exhausted. Otherwise it uses one attempt and moves the
         /// filter's upper time border down to newToTimeBorder, when one is given.
         /// </summary>
-        private bool DecDataRange(DateTime? newToTimeBorder, ref PrivaLio.EventFilter filter, ref int readAttempt)
+        private bool DecDataRange(DateTime? newToTimeBorder, ref EventFilter filter, ref int readAttempt)
         {
             Tracer.TraceInfo("eventlog `" + filter.EventLogName + "` on host `" + serverName  + "` " +
                 $"read attempts <{readAttempt}>");

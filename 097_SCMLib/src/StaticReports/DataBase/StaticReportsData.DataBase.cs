@@ -2,8 +2,6 @@ using System;
 using System.Data.SqlClient;
 using SCMLib.StateInTime.StateInTimeUpload;
 using System.Net.Mail;
-using SCM.OfflineRegistry;
-using RegistryHive = SCM.OfflineRegistry.RegistryHive;
 using System.Security.Cryptography;
 
 namespace SCMLib.StaticReports.DataBase

@@ -1,6 +1,5 @@
 using System;
 using SCMLib.HostImpl;
-using EllavanRemotingHost;
 using SCMLib.Agent.Operations;
 
 namespace SCMLib.Agent.Http.Operations

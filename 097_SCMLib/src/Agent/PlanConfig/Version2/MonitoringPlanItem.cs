@@ -5,7 +5,6 @@ using System.ServiceProcess;
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
-using EllavanRemotingHost.Common;
 using System.CodeDom;
 using System.CodeDom.Compiler;
 using Microsoft.CSharp;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace SCMLib.ConfServer.DataCollection
+namespace SCMLib.NMC.PlanState.Version0
 {
     public interface IHostPlanState
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace SCMLib.HostImpl
+namespace SCMLib.Agent.Http.Impl
 {
     public interface IAgentTokenMap
     {

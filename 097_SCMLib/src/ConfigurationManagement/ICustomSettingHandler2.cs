@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace SCMLib.TaskInfo.Version3
+namespace SCMLib.ConfigurationManagement
 {
     public interface ICustomSettingHandler2
     {

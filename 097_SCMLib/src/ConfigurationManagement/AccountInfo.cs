@@ -1,0 +1,11 @@
+namespace SCMLib.ConfigurationManagement
+{
+    /// <summary>
+    /// The account a managed object's data is collected with.
+    /// </summary>
+    public class AccountInfo
+    {
+        public string UserName { get; set; }
+        public string Password { get; set; }
+    }
+}
