@@ -102,6 +102,37 @@ namespace Ellavan.Win32Api
             public uint dwLowDateTime;
             public uint dwHighDateTime;
         }
+
+        /// <summary>
+        /// Access rights of a file or registry object, as audit records give them.
+        /// </summary>
+        [Flags]
+        public enum AccessMask : uint
+        {
+            Read = 0x00000001,
+            Write = 0x00000002,
+            Append = 0x00000004,
+            ReadEA = 0x00000008,
+            WriteEA = 0x00000010,
+            Execute = 0x00000020,
+            DeleteChild = 0x00000040,
+            ReadAttributes = 0x00000080,
+            WriteAttributes = 0x00000100,
+            Delete = 0x00010000,
+            ReadControl = 0x00020000,
+            WriteDac = 0x00040000,
+            WriteOwner = 0x00080000,
+            Synchronize = 0x00100000,
+            AccessSystemSecurity = 0x01000000
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        public struct SECURITY_ATTRIBUTES
+        {
+            public int nLength;
+            public IntPtr lpSecurityDescriptor;
+            public bool bInheritHandle;
+        }
     }
 
     /// <summary>

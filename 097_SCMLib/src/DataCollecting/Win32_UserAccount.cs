@@ -4,7 +4,7 @@ using System.Security.Principal;
 using System.Runtime.InteropServices;
 using System.Collections;
 
-using SCMLib.ServerAnalysis.Native.NativeMethods;
+using static SCMLib.ServerAnalysis.Native.NativeMethods;
 using SCMLib.ServerAnalysis;
 using ActiveDs;
 

@@ -10,6 +10,11 @@ namespace SCMLib.HostImpl
         /// <summary>
         /// Handles the FileStorageOutput open error.
         /// </summary>
+        public AuditArchiveQueueErrorHandler(SCMLib.ServerSessions.Listeners.IErrorListener listener)
+            : base(listener)
+        {
+        }
+
         public override void HandleOpenStorageError(Exception exception)
         {
             // Open failures are only traced here; nothing is rethrown.

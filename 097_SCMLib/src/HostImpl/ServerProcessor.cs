@@ -19,6 +19,7 @@ using SCMLib.EventAnalysis.Filters;
 using System.Net;
 using SCMLib.ServerSessions.Version3;
 using SCMLib.Agent;
+using ServerSession = SCMLib.ServerSessions.Version4.ServerSession;
 
 namespace SCMLib.HostImpl
 {

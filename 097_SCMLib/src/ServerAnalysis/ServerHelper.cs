@@ -15,7 +15,7 @@ using Microsoft.Win32.SafeHandles;
 using Ellavan.Common;
 using SCMLib.Impersonation;
 using SCMLib.ServerAnalysis.Native;
-using SCMLib.ServerAnalysis.Native.NativeMethods;
+using static SCMLib.ServerAnalysis.Native.NativeMethods;
 using SCMLib.ServerSessions.Listeners;
 
 namespace SCMLib.ServerAnalysis

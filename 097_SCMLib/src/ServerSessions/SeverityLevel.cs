@@ -1,9 +1,12 @@
-using System;
-using System.Collections.Generic;
-
 namespace SCMLib.ServerSessions
 {
+    /// <summary>
+    /// How grave a reported error is.
+    /// </summary>
     public enum SeverityLevel
     {
+        Info,
+        Warning,
+        Error
     }
 }

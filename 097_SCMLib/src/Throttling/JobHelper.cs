@@ -1,6 +1,7 @@
 namespace SCMLib.Throttling
 {
     using System;
+    using Ellavan.Win32Api;
     using System.Runtime.InteropServices;
     using System.ComponentModel;
     

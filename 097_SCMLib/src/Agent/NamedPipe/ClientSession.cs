@@ -118,6 +118,18 @@ namespace SCMLib.Agent.NamedPipe
                 BeginWrite(_parser.PrepareBytes(packet));
         }
 
+        /// <summary>
+        /// Closes the pipe; a session not opened, or already closed, is left as it is.
+        /// </summary>
+        public override void Close()
+        {
+            if (!isOpened)
+                return;
+
+            isOpened = false;
+            _pipe.Close();
+        }
+
         protected override AgentMessage ReadMessage()
         {
             throw new NotSupportedException();

@@ -1,9 +1,10 @@
-using System;
-using System.Collections.Generic;
-
 namespace SCMLib.Agent.Operations
 {
-    public interface IOpManagement<T>
+    /// <summary>
+    /// An operation that works on the sessions and operations of the manager that runs it.
+    /// </summary>
+    internal interface IOpManagement<T> where T : Session
     {
+        IOpManager<T> MessageHandler { get; set; }
     }
 }

@@ -1,9 +1,12 @@
-using System;
-using System.Collections.Generic;
-
 namespace SCMLib.Agent.Operations
 {
-    public class LongOperation<T1, T2>
+    /// <summary>
+    /// An operation that goes on after Perform returned; its status and result are polled.
+    /// </summary>
+    abstract class LongOperation<TParam, TResult> : Operation<TParam, TResult>, ILongOperation
     {
+        public abstract void Abort();
+
+        public abstract OperationStatusType OperationStatus { get; }
     }
 }

@@ -1,9 +1,12 @@
 using System;
-using System.Collections.Generic;
 
 namespace SCMLib.Agent.Operations
 {
-    public class NotRequired
+    /// <summary>
+    /// Stands for the parameter or result of an operation that has none.
+    /// </summary>
+    [Serializable]
+    public sealed class NotRequired
     {
     }
 }

@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace SCMLib.Agent.Operations
 {
     public enum OperationStatusType
     {
+        Running,
+        Finished
     }
 }

@@ -24,6 +24,13 @@ namespace SCMLib.ConfServer.TreeTranslator
 		}
 
 		#region Constructors
+		/// <summary>
+		/// The member keeps its own name in the tree unless TranslateName says otherwise.
+		/// </summary>
+		internal TranslateMember()
+		{
+		}
+
 		internal TranslateMember(string translateName)
 		{
 			TranslateName = translateName;

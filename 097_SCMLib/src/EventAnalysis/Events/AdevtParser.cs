@@ -1,4 +1,5 @@
 using System;
+using Ellavan.Win32Api;
 using System.Collections.Generic;
 using Ellavan.Registry;
 

@@ -7,7 +7,7 @@ namespace SCMLib.ServerAnalysis.Native
     /// The object attributes LsaOpenPolicy takes (all members unused by LSA but the length).
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
-    internal struct LSA_OBJECT_ATTRIBUTES
+    public struct LSA_OBJECT_ATTRIBUTES
     {
         public int Length;
         public IntPtr RootDirectory;

@@ -1,9 +1,14 @@
-using System;
-using System.Collections.Generic;
+using SCMLib.Agent.Operations;
 
+// ReSharper disable once CheckNamespace
 namespace SCMLib.Agent.Http.Operations
 {
-    public class ReceiveDataStreamOperation<T1, T2>
+    /// <summary>
+    /// An operation that hands the agent a range of a data stream the host keeps for it, as
+    /// SendDataStreamOperation takes one from it.
+    /// </summary>
+    abstract class ReceiveDataStreamOperation<T, TResult> : QuickOperation<T, TResult>
+        where T : ReceiveDataRequest
     {
     }
 }

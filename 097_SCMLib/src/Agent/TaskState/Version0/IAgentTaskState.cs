@@ -1,9 +1,10 @@
 using System;
-using System.Collections.Generic;
+using SCMLib.ServerSessions.TaskState.Version0;
 
 namespace SCMLib.Agent.TaskState.Version0
 {
-    public interface IAgentTaskState
+    public interface IAgentTaskState : IServerTaskState
     {
+        Guid TaskId { get; set; }
     }
 }

@@ -1,9 +1,11 @@
 using System;
-using System.Collections.Generic;
+using SCMLib.ServerSessions.TaskState.Version0;
 
 namespace SCMLib.Agent.TaskState.Version0
 {
-    public interface IReadOnlyAgentTaskState
+    public interface IReadOnlyAgentTaskState : IReadOnlyServerTaskState
     {
+        Guid TaskId { get; }
+        bool HasTaskId { get; }
     }
 }

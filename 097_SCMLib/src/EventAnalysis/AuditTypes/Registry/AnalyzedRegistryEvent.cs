@@ -22,6 +22,24 @@ namespace SCMLib.EventAnalysis.AuditTypes.Registry
             pathReplaceTable.Add( "HKEY_LOCAL_MACHINE", "HKLM" );
             pathReplaceTable.Add( "\\REGISTRY\\MACHINE", "HKLM" );
         }
+        public AnalyzedRegistryEvent(RegistryEvent registryEvent)
+            : base(registryEvent)
+        {
+        }
+
+        /// <summary>
+        /// A value change (4657) modifies the key; an access (4663) with the delete right deletes it,
+        /// any other access modifies it.
+        /// </summary>
+        protected override void AnalyzeEvent()
+        {
+            ObjectTypeValue = SomeEvent.ObjectType;
+            if (SomeEvent.EventId != 4657 && (SomeEvent.EffectiveMask & (int)Locales.LocalizableRegistryRights.Delete) != 0)
+                ChangeTypeValue = DatabaseManagement.ChangeType.Delete;
+            else
+                ChangeTypeValue = DatabaseManagement.ChangeType.Modify;
+        }
+
         public override string ObjectPath
         {
             get

@@ -16,7 +16,7 @@ namespace SCMLib.EventAnalysis.AuditTypes.RemovableStorages
         #endregion
 
         #region Fields
-        protected static EventValidator validator = new Validator();
+        protected static EventValidator validator = new DeviceEventValidator();
         #endregion
 
         #region Properties        
@@ -61,9 +61,9 @@ namespace SCMLib.EventAnalysis.AuditTypes.RemovableStorages
 
         #region Nested classes
 
-        sealed class Validator : SCMLib.EventAnalysis.Events.EventValidator
+        sealed class DeviceEventValidator : SCMLib.EventAnalysis.Events.EventValidator
         {
-            public Validator()
+            public DeviceEventValidator()
             {
 				this.ValidEvents.Clear();
                 

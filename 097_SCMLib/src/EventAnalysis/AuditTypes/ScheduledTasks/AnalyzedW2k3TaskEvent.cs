@@ -1,4 +1,5 @@
 using System;
+using Ellavan.Win32Api;
 using System.IO;
 using System.Linq;
 using SCMLib.EventAnalysis.Events.ObjectAccess.FileAccess;

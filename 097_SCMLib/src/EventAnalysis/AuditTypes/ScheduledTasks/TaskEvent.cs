@@ -29,11 +29,37 @@ namespace SCMLib.EventAnalysis.AuditTypes.ScheduledTasks
                 {(4702), (Byte)SourceFlags.Security},
             };
 
-            public override Boolean IsValidEvent(int eventId, EventLogEntryType sourceType)
+            public override Boolean IsValidEvent(int eventId, string eventSource)
             {
                 // Valid only when the record's log type shares a bit with the expected source,
                 // e.g. 4698 from the Application log is rejected.
-                return Convert.ToByte(sourceType).HasAnyOfFlags((SourceFlags)sourceBySource.GetValueOrDefault(eventId, (Byte)SourceFlags.None));
+                Byte expected;
+                return sourceBySource.TryGetValue(eventId, out expected) && (expected & (Byte)SourceOf(eventSource)) != 0;
+            }
+
+            [Flags]
+            enum SourceFlags : byte
+            {
+                None = 0,
+                System = 1,
+                Application = 2,
+                Security = 4
+            }
+
+            /// <summary>
+            /// The log a record's source names.
+            /// </summary>
+            static SourceFlags SourceOf(string eventSource)
+            {
+                if (string.IsNullOrEmpty(eventSource))
+                    return SourceFlags.None;
+                if (eventSource.IndexOf("Security", StringComparison.OrdinalIgnoreCase) >= 0)
+                    return SourceFlags.Security;
+                if (eventSource.IndexOf("Application", StringComparison.OrdinalIgnoreCase) >= 0)
+                    return SourceFlags.Application;
+                if (eventSource.IndexOf("System", StringComparison.OrdinalIgnoreCase) >= 0)
+                    return SourceFlags.System;
+                return SourceFlags.None;
             }
         }
 

@@ -1,9 +1,6 @@
-using System;
-using System.Collections.Generic;
-
 namespace SCMLib.ServerSessions.TaskState.Version0
 {
-    public interface IReadOnlyServerTaskState
+    public interface IReadOnlyServerTaskState : IReadOnlyBaseTaskState
     {
     }
 }

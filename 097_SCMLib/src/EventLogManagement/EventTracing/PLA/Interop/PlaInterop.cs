@@ -126,7 +126,7 @@ namespace SCMLib.EventLogManagement.EventTracing.PLA.Interop
 	/// </summary>
 	[ComImport, Guid("03837525-098B-11D8-9414-505054503030"), ClassInterface(ClassInterfaceType.None), 
 	TypeLibType(TypeLibTypeFlags.FCanCreate | TypeLibTypeFlags.FControl)]
-	public class DataCollectorSetCollectionClass : IDataCollectorSetCollection, IEnumerable, DataCollectorSetCollection
+	public class DataCollectorSetCollectionClass : IDataCollectorSetCollection, IEnumerable
 	{
 		[DispId(1)]
 		public extern int Count{ [MethodImpl(MethodImplOptions.InternalCall), DispId(1)] get; }

@@ -12,7 +12,7 @@ namespace SCMLib.StateInTime.Library.Common.Configuration
 
         public int UploadQuorum { get; set; }
 
-        public Int64 MaxDatabaseId { get; set; }
+        public int MaxDatabaseId { get; set; }
 
         public TimeSpan ServerLifetime { get; set; }
 
@@ -45,8 +45,6 @@ namespace SCMLib.StateInTime.Library.Common.Configuration
             {
                 var hashCode = UploadLimit;
                 hashCode = (hashCode * 397) ^ UploadQuorum;
-                // MaxDatabaseId is an Int64, so it is hashed with Int64.GetHashCode rather than
-                // XORed in directly like the int fields.
                 hashCode = (hashCode * 397) ^ MaxDatabaseId.GetHashCode();
                 hashCode = (hashCode * 397) ^ ServerLifetime.GetHashCode();
                 hashCode = (hashCode * 397) ^ UploadDurationQuorum.GetHashCode();

@@ -46,6 +46,11 @@ namespace SCMLib.StateInTime.Library.Common.Storage
             get { return this.storage.Name; }
         }
 
+        public bool Exists
+        {
+            get { return this.DoInContext<bool>(this.ExistsInternal); }
+        }
+
         public void Create()
         {
             this.DoInContext(this.CreateInternal);

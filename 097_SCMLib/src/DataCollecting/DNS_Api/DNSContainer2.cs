@@ -1,9 +1,0 @@
-using System;
-using System.Collections.Generic;
-
-namespace SCMLib.DataCollecting.DNS_Api
-{
-    public class DNSContainer2
-    {
-    }
-}

@@ -1,0 +1,16 @@
+using System;
+
+namespace SCMLib.HostImpl
+{
+    public partial class ServerMonitor
+    {
+        protected override void ThreadImpl()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}
