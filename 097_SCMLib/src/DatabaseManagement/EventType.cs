@@ -1,9 +1,13 @@
-using System;
-using System.Collections.Generic;
-
 namespace SCMLib.DatabaseManagement
 {
+    /// <summary>
+    /// Whether an audited action succeeded, failed or was only attempted.
+    /// </summary>
     public enum EventType
     {
+        Success = 1,
+        OfSuccess = Success,
+        OfFailure = 2,
+        Attempt = 3
     }
 }

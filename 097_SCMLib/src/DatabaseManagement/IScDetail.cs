@@ -1,9 +1,10 @@
-using System;
-using System.Collections.Generic;
-
 namespace SCMLib.DatabaseManagement
 {
+    /// <summary>
+    /// A detail of a change record: a property and its values, as its kind says.
+    /// </summary>
     public interface IScDetail
     {
+        ScDetailsTypes DetailType { get; }
     }
 }

@@ -1,3 +1,4 @@
+using SCMLib.Agent;
 namespace SCMLib.Impl;
 
 using SCMLib.DatabaseManagement;

@@ -7,6 +7,7 @@ using System.Net;
 using System.Collections;
 using System.Management;
 using System.Globalization;
+using SCMLib.Agent;
 using SCMLib.ServerSessions;
 using SCMLib.ServerAnalysis;
 using SCMLib.AuditConfigurator;

@@ -61,12 +61,12 @@ namespace SCMLib.Impl.NewEventLogCollector
             EventFilter[] eventFilters = EventFilterHelper.GetEventFilters(this.configuration.Audit);
             // DateTime.MinValue as the start means no lower bound, so the range is traced as the
             // whole log.
-            if (timeInterval.From != DateTime.MinValue)
+            if (timeInterval.Start != DateTime.MinValue)
             {
                 Tracer.TraceFormatInfo("Events from {0} to {1}.", new object[]
                 {
-                    timeInterval.From.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss zzz", System.Globalization.CultureInfo.InvariantCulture),
-                    timeInterval.To.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss zzz", System.Globalization.CultureInfo.InvariantCulture)
+                    timeInterval.Start.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss zzz", System.Globalization.CultureInfo.InvariantCulture),
+                    timeInterval.End.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss zzz", System.Globalization.CultureInfo.InvariantCulture)
                 });
             }
             else
@@ -79,8 +79,8 @@ namespace SCMLib.Impl.NewEventLogCollector
                 EventFilter eventFilter = array[i];
                 // Every filter gets the same borders, which EventFilter.FilterOut compares against
                 // UTC event times.
-                eventFilter.FromTimeBorder = timeInterval.From;
-                eventFilter.ToTimeBorder = timeInterval.To;
+                eventFilter.FromTimeBorder = timeInterval.Start;
+                eventFilter.ToTimeBorder = timeInterval.End;
             }
             // Maps an error message to the logs that failed with it; the keys ignore case and
             // access is under a lock because every log thread writes here.

@@ -1,9 +1,0 @@
-using System;
-using System.Collections.Generic;
-
-namespace SCMLib.TaskInfo.Version3
-{
-    public class Configuration
-    {
-    }
-}
