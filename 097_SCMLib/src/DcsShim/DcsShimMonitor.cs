@@ -5,6 +5,7 @@ using SCMLib.Impl;
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 
 namespace SCMLib.DcsShim
 {

@@ -2,6 +2,7 @@ using SCMLib.LogManagement;
 using SCMLib.ServerSessions;
 using SCMLib.ServerSessions.Listeners;
 using EventId = SCMLib.LogManagement.EventId;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 
 namespace SCMLib.HostImpl
 {

@@ -2,6 +2,7 @@ using SCMLib.ConfServer.DataCollection;
 using SCMLib.Storage;
 using SCMLib.Streams.Util;
 using Ellavan.AuditCore;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 
 namespace SCMLib.HostImpl
 {

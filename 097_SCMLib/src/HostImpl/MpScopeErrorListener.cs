@@ -1,6 +1,7 @@
 using SCMLib.ConfServer.DataCollection;
 using SCMLib.ServerSessions;
 using SCMLib.ServerSessions.Listeners;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 
 namespace SCMLib.HostImpl
 {

@@ -91,7 +91,7 @@ namespace SCMLib.HostImpl {
         /// </summary>
         public System.Threading.WaitHandle AcruxDataUploaded => dataUploader?.WaitHandle;
 
-        public SCMLib.ConfServer.DataCollection.DataCollectionStatus SummaryStatus
+        public EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State SummaryStatus
         {
             get { return PlanState.SummaryStatus; }
             set {
@@ -99,7 +99,7 @@ namespace SCMLib.HostImpl {
             }
         }
 
-        public SCMLib.ConfServer.DataCollection.DataCollectionStatus UiSummaryStatus
+        public EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State UiSummaryStatus
         {
             get { return PlanState.UiSummaryStatus; }
             set {

@@ -1,3 +1,4 @@
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 namespace SCMLib.HostImpl
 {
     using System.Collections.Concurrent;

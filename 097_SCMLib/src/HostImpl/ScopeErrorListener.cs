@@ -2,6 +2,7 @@ using System;
 using SCMLib.ConfServer.DataCollection;
 using SCMLib.ServerSessions;
 using SCMLib.ServerSessions.Listeners;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 
 namespace SCMLib.HostImpl
 {

@@ -16,6 +16,7 @@ using Ellavan.WSA;
 using SCMLib.ServerSessions.Listeners;
 using SCMLib.Agent.Http.Impl;
 using CancellationTokenSource = SCMLib.ThreadManagement.CancellationTokenSource;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 
 namespace SCMLib.HostImpl
 {

@@ -12,7 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using ConfServer = SCMLib.ConfServer;
-using DataCollectionStatus = SCMLib.ConfServer.DataCollection.DataCollectionStatus;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 using TimeSpan = System.TimeSpan;
 
 namespace SCMLib.HostImpl
@@ -461,7 +461,7 @@ namespace SCMLib.HostImpl
                 var collectionState = Mail.CollectionState.None;
                 if (collectionStatus == DataCollectionStatus.Completed)
                     collectionState = Mail.CollectionState.None;
-                else if (collectionStatus == DataCollectionStatus.CompletedPartially)
+                else if (collectionStatus == DataCollectionStatus.PartialCompleted)
                     collectionState = Mail.CollectionState.Warning;
                 else if (collectionStatus == DataCollectionStatus.Failed)
                     collectionState = Mail.CollectionState.Error;

@@ -19,6 +19,7 @@ using SCMLib.TaskInfo.Version3;
 using SCMLib.ThreadManagement;
 using SCMLib.UsageStatistics;
 using SCMLib.ConfServer.DataCollection;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 
 namespace SCMLib.HostImpl
 {
@@ -464,7 +465,7 @@ namespace SCMLib.HostImpl
             DataCollectionStatus dataCollectionStatus = status;
             // Any status other than Completed or CompletedPartially, including Failed, writes the
             // with-errors event.
-            if (dataCollectionStatus != DataCollectionStatus.Completed && dataCollectionStatus != DataCollectionStatus.CompletedPartially)
+            if (dataCollectionStatus != DataCollectionStatus.Completed && dataCollectionStatus != DataCollectionStatus.PartialCompleted)
             {
                 this.ege.WriteGeneralEvent(GeneralEvents.EndDataCollectionWithErrors(managedObjectName));
             }
@@ -472,7 +473,7 @@ namespace SCMLib.HostImpl
             {
                 this.ege.WriteGeneralEvent(GeneralEvents.EndDataCollection(managedObjectName));
             }
-            else if (dataCollectionStatus == DataCollectionStatus.CompletedPartially)
+            else if (dataCollectionStatus == DataCollectionStatus.PartialCompleted)
             {
                 this.ege.WriteGeneralEvent(GeneralEvents.EndDataCollectionWithWarning(managedObjectName));
             }

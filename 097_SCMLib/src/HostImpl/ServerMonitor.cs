@@ -135,7 +135,7 @@ namespace SCMLib.HostImpl
                     // Returning false leaves the server waiting.
                     if ((sinceConnection <= connectionTimeout) && (lastConnection >= agentState.LastCompletedAttemptToDeploy))
                     {
-                        UpdateComponentStatus(ServerSessions.StatusComponent.Agents, server, ConfServer.DataCollection.DataCollectionStatus.Completed, true);
+                        UpdateComponentStatus(ServerSessions.StatusComponent.Agents, server, EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State.Completed, true);
                     }
                     return false;
                 }
@@ -500,7 +500,7 @@ namespace SCMLib.HostImpl
             if (queue.RemoveServerFromQueue(key))
             {
                 Tracer.TraceInfo(StringTable.Get(-1183035699) + key.MonitoringPlanId + StringTable.Get(-1183035688) + key.ServerName + StringTable.Get(-1183035666) + queue.QueueName + StringTable.Get(-1183009011));
-                UpdateComponentStatus(component, key, ConfServer.DataCollection.DataCollectionStatus.Completed, false);
+                UpdateComponentStatus(component, key, EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State.Completed, false);
             }
             return true;
         }

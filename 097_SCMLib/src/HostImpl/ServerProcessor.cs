@@ -51,8 +51,8 @@ namespace SCMLib.HostImpl
 
         #region IStatusProvider Members
         private readonly IStatusProvider activityTracker, autoConfigTracker;
-        public SCMLib.ConfServer.DataCollection.DataCollectionStatus ActivityStatus { get { return activityTracker.Status; } }
-        public SCMLib.ConfServer.DataCollection.DataCollectionStatus AuditAutoConfStatus { get { return autoConfigTracker.Status; } }
+        public EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State ActivityStatus { get { return activityTracker.Status; } }
+        public EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State AuditAutoConfStatus { get { return autoConfigTracker.Status; } }
         #endregion
 
         #region scHostSession property

@@ -9,10 +9,10 @@ namespace SCMLib.HostImpl
     /// </summary>
     class ServerScopeErrorListener : ScopeErrorListener
     {
-        private readonly Action<StatusComponent, HostImpl.Queue.PlanServer, SCMLib.ConfServer.DataCollection.DataCollectionStatus, bool> statusUpdater;
+        private readonly Action<StatusComponent, HostImpl.Queue.PlanServer, EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State, bool> statusUpdater;
         private readonly Queue.PlanServer planServer;
 
-        public ServerScopeErrorListener(Action<StatusComponent, HostImpl.Queue.PlanServer, SCMLib.ConfServer.DataCollection.DataCollectionStatus, bool> su, Queue.PlanServer ps, StatusComponent identifier, bool doUpdateStatus)
+        public ServerScopeErrorListener(Action<StatusComponent, HostImpl.Queue.PlanServer, EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State, bool> su, Queue.PlanServer ps, StatusComponent identifier, bool doUpdateStatus)
             : base(identifier, doUpdateStatus)
         {
             this.statusUpdater = su;
@@ -22,7 +22,7 @@ namespace SCMLib.HostImpl
         /// Sends every status update on to the supplied delegate, together with this listener's
         /// plan server.
         /// </summary>
-        protected override void UpdateComponentStatus(StatusComponent currentComponent, SCMLib.ConfServer.DataCollection.DataCollectionStatus status, bool immediately)
+        protected override void UpdateComponentStatus(StatusComponent currentComponent, EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State status, bool immediately)
         {
             statusUpdater(component, this.planServer, status, immediately);
         }

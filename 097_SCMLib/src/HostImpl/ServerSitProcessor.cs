@@ -13,6 +13,7 @@ using SCMLib.ServerSessions;
 using SCMLib.ServerSessions.Listeners;
 using SCMLib.Streams.Util;
 using SCMLib.ThreadManagement;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 
 namespace SCMLib.HostImpl
 {

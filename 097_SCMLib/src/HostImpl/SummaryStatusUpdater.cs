@@ -2,6 +2,7 @@ using System;
 using SCMLib.ConfServer.DataCollection;
 using SCMLib.ServerSessions;
 using SCMLib.ServerSessions.Listeners;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 
 namespace SCMLib.HostImpl
 {
@@ -70,9 +71,9 @@ namespace SCMLib.HostImpl
                     retval = DataCollectionStatus.Failed;
                     break;
                 }
-                else if (status == DataCollectionStatus.CompletedPartially)
+                else if (status == DataCollectionStatus.PartialCompleted)
                 {
-                    retval = DataCollectionStatus.CompletedPartially;
+                    retval = DataCollectionStatus.PartialCompleted;
                 }
             }
             return retval;
@@ -84,7 +85,7 @@ namespace SCMLib.HostImpl
             // Warning maps to CompletedPartially and Error to Failed. Any other severity maps to
             // Completed, which leaves a Failed or CompletedPartially summary unchanged.
             var nwCDST = newSeverityLevel == SeverityLevel.Warning
-                             ? DataCollectionStatus.CompletedPartially
+                             ? DataCollectionStatus.PartialCompleted
                              : (newSeverityLevel == SeverityLevel.Error
                                     ? DataCollectionStatus.Failed
                                     : DataCollectionStatus.Completed);

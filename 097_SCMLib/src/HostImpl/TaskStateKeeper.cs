@@ -257,7 +257,7 @@ namespace SCMLib.HostImpl
         /// <param name="dcs"></param>
         /// <param name="isStateChanged">True if the status changed</param>
         /// <returns>True if TaskState for requested PlanServer was found</returns>
-        internal bool UpdateComponentStatus(PlanServer ps, StatusComponent sc, ConfServer.DataCollection.DataCollectionStatus dcs, out bool isStateChanged)
+        internal bool UpdateComponentStatus(PlanServer ps, StatusComponent sc, EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State dcs, out bool isStateChanged)
         {
             lock (lockObj)
             {

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 
 public class DataCollectionStatusUpdater
 {
@@ -149,7 +150,7 @@ public class DataCollectionStatusUpdater
             StatusNodeName nodeName)
         {
             this.status = new ConfServer.DataCollection.DataCollectionStatusType();
-            Message.State = ConfServer.DataCollection.DataCollectionStatus.RunInProgress;
+            Message.State = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State.RunInProgress;
             this.nodeName = nodeName;
             this.mpId = mpId;
         }

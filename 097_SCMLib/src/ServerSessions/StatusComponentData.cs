@@ -56,14 +56,14 @@ namespace SCMLib.ServerSessions
             get { return this.statusComponentList; }
         }
 		
-		public SCMLib.ConfServer.DataCollection.DataCollectionStatus GetComponentStatus(StatusComponent sc)
+		public EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State GetComponentStatus(StatusComponent sc)
 		{
             lock (collectionLock)   // Think atomically
             {
                 // A component with no entry is reported as Completed, so unknown components never
                 // hold back the total.
                 var componentStatus = statusComponentList.FirstOrDefault(x => x.Component == sc)?.Status
-                   ?? SCMLib.ConfServer.DataCollection.DataCollectionStatus.Completed;
+                   ?? EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State.Completed;
                 return componentStatus; // Assume complete if nothing relevant
             }
 		}
@@ -72,7 +72,7 @@ namespace SCMLib.ServerSessions
 		/// Returns true when a new entry was added or an existing status actually changed, false
 		/// when the same status was set again.
 		/// </summary>
-		public bool SetComponentStatus(StatusComponent sc, SCMLib.ConfServer.DataCollection.DataCollectionStatus dcs)
+		public bool SetComponentStatus(StatusComponent sc, EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State dcs)
 		{
             lock (collectionLock)    // Think atomically
             {
@@ -91,7 +91,7 @@ namespace SCMLib.ServerSessions
             }
 		}
 
-        public SCMLib.ConfServer.DataCollection.DataCollectionStatus GetTotalStatus()
+        public EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State GetTotalStatus()
         {
             lock (collectionLock)    // Think atomically
             {

@@ -14,6 +14,7 @@ using SCMLib.ServerSessions;
 using SCMLib.ServerSessions.Listeners;
 using SCMLib.Streams.Util;
 using Ellavan.Common;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 
 namespace SCMLib.Agent.Impl
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using SCMLib.ConfServer.TreeTranslator;
 using TranslateMember = SCMLib.ConfServer.TreeTranslator.TranslateMember;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 
 namespace SCMLib.ConfServer.DataCollection
 {
@@ -76,7 +77,7 @@ namespace SCMLib.ConfServer.DataCollection
             if (value == "Completed")
                 return DataCollectionStatus.Completed;
             if (value == "CompletedPartially")
-                return DataCollectionStatus.CompletedPartially;
+                return DataCollectionStatus.PartialCompleted;
             if (value == "Failed")
                 return DataCollectionStatus.Failed;
             if (value == "RunInProgress")
@@ -93,7 +94,7 @@ namespace SCMLib.ConfServer.DataCollection
             {
                 case DataCollectionStatus.Completed:
                     return "Completed";
-                case DataCollectionStatus.CompletedPartially:
+                case DataCollectionStatus.PartialCompleted:
                     return "CompletedPartially";
                 case DataCollectionStatus.Failed:
                     return "Failed";

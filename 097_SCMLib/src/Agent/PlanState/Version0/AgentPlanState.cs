@@ -3,6 +3,7 @@ using SCMLib.NMC.PlanState.Version0;
 using System;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 
 namespace SCMLib.Agent.PlanState.Version0
 {

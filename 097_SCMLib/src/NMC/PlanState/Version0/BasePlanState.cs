@@ -4,6 +4,7 @@ using SCMLib.Agent.PlanState.Version0;
 using SCMLib.ConfServer.DataCollection;
 using SCMLib.HostImpl;
 using SCMLib.ServerSessions;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 
 namespace SCMLib.NMC.PlanState.Version0
 {

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using SCMLib.ConfServer.DataCollection;
 using SCMLib.HostImpl;
 using SCMLib.ServerSessions;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 
 namespace SCMLib.NMC.PlanState.Version0
 {

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Xml.Serialization;
 using SCMLib.ConfServer.DataCollection;
 using SCMLib.ServerSessions;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 
 namespace SCMLib.NMC.PlanState.Version0
 {

@@ -7,6 +7,7 @@ using System.Text;
 using System.Xml.Serialization;
 using SCMLib.ConfServer.DataCollection;
 using SCMLib.ServerSessions;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 
 namespace SCMLib.NMC.PlanState.Version0
 {

@@ -128,7 +128,7 @@ namespace SCMLib.ServerSessions.AgentState.Version0
 
 		protected RemotePlanState() { }
 
-		public IDictionary<string, SCMLib.ConfServer.DataCollection.DataCollectionStatus> GetItemStatuses()
+		public IDictionary<string, EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State> GetItemStatuses()
 		{
 			return ItemStatuses.GetItemStatuses();
 		}
@@ -136,7 +136,7 @@ namespace SCMLib.ServerSessions.AgentState.Version0
 		/// <summary>
 		/// Rebuilds the whole status list from the dictionary, giving one ItemStatus per key.
 		/// </summary>
-		public void SetItemStatuses(IDictionary<string, SCMLib.ConfServer.DataCollection.DataCollectionStatus> itemIdToStatuses)
+		public void SetItemStatuses(IDictionary<string, EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State> itemIdToStatuses)
 		{
 			var itemStatuses = new List<SCMLib.NMC.PlanState.Version0.ItemStatus>();
 
