@@ -1,3 +1,6 @@
+using SCMLib.StateInTime.Library.Common.Configuration;
+using SCMLib.StateInTime.Library.EllavanLogging;
+using SCMLib.StaticReports;
 using System;
 using System.Collections.Generic;
 
@@ -5,5 +8,6 @@ namespace SCMLib
 {
     public interface IBulkStateManagerProvider
     {
+        IBulkInitiator GetBulkInitiator(IReportingSettings reportingSettings);
     }
 }

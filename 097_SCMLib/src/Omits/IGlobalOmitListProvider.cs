@@ -1,3 +1,4 @@
+using PrivaLio.AgentsUpgrade;
 using System;
 using System.Collections.Generic;
 
@@ -5,5 +6,6 @@ namespace SCMLib.Omits
 {
     public interface IGlobalOmitListProvider
     {
+        SupportedAgentVersions GetSupportedAgentVersions();
     }
 }

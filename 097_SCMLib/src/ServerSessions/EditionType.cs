@@ -1,9 +1,11 @@
-using System;
-using System.Collections.Generic;
-
 namespace SCMLib.ServerSessions
 {
+    /// <summary>
+    /// The edition of the product a session was made by.
+    /// </summary>
     public enum EditionType
     {
+        FreeEdition,
+        FullEdition
     }
 }

@@ -1,9 +1,11 @@
-using System;
-using System.Collections.Generic;
-
 namespace SCMLib.ServerSessions
 {
+    /// <summary>
+    /// The stages of a server session.
+    /// </summary>
     public enum SessionStageType
     {
+        DataAnalysis,
+        DataCollection
     }
 }

@@ -1,9 +1,11 @@
-using System;
-using System.Collections.Generic;
-
 namespace SCMLib.StateInTime
 {
+    /// <summary>
+    /// The state of a stored state-in-time session.
+    /// </summary>
     public enum StateInTimeSessionState
     {
+        Ready,
+        Removing
     }
 }

@@ -1,9 +1,12 @@
+using SCMLib.StateInTime.Helpers;
+using SCMLib.StateInTime.Library.Common.Configuration;
+using SCMLib.StateInTime.Library.EllavanLogging;
 using System;
-using System.Collections.Generic;
 
 namespace SCMLib.StaticReports
 {
     public interface IBulkInitiator
     {
+        void InitBulkOperation();
     }
 }

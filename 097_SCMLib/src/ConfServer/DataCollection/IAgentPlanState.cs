@@ -1,9 +1,17 @@
+using SCMLib.Agent.PlanState.Version0;
+using SCMLib.NMC.PlanState.Version0;
 using System;
-using System.Collections.Generic;
+using System.Runtime.Serialization;
+using System.Xml.Serialization;
 
 namespace SCMLib.ConfServer.DataCollection
 {
     public interface IAgentPlanState
     {
+        void ShiftLastCompletedForcedLaunch();
+        DateTime ForcedLaunchCallerTime { get; set; }
+        DateTime LastConfigUpdate { get; set; }
+        DateTime ForcedLaunch { get; set; }
+        DateTime LastConfigUpdateAttempt { get; set; }
     }
 }

@@ -1,9 +1,14 @@
 using System;
-using System.Collections.Generic;
+using System.Reflection;
 
 namespace SCMLib.ConfServer.TreeTranslator
 {
-    public interface IFieldAccessor
+    internal interface IFieldAccessor
     {
+        void SetValue(object instance, object value);
+        object GetValue(object instance);
+        string Name { get; }
+        Type FieldType { get; }
+        TranslateMember GetTranslateAttribute();
     }
 }

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using SCMLib.Streams.Util;
 
 namespace SCMLib.HostImpl.AuditArchive

@@ -1,9 +1,14 @@
-using System;
-using System.Collections.Generic;
-
 namespace SCMLib.ServerSessions.AgentState
 {
+    /// <summary>
+    /// How fresh an agent's authentication token is.
+    /// </summary>
     public enum TokenQuality
     {
+        GoodOrNotChecked,
+        OutOfDate,
+        Stale,
+        Unknown,
+        Valid
     }
 }

@@ -1,9 +1,11 @@
-using System;
-using System.Collections.Generic;
-
 namespace SCMLib.StateInTime.StateInTimeUpload
 {
+    /// <summary>
+    /// Whether a ConfRep permission entry allows or denies.
+    /// </summary>
     public enum ConfRepSecurityEntryType
     {
+        Allow,
+        Deny
     }
 }

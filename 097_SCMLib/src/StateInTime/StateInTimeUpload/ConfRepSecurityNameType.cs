@@ -1,9 +1,10 @@
-using System;
-using System.Collections.Generic;
-
 namespace SCMLib.StateInTime.StateInTimeUpload
 {
+    /// <summary>
+    /// The kind of account a ConfRep permission names.
+    /// </summary>
     public enum ConfRepSecurityNameType
     {
+        User
     }
 }

@@ -5,5 +5,6 @@ namespace SCMLib.StateInTime.StateInTimeUpload
 {
     public interface IConfRepItem
     {
+        string Name { get; set; }
     }
 }

@@ -5,5 +5,7 @@ namespace SCMLib.StateInTime.StateInTimeUpload
 {
     public interface IConfRepObjectProperty
     {
+        string ObjectPropertyName { get; set; }
+        string ObjectOriginalPropertyName { get; set; }
     }
 }

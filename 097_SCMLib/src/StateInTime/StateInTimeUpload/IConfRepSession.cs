@@ -5,5 +5,8 @@ namespace SCMLib.StateInTime.StateInTimeUpload
 {
     public interface IConfRepSession
     {
+        long SessionId { get; set; }
+        DateTime SessionDate { get; set; }
+        bool ZeroSession { get; set; }
     }
 }

@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using SCMLib.StateInTime.StateInTimeUpload;
 
 namespace SCMLib.StaticReports.DataBase
 {
     public interface IConfRepComputerObject
     {
+        string ComputerName { get; set; }
+        int Size { get; }
     }
 }

@@ -1,3 +1,7 @@
+using Ellavan.WSA.Common;
+using SCMLib.StateInTime.Library.EllavanLogging;
+using SCMLib.StateInTime.StateInTimeUpload;
+using SCMLib.StaticReports.DataBase.ConfRep.Importer;
 using System;
 using System.Collections.Generic;
 
@@ -5,5 +9,9 @@ namespace SCMLib.StaticReports.DataBase
 {
     public interface IConfRepObjectValueImporter
     {
+        void Flush();
+        void Import(IEnumerable<IConfRepObjectValue2> confRepObjectValueCollection);
+        void InitializeImport();
+        void EndImport();
     }
 }

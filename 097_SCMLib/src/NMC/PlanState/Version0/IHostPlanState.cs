@@ -1,9 +1,15 @@
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
+using SCMLib.ConfServer.DataCollection;
+using SCMLib.HostImpl;
+using SCMLib.ServerSessions;
 using System;
-using System.Collections.Generic;
+using System.Diagnostics;
 
 namespace SCMLib.NMC.PlanState.Version0
 {
     public interface IHostPlanState
     {
+        DataCollectionStatus SummaryStatus { get; set; }
+        DataCollectionStatus UiSummaryStatus { get; set; }
     }
 }

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using SCMLib.ServerSessions;
 
 namespace SCMLib.StateInTime.Library.EllavanLogging

@@ -5,5 +5,6 @@ namespace SCMLib.StateInTime.Library.SnapshotSync
 {
     public interface ISnapshotInformation
     {
+        DateTime TimeOfSnapshot { get; set; }
     }
 }

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using SCMLib.StateInTime.Library.Common.Configuration.Interfaces;
 
 namespace SCMLib.StateInTime.Library.Common.Configuration
