@@ -79,5 +79,16 @@ namespace SCMLib.ServerSessions
             get { return fileName; }
             set { fileName = value; }
         }
+
+        /// <summary>
+        /// The record number and time of the first and last events the file holds.
+        /// </summary>
+        public ulong FirstEventNumber { get; set; }
+
+        public DateTime FirstEventTime { get; set; }
+
+        public ulong LastEventNumber { get; set; }
+
+        public DateTime LastEventTime { get; set; }
     }
 }
