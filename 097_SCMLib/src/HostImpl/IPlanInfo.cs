@@ -19,7 +19,7 @@ using sessioninterfaces.ComputerCollectionTypes;
 
 namespace SCMLib.HostImpl
 {
-    public interface IPlanInfo
+    internal interface IPlanInfo
     {
         SCMLib.TaskInfo.Version3.CTaskInfo TaskInfo { get; set; }
         SCMLib.ServerSessions.Listeners.IErrorListener SummaryErrorListener { get; set; }
@@ -27,5 +27,12 @@ namespace SCMLib.HostImpl
         EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State UiSummaryStatus { get; set; }
         bool TryFindCredentiaByServer(string serverName, out System.Net.NetworkCredential credential);
         SCMLib.NMC.PlanState.Version0.IHostPlanState PlanState { get; }
+        string PlanId { get; }
+        int ServerCount { get; }
+        ICollection<SCMLib.HostImpl.Queue.PlanServer> ServerCollection { get; }
+        SCMLib.Omits.IOmitListProvider OmitListProvider { get; set; }
+        SCMLib.ServerSessions.Listeners.IErrorListener ErrorListener { get; set; }
+        bool TryFindItemDisplayInfoByServer(string serverId, out ItemDisplayInfo itemDisplayInfo);
+        SCMLib.ServerSessions.Listeners.IErrorListener CreateFilteredErrorListener(SCMLib.ServerSessions.Listeners.IErrorListener errorServerWrapper);
     }
 }

@@ -1,9 +1,19 @@
 using System;
-using System.Collections.Generic;
 
 namespace SCMLib.ServerAnalysis
 {
-    public class ServerNode
+    /// <summary>
+    /// A node of a server session that stands for a server (with its identity data).
+    /// </summary>
+    [Serializable]
+    public class ServerNode : Node
     {
+        public ServerNode()
+        {
+        }
+
+        public ServerNode(Node node) : base(node)
+        {
+        }
     }
 }
