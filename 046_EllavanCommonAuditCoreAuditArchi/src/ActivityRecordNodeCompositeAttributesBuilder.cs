@@ -16,6 +16,14 @@ namespace Ellavan.Common.AuditCore.AuditArchive
 		/// </summary>
 		public ICollection<IActivityRecordNodeAttributesBuilder> Items => _items;
 
+		/// <summary>
+		/// A builder without items yet; they are added through Items.
+		/// </summary>
+		public ActivityRecordNodeCompositeAttributesBuilder()
+			: this(new IActivityRecordNodeAttributesBuilder[0])
+		{
+		}
+
 		public ActivityRecordNodeCompositeAttributesBuilder(
 			IEnumerable<IActivityRecordNodeAttributesBuilder> items)
 		{
