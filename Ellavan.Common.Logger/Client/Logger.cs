@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using Ellavan.Common.Logger.ObjectModel;
@@ -34,8 +35,85 @@ namespace Ellavan.Common.Logger.Client
                 Trace.WriteLine(message, "Verbose");
         }
 
+        private static readonly Dictionary<TraceSourceId, Guid> sources = new Dictionary<TraceSourceId, Guid>();
+        private static DirectoryListenerInfo lastListener;
+
+        /// <summary>
+        /// Registers a trace source (bound to no directory listener).
+        /// </summary>
+        public static void AddOrUpdateSource(TraceSourceId source)
+        {
+            AddOrUpdateSource(Guid.Empty, source);
+        }
+
+        /// <summary>
+        /// Registers a trace source, bound to the directory listener of that id.
+        /// </summary>
+        public static void AddOrUpdateSource(Guid listenerId, TraceSourceId source)
+        {
+            lock (sources)
+                sources[source] = listenerId;
+        }
+
+        public static void RemoveSource(TraceSourceId source)
+        {
+            lock (sources)
+                sources.Remove(source);
+        }
+
+        public static void TraceInformation(string message)
+        {
+            if (level >= TraceLevel.Info)
+                Trace.WriteLine(message, "Information");
+        }
+
+        public static void TraceInformation(TraceSourceId source, string message)
+        {
+            TraceInformation(Prefix(source) + message);
+        }
+
+        public static void TraceWarning(string message)
+        {
+            if (level >= TraceLevel.Warning)
+                Trace.WriteLine(message, "Warning");
+        }
+
+        public static void TraceWarning(TraceSourceId source, string message)
+        {
+            TraceWarning(Prefix(source) + message);
+        }
+
+        public static void TraceError(string message)
+        {
+            if (level >= TraceLevel.Error)
+                Trace.WriteLine(message, "Error");
+        }
+
+        public static void TraceError(TraceSourceId source, string message)
+        {
+            TraceError(Prefix(source) + message);
+        }
+
+        private static string Prefix(TraceSourceId source)
+        {
+            return source == null ? string.Empty : "[" + source.Name + "] ";
+        }
+
+        /// <summary>
+        /// Changes how many files the last directory listener keeps and how large each may grow
+        /// (MiB), from its next start of a file on.
+        /// </summary>
+        public static void UpdateDirectoryListener(int filesCount, int logSizeMiB)
+        {
+            if (lastListener == null)
+                return;
+            lastListener.FilesCount = filesCount;
+            lastListener.LogSize = logSizeMiB * 1024 * 1024;
+        }
+
         public static void AddDirectoryListener(DirectoryListenerInfo info)
         {
+            lastListener = info;
             level = info.Level;
             if (string.IsNullOrEmpty(info.Path))
                 return;
