@@ -1,15 +1,10 @@
-using CommonLib.TaskInfo.Version3;
 using Ellavan.AuditCore;
-using Ellavan.Visualizer;
-using Ellavan.WSA.ChangesProcessing.Common;
 using Ellavan.WSA.Common;
 using SCMLib.ConfServer;
 using SCMLib.Impl;
 using SCMLib.Omits;
 using SCMLib.ServerAnalysis;
-using SCMLib.SoftwareProvider;
 using SCMLib.TaskInfo.Version3;
-using SCMLib.Utils;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,7 +14,6 @@ using System.Management;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Principal;
-using WinLog = CommonLib.WinLog;
 
 namespace SCMLib.ConfigurationManagement
 {

@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Ellavan.Parsers;
 using EllaVan.Parsers;
 using SCMLib.ServerAnalysis;
-using WMISnapShot;
+using static SCMLib.DataCollecting.WMISnapShot;
 
 namespace SCMLib.DataCollecting
 {

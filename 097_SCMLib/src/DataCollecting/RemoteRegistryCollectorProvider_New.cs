@@ -3,22 +3,14 @@ using System.ComponentModel;
 using System.IO;
 using System.ServiceProcess;
 using Microsoft.Win32;
-using Ellavan.OfflineRegistry;
 using Ellavan.Registry;
 using Ellavan.RegistryKey;
-using Ellavan.Utils;
 using Ellavan.WSA;
 using Ellavan.WSA.Common;
-using Ellavan.WSA.Common.FileGathering;
-using Ellavan.WSA.Common.FileGathering.Filtered;
 using SCMLib.DataCollecting;
 using SCMLib.DataCollecting.FileShares;
-using SCMLib.DataCollecting.WindowsDefenderFirewall;
 using SCMLib.Omits;
 using SCMLib.StateInTime.Library.Common.Retry;
-using StateInTime.Logger;
-using StateInTime.StateDefinition.Variables.Simple;
-using StateInTime.StateDefinition.Variables.Simple.NTFSPermissions.Impl;
 using RegistryHive = Microsoft.Win32.RegistryHive;
 namespace SCMLib.DataCollecting
 {

@@ -4,9 +4,8 @@ using System.Security.Principal;
 using System.Runtime.InteropServices;
 using System.Collections;
 
-using SCMLib.ServerAnalysis.Native.NativeMethods;
+using static SCMLib.ServerAnalysis.Native.NativeMethods;
 using SCMLib.ServerAnalysis;
-using SCMLib.Win32Api;
 using ActiveDs;
 
 namespace SCMLib.DataCollecting

@@ -1,8 +1,8 @@
 using SCMLib.LogManagement;
 using SCMLib.ServerSessions;
 using SCMLib.ServerSessions.Listeners;
-using SCMLib.ServerSessions.Omits;
 using EventId = SCMLib.LogManagement.EventId;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 
 namespace SCMLib.HostImpl
 {

@@ -4,22 +4,19 @@ using System.DirectoryServices;
 using System.IO;
 using System.Net;
 using System.Threading;
-using Ellavan.PELVEVO;
 using SCMLib.ConfServer.DataCollection;
-using SCMLib.Config;
 using SCMLib.Impl;
-using SCMLib.Impl.Streams;
 using SCMLib.Agent.NamedPipe;
 using SCMLib.Omits;
 using SCMLib.ServerAnalysis;
 using SCMLib.ServerSessions;
-using SCMLib.Services;
 using SCMLib.Streams.Util;
 using SCMLib.ThreadManagement;
 using Ellavan.WSA;
 using SCMLib.ServerSessions.Listeners;
 using SCMLib.Agent.Http.Impl;
 using CancellationTokenSource = SCMLib.ThreadManagement.CancellationTokenSource;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 
 namespace SCMLib.HostImpl
 {

@@ -3,12 +3,8 @@ using Ellavan.Common;
 using Ellavan.Common.AuditCore;
 using Ellavan.Common.AuditCore.ConfigurationServer;
 using Ellavan.Common.Compression;
-using Ellavan.Common.Exceptions;
-using Ellavan.Common.LocalPolicyEditor;
-using Ellavan.Common.PrivaLio;
 using Ellavan.WSA.ChangesProcessing;
 using Ellavan.WSA.Common;
-using Ellavan.WSA.CommonStorages;
 using SCMLib.Impersonation;
 using SCMLib.ServerSessions.TaskState.Version0;
 using System;
@@ -16,7 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using ConfServer = SCMLib.ConfServer;
-using DataCollectionStatus = SCMLib.ConfServer.DataCollection.DataCollectionStatus;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 using TimeSpan = System.TimeSpan;
 
 namespace SCMLib.HostImpl
@@ -465,7 +461,7 @@ namespace SCMLib.HostImpl
                 var collectionState = Mail.CollectionState.None;
                 if (collectionStatus == DataCollectionStatus.Completed)
                     collectionState = Mail.CollectionState.None;
-                else if (collectionStatus == DataCollectionStatus.CompletedPartially)
+                else if (collectionStatus == DataCollectionStatus.PartialCompleted)
                     collectionState = Mail.CollectionState.Warning;
                 else if (collectionStatus == DataCollectionStatus.Failed)
                     collectionState = Mail.CollectionState.Error;

@@ -4,11 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Ellavan.AuditCore;
-using Ellavan.AuditCore.Bootstrap.Configuration;
-using Ellavan.Configuration;
-using Ellavan.Utils;
-using SCMLib.Factories;
-using SCMLib.Helpers;
 using SCMLib.LogManagement;
 using SCMLib.NMC;
 using SCMLib.ServerAnalysis;
@@ -17,18 +12,14 @@ using SCMLib.HostImpl.Queue;
 using SCMLib.Omits;
 using SCMLib.Properties;
 using SCMLib.ServerSessions;
-using SCMLib.ServerSessions.Agents.Version0;
 using SCMLib.ServerSessions.AgentState.Version1;
 using SCMLib.ServerSessions.Listeners;
 using SCMLib.ServerSessions.TaskState.Version0;
-using SCMLib.StatusInfo;
 using SCMLib.TaskInfo.Version3;
-using SCMLib.TaskState;
 using SCMLib.ThreadManagement;
-using SCMLib.LogHelper;
-using SCMLib.TaskState.Version1;
 using SCMLib.UsageStatistics;
 using SCMLib.ConfServer.DataCollection;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 
 namespace SCMLib.HostImpl
 {
@@ -474,7 +465,7 @@ namespace SCMLib.HostImpl
             DataCollectionStatus dataCollectionStatus = status;
             // Any status other than Completed or CompletedPartially, including Failed, writes the
             // with-errors event.
-            if (dataCollectionStatus != DataCollectionStatus.Completed && dataCollectionStatus != DataCollectionStatus.CompletedPartially)
+            if (dataCollectionStatus != DataCollectionStatus.Completed && dataCollectionStatus != DataCollectionStatus.PartialCompleted)
             {
                 this.ege.WriteGeneralEvent(GeneralEvents.EndDataCollectionWithErrors(managedObjectName));
             }
@@ -482,7 +473,7 @@ namespace SCMLib.HostImpl
             {
                 this.ege.WriteGeneralEvent(GeneralEvents.EndDataCollection(managedObjectName));
             }
-            else if (dataCollectionStatus == DataCollectionStatus.CompletedPartially)
+            else if (dataCollectionStatus == DataCollectionStatus.PartialCompleted)
             {
                 this.ege.WriteGeneralEvent(GeneralEvents.EndDataCollectionWithWarning(managedObjectName));
             }

@@ -18,9 +18,8 @@ using SCMLib.Omits;
 using SCMLib.EventAnalysis.Filters;
 using System.Net;
 using SCMLib.ServerSessions.Version3;
-using SCMLib.EventAnalysis.Normalization;
-using SCMLib.WinApiUtils;
 using SCMLib.Agent;
+using ServerSession = SCMLib.ServerSessions.Version4.ServerSession;
 
 namespace SCMLib.HostImpl
 {
@@ -52,8 +51,8 @@ namespace SCMLib.HostImpl
 
         #region IStatusProvider Members
         private readonly IStatusProvider activityTracker, autoConfigTracker;
-        public SCMLib.ConfServer.DataCollection.DataCollectionStatus ActivityStatus { get { return activityTracker.Status; } }
-        public SCMLib.ConfServer.DataCollection.DataCollectionStatus AuditAutoConfStatus { get { return autoConfigTracker.Status; } }
+        public EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State ActivityStatus { get { return activityTracker.Status; } }
+        public EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State AuditAutoConfStatus { get { return autoConfigTracker.Status; } }
         #endregion
 
         #region scHostSession property

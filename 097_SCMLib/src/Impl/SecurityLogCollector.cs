@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Threading;
-using Ellavan.OfflineRegistry;
 using Ellavan.WSA.Common;
-using Ellavan.WSA.Library;
-using Ellavan.WSA.Library.Properties;
 using remotinghost;
 using SCMLib.AuditConfigurator;
 using SCMLib.DataCollecting;
@@ -15,7 +12,6 @@ using SCMLib.ServerSessions;
 using SCMLib.ServerSessions.Listeners;
 using SCMLib.Impersonation;
 using SCMLib.EventAnalysis.Streams;
-using SCMLib.Privileges;
 using SCMLib.ThreadManagement;
 using SCMLib.TaskInfo.Version3;
 using SCMLib.Properties;
@@ -24,7 +20,7 @@ using SCMLib.Properties;
 using LogType = SCMLib.AuditConfigurator.LogType;
 using Configuration = SCMLib.TaskInfo.Version3.Configuration;
 using LastEventInfo = SCMLib.DataCollectors.EventLog.LastEventInfo;
-using LogNames = Ellavan.WSA.Library.Properties.LogNames;
+using LogNames = SCMLib.Properties.LogNames;
 using Resources = SCMLib.Properties.Resources;
 #endregion
 

@@ -7,6 +7,7 @@ using System.Net;
 using System.Collections;
 using System.Management;
 using System.Globalization;
+using SCMLib.Agent;
 using SCMLib.ServerSessions;
 using SCMLib.ServerAnalysis;
 using SCMLib.AuditConfigurator;
@@ -16,15 +17,10 @@ using SCMLib.DataCollectors.EventLog;
 using SCMLib.EventAnalysis.Rules;
 using SCMLib.EventAnalysis.Filters.Comparers;
 using SCMLib.TaskInfo.Version3;
-using SCMLib.DataSecurity;
-using SCMLib.FileSystem;
 using SCMLib.Omits;
-using SCMLib.SecurityObjects;
 using SCMLib.UsageStatistics;
-using SCMLib.Registry;
 using SCMLib.HostImpl;
 using SCMLib.Properties;
-using SCMLib.Report;
 using Ellavan.WSA.Common;
 
 namespace SCMLib.Impl

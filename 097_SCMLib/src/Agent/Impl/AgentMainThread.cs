@@ -4,12 +4,10 @@ using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Policy;
 using System.Threading;
-using Funcs = SCMLib.Agent.Funcs;
 using SCMLib.ServerAnalysis;
 using IO = System.IO;
 using SCMLib.Agent.Http.Impl;
 using SCMLib.Throttling;
-using SCMLib.SCAgent.Impl;
 using SCMLib.Agent.Config.Version0;
 
 namespace SCMLib.Agent.Impl

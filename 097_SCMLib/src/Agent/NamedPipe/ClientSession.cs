@@ -4,7 +4,6 @@ using System.IO;
 using System.IO.Pipes;
 using System.Linq;
 using System.Text;
-using SCMLib.SCAgent.NamedPipe.Transport;
 
 namespace SCMLib.Agent.NamedPipe
 {
@@ -12,7 +11,7 @@ namespace SCMLib.Agent.NamedPipe
     /// Client end of the pipe: one connection per session, messages split into transport packets
     /// and rejoined on receipt.
     /// </summary>
-    internal class ClientSession : SCMLib.Agent.NamedPipe.Session
+    internal class ClientSession : SCMLib.Agent.Session
     {
         #region Fields
         private readonly ITransportLevelPacketParser _parser;
@@ -117,6 +116,18 @@ namespace SCMLib.Agent.NamedPipe
 
             foreach (TransportLevelPacket packet in packets)
                 BeginWrite(_parser.PrepareBytes(packet));
+        }
+
+        /// <summary>
+        /// Closes the pipe; a session not opened, or already closed, is left as it is.
+        /// </summary>
+        public override void Close()
+        {
+            if (!isOpened)
+                return;
+
+            isOpened = false;
+            _pipe.Close();
         }
 
         protected override AgentMessage ReadMessage()

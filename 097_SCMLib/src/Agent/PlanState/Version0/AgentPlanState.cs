@@ -1,9 +1,9 @@
 using SCMLib.ConfServer.DataCollection;
-using SCMLib.KnowledgeBase.MP.Configuration.PowerShell;
 using SCMLib.NMC.PlanState.Version0;
 using System;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
+using DataCollectionStatus = EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State;
 
 namespace SCMLib.Agent.PlanState.Version0
 {

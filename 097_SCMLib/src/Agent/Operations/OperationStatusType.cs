@@ -1,0 +1,8 @@
+namespace SCMLib.Agent.Operations
+{
+    public enum OperationStatusType
+    {
+        Running,
+        Finished
+    }
+}

@@ -1,0 +1,11 @@
+using PrivaLio.AgentsUpgrade;
+using System;
+using System.Collections.Generic;
+
+namespace SCMLib.Omits
+{
+    public interface IGlobalOmitListProvider
+    {
+        SupportedAgentVersions GetSupportedAgentVersions();
+    }
+}

@@ -1,0 +1,11 @@
+namespace SCMLib.ServerSessions
+{
+    /// <summary>
+    /// The stages of a server session.
+    /// </summary>
+    public enum SessionStageType
+    {
+        DataAnalysis,
+        DataCollection
+    }
+}

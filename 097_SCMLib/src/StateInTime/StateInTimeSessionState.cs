@@ -1,0 +1,11 @@
+namespace SCMLib.StateInTime
+{
+    /// <summary>
+    /// The state of a stored state-in-time session.
+    /// </summary>
+    public enum StateInTimeSessionState
+    {
+        Ready,
+        Removing
+    }
+}

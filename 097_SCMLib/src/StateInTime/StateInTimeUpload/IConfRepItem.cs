@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace SCMLib.StateInTime.StateInTimeUpload
+{
+    public interface IConfRepItem
+    {
+        string Name { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace SCMLib.StateInTime.StateInTimeUpload
+{
+    public interface IConfRepObjectProperty
+    {
+        string ObjectPropertyName { get; set; }
+        string ObjectOriginalPropertyName { get; set; }
+    }
+}
