@@ -50,6 +50,18 @@ namespace VimApi {
         
         private ManagedObjectReference eventManagerField;
         
+        private ManagedObjectReference rootFolderField;
+        
+        /// <remarks/>
+        public ManagedObjectReference rootFolder {
+            get {
+                return this.rootFolderField;
+            }
+            set {
+                this.rootFolderField = value;
+            }
+        }
+        
         /// <remarks/>
         public ManagedObjectReference propertyCollector {
             get {

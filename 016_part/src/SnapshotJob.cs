@@ -10,6 +10,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using CommonWarningException = ELMLib.CommonWarningException;
 
 internal sealed class SnapshotJob
 {
@@ -32,7 +33,7 @@ internal sealed class SnapshotJob
 
         void HandleSnapshotCreationError(string errorMessage)
         {
-            string message = EventsHelper.GetCommonWarningEvent(errorMessage, _taskInfo.ServerName);
+            var message = EventsHelper.GetCommonWarningEvent(errorMessage, _taskInfo.ServerName);
             _healthData.AppendRecord(message);
         }
         try
@@ -50,7 +51,7 @@ internal sealed class SnapshotJob
                 session.IsSit = isSit;
                 session.ADADomains = adaDomains;
                 string dataPath = SnapshotHelper.GetDataPath(_taskInfo.SavePath, _taskInfo.FolderName);
-                session.ObjectHandler = new CRVMObjectHandler(isSit, dataPath, doAudit, isPreC, HandleSnapshotCreationError);
+                session.ObjectHandler = new CRVMObjectHandler(isSit, AppDomain.CurrentDomain.BaseDirectory, dataPath, doAudit, isPreC, HandleSnapshotCreationError);
 
                 exclusiveAccess = new ExclusiveAccess(_taskInfo.FolderName, _cancellationToken, true);
 

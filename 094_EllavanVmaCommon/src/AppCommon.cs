@@ -72,7 +72,7 @@ namespace Ellavan.Vma.Common
             return GetHealthDataProvider(isSit, false, managedObjectName, itemId);
         }
 
-        public static IHealthDataProvider GetHealthDataProvider(bool isSit, bool isSitUpload, string managedObjectName, string itemId = null)
+        public static IHealthDataProvider GetHealthDataProvider(bool isSit, bool isSitUpload, string managedObjectName = null, string itemId = null)
         {
             // Every call builds a new event log wrapper from the product's configured source and
             // log name.

@@ -20,6 +20,14 @@ namespace Ellavan.Vma.Common
         Unknown = 0x20,
         Interrupted = 0x40,
         LicenseExpired = 0x80,
+        // The VMware collector's (016) own outcomes: busy or cancelled, no initial snapshot yet, a
+        // failure (an error with warnings, which the host retries with an older API), a failure
+        // already reported in the health log, an API mismatch that no retry mends.
+        MutexFailure = 0x200,
+        NoInitSnapshot = 0x400,
+        FailureWithWarnings = Error | Warning,
+        FailureReportedToUI = 0x800,
+        FailureWithNoRetryRequired = 0x1000,
         ErrorsAndWarnings = Error | Warning,
         All = Success | Warning | Error | Cancelled,
         DataProviderMask = 0x100

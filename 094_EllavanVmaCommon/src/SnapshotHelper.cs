@@ -3,6 +3,13 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Threading;
+using Ellavan.Common.Compression;
+using Ellavan.Vma.Common.Configurations;
+using Ellavan.Vma.Common.Logging;
+using Ellavan.Vma.Common.UsageStatistics;
+using VimApi;
 
 namespace Ellavan.Vma.Common
 {
@@ -12,7 +19,9 @@ namespace Ellavan.Vma.Common
     /// "yyyy-MM-dd-HH-mm-ss.crvm" (093 finds its time-named buffer folders by that pattern), and
     /// gets "tmp_" before its name while it is being written; its events file adds ".evt". The first lines of a snapshot are meta lines, "#name=value", for
     /// the format version, the target and the audited object types (comma-separated). Times in
-    /// event files are round-trip (ISO 8601) text.
+    /// event files are round-trip (ISO 8601) text. A task's snapshots lie in its folder under the
+    /// save path; a snapshot is one zip entry of UTF-16 lines, one object a line sorted by id:
+    /// "id\\path\\type\\name=value\\..." as CRVMObject reads it.
     /// </summary>
     public static class SnapshotHelper
     {
@@ -94,6 +103,140 @@ namespace Ellavan.Vma.Common
             string line = metaLine.Trim();
             string start = MetaInfoPrefix + name + "=";
             return line.StartsWith(start, StringComparison.OrdinalIgnoreCase) ? line.Substring(start.Length) : null;
+        }
+
+        public static bool ContainsTempMark(string fileName)
+        {
+            return Path.GetFileName(fileName).StartsWith(TempMark, StringComparison.Ordinal);
+        }
+
+        public static string GetDataPath(string savePath, string folderName)
+        {
+            return Path.Combine(savePath, folderName);
+        }
+
+        /// <summary>
+        /// A new temp-marked snapshot name for now in the task's folder, which is created.
+        /// </summary>
+        public static string GenerateTempSnapshotFileName(string folderName, string savePath)
+        {
+            string dataPath = GetDataPath(savePath, folderName);
+            Directory.CreateDirectory(dataPath);
+            return Path.Combine(dataPath, TempMark + ConstructFileName(DateTime.UtcNow));
+        }
+
+        /// <summary>
+        /// The snapshots of a folder without temp mark, newest first.
+        /// </summary>
+        private static IEnumerable<string> GetSnapshots(string dataPath)
+        {
+            if (!Directory.Exists(dataPath))
+                return Enumerable.Empty<string>();
+            return Directory.GetFiles(dataPath, "*." + GetSnapshotFileExt())
+                .Where(f => !ContainsTempMark(f) && Path.GetFileName(f).Length == FileTimeFormat.Length + GetSnapshotFileExt().Length + 1)
+                .OrderByDescending(f => Path.GetFileName(f), StringComparer.Ordinal);
+        }
+
+        public static string GetLatestSnapshot(string dataPath)
+        {
+            return GetSnapshots(dataPath).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The newest snapshot before the given one in its folder, or null.
+        /// </summary>
+        public static string GetPreviousSnapshot(string snapshotFileName)
+        {
+            string name = Path.GetFileName(RemoveTempMark(snapshotFileName));
+            return GetSnapshots(Path.GetDirectoryName(snapshotFileName))
+                .FirstOrDefault(f => string.CompareOrdinal(Path.GetFileName(f), name) < 0);
+        }
+
+        public static bool InitialSnapshotExists(string folderName, string savePath)
+        {
+            return GetLatestSnapshot(GetDataPath(savePath, folderName)) != null;
+        }
+
+        public static IEnumerable<string> GetTempFiles(string dataPath)
+        {
+            if (!Directory.Exists(dataPath))
+                return Enumerable.Empty<string>();
+            return Directory.GetFiles(dataPath, TempMark + "*");
+        }
+
+        /// <summary>
+        /// The inventory walk: logs on to the scope item's vCenter/ESX (its name, or the address it
+        /// holds, https://name/sdk), reads every managed entity under the root folder with all its
+        /// properties, writes them as the snapshot and collects the events since the previous one
+        /// beside it. Gives the vCenter session id, the target system and its version (not asked).
+        /// </summary>
+        public static (string, string, Version) CreateSnapshot(TaskInfo taskInfo, string snapshotFileName, DateTime previousSnapshotTime,
+            DateTime snapshotTime, CrvmUsageStatistics usageStatistics, CRVMObjectHandler objectHandler, AuditTargetsHolder auditTargets,
+            bool compactSnapshot, bool isSit, string[] adaDomains, IHealthDataProvider healthData, CancellationToken cancellationToken,
+            bool indepSnaps, Action<string> onSnapshotCreationError)
+        {
+            string url = taskInfo.ServerName.Contains("://") ? taskInfo.ServerName : "https://" + taskInfo.ServerName + "/sdk";
+            using (var connection = new ConnectionHelper(new[] { "--url", url, "--username", taskInfo.UserName, "--password", Utils.Convert(taskInfo.Password) }))
+            {
+                connection.Connect(taskInfo.ConnectionTimeout);
+                VimService service = connection.Connection.Service;
+                ServiceContent content = connection.Connection.ServiceContent;
+
+                usageStatistics.StartedSnapshotCollecting();
+                var spec = new PropertyFilterSpec
+                {
+                    objectSet = new[]
+                    {
+                        new ObjectSpec
+                        {
+                            obj = content.rootFolder,
+                            skip = false,
+                            selectSet = new SelectionSpec[] { new TraversalSpec { name = "visitFolders", type = "Folder", path = "childEntity", skip = false } }
+                        }
+                    },
+                    propSet = new[] { new PropertySpec { type = "ManagedEntity", all = true, allSpecified = true } }
+                };
+                ObjectContent[] objects = service.RetrieveProperties(content.propertyCollector, new[] { spec }) ?? new ObjectContent[0];
+                cancellationToken.ThrowIfCancellationRequested();
+
+                var lines = new List<string>();
+                foreach (ObjectContent obj in objects)
+                {
+                    string type = obj.obj.type;
+                    string itemType = type == "HostSystem" ? ItemTypes.EsxServer : type;
+                    usageStatistics.OnSnapshotItem(itemType);
+                    var line = new StringBuilder();
+                    string name = null;
+                    foreach (DynamicProperty property in obj.propSet ?? new DynamicProperty[0])
+                    {
+                        string value = Convert.ToString(property.val, CultureInfo.InvariantCulture);
+                        if (property.name == "name")
+                            name = value;
+                        string propertyName = property.name.Substring(property.name.LastIndexOf('.') + 1);
+                        usageStatistics.OnSnapshotItemProperty(itemType, propertyName, value);
+                        line.Append(CRVMConstants.DELIMETER).Append(property.name).Append(Contract.QAM.NameValuePairDelimiter).Append(value);
+                    }
+                    lines.Add(obj.obj.Value + CRVMConstants.DELIMETER + (name ?? obj.obj.Value) + CRVMConstants.DELIMETER + type + line);
+                }
+                lines.Sort(StringComparer.Ordinal);
+
+                using (var zip = new ZipArchiveStream(snapshotFileName, CompressionMode.Compress, false))
+                {
+                    zip.PutNextEntry(new ZipArchiveEntry(Path.GetFileName(RemoveTempMark(snapshotFileName)), false));
+                    using (var writer = new StreamWriter(zip, Encoding.Unicode) { NewLine = "\r\n" })
+                    {
+                        writer.WriteLine(MetaInfoPrefix + "version=1");
+                        writer.WriteLine(MetaInfoPrefix + "target=" + taskInfo.ServerName);
+                        lines.ForEach(writer.WriteLine);
+                    }
+                }
+                usageStatistics.FinishedSnapshotCollecting(lines.Count, lines.Count);
+
+                VI3EventsCollector.CollectEvents(snapshotFileName, service, content, new VI3Snapshot(usageStatistics, previousSnapshotTime, snapshotTime),
+                    healthData, indepSnaps, taskInfo.ServerName, null, cancellationToken);
+
+                return (connection.UserSession?.key, null, null);
+            }
         }
     }
 }
