@@ -50,7 +50,7 @@ internal static class Bootstrapper
 
             // The same wrapper feeds both the database session handlers and the runner, so one
             // cancellation stops both.
-            var tokenWrapper = new CancellationTokenWrapper(AppCommon.WatchCancellation(false, ref cancelChecker));
+            var tokenWrapper = new CancellationTokenWrapper(AppCommon.WatchCancellation(false, out cancelChecker));
 
             new StateInTimeSyncManagerRunner(
                 configServer: ConfigServerFactory.GetInstance(),

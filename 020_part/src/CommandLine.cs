@@ -18,7 +18,7 @@ internal sealed class CommandLine
     {
         if (_args.Length > 0)
         {
-            return _args.Any(item => "-ZeroStateInTime".Equals(item.TrimStart('-'), StringComparison.InvariantCultureIgnoreCase));
+            return _args.Any(item => "ZeroStateInTime".Equals(item.TrimStart('-'), StringComparison.InvariantCultureIgnoreCase));
         }
 
         return false;
@@ -28,7 +28,7 @@ internal sealed class CommandLine
     {
         if (_args.Length > 0)
         {
-            return _args.Any(item => "-CleanUpData".Equals(item.TrimStart('-'), StringComparison.InvariantCultureIgnoreCase));
+            return _args.Any(item => "CleanUpData".Equals(item.TrimStart('-'), StringComparison.InvariantCultureIgnoreCase));
         }
 
         return false;

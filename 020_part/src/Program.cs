@@ -31,7 +31,7 @@ internal static class Launcher
         // during Start see the instance set under the mutex. In the all-collections run it remains
         // null.
         StatusUpdater statusUpdater = null;
-        // Filled in through the ref argument of WatchCancellation and stopped in the finally
+        // Filled in through the out argument of WatchCancellation and stopped in the finally
         // block.
         CancelChecker checker = null;
         CancellationTokenWrapper ctWrapper = null;
@@ -71,7 +71,7 @@ internal static class Launcher
             // The flag tells WatchCancellation whether a single collection is targeted.
             ctWrapper =
                 new CancellationTokenWrapper(
-                    AppCommon.WatchCancellation(!string.IsNullOrEmpty(compName), ref checker));
+                    AppCommon.WatchCancellation(!string.IsNullOrEmpty(compName), out checker));
 
             var configServer = ConfigServerFactory.GetInstance();
 
