@@ -200,6 +200,43 @@ namespace Security.Tests.VmaHost
         }
 
         [Fact]
+        public void TheUsageStatisticsSwitchAloneSendsTheCollectorSettingsChangesOnlyWhenEnabled()
+        {
+            StoreHost(25);
+            string saved = Environment.GetEnvironmentVariable("ALLUSERSPROFILE");
+            Environment.SetEnvironmentVariable("ALLUSERSPROFILE", Path.Combine(Dir, "data"));
+            string dataPath;
+            try
+            {
+                dataPath = CollectorConfigStorePaths.GetCollectorOwnPath(RegistryDataPathResolver.CreateInstance().ResolveDataPath(WellKnownDataPath.ShortTerm));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ALLUSERSPROFILE", saved);
+            }
+            // The collector's settings as last sent: without the history setting that bin's copy has.
+            Directory.CreateDirectory(dataPath);
+            File.WriteAllLines(Path.Combine(dataPath, "VMwareDataCollector.exe.config.bkp"),
+                File.ReadAllLines(Path.Combine(Root, "bin", "VMwareDataCollector.exe.config")).Where(l => !l.Contains("AmountOfHistoryFilesToStore")));
+            string sent = Path.Combine(Dir, "UsageStatistics.log");
+
+            Assert.Equal(0, RunHost("-1491613626"));
+            Assert.False(File.Exists(sent));
+
+            using (IACNode root = ACNodeFactory.CreateNode("_CONFIGURATION"))
+            {
+                root.AddChild("UsageStatistics").SetAttribute("Enabled", true);
+                ConfigServerFactory.GetInstance().Store(root, EnumStoreMode.esmUpdate);
+            }
+            Assert.Equal(0, RunHost("-1491613626"));
+
+            string request = Assert.Single(File.ReadAllLines(sent));
+            Assert.Contains("ResourceFileChange", request);
+            Assert.Contains("VMwareDataCollector.exe.config", request);
+            Assert.DoesNotContain("AmountOfHistoryFilesToStore", request);
+        }
+
+        [Fact]
         public void StaleStateOfAContainerNoLongerInTheHostIsFoundAndRemoved()
         {
             string containers = Path.Combine(Dir, "containers");
