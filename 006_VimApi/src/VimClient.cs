@@ -870,6 +870,7 @@ namespace VimApi {
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlIncludeAttribute(typeof(TraversalSpec))]
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:vim25")]
     public class SelectionSpec : DynamicData {
         

@@ -110,9 +110,13 @@ namespace Ellavan.Vma.Common
             return Path.GetFileName(fileName).StartsWith(TempMark, StringComparison.Ordinal);
         }
 
+        /// <summary>
+        /// The task's folder, written with this system's separator (the SIT path holds a
+        /// backslash), so that names built from it match the folder's listing.
+        /// </summary>
         public static string GetDataPath(string savePath, string folderName)
         {
-            return Path.Combine(savePath, folderName);
+            return Path.Combine(savePath, folderName).Replace('\\', Path.DirectorySeparatorChar);
         }
 
         /// <summary>
@@ -167,8 +171,9 @@ namespace Ellavan.Vma.Common
         /// <summary>
         /// The inventory walk: logs on to the scope item's vCenter/ESX (its name, or the address it
         /// holds, https://name/sdk), reads every managed entity under the root folder with all its
-        /// properties, writes them as the snapshot and collects the events since the previous one
+        /// properties, writes them as the snapshot (its target the scope item) and, unless a SIT run, collects the events since the previous one
         /// beside it. Gives the vCenter session id, the target system and its version (not asked).
+        /// A SIT run's callback gets the session id after logon.
         /// </summary>
         public static (string, string, Version) CreateSnapshot(TaskInfo taskInfo, string snapshotFileName, DateTime previousSnapshotTime,
             DateTime snapshotTime, CrvmUsageStatistics usageStatistics, CRVMObjectHandler objectHandler, AuditTargetsHolder auditTargets,
@@ -179,6 +184,8 @@ namespace Ellavan.Vma.Common
             using (var connection = new ConnectionHelper(new[] { "--url", url, "--username", taskInfo.UserName, "--password", Utils.Convert(taskInfo.Password) }))
             {
                 connection.Connect(taskInfo.ConnectionTimeout);
+                // A SIT run hands its vCenter session on to the next regular run (the SIT session ids file).
+                onSnapshotCreationError?.Invoke(connection.UserSession?.key);
                 VimService service = connection.Connection.Service;
                 ServiceContent content = connection.Connection.ServiceContent;
 
@@ -226,14 +233,18 @@ namespace Ellavan.Vma.Common
                     using (var writer = new StreamWriter(zip, Encoding.Unicode) { NewLine = "\r\n" })
                     {
                         writer.WriteLine(MetaInfoPrefix + "version=1");
-                        writer.WriteLine(MetaInfoPrefix + "target=" + taskInfo.ServerName);
+                        writer.WriteLine(MetaInfoPrefix + "target=" + taskInfo.ScopeItemId);
                         lines.ForEach(writer.WriteLine);
                     }
                 }
                 usageStatistics.FinishedSnapshotCollecting(lines.Count, lines.Count);
 
-                VI3EventsCollector.CollectEvents(snapshotFileName, service, content, new VI3Snapshot(usageStatistics, previousSnapshotTime, snapshotTime),
-                    healthData, indepSnaps, taskInfo.ServerName, null, cancellationToken);
+                // A SIT run takes the state only (its statistics keep no event collection).
+                if (!isSit)
+                {
+                    VI3EventsCollector.CollectEvents(snapshotFileName, service, content, new VI3Snapshot(usageStatistics, previousSnapshotTime, snapshotTime),
+                        healthData, indepSnaps, taskInfo.ServerName, null, cancellationToken);
+                }
 
                 return (connection.UserSession?.key, null, null);
             }

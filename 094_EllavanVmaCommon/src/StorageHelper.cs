@@ -67,7 +67,8 @@ namespace Ellavan.Vma.Common
 
 		private static bool IsFileExtensionMatched(string fileName, String extension)
 		{
-			return Path.GetExtension(fileName) == extension;
+			// SnapshotHelper gives its extensions without the dot that GetExtension keeps.
+			return Path.GetExtension(fileName).TrimStart('.') == extension.TrimStart('.');
 		}
 	}
 }

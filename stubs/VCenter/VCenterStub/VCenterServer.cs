@@ -1,7 +1,8 @@
 // Stands in for a vCenter server's SOAP endpoint (/sdk) as the collector reaches it through the
 // VimApi proxy. Written from the calls the collector makes: RetrieveServiceContent, Login,
 // Logout, CreateCollectorForEvents, SetCollectorPageSize, RetrieveProperties (a collector's
-// latestPage, or named properties of an inventory object), ResetCollector, ReadPreviousEvents
+// latestPage, named properties of an inventory object, or, for an object spec that traverses from
+// the root folder, every inventory object with all or the named properties), ResetCollector, ReadPreviousEvents
 // and DestroyCollector. It listens on loopback only and answers from a data file:
 //
 //   <vcenter>
@@ -158,7 +159,8 @@ namespace VCenterStub
                     response.Add(new XElement(Vim + "returnval",
                         Mor("propertyCollector", "PropertyCollector", "propertyCollector"),
                         Mor("sessionManager", "SessionManager", "SessionManager"),
-                        Mor("eventManager", "EventManager", "EventManager")));
+                        Mor("eventManager", "EventManager", "EventManager"),
+                        Mor("rootFolder", "Folder", "group-d1")));
                     break;
                 case "Login":
                     {
@@ -229,8 +231,18 @@ namespace VCenterStub
                     foreach (XElement spec in operation.Elements(Vim + "specSet"))
                     {
                         string[] paths = spec.Elements(Vim + "propSet").SelectMany(p => p.Elements(Vim + "pathSet")).Select(p => p.Value).ToArray();
-                        foreach (XElement obj in spec.Elements(Vim + "objectSet").Select(o => o.Element(Vim + "obj")))
-                            response.Add(ObjectContent(obj, paths));
+                        bool all = spec.Elements(Vim + "propSet").Any(p => (string)p.Element(Vim + "all") == "true");
+                        foreach (XElement objectSet in spec.Elements(Vim + "objectSet"))
+                        {
+                            if (objectSet.Element(Vim + "selectSet") == null)
+                            {
+                                response.Add(ObjectContent(objectSet.Element(Vim + "obj"), paths));
+                                continue;
+                            }
+                            // A traversal: the whole inventory.
+                            foreach (XElement item in data.Element("inventory")?.Elements("object") ?? Enumerable.Empty<XElement>())
+                                response.Add(InventoryContent(item, all, paths));
+                        }
                     }
                     break;
                 default:
@@ -258,7 +270,13 @@ namespace VCenterStub
             XElement item = data.Element("inventory")?.Elements("object").FirstOrDefault(o => (string)o.Attribute("id") == obj.Value);
             if (item == null)
                 throw new InvalidOperationException("ManagedObjectNotFound");
-            foreach (XElement property in item.Elements("property").Where(p => paths.Contains((string)p.Attribute("name"))))
+            return InventoryContent(item, false, paths);
+        }
+
+        private XElement InventoryContent(XElement item, bool all, string[] paths)
+        {
+            var content = new XElement(Vim + "returnval", Mor("obj", (string)item.Attribute("type"), (string)item.Attribute("id")));
+            foreach (XElement property in item.Elements("property").Where(p => all || paths.Contains((string)p.Attribute("name"))))
             {
                 content.Add(new XElement(Vim + "propSet",
                     new XElement(Vim + "name", (string)property.Attribute("name")),
