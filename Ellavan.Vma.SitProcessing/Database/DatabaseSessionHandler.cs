@@ -17,11 +17,19 @@ namespace Ellavan.Vma.SitProcessing.Database
     /// <summary>
     /// Stores a collection's sessions in its state-in-time database (SQL Server, as the
     /// collection's database settings in the configuration server name it; 049 checks that the
-    /// database is there): one row a session, one row per object of its snapshots. A status
+    /// database is there): one row a session, one row per object of its snapshots, in the two
+    /// tables it makes when they are missing. A status
     /// updater, when given, counts each stored session.
     /// </summary>
     public sealed class DatabaseSessionHandler : IDatabaseSessionHandler
     {
+        // The two tables the sessions go to, made on first use in the collection's database.
+        private const string EnsureSchema =
+            "IF OBJECT_ID(N'SitSessions') IS NULL CREATE TABLE SitSessions (Id int IDENTITY PRIMARY KEY, CollectionId uniqueidentifier NOT NULL, " +
+            "Name nvarchar(256) NOT NULL, SessionType nvarchar(32) NOT NULL, Created datetime NOT NULL); " +
+            "IF OBJECT_ID(N'SitObjects') IS NULL CREATE TABLE SitObjects (SessionId int NOT NULL REFERENCES SitSessions(Id), " +
+            "ObjectId nvarchar(450) NOT NULL, ObjectPath nvarchar(max) NULL, ObjectType nvarchar(256) NULL, Properties nvarchar(max) NULL);";
+
         private const string InsertSession =
             "INSERT INTO SitSessions (CollectionId, Name, SessionType, Created) VALUES (@collectionId, @name, @sessionType, @created); SELECT CAST(SCOPE_IDENTITY() AS int);";
 
@@ -70,6 +78,10 @@ namespace Ellavan.Vma.SitProcessing.Database
             using (var connection = new SqlConnection(builder.ConnectionString))
             {
                 connection.Open();
+                using (var command = new SqlCommand(EnsureSchema, connection))
+                {
+                    command.ExecuteNonQuery();
+                }
                 using (SqlTransaction transaction = connection.BeginTransaction())
                 {
                     int sessionId;
