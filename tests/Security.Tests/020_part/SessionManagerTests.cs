@@ -57,6 +57,29 @@ namespace Security.Tests.SitZeroSession
         }
 
         [Fact]
+        public void TheDatabaseHandlerAsksTheConfiguredSqlServerThrough049()
+        {
+            SyncRunnerTests.StoreSitCollection();
+            using (IACNode root = ACNodeFactory.CreateNode("_CONFIGURATION"))
+            {
+                IACNode sql = root.AddChild("Common").AddChild("SQLReportingSettings");
+                sql.SetAttribute("Enabled", true);
+                sql.SetAttribute("SQLReportingSettingsWindowsAuthentication", false);
+                // Nothing listens on this loopback port.
+                sql.SetAttribute("SQLReportingSettingsSqlServerInstance", "127.0.0.1,1");
+                sql.SetAttribute("SQLReportingSettingsDatabase", "VmaSit");
+                sql.SetAttribute("Username", "sit");
+                sql.SetAttribute("Password", "secret");
+                ConfigServerFactory.GetInstance().Store(root, EnumStoreMode.esmUpdate);
+            }
+            var collection = new SitCollection(Guid.Parse(Mo), "Virtual plan");
+            var handler = new DatabaseSessionHandler(collection, new CancellationTokenWrapper(CancellationToken.None));
+
+            var session = new SitSession(collection, SessionType.ZeroState, "ZeroState", new string[0]);
+            Assert.IsType<Ellavan.DatabaseInterop.DatabaseSqlException>(Record.Exception(() => handler.SaveSession(session)));
+        }
+
+        [Fact]
         public void SessionsThatFailAreErrorsInTheSitUploadNode()
         {
             SyncRunnerTests.StoreSitCollection();
