@@ -21,7 +21,7 @@ namespace Ellavan.Vma.Common
     /// the format version, the target and the audited object types (comma-separated). Times in
     /// event files are round-trip (ISO 8601) text. A task's snapshots lie in its folder under the
     /// save path; a snapshot is one zip entry of UTF-16 lines, one object a line sorted by id:
-    /// "id\\path\\type\\name=value\\..." as CRVMObject reads it.
+    /// "id\path\type\name=value\..." as CRVMObject reads it.
     /// </summary>
     public static class SnapshotHelper
     {
