@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Diagnostics;
 using System.Windows.Forms;
 using Ellavan.IUT.Library;
+using ADInactUserTracker = Ellavan.IUT.Library.ADInactUserTracker;
 
 public sealed class TaskListForm : Form
 {

@@ -12,6 +12,9 @@ using Ellavan.IUT.Library;
 using Ellavan.IUT.Library.ADInactUserTracker;
 using Ellavan.IUT.Library.Events;
 using Utils = Ellavan.IUT.Library.Utils;
+using Event = Ellavan.PEA.Library.Events.Event;
+using ImpersonationContext = ELMLib.Impersonation.ImpersonationContext;
+using PrivaLio.ADInactUserTracker;
 
 public sealed partial class InactiveTaskForm : Form
 {
@@ -873,7 +876,7 @@ public sealed partial class InactiveTaskForm : Form
                 cbfUsers.Sort(new LogonComparer());
 
                 string templateFile = Ellavan.IUT.Library.SharedFuncs.GetReportTemplateVersionBased(Globals.MbFullVersion, _task.templateFolder, Ellavan.IUT.Library.SharedFuncs.TemplateType.TemplateReport);
-                var report = new Ellavan.IUT.Library.CustomMailReportIut(templateFile, Globals.MbFullVersion);
+                var report = new CustomMailReportIUT(templateFile, Globals.MbFullVersion);
 
                 var forReport = new ArrayList();
 
@@ -937,7 +940,7 @@ public sealed partial class InactiveTaskForm : Form
     private bool CollectInactiveUsers(CInactiveAccFinder inactiveFinder, CTaskInfo task, ArrayList ccinactUsers, ArrayList managedUsers)
     {
         // create a form to do it in the background
-        ProgressBarF.pbs = ProgressBarStyle.Marquee;
+        ProgressBarF.BarStyle = ProgressBarStyle.Marquee;
         var taskProgress = new ProgressBarF();
 
         // In batch mode, progress is published to shared memory and the collection runs on this

@@ -10,6 +10,9 @@ using System.Globalization;
 using Ellavan.IUT.Library.Events;
 using System.Diagnostics;
 using System.Net;
+using PrivaLio.ADInactUserTracker;
+using ADInactUserTracker = Ellavan.IUT.Library.ADInactUserTracker;
+using Event = Ellavan.PEA.Library.Events.Event;
 
 internal sealed partial class ReportBuilder2
 {
@@ -128,7 +131,7 @@ internal sealed partial class ReportBuilder2
     /// </summary>
     /// <param name="customMailReportIut">The report template settings.</param>
     /// <param name="inactiveUsers">The collection of users, which will parsed and included in report.</param>
-    public static string BuildUserReportBody(CustomMailReportIut customMailReportIut, IList inactiveUsers, CTaskInfo taskSettings)
+    public static string BuildUserReportBody(CustomMailReportIUT customMailReportIut, IList inactiveUsers, CTaskInfo taskSettings)
     {
         var sb = new StringBuilder("<TABLE cellpadding=2 cellspacing=0 width=90% align=center border=0 class='lorvera_report_table'>");
         sb.AppendLine();
@@ -286,7 +289,7 @@ internal sealed partial class ReportBuilder2
         return retVal;
     }
 
-    private static void SetProps(IDictionary<string, string> o, ADInactUserTracker.SUserInfo userInfo, IEnumerable<string> otherPropNames, CustomMailReportIut customMailReportIut)
+    private static void SetProps(IDictionary<string, string> o, ADInactUserTracker.SUserInfo userInfo, IEnumerable<string> otherPropNames, CustomMailReportIUT customMailReportIut)
     {
         if (o == null)
         {
@@ -344,7 +347,7 @@ internal sealed partial class ReportBuilder2
         }
     }
 
-    public static string GenerateReport(CTaskInfo taskSettings, ArrayList inactiveItems, CustomMailReportIut reportTemplate, string mc_ReportName, SharedFuncs.TemplateType templateType, IEventWriter eventWriter)
+    public static string GenerateReport(CTaskInfo taskSettings, ArrayList inactiveItems, CustomMailReportIUT reportTemplate, string mc_ReportName, SharedFuncs.TemplateType templateType, IEventWriter eventWriter)
     {
         string table;
         string retValue;
@@ -373,8 +376,8 @@ internal sealed partial class ReportBuilder2
                 catch (Exception e)
                 {
                     Trace.TraceWarning(string.Format(ResourceStrings.LocalizedString127(), e.ToString()));
-                    eventWriter.WriteEvent(Event.GetTargetWarningEvent(HelperFunc.GetManagedObjectName(taskSettings), string.Format(ResourceStrings.LocalizedString127(), e.Message)));
-                    reportTemplate = new CustomMailReportIut(SharedFuncs.GetDefaultReportTemplate(), Globals.MbFullVersion);
+                    eventWriter.WriteEvent(Event.GetTargetWarningEvent(HelperFunc.GetManagedObjectName(taskSettings), string.Format(ResourceStrings.LocalizedString127(), e.Message), null));
+                    reportTemplate = new CustomMailReportIUT(SharedFuncs.GetDefaultReportTemplate(), Globals.MbFullVersion);
                     table = ReportBuilder2.BuildUserReportBody(reportTemplate, inactiveItems, taskSettings);
                 }
             }
@@ -391,7 +394,7 @@ internal sealed partial class ReportBuilder2
 
             detailError = string.Format("{0}:\r\n{1}", ResourceStrings.LocalizedString041(), ex.Message);
 
-            eventWriter.WriteEvent(Event.GetTargetErrorEvent(HelperFunc.GetManagedObjectName(taskSettings), detailError));
+            eventWriter.WriteEvent(Event.GetTargetErrorEvent(HelperFunc.GetManagedObjectName(taskSettings), detailError, null));
 
             retValue = detailError;
         }
@@ -600,7 +603,7 @@ internal sealed partial class ReportBuilder2
 
             // The event is written before the status message is built, so WasErrors is already
             // true and the error banner appears.
-            eventWriter.WriteEvent(Event.GetErrorEvent(detailedErrorMessage));
+            eventWriter.WriteEvent(Event.GetErrorEvent(detailedErrorMessage, null));
 
             string tableHeader = ReportBuilder2.BuildStatusMessage(true, true, eventWriter);
 

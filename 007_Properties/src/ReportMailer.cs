@@ -7,9 +7,10 @@ using System.Net;
 using System.Text;
 using System.Diagnostics;
 using EventWriter = Ellavan.IUT.Library.Events.IEventWriter;
-using Events = Ellavan.IUT.Library.Events;
+using Events = Ellavan.PEA.Library.Events;
 using ADInactUserTracker = Ellavan.IUT.Library.ADInactUserTracker;
 using Ellavan.IUT.Library;
+using PrivaLio.ADInactUserTracker;
 
 /// <summary>
 /// all basic action
@@ -100,7 +101,7 @@ internal sealed class ReportMailer
         else
         {
             var usersCsvPath = SharedFuncs.GetReportTemplateVersionBased(Globals.MbFullVersion, mpInfo.templateFolder, SharedFuncs.TemplateType.Trace);
-            var customMailReport = new CustomMailReportIut(usersCsvPath, Globals.MbFullVersion);
+            var customMailReport = new CustomMailReportIUT(usersCsvPath, Globals.MbFullVersion);
 
             var msgMail = new MailMessage { IsBodyHtml = true };
             SetSubjectFromXmlConfig(customMailReport, msgMail);
@@ -163,7 +164,7 @@ internal sealed class ReportMailer
                 var reportBuilder = new CsvReportBuilder(csvFile);
                 Attachment attachment;
                 string templateFolder = SharedFuncs.GetReportTemplateVersionBased(Globals.MbFullVersion, mpInfo.templateFolder, SharedFuncs.TemplateType.Trace);
-                CustomMailReportIut customMailReport = CreateCustomMailReport(templateFolder);
+                CustomMailReportIUT customMailReport = CreateCustomMailReport(templateFolder);
                 ReportDirector.Construct(reportBuilder, aInactreport, customMailReport);
                 attachment = null;
                 try
@@ -219,7 +220,7 @@ internal sealed class ReportMailer
         }
 
         usersCsvTemplateFile = SharedFuncs.GetReportTemplateVersionBased(Globals.MbFullVersion, mpInfo.templateFolder, SharedFuncs.TemplateType.Collect);
-        var customMailReport = new CustomMailReportIut(usersCsvTemplateFile, Globals.MbFullVersion);
+        var customMailReport = new CustomMailReportIUT(usersCsvTemplateFile, Globals.MbFullVersion);
 
         foreach (DictionaryEntry item1 in aReport)
         {
@@ -339,7 +340,7 @@ internal sealed class ReportMailer
         string templateFolder = SharedFuncs.GetReportTemplateVersionBased(Globals.MbFullVersion, mpInfo.templateFolder, SharedFuncs.TemplateType.Trace);
         MailMessage mailMessage = new MailMessage();
         // The subject falls back to the localized default when the template gives none.
-        var customReport = new CustomMailReportIut(templateFolder, true);
+        var customReport = new CustomMailReportIUT(templateFolder, true);
 
         attachment = new Attachment(reportBuilder.GetReport());
         mailMessage.Attachments.Add(attachment);
@@ -364,7 +365,7 @@ internal sealed class ReportMailer
     {
         string templateFolder = SharedFuncs.GetReportTemplateVersionBased(Globals.MbFullVersion, mpInfo.templateFolder, SharedFuncs.TemplateType.Trace);
         MailMessage mailMessage = new MailMessage();
-        var customReport = new CustomMailReportIut(templateFolder, true);
+        var customReport = new CustomMailReportIUT(templateFolder, true);
         mailMessage.Body = GetBody(mpInfo, ex.Message, eventWriter);
         mailMessage.IsBodyHtml = true;
         mailMessage.Subject = string.IsNullOrEmpty(customReport.Subject) ? ResourceStrings.LocalizedString096() : customReport.Subject;
@@ -387,7 +388,7 @@ internal sealed class ReportMailer
     /// </summary>
     /// <param name="customMailReport"> </param>
     /// <param name="mailMessage"></param>
-    private static void SetSubjectFromXmlConfig(CustomMailReportIut customMailReport, MailMessage mailMessage)
+    private static void SetSubjectFromXmlConfig(CustomMailReportIUT customMailReport, MailMessage mailMessage)
     {
         mailMessage.Subject = customMailReport.Subject == String.Empty ? ResourceStrings.LocalizedString096() : customMailReport.Subject;
     }
@@ -401,7 +402,7 @@ internal sealed class ReportMailer
     {
         Trace.TraceInformation("Beginning Send By Manager");
         string templateFolder = SharedFuncs.GetReportTemplateVersionBased(Globals.MbFullVersion, mpInfo.templateFolder, SharedFuncs.TemplateType.Trace);
-        var customMailReport = new CustomMailReportIut(templateFolder, Globals.MbFullVersion);
+        var customMailReport = new CustomMailReportIUT(templateFolder, Globals.MbFullVersion);
 
         var msgMail = new MailMessage { IsBodyHtml = true };
 
@@ -544,9 +545,9 @@ internal sealed class ReportMailer
         return result;
     }
 
-    private static CustomMailReportIut CreateCustomMailReport(string templateFolder)
+    private static CustomMailReportIUT CreateCustomMailReport(string templateFolder)
     {
-        var customMailReport = new CustomMailReportIut(templateFolder, Globals.MbFullVersion);
+        var customMailReport = new CustomMailReportIUT(templateFolder, Globals.MbFullVersion);
         return customMailReport;
     }
 

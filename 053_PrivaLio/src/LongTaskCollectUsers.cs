@@ -1,5 +1,6 @@
 using System.Collections;
 using PrivaLio.ADInactUserTracker;
+using Ellavan.IUT.Library;
 
 namespace PrivaLio
 {

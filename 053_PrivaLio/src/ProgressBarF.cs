@@ -128,6 +128,12 @@ namespace PrivaLio {
         
 
         /// <summary>
+        /// A bar without percents and with its Cancel button.
+        /// </summary>
+        public ProgressBarF() : this(false, false) {
+        }
+
+        /// <summary>
         /// Constructor.
         /// </summary>
         /// <param name="_toPercent">Define should be shown position as progress bar or as percents</param>

@@ -39,6 +39,20 @@ namespace Ellavan.IUT.Library
 		}
 
 		/// <summary>
+		/// Deletes the profile's file and its scheduled task.
+		/// </summary>
+		public static void RemoveTaskInfo(CTaskInfo ti)
+		{
+			File.Delete(GetTaskinfoFilePath(ti));
+			ScheduledTasksWraper.RemoveTask(ti.moGuid.ToString());
+		}
+
+		public static string GetLocalFqdn()
+		{
+			return Ellavan.PEA.Library.HelperFunc.GetLocalFqdn();
+		}
+
+		/// <summary>
 		/// Opens the product key under HKLM for reading; null when it is missing.
 		/// </summary>
 		public static RegistryKey GetProductRegistryKey()

@@ -1,13 +1,14 @@
 using System;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
+using ELMLib.Impersonation;
 
 namespace Ellavan.IUT.Library
 {
     /// <summary>
     /// Logs a user on through advapi32 LogonUser and hands the token over as an AccessToken.
     /// </summary>
-    internal static class ImpersonateHelper
+    public static class ImpersonateHelper
     {
         private const int LogonProviderWinNT50 = 3;
 
@@ -23,6 +24,20 @@ namespace Ellavan.IUT.Library
             if (!LogonUser(userName, domain, password, logonType, LogonProviderWinNT50, out token))
                 throw new Win32Exception(Marshal.GetLastWin32Error());
             return new AccessToken(token);
+        }
+
+        /// <summary>
+        /// Runs the thread as the user (logonType 9: new credentials for the network only) until
+        /// UnImpersonate.
+        /// </summary>
+        public static ImpersonationContext Impersonate(string userName, string domain, string password, int logonType)
+        {
+            return new ImpersonationContext(tk(userName, domain, password, logonType));
+        }
+
+        public static void UnImpersonate(ImpersonationContext context)
+        {
+            context?.Dispose();
         }
     }
 

@@ -27,7 +27,11 @@ namespace Ellavan.IUT.Library
         public enum TemplateType
         {
             Administrator,
-            Manager
+            Manager,
+            TemplateReport,
+            Preview,
+            Trace,
+            Collect
         }        
 
         #endregion
@@ -91,10 +95,10 @@ namespace Ellavan.IUT.Library
             if (isFullVersion)
             {
                 string templateFile = SharedFuncs.GetVersionFolder(templateFolder, true);
-                if (templateType == TemplateType.Administrator)
-                    templateFile = System.IO.Path.Combine(templateFile, LocalizedStrings.GetLocalizedString32());
-                else if (templateType == TemplateType.Manager)
+                if (templateType == TemplateType.Manager)
                     templateFile = System.IO.Path.Combine(templateFile, LocalizedStrings.GetLocalizedString33());
+                else
+                    templateFile = System.IO.Path.Combine(templateFile, LocalizedStrings.GetLocalizedString32());
 
                 if (!System.IO.File.Exists(templateFile))
                 {
