@@ -34,14 +34,13 @@ internal sealed class NotificationSender
         var mailer = new CMailer(_eventWriter);
         try
         {
-            // Users are e-mailed only when CollectUsers returns true. The out parameters are still
-            // assigned whatever the result.
-            if (expPassFinder.CollectUsers(TaskInfo, out usersNotify, out adminsNotify, out _managersReporsInfo, out var usersWithExpiringAccounts))
+            // Users are e-mailed only when CollectUsers returns true.
+            if (expPassFinder.CollectUsers(TaskInfo, ref usersNotify, ref adminsNotify, out _managersReporsInfo, out var usersWithExpiringAccounts))
             {
                 if (Launcher.TraceLevel > 1)
                     Trace.TraceInformation(" Send mail to users with expiring passwords");
-                mailer.SendMailToUsers(TaskInfo, usersNotify);
-                mailer.SendMailToUsersWithExpiringAccounts(TaskInfo, usersWithExpiringAccounts);
+                mailer.SendMailToUsers(TaskInfo, usersNotify, null);
+                mailer.SendMailToUsersWithExpiringAccounts(TaskInfo, usersWithExpiringAccounts, null);
                 if (Launcher.TraceLevel > 2)
                     Trace.TraceInformation(" Send mail to users is done");
             }
@@ -54,7 +53,7 @@ internal sealed class NotificationSender
             mailer.StrSentErrors.Add(e.Message);
             mailer.ZeroUsrNotify = false;
             Trace.TraceError(" Cannot create collector to query data : " + e);
-            _eventWriter.WriteEvent(Event.GetTargetErrorEvent(TaskInfo.StrDomainName, e.Message));
+            _eventWriter.WriteEvent(Event.GetTargetErrorEvent(TaskInfo.StrDomainName, e.Message, null));
         }
             
         if (Launcher.TraceLevel > 1)

@@ -11,6 +11,7 @@ using PrivaLio.DirectoryObjectPicker;
 
 using Ellavan.PEA.Library;
 using Ellavan.PEA.Library.Utils;
+using ELMLib.Impersonation;
 
 public sealed class PrincipalPickerForm : Form
 {
@@ -28,7 +29,7 @@ public sealed class PrincipalPickerForm : Form
     private bool allowLoad = false;
     private string caption = string.Empty;
 
-    private Ellavan.PEA.Library.ImpersonationToken impersonationToken = null;
+    private ImpersonationToken impersonationToken = null;
     private Ellavan.PEA.Library.CTaskInfo taskInfo = null;
     private System.ComponentModel.IContainer components = null;
 
@@ -325,7 +326,7 @@ public sealed class PrincipalPickerForm : Form
     private void OnAddClick(object sender, System.EventArgs args)
     {
         DirectoryObjectPickerDialog picker = null;
-        Ellavan.PEA.Library.ImpersonationContext impersonation = null;
+        ImpersonationContext impersonation = null;
         try
         {
             var hasToken = this.impersonationToken != null;
@@ -333,7 +334,7 @@ public sealed class PrincipalPickerForm : Form
             // Impersonation is held only while the picker is set up and released before
             // ShowDialog. It is then re-established after the picker closes, for the directory
             // reads that follow.
-            if (impersonate) impersonation = new Ellavan.PEA.Library.ImpersonationContext(this.impersonationToken);
+            if (impersonate) impersonation = new ImpersonationContext(this.impersonationToken);
             picker = new DirectoryObjectPickerDialog();
             picker.AllowedLocations = Locations.JoinedDomain | Locations.EnterpriseDomain | Locations.GlobalCatalog |
                                       Locations.ExternalDomain | Locations.Workgroup | Locations.UserEntered;
@@ -397,7 +398,7 @@ public sealed class PrincipalPickerForm : Form
             if (impersonation != null) impersonation.Dispose();
             if (picker.ShowDialog(this) != DialogResult.OK) return;
             if (this.impersonationToken != null)
-                impersonation = new Ellavan.PEA.Library.ImpersonationContext(this.impersonationToken);
+                impersonation = new ImpersonationContext(this.impersonationToken);
             var selectedObjects = picker.SelectedObjects;
             entry = new System.DirectoryServices.DirectoryEntry(selectedObjects[0].Path);
             // For Computers, an entry whose name is an IP address that DNS can resolve is rejected

@@ -16,7 +16,7 @@ public static class ReportTemplateInitializer
         if (path != null)
             path = Path.Combine(path, "Reports");
         if (path != null)
-            path = Path.Combine(path, taskInfo.templateFolder);
+            path = Path.Combine(path, taskInfo.TemplateFolder);
 
         if (path != null)
         {

@@ -115,7 +115,7 @@ public sealed class SmtpNotificationForm : Form
     {
         // The scheduled task is looked up by a name derived from the task's GUID. A false result
         // means the schedule pages could not be shown, and the user is warned.
-        if (false == ScheduledTasksWraper.ShowPropertySchedulePages(HelperFunc.GetScheduledTaskName(this.TaskInfo.moGuid)))
+        if (false == ScheduledTasksWraper.ShowPropertySchedulePages(HelperFunc.GetScheduledTaskName(this.TaskInfo.MoGuid)))
         {
             MessageBox.Show(StringResources.GetText34(), StringResources.GetText08(), MessageBoxButtons.OK,
                             MessageBoxIcon.Exclamation);
@@ -220,7 +220,7 @@ public sealed class SmtpNotificationForm : Form
         }
         // The editor receives the template held by TaskInfo. The template is edited outside the OK
         // and Cancel path, so Cancel does not undo it.
-        PrivaLio.CTemplateEditorDlg dlgShowChanges = new PrivaLio.CTemplateEditorDlg(TaskInfo.AdminReportTemplate);
+        PrivaLio.Utility.CTemplateEditorDlg dlgShowChanges = new PrivaLio.Utility.CTemplateEditorDlg(TaskInfo.AdminReportTemplate);
         dlgShowChanges.ShowDialog(this);
     }
 

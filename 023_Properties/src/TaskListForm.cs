@@ -151,7 +151,7 @@ public sealed class TaskListForm : Form
             {
                 // A name clash counts only against other tasks; the task being edited is
                 // recognised by moGuid and so may keep its own name.
-                if (x.MPName.Equals(t.MPName, StringComparison.OrdinalIgnoreCase) && !x.moGuid.Equals(t.moGuid))
+                if (x.MPName.Equals(t.MPName, StringComparison.OrdinalIgnoreCase) && !x.MoGuid.Equals(t.MoGuid))
                     throw new Exception(StringResources.GetText53());
             });
         });

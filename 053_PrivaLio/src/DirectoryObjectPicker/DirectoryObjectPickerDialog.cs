@@ -73,6 +73,13 @@ namespace PrivaLio.DirectoryObjectPicker
             get { return selectedObjects; }
         }
 
+        /// <summary>
+        /// The account the picker reads the directory as, with Password; none for the caller's own.
+        /// </summary>
+        public string User { get; set; }
+
+        public System.Security.SecureString Password { get; set; }
+
         public override void Reset()
         {
             AllowedLocations = Locations.All;
@@ -81,6 +88,8 @@ namespace PrivaLio.DirectoryObjectPicker
             DefaultObjectTypes = ObjectTypes.All;
             MultiSelect = false;
             TargetComputer = null;
+            User = null;
+            Password = null;
             selectedObjects = new DirectoryObject[0];
         }
 
@@ -113,6 +122,21 @@ namespace PrivaLio.DirectoryObjectPicker
                 int hr = picker.Initialize(ref init);
                 if (hr != 0)
                     Marshal.ThrowExceptionForHR(hr);
+                if (!string.IsNullOrEmpty(User))
+                {
+                    IntPtr password = Password == null ? IntPtr.Zero : Marshal.SecureStringToGlobalAllocUnicode(Password);
+                    try
+                    {
+                        hr = ((IDsObjectPickerCredentials)picker).SetCredentials(User, password);
+                    }
+                    finally
+                    {
+                        if (password != IntPtr.Zero)
+                            Marshal.ZeroFreeGlobalAllocUnicode(password);
+                    }
+                    if (hr != 0)
+                        Marshal.ThrowExceptionForHR(hr);
+                }
 
                 IDataObject data;
                 hr = picker.InvokeDialog(hwndOwner, out data);
@@ -306,6 +330,21 @@ namespace PrivaLio.DirectoryObjectPicker
 
             [PreserveSig]
             int InvokeDialog(IntPtr hwndParent, out IDataObject lpDataObject);
+        }
+
+        [ComImport]
+        [Guid("E2D3EC9B-D041-445A-8F16-4748DE8FB1CF")]
+        [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+        private interface IDsObjectPickerCredentials
+        {
+            [PreserveSig]
+            int Initialize(ref DSOP_INIT_INFO pInitInfo);
+
+            [PreserveSig]
+            int InvokeDialog(IntPtr hwndParent, out IDataObject lpDataObject);
+
+            [PreserveSig]
+            int SetCredentials([MarshalAs(UnmanagedType.LPWStr)] string userName, IntPtr password);
         }
 
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]

@@ -38,6 +38,9 @@ namespace PrivaLio.DirectoryObjectPicker
         FolderOwnerArray,
         GPOList,
         AddSpecificGPO,
-        AddItemTypeField
+        AddItemTypeField,
+        SAM_Search_By_Rid,
+        SAM_Search_Users,
+        SAM_Search_Global_Groups
     }
 }

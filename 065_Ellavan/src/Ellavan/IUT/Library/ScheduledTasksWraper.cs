@@ -12,7 +12,7 @@ namespace Ellavan.IUT.Library
     {
         /// <summary>
         /// Task names carry a "_Task" suffix here. The name is first checked against the listed
-        /// tasks, so removing a task that is missing does nothing.
+        /// tasks (their .job file names), so removing a task that is missing does nothing.
         /// </summary>
         public static void RemoveTask(string name)
         {
@@ -21,7 +21,7 @@ namespace Ellavan.IUT.Library
             {
                 taskName = name + "_Task";
                 List<string> taskList = new List<string>(tasks.GetTaskNames());
-                if (taskList.Contains(taskName))
+                if (taskList.Contains(taskName + ".job"))
                     tasks.DeleteTask(taskName);
             }
         }

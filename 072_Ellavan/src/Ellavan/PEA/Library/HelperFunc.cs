@@ -36,6 +36,23 @@ namespace Ellavan.PEA.Library
             return Path.Combine(folder, profile + ".xml");
         }
 
+        /// <summary>
+        /// The task file of a task, named by its encoded profile, as LoadTaskInfo reads it back.
+        /// </summary>
+        public static string GetTaskinfoFilePath(CTaskInfo ti)
+        {
+            return GetTaskinfoFilePath(ti.Profile.ConvertNormalToEncodedManObjName());
+        }
+
+        /// <summary>
+        /// Deletes the task's file and its scheduled task.
+        /// </summary>
+        public static void RemoveTaskInfo(CTaskInfo ti)
+        {
+            File.Delete(GetTaskinfoFilePath(ti));
+            ScheduledTasksWraper.RemoveTask(GetScheduledTaskName(ti.MoGuid));
+        }
+
         public static object GetRegistryValue(string name)
         {
             return GetRegistryValue(null, name);
@@ -89,6 +106,64 @@ namespace Ellavan.PEA.Library
 
     public static class ScheduledTasksWraper
     {
+        /// <summary>
+        /// Creates the task or updates it: it runs the engine module beside this program with the
+        /// given parameters, daily at 3:00 unless it has triggers already.
+        /// </summary>
+        public static void UpdateTask(string taskName, string moName, bool enabled, string parameters)
+        {
+            using (var tasks = new PrivaLio.TaskScheduler.ScheduledTasks())
+            using (PrivaLio.TaskScheduler.Task task = tasks.OpenTask(taskName) ?? tasks.CreateTask(taskName))
+            {
+                string folder = Path.GetDirectoryName(typeof(ScheduledTasksWraper).Assembly.Location);
+                task.ApplicationName = Path.Combine(folder, Program.EngineModuleName);
+                task.WorkingDirectory = folder;
+                task.Parameters = parameters;
+                task.SetAccountInformation(string.Empty, null);
+                if (enabled)
+                    task.Flags &= ~PrivaLio.TaskScheduler.TaskFlags.Disabled;
+                else
+                    task.Flags |= PrivaLio.TaskScheduler.TaskFlags.Disabled;
+                task.Comment = "Task generated for : " + moName;
+                if (task.Triggers.Count == 0)
+                    task.Triggers.Add(new PrivaLio.TaskScheduler.DailyTrigger(3, 0, 1));
+                task.Save();
+            }
+        }
+
+        /// <summary>
+        /// Deletes the task when there is one.
+        /// </summary>
+        public static void RemoveTask(string taskName)
+        {
+            using (var tasks = new PrivaLio.TaskScheduler.ScheduledTasks())
+                tasks.DeleteTask(taskName);
+        }
+
+        /// <summary>
+        /// Shows the task's schedule pages and saves what they change; false when there is no such
+        /// task.
+        /// </summary>
+        public static bool ShowPropertySchedulePages(string taskName)
+        {
+            PrivaLio.TaskScheduler.Task task = null;
+            try
+            {
+                task = new PrivaLio.TaskScheduler.ScheduledTasks().OpenTask(taskName);
+            }
+            catch (ArgumentException)
+            {
+            }
+            if (task == null)
+                return false;
+            using (task)
+            {
+                if (task.DisplayPropertySheet(PrivaLio.TaskScheduler.Task.PropPages.Schedule))
+                    task.Save();
+            }
+            return true;
+        }
+
         /// <summary>
         /// Whether the scheduled task is disabled; defaultStatus when it cannot be opened.
         /// </summary>
