@@ -116,6 +116,8 @@ namespace Security.Tests.IUTUI
                 FormDriver.Field<Control>(f, "msk_fromAddr").Text = "iut@localhost";
                 FormDriver.Field<Control>(f, "_accName").Text = "svc";
                 FormDriver.Field<Control>(f, "_accPasswd").Text = "pw";
+                // The managed object is registered in the store, where its run-as account is kept.
+                StoreLegacyManagedObject("00000000-0000-0000-0000-000000000033", FormDriver.Field<CTaskInfo>(f, "_task").moGuid);
                 FormDriver.Call(f, "OnOKButtonClick");
             }
 
