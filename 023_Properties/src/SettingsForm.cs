@@ -54,7 +54,7 @@ public sealed class SettingsForm : Form
         AddButton(buttons, "Notifications...", (s, e) => new SmtpNotificationForm(_task).ShowDialog(this));
         AddButton(buttons, "Password age...", (s, e) => new PasswordAgeDialog(_task).ShowDialog(this));
         AddButton(buttons, "Groups...", (s, e) => EditGroups());
-        Button ok = AddButton(buttons, "OK", (s, e) => OnOk());
+        Button ok = AddButton(buttons, "OK", OnOk);
         Button cancel = AddButton(buttons, "Cancel", null);
         cancel.DialogResult = DialogResult.Cancel;
         AcceptButton = ok;
@@ -120,7 +120,7 @@ public sealed class SettingsForm : Form
         _task.Credentials = _account.Creds;
     }
 
-    private void OnOk()
+    private void OnOk(object sender, EventArgs e)
     {
         FillTask();
         try
