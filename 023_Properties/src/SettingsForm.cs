@@ -51,9 +51,9 @@ public sealed class SettingsForm : Form
         AddRow(layout, "Run as", _account);
 
         var buttons = new FlowLayoutPanel { AutoSize = true, Dock = DockStyle.Bottom };
-        AddButton(buttons, "Notifications...", (s, e) => new SmtpNotificationForm(_task).ShowDialog(this));
-        AddButton(buttons, "Password age...", (s, e) => new PasswordAgeDialog(_task).ShowDialog(this));
-        AddButton(buttons, "Groups...", (s, e) => EditGroups());
+        AddButton(buttons, "Notifications...", OnNotifications);
+        AddButton(buttons, "Password age...", OnPasswordAge);
+        AddButton(buttons, "Groups...", OnGroups);
         Button ok = AddButton(buttons, "OK", OnOk);
         Button cancel = AddButton(buttons, "Cancel", null);
         cancel.DialogResult = DialogResult.Cancel;
@@ -94,10 +94,25 @@ public sealed class SettingsForm : Form
         return button;
     }
 
+    private void OnNotifications(object sender, EventArgs e)
+    {
+        new SmtpNotificationForm(_task).ShowDialog(this);
+    }
+
+    /// <summary>
+    /// The domain policy's age is read into the task by the dialog; a custom one is taken from it.
+    /// </summary>
+    private void OnPasswordAge(object sender, EventArgs e)
+    {
+        var dialog = new PasswordAgeDialog(_task);
+        if (dialog.ShowDialog(this) == DialogResult.OK && dialog.maxAgeDays.HasValue)
+            _task.NManMaxPwdAge = dialog.maxAgeDays;
+    }
+
     /// <summary>
     /// The groups whose members are notified, picked by SID under the run-as account.
     /// </summary>
-    private void EditGroups()
+    private void OnGroups(object sender, EventArgs e)
     {
         FillTask();
         var groups = new Dictionary<string, string>();

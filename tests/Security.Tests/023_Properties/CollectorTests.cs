@@ -54,7 +54,11 @@ namespace Security.Tests.PEAUI
         public new void Dispose()
         {
             foreach (string folder in templateFolders.Where(Directory.Exists))
+            {
                 Directory.Delete(folder, true);
+                if (!Directory.EnumerateFileSystemEntries(Path.GetDirectoryName(folder)).Any())
+                    Directory.Delete(Path.GetDirectoryName(folder));
+            }
             base.Dispose();
         }
 
@@ -138,6 +142,49 @@ namespace Security.Tests.PEAUI
             using (var scheduler = new PrivaLio.TaskScheduler.ScheduledTasks())
             using (PrivaLio.TaskScheduler.Task task = scheduler.OpenTask(HelperFunc.GetScheduledTaskName(saved.MoGuid)))
                 Assert.Equal(CmdLineParser.GenerateCmdLine(saved), task.Parameters);
+        }
+
+        [Fact]
+        public void TheTasksDialogsWriteTheirChoicesBackIntoTheTask()
+        {
+            CTaskInfo task = CTaskInfo.GetDefault();
+            task.LstGroups = new System.Collections.ArrayList { "S-1-5-21-1-2-3-513", "S-1-5-21-1-2-3-512" };
+
+            using (var driver = new FormDriver()
+                .On<PEAExe::SettingsForm>(f =>
+                {
+                    FormDriver.Call(f, "OnNotifications");
+                    FormDriver.Call(f, "OnPasswordAge");
+                    FormDriver.Call(f, "OnGroups");
+                    f.Close();
+                })
+                .On<PEAExe::SmtpNotificationForm>(f =>
+                {
+                    FormDriver.Field<CheckBox>(f, "bUseWildcardSamCheckBox").Checked = true;
+                    FormDriver.Field<Control>(f, "ExcludeUsersWithSpecProfilesTextEdit").Text = "svc*;;adm*";
+                    FormDriver.Call(f, "BOkClick");
+                })
+                .On<PEAExe::PasswordAgeDialog>(f =>
+                {
+                    FormDriver.Field<RadioButton>(f, "customAgeRadio").Checked = true;
+                    FormDriver.Field<Control>(f, "ageTextBox").Text = "45";
+                    FormDriver.Call(f, "OnOkClick");
+                })
+                .On<PEAExe::PrincipalPickerForm>(f =>
+                {
+                    FormDriver.Field<ListView>(f, "listView").Items["S-1-5-21-1-2-3-512"].Selected = true;
+                    FormDriver.Call(f, "OnRemoveClick");
+                    FormDriver.Call(f, "OnOkClick");
+                }))
+            {
+                Application.Run(new PEAExe::SettingsForm(task, null));
+                Assert.True(driver.Done, driver.Stuck);
+            }
+
+            Assert.True(task.BFilterByAccountName);
+            Assert.Equal(new[] { "svc*", "adm*" }, task.LstUsersWildcards.Cast<string>());
+            Assert.Equal(45, task.NManMaxPwdAge);
+            Assert.Equal(new[] { "S-1-5-21-1-2-3-513" }, task.LstGroups.Cast<string>());
         }
     }
 }
