@@ -4,11 +4,12 @@ using System.IO;
 using System.Windows.Forms;
 using Ellavan.AuditCore;
 using Ellavan.PEA.Library;
+using Ellavan.PEA.Library.Events;
 using Ellavan.PEA.Library.License;
 
 /// <summary>
-/// The notifier's settings program: it reads the licence and the tasks of the product's data
-/// folder, and shows them.
+/// The notifier's program: it reads the licence and the tasks of the product's data folder, and
+/// shows them; given a task's command line (CmdLineParser's), it runs that task.
 /// </summary>
 internal static class Launcher
 {
@@ -18,9 +19,17 @@ internal static class Launcher
     }
 
     [STAThread]
-    public static void Main()
+    public static void Main(string[] args)
     {
         Program.License = new LicenseManager(ConfigServerFactory.GetInstance());
+
+        if (args.Length > 0)
+        {
+            CTaskInfo task = CTaskInfo.GetDefault();
+            if (CmdLineParser.ParseParams(args, ref task))
+                new NotificationSender(task, new EventWriter()).SendNotifications();
+            return;
+        }
 
         string folder = null;
         CollectorPathsProviderHelper.ExecuteAction(provider => folder = provider.ResolveDataPath(Program.RootRegKeyName));

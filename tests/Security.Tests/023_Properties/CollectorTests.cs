@@ -41,7 +41,7 @@ namespace Security.Tests.PEAUI
 
         private bool Scheduled(CTaskInfo task) => File.Exists(Path.Combine(Dir, "tasks", HelperFunc.GetScheduledTaskName(task.MoGuid) + ".job"));
 
-        private static void RunMain() => typeof(PEAExe::TaskListForm).Assembly.EntryPoint.Invoke(null, null);
+        private static void RunMain(params string[] args) => typeof(PEAExe::TaskListForm).Assembly.EntryPoint.Invoke(null, new object[] { args });
 
         // The templates go beside the program (here the test host): each test removes its own.
         private string TemplateFolder(CTaskInfo task)
@@ -185,6 +185,31 @@ namespace Security.Tests.PEAUI
             Assert.Equal(new[] { "svc*", "adm*" }, task.LstUsersWildcards.Cast<string>());
             Assert.Equal(45, task.NManMaxPwdAge);
             Assert.Equal(new[] { "S-1-5-21-1-2-3-513" }, task.LstGroups.Cast<string>());
+        }
+
+        [Fact]
+        public void TheTasksCommandLineRunsItAndReportsToTheAdministrators()
+        {
+            StoreLicence("Enterprise");
+            CTaskInfo task = WriteTask("Nightly");
+            task.StrDomainName = "nodomain.invalid";
+            task.SmtpServer = "127.0.0.1";
+            task.LstAdminAddrs = new System.Collections.ArrayList { "it@corp.local" };
+            task.BNotifyAdmins = true;
+            task.AdminReportTemplate = Path.Combine(Dir, "admin.htm");
+            File.WriteAllText(task.AdminReportTemplate, "<html>report</html>");
+            StoreLegacyManagedObject(ConfigurationManager.AuditedSystemGuid, task.MoGuid);
+            using (var smtp = new SmtpListener())
+            {
+                task.SmtpPort = smtp.Port;
+                task.StoreTaskInfo(HelperFunc.GetTaskinfoFilePath(task));
+
+                // The task scheduler hands the line to the program as its arguments, quotes removed.
+                RunMain(CmdLineParser.GenerateCmdLine(task).Replace("\"", string.Empty));
+
+                // No directory to reach: nobody to notify, the administrators get the report.
+                Assert.Equal(new[] { "it@corp.local" }, smtp.Messages.Single().To);
+            }
         }
     }
 }
