@@ -4,7 +4,6 @@ using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Core.Configurations;
-using Ellavan.AuditCore.Node;
 using ILog = Common.Logging.ILog;
 using LogManager = Common.Logging.LogManager;
 

@@ -1,6 +1,5 @@
 using System;
 
-using Ellavan.AuditCore.AuditArchive;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core.Configurations;
 

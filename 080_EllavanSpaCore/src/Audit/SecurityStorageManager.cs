@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.SharePoint.Audit.Services.Interfaces.Omits;
 using Ellavan.Spa.Common;
-using Ellavan.Spa.Common.Audit;
 using Ellavan.Spa.Common.Core.Logging;
 using Ellavan.Spa.Common.Data;
 using Ellavan.Spa.Core.Common.Audit;

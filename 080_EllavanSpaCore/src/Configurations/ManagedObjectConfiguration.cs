@@ -3,7 +3,6 @@ using Ellavan.AuditCore;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core.Configurations;
 using Ellavan.Spa.Common.Loader;
-using Ellavan.Spa.Common.Saver;
 using Ellavan.Spa.Common.Storage;
 using Ellavan.Spa.Core.Common.Configurations.Nodes;
 using Ellavan.Spa.Services.Interfaces;

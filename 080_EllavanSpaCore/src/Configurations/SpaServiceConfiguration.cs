@@ -1,40 +1,21 @@
-using System;
-using Ellavan.Spa.Common.Core.Configurations;
-
 namespace Ellavan.Spa.Core.Configurations
 {
     /// <summary>
-    /// Marked serializable, so renaming or retyping the fields below can break stored or
-    /// transferred instances.
+    /// One audited item's entry in the host configuration file: its key, folder, version, display
+    /// name and the name of the service instance that audits it.
     /// </summary>
-    [Serializable]
-    public class
-        SpaServiceConfiguration : HostItemConfiguration<HostItemKey>
+    public class SpaServiceConfiguration : HostItemConfiguration<HostItemKey>
     {
-        #region Properties
-
-        public string ServiceName
+        public SpaServiceConfiguration()
+            : base(new HostItemKey())
         {
-            get { return _serviceName; }
-            set { _serviceName = value; }
         }
 
-        /// <summary>
-        /// An empty Guid is the default until a farm identifier is assigned.
-        /// </summary>
-        public Guid FarmId
+        public SpaServiceConfiguration(HostItemKey key)
+            : base(key)
         {
-            get { return _farmId; }
-            set { _farmId = value; }
         }
 
-        #endregion
-
-        #region Fields
-
-        private string _serviceName;
-        private Guid _farmId;
-
-        #endregion
+        public string ServiceName { get; set; }
     }
 }

@@ -13,6 +13,11 @@ namespace Ellavan.Spa.Core.Logging
 		Membership = 5,
         Subscription = 6,
         Email = 7,
-        Repository = 8
+        Repository = 8,
+        // The names the event builders use for the same categories.
+        Service = General,
+        Deployment = Agent,
+        SiteCollection = CollectData,
+        MembershipProvider = Membership
     }
 }

@@ -3,11 +3,7 @@ using System.Linq;
 using System.Globalization;
 using System.IO;
 using Ellavan.Spa.Common;
-using Ellavan.Spa.Common.Cbs;
 using Ellavan.Spa.Common.Data;
-using Ellavan.Spa.Core.Common.Cbs.Entities;
-using Ellavan.Spa.Core.Reports.Snapshot;
-using Ellavan.Spa.Core.Services.Snapshot;
 
 namespace Ellavan.Spa.Core.Reports
 {

@@ -25,6 +25,17 @@ namespace Ellavan.Vma.Common.Configurations.Host
             _lockPolicy = lockPolicy;
         }
 
+        /// <summary>
+        /// Keeps the configuration through the given storage instead of the file.
+        /// </summary>
+        public HostConfigurationManager(ILockPolicy lockPolicy, Ellavan.Spa.Common.Storage.IContextStorage<string, HostConfiguration<TItemConfiguration>> storage)
+        {
+            _lockPolicy = lockPolicy;
+            _storage = storage;
+        }
+
+        private readonly Ellavan.Spa.Common.Storage.IContextStorage<string, HostConfiguration<TItemConfiguration>> _storage;
+
         public TItemConfiguration TryGetItemByFolder(string folderName)
         {
             HostConfiguration<TItemConfiguration> hostConfiguration;
@@ -117,6 +128,10 @@ namespace Ellavan.Vma.Common.Configurations.Host
 
         private HostConfiguration<TItemConfiguration> LoadConfiguration()
         {
+            if (_storage != null)
+            {
+                return _storage.Load(_fileName) ?? new HostConfiguration<TItemConfiguration>();
+            }
             // FileShare.None keeps the file from being opened elsewhere while it is read.
             using (var fs = File.Open(_fileName, FileMode.Open, FileAccess.Read, FileShare.None))
             using (var reader = System.Xml.XmlReader.Create(fs))
@@ -127,6 +142,11 @@ namespace Ellavan.Vma.Common.Configurations.Host
 
         private void SaveConfiguration(HostConfiguration<TItemConfiguration> hostConfiguration)
         {
+            if (_storage != null)
+            {
+                _storage.Save(hostConfiguration, _fileName);
+                return;
+            }
             // WriteThrough and Flush(true) push the bytes to disk before the lock is released.
             using (var fs = FileUtils.CreateNewFile(_fileName, FileAccess.Write, FileShare.None, FileOptions.WriteThrough, 4096))
             using (var sw = new StreamWriter(fs, Utf8WithoutBom))

@@ -40,6 +40,10 @@ namespace Ellavan.Vma.Common.Configurations.Host
         /// </summary>
         public string FolderName { get; set; }
 
+        public int Version { get; set; }
+
+        public string DisplayName { get; set; }
+
         #endregion
     }
 }
