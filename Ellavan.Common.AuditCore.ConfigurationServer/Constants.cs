@@ -8,5 +8,6 @@ namespace Ellavan.Common.AuditCore.ConfigurationServer
     {
         public const string LicensesNodePath = @"\LicenseCounters";
         public const string LicenseUsagePath = @"\LicenseUsage";
+        public const string ProductLicenseStatePath = @"\ProductLicenseState";
     }
 }

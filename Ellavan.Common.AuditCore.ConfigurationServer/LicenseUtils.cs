@@ -83,5 +83,13 @@ namespace Ellavan.Common.AuditCore.ConfigurationServer
         {
             return licensesNode.GetAttributeBool("OutOfCompliance", false);
         }
+
+        /// <summary>
+        /// Whether the product licence state (a missing node: no) turns on risk assessment.
+        /// </summary>
+        public static bool IsRiskAssessmentEnabled(this IACNode productLicenseStateNode)
+        {
+            return productLicenseStateNode != null && productLicenseStateNode.GetAttributeBool("EnableRiskAssessment", false);
+        }
     }
 }

@@ -2,15 +2,19 @@ using System;
 using System.Collections.Generic;
 using Ellavan.Spa.Common.Core.Logging;
 using Ellavan.Spa.Common.Data;
+using Ellavan.Spa.Common.Core.Delegates;
 
-namespace Ellavan.Spa.Common.Core
+namespace Ellavan.Spa.Common.Core.Delegates
 {
     /// <summary>
     /// Reads the next record into <paramref name="record"/>; false where the record cannot be read
     /// (the reader has moved past it).
     /// </summary>
     public delegate bool TryGetNextRecordStrategy<T>(IDataSetReader<T> reader, ref T record);
+}
 
+namespace Ellavan.Spa.Common.Core
+{
     /// <summary>
     /// How the records of several data sets are read.
     /// </summary>

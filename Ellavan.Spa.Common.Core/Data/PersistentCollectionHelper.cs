@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Ellavan.Spa.Common.Core.Logging;
 using Ellavan.Spa.Common.Data;
+using Ellavan.Spa.Common.Core.Delegates;
 
 namespace Ellavan.Spa.Common.Core
 {

@@ -7,7 +7,7 @@ namespace Ellavan.Spa.Core.Audit
     using Ellavan.Spa.Core.Configurations;
     using Ellavan.SharePoint.Audit.Services.Interfaces;
 
-    using Common.Logging;
+    using global::Common.Logging;
 
     /// <summary>
     /// Filter bad audit events from good ones.

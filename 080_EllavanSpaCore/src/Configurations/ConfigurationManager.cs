@@ -16,6 +16,11 @@ namespace Ellavan.Spa.Core.Configurations
 	{
 		private static readonly ILog mLog = LogManager.GetCurrentClassLogger();
 
+		public ConfigurationManager(string rootPath)
+			: base(rootPath)
+		{
+		}
+
 		protected override IManagedObjectConfiguration GetManagedObjectConfigurationCore(IManagedObjectNode managedObject, HostItemConfiguration<HostItemKey> item,
 			ILockPolicy lockPolicy, bool lazyLoading)
 		{

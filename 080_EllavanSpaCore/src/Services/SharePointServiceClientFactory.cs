@@ -5,7 +5,7 @@ namespace Ellavan.Spa.Core.Services
     using System.ServiceModel;
     using System.ServiceModel.Channels;
 
-    using Common.Logging;
+    using global::Common.Logging;
     using Ellavan.SharePoint.Audit.Services.Interfaces;
     using Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime;
     using Ellavan.Spa.Common;

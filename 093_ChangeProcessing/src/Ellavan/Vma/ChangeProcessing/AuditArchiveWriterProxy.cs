@@ -14,6 +14,7 @@ namespace Ellavan.Vma.ChangeProcessing
      private readonly IAuditArchiveGenericWriter _subject;
      private readonly CancellationToken _cancellationToken;
      private Func<int, Exception, int> _timeoutGetter;
+     private readonly Ellavan.Spa.Common.Threading.IWaitPolicy _waitPolicy;
 
     public AuditArchiveWriterProxy(IAuditArchiveGenericWriter subject, CancellationToken cancellationToken)
     {
@@ -25,6 +26,15 @@ namespace Ellavan.Vma.ChangeProcessing
     /// Receives the 1-based attempt number and the exception, and returns a wait in milliseconds. A
     /// negative value rethrows. With no getter set, the first failure is rethrown.
     /// </summary>
+    /// <summary>
+    /// Waits between retries through the wait policy; a wait that is signalled cancels.
+    /// </summary>
+    public AuditArchiveWriterProxy(IAuditArchiveGenericWriter subject, Ellavan.Spa.Common.Threading.IWaitPolicy waitPolicy)
+    {
+      _subject = subject ?? throw new ArgumentNullException(nameof(subject));
+      _waitPolicy = waitPolicy ?? throw new ArgumentNullException(nameof(waitPolicy));
+    }
+
     public Func<int, Exception, int> TimeoutGetter
     {
       get => _timeoutGetter;
@@ -76,6 +86,12 @@ namespace Ellavan.Vma.ChangeProcessing
                   Trace.TraceInformation("Retrying to execute operation after waiting {0} milliseconds.", timeout);
                   // The wait wakes early on cancellation, and the next line then throws
                   // OperationCanceledException instead of retrying.
+                  if (_waitPolicy != null)
+                  {
+                    if (_waitPolicy.Wait(timeout))
+                      throw new OperationCanceledException();
+                    break;
+                  }
                   _cancellationToken.WaitHandle.WaitOne(timeout);
                   _cancellationToken.ThrowIfCancellationRequested();
                   break;
@@ -87,6 +103,9 @@ namespace Ellavan.Vma.ChangeProcessing
       } while (timeout >= 0);
     }
 
-    private IACNode MakeRecordsBulkContainer() => _subject.MakeRecordsBulkContainer();
+    public IACNode MakeRecordsBulkContainer() => _subject.MakeRecordsBulkContainer();
+
+    public string PutOneRecord(IACNode record) =>
+      Perform(() => _subject.PutOneRecord(record));
   }
 }

@@ -1,0 +1,40 @@
+using System;
+using Ellavan.AuditCore;
+using Ellavan.Common.AuditCore.ConfigurationServer;
+
+namespace Ellavan.Spa.Common.Core.Configurations.Nodes
+{
+    /// <summary>
+    /// The configuration server's root nodes the Spa services read.
+    /// </summary>
+    public interface IRootNode
+    {
+        IACNode GetLicensesNode();
+
+        IACNode GetProductLicenseStateNode();
+    }
+
+    public class RootNode : IRootNode
+    {
+        private readonly IConfigServer configServer;
+
+        public RootNode(IConfigServer configServer)
+        {
+            if (configServer == null) throw new ArgumentNullException("configServer");
+            this.configServer = configServer;
+        }
+
+        public IACNode GetLicensesNode()
+        {
+            return configServer.RetrieveByPath(Constants.LicensesNodePath);
+        }
+
+        /// <summary>
+        /// Null where the configuration holds no licence state.
+        /// </summary>
+        public IACNode GetProductLicenseStateNode()
+        {
+            return configServer.RetrieveByPathIfExists(Constants.ProductLicenseStatePath);
+        }
+    }
+}
