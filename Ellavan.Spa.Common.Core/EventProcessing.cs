@@ -19,6 +19,10 @@ namespace Ellavan.Spa.Common.Core
         bool PreprocessEvent(T target);
     }
 
+}
+
+namespace Ellavan.Spa.Common.Core.Reports
+{
     /// <summary>
     /// Files a report takes in.
     /// </summary>

@@ -18,6 +18,7 @@ using Ellavan.Common.AuditCore.AuditArchive.Models.Membership;
 using Ellavan.Common.AuditCore.AuditArchive;
 using Ellavan.Spa.Core.AuditArchive;
 using Ellavan.Spa.Core.Membership;
+using ICreationPolicy = Ellavan.Common.AuditCore.AuditArchive.Interfaces.ICreationPolicy<Ellavan.AuditCore.IACNode>;
 
 namespace Ellavan.Spa.Core
 {
@@ -28,13 +29,13 @@ namespace Ellavan.Spa.Core
         private readonly Guid _auditCoreSystem;
         private readonly IManagedObject _managedObject;
         private readonly IAuditArchiveGenericWriter _writer;
-        private readonly ICreationPolicy<IACNode> _nodeFactory;
+        private readonly ICreationPolicy _nodeFactory;
         private readonly AuditArchiveBulkDataCopier<DatabaseChange> _auditArchiveDataCopier;
         private BulkCopyHelper _bulkCopyHelper;
         private readonly Guid _managedObjectGuid;
         private readonly Func<String> _getItemValueFunc;
 
-        public AuditArchiveDataCopier(Guid auditSystem, IManagedObject managedObject, Func<String> getItemValueFunc, IAuditArchiveGenericWriter writer, ICreationPolicy<IACNode> nodeFactory,
+        public AuditArchiveDataCopier(Guid auditSystem, IManagedObject managedObject, Func<String> getItemValueFunc, IAuditArchiveGenericWriter writer, ICreationPolicy nodeFactory,
             TryGetNextRecordStrategy<DatabaseChange> dataReadStrategy)
         {
             if (managedObject == null)

@@ -38,3 +38,15 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
         }
     }
 }
+
+namespace Ellavan.Spa.Common.Core.Configurations.Nodes
+{
+    /// <summary>
+    /// Which credentials a managed object's node gives the collector: none, or its own account.
+    /// </summary>
+    public enum CredentialsType
+    {
+        None,
+        Account
+    }
+}

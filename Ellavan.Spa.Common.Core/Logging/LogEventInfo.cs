@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Ellavan.Spa.Services.Interfaces;
 
 namespace Ellavan.Spa.Common.Core.Logging
 {

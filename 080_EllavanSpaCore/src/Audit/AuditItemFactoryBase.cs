@@ -15,8 +15,8 @@ namespace Ellavan.Spa.Core.Audit
         private Configurations.WebOperationsModel webOperationsModel;
         private Configurations.ListOperationsModel listOperationsModel;
         private Configurations.ListItemOperationsModel listItemOperationsModel;
-        private Services.Interfaces.SecurityOperations centralAdministrationSecurity;
-        private readonly Services.Interfaces.AuditItemState? defaultItemState;
+        private Ellavan.Spa.Services.Interfaces.SecurityOperations centralAdministrationSecurity;
+        private readonly Ellavan.Spa.Services.Interfaces.AuditItemState? defaultItemState;
         private readonly int siteCollectionLogRetention;
         private readonly IDateTimeProvider timeProvider;
 
@@ -26,7 +26,7 @@ namespace Ellavan.Spa.Core.Audit
         /// A null defaultItemState means entries keep their own initial state;
         /// siteCollectionLogRetention is stored unchecked and copied to each site collection entry.
         /// </summary>
-        protected AuditItemFactoryBase(Services.Interfaces.AuditItemState? defaultItemState, int siteCollectionLogRetention, IDateTimeProvider timeProvider)
+        protected AuditItemFactoryBase(Ellavan.Spa.Services.Interfaces.AuditItemState? defaultItemState, int siteCollectionLogRetention, IDateTimeProvider timeProvider)
         {
             this.defaultItemState = defaultItemState;
 
@@ -71,13 +71,13 @@ namespace Ellavan.Spa.Core.Audit
             private set => this.listItemOperationsModel = value;
         }
 
-        public Services.Interfaces.SecurityOperations SiteCentralAdministrationSecurity
+        public Ellavan.Spa.Services.Interfaces.SecurityOperations SiteCentralAdministrationSecurity
         {
             get => this.centralAdministrationSecurity;
             set => this.centralAdministrationSecurity = value;
         }
 
-        protected Services.Interfaces.AuditItemState? DefaultItemState => this.defaultItemState;
+        protected Ellavan.Spa.Services.Interfaces.AuditItemState? DefaultItemState => this.defaultItemState;
         protected int SiteCollectionLogRetention => this.siteCollectionLogRetention;
         protected IDateTimeProvider TimeProvider => this.timeProvider;
     }

@@ -4,7 +4,6 @@ using Common.Logging;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Data;
 using Ellavan.Spa.Common.Core.Logging;
-using Ellavan.Spa.Common.Core.FileSystem;
 using Ellavan.Spa.Common.Helpers;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
 

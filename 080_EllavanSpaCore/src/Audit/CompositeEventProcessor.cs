@@ -70,10 +70,10 @@ namespace Ellavan.Spa.Core.Audit
     /// </summary>
     internal sealed class DuplicateEventFilter : IEventPreprocessor<Event>
     {
-        private readonly HashSet<AuditOperation> operations;
+        private readonly HashSet<Ellavan.Spa.Common.Core.Audit.AuditOperation> operations;
         private readonly Ellavan.Spa.Common.ISetCache<Event> processed;
 
-        public DuplicateEventFilter(HashSet<AuditOperation> operations, Ellavan.Spa.Common.ISetCache<Event> processed)
+        public DuplicateEventFilter(HashSet<Ellavan.Spa.Common.Core.Audit.AuditOperation> operations, Ellavan.Spa.Common.ISetCache<Event> processed)
         {
             if (operations == null) throw new ArgumentNullException("operations");
             if (processed == null) throw new ArgumentNullException("processed");

@@ -9,6 +9,7 @@ namespace Ellavan.Spa.Core.Audit
     using Ellavan.Spa.Common;
     using Ellavan.Spa.Common.Core;
     using Ellavan.Spa.Common.Core.Audit;
+    using AuditOperation = Ellavan.Spa.Common.Core.Audit.AuditOperation;
     using Ellavan.Spa.Common.Data;
     using Ellavan.Spa.Core.Configurations;
 

@@ -9,6 +9,7 @@ using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Core.Configurations;
 using Ellavan.Spa.Core.Configurations.Interfaces;
 using ILog = Common.Logging.ILog;
+using SmtpMailer = ELMLib.SmtpMailer;
 using LogManager = Common.Logging.LogManager;
 
 namespace Ellavan.Spa.Core.Audit

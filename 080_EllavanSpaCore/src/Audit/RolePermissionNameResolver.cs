@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.Spa.Common;
-using Ellavan.Spa.Common.Core.Properties;
 
 namespace Ellavan.Spa.Core.Audit
 {

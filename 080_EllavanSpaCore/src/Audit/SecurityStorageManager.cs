@@ -5,7 +5,6 @@ using Ellavan.SharePoint.Audit.Services.Interfaces.Omits;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core.Logging;
 using Ellavan.Spa.Common.Data;
-using Ellavan.Spa.Core.Common.Audit;
 using Ellavan.Spa.Core.Configurations;
 using Ellavan.Spa.Core.Logging;
 using Ellavan.Spa.Services.Interfaces;

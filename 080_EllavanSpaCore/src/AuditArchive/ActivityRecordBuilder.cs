@@ -9,7 +9,6 @@ using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Common.Core.AuditArchive;
 using Ellavan.Spa.Common.Core.AuditArchive.Models;
-using Ellavan.Spa.Common.Core.Interfaces;
 using Ellavan.Spa.Common.Data.Audit;
 
 using ActivityRecord = Ellavan.Spa.Common.Core.AuditArchive.Models.ActivityRecord;

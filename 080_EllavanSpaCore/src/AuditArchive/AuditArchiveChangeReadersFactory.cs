@@ -16,7 +16,7 @@ using Ellavan.Spa.Core.Reports;
 
 namespace Ellavan.Spa.Core.AuditArchive
 {
-    public class AuditArchiveChangeReadersFactory : ICreationPolicy<IEnumerable<KeyValuePair<string, INavigableDataSetReader<DatabaseChange, long>>>>
+    public partial class AuditArchiveChangeReadersFactory : ICreationPolicy<IEnumerable<KeyValuePair<string, INavigableDataSetReader<DatabaseChange, long>>>>
     {
         private readonly IDatabaseReportData<string, long> sourceDatabaseReportValue;
         private readonly IMembershipProvider membershipProvider;

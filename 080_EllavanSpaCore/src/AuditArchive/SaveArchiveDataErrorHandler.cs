@@ -7,6 +7,7 @@ using System.Linq;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Common.Core.Logging;
+using Ellavan.Spa.Common.Core.Delegates;
 using Ellavan.Spa.Common.Core.Reports;
 using Ellavan.Spa.Common.Data;
 using Ellavan.Spa.Common.Data.Audit;

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SharePointInterfaces = Ellavan.SharePoint.Audit.Services.Interfaces;
 using SpaInterfaces = Ellavan.Spa.Services.Interfaces;
+using AuditConfiguration = Ellavan.SharePoint.Audit.Services.Interfaces.AuditConfiguration;
 
 namespace Ellavan.Spa.Core.Configurations
 {

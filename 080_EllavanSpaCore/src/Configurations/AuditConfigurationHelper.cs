@@ -6,6 +6,7 @@ using Ellavan.Spa.Services.Interfaces;
 using System;
 using System.Linq;
 using System.Text;
+using AuditConfiguration = Ellavan.SharePoint.Audit.Services.Interfaces.AuditConfiguration;
 
 namespace Ellavan.Spa.Core.Configurations
 {

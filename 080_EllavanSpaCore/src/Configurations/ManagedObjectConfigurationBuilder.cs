@@ -17,14 +17,12 @@ using Ellavan.Spa.Common.Core.Storage;
 using Ellavan.Spa.Common.Loader;
 using Ellavan.Spa.Core.Common.Configurations;
 using Ellavan.Spa.Core.Common.Configurations.Nodes;
-using Ellavan.Spa.Core.Constants;
 using Ellavan.Spa.Core.Properties;
 using Ellavan.Spa.Common.Storage;
 using Configuration = Ellavan.Spa.Core.Configurations.Interfaces.Configuration;
 
 namespace Ellavan.Spa.Core.Configurations
 {
-    using Ellavan.Spa.Core.Common.Constants;
     using Ellavan.Spa.Services.Interfaces;
 
     using ConfigurationHelper = Ellavan.Spa.Common.ConfigurationHelper;

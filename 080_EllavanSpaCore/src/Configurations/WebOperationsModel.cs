@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Services.Interfaces;
+using WebAuditOperation = Ellavan.Spa.Services.Interfaces.WebAuditOperation;
+using ListAuditOperation = Ellavan.Spa.Services.Interfaces.ListAuditOperation;
+using ItemAuditOperation = Ellavan.Spa.Services.Interfaces.ItemAuditOperation;
 
 namespace Ellavan.Spa.Core.Configurations
 {

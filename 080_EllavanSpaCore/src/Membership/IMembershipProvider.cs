@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Ellavan.Spa.Common.Core.Membership;
 
 using IUserMembership = MembershipTracker.Interfaces.Data.IUserMembership;
 

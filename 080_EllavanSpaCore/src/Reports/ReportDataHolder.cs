@@ -121,7 +121,7 @@ namespace Ellavan.Spa.Core.Reports
         /// Int32.MaxValue removes the limit on how many objects one graph may contain, so large
         /// change records are not cut off.
         /// </summary>
-        private static IObjectSerializer<SnapshotChange> GetObjectSerializer()
+        internal static IObjectSerializer<SnapshotChange> GetObjectSerializer()
         {
             IDataContractSurrogate dataContractSurrogate = new SnapshotChangeDataContractSurrogateFactory().Create();
             var collection = new Collection<Type>();

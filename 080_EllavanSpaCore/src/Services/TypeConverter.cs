@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core.Configurations.Interfaces;
 using Ellavan.Spa.Common.Core.Logging;
-using Ellavan.Spa.Common.Core.Tasks;
 using Ellavan.Spa.Services.Interfaces;
 using EmailReportType = Ellavan.Spa.Services.Interfaces.EmailReportType;
-using TaskStatus = Ellavan.Spa.Common.Core.Tasks.TaskStatus;
+using TaskStatus = Ellavan.Spa.Common.TaskStatus;
 using LogEventLevel = Ellavan.Spa.Common.Core.Logging.LogEventLevel;
 
 namespace Ellavan.Spa.Core.Services

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Common.Logging;
+using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime;
 using Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime.Configuration;
 using Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime.Objects;
