@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using Common.Logging;
 using System.Linq;
 using System.Security.Permissions;
+using Ellavan.Spa.Core.Properties;
 
 namespace Ellavan.Spa.Core
 {

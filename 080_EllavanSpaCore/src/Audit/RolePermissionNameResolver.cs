@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.Spa.Common;
+using Ellavan.Spa.Core.Properties;
 
 namespace Ellavan.Spa.Core.Audit
 {

@@ -5,6 +5,7 @@ namespace Ellavan.Spa.Core.Database
     using System.Collections.Generic;
     using System.Data;
     using System.Data.SqlClient;
+    using Ellavan.Spa.Core.Properties;
 
     /// <summary>
     /// Runs commands on one connection that is opened in the constructor and held until Dispose; a

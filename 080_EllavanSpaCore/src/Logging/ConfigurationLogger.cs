@@ -10,6 +10,7 @@ namespace Ellavan.Spa.Core.Logging
     using System.Collections.Generic;
     using System.Globalization;
     using System.Linq;
+    using Ellavan.Spa.Core.Properties;
 
     /// <summary>
     ///     Provides methods for logging configurations.

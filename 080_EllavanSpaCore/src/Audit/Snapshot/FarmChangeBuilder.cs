@@ -5,6 +5,7 @@ using Ellavan.Spa.Common.Data.Snapshot;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Ellavan.Spa.Core.Properties;
 
 namespace Ellavan.Spa.Core.Audit.Snapshot
 {

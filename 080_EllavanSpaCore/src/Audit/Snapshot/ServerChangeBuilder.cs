@@ -5,6 +5,7 @@ using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Data;
 using Ellavan.Spa.Common.Data.Snapshot;
+using Ellavan.Spa.Core.Properties;
 
 namespace Ellavan.Spa.Core.Audit.Snapshot
 {

@@ -10,6 +10,7 @@ using Ellavan.Spa.Common.Data.Snapshot;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
 
 using ObjectType = Ellavan.Spa.Common.Data.Snapshot.ObjectType;
+using Ellavan.Spa.Core.Properties;
 
 #endregion
 
