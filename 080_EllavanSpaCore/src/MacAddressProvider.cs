@@ -2,9 +2,9 @@ using System;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using Common.Logging;
+using Ellavan.Spa.Core.Properties;
 using System.Linq;
 using System.Security.Permissions;
-using Ellavan.Spa.Core.Properties;
 
 namespace Ellavan.Spa.Core
 {

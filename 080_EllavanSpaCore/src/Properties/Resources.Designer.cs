@@ -12,7 +12,7 @@ namespace Ellavan.Spa.Core.Properties {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Resources {
+    internal partial class Resources {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
@@ -1031,6 +1031,833 @@ namespace Ellavan.Spa.Core.Properties {
         internal static string WindowsServiceDescription {
             get {
                 return ResourceManager.GetString("WindowsServiceDescription", resourceCulture);
+            }
+        }
+        /// <summary>
+        ///   Looks up a localized string similar to SharePoint Agent installation started..
+        /// </summary>
+        internal static string AgentInstallationStarted {
+            get {
+                return ResourceManager.GetString("AgentInstallationStarted", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to SharePoint Agent installation succeeded..
+        /// </summary>
+        internal static string AgentInstallationSucceeded {
+            get {
+                return ResourceManager.GetString("AgentInstallationSucceeded", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to SharePoint Agent version mismatch. Agent version: .
+        /// </summary>
+        internal static string AgentVersionMismatchMessage {
+            get {
+                return ResourceManager.GetString("AgentVersionMismatchMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Alternate access mappings.
+        /// </summary>
+        internal static string AlternateUrls {
+            get {
+                return ResourceManager.GetString("AlternateUrls", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Anonymous.
+        /// </summary>
+        internal static string AnonymousLoginName {
+            get {
+                return ResourceManager.GetString("AnonymousLoginName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Attachments.
+        /// </summary>
+        internal static string AttachmentsProperty {
+            get {
+                return ResourceManager.GetString("AttachmentsProperty", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to AuditConfiguration.xml.
+        /// </summary>
+        internal static string AuditConfigFileName {
+            get {
+                return ResourceManager.GetString("AuditConfigFileName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unknown.
+        /// </summary>
+        internal static string AuditObjectNotFound {
+            get {
+                return ResourceManager.GetString("AuditObjectNotFound", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to basicHttpBinding.
+        /// </summary>
+        internal static string BasicHttpMessageSecurity {
+            get {
+                return ResourceManager.GetString("BasicHttpMessageSecurity", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Blocked file extensions.
+        /// </summary>
+        internal static string BlockedFileExtensions {
+            get {
+                return ResourceManager.GetString("BlockedFileExtensions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unique permissions.
+        /// </summary>
+        internal static string BreakInheritanceEventValue {
+            get {
+                return ResourceManager.GetString("BreakInheritanceEventValue", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to ManagedAccounts.
+        /// </summary>
+        internal static string CFFarmAccounts {
+            get {
+                return ResourceManager.GetString("CFFarmAccounts", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Managed accounts.
+        /// </summary>
+        internal static string CFFarmAccountsDisplayName {
+            get {
+                return ResourceManager.GetString("CFFarmAccountsDisplayName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Configuration database name.
+        /// </summary>
+        internal static string CFFarmConfigurationDatabaseDatabaseDisplayName {
+            get {
+                return ResourceManager.GetString("CFFarmConfigurationDatabaseDatabaseDisplayName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Configuration database.
+        /// </summary>
+        internal static string CFFarmConfigurationDatabaseDisplayName {
+            get {
+                return ResourceManager.GetString("CFFarmConfigurationDatabaseDisplayName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Configuration database server.
+        /// </summary>
+        internal static string CFFarmConfigurationDatabaseServerDisplayName {
+            get {
+                return ResourceManager.GetString("CFFarmConfigurationDatabaseServerDisplayName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to FarmAccount.
+        /// </summary>
+        internal static string CFFarmFarmAccount {
+            get {
+                return ResourceManager.GetString("CFFarmFarmAccount", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Farm account.
+        /// </summary>
+        internal static string CFFarmFarmAccountDisplayName {
+            get {
+                return ResourceManager.GetString("CFFarmFarmAccountDisplayName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Farm version.
+        /// </summary>
+        internal static string CFFarmVersion {
+            get {
+                return ResourceManager.GetString("CFFarmVersion", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to SharePoint Administration ({0}).
+        /// </summary>
+        internal static string CFServiceDisplayNameAdminService {
+            get {
+                return ResourceManager.GetString("CFServiceDisplayNameAdminService", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to SharePoint Search ({0}).
+        /// </summary>
+        internal static string CFServiceDisplayNameSearchService {
+            get {
+                return ResourceManager.GetString("CFServiceDisplayNameSearchService", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to SharePoint Timer Service ({0}).
+        /// </summary>
+        internal static string CFServiceDisplayNameWindowsTimerService {
+            get {
+                return ResourceManager.GetString("CFServiceDisplayNameWindowsTimerService", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to LastOperationTime.
+        /// </summary>
+        internal static string CFSolutionLastOperationTime {
+            get {
+                return ResourceManager.GetString("CFSolutionLastOperationTime", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Last operation time.
+        /// </summary>
+        internal static string CFSolutionLastOperationTimeDisplayName {
+            get {
+                return ResourceManager.GetString("CFSolutionLastOperationTimeDisplayName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Added.
+        /// </summary>
+        internal static string CFSolutionStateAdded {
+            get {
+                return ResourceManager.GetString("CFSolutionStateAdded", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Deployed.
+        /// </summary>
+        internal static string CFSolutionStateDeployed {
+            get {
+                return ResourceManager.GetString("CFSolutionStateDeployed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Removed.
+        /// </summary>
+        internal static string CFSolutionStateRemoved {
+            get {
+                return ResourceManager.GetString("CFSolutionStateRemoved", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unknown.
+        /// </summary>
+        internal static string CFSolutionStateUnknown {
+            get {
+                return ResourceManager.GetString("CFSolutionStateUnknown", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cannot add the file {0} to the report..
+        /// </summary>
+        internal static string CannotAddFileToReportErrorTemplate {
+            get {
+                return ResourceManager.GetString("CannotAddFileToReportErrorTemplate", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cannot clear the membership history..
+        /// </summary>
+        internal static string CannotClearMembershipHistory {
+            get {
+                return ResourceManager.GetString("CannotClearMembershipHistory", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cannot get the log folder for the remote deployment..
+        /// </summary>
+        internal static string CantGetRemoteLogDirMessage {
+            get {
+                return ResourceManager.GetString("CantGetRemoteLogDirMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Common configuration.
+        /// </summary>
+        internal static string Constant_CommonConfiguration {
+            get {
+                return ResourceManager.GetString("Constant_CommonConfiguration", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Configuration of {0}:.
+        /// </summary>
+        internal static string Constant_ConfigurationMessageTemplate {
+            get {
+                return ResourceManager.GetString("Constant_ConfigurationMessageTemplate", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to connectionString.
+        /// </summary>
+        internal static string Constant_ConnectionString {
+            get {
+                return ResourceManager.GetString("Constant_ConnectionString", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0}: {1}.
+        /// </summary>
+        internal static string Constant_CustomAuditItemToLog {
+            get {
+                return ResourceManager.GetString("Constant_CustomAuditItemToLog", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Selected audit items.
+        /// </summary>
+        internal static string Constant_CustomAuditItems {
+            get {
+                return ResourceManager.GetString("Constant_CustomAuditItems", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to .
+        /// </summary>
+        internal static string Constant_Empty {
+            get {
+                return ResourceManager.GetString("Constant_Empty", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0}: {1}.
+        /// </summary>
+        internal static string Constant_LogLinePrefix {
+            get {
+                return ResourceManager.GetString("Constant_LogLinePrefix", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Configuration logging is off..
+        /// </summary>
+        internal static string Constant_NoConfigurationLogging {
+            get {
+                return ResourceManager.GetString("Constant_NoConfigurationLogging", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} {1} {2}.
+        /// </summary>
+        internal static string Constant_OmitRule {
+            get {
+                return ResourceManager.GetString("Constant_OmitRule", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Omit rules {0}.
+        /// </summary>
+        internal static string Constant_OmitRules {
+            get {
+                return ResourceManager.GetString("Constant_OmitRules", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The transaction has already started..
+        /// </summary>
+        internal static string Constant_TransactionAlreadyStarted {
+            get {
+                return ResourceManager.GetString("Constant_TransactionAlreadyStarted", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The transaction has not started..
+        /// </summary>
+        internal static string Constant_TransactionNotStarted {
+            get {
+                return ResourceManager.GetString("Constant_TransactionNotStarted", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Content database.
+        /// </summary>
+        internal static string ContentDatabase {
+            get {
+                return ResourceManager.GetString("ContentDatabase", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Content databases.
+        /// </summary>
+        internal static string ContentDatabases {
+            get {
+                return ResourceManager.GetString("ContentDatabases", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Deploying SharePoint Agent to {0}..
+        /// </summary>
+        internal static string DeployingSharePointAgentMessage {
+            get {
+                return ResourceManager.GetString("DeployingSharePointAgentMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to DeploymentData.xml.
+        /// </summary>
+        internal static string DeploymentDataFileName {
+            get {
+                return ResourceManager.GetString("DeploymentDataFileName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Disabled.
+        /// </summary>
+        internal static string Disabled {
+            get {
+                return ResourceManager.GetString("Disabled", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to E-mail users.
+        /// </summary>
+        internal static string EmailUsersLabel {
+            get {
+                return ResourceManager.GetString("EmailUsersLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enabled.
+        /// </summary>
+        internal static string Enabled {
+            get {
+                return ResourceManager.GetString("Enabled", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to EventReceiver.config.
+        /// </summary>
+        internal static string EventReceiverConfigFileName {
+            get {
+                return ResourceManager.GetString("EventReceiverConfigFileName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to OmitAccounts.txt.
+        /// </summary>
+        internal static string ExcludedAccountsFileName {
+            get {
+                return ResourceManager.GetString("ExcludedAccountsFileName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to OmitEventLog.txt.
+        /// </summary>
+        internal static string ExcludedEventLogFileName {
+            get {
+                return ResourceManager.GetString("ExcludedEventLogFileName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to OmitSitItemLocations.txt.
+        /// </summary>
+        internal static string ExcludedSitItemLocationsFileName {
+            get {
+                return ResourceManager.GetString("ExcludedSitItemLocationsFileName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to OmitSitSiteCollections.txt.
+        /// </summary>
+        internal static string ExcludedSitScFileName {
+            get {
+                return ResourceManager.GetString("ExcludedSitScFileName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to OmitSiteCollections.txt.
+        /// </summary>
+        internal static string ExcludedSiteCollectionsFileName {
+            get {
+                return ResourceManager.GetString("ExcludedSiteCollectionsFileName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to OmitViewItemLocations.txt.
+        /// </summary>
+        internal static string ExcludedViewItemLocationsFileName {
+            get {
+                return ResourceManager.GetString("ExcludedViewItemLocationsFileName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to OmitViewSiteCollections.txt.
+        /// </summary>
+        internal static string ExcludedViewSiteCollectionsFileName {
+            get {
+                return ResourceManager.GetString("ExcludedViewSiteCollectionsFileName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to OmitWebApplications.txt.
+        /// </summary>
+        internal static string ExcludedWebApplicationsFileName {
+            get {
+                return ResourceManager.GetString("ExcludedWebApplicationsFileName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The report folder for {0} does not exist: {1}.
+        /// </summary>
+        internal static string FolderForReportNotExistsForTimeStampErrorMessage {
+            get {
+                return ResourceManager.GetString("FolderForReportNotExistsForTimeStampErrorMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to IncludeSiteCollections.txt.
+        /// </summary>
+        internal static string IncludedSiteCollectionsFileName {
+            get {
+                return ResourceManager.GetString("IncludedSiteCollectionsFileName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to IncludeViewSites.txt.
+        /// </summary>
+        internal static string IncludedViewSitesFileName {
+            get {
+                return ResourceManager.GetString("IncludedViewSitesFileName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Inherited from parent.
+        /// </summary>
+        internal static string InheritFromParentEventValue {
+            get {
+                return ResourceManager.GetString("InheritFromParentEventValue", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Item path.
+        /// </summary>
+        internal static string ItemPathPropertyName {
+            get {
+                return ResourceManager.GetString("ItemPathPropertyName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to List type.
+        /// </summary>
+        internal static string ListObjectTypePropertyName {
+            get {
+                return ResourceManager.GetString("ListObjectTypePropertyName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to netNamedPipeBinding.
+        /// </summary>
+        internal static string NetTcpMessageSecurity {
+            get {
+                return ResourceManager.GetString("NetTcpMessageSecurity", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to netTcpBinding.
+        /// </summary>
+        internal static string NetTcpTransportSecurity {
+            get {
+                return ResourceManager.GetString("NetTcpTransportSecurity", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Name.
+        /// </summary>
+        internal static string ObjectNamePropertyName {
+            get {
+                return ResourceManager.GetString("ObjectNamePropertyName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Parent.
+        /// </summary>
+        internal static string ObjectParentPropertyName {
+            get {
+                return ResourceManager.GetString("ObjectParentPropertyName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Permission.
+        /// </summary>
+        internal static string Permission {
+            get {
+                return ResourceManager.GetString("Permission", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Permissions.
+        /// </summary>
+        internal static string Permissions {
+            get {
+                return ResourceManager.GetString("Permissions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to , .
+        /// </summary>
+        internal static string PermissionsListItemDelimeter {
+            get {
+                return ResourceManager.GetString("PermissionsListItemDelimeter", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Port.
+        /// </summary>
+        internal static string Port {
+            get {
+                return ResourceManager.GetString("Port", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Provider.config.
+        /// </summary>
+        internal static string ProviderConfigFileName {
+            get {
+                return ResourceManager.GetString("ProviderConfigFileName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to RealtimeConfiguration.xml.
+        /// </summary>
+        internal static string RealtimeConfigFileName {
+            get {
+                return ResourceManager.GetString("RealtimeConfigFileName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} {1}.
+        /// </summary>
+        internal static string RolePermissionsTemplate {
+            get {
+                return ResourceManager.GetString("RolePermissionsTemplate", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Role.
+        /// </summary>
+        internal static string RoleTitle {
+            get {
+                return ResourceManager.GetString("RoleTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Offline.
+        /// </summary>
+        internal static string SPStatusOfline {
+            get {
+                return ResourceManager.GetString("SPStatusOfline", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Online.
+        /// </summary>
+        internal static string SPStatusOnline {
+            get {
+                return ResourceManager.GetString("SPStatusOnline", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unknown.
+        /// </summary>
+        internal static string SPStatusUknown {
+            get {
+                return ResourceManager.GetString("SPStatusUknown", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Service.config.
+        /// </summary>
+        internal static string ServiceConfigFileName {
+            get {
+                return ResourceManager.GetString("ServiceConfigFileName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Site administrator.
+        /// </summary>
+        internal static string SiteAdmin {
+            get {
+                return ResourceManager.GetString("SiteAdmin", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Site auditor.
+        /// </summary>
+        internal static string SiteAuditor {
+            get {
+                return ResourceManager.GetString("SiteAuditor", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Template.
+        /// </summary>
+        internal static string TemplatePropertyName {
+            get {
+                return ResourceManager.GetString("TemplatePropertyName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Title.
+        /// </summary>
+        internal static string TitlePropertyName {
+            get {
+                return ResourceManager.GetString("TitlePropertyName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unable to write the configuration: {0}.
+        /// </summary>
+        internal static string UnableWriteConfigurationMessage {
+            get {
+                return ResourceManager.GetString("UnableWriteConfigurationMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to URL.
+        /// </summary>
+        internal static string Url {
+            get {
+                return ResourceManager.GetString("Url", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to URL.
+        /// </summary>
+        internal static string UrlPropertyName {
+            get {
+                return ResourceManager.GetString("UrlPropertyName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to User.
+        /// </summary>
+        internal static string User {
+            get {
+                return ResourceManager.GetString("User", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0}{1}: {2}.
+        /// </summary>
+        internal static string UserPermissionTemplate {
+            get {
+                return ResourceManager.GetString("UserPermissionTemplate", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Value.
+        /// </summary>
+        internal static string Value {
+            get {
+                return ResourceManager.GetString("Value", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Zone.
+        /// </summary>
+        internal static string Zone {
+            get {
+                return ResourceManager.GetString("Zone", resourceCulture);
             }
         }
     }
