@@ -18,6 +18,11 @@ namespace Ellavan.SharePoint.Audit.Services.Interfaces
         [EnumMember]
         DenyWrite,
         [EnumMember]
-        DenyAll
+        DenyAll,
+        // Anonymous access on or off, as the Spa core shows a zone.
+        [EnumMember]
+        Enabled = 0x10,
+        [EnumMember]
+        Disabled = 0x11
     }
 }

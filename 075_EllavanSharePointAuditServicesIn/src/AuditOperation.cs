@@ -56,6 +56,9 @@ namespace Ellavan.SharePoint.Audit.Services.Interfaces
         [EnumMember]
         ItemUndeclare,
         [EnumMember]
-        ReceiverError
+        ReceiverError,
+        // The names the Spa core converts a list change to.
+        [EnumMember]
+        ListUpdated
 	}
 }

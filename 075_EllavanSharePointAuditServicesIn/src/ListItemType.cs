@@ -11,6 +11,8 @@ namespace Ellavan.SharePoint.Audit.Services.Interfaces
         [EnumMember]
         Item = 1,
         [EnumMember]
-        Document = 2
+        Document = 2,
+        [EnumMember]
+        Folder = 3
     }
 }

@@ -33,6 +33,29 @@ namespace Ellavan.SharePoint.Audit.Services.Interfaces
         SecRoleBindBreakInherit = 40,
 
         [EnumMember]
-        Custom = 100
+        Custom = 100,
+        // The security event kinds the Spa core asks the agent for.
+        [EnumMember]
+        Add = 101,
+        [EnumMember]
+        Edit = 102,
+        [EnumMember]
+        PermissionsEdit = 103,
+        [EnumMember]
+        Remove = 104,
+        [EnumMember]
+        RoleBindingEdit = 105,
+        [EnumMember]
+        RoleDefinitionEdit = 106,
+        [EnumMember]
+        SecurityGroupEdit = 107,
+        [EnumMember]
+        SiteCollectionAdminEdit = 108,
+        [EnumMember]
+        UserAdded = 109,
+        [EnumMember]
+        UserDeleted = 110,
+        [EnumMember]
+        UserManagementSettingsEdit = 111
     }
 }

@@ -16,5 +16,12 @@ namespace Ellavan.SharePoint.Audit.Services.Interfaces
         WindowsService = 2,
         [EnumMember] 
         IssService = 3,
+        // The SharePoint services the Spa core names.
+        [EnumMember]
+        SharePoint5WindowsTimerService = 4,
+        [EnumMember]
+        WindowsSharePointServicesSearch = 5,
+        [EnumMember]
+        SharePointAdministration = 6
     }
 }

@@ -16,5 +16,9 @@ namespace Ellavan.SharePoint.Audit.Services.Interfaces
         AddContentPrevented = 2,
         [EnumMember]
         NoLocked = 3,
+        [EnumMember]
+        LockedForDeletion = 4,
+        [EnumMember]
+        NoAccess = 5
     }
 }

@@ -16,6 +16,15 @@ namespace Ellavan.SharePoint.Audit.Services.Interfaces
         [EnumMember]
         WebApplicationDeployed = 2,
         [EnumMember]
-        GlobalAndWebApplicationDeployed = 3
+        GlobalAndWebApplicationDeployed = 3,
+        // The deployment job states the Spa core shows.
+        [EnumMember]
+        Deployed = 0x10,
+        [EnumMember]
+        DeploymentInProgress = 0x11,
+        [EnumMember]
+        RetractionInProgress = 0x12,
+        [EnumMember]
+        RetractionFailed = 0x13
     }
 }

@@ -19,6 +19,8 @@ namespace Ellavan.SharePoint.Audit.Services.Interfaces
         [EnumMember]
         Extranet = 4,
         [EnumMember]
-        AllZones = 0xff
+        AllZones = 0xff,
+        [EnumMember]
+        Undefined = -1
     }
 }

@@ -6,7 +6,8 @@ namespace Ellavan.Spa.Core.Configurations.Interfaces
     {
         Farm,
         WebApplication,
-        SiteCollection
+        SiteCollection,
+        All
     }
 
     [Flags]

@@ -8,6 +8,12 @@ namespace Ellavan.Spa.Services.Interfaces
 		Removed,
 
 		NotUpdated,
-		NotRemoved
+		NotRemoved,
+		// The states the Spa core gives a configured item.
+		Unset,
+		None,
+		Enabled,
+		Started,
+		Warning
 	}
 }

@@ -22,6 +22,12 @@ namespace Ellavan.Spa.Services.Interfaces
 	{
 		Html,
 		Csv,
-		Zip
+		Zip,
+		// The report kinds the Spa core converts and mails.
+		UnknownType = 0x0,
+		CanceledAccessRules = 0x4,
+		DailyAuditError = 0x8,
+		Summary = 0x10,
+		Attachment = 0x20
 	}
 }

@@ -30,6 +30,8 @@ namespace Ellavan.Spa.Services.Interfaces
 		All = SecGroupCreate | SecGroupDelete | SecGroupMemberAdd | SecGroupMemberDel
 			  | SecRoleDefCreate | SecRoleDefDelete | SecRoleDefModify
 			  | SecRoleBindUpdate
-			  | SecRoleDefBreakInherit | SecRoleBindInherit | SecRoleBindBreakInherit
+			  | SecRoleDefBreakInherit | SecRoleBindInherit | SecRoleBindBreakInherit,
+		// The permission changes alone.
+		PermissionsOnly = SecRoleDefCreate | SecRoleDefDelete | SecRoleDefModify | SecRoleDefBreakInherit | SecRoleBindUpdate | SecRoleBindInherit | SecRoleBindBreakInherit
 	}
 }

@@ -11,13 +11,21 @@ namespace Ellavan.Spa.Services.Interfaces
 		None = 0,
 		Content = 0x1,
 		Security = 0x2,
-		View = 0x4
+		View = 0x4,
+		// The kinds the Spa core filters and selects by.
+		Errors = 0x8,
+		ItemLevel = 0x10,
+		Web = 0x20,
+		SiteCollectionViews = View,
+		ViewOnly = View,
+		All = Content | Security | View | Errors
 	}
 
 	public enum SharePointObjectType
 	{
 		WebApplication,
 		SiteCollection,
-		WebSite
+		WebSite,
+		Farm
 	}
 }

@@ -25,6 +25,7 @@ namespace Ellavan.SharePoint.Audit.Services.Interfaces.Omits
     {
         None = 0, // no omit objects
         Exclude, // exclude omit objects
-        Include, // include only omit objects
+        Include, // include only omit objects,
+        SPAAuditing, // the UI omits of SharePoint auditing
     }
 }

@@ -38,7 +38,7 @@ namespace Ellavan.Spa.Core.Audit
         {
             // Tagged with the SQLServer visibility mask, unlike AddProperty, which always uses
             // SharePoint.
-            source.ObjectProperties.Add(new AuditObjectProperty(VisibilityMasks.SQLServer)
+            source.ObjectProperties.Add(new AuditObjectProperty(VisibilityMasks.Database)
             {
                 DisplayName = displayName,
                 Value = value,

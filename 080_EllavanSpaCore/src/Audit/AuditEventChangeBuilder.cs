@@ -53,7 +53,7 @@ namespace Ellavan.Spa.Core.Audit
             // Other web operations set just the core fields above and get no object id.
             switch (evt.Operation)
             {
-                case WebAuditOperation.WebCreated:
+                case WebAuditOperation.WebProvisioned:
                     HandleWebCreatedEvent(helper, evt);
                     break;
                 case WebAuditOperation.WebMoved:
@@ -372,7 +372,7 @@ namespace Ellavan.Spa.Core.Audit
         {
             return OperationMap.ContainsKey(op) 
                 ? OperationMap[op] 
-                : AuditChangeType.None;
+                : AuditChangeType.Unknown;
         }
 
         /// <summary>
@@ -384,24 +384,24 @@ namespace Ellavan.Spa.Core.Audit
         {
             return new Dictionary<AuditOperation, AuditChangeType>()
             {
-                { AuditOperation.ListItemAdded, AuditChangeType.Added },
-                { AuditOperation.ListCreated, AuditChangeType.Added },
-                { AuditOperation.ListItemDeleted, AuditChangeType.Removed },
+                { AuditOperation.ItemAdded, AuditChangeType.Added },
+                { AuditOperation.ListAdded, AuditChangeType.Added },
+                { AuditOperation.ItemDeleted, AuditChangeType.Removed },
                 { AuditOperation.ListDeleted, AuditChangeType.Removed },
-                { AuditOperation.SiteCollectionDeleted, AuditChangeType.Removed },
+                { AuditOperation.SiteDeleted, AuditChangeType.Removed },
                 { AuditOperation.WebDeleted, AuditChangeType.Removed },
-                { AuditOperation.WebCreated, AuditChangeType.Added },
-                { AuditOperation.ListItemAttachmentAdded, AuditChangeType.Modified },
-                { AuditOperation.ListItemAttachmentDeleted, AuditChangeType.Modified },
-                { AuditOperation.ListItemCheckedOut, AuditChangeType.CheckedOut },
-                { AuditOperation.ListItemCheckedIn, AuditChangeType.CheckedIn },
-                { AuditOperation.ListItemUncheckedOut, AuditChangeType.UncheckedOut },
-                { AuditOperation.ListItemUpdated, AuditChangeType.Modified },
+                { AuditOperation.WebProvisioned, AuditChangeType.Added },
+                { AuditOperation.ItemAttachmentAdded, AuditChangeType.Modified },
+                { AuditOperation.ItemAttachmentDeleted, AuditChangeType.Modified },
+                { AuditOperation.ItemCheckedOut, AuditChangeType.CheckedOut },
+                { AuditOperation.ItemCheckedIn, AuditChangeType.CheckedIn },
+                { AuditOperation.ItemUncheckedOut, AuditChangeType.UncheckedOut },
+                { AuditOperation.ItemUpdated, AuditChangeType.Modified },
                 { AuditOperation.ListUpdated, AuditChangeType.Modified },
-                { AuditOperation.ListItemFileMoved, AuditChangeType.Moved },
+                { AuditOperation.ItemFileMoved, AuditChangeType.Moved },
                 { AuditOperation.WebMoved, AuditChangeType.Moved },
-                { AuditOperation.Declare, AuditChangeType.Modified },
-                { AuditOperation.Undeclare, AuditChangeType.Modified }
+                { AuditOperation.ItemDeclare, AuditChangeType.Modified },
+                { AuditOperation.ItemUndeclare, AuditChangeType.Modified }
             };
         }
     }

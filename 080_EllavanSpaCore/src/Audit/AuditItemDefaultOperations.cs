@@ -46,62 +46,62 @@ namespace Ellavan.Spa.Core.Audit
             // Every default web operation is created with the web-level filter. Each model is
             // passed to AddOrUpdate together with AddWebOperationLevel, the helper for web
             // operations.
-            var webAddingOperationModel = AuditOperationHelper.Create(WebAuditOperation.WebAdding, SiteLevelWebOperationFilters.WebLevel);
+            var webAddingOperationModel = AuditOperationHelper.Create(WebAuditOperation.WebAdding, SiteLevelWebOperationFilters.AllChildsObjects);
             siteOperations.WebAuditOperations.AddOrUpdate(webAddingOperationModel, AuditOperationHelper.AddWebOperationLevel);
 
-            var webDeletedOperationModel = AuditOperationHelper.Create(WebAuditOperation.WebDeleted, SiteLevelWebOperationFilters.WebLevel);
+            var webDeletedOperationModel = AuditOperationHelper.Create(WebAuditOperation.WebDeleted, SiteLevelWebOperationFilters.AllChildsObjects);
             siteOperations.WebAuditOperations.AddOrUpdate(webDeletedOperationModel, AuditOperationHelper.AddWebOperationLevel);
 
-            var webMovedOperationModel = AuditOperationHelper.Create(WebAuditOperation.WebMoved, SiteLevelWebOperationFilters.WebLevel);
+            var webMovedOperationModel = AuditOperationHelper.Create(WebAuditOperation.WebMoved, SiteLevelWebOperationFilters.AllChildsObjects);
             siteOperations.WebAuditOperations.AddOrUpdate(webMovedOperationModel, AuditOperationHelper.AddWebOperationLevel);
 
-            var webProvisionedOperationModel = AuditOperationHelper.Create(WebAuditOperation.WebProvisioned, SiteLevelWebOperationFilters.WebLevel);
+            var webProvisionedOperationModel = AuditOperationHelper.Create(WebAuditOperation.WebProvisioned, SiteLevelWebOperationFilters.AllChildsObjects);
             siteOperations.WebAuditOperations.AddOrUpdate(webProvisionedOperationModel, AuditOperationHelper.AddWebOperationLevel);
 
             // List operations use the list-level filter and AddListOperationLevel. Pairing a list
             // model with the web or item helper would mix filter types across collections.
-            var listAddOperationModel = AuditOperationHelper.Create(ListAuditOperation.ListAdd, SiteLevelListOperationFilters.ListLevel);
+            var listAddOperationModel = AuditOperationHelper.Create(ListAuditOperation.ListAdded, SiteLevelListOperationFilters.AllChildsObjects);
             siteOperations.ListAuditOperations.AddOrUpdate(listAddOperationModel, AuditOperationHelper.AddListOperationLevel);
 
-            var listDeleteOperationModel = AuditOperationHelper.Create(ListAuditOperation.ListDelete, SiteLevelListOperationFilters.ListLevel);
+            var listDeleteOperationModel = AuditOperationHelper.Create(ListAuditOperation.ListDeleted, SiteLevelListOperationFilters.AllChildsObjects);
             siteOperations.ListAuditOperations.AddOrUpdate(listDeleteOperationModel, AuditOperationHelper.AddListOperationLevel);
 
             // item operations
-            var operationItemAdd = AuditOperationHelper.Create(ItemAuditOperation.ItemAdd, SiteLevelItemOperationFilters.ListItemLevel);
+            var operationItemAdd = AuditOperationHelper.Create(ItemAuditOperation.ItemAdded, SiteLevelItemOperationFilters.AllChildsObjects);
             // All nine default item operations share the list-item filter and go through
             // AddItemOperationLevel. When adding an operation here, also add its display name to
             // GetItemOperations if it should be looked up by name.
             siteOperations.ItemAuditOperations.AddOrUpdate(operationItemAdd, AuditOperationHelper.AddItemOperationLevel);
 
-            var operationItemAttachmentAdded = AuditOperationHelper.Create(ItemAuditOperation.ItemAttachmentAdded, SiteLevelItemOperationFilters.ListItemLevel);
+            var operationItemAttachmentAdded = AuditOperationHelper.Create(ItemAuditOperation.ItemAttachmentAdded, SiteLevelItemOperationFilters.AllChildsObjects);
             siteOperations.ItemAuditOperations.AddOrUpdate(operationItemAttachmentAdded, AuditOperationHelper.AddItemOperationLevel);
 
             var operationItemAttachmentDeleted = AuditOperationHelper.Create(
                 ItemAuditOperation.ItemAttachmentDeleted,
-                SiteLevelItemOperationFilters.ListItemLevel);
+                SiteLevelItemOperationFilters.AllChildsObjects);
             siteOperations.ItemAuditOperations.AddOrUpdate(operationItemAttachmentDeleted, AuditOperationHelper.AddItemOperationLevel);
 
-            var operationItemCheckedIn = AuditOperationHelper.Create(ItemAuditOperation.ItemCheckedIn, SiteLevelItemOperationFilters.ListItemLevel);
+            var operationItemCheckedIn = AuditOperationHelper.Create(ItemAuditOperation.ItemCheckedIn, SiteLevelItemOperationFilters.AllChildsObjects);
             siteOperations.ItemAuditOperations.AddOrUpdate(operationItemCheckedIn, AuditOperationHelper.AddItemOperationLevel);
 
-            var operationItemCheckedOut = AuditOperationHelper.Create(ItemAuditOperation.ItemCheckedOut, SiteLevelItemOperationFilters.ListItemLevel);
+            var operationItemCheckedOut = AuditOperationHelper.Create(ItemAuditOperation.ItemCheckedOut, SiteLevelItemOperationFilters.AllChildsObjects);
             siteOperations.ItemAuditOperations.AddOrUpdate(operationItemCheckedOut, AuditOperationHelper.AddItemOperationLevel);
 
-            var operationItemUncheckedOut = AuditOperationHelper.Create(ItemAuditOperation.ItemUncheckedOut, SiteLevelItemOperationFilters.ListItemLevel);
+            var operationItemUncheckedOut = AuditOperationHelper.Create(ItemAuditOperation.ItemUncheckedOut, SiteLevelItemOperationFilters.AllChildsObjects);
             siteOperations.ItemAuditOperations.AddOrUpdate(operationItemUncheckedOut, AuditOperationHelper.AddItemOperationLevel);
 
-            var operationItemDeleted = AuditOperationHelper.Create(ItemAuditOperation.ItemDeleted, SiteLevelItemOperationFilters.ListItemLevel);
+            var operationItemDeleted = AuditOperationHelper.Create(ItemAuditOperation.ItemDeleted, SiteLevelItemOperationFilters.AllChildsObjects);
             siteOperations.ItemAuditOperations.AddOrUpdate(operationItemDeleted, AuditOperationHelper.AddItemOperationLevel);
 
             var operationItemFileConverted = AuditOperationHelper.Create(
                 ItemAuditOperation.ItemFileConverted,
-                SiteLevelItemOperationFilters.ListItemLevel);
+                SiteLevelItemOperationFilters.AllChildsObjects);
             siteOperations.ItemAuditOperations.AddOrUpdate(operationItemFileConverted, AuditOperationHelper.AddItemOperationLevel);
 
-            var operationItemFileMoved = AuditOperationHelper.Create(ItemAuditOperation.ItemFileMoved, SiteLevelItemOperationFilters.ListItemLevel);
+            var operationItemFileMoved = AuditOperationHelper.Create(ItemAuditOperation.ItemFileMoved, SiteLevelItemOperationFilters.AllChildsObjects);
             siteOperations.ItemAuditOperations.AddOrUpdate(operationItemFileMoved, AuditOperationHelper.AddItemOperationLevel);
 
-            var operationItemUpdated = AuditOperationHelper.Create(ItemAuditOperation.ItemUpdated, SiteLevelItemOperationFilters.ListItemLevel);
+            var operationItemUpdated = AuditOperationHelper.Create(ItemAuditOperation.ItemUpdated, SiteLevelItemOperationFilters.AllChildsObjects);
             siteOperations.ItemAuditOperations.AddOrUpdate(operationItemUpdated, AuditOperationHelper.AddItemOperationLevel);
 
             // Each call builds a new model, so callers may change the result without altering
@@ -126,7 +126,7 @@ namespace Ellavan.Spa.Core.Audit
                 AuditView = new AuditOperationModel<bool, WebLevelViewWebOperationFilters>()
                 {
                     Operation = false,
-                    OperationFilter = WebLevelViewWebOperationFilters.OperationsOnThisWeb
+                    OperationFilter = WebLevelViewWebOperationFilters.ThisObject
                 }
             };
 
@@ -193,8 +193,8 @@ namespace Ellavan.Spa.Core.Audit
             // enabled in the site defaults.
             return new Dictionary<string, ListAuditOperation>
                        {
-                           { Resources.OperationListAdded, ListAuditOperation.ListAdd },
-                           { Resources.OperationListDeleted, ListAuditOperation.ListDelete }
+                           { Resources.OperationListAdded, ListAuditOperation.ListAdded },
+                           { Resources.OperationListDeleted, ListAuditOperation.ListDeleted }
                        };
         }
 
@@ -212,7 +212,7 @@ namespace Ellavan.Spa.Core.Audit
             // compile time.
             return new Dictionary<string, ItemAuditOperation>
                        {
-                           { Resources.OperationItemAdded, ItemAuditOperation.ItemAdd },
+                           { Resources.OperationItemAdded, ItemAuditOperation.ItemAdded },
                            { Resources.OperationItemAttachmentAdded, ItemAuditOperation.ItemAttachmentAdded },
                            { Resources.OperationItemAttachmentDeleted, ItemAuditOperation.ItemAttachmentDeleted },
                            { Resources.OperationItemCheckedIn, ItemAuditOperation.ItemCheckedIn },

@@ -126,7 +126,7 @@ namespace Ellavan.Spa.Core.Audit {
                     isCentralAdministration ||
                     !this.IsFilteredAny(
                         GetSiteUrlsForAllZones(webApp, x),
-                        SharePointObjectType.Site,
+                        SharePointObjectType.WebSite,
                         omitAuditType));
         }
 

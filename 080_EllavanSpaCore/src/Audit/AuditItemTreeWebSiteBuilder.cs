@@ -158,7 +158,7 @@ namespace Ellavan.Spa.Core.Audit
                 return true;
             }
 
-            if (IsFilteredAny(siteUrls, SharePointObjectType.Site, SharePointAuditType.Content))
+            if (IsFilteredAny(siteUrls, SharePointObjectType.WebSite, SharePointAuditType.Content))
             {
                 return true;
             }

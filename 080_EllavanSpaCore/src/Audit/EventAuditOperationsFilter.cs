@@ -40,7 +40,7 @@ namespace Ellavan.Spa.Core.Audit
             // A site collection event is covered only by a setting on that same site collection
             // with the Current filter; no wider scope exists above it.
             context.Result = _auditConfigurations.OperationExists(
-                    @event.Id, AuditOperationHelper.Create<SiteAuditOperation, SiteLevelSiteOperationFilters>(operation, SiteLevelSiteOperationFilters.Current));
+                    @event.Id, AuditOperationHelper.Create<SiteAuditOperation, SiteLevelSiteOperationFilters>(operation, SiteLevelSiteOperationFilters.ThisObject));
 
             if (!context.Result)
             {
@@ -97,14 +97,14 @@ namespace Ellavan.Spa.Core.Audit
 
             // Site-level settings with Descendants cover every web; ChildWeb is added only for a
             // root web, so a site-level ChildWeb setting never covers a nested web.
-            SiteLevelWebOperationFilters Filter = SiteLevelWebOperationFilters.Descendants;
-            if (!hasParent) Filter |= SiteLevelWebOperationFilters.ChildWeb;
+            SiteLevelWebOperationFilters Filter = SiteLevelWebOperationFilters.AllChildsObjects;
+            if (!hasParent) Filter |= SiteLevelWebOperationFilters.ThisObjectChildsOnly;
             WebAuditOperation operation = AuditOperationConverter.ConvertOperation(@event.Operation);
 
             // Site scope is tried first and web scope second; the || stops at the first match, so
             // later lookups are skipped.
             context.Result = _auditConfigurations.OperationExists(siteKey, AuditOperationHelper.Create<WebAuditOperation, SiteLevelWebOperationFilters>(operation, Filter)) ||
-                       _auditConfigurations.OperationExists(@event.Id, AuditOperationHelper.Create<WebAuditOperation, WebLevelWebOperationFilters>(operation, WebLevelWebOperationFilters.Current));
+                       _auditConfigurations.OperationExists(@event.Id, AuditOperationHelper.Create<WebAuditOperation, WebLevelWebOperationFilters>(operation, WebLevelWebOperationFilters.ThisObject));
             // Returning here skips the parent lookup and the debug log for events already covered.
             if (context.Result) return;
 
@@ -113,7 +113,7 @@ namespace Ellavan.Spa.Core.Audit
                 WebSiteKey parentKey = new WebSiteKey(@event.ParentId, siteKey);
                 // A nested web is also covered when its parent web is set to audit ChildWeb
                 // operations; the parent key is built from ParentId within the same site.
-                context.Result |= _auditConfigurations.OperationExists(parentKey, AuditOperationHelper.Create<WebAuditOperation, WebLevelWebOperationFilters>(operation, WebLevelWebOperationFilters.ChildWeb));
+                context.Result |= _auditConfigurations.OperationExists(parentKey, AuditOperationHelper.Create<WebAuditOperation, WebLevelWebOperationFilters>(operation, WebLevelWebOperationFilters.ThisObjectChildsOnly));
             }
 
             if (!context.Result)
@@ -138,9 +138,9 @@ namespace Ellavan.Spa.Core.Audit
             SiteKey siteKey = webSiteKey.SiteKey;
             // Covered if the site audits the operation on all descendant lists, the web on its
             // child lists, or the list on itself, tried in that order.
-            context.Result = _auditConfigurations.OperationExists(siteKey, AuditOperationHelper.Create<ListAuditOperation, SiteLevelListOperationFilters>(operation, SiteLevelListOperationFilters.Descendants)) ||
-                       _auditConfigurations.OperationExists(webSiteKey, AuditOperationHelper.Create<ListAuditOperation, WebLevelListOperationFilters>(operation, WebLevelListOperationFilters.Children)) ||
-                       _auditConfigurations.OperationExists(@event.Id, AuditOperationHelper.Create<ListAuditOperation, ListLevelListOperationFilters>(operation, ListLevelListOperationFilters.Current));
+            context.Result = _auditConfigurations.OperationExists(siteKey, AuditOperationHelper.Create<ListAuditOperation, SiteLevelListOperationFilters>(operation, SiteLevelListOperationFilters.AllChildsObjects)) ||
+                       _auditConfigurations.OperationExists(webSiteKey, AuditOperationHelper.Create<ListAuditOperation, WebLevelListOperationFilters>(operation, WebLevelListOperationFilters.ThisObjectChildsOnly)) ||
+                       _auditConfigurations.OperationExists(@event.Id, AuditOperationHelper.Create<ListAuditOperation, ListLevelListOperationFilters>(operation, ListLevelListOperationFilters.ThisObject));
 
             if (!context.Result)
             {
@@ -191,10 +191,10 @@ namespace Ellavan.Spa.Core.Audit
             SiteKey siteKey = webSiteKey.SiteKey;
 
             context.Result =
-                _auditConfigurations.OperationExists(siteKey, AuditOperationHelper.Create<ItemAuditOperation, SiteLevelItemOperationFilters>(operation, SiteLevelItemOperationFilters.Descendants)) ||
-                _auditConfigurations.OperationExists(webSiteKey, AuditOperationHelper.Create<ItemAuditOperation, WebLevelItemOperationFilters>(operation, WebLevelItemOperationFilters.Children)) ||
-                _auditConfigurations.OperationExists(key, AuditOperationHelper.Create<ItemAuditOperation, ListLevelItemOperationFilters>(operation, ListLevelItemOperationFilters.Descendants)) ||
-                _auditConfigurations.OperationExists(itemEvent.Id, AuditOperationHelper.Create<ItemAuditOperation, ItemLevelItemOperationFilters>(operation, ItemLevelItemOperationFilters.Current));
+                _auditConfigurations.OperationExists(siteKey, AuditOperationHelper.Create<ItemAuditOperation, SiteLevelItemOperationFilters>(operation, SiteLevelItemOperationFilters.AllChildsObjects)) ||
+                _auditConfigurations.OperationExists(webSiteKey, AuditOperationHelper.Create<ItemAuditOperation, WebLevelItemOperationFilters>(operation, WebLevelItemOperationFilters.ThisObjectChildsOnly)) ||
+                _auditConfigurations.OperationExists(key, AuditOperationHelper.Create<ItemAuditOperation, ListLevelItemOperationFilters>(operation, ListLevelItemOperationFilters.AllChildsObjects)) ||
+                _auditConfigurations.OperationExists(itemEvent.Id, AuditOperationHelper.Create<ItemAuditOperation, ItemLevelItemOperationFilters>(operation, ItemLevelItemOperationFilters.ThisObject));
 
             if (!context.Result)
             {

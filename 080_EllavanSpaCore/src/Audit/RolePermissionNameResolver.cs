@@ -42,7 +42,7 @@ namespace Ellavan.Spa.Core.Audit
                 {RolePermissions.CreateAlerts, Properties.Resources.PermissionsCreateAlerts},
                 {RolePermissions.CreateGroups, Properties.Resources.PermissionsCreateGroups},
                 {RolePermissions.CreateSSCSite, Properties.Resources.PermissionsCreateSSCSite},
-                {RolePermissions.DeleteItems, Properties.Resources.PermissionsDeleteItems},
+                {RolePermissions.DeleteListItems, Properties.Resources.PermissionsDeleteItems},
                 {RolePermissions.DeleteVersions, Properties.Resources.PermissionsDeleteVersions},
                 {RolePermissions.EditListItems, Properties.Resources.PermissionsEditListItems},
                 {RolePermissions.EditMyUserInfo, Properties.Resources.PermissionsEditMyUserInfo},

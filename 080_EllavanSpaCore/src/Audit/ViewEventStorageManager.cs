@@ -102,7 +102,7 @@ namespace Ellavan.Spa.Core.Audit
 
             // Excluded accounts become exclude rules tagged "Configuration" and are merged with
             // the UI rules. The set removes any duplicate rules.
-            HashSet<OmitRule> rules = new HashSet<OmitRule>(inputData.ExcludedAccounts.Select(x => new OmitRule(OmitAction.Exclude, x, "Configuration")));
+            HashSet<OmitRule> rules = new HashSet<OmitRule>(inputData.ExcludedAccounts.Select(x => new OmitRule(OmitAction.All, x, "Configuration")));
             rules.UnionWith(inputData.ExcludedUIOmits);
       
             AuditFiltersBuilder filtersBuilder = new AuditFiltersBuilder(timeProvider.UtcNow, inputData.CommonConfiguration.EventsPerRequestCount);
@@ -149,7 +149,7 @@ namespace Ellavan.Spa.Core.Audit
         {
             // Only file and list-item views belong in the audit trail. Any other item type is
             // dropped before preprocessing, so it never reaches the cache.
-            if (source.ItemType != AuditEventItemType.Item && source.ItemType != AuditEventItemType.File)
+            if (source.ItemType != AuditEventItemType.ListItem && source.ItemType != AuditEventItemType.Document)
             {
                 Log.DebugFormat(CultureInfo.InvariantCulture, "View event {0} has unexpected item type, skipping it", source.ItemId);
                 return;

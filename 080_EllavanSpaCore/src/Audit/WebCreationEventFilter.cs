@@ -68,7 +68,7 @@ namespace Ellavan.Spa.Core.Audit
                 {
                     // The creation event itself is recorded and suppressed, so later events with
                     // the same correlation id and site key are treated as duplicates.
-                    case WebAuditOperation.WebCreated:
+                    case WebAuditOperation.WebProvisioned:
                         Log.InfoFormat(CultureInfo.InvariantCulture, "Adding web mapping to web cache: CorrelationId = {0}, SiteGuid = {1}", key.CorrelationId, key.Key.Id);
                         _webCache.Add(key);
                         return false; // we don't need to render this event

@@ -258,9 +258,9 @@ namespace Ellavan.Spa.Core.Configurations
             switch (x)
             {
                 case Ellavan.Spa.Core.Configurations.Interfaces.DeploymentMethod.CopyToTarget:
-                    return DeploymentMethod.CopyToTarget;
+                    return DeploymentMethod.Automatic;
                 case Ellavan.Spa.Core.Configurations.Interfaces.DeploymentMethod.RdpSession:
-                    return DeploymentMethod.RdpSession;
+                    return DeploymentMethod.Manual;
             }
             throw new InvalidCastException(EnumErrorMessage<Ellavan.Spa.Core.Configurations.Interfaces.DeploymentMethod, DeploymentMethod>(x));
         }
@@ -272,9 +272,9 @@ namespace Ellavan.Spa.Core.Configurations
         {
             switch (x)
             {
-                case DeploymentMethod.CopyToTarget:
+                case DeploymentMethod.Automatic:
                     return Ellavan.Spa.Core.Configurations.Interfaces.DeploymentMethod.CopyToTarget;
-                case DeploymentMethod.RdpSession:
+                case DeploymentMethod.Manual:
                     return Ellavan.Spa.Core.Configurations.Interfaces.DeploymentMethod.RdpSession;
             }
             throw new InvalidCastException(EnumErrorMessage<DeploymentMethod, Ellavan.Spa.Core.Configurations.Interfaces.DeploymentMethod>(x));

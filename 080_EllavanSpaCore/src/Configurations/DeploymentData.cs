@@ -17,7 +17,7 @@ namespace Ellavan.Spa.Core.Configurations
 
         public DeploymentData()
         {
-            State = DeploymentState.None;
+            State = DeploymentState.NotDeployed;
         }
 
         /// <summary>

@@ -714,7 +714,7 @@ namespace Ellavan.Spa.Core.Configurations
                 // Included site collections are added with full auditing and included view sites
                 // with view-only auditing. For example, 2 site URLs and 1 view URL give 3 items.
                 this.AddCustomAuditItems(list, this.IncludedSiteCollections, SharePointAuditType.All, SharePointObjectType.SiteCollection);
-                this.AddCustomAuditItems(list, this.IncludedViewSites, SharePointAuditType.ViewOnly, SharePointObjectType.Site);
+                this.AddCustomAuditItems(list, this.IncludedViewSites, SharePointAuditType.ViewOnly, SharePointObjectType.WebSite);
             }
             else
             {

@@ -23,7 +23,7 @@ namespace Ellavan.Spa.Core.Configurations
             AuditView = new AuditOperationModel<bool, WebLevelViewWebOperationFilters>
             {
                 Operation = false,
-                OperationFilter = WebLevelViewWebOperationFilters.NewSubWebView
+                OperationFilter = WebLevelViewWebOperationFilters.AllChildsObjects
             };
         }
 

@@ -7,6 +7,9 @@ namespace Ellavan.Spa.Common.Core.Configurations.Interfaces
     {
         UnknownType = 0,
         CanceledAccessRules = 0x1,
-        DailyAuditingError = 0x2
+        DailyAuditingError = 0x2,
+        None = UnknownType,
+        Summary = 0x4,
+        Attachment = 0x8
     }
 }

@@ -19,5 +19,13 @@ namespace MembershipTracker.ErrorCollector
         GroupPropertyReading,
         GroupEnumeration,
         SomeGroupsNotFound,
+        // The groups the Spa core treats as failures of the whole refresh.
+        Common,
+        Connection,
+        InvalidRoot,
+        Master,
+        OUsContainer,
+        Slave,
+        Unknown
     }
 }

@@ -223,7 +223,7 @@ namespace Ellavan.Spa.Core.Audit.Snapshot
 			var fieldId = GetFeatureUrl(change);
 			return _builder.GetChanges(
 							change,
-							ObjectType.Feature,
+							ObjectType.FarmFeature,
 							fieldId,
 							_farmUrl,
 							FillFeatureModel,
@@ -338,7 +338,7 @@ namespace Ellavan.Spa.Core.Audit.Snapshot
 			var data = change.OldValue ?? change.NewValue;
 			// The current deployment state is attached to the record's properties for every change
 			// except Add. It uses the old value when there is one, else the new one.
-			if (data != null && snapshotChange.ChangeType != ChangeType.Add)
+			if (data != null && snapshotChange.ChangeType != ChangeType.Added)
 			{
 				SnapshotExtensions.Add(snapshotChange.ObjectProperties, CommonItems.SolutionState, GetSolutionDeploymentStateDisplayName(data.DeploymentState));
 			}

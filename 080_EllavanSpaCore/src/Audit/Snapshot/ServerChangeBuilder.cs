@@ -36,7 +36,7 @@ namespace Ellavan.Spa.Core.Audit.Snapshot
                 var serverName = GetServerName(changeItem);
                 return this.snapshotChangeHelper.GetChanges(
                     changeItem,
-                    ObjectType.SpServer,
+                    ObjectType.Server,
                     serverName,
                     this.spCentralAdministration,
                     (by, x) => this.InsertAdditionData(by, x, serverName),
@@ -102,7 +102,7 @@ namespace Ellavan.Spa.Core.Audit.Snapshot
 
             return this.snapshotChangeHelper.GetChanges(
                 item,
-                ObjectType.SpServiceInstance,
+                ObjectType.Service,
                 name,
                 serverName,
                 this.ApplyAdditionalProperties,

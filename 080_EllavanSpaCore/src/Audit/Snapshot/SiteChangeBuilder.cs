@@ -35,7 +35,7 @@ namespace Ellavan.Spa.Core.Audit.Snapshot
 				var url = GetObjectPath(item);
 				var webAppPath = GetWebAppPath(item);
 
-				foreach (var change in changeBuilder.GetChanges<SiteData>(item, ObjectType.Site, url, webAppPath, GetPropertyChanges, (x, y) => addAdditionalData(x, y, webAppPath)))
+				foreach (var change in changeBuilder.GetChanges<SiteData>(item, ObjectType.SiteCollection, url, webAppPath, GetPropertyChanges, (x, y) => addAdditionalData(x, y, webAppPath)))
 				{
 					// The URL is set after the helper builds each change, so it replaces any URL
 					// the helper put there.

@@ -50,7 +50,7 @@ namespace Ellavan.Spa.Core.Audit.Snapshot
                             simpleChangeHandler(result, changeItem);
 
                         break;
-                    case ChangeType.Changed:
+                    case ChangeType.Modified:
                         // Only Changed records get detail records; Added and Removed records can
                         // only be filled in place by the simple handler.
                         if (complexChangeHandler != null)
@@ -87,7 +87,7 @@ namespace Ellavan.Spa.Core.Audit.Snapshot
             if (changeItem.OldValue == null && changeItem.NewValue != null) return ChangeType.Added;
             if (changeItem.OldValue != null && changeItem.NewValue == null) return ChangeType.Removed;
 
-            return ChangeType.Changed;
+            return ChangeType.Modified;
         }
     }
 }

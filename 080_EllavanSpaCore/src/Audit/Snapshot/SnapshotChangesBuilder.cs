@@ -92,7 +92,7 @@ namespace Ellavan.Spa.Core.Audit.Snapshot
         // Get rid of changes with empty details
         private static bool IsEmptyDetailsChange(SnapshotChange x)
         {
-            if (x.ChangeType == ChangeType.Changed && x.Details.Count <= 0)
+            if (x.ChangeType == ChangeType.Modified && x.Details.Count <= 0)
                 return true;
 
             return false;

@@ -253,7 +253,7 @@ namespace Ellavan.Spa.Core.Audit.Snapshot
 			{
 				obj =
 					changeHelper.CreateSnapshotChange(
-						ObjectType.WebAppZone, Spa.Common.Data.Snapshot.ChangeType.Modified,
+						ObjectType.AnonymousPolicy, Spa.Common.Data.Snapshot.ChangeType.Modified,
 						GetUrlZoneString(zone),
 						url
 					);
@@ -285,7 +285,7 @@ namespace Ellavan.Spa.Core.Audit.Snapshot
 					EqualityComparers.Equals, CancellationToken.None).
 				SelectMany(
 					up => changeHelper.GetChanges(up,
-						ObjectType.WebAppUser, $"{Resources.User} {GetUserName(up)} - {GetUrlZoneString(zone)}", url,
+						ObjectType.UserPolicy, $"{Resources.User} {GetUserName(up)} - {GetUrlZoneString(zone)}", url,
 						(obj, userPolicy) => GetPermissionPolicyChanges(obj, userPolicy, webAppData),
 						(obj, userPolicy) => SetProperties(obj, userPolicy, webAppData)));
 		}
@@ -358,7 +358,7 @@ namespace Ellavan.Spa.Core.Audit.Snapshot
 			string name = change.OldValue != null ? change.OldValue.Name :
 				change.NewValue != null ? change.NewValue.Name : string.Empty;
 
-			return changeHelper.GetChanges<PermissionPolicyData>(change, ObjectType.WebAppPolicy, name, url,
+			return changeHelper.GetChanges<PermissionPolicyData>(change, ObjectType.PermissionPolicy, name, url,
 				(obj, i) =>
 				{
 					SetCentralAdministration(obj);

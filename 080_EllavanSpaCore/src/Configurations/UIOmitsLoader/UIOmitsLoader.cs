@@ -23,7 +23,7 @@ namespace Ellavan.Spa.Core.Configurations.UIOmitsLoader
 
         public UIOmitsLoader(HostItemKey hostItemKey, OmitType omitType, ILog log)
         {
-            if (omitType == OmitType.Unknown)
+            if (omitType == OmitType.None)
                 throw new ArgumentException("Unknown type of omits.");
             _omitType = omitType;
             _typeNotSet = false;
@@ -70,13 +70,13 @@ namespace Ellavan.Spa.Core.Configurations.UIOmitsLoader
                     switch (actionName)
                     {
                         case "Exclude":
-                            omitAction = OmitAction.Exclude;
+                            omitAction = OmitAction.All;
                             break;
                         case "ExcludeExceptViews":
-                            omitAction = OmitAction.ExcludeExceptViews;
+                            omitAction = OmitAction.Change;
                             break;
                         case "ExcludeViews":
-                            omitAction = OmitAction.ExcludeViews;
+                            omitAction = OmitAction.Read;
                             break;
                         default:
                             LogWarning(String.Format("Omit's node '{0}' has incorrect value of action attribute: '{1}'.", omitNode.Key, actionNode));
