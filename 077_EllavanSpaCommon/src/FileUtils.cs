@@ -7,6 +7,22 @@ namespace Ellavan.Spa.Common
 
     public static class FileUtils
     {
+        public static string PathCombine(params string[] paths)
+        {
+            return System.IO.Path.Combine(paths);
+        }
+
+        /// <summary>
+        /// Throws FileNotFoundException where the file is missing.
+        /// </summary>
+        public static void CheckFileIsExists(string fileName)
+        {
+            if (!System.IO.File.Exists(fileName))
+            {
+                throw new System.IO.FileNotFoundException("File not found: " + fileName, fileName);
+            }
+        }
+
         /// <summary>
         /// Extension of the file written instead of the target when a file is created by temp.
         /// </summary>

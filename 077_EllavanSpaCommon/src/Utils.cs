@@ -19,7 +19,7 @@ namespace Ellavan.Spa.Common
         /// Throws ArgumentNullException when map is null and ArgumentOutOfRangeException when the
         /// key is absent, so a found value is always returned.
         /// </summary>
-        public static TValue GetKeyValue<TKey, TValue>(IDictionary<TKey, TValue> map, TKey key, string keyNotFoundMessage)
+        public static TValue GetKeyValue<TKey, TValue>(this IDictionary<TKey, TValue> map, TKey key, string keyNotFoundMessage)
         {
             if (map == null)
             {

@@ -7,6 +7,11 @@ namespace Ellavan.Spa.Core
     /// </summary>
     public class DeployAgentException : Exception
     {
+        public DeployAgentException(int exitCode)
+            : this(exitCode, string.Format(System.Globalization.CultureInfo.InvariantCulture, "The agent deployment ended with code {0}.", exitCode))
+        {
+        }
+
         /// <summary>
         ///     Initializes a new instance of the <see cref="DeployAgentException" /> class with the specified error code
         ///     and the specified message.

@@ -29,6 +29,11 @@ namespace Ellavan.Spa.Core
             return g;
         }
 
+        public static string GetHostConfigurationFileName(IProductInfo productInfo)
+        {
+            return Ellavan.Spa.Common.Core.ProductConfigurationHelper.GetHostConfigurationFileName(productInfo);
+        }
+
         public static string GetProductRegistryKey()
         {
             return legacyProductRegKey;

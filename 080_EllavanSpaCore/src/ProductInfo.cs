@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Core.Configurations.Interfaces;
+using Nodes = Ellavan.Spa.Core.Configurations.Interfaces.Nodes;
 
 namespace Ellavan.Spa.Core
 {

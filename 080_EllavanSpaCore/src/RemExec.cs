@@ -15,6 +15,15 @@ namespace Ellavan.Spa.Core
 {
     public class RemExec : IRemExec
     {
+        /// <summary>
+        /// The WMI Win32_Process properties the wait for the deploy program reads.
+        /// </summary>
+        private static class Params
+        {
+            public const string CommandLine = "CommandLine";
+            public const string ProcessId = "ProcessId";
+        }
+
         private const uint WaitResultAbandoned = 129;
         private const uint WaitResultCancelled = 1;
         private const uint WaitResultTimeout = 258;

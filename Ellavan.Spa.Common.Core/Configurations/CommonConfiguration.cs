@@ -24,6 +24,8 @@ namespace Ellavan.Spa.Common.Core.Configurations
         string SitDataPath { get; }
 
         AuditArchiveConfiguration GetAuditArchiveConfiguration();
+
+        int GetBulkActivityRecordCount();
     }
 
     /// <summary>
@@ -73,6 +75,14 @@ namespace Ellavan.Spa.Common.Core.Configurations
             return new AuditArchiveConfiguration();
         }
 
+        /// <summary>
+        /// How many activity records go to the archive in one bulk.
+        /// </summary>
+        public int GetBulkActivityRecordCount()
+        {
+            return GetAuditArchiveConfiguration().BulkNodeCount;
+        }
+
         public void Lock()
         {
             lockPolicy.Lock();
@@ -113,6 +123,11 @@ namespace Ellavan.Spa.Common.Core.Configurations
             return Path.Combine(tempDataPath, "Email");
         }
     }
+}
+
+namespace Ellavan.Spa.Common.Core
+{
+    using Ellavan.Vma.Common.Configurations.Host;
 
     /// <summary>
     /// Where a product keeps its installation and configuration on this machine.

@@ -16,7 +16,7 @@ namespace Ellavan.Spa.Common.Core.Logging
         /// Appends the entry and flushes it at once; a null writer only traces the entry. A failing
         /// writer is traced, never thrown, so health logging never stops the caller's job.
         /// </summary>
-        public static void LogEvent(IDataSetWriter<LogEventInfo> writer, LogEventInfo info)
+        public static void LogEvent(this IDataSetWriter<LogEventInfo> writer, LogEventInfo info)
         {
             if (info == null)
             {

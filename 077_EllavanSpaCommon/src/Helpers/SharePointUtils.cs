@@ -4,7 +4,7 @@ namespace Ellavan.Spa.Common.Helpers
 {
     public static class SharePointUtils
     {
-        public static string RemoveProviderPartFromLoginName(string loginName)
+        public static string RemoveProviderPartFromLoginName(this string loginName)
         {
             if (string.IsNullOrEmpty(loginName))
             {

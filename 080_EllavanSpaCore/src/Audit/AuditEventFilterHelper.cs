@@ -4,6 +4,7 @@ using Ellavan.Spa.Common;
 using Ellavan.Spa.Core.Logging;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.Spa.Services.Interfaces;
+using Ellavan.Spa.Common.Core.Logging;
 
 namespace Ellavan.Spa.Core.Audit
 {

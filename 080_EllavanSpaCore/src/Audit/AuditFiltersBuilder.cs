@@ -10,7 +10,7 @@ using Ellavan.Spa.Services.Interfaces;
 
 namespace Ellavan.Spa.Core.Audit
 {
-    public class AuditFiltersBuilder
+    public partial class AuditFiltersBuilder
     {
         private readonly DateTime _endTime;
         private readonly uint _rowLimit;

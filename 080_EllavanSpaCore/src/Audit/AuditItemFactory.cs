@@ -2,6 +2,7 @@ using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Services.Interfaces;
 using System;
+using Ellavan.Spa.Common;
 
 namespace Ellavan.Spa.Core.Audit
 {
@@ -11,6 +12,11 @@ namespace Ellavan.Spa.Core.Audit
     /// </summary>
     public class AuditItemFactory : AuditItemFactoryBase, IAuditItemFactory
     {
+        public AuditItemFactory(Ellavan.Spa.Services.Interfaces.AuditItemState? defaultItemState, int siteCollectionLogRetention, IDateTimeProvider timeProvider)
+            : base(defaultItemState, siteCollectionLogRetention, timeProvider)
+        {
+        }
+
         public SnapshotAuditItem Create()
         {
             SnapshotAuditItem result = new SnapshotAuditItem();

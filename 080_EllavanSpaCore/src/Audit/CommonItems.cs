@@ -11,17 +11,17 @@ namespace Ellavan.Spa.Core.Audit
     /// </summary>
     internal static class DetailsChangeHelper
     {
-        public static void Add(ICollection<ChangeDetail> details, string displayName, string name, string oldValue, string newValue)
+        public static void Add(this ICollection<ChangeDetail> details, string displayName, string name, string oldValue, string newValue)
         {
             details.Add(new SingleChangeDetail(displayName, name, new ChangeItem<string> { OldValue = oldValue, NewValue = newValue }));
         }
 
-        public static void Add(ICollection<ChangeDetail> details, ObjectItemProperty property, string oldValue, string newValue)
+        public static void Add(this ICollection<ChangeDetail> details, ObjectItemProperty property, string oldValue, string newValue)
         {
             Add(details, property.DisplayName, property.Name, oldValue, newValue);
         }
 
-        public static void Add<T>(ICollection<ChangeDetail> details, IEnumerable<T> oldValues, IEnumerable<T> newValues, string displayName, string name, Func<T, string> toString)
+        public static void Add<T>(this ICollection<ChangeDetail> details, IEnumerable<T> oldValues, IEnumerable<T> newValues, string displayName, string name, Func<T, string> toString)
         {
             var oldSet = new HashSet<string>((oldValues ?? Enumerable.Empty<T>()).Select(toString), StringComparer.OrdinalIgnoreCase);
             var newSet = new HashSet<string>((newValues ?? Enumerable.Empty<T>()).Select(toString), StringComparer.OrdinalIgnoreCase);
@@ -40,7 +40,7 @@ namespace Ellavan.Spa.Core.Audit
             }
         }
 
-        public static void Add<T>(ICollection<ChangeDetail> details, IEnumerable<T> oldValues, IEnumerable<T> newValues, ObjectItemProperty property, Func<T, string> toString)
+        public static void Add<T>(this ICollection<ChangeDetail> details, IEnumerable<T> oldValues, IEnumerable<T> newValues, ObjectItemProperty property, Func<T, string> toString)
         {
             Add(details, oldValues, newValues, property.DisplayName, property.Name, toString);
         }
@@ -72,15 +72,15 @@ namespace Ellavan.Spa.Core.Audit
         public static readonly ObjectItemProperty DisplayName = new ObjectItemProperty { DisplayName = "Display Name", Name = "DisplayName" };
         public static readonly ObjectItemProperty GrantPermissions = new ObjectItemProperty { DisplayName = "Grant Permissions", Name = "GrantPermissions" };
         public const string LockForDeletion = "Locked for deletion";
-        public static readonly ObjectItemProperty LockStatus = new ObjectItemProperty { DisplayName = "Lock Status", Name = "LockStatus" };
-        public static readonly ObjectItemProperty LockStatusTooltip = new ObjectItemProperty { DisplayName = "Lock Status Tooltip", Name = "LockStatusTooltip" };
+        public const string LockStatus = "Lock status";
+        public const string LockStatusTooltip = "LockStatus";
         public static readonly ObjectItemProperty Name = new ObjectItemProperty { DisplayName = "Name", Name = "Name" };
         public const string NoAccess = "No access";
         public const string NotLocked = "Not locked";
         public static readonly ObjectItemProperty Permission = new ObjectItemProperty { DisplayName = "Permission", Name = "Permission" };
         public static readonly ObjectItemProperty PermissionInheritance = new ObjectItemProperty { DisplayName = "Permission Inheritance", Name = "PermissionInheritance" };
-        public static readonly ObjectItemProperty QuotaTemplate = new ObjectItemProperty { DisplayName = "Quota Template", Name = "QuotaTemplate" };
-        public static readonly ObjectItemProperty QuotaTemplateTooltip = new ObjectItemProperty { DisplayName = "Quota Template Tooltip", Name = "QuotaTemplateTooltip" };
+        public const string QuotaTemplate = "Quota template";
+        public const string QuotaTemplateTooltip = "QuotaTemplate";
         public const string ReadOnly = "Read only";
         public static readonly ObjectItemProperty SiteCollection = new ObjectItemProperty { DisplayName = "Site Collection", Name = "SiteCollection" };
         public static readonly ObjectItemProperty SolutionState = new ObjectItemProperty { DisplayName = "Solution State", Name = "SolutionState" };
@@ -90,5 +90,16 @@ namespace Ellavan.Spa.Core.Audit
         public static readonly ObjectItemProperty Users = new ObjectItemProperty { DisplayName = "Users", Name = "Users" };
         public static readonly ObjectItemProperty WebAppSiteRoles = new ObjectItemProperty { DisplayName = "Site Roles", Name = "WebAppSiteRoles" };
         public static readonly ObjectItemProperty WebApplication = new ObjectItemProperty { DisplayName = "Web Application", Name = "WebApplication" };
+    }
+
+    /// <summary>
+    /// The properties of a list the view changes carry.
+    /// </summary>
+    internal static class ListItems
+    {
+        public static readonly ObjectItemProperty ListId = new ObjectItemProperty { DisplayName = "List ID", Name = "ListId" };
+        public static readonly ObjectItemProperty ListTemplate = new ObjectItemProperty { DisplayName = "List template", Name = "ListTemplate" };
+        public static readonly ObjectItemProperty ListTitle = new ObjectItemProperty { DisplayName = "List title", Name = "ListTitle" };
+        public static readonly ObjectItemProperty WebSiteUrl = new ObjectItemProperty { DisplayName = "Site URL", Name = "WebSiteUrl" };
     }
 }

@@ -8,6 +8,7 @@ using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Core.Logging;
 
 using Common.Logging;
+using Ellavan.Spa.Common.Core.Logging;
 
 namespace Ellavan.Spa.Core.Audit
 {

@@ -12,6 +12,11 @@ namespace Ellavan.Spa.Core.Configurations
 {
 	public class AuditConfigurationConverter
 	{
+		public AuditConfigurationConverter(FarmAuditItem source)
+			: this(source, x => true)
+		{
+		}
+
 		private FarmAuditItem _source;
 		private int? _emptyAuditLogRetention;
 		private readonly Func<SharePointAuditItem, bool> _predicate;

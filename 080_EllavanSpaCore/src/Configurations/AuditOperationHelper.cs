@@ -13,7 +13,7 @@ namespace Ellavan.Spa.Core.Configurations
         /// The constraints require a value-type operation and a convertible filter, which covers
         /// the enums used below.
         /// </summary>
-        public static AuditOperationModel<TAuditOperation, TOperationFilter> Create<TAuditOperation, TOperationFilter>(TAuditOperation operation, TOperationFilter level)
+        public static AuditOperationModel<TAuditOperation, TOperationFilter> Create<TAuditOperation, TOperationFilter>(this TAuditOperation operation, TOperationFilter level)
             where TOperationFilter : IConvertible where TAuditOperation : struct, IComparable
         {
             return new AuditOperationModel<TAuditOperation, TOperationFilter>() {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Ellavan.SharePoint.Audit.Services.Interfaces.Omits;
+using Ellavan.Spa.Common;
 
 namespace Ellavan.Spa.Core.Configurations
 {
@@ -9,6 +10,11 @@ namespace Ellavan.Spa.Core.Configurations
     /// </summary>
     internal partial class ManagedObjectConfiguration
     {
+        public ManagedObjectConfiguration(Parameters parameters, Instances instances, ILockPolicy lockPolicy)
+            : this(parameters, instances, lockPolicy, false)
+        {
+        }
+
         public HashSet<string> ExcludedWebApplications => _excludedWebApplications ?? (_excludedWebApplications = LoadExcludedWebApplications());
 
         public HashSet<string> ExcludedSiteCollections => _excludedSiteCollections ?? (_excludedSiteCollections = LoadExcludedSiteCollections());

@@ -453,7 +453,7 @@ namespace Ellavan.Spa.Core.Configurations
         private static void WriteDeploymentDataToFile(string filePath)
         {
             // A new deployment file always starts in the None state.
-            var str = new DeploymentData { State = Services.Interfaces.DeploymentState.None };
+            var str = new DeploymentData { State = Ellavan.Spa.Services.Interfaces.DeploymentState.NotDeployed };
             XmlUtils.SaveObject(filePath, str);
         }
 

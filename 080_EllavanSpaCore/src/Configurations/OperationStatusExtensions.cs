@@ -25,13 +25,13 @@ namespace Ellavan.Spa.Core.Configurations
         /// <summary>
         /// A status counts as failed as soon as it carries at least one error message.
         /// </summary>
-        internal static bool IsContainsError<T>(OperationStatus<T> x)
+        internal static bool IsContainsError<T>(this OperationStatus<T> x)
         {
             if (x == null) throw new ArgumentNullException("x");
             return x.ErrorMessages.Count > 0;
         }
 
-        internal static bool IsContainsError(AuditConfigurationItemStatus x)
+        internal static bool IsContainsError(this AuditConfigurationItemStatus x)
         {
             if (x == null) throw new ArgumentNullException("x");
             // Object-level errors and operation errors short-circuit before the security, view and

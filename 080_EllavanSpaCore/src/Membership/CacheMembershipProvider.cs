@@ -12,6 +12,11 @@ namespace Ellavan.Spa.Core.Membership
     /// </summary>
     internal class CacheMembershipProvider : IMembershipProvider
     {
+        public CacheMembershipProvider(ResourceWrapper<IMembershipProvider> service)
+            : this(service, new Dictionary<string, IUserMembership>(StringComparer.OrdinalIgnoreCase))
+        {
+        }
+
         #region Fields
 
         private readonly ResourceWrapper<IMembershipProvider> _service;

@@ -8,6 +8,11 @@ namespace Ellavan.Spa.Core.Services
     /// </summary>
     public class ConfigurationServiceClient : ClientBaseEx<IConfigurationService>, IConfigurationService
     {
+        public ConfigurationServiceClient(System.Configuration.Configuration configuration)
+            : base(configuration)
+        {
+        }
+
 
         /// <summary>
         /// Pushes audit configuration to the remote servers

@@ -9,6 +9,11 @@ namespace Ellavan.Spa.Core.Services
     /// </summary>
     public class GroupMembershipServiceClient : ClientBaseEx<IGroupMembersPagedAsyncLookupService>, IGroupMembersPagedAsyncLookupService
     {
+        public GroupMembershipServiceClient(System.Configuration.Configuration configuration)
+            : base(configuration)
+        {
+        }
+
         /// <summary>
         /// Begins asynchronous members search
         /// </summary>

@@ -142,7 +142,7 @@ namespace Ellavan.Spa.Core.Services
 
         private string GetHealthDataFolder(IDataPathResolver dataPathResolver)
         {
-            return ConsoleConfigurationHelper.GetHealthDataFolder(ConsoleConfigurationHelper.GetItemDataPath(GetDefaultRepository(dataPathResolver).Path, _serviceConfig.FolderName));
+            return ConsoleConfigurationHelper.GetHealthDataFolder(ConsoleConfigurationHelper.GetItemDataPath(GetDefaultRepository(dataPathResolver).StoreDataPath, _serviceConfig.FolderName));
         }
 
         private static RepositoryConfiguration GetDefaultRepository(IDataPathResolver dataPathResolver)

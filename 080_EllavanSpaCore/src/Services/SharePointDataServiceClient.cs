@@ -13,6 +13,11 @@ namespace Ellavan.Spa.Core.Services
     /// </summary>
     public class SharePointDataServiceClient : ClientBaseEx<ISharePointDataService>, ISharePointDataService
     {
+        public SharePointDataServiceClient(System.Configuration.Configuration configuration)
+            : base(configuration)
+        {
+        }
+
         public Farm GetFarm()
         {
             return this.Channel.GetFarm();

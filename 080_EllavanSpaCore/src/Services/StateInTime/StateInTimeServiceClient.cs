@@ -14,6 +14,11 @@ namespace Ellavan.Spa.Core.Services.StateInTime
   /// </summary>
   public class StateInTimeServiceClient : ClientBaseEx<IStateInTimeService>, IStateInTimeService
   {
+        public StateInTimeServiceClient(System.Configuration.Configuration configuration)
+            : base(configuration)
+        {
+        }
+
     #region IStateInTimeService Members
 
     /// <summary>
