@@ -37,6 +37,19 @@ namespace Ellavan.Spa.Common
             return GetServiceModelSection().Services.Services.Cast<ServiceElement>().Where(x => x.Name == serviceName);
         }
 
+        public IEnumerable<ChannelEndpointElement> GetClientChannelEndpoints(Type contractType)
+        {
+            return GetClientChannelEndpoints(contractType, null);
+        }
+
+        /// <summary>
+        /// The file's basicHttpBinding configuration of the given name; null where there is none.
+        /// </summary>
+        public BasicHttpBindingElement GetBasicHttpBinding(string name)
+        {
+            return GetServiceModelSection().Bindings.BasicHttpBinding.Bindings.Cast<BasicHttpBindingElement>().FirstOrDefault(x => x.Name == name);
+        }
+
         public IEnumerable<ChannelEndpointElement> GetClientChannelEndpoints(Type contractType, string endpointConfigurationName)
         {
             return helper.GetClientChannelEndpoints(contractType, endpointConfigurationName);

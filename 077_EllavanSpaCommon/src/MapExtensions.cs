@@ -14,6 +14,15 @@ namespace Ellavan.Spa.Common
         }
 
         /// <summary>
+        /// Makes the collection hold the one item.
+        /// </summary>
+        public static void Assign<T>(this ICollection<T> target, T item)
+        {
+            target.Clear();
+            target.Add(item);
+        }
+
+        /// <summary>
         /// The items as the type they also are.
         /// </summary>
         public static IEnumerable<TResult> SafeCast<TSource, TResult>(this IEnumerable<TSource> source) where TSource : TResult

@@ -13,6 +13,7 @@ using Ellavan.Spa.Common.Core.Logging;
 using Ellavan.Spa.Common.Data;
 using Ellavan.Spa.Core.Logging;
 using Ellavan.Spa.Services.Interfaces;
+using ServerRuntimeException = EllaVan.SharePoint.Audit.Services.Interfaces.ServerRuntimeException;
 
 namespace Ellavan.Spa.Core.Audit {
     public abstract class AuditItemTreeBuilder {

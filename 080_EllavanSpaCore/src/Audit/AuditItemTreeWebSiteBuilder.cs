@@ -11,6 +11,7 @@ using Ellavan.Spa.Common.Data;
 using Ellavan.Spa.Services.Interfaces;
 using EllaVan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
+using ServerRuntimeException = EllaVan.SharePoint.Audit.Services.Interfaces.ServerRuntimeException;
 
 namespace Ellavan.Spa.Core.Audit
 {

@@ -6,6 +6,10 @@ using Common.Logging;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.Spa.Core.Configurations;
 using Ellavan.Spa.Services.Interfaces;
+using SiteAuditOperation = Ellavan.Spa.Services.Interfaces.SiteAuditOperation;
+using WebAuditOperation = Ellavan.Spa.Services.Interfaces.WebAuditOperation;
+using ListAuditOperation = Ellavan.Spa.Services.Interfaces.ListAuditOperation;
+using ItemAuditOperation = Ellavan.Spa.Services.Interfaces.ItemAuditOperation;
 
 namespace Ellavan.Spa.Core.Audit
 {

@@ -7,6 +7,8 @@ using System;
 using System.Linq;
 using System.Text;
 using AuditConfiguration = Ellavan.SharePoint.Audit.Services.Interfaces.AuditConfiguration;
+using AuditOperationStatus = Ellavan.Spa.Services.Interfaces.AuditOperationStatus;
+using AuditOperation = Ellavan.Spa.Services.Interfaces.AuditOperation;
 
 namespace Ellavan.Spa.Core.Configurations
 {

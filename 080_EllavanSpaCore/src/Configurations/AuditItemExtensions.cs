@@ -321,7 +321,7 @@ namespace Ellavan.Spa.Core.Configurations
 				throw new ArgumentNullException(nameof(source));
 
 			// This is a bit test; other bits in the filter do not affect the result.
-			return (source.AuditView.OperationFilter & WebLevelWebOperationFilters.ThisObjectChildsOnly) != 0;
+			return (source.AuditView.OperationFilter & WebLevelViewWebOperationFilters.AllChildsObjects) != 0;
 		}
 
 		public static bool IsAudited(this MonitoredAuditItem source)

@@ -9,7 +9,7 @@ namespace Ellavan.Spa.Core.Configurations
     /// Merges audit setting trees, with _copyOnlyReference choosing through Utils how values are
     /// copied and an optional custom merger vetoing per-node merges.
     /// </summary>
-    public class AuditItemTreeMerger
+    public partial class AuditItemTreeMerger
     {
         private readonly bool _copyOnlyReference;
         private readonly IAuditItemPropertyMerger _customPropertyMerger;

@@ -10,6 +10,26 @@ namespace Ellavan.Spa.Core.Configurations
     /// </summary>
     internal partial class ManagedObjectConfiguration
     {
+        /// <summary>
+        /// The configuration files as the upgrade names them: under the item's folder
+        /// ($(ItemPath)) or the product's configuration folder, and the element whose Version
+        /// attribute the audit configuration file carries.
+        /// </summary>
+        internal partial struct Parameters
+        {
+            public const string ParamNameSpace = "AuditConfiguration";
+            public const string AuditConfigFileNameExpression = @"$(ItemPath)\AuditConfiguration.xml";
+            public const string ExcludedAccountsFileNameExpression = @"$(ItemPath)\OmitAccounts.txt";
+            public const string ExcludedEventLogFileNameExpression = @"$(ItemPath)\OmitEventLog.txt";
+            public const string DeploymentDataFileNameExpression = @"$(ItemPath)\DeploymentData.xml";
+            public const string IncludedSiteCollectionsFileNameExpression = @"$(ItemPath)\IncludeSiteCollections.txt";
+            public const string IncludedViewSitesFileNameExpression = @"$(ItemPath)\IncludeViewSites.txt";
+            public const string ExcludedSiteCollectionsFileNameExpression = @"$(ItemPath)\OmitSiteCollections.txt";
+            public const string ServiceConfigFileNameExpression = @"\Service.config";
+            public const string ExcludedWebApplicationsFileNameExpression = @"\OmitWebApplications.txt";
+            public const string AuditedSystemConfigFileNameExpression = @"\AuditedSystem.config";
+        }
+
         public ManagedObjectConfiguration(Parameters parameters, Instances instances, ILockPolicy lockPolicy)
             : this(parameters, instances, lockPolicy, false)
         {

@@ -58,7 +58,7 @@ namespace Ellavan.Spa.Core.Configurations
         /// A plain value bag of file paths and node data. Because it is a struct, the instance held
         /// in _parameters is a copy, and later changes to the caller's value do not affect it.
         /// </summary>
-        internal struct Parameters
+        internal partial struct Parameters
         {
             private IManagedObjectNode _managedObjectNode;
 

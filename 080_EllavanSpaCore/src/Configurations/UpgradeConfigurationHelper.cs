@@ -5,6 +5,7 @@ using System.Xml;
 using Common.Logging;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Core.Common.Configurations.Nodes;
+using Ellavan.Spa.Common.Core;
 
 namespace Ellavan.Spa.Core.Configurations
 {

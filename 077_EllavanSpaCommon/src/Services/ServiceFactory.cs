@@ -1,0 +1,58 @@
+using System;
+using System.ServiceModel;
+
+namespace Ellavan.Spa.Common.Services
+{
+    /// <summary>
+    /// Makes WCF clients from a configuration the configuration factory gives, through a client
+    /// factory; the wrapper closes the client (aborts a faulted one) when disposed.
+    /// </summary>
+    public class ServiceFactory<TConfiguration>
+    {
+        private readonly ICreationPolicy<TConfiguration> configurationFactory;
+
+        public ServiceFactory(ICreationPolicy<TConfiguration> configurationFactory)
+        {
+            if (configurationFactory == null) throw new ArgumentNullException("configurationFactory");
+            this.configurationFactory = configurationFactory;
+        }
+
+        public CustomResourceWrapper<TService> GetServiceEx<TService, TClientFactory, TClient>()
+            where TService : class
+            where TClient : class, TService
+            where TClientFactory : IContextCreationPolicy<TClient, TConfiguration>, new()
+        {
+            TService client = new TClientFactory().Create(configurationFactory.Create());
+            return new CustomResourceWrapper<TService>(client, (x, disposing) => Close(x));
+        }
+
+        private static void Close(object client)
+        {
+            var channel = client as ICommunicationObject;
+            if (channel == null)
+            {
+                (client as IDisposable)?.Dispose();
+                return;
+            }
+            try
+            {
+                if (channel.State == CommunicationState.Faulted)
+                {
+                    channel.Abort();
+                }
+                else
+                {
+                    channel.Close();
+                }
+            }
+            catch (CommunicationException)
+            {
+                channel.Abort();
+            }
+            catch (TimeoutException)
+            {
+                channel.Abort();
+            }
+        }
+    }
+}
