@@ -8,8 +8,9 @@ using Ellavan.Spa.Common.Loader;
 namespace Ellavan.Spa.Common.Core.Loader
 {
     /// <summary>
-    /// Reads a text file's lines as a set: trimmed, empty lines and lines starting with '#'
-    /// skipped, compared ignoring case. A missing file gives an empty set.
+    /// Reads a text file's lines as a set: trimmed, compared ignoring case; empty lines, comments
+    /// ('#') and the template's list marker ("$$...$", what a new file holds) are skipped. A
+    /// missing file gives an empty set.
     /// </summary>
     public class LinesFileContextLoader : IContextLoader<string, HashSet<string>>
     {
@@ -20,7 +21,7 @@ namespace Ellavan.Spa.Common.Core.Loader
             {
                 return result;
             }
-            foreach (var line in File.ReadAllLines(context).Select(x => x.Trim()).Where(x => x.Length > 0 && !x.StartsWith("#", StringComparison.Ordinal)))
+            foreach (var line in File.ReadAllLines(context).Select(x => x.Trim()).Where(x => x.Length > 0 && !x.StartsWith("#", StringComparison.Ordinal) && !x.StartsWith("$$", StringComparison.Ordinal)))
             {
                 result.Add(line);
             }
