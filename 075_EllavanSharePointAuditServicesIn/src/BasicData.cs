@@ -149,7 +149,7 @@ namespace Ellavan.SharePoint.Audit.Services.Interfaces
 
         public bool IsPartiallyLoad
         {
-            get { return ObjectStatus.IsContentLoaded; }
+            get { return !ObjectStatus.IsContentLoaded; }
         }
 
         public string LoadError{
