@@ -52,5 +52,6 @@ namespace Ellavan.Common.AuditCore.ConfigurationServer
         public const string NodeTypeServiceAccountConfiguration = @"NodeTypeServiceAccountConfiguration";
         public const string OldMonitoringPlansNodePath = @"\OldMonitoringPlans";
         public const string ProductLicenseState = @"ProductLicenseState";
+        public const string ProductLicenseStatePath = @"\ProductLicenseState";
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using Common.Logging;
+using Ellavan.Spa.Core.Properties;
 using System.Linq;
 using System.Security.Permissions;
 

@@ -11,6 +11,7 @@ using Ellavan.Spa.Common.Data;
 using Ellavan.Spa.Services.Interfaces;
 using EllaVan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
+using ServerRuntimeException = EllaVan.SharePoint.Audit.Services.Interfaces.ServerRuntimeException;
 
 namespace Ellavan.Spa.Core.Audit
 {
@@ -158,7 +159,7 @@ namespace Ellavan.Spa.Core.Audit
                 return true;
             }
 
-            if (IsFilteredAny(siteUrls, SharePointObjectType.Site, SharePointAuditType.Content))
+            if (IsFilteredAny(siteUrls, SharePointObjectType.WebSite, SharePointAuditType.Content))
             {
                 return true;
             }

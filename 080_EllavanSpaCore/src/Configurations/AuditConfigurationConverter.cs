@@ -6,11 +6,17 @@ using System.Collections.Generic;
 using System.Linq;
 using SharePointInterfaces = Ellavan.SharePoint.Audit.Services.Interfaces;
 using SpaInterfaces = Ellavan.Spa.Services.Interfaces;
+using AuditConfiguration = Ellavan.SharePoint.Audit.Services.Interfaces.AuditConfiguration;
 
 namespace Ellavan.Spa.Core.Configurations
 {
 	public class AuditConfigurationConverter
 	{
+		public AuditConfigurationConverter(FarmAuditItem source)
+			: this(source, x => true)
+		{
+		}
+
 		private FarmAuditItem _source;
 		private int? _emptyAuditLogRetention;
 		private readonly Func<SharePointAuditItem, bool> _predicate;

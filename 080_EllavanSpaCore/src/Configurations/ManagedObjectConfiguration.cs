@@ -3,7 +3,6 @@ using Ellavan.AuditCore;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core.Configurations;
 using Ellavan.Spa.Common.Loader;
-using Ellavan.Spa.Common.Saver;
 using Ellavan.Spa.Common.Storage;
 using Ellavan.Spa.Core.Common.Configurations.Nodes;
 using Ellavan.Spa.Services.Interfaces;
@@ -59,7 +58,7 @@ namespace Ellavan.Spa.Core.Configurations
         /// A plain value bag of file paths and node data. Because it is a struct, the instance held
         /// in _parameters is a copy, and later changes to the caller's value do not affect it.
         /// </summary>
-        internal struct Parameters
+        internal partial struct Parameters
         {
             private IManagedObjectNode _managedObjectNode;
 
@@ -715,7 +714,7 @@ namespace Ellavan.Spa.Core.Configurations
                 // Included site collections are added with full auditing and included view sites
                 // with view-only auditing. For example, 2 site URLs and 1 view URL give 3 items.
                 this.AddCustomAuditItems(list, this.IncludedSiteCollections, SharePointAuditType.All, SharePointObjectType.SiteCollection);
-                this.AddCustomAuditItems(list, this.IncludedViewSites, SharePointAuditType.ViewOnly, SharePointObjectType.Site);
+                this.AddCustomAuditItems(list, this.IncludedViewSites, SharePointAuditType.ViewOnly, SharePointObjectType.WebSite);
             }
             else
             {

@@ -17,14 +17,12 @@ using Ellavan.Spa.Common.Core.Storage;
 using Ellavan.Spa.Common.Loader;
 using Ellavan.Spa.Core.Common.Configurations;
 using Ellavan.Spa.Core.Common.Configurations.Nodes;
-using Ellavan.Spa.Core.Constants;
 using Ellavan.Spa.Core.Properties;
 using Ellavan.Spa.Common.Storage;
 using Configuration = Ellavan.Spa.Core.Configurations.Interfaces.Configuration;
 
 namespace Ellavan.Spa.Core.Configurations
 {
-    using Ellavan.Spa.Core.Common.Constants;
     using Ellavan.Spa.Services.Interfaces;
 
     using ConfigurationHelper = Ellavan.Spa.Common.ConfigurationHelper;
@@ -455,7 +453,7 @@ namespace Ellavan.Spa.Core.Configurations
         private static void WriteDeploymentDataToFile(string filePath)
         {
             // A new deployment file always starts in the None state.
-            var str = new DeploymentData { State = Services.Interfaces.DeploymentState.None };
+            var str = new DeploymentData { State = Ellavan.Spa.Services.Interfaces.DeploymentState.NotDeployed };
             XmlUtils.SaveObject(filePath, str);
         }
 

@@ -5,6 +5,7 @@ using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Data;
 using Ellavan.Spa.Common.Data.Snapshot;
+using Ellavan.Spa.Core.Properties;
 
 namespace Ellavan.Spa.Core.Audit.Snapshot
 {
@@ -35,7 +36,7 @@ namespace Ellavan.Spa.Core.Audit.Snapshot
                 var serverName = GetServerName(changeItem);
                 return this.snapshotChangeHelper.GetChanges(
                     changeItem,
-                    ObjectType.SpServer,
+                    ObjectType.Server,
                     serverName,
                     this.spCentralAdministration,
                     (by, x) => this.InsertAdditionData(by, x, serverName),
@@ -101,7 +102,7 @@ namespace Ellavan.Spa.Core.Audit.Snapshot
 
             return this.snapshotChangeHelper.GetChanges(
                 item,
-                ObjectType.SpServiceInstance,
+                ObjectType.Service,
                 name,
                 serverName,
                 this.ApplyAdditionalProperties,
