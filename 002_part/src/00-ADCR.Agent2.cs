@@ -1,6 +1,6 @@
 using Ellavan.ADA.Common;
 using Ellavan.ADA.Common.Tracing;
-using Ellavan.Common.Services.Threading;
+using SCMLib.StateInTime.Library.Common.Threading;
 using Ellavan.AuditCoreHelpers.LicenseHelper;
 using System;
 using System.Diagnostics;
@@ -157,14 +157,10 @@ internal sealed class Program
     }
     private static void CreateSingleInstance(string prefix, string taskId)
     {
-        try
-        {
-            // The lock name combines the mode prefix with the task GUID. Because the format is
-            // fixed, the same task always gives the same name.
-            singleInstance = new SingleInstance(string.Format(a.ak(-1229086355), prefix, taskId));
-            singleInstance.TryMakeSingleInstance(0);
-        }
-        catch (OperationAlreadyExecutingException)
+        // The lock name combines the mode prefix with the task GUID. Because the format is
+        // fixed, the same task always gives the same name.
+        singleInstance = new SingleInstance(string.Format(a.ak(-1229086355), prefix, taskId));
+        if (!singleInstance.TryMakeSingleInstance(0))
         {
             // If another copy already holds the lock, the process ends with exit code 0 and shows
             // no message.

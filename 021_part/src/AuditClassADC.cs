@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ellavan.ADA.Common;
+using PrivaLio.DataBase.AD;
 using Ellavan.ADA.Common.ActiveDirectoryChangesServices;
 using Ellavan.ADA.Common.ActiveDirectoryServices.LDAPOperations;
 using System.DirectoryServices.Protocols;

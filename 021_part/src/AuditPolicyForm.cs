@@ -10,11 +10,12 @@ using System.Management;
 using System.Text;
 using System.Windows.Forms;
 using Ellavan.ADA.Common;
+using PrivaLio.GPO;
 using Ellavan.ADA.Common.Audit;
 using Ellavan.Common.ActiveDirectory.AdConnectionFactory;
 using Ellavan.Auditing.Services.EllavanLogging;
 
-public sealed class AuditPolicyForm : ComponentHost
+public sealed class AuditPolicyForm : ComponentHost2
 {
 	private Label headerLabel;
 

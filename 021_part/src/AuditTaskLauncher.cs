@@ -9,11 +9,11 @@ internal sealed class AuditTaskLauncher
     /// <summary>
     /// Created once for the whole type, so every launch uses the same presenter.
     /// </summary>
-    private static IMessagePresenter<ComponentHost> m_AMBInstance = StoreFactory.Create<ComponentHost>();
+    private static IMessagePresenter<ComponentHost2> m_AMBInstance = StoreFactory.Create<ComponentHost2>();
 
-    public static void LaunchWithBinding(string dialogHeadline, string dialogText, ComponentHost owner, Action<ComponentHost> asyncAction)
+    public static void LaunchWithBinding(string dialogHeadline, string dialogText, ComponentHost2 owner, Action<ComponentHost2> asyncAction)
     {
-        IMessagePresenter<ComponentHost> AMB = AuditTaskLauncher.m_AMBInstance;
+        IMessagePresenter<ComponentHost2> AMB = AuditTaskLauncher.m_AMBInstance;
         AMB.ShowMessage(dialogHeadline, dialogText, owner);
         AuditTaskLauncher.m_AMBInstance.Dispatch(asyncAction, owner);
     }

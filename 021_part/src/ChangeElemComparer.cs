@@ -7,9 +7,9 @@ public sealed class ChangeElemComparer : System.Collections.IComparer
     /// </summary>
     public int Compare(object a, object b)
     {
-        var one = (Ellavan.ADA.Common.ADChangeElem)a;
+        var one = (PrivaLio.DataBase.AD.ADChangeElem)a;
 
-        var two = (Ellavan.ADA.Common.ADChangeElem)b;
+        var two = (PrivaLio.DataBase.AD.ADChangeElem)b;
 
         var result =  (new DateTimeMinValueComparer()).Compare((one).when, (two).when);
 

@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using ADCR.RestoreWizard;
 using Ellavan.ADA.Common;
+using PrivaLio.DataBase.AD;
 using Ellavan.ADA.Common.Utils;
 using Ellavan.ADA.AuditDataModel;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Ellavan.ADA.Common;
+using PrivaLio.DataBase.AD;
 using Ellavan.ADA.AuditDataModel;
 
 /// <summary>

@@ -3,7 +3,7 @@
 /// </summary>
 [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "15.0.0.0")]
 [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-internal sealed class LocalizedResources {
+internal sealed partial class LocalizedResources {
     
     private static global::System.Resources.ResourceManager resourceMan;
     

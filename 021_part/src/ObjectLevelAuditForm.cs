@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using Ellavan.ADA.Common;
 using Ellavan.ADA.Common.Audit;
 
-public sealed class ObjectLevelAuditForm : ComponentHost
+public sealed class ObjectLevelAuditForm : ComponentHost2
 {
     Label label1 = null;
 

@@ -11,6 +11,7 @@ using Ellavan.ADA.Common.Configurations;
 using Ellavan.ADA.Common.Tracing;
 using Ellavan.ADA.Common.Registry;
 using Ellavan.Common.Services.Threading;
+using SCMLib.StateInTime.Library.Common.Threading;
 using Ellavan.ADA.Workflow.Common;
 using Ellavan.ADA.Common.Settings;
 using Ellavan.ADA.Common.AAL;
@@ -322,30 +323,18 @@ internal static class Program
 			return false;
 		}
 
-		try
-		{
-			SingleInstance tempSingleInstance = new SingleInstance(string.Format(StringLookup.fi(2068685976), Settings.ContainerId, Settings.AuditSystemId));
-			singleInstance = tempSingleInstance;
+		SingleInstance tempSingleInstance = new SingleInstance(string.Format(StringLookup.fi(2068685976), Settings.ContainerId, Settings.AuditSystemId));
+		singleInstance = tempSingleInstance;
 
-			// Full or domain collection waits with no time limit for the running instance to
-			// finish. Other collection types give up at once, and
-			// OperationAlreadyExecutingException makes this run exit.
-			if (Settings.DataCollectionType == DataCollectionType.Domain
-				|| Settings.DataCollectionType == DataCollectionType.All)
-			{
-				singleInstance.TryMakeSingleInstance(TimeSpanTimeout.InfiniteTimeSpan);
-			}
-			else
-			{
-				singleInstance.MakeSingleInstance(TimeSpan.Zero);
-			}
-		}
-		catch (OperationAlreadyExecutingException)
+		// Full or domain collection waits with no time limit for the running instance to
+		// finish. Other collection types give up at once, and not getting the instance makes
+		// this run exit.
+		if (Settings.DataCollectionType == DataCollectionType.Domain
+			|| Settings.DataCollectionType == DataCollectionType.All)
 		{
-			return true;
+			return !singleInstance.TryMakeSingleInstance(TimeSpanTimeout.InfiniteTimeSpan);
 		}
-
-		return false;
+		return !singleInstance.TryMakeSingleInstance(TimeSpan.Zero);
 	}
 
 	/// <summary>

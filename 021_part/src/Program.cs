@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using Ellavan.ADA.Common;
+using PrivaLio.DataBase.AD;
 
 /// <summary>
 /// Orders change records by property name. Both arguments must be ADChangeDetails; anything else

@@ -16,6 +16,7 @@ using Ellavan.Common.ActiveDirectory.AdConnectionFactory;
 using Ellavan.Common.Services.Impersonation;
 using Ellavan.Common.Services.IO;
 using Ellavan.ADA.Common;
+using PrivaLio.DataBase.AD;
 using Thread = System.Threading.Thread;
 using Trace = System.Diagnostics.Trace;
 using Ellavan.ADA.Common.IO;

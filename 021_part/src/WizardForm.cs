@@ -6,8 +6,10 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Ellavan.ADA.Common;
+using PrivaLio.GPO;
 using Ellavan.ADA.Common.Audit;
 using Ellavan.ADA.Common.Exchange2010;
+using AALChecker = Ellavan.ADA.Common.Exchange2010.AALChecker;
 
 /// <summary>
 /// Hosts the step pages in a single frame panel, swaps the visible page on navigation and carries

@@ -102,7 +102,7 @@ internal sealed class DateTimeMinValueComparer : IComparer<DateTime>
 /// and applies fixes. The second domain (atf/aum/avt) is handled only when ate is false and atd is
 /// true.
 /// </summary>
-public sealed class AuditConflictsDialog : ComponentHost
+public sealed class AuditConflictsDialog : ComponentHost2
 {
 	private Label _lbManLin1;
 	private Label _lbManLin2;
