@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using ADCR.RestoreWizard;
 using Ellavan.ADA.Common;
 using PrivaLio.DataBase.AD;
+using ChangeType = PrivaLio.DataBase.ChangeType;
 using Ellavan.ADA.Common.Utils;
 using Ellavan.ADA.AuditDataModel;
 
@@ -45,17 +46,17 @@ sealed public class ChangeReviewForm : ContainerHost
 		string sChange;
 		switch (change.ctChangeType)
 		{
-			case ChangeType.Changed:
+			case ChangeType.ctModify:
 				{
 					sChange = ADCR.Resources.FrmChangedADObjects_NodestToTree_Changed;//"Changed";
 					break;
 				}
-			case ChangeType.Deleted:
+			case ChangeType.ctRemove:
 				{
 					sChange = ADCR.Resources.FrmChangedADObjects_NodestToTree_Deleted;//"Deleted";
 					break;
 				}
-			case ChangeType.Added:
+			case ChangeType.ctAdd:
 				{
 					sChange = ADCR.Resources.FrmChangedADObjects_NodestToTree_Added;//"Added";
 					break;
@@ -359,12 +360,12 @@ sealed public class ChangeReviewForm : ContainerHost
 				lInfo.Visible = true;
 				lValueInfo.Visible = false;
 				ADChangeElem adche = (ADChangeElem)e.Node.Tag;
-				if (ChangeType.Added == adche.ctChangeType)
+				if (ChangeType.ctAdd == adche.ctChangeType)
 					lInfo.Text = string.Format(LocalizedResources.NewObjectWillBeAddedFormat(),
 						adche.strObjectType) ?? string.Empty;
-				else if (ChangeType.Changed == adche.ctChangeType)
+				else if (ChangeType.ctModify == adche.ctChangeType)
 					lInfo.Text = string.Format(LocalizedResources.ObjectWillBeUpdatedFormat(), adche.strObjectType) ?? string.Empty;
-				else if (ChangeType.Deleted == adche.ctChangeType)
+				else if (ChangeType.ctRemove == adche.ctChangeType)
 					lInfo.Text = LocalizedResources.ObjectWillBeRestored() ?? string.Empty;
 				else
 					ChangedADObjects_SetControlsVisibility(false);
@@ -414,7 +415,7 @@ sealed public class ChangeReviewForm : ContainerHost
 					SetChangesList(n, elm);
 
 					// A deleted object is added only if at least one of its details was checked.
-					if (elm.ctChangeType != ChangeType.Deleted || elm.arrDetails.Count != 0)
+					if (elm.ctChangeType != ChangeType.ctRemove || elm.arrDetails.Count != 0)
 					{
 						if (n.StateImageIndex == 2)
 							m_adcr.changes.Add(elm);
@@ -460,7 +461,7 @@ sealed public class ChangeReviewForm : ContainerHost
 				// At nested levels any checked state above 0, partial included, adds the element.
 				if (n.StateImageIndex > 0) // selected
 				{
-					if (elm.ctChangeType != ChangeType.Deleted || elm.arrDetails.Count != 0)
+					if (elm.ctChangeType != ChangeType.ctRemove || elm.arrDetails.Count != 0)
 						m_adcr.changes.Add(elm);
 				}
 			}
@@ -582,7 +583,7 @@ sealed public class ChangeReviewForm : ContainerHost
 					ADChangeElem element = (ADChangeElem)nParent.Tag;
 					// Toggling a changed object does not update its ancestors' states; other
 					// element kinds and plain nodes do.
-					if (element.ctChangeType != ChangeType.Changed)
+					if (element.ctChangeType != ChangeType.ctModify)
 					{
 						Recursive(nParent);
 					}

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Ellavan.ADA.Common;
 using PrivaLio.DataBase.AD;
+using ChangeType = PrivaLio.DataBase.ChangeType;
 using Ellavan.ADA.AuditDataModel;
 
 /// <summary>
@@ -226,7 +227,7 @@ public sealed class ChangeTreeBuilder
             ChangeTreeBuilder.PathFilter ser = new ChangeTreeBuilder.PathFilter();
             ser.Element = node.Tag as ADChangeElem;
             // Only created objects are matched as members.
-            if (ser.Element != null && ser.Element.ctChangeType.Equals(ChangeType.Create))
+            if (ser.Element != null && ser.Element.ctChangeType.Equals(ChangeType.ctAdd))
             {
                 foreach (TreeNode item in node.Nodes)
                 {
