@@ -6,6 +6,8 @@ using System.DirectoryServices.ActiveDirectory;
 using System.Linq;
 using System.Windows.Forms;
 using Ellavan.ADA.Common;
+using PrivaLio;
+using PrivaLio.GPO;
 using Ellavan.ADA.Workflow.Common;
 
 public sealed class DomainSelectionForm : ComponentHost2

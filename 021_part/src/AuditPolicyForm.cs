@@ -96,14 +96,14 @@ public sealed class AuditPolicyForm : ComponentHost2
 		{
 			this.applyRequested = false;
 			this.checkPerformed = false;
-			base.GetParentWizard().aty.Clear();
+			base.GetParentWizard().PolicyResults.Clear();
 			this.statusLabel.Text = LocalizedStrings.GetMessage102();
 			this.applyButton.Enabled = false;
 			this.settingsApplied = false;
 			string text = string.Empty;
-			Ellavan.ADA.Common.CTaskInfo cTaskInfo = Enumerable.FirstOrDefault<Ellavan.ADA.Common.CTaskInfo>(base.GetParentWizard().avo(), delegate(Ellavan.ADA.Common.CTaskInfo task)
+			Ellavan.ADA.Common.CTaskInfo cTaskInfo = Enumerable.FirstOrDefault<Ellavan.ADA.Common.CTaskInfo>(base.GetParentWizard().GetTasks(), delegate(Ellavan.ADA.Common.CTaskInfo task)
 			{
-				return task.DomainName.EqualsCaseInsensitive(base.GetParentWizard().atm);
+				return task.DomainName.EqualsCaseInsensitive(base.GetParentWizard().ExportPath);
 			});
 			// FirstOrDefault returns null when no task matches the domain. When the stored account
 			// is empty, the current Windows account is used in domain-plus-separator-plus-user
@@ -115,7 +115,7 @@ public sealed class AuditPolicyForm : ComponentHost2
 				text = Environment.UserDomainName + StringLookup.fi(2068679867) + Environment.UserName;
 			}
 			this.accountTextBox.Text = text;
-			base.GetParentWizard().avq(text);
+			base.GetParentWizard().SetStatusText(text);
 			base.NavigateTo(PageState.All);
 			this.SetConflictsVisible(false);
 		}
@@ -141,8 +141,8 @@ public sealed class AuditPolicyForm : ComponentHost2
 		bool foundOU;
 		if (!this.checkPerformed && !this.applyRequested)
 		{
-			base.GetParentWizard().aua = true;
-			base.GetParentWizard().auv = true;
+			base.GetParentWizard().IncludeSecurityLog = true;
+			base.GetParentWizard().IsRunning = true;
 			base.NavigateTo(PageState.Default);
 		}
 		else
@@ -151,9 +151,9 @@ public sealed class AuditPolicyForm : ComponentHost2
 			{
 				if (!this.settingsApplied)
 				{
-					base.GetParentWizard().aua = true;
+					base.GetParentWizard().IncludeSecurityLog = true;
 				}
-				base.GetParentWizard().auv = true;
+				base.GetParentWizard().IsRunning = true;
 				base.NavigateTo(PageState.Default);
 			}
 			else
@@ -173,7 +173,7 @@ public sealed class AuditPolicyForm : ComponentHost2
 						// match, and there is a second domain (ate false), is the ath domain
 						// searched. The confirmation is asked only when neither domain matched,
 						// and its default button is No.
-						flag = this.CheckAccount(this.accountTextBox.Text, base.GetParentWizard().ato, out foundOU);
+						flag = this.CheckAccount(this.accountTextBox.Text, base.GetParentWizard().ReportTitle, out foundOU);
 						if (foundOU)
 						{
 							if (!flag)
@@ -181,9 +181,9 @@ public sealed class AuditPolicyForm : ComponentHost2
 								ShowInvalidAccountMessage();
 								return;
 							}
-							if (!base.GetParentWizard().ate)
+							if (!base.GetParentWizard().ReadOnlyMode)
 							{
-								flag = this.CheckAccount(this.accountTextBox.Text, base.GetParentWizard().ath, out foundOU);
+								flag = this.CheckAccount(this.accountTextBox.Text, base.GetParentWizard().PolicyOwner, out foundOU);
 								if (foundOU)
 								{
 									if (!flag)
@@ -208,7 +208,7 @@ public sealed class AuditPolicyForm : ComponentHost2
 							}
 						}
 						base.NavigateTo(PageState.Default);
-						base.GetParentWizard().auv = true;
+						base.GetParentWizard().IsRunning = true;
 						return;
 					}
 				}
@@ -256,8 +256,8 @@ public sealed class AuditPolicyForm : ComponentHost2
 				GPOClass.IncrementGPVer(domainName, text, policy.Policy_ID, Configuration.General, versionComment);
 				string dCOSVersion = OSVersionHelper.GetDCOSVersion(text);
 				ConnectionOptions connectionOptions = new ConnectionOptions();
-				connectionOptions.Username = base.GetParentWizard().avk().DataProcessingAccount.UserName;
-				connectionOptions.SecurePassword = base.GetParentWizard().avk().DataProcessingAccount.Password;
+				connectionOptions.Username = base.GetParentWizard().GetCurrentTask().DataProcessingAccount.UserName;
+				connectionOptions.SecurePassword = base.GetParentWizard().GetCurrentTask().DataProcessingAccount.Password;
 				connectionOptions.Impersonation = ImpersonationLevel.Impersonate;
 				connectionOptions.EnablePrivileges = true;
 				// An empty OS version string falls through to the standard update routine. Only a
@@ -461,7 +461,7 @@ public sealed class AuditPolicyForm : ComponentHost2
 			{
 				return;
 			}
-			flag = this.CheckAccount(this.accountTextBox.Text, base.GetParentWizard().ato, out flag2);
+			flag = this.CheckAccount(this.accountTextBox.Text, base.GetParentWizard().ReportTitle, out flag2);
 			if (flag2)
 			{
 				if (!flag)
@@ -469,9 +469,9 @@ public sealed class AuditPolicyForm : ComponentHost2
 					MessageBox.Show(LocalizedResources.nh(), LocalizedStrings.GetMessage68(), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					return;
 				}
-				if (!base.GetParentWizard().ate)
+				if (!base.GetParentWizard().ReadOnlyMode)
 				{
-					flag = this.CheckAccount(this.accountTextBox.Text, base.GetParentWizard().ath, out flag2);
+					flag = this.CheckAccount(this.accountTextBox.Text, base.GetParentWizard().PolicyOwner, out flag2);
 					if (flag2)
 					{
 						if (!flag)
@@ -505,7 +505,7 @@ public sealed class AuditPolicyForm : ComponentHost2
 			if (!this.primaryFailed)
 			{
 				int num = 0;
-				foreach (AuditPolicyResult auditPolicyResult in base.GetParentWizard().aty)
+				foreach (AuditPolicyResult auditPolicyResult in base.GetParentWizard().PolicyResults)
 				{
 					if (auditPolicyResult.FlagException)
 					{
@@ -515,9 +515,9 @@ public sealed class AuditPolicyForm : ComponentHost2
 				// A count below the total means at least one controller answered without an
 				// exception. Apply is enabled only if such a controller lacks one of the four
 				// required settings.
-				if (num < base.GetParentWizard().aty.Count)
+				if (num < base.GetParentWizard().PolicyResults.Count)
 				{
-					foreach (AuditPolicyResult auditPolicyResult2 in base.GetParentWizard().aty)
+					foreach (AuditPolicyResult auditPolicyResult2 in base.GetParentWizard().PolicyResults)
 					{
 						if (!auditPolicyResult2.FlagException && (!auditPolicyResult2.AuditAccountManagement || !auditPolicyResult2.AuditDirectoryServiceAccess || !auditPolicyResult2.FindDCPolicyTemplate || !auditPolicyResult2.ManageAuditingAndSecurityLog))
 						{
@@ -530,19 +530,19 @@ public sealed class AuditPolicyForm : ComponentHost2
 						this.applyButton.Enabled = true;
 					}
 				}
-				if (!base.GetParentWizard().ate && base.GetParentWizard().atd && !this.secondaryFailed)
+				if (!base.GetParentWizard().ReadOnlyMode && base.GetParentWizard().SkipDomainCheck && !this.secondaryFailed)
 				{
 					int num2 = 0;
-					foreach (AuditPolicyResult auditPolicyResult3 in base.GetParentWizard().atz)
+					foreach (AuditPolicyResult auditPolicyResult3 in base.GetParentWizard().ExpectedPolicyResults)
 					{
 						if (auditPolicyResult3.FlagException)
 						{
 							num2++;
 						}
 					}
-					if (num2 < base.GetParentWizard().atz.Count)
+					if (num2 < base.GetParentWizard().ExpectedPolicyResults.Count)
 					{
-						foreach (AuditPolicyResult auditPolicyResult4 in base.GetParentWizard().atz)
+						foreach (AuditPolicyResult auditPolicyResult4 in base.GetParentWizard().ExpectedPolicyResults)
 						{
 							if (!auditPolicyResult4.FlagException && (!auditPolicyResult4.AuditAccountManagement || !auditPolicyResult4.AuditDirectoryServiceAccess || !auditPolicyResult4.FindDCPolicyTemplate || !auditPolicyResult4.ManageAuditingAndSecurityLog))
 							{
@@ -560,56 +560,56 @@ public sealed class AuditPolicyForm : ComponentHost2
 				{
 					// A failed secondary check ends the wizard in the error state with the
 					// secondary message. This matches what the primary failure path does.
-					if (!base.GetParentWizard().ate && base.GetParentWizard().atd && this.secondaryFailed)
+					if (!base.GetParentWizard().ReadOnlyMode && base.GetParentWizard().SkipDomainCheck && this.secondaryFailed)
 					{
-						base.GetParentWizard().avx(false);
-						base.GetParentWizard().atx = false;
-						base.GetParentWizard().aub = false;
-						base.GetParentWizard().auh = false;
-						base.GetParentWizard().aus = true;
-						base.GetParentWizard().aut = this.secondaryErrorMessage;
-						base.GetParentWizard().auu = StringLookup.fi(2068680813);
+						base.GetParentWizard().SetAllowNext(false);
+						base.GetParentWizard().HasLogonAudit = false;
+						base.GetParentWizard().IncludeAuditPolicy = false;
+						base.GetParentWizard().IsElevated = false;
+						base.GetParentWizard().IsAdminMode = true;
+						base.GetParentWizard().OutputFolder = this.secondaryErrorMessage;
+						base.GetParentWizard().LogFilePath = StringLookup.fi(2068680813);
 						base.NavigateTo(PageState.Default);
-						base.GetParentWizard().avy(OperationStatus.Error);
+						base.GetParentWizard().ApplyAction(OperationStatus.Error);
 						return;
 					}
 				}
 				// Logon-event settings are consulted only when the policy check alone left Apply
 				// disabled. The result is OR-ed into the same flag so the report condition below
 				// sees it.
-				if (!this.applyButton.Enabled && base.GetParentWizard().atv != null && base.GetParentWizard().atv.Count > 0)
+				if (!this.applyButton.Enabled && base.GetParentWizard().LogonEvents != null && base.GetParentWizard().LogonEvents.Count > 0)
 				{
-					flag3 |= (base.GetParentWizard().atv.Find(this.NeedsLogonAuditing) != null);
+					flag3 |= (base.GetParentWizard().LogonEvents.Find(this.NeedsLogonAuditing) != null);
 					this.applyButton.Enabled = flag3;
 				}
-				if (!this.applyButton.Enabled && base.GetParentWizard().atw != null && base.GetParentWizard().atw.Count > 0)
+				if (!this.applyButton.Enabled && base.GetParentWizard().FailedLogonEvents != null && base.GetParentWizard().FailedLogonEvents.Count > 0)
 				{
-					flag4 |= (base.GetParentWizard().atw.Find((AuditLogonEventsData data) => !data.FlagException && !this.IsAuditEnabled(data.AuditLogonEventsSetting)) != null);
+					flag4 |= (base.GetParentWizard().FailedLogonEvents.Find((AuditLogonEventsData data) => !data.FlagException && !this.IsAuditEnabled(data.AuditLogonEventsSetting)) != null);
 					this.applyButton.Enabled = flag4;
 				}
 			}
 			else
 			{
-				base.GetParentWizard().avx(false);
-				base.GetParentWizard().atx = false;
-				base.GetParentWizard().aub = false;
-				base.GetParentWizard().auh = false;
-				base.GetParentWizard().aus = true;
-				base.GetParentWizard().aut = this.primaryErrorMessage;
-				base.GetParentWizard().auu = StringLookup.fi(2068680813);
+				base.GetParentWizard().SetAllowNext(false);
+				base.GetParentWizard().HasLogonAudit = false;
+				base.GetParentWizard().IncludeAuditPolicy = false;
+				base.GetParentWizard().IsElevated = false;
+				base.GetParentWizard().IsAdminMode = true;
+				base.GetParentWizard().OutputFolder = this.primaryErrorMessage;
+				base.GetParentWizard().LogFilePath = StringLookup.fi(2068680813);
 				base.NavigateTo(PageState.Default);
-				base.GetParentWizard().avy(OperationStatus.Error);
+				base.GetParentWizard().ApplyAction(OperationStatus.Error);
 			}
-			List<Ellavan.Auditing.Services.EllavanLogging.ServiceRecord> list = this.conflictsFormatter.FormatConflicts(base.GetParentWizard().avr(), ConflictGroups.Directories);
-			list.AddRange(this.conflictsFormatter.FormatConflicts(base.GetParentWizard().avt(), ConflictGroups.Directories));
+			List<Ellavan.Auditing.Services.EllavanLogging.ServiceRecord> list = this.conflictsFormatter.FormatConflicts(base.GetParentWizard().GetAuditData(), ConflictGroups.Directories);
+			list.AddRange(this.conflictsFormatter.FormatConflicts(base.GetParentWizard().GetAuditDataBackup(), ConflictGroups.Directories));
 			List<EllaVanError> list2 = ConflictsConverter.Convert(list);
 			// Nothing missing, no conflicts, no exception message and no controller errors means
 			// the setup counts as complete, and Apply stays off. Any of these present shows the
 			// report instead.
-			if (!flag3 && !flag4 && list2.Count == 0 && string.IsNullOrEmpty(this.errorMessage) && !this.HasErrors(base.GetParentWizard().avr()) && !this.HasErrors(base.GetParentWizard().avt()))
+			if (!flag3 && !flag4 && list2.Count == 0 && string.IsNullOrEmpty(this.errorMessage) && !this.HasErrors(base.GetParentWizard().GetAuditData()) && !this.HasErrors(base.GetParentWizard().GetAuditDataBackup()))
 			{
 				MessageBox.Show(this, LocalizedResources.mh(), LocalizedStrings.GetMessage68(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
-				base.GetParentWizard().atx = true;
+				base.GetParentWizard().HasLogonAudit = true;
 				this.applyButton.Enabled = false;
 				this.settingsApplied = true;
 			}
@@ -619,18 +619,18 @@ public sealed class AuditPolicyForm : ComponentHost2
 				List<AuditPolicyResult> list3 = new List<AuditPolicyResult>();
 				List<AuditLogonEventsData> list4 = new List<AuditLogonEventsData>();
 				List<DomainControllerAuditData> list5 = new List<DomainControllerAuditData>();
-				list3.AddRange(base.GetParentWizard().aty);
-				list4.AddRange(base.GetParentWizard().atv);
-				list5.AddRange(base.GetParentWizard().avr());
+				list3.AddRange(base.GetParentWizard().PolicyResults);
+				list4.AddRange(base.GetParentWizard().LogonEvents);
+				list5.AddRange(base.GetParentWizard().GetAuditData());
 				// Secondary-domain data is added to the report only in the two-domain case,
 				// matching the checks made in CheckSettings.
-				if (!base.GetParentWizard().ate && base.GetParentWizard().atd)
+				if (!base.GetParentWizard().ReadOnlyMode && base.GetParentWizard().SkipDomainCheck)
 				{
-					list3.AddRange(base.GetParentWizard().atz);
-					list4.AddRange(base.GetParentWizard().atw);
-					list5.AddRange(base.GetParentWizard().avt());
+					list3.AddRange(base.GetParentWizard().ExpectedPolicyResults);
+					list4.AddRange(base.GetParentWizard().FailedLogonEvents);
+					list5.AddRange(base.GetParentWizard().GetAuditDataBackup());
 				}
-				IDisplayNameProvider report = new AuditReport(base.GetParentWizard().atq.Policy_Name, list3, list4, list5, list2, this.errorMessage);
+				IDisplayNameProvider report = new AuditReport(base.GetParentWizard().ActivePolicy.Policy_Name, list3, list4, list5, list2, this.errorMessage);
 				AuditReportForm reportForm = new AuditReportForm(report, reportTitle);
 				reportForm.ShowDialog(this);
 				this.SetConflictsVisible(list2.Count > 0);
@@ -669,31 +669,31 @@ public sealed class AuditPolicyForm : ComponentHost2
 	{
 		try
 		{
-			string domainDN = Singleton<DomainConfiguration>.Instance.GetDomainDN(base.GetParentWizard().atm);
+			string domainDN = Singleton<DomainConfiguration>.Instance.GetDomainDN(base.GetParentWizard().ExportPath);
 			string text = this.accountTextBox.Text;
-			bool flag = base.GetParentWizard().avk() != null && base.GetParentWizard().avk().LogonSessionStorageEnabled;
-			base.GetParentWizard().avs(FullCollectionConflictFinder.FindConflicts(flag, base.GetParentWizard().atm, domainDN, text, base.GetParentWizard().atq.Policy_ID, -1));
+			bool flag = base.GetParentWizard().GetCurrentTask() != null && base.GetParentWizard().GetCurrentTask().LogonSessionStorageEnabled;
+			base.GetParentWizard().SetAuditData(FullCollectionConflictFinder.FindConflicts(flag, base.GetParentWizard().ExportPath, domainDN, text, base.GetParentWizard().ActivePolicy.Policy_ID, -1));
 			// Only controllers that have a chosen policy file take part. Controllers whose
 			// ChosenPolicyFile is null are dropped before the policy and logon-event checks.
-			IEnumerable<PolicyDCTemplateFile> enumerable = Enumerable.Where<PolicyDCTemplateFile>(Enumerable.Select<DomainControllerAuditData, PolicyDCTemplateFile>(base.GetParentWizard().avr(), (DomainControllerAuditData data) => data.ChosenPolicyFile), (PolicyDCTemplateFile file) => file != null);
-			this.policyTuner.CheckAuditPolicySettings(domainDN, enumerable, text, base.GetParentWizard().aty);
+			IEnumerable<PolicyDCTemplateFile> enumerable = Enumerable.Where<PolicyDCTemplateFile>(Enumerable.Select<DomainControllerAuditData, PolicyDCTemplateFile>(base.GetParentWizard().GetAuditData(), (DomainControllerAuditData data) => data.ChosenPolicyFile), (PolicyDCTemplateFile file) => file != null);
+			this.policyTuner.CheckAuditPolicySettings(domainDN, enumerable, text, base.GetParentWizard().PolicyResults);
 			// Logon events are checked only when logon session storage is enabled for the task.
 			if (flag)
 			{
-				base.GetParentWizard().atv = AuditPolicyForm.LogonEventsHelper.CheckLogonEvents(base.GetParentWizard().atm, enumerable);
+				base.GetParentWizard().LogonEvents = AuditPolicyForm.LogonEventsHelper.CheckLogonEvents(base.GetParentWizard().ExportPath, enumerable);
 			}
 			if (!this.primaryFailed)
 			{
-				if (!base.GetParentWizard().ate && base.GetParentWizard().atd)
+				if (!base.GetParentWizard().ReadOnlyMode && base.GetParentWizard().SkipDomainCheck)
 				{
-					string secondaryDomainDN = Singleton<DomainConfiguration>.Instance.GetDomainDN(base.GetParentWizard().atf);
-					flag = (base.GetParentWizard().avm() != null && base.GetParentWizard().avm().LogonSessionStorageEnabled);
-					base.GetParentWizard().avu(FullCollectionConflictFinder.FindConflicts(flag, base.GetParentWizard().atf, secondaryDomainDN, text, base.GetParentWizard().atj.Policy_ID, -1));
-					IEnumerable<PolicyDCTemplateFile> enumerable2 = Enumerable.Where<PolicyDCTemplateFile>(Enumerable.Select<DomainControllerAuditData, PolicyDCTemplateFile>(base.GetParentWizard().avt(), (DomainControllerAuditData data) => data.ChosenPolicyFile), (PolicyDCTemplateFile file) => file != null);
-					this.policyTuner.CheckAuditPolicySettings(secondaryDomainDN, enumerable2, text, base.GetParentWizard().atz);
+					string secondaryDomainDN = Singleton<DomainConfiguration>.Instance.GetDomainDN(base.GetParentWizard().PolicyName);
+					flag = (base.GetParentWizard().GetPendingTask() != null && base.GetParentWizard().GetPendingTask().LogonSessionStorageEnabled);
+					base.GetParentWizard().SetAuditDataBackup(FullCollectionConflictFinder.FindConflicts(flag, base.GetParentWizard().PolicyName, secondaryDomainDN, text, base.GetParentWizard().BasePolicy.Policy_ID, -1));
+					IEnumerable<PolicyDCTemplateFile> enumerable2 = Enumerable.Where<PolicyDCTemplateFile>(Enumerable.Select<DomainControllerAuditData, PolicyDCTemplateFile>(base.GetParentWizard().GetAuditDataBackup(), (DomainControllerAuditData data) => data.ChosenPolicyFile), (PolicyDCTemplateFile file) => file != null);
+					this.policyTuner.CheckAuditPolicySettings(secondaryDomainDN, enumerable2, text, base.GetParentWizard().ExpectedPolicyResults);
 					if (flag)
 					{
-						base.GetParentWizard().atw = AuditPolicyForm.LogonEventsHelper.CheckLogonEvents(base.GetParentWizard().atm, enumerable2);
+						base.GetParentWizard().FailedLogonEvents = AuditPolicyForm.LogonEventsHelper.CheckLogonEvents(base.GetParentWizard().ExportPath, enumerable2);
 					}
 				}
 			}
@@ -719,7 +719,7 @@ public sealed class AuditPolicyForm : ComponentHost2
 				flag = this.IsValidAccountName(this.accountTextBox.Text);
 				if (flag)
 				{
-					flag = this.CheckAccount(this.accountTextBox.Text, base.GetParentWizard().ato, out flag2);
+					flag = this.CheckAccount(this.accountTextBox.Text, base.GetParentWizard().ReportTitle, out flag2);
 					if (flag2)
 					{
 						if (!flag)
@@ -727,9 +727,9 @@ public sealed class AuditPolicyForm : ComponentHost2
 							ShowInvalidAccountMessage();
 							return;
 						}
-						if (!base.GetParentWizard().ate)
+						if (!base.GetParentWizard().ReadOnlyMode)
 						{
-							flag = this.CheckAccount(this.accountTextBox.Text, base.GetParentWizard().ath, out flag2);
+							flag = this.CheckAccount(this.accountTextBox.Text, base.GetParentWizard().PolicyOwner, out flag2);
 							if (flag2)
 							{
 								if (!flag)
@@ -767,7 +767,7 @@ public sealed class AuditPolicyForm : ComponentHost2
 					this.primaryErrorMessage = string.Empty;
 					this.secondaryErrorMessage = string.Empty;
 					this.RunWithProgress(LocalizedStrings.GetMessage31(), LocalizedStrings.GetMessage15(), this, new Action<AuditPolicyForm>(this.ApplySettings));
-					if (!base.GetParentWizard().ate && base.GetParentWizard().atd)
+					if (!base.GetParentWizard().ReadOnlyMode && base.GetParentWizard().SkipDomainCheck)
 					{
 						// When both domains are processed, the overall result is success only if
 						// both succeeded. With true/false, false/true and false/false the result
@@ -792,44 +792,44 @@ public sealed class AuditPolicyForm : ComponentHost2
 					{
 						MessageBox.Show(this, LocalizedResources.md(), LocalizedStrings.GetMessage68(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
 						this.settingsApplied = true;
-						base.GetParentWizard().atx = true;
+						base.GetParentWizard().HasLogonAudit = true;
 						this.applyButton.Enabled = false;
 					}
 					else
 					{
 						if (this.primaryFailed)
 						{
-							base.GetParentWizard().avx(false);
-							base.GetParentWizard().atx = false;
-							base.GetParentWizard().aub = false;
-							base.GetParentWizard().auh = false;
-							base.GetParentWizard().aus = true;
-							base.GetParentWizard().aut = this.primaryErrorMessage;
-							base.GetParentWizard().auu = StringLookup.fi(2068680813);
+							base.GetParentWizard().SetAllowNext(false);
+							base.GetParentWizard().HasLogonAudit = false;
+							base.GetParentWizard().IncludeAuditPolicy = false;
+							base.GetParentWizard().IsElevated = false;
+							base.GetParentWizard().IsAdminMode = true;
+							base.GetParentWizard().OutputFolder = this.primaryErrorMessage;
+							base.GetParentWizard().LogFilePath = StringLookup.fi(2068680813);
 							base.NavigateTo(PageState.Default);
-							base.GetParentWizard().avy(OperationStatus.Error);
+							base.GetParentWizard().ApplyAction(OperationStatus.Error);
 						}
 						else
 						{
-							if (!base.GetParentWizard().ate && base.GetParentWizard().atd)
+							if (!base.GetParentWizard().ReadOnlyMode && base.GetParentWizard().SkipDomainCheck)
 							{
 								if (this.secondaryFailed)
 								{
-									base.GetParentWizard().avx(false);
-									base.GetParentWizard().atx = false;
-									base.GetParentWizard().aub = false;
-									base.GetParentWizard().auh = false;
-									base.GetParentWizard().aus = true;
-									base.GetParentWizard().aut = this.secondaryErrorMessage;
-									base.GetParentWizard().auu = StringLookup.fi(2068680813);
+									base.GetParentWizard().SetAllowNext(false);
+									base.GetParentWizard().HasLogonAudit = false;
+									base.GetParentWizard().IncludeAuditPolicy = false;
+									base.GetParentWizard().IsElevated = false;
+									base.GetParentWizard().IsAdminMode = true;
+									base.GetParentWizard().OutputFolder = this.secondaryErrorMessage;
+									base.GetParentWizard().LogFilePath = StringLookup.fi(2068680813);
 									base.NavigateTo(PageState.Default);
-									base.GetParentWizard().avy(OperationStatus.Error);
+									base.GetParentWizard().ApplyAction(OperationStatus.Error);
 								}
 								else
 								{
 									this.applyButton.Enabled = false;
 									this.settingsApplied = false;
-									base.GetParentWizard().atx = false;
+									base.GetParentWizard().HasLogonAudit = false;
 									MessageBox.Show(LocalizedResources.mc(), LocalizedStrings.GetMessage68(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 								}
 							}
@@ -837,7 +837,7 @@ public sealed class AuditPolicyForm : ComponentHost2
 							{
 								this.applyButton.Enabled = false;
 								this.settingsApplied = false;
-								base.GetParentWizard().atx = false;
+								base.GetParentWizard().HasLogonAudit = false;
 								MessageBox.Show(LocalizedResources.mc(), LocalizedStrings.GetMessage68(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 							}
 						}
@@ -854,15 +854,15 @@ public sealed class AuditPolicyForm : ComponentHost2
 		{
 			Trace.TraceError(StringLookup.fi(2068687898) + ex.Message);
 			Trace.TraceError(StringLookup.fi(2068687920) + ex.StackTrace);
-			base.GetParentWizard().avx(false);
-			base.GetParentWizard().atx = false;
-			base.GetParentWizard().aub = false;
-			base.GetParentWizard().auh = false;
-			base.GetParentWizard().aus = true;
-			base.GetParentWizard().aut = ex.Message;
-			base.GetParentWizard().auu = StringLookup.fi(2068680813);
+			base.GetParentWizard().SetAllowNext(false);
+			base.GetParentWizard().HasLogonAudit = false;
+			base.GetParentWizard().IncludeAuditPolicy = false;
+			base.GetParentWizard().IsElevated = false;
+			base.GetParentWizard().IsAdminMode = true;
+			base.GetParentWizard().OutputFolder = ex.Message;
+			base.GetParentWizard().LogFilePath = StringLookup.fi(2068680813);
 			base.NavigateTo(PageState.Default);
-			base.GetParentWizard().avy(OperationStatus.Error);
+			base.GetParentWizard().ApplyAction(OperationStatus.Error);
 		}
 	}
 
@@ -873,25 +873,25 @@ public sealed class AuditPolicyForm : ComponentHost2
 			// AuditClass.IsException and ExMessage are static and reflect the last call. They must
 			// be read right after each ApplyAuditPolicy, before the next domain's call overwrites
 			// them.
-			this.primaryResult = this.ApplyAuditPolicy(base.GetParentWizard().atm, this.accountTextBox.Text, base.GetParentWizard().atp, base.GetParentWizard().aty, base.GetParentWizard().ats, base.GetParentWizard().att, ref this.primaryUpdated, base.GetParentWizard().atq);
+			this.primaryResult = this.ApplyAuditPolicy(base.GetParentWizard().ExportPath, this.accountTextBox.Text, base.GetParentWizard().SelectedItems, base.GetParentWizard().PolicyResults, base.GetParentWizard().WarningList, base.GetParentWizard().ErrorList, ref this.primaryUpdated, base.GetParentWizard().ActivePolicy);
 			this.primaryFailed = AuditClass.IsException;
 			this.primaryErrorMessage = AuditClass.ExMessage;
-			bool flag = !this.primaryFailed && base.GetParentWizard().avk() != null && base.GetParentWizard().avk().LogonSessionStorageEnabled;
+			bool flag = !this.primaryFailed && base.GetParentWizard().GetCurrentTask() != null && base.GetParentWizard().GetCurrentTask().LogonSessionStorageEnabled;
 			if (flag)
 			{
-				AuditPolicyForm.LogonEventsHelper.AutoSetLogonEvents(base.GetParentWizard().atm, base.GetParentWizard().atv, base.GetParentWizard().ats);
+				AuditPolicyForm.LogonEventsHelper.AutoSetLogonEvents(base.GetParentWizard().ExportPath, base.GetParentWizard().LogonEvents, base.GetParentWizard().WarningList);
 			}
 		}
 		// The secondary domain is processed only if the primary did not fail.
-		if (!this.primaryFailed && !base.GetParentWizard().ate && base.GetParentWizard().atd && !this.skipSecondaryDomain)
+		if (!this.primaryFailed && !base.GetParentWizard().ReadOnlyMode && base.GetParentWizard().SkipDomainCheck && !this.skipSecondaryDomain)
 		{
-			this.secondaryResult = this.ApplyAuditPolicy(base.GetParentWizard().atf, this.accountTextBox.Text, base.GetParentWizard().ati, base.GetParentWizard().atz, base.GetParentWizard().ats, base.GetParentWizard().att, ref this.secondaryUpdated, base.GetParentWizard().atj);
+			this.secondaryResult = this.ApplyAuditPolicy(base.GetParentWizard().PolicyName, this.accountTextBox.Text, base.GetParentWizard().ExcludedItems, base.GetParentWizard().ExpectedPolicyResults, base.GetParentWizard().WarningList, base.GetParentWizard().ErrorList, ref this.secondaryUpdated, base.GetParentWizard().BasePolicy);
 			this.secondaryFailed = AuditClass.IsException;
 			this.secondaryErrorMessage = AuditClass.ExMessage;
-			bool flag2 = !this.primaryFailed && base.GetParentWizard().avm() != null && base.GetParentWizard().avm().LogonSessionStorageEnabled;
+			bool flag2 = !this.primaryFailed && base.GetParentWizard().GetPendingTask() != null && base.GetParentWizard().GetPendingTask().LogonSessionStorageEnabled;
 			if (flag2)
 			{
-				AuditPolicyForm.LogonEventsHelper.AutoSetLogonEvents(base.GetParentWizard().atf, base.GetParentWizard().atw, base.GetParentWizard().ats);
+				AuditPolicyForm.LogonEventsHelper.AutoSetLogonEvents(base.GetParentWizard().PolicyName, base.GetParentWizard().FailedLogonEvents, base.GetParentWizard().WarningList);
 			}
 		}
 	}

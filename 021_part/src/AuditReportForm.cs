@@ -6,6 +6,7 @@ using System.Linq;
 using Ellavan.ADA.Common.Audit;
 using Ellavan.ADA.Common.Configurations;
 using Ellavan.ADA.Common.Exchange2010.AALChecker;
+using Ellavan.ADA.Common;
 
 /// <summary>
 /// Reports for UI

@@ -11,6 +11,8 @@ using PrivaLio.DataBase.AD;
 using ChangeType = PrivaLio.DataBase.ChangeType;
 using Ellavan.ADA.Common.Utils;
 using Ellavan.ADA.AuditDataModel;
+using ADDumperLib;
+using PrivaLio;
 
 sealed public class ChangeReviewForm : ContainerHost
 {

@@ -26,6 +26,7 @@ internal sealed partial class LocalizedResources
     internal static string SelectDomain { get { return "SelectDomain"; } }
     internal static string UiNoDirectoryEntryFoundForDomain { get { return "UiNoDirectoryEntryFoundForDomain"; } }
     internal static string UiNoSnapshotsForAnyDomain { get { return "UiNoSnapshotsForAnyDomain"; } }
+    internal static string RestoreWizardCaption() { return "RestoreWizardCaption"; }
     internal static string mg() { return "mg"; }
     internal static string me() { return "me"; }
     internal static string lx() { return "lx"; }
@@ -36,7 +37,6 @@ internal sealed partial class LocalizedResources
     internal static string ma() { return "ma"; }
     internal static string ls() { return "ls"; }
     internal static string ReadLtsSnapshotProblem() { return "ReadLtsSnapshotProblem"; }
-    internal static string RestoreWizardCaption() { return "RestoreWizardCaption"; }
     internal static string Step4COnprogress() { return "Step4COnprogress"; }
     internal static string tg() { return "tg"; }
     internal static string rk() { return "rk"; }
@@ -45,6 +45,9 @@ internal sealed partial class LocalizedResources
     internal static string oc() { return "oc"; }
     internal static string oa() { return "oa"; }
     internal static string ob() { return "ob"; }
+    internal static string mb() { return "mb"; }
+    internal static string tr() { return "tr"; }
+    internal static string mj() { return "mj"; }
     internal static string ApplicationName() { return "ApplicationName"; }
     internal static string NewObjectWillBeAddedFormat() { return "NewObjectWillBeAddedFormat"; }
     internal static string ObjectWillBeUpdatedFormat() { return "ObjectWillBeUpdatedFormat"; }

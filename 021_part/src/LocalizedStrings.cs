@@ -97,3 +97,9 @@ namespace ADCR
         internal static string info_label_new_val_info { get { return "info_label_new_val_info"; } }
     }
 }
+
+internal static class GUIStrings
+{
+    internal static string Step5aCliPageTitle { get { return "Step5aCliPageTitle"; } }
+    internal static string Step5aCliPageLabel { get { return "Step5aCliPageLabel"; } }
+}

@@ -41,7 +41,7 @@ public sealed class ObjectLevelAuditForm : ComponentHost2
             lb_RestartType.Text = LocalizedStrings.GetMessage102();
             // Each activation starts with fresh settings and clears all three flags, so a revisit
             // does not reuse an earlier check.
-            GetParentWizard().AGPMSettings = new AuditOblectLevelSettings();
+            GetParentWizard().ObjectLevelSettings = new AuditOblectLevelSettings();
             button2.Enabled = false;
             NavigateTo(PageState.Active);
         }
@@ -131,41 +131,41 @@ public sealed class ObjectLevelAuditForm : ComponentHost2
             bool result = false;
 
             result = AuditClass.AutoSetObjectLevelAuditSettings(GetParentWizard().CheckContainerRecoursive, GetParentWizard().ADChangesIsAvailable,
-                GetParentWizard().WatchForAGPMObjects, GetParentWizard().AGPMSettings,
+                GetParentWizard().WatchForAGPMObjects, GetParentWizard().ObjectLevelSettings,
                 GetParentWizard().AlertsSettings, GetParentWizard().ComputerSettings);
             if (result == true)
             {
                 if ((!GetParentWizard().CheckContainerRecoursive && GetParentWizard().IsEmptyContainer)
                     || GetParentWizard().CheckContainerRecoursive)
-                    MessageBox.Show(this, am.mb(), LocalizedStrings.GetMessage68(), MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
+                    MessageBox.Show(this, LocalizedResources.mb(), LocalizedStrings.GetMessage68(), MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
 
                 if (!GetParentWizard().CheckContainerRecoursive && !GetParentWizard().IsEmptyContainer)
-                    MessageBox.Show(this, am.ly(), LocalizedStrings.GetMessage68(), MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
+                    MessageBox.Show(this, LocalizedResources.ly(), LocalizedStrings.GetMessage68(), MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
                 bStarted = true;
-                GetParentWizard().ShowNextButton = true;
+                GetParentWizard().HasLogonAudit = true;
                 button2.Enabled = false;
             }
             else
             {
                 bStarted = false;
-                GetParentWizard().ShowNextButton = false;
+                GetParentWizard().HasLogonAudit = false;
                 if (AuditClass.IsException == true)
                 {
-                    GetParentWizard().SetScanning(false);
-                    GetParentWizard().ShowNextButton = false;
-                    GetParentWizard().ShowBackButton = false;
-                    GetParentWizard().IsException = true;
-                    GetParentWizard().ExMessage = AuditClass.ExMessage;
-                    GetParentWizard().InfoMessage = "Warning!!!";
+                    GetParentWizard().SetAllowNext(false);
+                    GetParentWizard().HasLogonAudit = false;
+                    GetParentWizard().IncludeAuditPolicy = false;
+                    GetParentWizard().IsAdminMode = true;
+                    GetParentWizard().OutputFolder = AuditClass.ExMessage;
+                    GetParentWizard().LogFilePath = "Warning!!!";
                     NavigateTo(PageState.None);
-                    GetParentWizard().SetStatus(OperationStatus.Failed);
+                    GetParentWizard().ApplyAction(OperationStatus.Error);
                 }
                 else
                 {
                     if (string.IsNullOrEmpty(AuditClass.ExMessage) == false)
                         MessageBox.Show(this, AuditClass.ExMessage, LocalizedStrings.GetMessage68(), MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
                     bStarted = false;
-                    GetParentWizard().ShowNextButton = false;
+                    GetParentWizard().HasLogonAudit = false;
                     button2.Enabled = false;
                 }
             }
@@ -185,7 +185,7 @@ public sealed class ObjectLevelAuditForm : ComponentHost2
 
             bool result = false;
             result = AuditClass.CheckObjectLevelAuditSettings(GetParentWizard().IsEmptyContainer, GetParentWizard().CheckContainerRecoursive, GetParentWizard().ADChangesIsAvailable,
-                GetParentWizard().WatchForAGPMObjects, GetParentWizard().AGPMSettings,
+                GetParentWizard().WatchForAGPMObjects, GetParentWizard().ObjectLevelSettings,
                 GetParentWizard().AlertsSettings, GetParentWizard().ComputerSettings);
             bStarted = result;
             if (result == false)
@@ -193,30 +193,30 @@ public sealed class ObjectLevelAuditForm : ComponentHost2
                 if (AuditClass.IsException == false)
                 {
                     button2.Enabled = true;
-                    var objec = new AuditReportForm(GetParentWizard().AGPMSettings, GetParentWizard().CheckContainerRecoursive, GetParentWizard().WatchForAGPMObjects, GetParentWizard().ADChangesIsAvailable, am.tr());
+                    var objec = new AuditReportForm(GetParentWizard().ObjectLevelSettings, GetParentWizard().CheckContainerRecoursive, GetParentWizard().WatchForAGPMObjects, GetParentWizard().ADChangesIsAvailable, LocalizedResources.tr());
                     objec.ShowDialog(this);
                 }
                 else
                 {
-                    GetParentWizard().SetScanning(false);
-                    GetParentWizard().ShowNextButton = false;
-                    GetParentWizard().ShowBackButton = false;
-                    GetParentWizard().IsException = true;
-                    GetParentWizard().ExMessage = AuditClass.ExMessage;
-                    GetParentWizard().InfoMessage = "Warning!!!";
+                    GetParentWizard().SetAllowNext(false);
+                    GetParentWizard().HasLogonAudit = false;
+                    GetParentWizard().IncludeAuditPolicy = false;
+                    GetParentWizard().IsAdminMode = true;
+                    GetParentWizard().OutputFolder = AuditClass.ExMessage;
+                    GetParentWizard().LogFilePath = "Warning!!!";
                     NavigateTo(PageState.None);
-                    GetParentWizard().SetStatus(OperationStatus.Failed);
+                    GetParentWizard().ApplyAction(OperationStatus.Error);
                 }
             }
             else
             {
                 if((!GetParentWizard().CheckContainerRecoursive && GetParentWizard().IsEmptyContainer) || GetParentWizard().CheckContainerRecoursive)
-                    MessageBox.Show(this, am.mg(), LocalizedStrings.GetMessage68(), MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
+                    MessageBox.Show(this, LocalizedResources.mg(), LocalizedStrings.GetMessage68(), MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
 
                 if(!GetParentWizard().CheckContainerRecoursive && !GetParentWizard().IsEmptyContainer)
-                    MessageBox.Show(this, am.mj(), LocalizedStrings.GetMessage68(), MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
+                    MessageBox.Show(this, LocalizedResources.mj(), LocalizedStrings.GetMessage68(), MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
 
-                GetParentWizard().ShowNextButton = true;
+                GetParentWizard().HasLogonAudit = true;
             }
             Cursor.Current = oldCursor;
         });
@@ -225,7 +225,7 @@ public sealed class ObjectLevelAuditForm : ComponentHost2
         // 
         resources.ApplyResources(this.label3, "label3");
         this.label3.Name = "label3";
-        this.label3.Tag = am.sr();
+        this.label3.Tag = LocalizedResources.sr();
         // 
         // ObjectLevelAuditForm
         // 

@@ -13,13 +13,15 @@ using Ellavan.ADA.AuditDataModel;
 using Ellavan.ADA.GroupPolicy;
 using Ellavan.Auditing.Services;
 using Ellavan.Common.ActiveDirectory.AdConnectionFactory;
-using Ellavan.Common.Services.Impersonation;
+using ELMLib.Impersonation;
 using Ellavan.Common.Services.IO;
 using Ellavan.ADA.Common;
 using PrivaLio.DataBase.AD;
 using Thread = System.Threading.Thread;
 using Trace = System.Diagnostics.Trace;
 using Ellavan.ADA.Common.IO;
+using Ellavan.ADA.Common.Snapshot;
+using sessioninterfaces;
 
 public sealed class RestoreProgressPanel : ContainerHost
 {
@@ -82,8 +84,8 @@ public sealed class RestoreProgressPanel : ContainerHost
 				Trace.TraceInformation(@"Going to save AD dump to [{0}] for domain [{1}]", newAdOnlineDumpFilePath, sessionId);
 
 				var ltsLocalPath_ = Ellavan.ADA.Common.EllavanLists.FileFolderOperations.GetDataFolderForManagedObject(
-																						eSessionProvider.ADSession,
-																						EllaVanFolders.AuditDataFolder,
+																						eSessionProvider.espADCR,
+																						EllaVanFolders.Data,
 																						GetWizard().GetTaskInfo().DomainName);
 
 				AddumperCallerSingleton.Instance.SaveADDump(domainHost, sessionId, ltsLocalPath_, newAdOnlineDumpFilePath, newAdLtsDumpPath);
@@ -96,7 +98,7 @@ public sealed class RestoreProgressPanel : ContainerHost
 			}
 			else if (GetWizard().GetTaskInfo().LongTermStorageSettings.UseCustomCredentials)
 			{
-				var impersonator = ImpersonationFactory.CreateNetworkImpersonator(GetWizard().GetTaskInfo().LongTermStorageSettings.UserName, GetWizard().GetTaskInfo().LongTermStorageSettings.Password);
+				var impersonator = new NetworkTokenProvider(GetWizard().GetTaskInfo().LongTermStorageSettings.UserName, GetWizard().GetTaskInfo().LongTermStorageSettings.Password);
 
 				ImpersonatorInvoker.TryImpersonate(
 					() => RetryFileHelper.CopyFileWithRetry(GetWizard().GetRestoreSource(), newAdOnlineDumpFilePath),
@@ -120,7 +122,7 @@ public sealed class RestoreProgressPanel : ContainerHost
 			// temp file first and compared from there.
 			if (GetWizard().GetTaskInfo().LongTermStorageSettings.UseCustomCredentials)
 			{
-				var impersonator = ImpersonationFactory.CreateNetworkImpersonator(GetWizard().GetTaskInfo().LongTermStorageSettings.UserName, GetWizard().GetTaskInfo().LongTermStorageSettings.Password);
+				var impersonator = new NetworkTokenProvider(GetWizard().GetTaskInfo().LongTermStorageSettings.UserName, GetWizard().GetTaskInfo().LongTermStorageSettings.Password);
 				ImpersonatorInvoker.TryImpersonate(
 					() => RetryFileHelper.CopyFileWithRetry(GetWizard().GetBackupPath(), oldAdOnlineDumpFilePath),
 					impersonator);

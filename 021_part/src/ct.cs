@@ -8,6 +8,8 @@ using System.Management;
 using System.Windows.Forms;
 using System.Drawing;
 using Ellavan.ADA.Common;
+using PrivaLio;
+using PrivaLio.GPO;
 using Ellavan.ADA.Common.Audit;
 using Ellavan.ADA.Common.Settings;
 using Ellavan.Auditing.Services.EllavanLogging;
@@ -144,8 +146,8 @@ public sealed class AuditConflictsDialog : ComponentHost2
 		try
 		{
 			this._lbPableIndicator.Text = LocalizedStrings.GetMessage102();
-			this.GetParentWizard().auj.Clear();
-			this.GetParentWizard().aul.Clear();
+			this.GetParentWizard().SecurityLogResults.Clear();
+			this.GetParentWizard().SecurityLogResultsBackup.Clear();
 			this._applyStarted = false;
 			this._checkStarted = false;
 			this.SetConflictMessageVisible(false);
@@ -164,17 +166,17 @@ public sealed class AuditConflictsDialog : ComponentHost2
 	/// </summary>
 	private void OnBack(object sender, TextCancelEventArgs e)
 	{
-		this.GetParentWizard().aux = true;
+		this.GetParentWizard().IsPaused = true;
 		if (!this._checkStarted && !this._applyStarted)
 		{
-			this.GetParentWizard().aun = true;
+			this.GetParentWizard().IsExchangeEnabled = true;
 			this.NavigateTo(PageState.None);
 		}
 		else if (this._checkStarted && !this._applyStarted)
 		{
 			if (!this._scanSuccess)
 			{
-				this.GetParentWizard().aun = true;
+				this.GetParentWizard().IsExchangeEnabled = true;
 			}
 			this.NavigateTo(PageState.None);
 		}
@@ -205,7 +207,7 @@ public sealed class AuditConflictsDialog : ComponentHost2
 		this.DispatchAsyncCall(LocalizedStrings.GetMessage31(), LocalizedStrings.GetMessage16(), this, new Action<AuditConflictsDialog>(this.ApplySettings));
 
 		// In the two-domain case, overall success also requires success on the second domain.
-		if (!this.GetParentWizard().ate && this.GetParentWizard().atd)
+		if (!this.GetParentWizard().ReadOnlyMode && this.GetParentWizard().SkipDomainCheck)
 		{
 			this._dcApplySuccess = this._dcApplySuccess && this._dcaApplySuccess;
 		}
@@ -216,18 +218,18 @@ public sealed class AuditConflictsDialog : ComponentHost2
 		{
 			MessageBox.Show(this, LocalizedResources.lu(), LocalizedStrings.GetMessage68(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
 			this._scanSuccess = true;
-			this.GetParentWizard().auh = true;
+			this.GetParentWizard().IsElevated = true;
 			this._btScan.Enabled = false;
 		}
 		else
 		{
 			this._scanSuccess = false;
-			this.GetParentWizard().auh = false;
+			this.GetParentWizard().IsElevated = false;
 			if (this._dcException)
 			{
 				this.ReportFailure(this._dcExceptionMessage);
 			}
-			else if (!this.GetParentWizard().ate && this.GetParentWizard().atd && this._dcaException)
+			else if (!this.GetParentWizard().ReadOnlyMode && this.GetParentWizard().SkipDomainCheck && this._dcaException)
 			{
 				this.ReportFailure(this._dcaExceptionMessage);
 			}
@@ -248,15 +250,15 @@ public sealed class AuditConflictsDialog : ComponentHost2
 	{
 		if (!this._dcCheckResult)
 		{
-			this._dcApplySuccess = this.ApplyEventLogSettings(this.GetParentWizard().atm, this.GetParentWizard().atp, this.GetParentWizard().auk, this.GetParentWizard().auj, this.GetParentWizard().atq.Policy_ID, ref this._dcPolicyUpdateSuccess, this.GetParentWizard().ats, this.GetParentWizard().att);
+			this._dcApplySuccess = this.ApplyEventLogSettings(this.GetParentWizard().ExportPath, this.GetParentWizard().SelectedItems, this.GetParentWizard().DomainControllers, this.GetParentWizard().SecurityLogResults, this.GetParentWizard().ActivePolicy.Policy_ID, ref this._dcPolicyUpdateSuccess, this.GetParentWizard().WarningList, this.GetParentWizard().ErrorList);
 			// AuditClass reports errors through static state, so it must be read right after each
 			// call before another call overwrites it.
 			this._dcException = AuditClass.IsException;
 			this._dcExceptionMessage = AuditClass.ExMessage;
 		}
-		if (!this._dcException && !this.GetParentWizard().ate && this.GetParentWizard().atd && !this._dcaCheckResult)
+		if (!this._dcException && !this.GetParentWizard().ReadOnlyMode && this.GetParentWizard().SkipDomainCheck && !this._dcaCheckResult)
 		{
-			this._dcaApplySuccess = this.ApplyEventLogSettings(this.GetParentWizard().atf, this.GetParentWizard().ati, this.GetParentWizard().aum, this.GetParentWizard().aul, this.GetParentWizard().atj.Policy_ID, ref this._dcaPolicyUpdateSuccess, this.GetParentWizard().ats, this.GetParentWizard().att);
+			this._dcaApplySuccess = this.ApplyEventLogSettings(this.GetParentWizard().PolicyName, this.GetParentWizard().ExcludedItems, this.GetParentWizard().DomainControllersBackup, this.GetParentWizard().SecurityLogResultsBackup, this.GetParentWizard().BasePolicy.Policy_ID, ref this._dcaPolicyUpdateSuccess, this.GetParentWizard().WarningList, this.GetParentWizard().ErrorList);
 			this._dcaException = AuditClass.IsException;
 			this._dcaExceptionMessage = AuditClass.ExMessage;
 		}
@@ -292,8 +294,8 @@ public sealed class AuditConflictsDialog : ComponentHost2
 				// changed and reapply it.
 				GPOClass.IncrementGPVer(domainName, controllerName, policyId, default(Configuration), description);
 				ConnectionOptions connectionOptions = new ConnectionOptions();
-				connectionOptions.Username = this.GetParentWizard().avk().DataProcessingAccount.UserName;
-				connectionOptions.SecurePassword = this.GetParentWizard().avk().DataProcessingAccount.Password;
+				connectionOptions.Username = this.GetParentWizard().GetCurrentTask().DataProcessingAccount.UserName;
+				connectionOptions.SecurePassword = this.GetParentWizard().GetCurrentTask().DataProcessingAccount.Password;
 				connectionOptions.Impersonation = System.Management.ImpersonationLevel.Impersonate;
 				connectionOptions.EnablePrivileges = true;
 
@@ -352,7 +354,7 @@ public sealed class AuditConflictsDialog : ComponentHost2
 		// The second domain counts only if the first did not throw and the two-domain mode is
 		// active.
 		this._scanSuccess = this._dcCheckResult;
-		if (!this._dcException && !this.GetParentWizard().ate && this.GetParentWizard().atd)
+		if (!this._dcException && !this.GetParentWizard().ReadOnlyMode && this.GetParentWizard().SkipDomainCheck)
 		{
 			this._scanSuccess = this._dcCheckResult && this._dcaCheckResult;
 		}
@@ -366,26 +368,26 @@ public sealed class AuditConflictsDialog : ComponentHost2
 			}
 			// Apply is enabled only when a reachable controller needs its maximum size or
 			// retention changed.
-			if (this.HasFixableConflicts(this.GetParentWizard().auk))
+			if (this.HasFixableConflicts(this.GetParentWizard().DomainControllers))
 			{
 				this._btScan.Enabled = true;
 			}
-			if (!this.GetParentWizard().ate && this.GetParentWizard().atd)
+			if (!this.GetParentWizard().ReadOnlyMode && this.GetParentWizard().SkipDomainCheck)
 			{
 				if (this._dcaException)
 				{
 					this.ReportFailure(this._dcaExceptionMessage);
 					return;
 				}
-				if (this.HasFixableConflicts(this.GetParentWizard().aum))
+				if (this.HasFixableConflicts(this.GetParentWizard().DomainControllersBackup))
 				{
 					this._btScan.Enabled = true;
 				}
 			}
 		}
 
-		List<ServiceRecord> formatConflicts = (List<ServiceRecord>)(object)this._auditResultFormatter.FormatConflicts(this.GetParentWizard().avr(), ConflictGroups.AuditConflictsOut);
-		formatConflicts.AddRange((List<ServiceRecord>)(object)this._auditResultFormatter.FormatConflicts(this.GetParentWizard().avt(), ConflictGroups.AuditConflictsOut));
+		List<ServiceRecord> formatConflicts = (List<ServiceRecord>)(object)this._auditResultFormatter.FormatConflicts(this.GetParentWizard().GetAuditData(), ConflictGroups.AuditConflictsOut);
+		formatConflicts.AddRange((List<ServiceRecord>)(object)this._auditResultFormatter.FormatConflicts(this.GetParentWizard().GetAuditDataBackup(), ConflictGroups.AuditConflictsOut));
 		List<EllaVanError> ellaVanErrors = ConflictsConverter.Convert(formatConflicts);
 		// Any converted conflict error means the scan is not clean, even when the event-log checks
 		// passed.
@@ -395,25 +397,25 @@ public sealed class AuditConflictsDialog : ComponentHost2
 		}
 		// Reports success only when nothing failed: no conflicts, no scan exception and no
 		// per-record errors in either domain. Anything else shows the report instead.
-		if (this._scanSuccess && ellaVanErrors.Count == 0 && String.IsNullOrEmpty(this._scanException) && !this.ExceptionMessageInFindConflicts(this.GetParentWizard().avr()) && !this.ExceptionMessageInFindConflicts(this.GetParentWizard().avt()))
+		if (this._scanSuccess && ellaVanErrors.Count == 0 && String.IsNullOrEmpty(this._scanException) && !this.ExceptionMessageInFindConflicts(this.GetParentWizard().GetAuditData()) && !this.ExceptionMessageInFindConflicts(this.GetParentWizard().GetAuditDataBackup()))
 		{
 			MessageBox.Show(this, LocalizedResources.mf(), LocalizedStrings.GetMessage68(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
-			this.GetParentWizard().auh = true;
-			this.GetParentWizard().aui = true;
+			this.GetParentWizard().IsElevated = true;
+			this.GetParentWizard().HasErrors = true;
 		}
 		else
 		{
 			string reportTitle = LocalizedResources.ts();
 			List<DomainControllerData> domainControllerDatas = new List<DomainControllerData>();
 			List<DomainControllerAuditData> domainControllerAuditData = new List<DomainControllerAuditData>();
-			domainControllerAuditData.AddRange(this.GetParentWizard().avr());
-			domainControllerDatas.AddRange(this.GetParentWizard().auk);
-			if (!this.GetParentWizard().ate && this.GetParentWizard().atd)
+			domainControllerAuditData.AddRange(this.GetParentWizard().GetAuditData());
+			domainControllerDatas.AddRange(this.GetParentWizard().DomainControllers);
+			if (!this.GetParentWizard().ReadOnlyMode && this.GetParentWizard().SkipDomainCheck)
 			{
-				domainControllerDatas.AddRange(this.GetParentWizard().aum);
-				domainControllerAuditData.AddRange(this.GetParentWizard().avt());
+				domainControllerDatas.AddRange(this.GetParentWizard().DomainControllersBackup);
+				domainControllerAuditData.AddRange(this.GetParentWizard().GetAuditDataBackup());
 			}
-			IDisplayNameProvider summary = new PolicySummaryBuilder(domainControllerDatas, this.GetParentWizard().atq.Policy_Name, domainControllerAuditData, ellaVanErrors, this._scanException, AuditClass.maxSize);
+			IDisplayNameProvider summary = new PolicySummaryBuilder(domainControllerDatas, this.GetParentWizard().ActivePolicy.Policy_Name, domainControllerAuditData, ellaVanErrors, this._scanException, AuditClass.maxSize);
 			AuditReportForm reportForm = new AuditReportForm(summary, reportTitle);
 			reportForm.ShowDialog(this);
 			this.SetConflictMessageVisible(ellaVanErrors.Count > 0);
@@ -444,13 +446,13 @@ public sealed class AuditConflictsDialog : ComponentHost2
 	/// </summary>
 	private void ReportFailure(string message)
 	{
-		this.GetParentWizard().avx(false);
-		this.GetParentWizard().auh = false;
-		this.GetParentWizard().aus = true;
-		this.GetParentWizard().aut = message;
-		this.GetParentWizard().auu = "Audit_Wizard_Shell";
+		this.GetParentWizard().SetAllowNext(false);
+		this.GetParentWizard().IsElevated = false;
+		this.GetParentWizard().IsAdminMode = true;
+		this.GetParentWizard().OutputFolder = message;
+		this.GetParentWizard().LogFilePath = "Audit_Wizard_Shell";
 		this.NavigateTo(PageState.None);
-		this.GetParentWizard().avy(OperationStatus.Failed);
+		this.GetParentWizard().ApplyAction(OperationStatus.Failed);
 	}
 
 	/// <summary>
@@ -474,13 +476,13 @@ public sealed class AuditConflictsDialog : ComponentHost2
 	{
 		try
 		{
-			AutoAuditSettingsManager settingsManager = new AutoAuditSettingsManager(this.GetParentWizard().avk());
+			AutoAuditSettingsManager settingsManager = new AutoAuditSettingsManager(this.GetParentWizard().GetCurrentTask());
 			AutoAuditSettings settings = settingsManager.GetSettings();
-			string domainDN = Singleton<DomainConfiguration>.Instance.GetDomainDN(this.GetParentWizard().atm);
+			string domainDN = Singleton<DomainConfiguration>.Instance.GetDomainDN(this.GetParentWizard().ExportPath);
 			string userName = null;
-			if (!String.IsNullOrEmpty(this.GetParentWizard().avp()))
+			if (!String.IsNullOrEmpty(this.GetParentWizard().GetStatusText()))
 			{
-				userName = this.GetParentWizard().avp();
+				userName = this.GetParentWizard().GetStatusText();
 			}
 			else
 			{
@@ -489,26 +491,26 @@ public sealed class AuditConflictsDialog : ComponentHost2
 				userName = Environment.UserDomainName + StringLookup.fi(2068679867) + Environment.UserName;
 			}
 
-			this.GetParentWizard().avs((List<DomainControllerAuditData>)(object)FullCollectionConflictFinder.FindConflicts(false, this.GetParentWizard().atm, domainDN, userName, this.GetParentWizard().atq.Policy_ID, -1));
+			this.GetParentWizard().SetAuditData((List<DomainControllerAuditData>)(object)FullCollectionConflictFinder.FindConflicts(false, this.GetParentWizard().ExportPath, domainDN, userName, this.GetParentWizard().ActivePolicy.Policy_ID, -1));
 			IEnumerable<PolicyDCTemplateFile> policies =
-				from Record in this.GetParentWizard().avr()
+				from Record in this.GetParentWizard().GetAuditData()
 				select Record.ChosenPolicyFile into Policy
 				where Policy != null
 				select Policy;
-			this._dcCheckResult = AuditClass.CheckAuditEventLogSettings(this.GetParentWizard().atm, policies, this.GetParentWizard().auk, this.GetParentWizard().ats, settings.MaxLogSizeKb);
+			this._dcCheckResult = AuditClass.CheckAuditEventLogSettings(this.GetParentWizard().ExportPath, policies, this.GetParentWizard().DomainControllers, this.GetParentWizard().WarningList, settings.MaxLogSizeKb);
 			this._dcException = AuditClass.IsException;
 			this._dcExceptionMessage = AuditClass.ExMessage;
 
-			if (!this._dcException && !this.GetParentWizard().ate && this.GetParentWizard().atd)
+			if (!this._dcException && !this.GetParentWizard().ReadOnlyMode && this.GetParentWizard().SkipDomainCheck)
 			{
-				string dcaDomainDN = Singleton<DomainConfiguration>.Instance.GetDomainDN(this.GetParentWizard().atf);
-				this.GetParentWizard().avu((List<DomainControllerAuditData>)(object)FullCollectionConflictFinder.FindConflicts(false, this.GetParentWizard().atf, dcaDomainDN, userName, this.GetParentWizard().atj.Policy_ID, -1));
+				string dcaDomainDN = Singleton<DomainConfiguration>.Instance.GetDomainDN(this.GetParentWizard().PolicyName);
+				this.GetParentWizard().SetAuditDataBackup((List<DomainControllerAuditData>)(object)FullCollectionConflictFinder.FindConflicts(false, this.GetParentWizard().PolicyName, dcaDomainDN, userName, this.GetParentWizard().BasePolicy.Policy_ID, -1));
 				IEnumerable<PolicyDCTemplateFile> dcaPolicies =
-					from Record in this.GetParentWizard().avt()
+					from Record in this.GetParentWizard().GetAuditDataBackup()
 					select Record.ChosenPolicyFile into Policy
 					where Policy != null
 					select Policy;
-				this._dcaCheckResult = AuditClass.CheckAuditEventLogSettings(this.GetParentWizard().atf, dcaPolicies, this.GetParentWizard().aum, this.GetParentWizard().ats, settings.MaxLogSizeKb);
+				this._dcaCheckResult = AuditClass.CheckAuditEventLogSettings(this.GetParentWizard().PolicyName, dcaPolicies, this.GetParentWizard().DomainControllersBackup, this.GetParentWizard().WarningList, settings.MaxLogSizeKb);
 				this._dcaException = AuditClass.IsException;
 				this._dcaExceptionMessage = AuditClass.ExMessage;
 			}
