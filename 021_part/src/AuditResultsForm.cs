@@ -39,7 +39,7 @@ public sealed partial class AuditResultsForm : ComponentHost2
 
 		// Message 90 is used only when avw() is true and ats holds no entries. Every other case,
 		// including any collected error lines, gets message 82.
-		if (wizard.avw() && wizard.ats.Count == 0)
+		if (wizard.GetAllowNext() && wizard.WarningList.Count == 0)
 		{
 			label1.Text = LocalizedStrings.GetMessage90();
 		}
@@ -49,24 +49,24 @@ public sealed partial class AuditResultsForm : ComponentHost2
 		}
 
 		// When aus is set, the page shows only informUserLabel, and resultTextBox stays hidden.
-		if (wizard.aus)
+		if (wizard.IsAdminMode)
 		{
 			informUserLabel.Visible = true;
-			if (wizard.auu == StringLookup.fi(2068680831))
+			if (wizard.LogFilePath == StringLookup.fi(2068680831))
 			{
-				informUserLabel.Text = wizard.aut;
+				informUserLabel.Text = wizard.OutputFolder;
 			}
-			if (wizard.auu == StringLookup.fi(2068680813))
+			if (wizard.LogFilePath == StringLookup.fi(2068680813))
 			{
-				informUserLabel.Text = wizard.aut;
+				informUserLabel.Text = wizard.OutputFolder;
 			}
-			if (wizard.auu == StringLookup.fi(2068681115))
+			if (wizard.LogFilePath == StringLookup.fi(2068681115))
 			{
-				informUserLabel.Text = wizard.aut;
+				informUserLabel.Text = wizard.OutputFolder;
 			}
-			if (wizard.auu == StringLookup.fi(2068681097))
+			if (wizard.LogFilePath == StringLookup.fi(2068681097))
 			{
-				informUserLabel.Text = wizard.aut;
+				informUserLabel.Text = wizard.OutputFolder;
 			}
 		}
 		else
@@ -74,13 +74,13 @@ public sealed partial class AuditResultsForm : ComponentHost2
 			resultTextBox.Visible = true;
 			informUserLabel.Visible = false;
 
-			if (wizard.ats != null && wizard.ats.Count > 0)
+			if (wizard.WarningList != null && wizard.WarningList.Count > 0)
 			{
 				string errorsText = string.Empty;
 				// Each non-blank line ends up with exactly one terminator. A line already ending
 				// in lineEnd is kept as is. A line ending in lineBreak gets a second lineBreak.
 				// Any other line gets lineEnd appended.
-				foreach (string errorLine in wizard.ats)
+				foreach (string errorLine in wizard.WarningList)
 				{
 					if (errorLine.Trim() != string.Empty)
 					{
@@ -107,10 +107,10 @@ public sealed partial class AuditResultsForm : ComponentHost2
 				}
 			}
 
-			if (wizard.att != null && wizard.att.Count > 0)
+			if (wizard.ErrorList != null && wizard.ErrorList.Count > 0)
 			{
 				resultTextBox.Text += StringLookup.fi(2068681200);
-				foreach (string warningLine in wizard.att)
+				foreach (string warningLine in wizard.ErrorList)
 				{
 					resultTextBox.Text = resultTextBox.Text + warningLine + lineBreak;
 				}
@@ -119,39 +119,39 @@ public sealed partial class AuditResultsForm : ComponentHost2
 
 			// This is the summary path: auy is set and none of the four section flags (auv, auw,
 			// aux, auz) is set. Each configured area then gets one line built from message 83.
-			if (wizard.auy && !wizard.auv && !wizard.auw && !wizard.aux && !wizard.auz)
+			if (wizard.IsSaved && !wizard.IsRunning && !wizard.IsCancelRequested && !wizard.IsPaused && !wizard.IsDirty)
 			{
-				if (wizard.atx)
+				if (wizard.HasLogonAudit)
 				{
 					resultTextBox.Text += string.Format(LocalizedStrings.GetMessage83(), LocalizedStrings.GetMessage77(), LocalizedResources.mh());
 				}
-				if (wizard.aub)
+				if (wizard.IncludeAuditPolicy)
 				{
 					resultTextBox.Text += string.Format(LocalizedStrings.GetMessage83(), LocalizedStrings.GetMessage92(), LocalizedResources.mg());
 				}
-				if (wizard.auh)
+				if (wizard.IsElevated)
 				{
 					resultTextBox.Text += string.Format(LocalizedStrings.GetMessage83(), LocalizedStrings.GetMessage91(), LocalizedResources.mf());
 				}
-				if (wizard.auo)
+				if (wizard.IncludeExchangeChecks)
 				{
 					resultTextBox.Text += string.Format(LocalizedStrings.GetMessage83(), LocalizedStrings.GetMessage76(), LocalizedResources.me());
 				}
 			}
 			else
 			{
-				if (wizard.auv)
+				if (wizard.IsRunning)
 				{
-					if (!wizard.aua)
+					if (!wizard.IncludeSecurityLog)
 					{
 						bool policyHasProblems = false;
 						List<AuditPolicyResult> policyResults = new List<AuditPolicyResult>();
 						// aty is always included. atz is added only when ate is false, and the
 						// same ate rule picks controllers for the event log section.
-						policyResults.AddRange(wizard.aty);
-						if (!wizard.ate)
+						policyResults.AddRange(wizard.PolicyResults);
+						if (!wizard.ReadOnlyMode)
 						{
-							policyResults.AddRange(wizard.atz);
+							policyResults.AddRange(wizard.ExpectedPolicyResults);
 						}
 						foreach (AuditPolicyResult result in policyResults)
 						{
@@ -163,7 +163,7 @@ public sealed partial class AuditResultsForm : ComponentHost2
 						}
 						// Concat is deferred, so both logon lists are walked again by Any and by
 						// every FirstOrDefault below.
-						IEnumerable<AuditLogonEventsData> logonEvents = wizard.atv.Concat<AuditLogonEventsData>(wizard.atw);
+						IEnumerable<AuditLogonEventsData> logonEvents = wizard.LogonEvents.Concat<AuditLogonEventsData>(wizard.FailedLogonEvents);
 						// A logon entry counts as a problem whenever its setting differs from its
 						// original value. Unlike line 177, this check does not look at the entry's
 						// FlagException.
@@ -264,11 +264,11 @@ public sealed partial class AuditResultsForm : ComponentHost2
 					}
 				}
 
-				if (wizard.auw)
+				if (wizard.IsCancelRequested)
 				{
-					if (!wizard.aug)
+					if (!wizard.IncludeObjectAccess)
 					{
-						AuditOblectLevelSettings objectSettings = wizard.auf;
+						AuditOblectLevelSettings objectSettings = wizard.ObjectLevelSettings;
 						if (objectSettings.IsRightDomainSettings && objectSettings.IsRightConfigurationSettings && objectSettings.IsRightSchemaSettings)
 						{
 							resultTextBox.Text += string.Format(LocalizedStrings.GetMessage83(), LocalizedStrings.GetMessage92(), LocalizedResources.mg());
@@ -328,21 +328,21 @@ public sealed partial class AuditResultsForm : ComponentHost2
 					}
 				}
 
-				if (wizard.aux)
+				if (wizard.IsPaused)
 				{
-					if (!wizard.aun)
+					if (!wizard.IsExchangeEnabled)
 					{
-						if (wizard.aui)
+						if (wizard.HasErrors)
 						{
 							resultTextBox.Text += string.Format(LocalizedStrings.GetMessage83(), LocalizedStrings.GetMessage91(), LocalizedResources.mf());
 						}
 						else
 						{
 							List<DomainControllerData> controllers = new List<DomainControllerData>();
-							controllers.AddRange(wizard.auk);
-							if (!wizard.ate)
+							controllers.AddRange(wizard.DomainControllers);
+							if (!wizard.ReadOnlyMode)
 							{
-								controllers.AddRange(wizard.aum);
+								controllers.AddRange(wizard.DomainControllersBackup);
 							}
 							bool eventLogHasProblems = false;
 							string overwriteAsNeededText = LocalizedStrings.GetSectionTitleB();
@@ -521,13 +521,13 @@ public sealed partial class AuditResultsForm : ComponentHost2
 					}
 				}
 
-				if (wizard.auz)
+				if (wizard.IsDirty)
 				{
-					if (wizard.auo)
+					if (wizard.IncludeExchangeChecks)
 					{
 						// When auo is set, the text depends only on aup, and no per-server results
 						// are read.
-						resultTextBox.Text += string.Format(LocalizedStrings.GetMessage83(), LocalizedStrings.GetMessage76(), wizard.aup ? LocalizedResources.me() : LocalizedResources.ls());
+						resultTextBox.Text += string.Format(LocalizedStrings.GetMessage83(), LocalizedStrings.GetMessage76(), wizard.IncludeAalChecks ? LocalizedResources.me() : LocalizedResources.ls());
 					}
 					else
 					{
@@ -535,7 +535,7 @@ public sealed partial class AuditResultsForm : ComponentHost2
 						bool hasAddFailures = false;
 						// The failure flags are collected across all servers, so a single failure
 						// changes the message for every server listed below.
-						foreach (KeyValuePair<string, List<AALParamConfig>> serverParams in wizard.auq)
+						foreach (KeyValuePair<string, List<AALParamConfig>> serverParams in wizard.AalParameterConfigs)
 						{
 							foreach (AALParamConfig paramConfig in serverParams.Value)
 							{
@@ -552,14 +552,14 @@ public sealed partial class AuditResultsForm : ComponentHost2
 
 						// If aup is set and no removal failed, one summary line replaces the
 						// per-server list, even when some additions failed.
-						if (wizard.aup && !hasRemoveFailures)
+						if (wizard.IncludeAalChecks && !hasRemoveFailures)
 						{
 							resultTextBox.Text += string.Format(LocalizedStrings.GetMessage83(), LocalizedStrings.GetMessage76(), LocalizedStrings.GetMessage89());
 						}
 						else
 						{
 							string exchangeText = string.Empty;
-							foreach (KeyValuePair<string, List<AALParamConfig>> serverParams in wizard.auq)
+							foreach (KeyValuePair<string, List<AALParamConfig>> serverParams in wizard.AalParameterConfigs)
 							{
 								string serverName = serverParams.Key;
 								if (!hasRemoveFailures && !hasAddFailures)

@@ -63,11 +63,6 @@ internal static class Strings
     internal static string WarningDialogMessage() { return "WarningDialogMessage"; }
 }
 
-internal static class ResourceEx
-{
-    internal static string MessageBoxCaption { get { return "MessageBoxCaption"; } }
-}
-
 namespace ADCR
 {
     internal static class Resources

@@ -56,21 +56,21 @@ public sealed class ObjectLevelAuditForm : ComponentHost2
         // skipped only when the check did not pass. After applying, it is never marked skipped.
         if (!bSessionContinue && !bChanged)
         {
-            GetParentWizard().ObjectLevelAuditSkipped = true;
-            GetParentWizard().ObjectLevelPageVisited = true;
+            GetParentWizard().IncludeObjectAccess = true;
+            GetParentWizard().IsCancelRequested = true;
             NavigateTo(PageState.None);
         }
         else if (bSessionContinue && !bChanged)
         {
             if (!bStarted)
-                GetParentWizard().ObjectLevelAuditSkipped = true;
-            GetParentWizard().ObjectLevelPageVisited = true;
+                GetParentWizard().IncludeObjectAccess = true;
+            GetParentWizard().IsCancelRequested = true;
             NavigateTo(PageState.None);
         }
         else
         {
             NavigateTo(PageState.None);
-            GetParentWizard().ObjectLevelPageVisited = true;
+            GetParentWizard().IsCancelRequested = true;
         }
     }
 

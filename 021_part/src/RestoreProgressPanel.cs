@@ -11,7 +11,6 @@ using Ellavan.ADA.Workflow;
 using Ellavan.ADA.ActiveDirectory;
 using Ellavan.ADA.AuditDataModel;
 using Ellavan.ADA.GroupPolicy;
-using Ellavan.Auditing.Services;
 using Ellavan.Common.ActiveDirectory.AdConnectionFactory;
 using ELMLib.Impersonation;
 using Ellavan.Common.Services.IO;

@@ -116,6 +116,15 @@ public sealed class WizardForm : Form
     public bool IsSaved = false;
     public bool IsDirty = false;
 
+    // The object-level audit page's scope: the whole container tree or its first level, whether the
+    // container holds no objects, and the scope and include data it is checked against.
+    public bool CheckContainerRecoursive = false;
+    public bool IsEmptyContainer = false;
+    public string ADChangesIsAvailable = string.Empty;
+    public string WatchForAGPMObjects = string.Empty;
+    public string AlertsSettings = string.Empty;
+    public string ComputerSettings = string.Empty;
+
     private System.ComponentModel.IContainer components = null;
 
     public WizardForm(IEnumerable<CTaskInfo> tasks, string configureType, bool isValidating)

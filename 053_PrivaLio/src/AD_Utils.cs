@@ -185,6 +185,16 @@ namespace PrivaLio
         /// Adds the DNS names of the domain's controllers, as the given controller lists them in the
         /// directory, to list.
         /// </summary>
+        /// <summary>
+        /// The same into an untyped list (as the audit wizard keeps the controllers).
+        /// </summary>
+        public static void GetDCList_Reliable(string domainController, string distinguishedName, System.Collections.ArrayList list)
+        {
+            List<string> names = new List<string>();
+            GetDCList_Reliable(domainController, distinguishedName, names);
+            list.AddRange(names);
+        }
+
         public static void GetDCList_Reliable(string domainController, string distinguishedName, List<string> list)
         {
             using (DirectoryEntry root = new DirectoryEntry("LDAP://" + domainController + "/" + distinguishedName))

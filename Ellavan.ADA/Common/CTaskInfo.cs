@@ -26,6 +26,9 @@ namespace Ellavan.ADA.Common
 
         public string DomainName { get; set; }
 
+        /// <summary>Whether the task keeps logon sessions (so logon events must be audited).</summary>
+        public bool LogonSessionStorageEnabled { get; set; }
+
         public AccountCredentials DataProcessingAccount { get; set; }
 
         public LongTermStorageSettings LongTermStorageSettings { get; set; }

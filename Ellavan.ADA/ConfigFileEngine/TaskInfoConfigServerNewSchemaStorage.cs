@@ -11,7 +11,8 @@ namespace Ellavan.ADA.ConfigFileEngine
     /// <summary>
     /// Reads the tasks of the given audited systems from the configuration server: each managed
     /// object under /ManagedObjects (its node name the container id, its Name the domain) that has
-    /// one of them under AuditedSystems is a task; its RequestorSettings give the data-processing
+    /// one of them under AuditedSystems is a task (its ScopeItemId and
+    /// LogonSessionStorageEnabled there); its RequestorSettings give the data-processing
     /// account, /_CONFIGURATION/Common/AuditArchiveSettings the long-term storage.
     /// </summary>
     public class TaskInfoConfigServerNewSchemaStorage
@@ -62,6 +63,7 @@ namespace Ellavan.ADA.ConfigFileEngine
                             ContainerId = containerId,
                             AuditedSystemId = auditedSystem,
                             DomainName = managedObject.GetAttributeString("Name", string.Empty),
+                            LogonSessionStorageEnabled = system.GetAttributeBool("LogonSessionStorageEnabled", false),
                             LongTermStorageSettings = storage
                         };
                         Guid scopeItemId;
