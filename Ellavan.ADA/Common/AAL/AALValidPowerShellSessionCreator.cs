@@ -13,22 +13,26 @@ namespace Ellavan.ADA.Common.AAL
     public class AALValidPowerShellSessionCreator
     {
         private const string ExchangeShellUri = "http://schemas.microsoft.com/powershell/Microsoft.Exchange";
-        private readonly Dictionary<string, Runspace> sessions = new Dictionary<string, Runspace>(StringComparer.OrdinalIgnoreCase);
+        // Kept as IDisposable, so that releasing them (which every run does) needs no PowerShell
+        // where none is installed.
+        private readonly Dictionary<string, IDisposable> sessions = new Dictionary<string, IDisposable>(StringComparer.OrdinalIgnoreCase);
 
         public Runspace GetSession(string serverName)
         {
             lock (sessions)
             {
-                Runspace runspace;
-                if (!sessions.TryGetValue(serverName, out runspace))
+                IDisposable session;
+                if (sessions.TryGetValue(serverName, out session))
                 {
-                    var connection = new WSManConnectionInfo(new Uri("http://" + serverName + "/PowerShell/"), ExchangeShellUri, (System.Management.Automation.PSCredential)null);
-                    connection.AuthenticationMechanism = AuthenticationMechanism.Kerberos;
-                    runspace = RunspaceFactory.CreateRunspace(connection);
-                    runspace.Open();
-                    sessions.Add(serverName, runspace);
-                    Trace.TraceInformation("Remote PowerShell session to [{0}] opened", serverName);
+                    return (Runspace)session;
                 }
+
+                var connection = new WSManConnectionInfo(new Uri("http://" + serverName + "/PowerShell/"), ExchangeShellUri, (System.Management.Automation.PSCredential)null);
+                connection.AuthenticationMechanism = AuthenticationMechanism.Kerberos;
+                Runspace runspace = RunspaceFactory.CreateRunspace(connection);
+                runspace.Open();
+                sessions.Add(serverName, runspace);
+                Trace.TraceInformation("Remote PowerShell session to [{0}] opened", serverName);
                 return runspace;
             }
         }
@@ -37,7 +41,7 @@ namespace Ellavan.ADA.Common.AAL
         {
             lock (sessions)
             {
-                foreach (KeyValuePair<string, Runspace> session in sessions)
+                foreach (KeyValuePair<string, IDisposable> session in sessions)
                 {
                     session.Value.Dispose();
                     Trace.TraceInformation("Remote PowerShell session to [{0}] closed", session.Key);
