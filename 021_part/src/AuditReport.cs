@@ -12,7 +12,8 @@ public sealed class AuditReport : IDisplayNameProvider
 {
     private ILabelProvider labelProvider;
 
-    private readonly string bemplateInfo = string.Empty;
+    // {0} display name, {1} details, {2} description, {3} newline, {4} final note (see GetTitle).
+    private readonly string bemplateInfo = "{0}{3}{1}{3}{2}{3}{4}";
 
     private List<AuditPolicyResult> dataPolicySetting = new List<AuditPolicyResult>();
 

@@ -14,7 +14,8 @@ namespace Ellavan.AuditCoreHelpers.LicenseHelper
 
         public LicenseManager(Guid productGuid)
         {
-            using (IACNode licensesNode = ConfigServerFactory.GetInstance().RetrieveByPath(Constants.LicensesNodePath))
+            // No licences node at all reads as no licence stored.
+            using (IACNode licensesNode = ConfigServerFactory.GetInstance().RetrieveByPathIfExists(Constants.LicensesNodePath) ?? ACNodeFactory.CreateNode("LicenseCounters"))
             {
                 licenseInfo = licensesNode.GetLicenseInfo(productGuid.ToString());
             }
