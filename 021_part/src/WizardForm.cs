@@ -6,8 +6,10 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Ellavan.ADA.Common;
+using PrivaLio.GPO;
 using Ellavan.ADA.Common.Audit;
 using Ellavan.ADA.Common.Exchange2010;
+using AALChecker = Ellavan.ADA.Common.Exchange2010.AALChecker;
 
 /// <summary>
 /// Hosts the step pages in a single frame panel, swaps the visible page on navigation and carries
@@ -113,6 +115,15 @@ public sealed class WizardForm : Form
     public bool IsPaused = false;
     public bool IsSaved = false;
     public bool IsDirty = false;
+
+    // The object-level audit page's scope: the whole container tree or its first level, whether the
+    // container holds no objects, and the scope and include data it is checked against.
+    public bool CheckContainerRecoursive = false;
+    public bool IsEmptyContainer = false;
+    public string ADChangesIsAvailable = string.Empty;
+    public string WatchForAGPMObjects = string.Empty;
+    public string AlertsSettings = string.Empty;
+    public string ComputerSettings = string.Empty;
 
     private System.ComponentModel.IContainer components = null;
 
