@@ -107,11 +107,12 @@ namespace Security.Tests.AdcrAgent
         // The container's instance lock is a Global mutex open to everyone: Mono cannot set its
         // access rules, so a container run stops there.
         [Fact]
-        public void AContainerRunTakesTheInstanceLockFirst()
+        public void AContainerRunTakesTheInstanceLockThenRunsTheContainersWorkflow()
         {
             var run = Agent.Run(Exe, Dir, 60, "/ContainerId:" + Agent.Container, "/AuditSystemId:" + ExchangeSettings.ExchangAuditedSystemGuid, "/DataCollectionType:Exchange");
-            Assert.Equal(1, run.ExitCode);
-            Assert.Contains("SingleInstance.TryMakeSingleInstance", run.Trace);
+            Assert.Equal(0, run.ExitCode);
+            Assert.DoesNotContain("SingleInstance.TryMakeSingleInstance", run.Trace);
+            Assert.Contains("Executing ExchSummaryContainerWorkflow", run.Trace);
         }
 
         [Fact]

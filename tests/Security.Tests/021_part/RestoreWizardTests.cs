@@ -13,6 +13,9 @@ using Xunit;
 
 namespace Security.Tests.AdcrAgent
 {
+    // 087 (visible to the tests) has a TreeNode of its own in the global namespace.
+    using TreeNode = System.Windows.Forms.TreeNode;
+
     [Collection("WinForms")]
     public class RestoreDatePageTests
     {
