@@ -53,5 +53,8 @@ namespace PrivaLio.DataBase
     /// </summary>
     public enum WMISCMValueType
     {
+        Managed,
+        Virtual,
+        NotManaged
     }
 }

@@ -3,6 +3,7 @@ namespace SCMLib.Omits
 	using System;
 	using System.Collections.Generic;
 	using System.Text.RegularExpressions;
+	using SCMLib.Properties;
 
 	/// <summary>
 	/// One line of the hub rule file, with four columns: name pattern, IP pattern, hub name and hub

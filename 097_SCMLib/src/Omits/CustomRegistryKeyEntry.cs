@@ -2,6 +2,7 @@ namespace SCMLib.Omits
 {
 	using System.Collections.Generic;
 	using System.Text.RegularExpressions;
+	using SCMLib.Properties;
 
 	/// <summary>
 	/// One line of the custom registry key file, with three columns: name pattern, IP pattern and

@@ -847,5 +847,545 @@ namespace SCMLib.Properties {
                 return ResourceManager.GetString("WrongEventLogSettings", resourceCulture);
             }
         }
+        
+        public static string AccountManagementName {
+            get {
+                return ResourceManager.GetString("AccountManagementName", resourceCulture);
+            }
+        }
+
+        public static string AuditAutoconfigCompletedForServer {
+            get {
+                return ResourceManager.GetString("AuditAutoconfigCompletedForServer", resourceCulture);
+            }
+        }
+
+        public static string AuditAutoconfigStartedForServer {
+            get {
+                return ResourceManager.GetString("AuditAutoconfigStartedForServer", resourceCulture);
+            }
+        }
+
+        public static string AuditedSystemGuid {
+            get {
+                return ResourceManager.GetString("AuditedSystemGuid", resourceCulture);
+            }
+        }
+
+        public static string AuditPolicyTemplate {
+            get {
+                return ResourceManager.GetString("AuditPolicyTemplate", resourceCulture);
+            }
+        }
+
+        public static string AuditRegistryName {
+            get {
+                return ResourceManager.GetString("AuditRegistryName", resourceCulture);
+            }
+        }
+
+        public static string AuditSACName {
+            get {
+                return ResourceManager.GetString("AuditSACName", resourceCulture);
+            }
+        }
+
+        public static string CancellationExceptionMessage {
+            get {
+                return ResourceManager.GetString("CancellationExceptionMessage", resourceCulture);
+            }
+        }
+
+        public static string CANNOT_DELETE_SNAPSHOT {
+            get {
+                return ResourceManager.GetString("CANNOT_DELETE_SNAPSHOT", resourceCulture);
+            }
+        }
+
+        public static string CleanupConflictsFoundForBy {
+            get {
+                return ResourceManager.GetString("CleanupConflictsFoundForBy", resourceCulture);
+            }
+        }
+
+        public static string CleanupExpiredBy {
+            get {
+                return ResourceManager.GetString("CleanupExpiredBy", resourceCulture);
+            }
+        }
+
+        public static string CleanupHasUploadQuorumBy {
+            get {
+                return ResourceManager.GetString("CleanupHasUploadQuorumBy", resourceCulture);
+            }
+        }
+
+        public static string CleanupOlderThanAndIdenticalBy {
+            get {
+                return ResourceManager.GetString("CleanupOlderThanAndIdenticalBy", resourceCulture);
+            }
+        }
+
+        public static string ConfigurationProcessed {
+            get {
+                return ResourceManager.GetString("ConfigurationProcessed", resourceCulture);
+            }
+        }
+
+        public static string DetailFilesystemName {
+            get {
+                return ResourceManager.GetString("DetailFilesystemName", resourceCulture);
+            }
+        }
+
+        public static string ErrorListPathArchive {
+            get {
+                return ResourceManager.GetString("ErrorListPathArchive", resourceCulture);
+            }
+        }
+
+        public static string EventCollectionCompleteForServer {
+            get {
+                return ResourceManager.GetString("EventCollectionCompleteForServer", resourceCulture);
+            }
+        }
+
+        public static string EventCollectionStartedForSrver {
+            get {
+                return ResourceManager.GetString("EventCollectionStartedForSrver", resourceCulture);
+            }
+        }
+
+        public static string From_To_ServiceStateRunning {
+            get {
+                return ResourceManager.GetString("From_To_ServiceStateRunning", resourceCulture);
+            }
+        }
+
+        public static string GettingAuditCurrentSettings {
+            get {
+                return ResourceManager.GetString("GettingAuditCurrentSettings", resourceCulture);
+            }
+        }
+
+        public static string GettingAuditCurrentSettingsFinished {
+            get {
+                return ResourceManager.GetString("GettingAuditCurrentSettingsFinished", resourceCulture);
+            }
+        }
+
+        public static string LogonEvents {
+            get {
+                return ResourceManager.GetString("LogonEvents", resourceCulture);
+            }
+        }
+
+        public static string LogonLogoffName {
+            get {
+                return ResourceManager.GetString("LogonLogoffName", resourceCulture);
+            }
+        }
+
+        public static string NotifyAboutAddingStorageProviderMessage {
+            get {
+                return ResourceManager.GetString("NotifyAboutAddingStorageProviderMessage", resourceCulture);
+            }
+        }
+
+        public static string NotifyAboutBulkMoveSitFilesFinish {
+            get {
+                return ResourceManager.GetString("NotifyAboutBulkMoveSitFilesFinish", resourceCulture);
+            }
+        }
+
+        public static string NotifyAboutBulkMoveSitFilesStart {
+            get {
+                return ResourceManager.GetString("NotifyAboutBulkMoveSitFilesStart", resourceCulture);
+            }
+        }
+
+        public static string NotifyAboutDeletingProviderMessage {
+            get {
+                return ResourceManager.GetString("NotifyAboutDeletingProviderMessage", resourceCulture);
+            }
+        }
+
+        public static string NotifyAboutDeletingProviderSuccessfullMessage {
+            get {
+                return ResourceManager.GetString("NotifyAboutDeletingProviderSuccessfullMessage", resourceCulture);
+            }
+        }
+
+        public static string NotifyAboutDeletingStorageMessage {
+            get {
+                return ResourceManager.GetString("NotifyAboutDeletingStorageMessage", resourceCulture);
+            }
+        }
+
+        public static string NotifyAboutDeletingStorageSuccessfullMessage {
+            get {
+                return ResourceManager.GetString("NotifyAboutDeletingStorageSuccessfullMessage", resourceCulture);
+            }
+        }
+
+        public static string OmitExceptionColumnCount {
+            get {
+                return ResourceManager.GetString("OmitExceptionColumnCount", resourceCulture);
+            }
+        }
+
+        public static string PolicyChangeName {
+            get {
+                return ResourceManager.GetString("PolicyChangeName", resourceCulture);
+            }
+        }
+
+        public static string PrivilegeUse {
+            get {
+                return ResourceManager.GetString("PrivilegeUse", resourceCulture);
+            }
+        }
+
+        public static string ProcessingContainer {
+            get {
+                return ResourceManager.GetString("ProcessingContainer", resourceCulture);
+            }
+        }
+
+        public static string Received {
+            get {
+                return ResourceManager.GetString("Received", resourceCulture);
+            }
+        }
+
+        public static string SCMDbItemAccessRights {
+            get {
+                return ResourceManager.GetString("SCMDbItemAccessRights", resourceCulture);
+            }
+        }
+
+        public static string SCMDbItemSettings {
+            get {
+                return ResourceManager.GetString("SCMDbItemSettings", resourceCulture);
+            }
+        }
+
+        public static string SCMDbItemShare {
+            get {
+                return ResourceManager.GetString("SCMDbItemShare", resourceCulture);
+            }
+        }
+
+        public static string SERVER_ALREADY_PRESENT {
+            get {
+                return ResourceManager.GetString("SERVER_ALREADY_PRESENT", resourceCulture);
+            }
+        }
+
+        public static string ServerSessionAddedToLtsMessage {
+            get {
+                return ResourceManager.GetString("ServerSessionAddedToLtsMessage", resourceCulture);
+            }
+        }
+
+        public static string ServiceStateChanged {
+            get {
+                return ResourceManager.GetString("ServiceStateChanged", resourceCulture);
+            }
+        }
+
+        public static string ServiceStateRunning {
+            get {
+                return ResourceManager.GetString("ServiceStateRunning", resourceCulture);
+            }
+        }
+
+        public static string SessionUploadFinishedMessage {
+            get {
+                return ResourceManager.GetString("SessionUploadFinishedMessage", resourceCulture);
+            }
+        }
+
+        public static string SessionUploadStartMessage {
+            get {
+                return ResourceManager.GetString("SessionUploadStartMessage", resourceCulture);
+            }
+        }
+
+        public static string ShuttingDown {
+            get {
+                return ResourceManager.GetString("ShuttingDown", resourceCulture);
+            }
+        }
+
+        public static string SiTStrings_Stack_Trash {
+            get {
+                return ResourceManager.GetString("SiTStrings_Stack_Trash", resourceCulture);
+            }
+        }
+
+        public static string SpecialLogonName {
+            get {
+                return ResourceManager.GetString("SpecialLogonName", resourceCulture);
+            }
+        }
+
+        public static string StateInTimeAuditFinishMessage {
+            get {
+                return ResourceManager.GetString("StateInTimeAuditFinishMessage", resourceCulture);
+            }
+        }
+
+        public static string StateInTimeAuditStartMessage {
+            get {
+                return ResourceManager.GetString("StateInTimeAuditStartMessage", resourceCulture);
+            }
+        }
+
+        public static string StateInTimeAuditStopMessage {
+            get {
+                return ResourceManager.GetString("StateInTimeAuditStopMessage", resourceCulture);
+            }
+        }
+
+        public static string StateInTimeErrorMessage {
+            get {
+                return ResourceManager.GetString("StateInTimeErrorMessage", resourceCulture);
+            }
+        }
+
+        public static string StateInTimeErrorOnActionWithContainerMessage {
+            get {
+                return ResourceManager.GetString("StateInTimeErrorOnActionWithContainerMessage", resourceCulture);
+            }
+        }
+
+        public static string StateInTimeErrorOnActionWithoutContainerMessage {
+            get {
+                return ResourceManager.GetString("StateInTimeErrorOnActionWithoutContainerMessage", resourceCulture);
+            }
+        }
+
+        public static string StateInTimeExceptionMessage {
+            get {
+                return ResourceManager.GetString("StateInTimeExceptionMessage", resourceCulture);
+            }
+        }
+
+        public static string StateInTimeSessionDeletionStarted {
+            get {
+                return ResourceManager.GetString("StateInTimeSessionDeletionStarted", resourceCulture);
+            }
+        }
+
+        public static string StateInTimeSessionHasBeenDeleted {
+            get {
+                return ResourceManager.GetString("StateInTimeSessionHasBeenDeleted", resourceCulture);
+            }
+        }
+
+        public static string StateInTimeSessionHasBeenRemovedMessage {
+            get {
+                return ResourceManager.GetString("StateInTimeSessionHasBeenRemovedMessage", resourceCulture);
+            }
+        }
+
+        public static string StorageDatabaseSessionReady {
+            get {
+                return ResourceManager.GetString("StorageDatabaseSessionReady", resourceCulture);
+            }
+        }
+
+        public static string STR_CAN_NOT_GET_GC_NAME {
+            get {
+                return ResourceManager.GetString("STR_CAN_NOT_GET_GC_NAME", resourceCulture);
+            }
+        }
+
+        public static string STR_DATA_ANALYSIS_TO {
+            get {
+                return ResourceManager.GetString("STR_DATA_ANALYSIS_TO", resourceCulture);
+            }
+        }
+
+        public static string STR_END_SESSION_DATA_ANALYSIS {
+            get {
+                return ResourceManager.GetString("STR_END_SESSION_DATA_ANALYSIS", resourceCulture);
+            }
+        }
+
+        public static string STR_ERR_FAILED_TO_CONNECT_TO_AGENT_FMT {
+            get {
+                return ResourceManager.GetString("STR_ERR_FAILED_TO_CONNECT_TO_AGENT_FMT", resourceCulture);
+            }
+        }
+
+        public static string STR_ERROR_CANNOT_CREATE_OR_LOAD_SESSION {
+            get {
+                return ResourceManager.GetString("STR_ERROR_CANNOT_CREATE_OR_LOAD_SESSION", resourceCulture);
+            }
+        }
+
+        public static string STR_FOR_SERVER_ON_AGENT {
+            get {
+                return ResourceManager.GetString("STR_FOR_SERVER_ON_AGENT", resourceCulture);
+            }
+        }
+
+        public static string STR_KEEP_OLD_SESSIONS {
+            get {
+                return ResourceManager.GetString("STR_KEEP_OLD_SESSIONS", resourceCulture);
+            }
+        }
+
+        public static string STR_PROPER_NEW_SESSION {
+            get {
+                return ResourceManager.GetString("STR_PROPER_NEW_SESSION", resourceCulture);
+            }
+        }
+
+        public static string STR_PULLING_SESSION_FROM_AGENT {
+            get {
+                return ResourceManager.GetString("STR_PULLING_SESSION_FROM_AGENT", resourceCulture);
+            }
+        }
+
+        public static string STR_REMOVING_OLD_SESSION_DATA {
+            get {
+                return ResourceManager.GetString("STR_REMOVING_OLD_SESSION_DATA", resourceCulture);
+            }
+        }
+
+        public static string STR_SCEVENT_COUNTER_VALUE {
+            get {
+                return ResourceManager.GetString("STR_SCEVENT_COUNTER_VALUE", resourceCulture);
+            }
+        }
+
+        public static string STR_SENDING_SESSION_TO_HOST {
+            get {
+                return ResourceManager.GetString("STR_SENDING_SESSION_TO_HOST", resourceCulture);
+            }
+        }
+
+        public static string STR_SERVER {
+            get {
+                return ResourceManager.GetString("STR_SERVER", resourceCulture);
+            }
+        }
+
+        public static string STR_SERVER_PROCESSOR_ID_TEMPLATE {
+            get {
+                return ResourceManager.GetString("STR_SERVER_PROCESSOR_ID_TEMPLATE", resourceCulture);
+            }
+        }
+
+        public static string STR_SESSION_IS_NOT_AVAILABLE_ON_THE_AGENT {
+            get {
+                return ResourceManager.GetString("STR_SESSION_IS_NOT_AVAILABLE_ON_THE_AGENT", resourceCulture);
+            }
+        }
+
+        public static string STR_SESSION_OPERATION_WAS_ABORTED {
+            get {
+                return ResourceManager.GetString("STR_SESSION_OPERATION_WAS_ABORTED", resourceCulture);
+            }
+        }
+
+        public static string STR_SESSION_OPERATION_WAS_CANCELED {
+            get {
+                return ResourceManager.GetString("STR_SESSION_OPERATION_WAS_CANCELED", resourceCulture);
+            }
+        }
+
+        public static string STR_SRV_PROC_IS_STOPPED {
+            get {
+                return ResourceManager.GetString("STR_SRV_PROC_IS_STOPPED", resourceCulture);
+            }
+        }
+
+        public static string STR_START_PREPARE_DATA_FOR_SESSION {
+            get {
+                return ResourceManager.GetString("STR_START_PREPARE_DATA_FOR_SESSION", resourceCulture);
+            }
+        }
+
+        public static string STR_START_SESSION_DATA_ANALYSIS {
+            get {
+                return ResourceManager.GetString("STR_START_SESSION_DATA_ANALYSIS", resourceCulture);
+            }
+        }
+
+        public static string STR_SYNC_SESSION_BEGIN {
+            get {
+                return ResourceManager.GetString("STR_SYNC_SESSION_BEGIN", resourceCulture);
+            }
+        }
+
+        public static string strLocalUsersAndGroupsProviderComponent {
+            get {
+                return ResourceManager.GetString("strLocalUsersAndGroupsProviderComponent", resourceCulture);
+            }
+        }
+
+        public static string TempStorageNotifyAboutDeletingStorageSessionProviderMessage {
+            get {
+                return ResourceManager.GetString("TempStorageNotifyAboutDeletingStorageSessionProviderMessage", resourceCulture);
+            }
+        }
+
+        public static string TempStorageNotifyAboutMergeResult {
+            get {
+                return ResourceManager.GetString("TempStorageNotifyAboutMergeResult", resourceCulture);
+            }
+        }
+
+        public static string TempStorageNotifyAboutStartMergingSitSessionToDatabaseMessage {
+            get {
+                return ResourceManager.GetString("TempStorageNotifyAboutStartMergingSitSessionToDatabaseMessage", resourceCulture);
+            }
+        }
+
+        public static string TempStorageServerSessionHasBeenDeleted {
+            get {
+                return ResourceManager.GetString("TempStorageServerSessionHasBeenDeleted", resourceCulture);
+            }
+        }
+
+        public static string UvblStrUnableConnServerAr {
+            get {
+                return ResourceManager.GetString("UvblStrUnableConnServerAr", resourceCulture);
+            }
+        }
+
+        public static string WordItem {
+            get {
+                return ResourceManager.GetString("WordItem", resourceCulture);
+            }
+        }
+
+        public static string WordParameter {
+            get {
+                return ResourceManager.GetString("WordParameter", resourceCulture);
+            }
+        }
+
+        public static string WordParameterEnd {
+            get {
+                return ResourceManager.GetString("WordParameterEnd", resourceCulture);
+            }
+        }
+
+        public static string WordServer {
+            get {
+                return ResourceManager.GetString("WordServer", resourceCulture);
+            }
+        }
+
+        public static string WordSessionEnd {
+            get {
+                return ResourceManager.GetString("WordSessionEnd", resourceCulture);
+            }
+        }
     }
 }

@@ -61,7 +61,7 @@ namespace SCMLib.TaskInfo.Version3
             return result;
         }
 
-        public static explicit operator AuditType(ReportFlags flags)
+        public static implicit operator AuditType(ReportFlags flags)
         {
             return FromBits((ulong)flags);
         }

@@ -1,9 +1,0 @@
-using System;
-using System.Collections.Generic;
-
-namespace SCMLib.Streams.Util.Writers
-{
-    public class ObjectRegexMask
-    {
-    }
-}
