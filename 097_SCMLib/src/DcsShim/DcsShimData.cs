@@ -28,7 +28,7 @@ namespace SCMLib.DcsShim
         public bool Force => this._force;
 
         public override string ToString()
-            => $"DataType: {DataType}, MpId: {MpId}, ItemId: {ItemId ?? Resources.Shared.AnyOne}, Force: {Force}";
+            => $"DataType: {DataType}, MpId: {MpId}, ItemId: {ItemId ?? Properties.Shared.AnyOne}, Force: {Force}";
     }
 
     class DcsShimDataEqualityComparer : IEqualityComparer<DcsShimData>

@@ -92,7 +92,7 @@ internal class DataAnalyzer
             }
 
             Tracer.Level level = Tracer.Level.PROGRESS;
-            string msg = SCMLib.Resources.ServerSessionSaveMessages.SESSION_SAVED;
+            string msg = SCMLib.Properties.ServerSessionSaveMessages.SESSION_SAVED;
 
             Tracer.TraceFormatInfo(level, msg, saver.ServerName, saver.AnalizedEventbasedOffset.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture), eventTime.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture));
 
