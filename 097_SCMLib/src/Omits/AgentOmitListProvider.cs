@@ -97,7 +97,7 @@ namespace SCMLib.Omits
 			// iel show which file the bad line came from.
 			this.cs = new CustomRegistryKeyList(moName, CustomRegistryKeyList.ReadLines(customRegistryKeyLines, keyListener));
 
-			ParseExceptionListener omitCollectListener = new ParseExceptionListener(OmitCollectList.OmitcollectListName, this.iel);
+			ParseExceptionListener omitCollectListener = new ParseExceptionListener(OmitCollectList.OmitCollectListName, this.iel);
 			this.ocl = new OmitCollectList(moName, OmitCollectList.ReadLines(omitCollectLines, omitCollectListener));
 
 			ParseExceptionListener omitSitCollectListener = new ParseExceptionListener(OmitCollectList.OmitSitCollectListName, this.iel);
@@ -108,7 +108,7 @@ namespace SCMLib.Omits
 			// line in that file can therefore be reported twice, once by each parser.
 			this.orod = new OmitRecordOrDetails(OmitRecordOrDetails.ReadLines(omitReportLines, orListener), moName);
 			
-			ParseExceptionListener errorsignoredListener = new ParseExceptionListener(OmitErrorFilter.OmiterrorsListName, this.iel);
+			ParseExceptionListener errorsignoredListener = new ParseExceptionListener(OmitErrorFilter.OmitErrorListName, this.iel);
 			this.oef = new OmitErrorFilter(OmitErrorFilter.ReadLines(omitErrorLines, errorsignoredListener), moName);
 			
 			ParseExceptionListener compressionRulesListener = new ParseExceptionListener(CompressionList.CompressionListName, this.iel);

@@ -63,6 +63,14 @@ namespace SCMLib.EventAnalysis.AuditTypes
 
     public class EventLogClearanceEvent : ParsedEventBase
     {
+        public EventLogClearanceEvent(ParsedEventBase peb)
+            : base(peb)
+        {
+            InitUser();
+            InitDomain();
+            InitEventLogName();
+        }
+
         private string nameKey;
 
         private string eventLogName;

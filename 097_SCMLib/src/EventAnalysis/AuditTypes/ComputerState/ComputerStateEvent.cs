@@ -5,6 +5,14 @@ namespace SCMLib.EventAnalysis.AuditTypes.ComputerState
 {
 	internal partial class ComputerStateEvent : ParsedEventBase
 	{
+		public ComputerStateEvent(ParsedEventBase peb)
+			: base(peb)
+		{
+			InitShutdownUser();
+			InitReason();
+			InitShutdownTime();
+		}
+
 		protected static readonly EventValidator validator = new ComputerStateEventValidator();
 
 		private string m_reason;

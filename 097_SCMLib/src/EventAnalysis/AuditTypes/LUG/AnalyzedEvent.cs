@@ -11,6 +11,10 @@ namespace SCMLib.EventAnalysis.AuditTypes.LUG
     [Serializable]
     internal class AnalyzedEvent : AnalyzedEventBase<BaseLugEvent>
     {
+        public AnalyzedEvent(BaseLugEvent e) : base(e)
+        {
+        }
+
         /// <summary>
         /// Path to the object.
         /// </summary>

@@ -14,6 +14,10 @@ namespace SCMLib.EventAnalysis.AuditTypes.LUG
 	[DebuggerDisplay("{DebuggerDisplay()}")]
 	public class AnalyzedLugEvent : AnalyzedEventBase<EventfirstLugEvent>
 	{
+		public AnalyzedLugEvent(EventfirstLugEvent e) : base(e)
+		{
+		}
+
 		private EventAggregationCriteria _aggregationCriteria;
 
 		/// <summary>

@@ -4,6 +4,17 @@ namespace SCMLib.EventAnalysis.AuditTypes.LUG
 {
 public abstract class BaseLugEvent : ParsedEventBase
 {
+    protected BaseLugEvent(ParsedEventBase peb)
+        : base(peb)
+    {
+        InitUser();
+        InitDomain();
+        InitTargetUser();
+        InitTargetDomain();
+        InitMemberSid();
+        InitRenamedUser();
+    }
+
     protected string _targetUserKey;
     protected string _targetDomainKey;
     protected string _callerUserKey;

@@ -6,6 +6,11 @@ namespace SCMLib.EventAnalysis.AuditTypes.LUG
 {
 public class EventfirstLugEvent : BaseLugEvent
 {
+    public EventfirstLugEvent(ParsedEventBase peb)
+        : base(peb)
+    {
+    }
+
     protected static EventValidator validator = new LugValidator();
     protected string _uacDifferenceKey;
     protected string _passwordLastSetKey;

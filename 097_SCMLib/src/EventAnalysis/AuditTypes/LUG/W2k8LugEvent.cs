@@ -7,6 +7,11 @@ namespace SCMLib.EventAnalysis.AuditTypes.LUG
     /// </summary>
     public partial class W2k8LugEvent : BaseLugEvent
     {
+        public W2k8LugEvent(ParsedEventBase peb)
+            : base(peb)
+        {
+        }
+
         protected static EventValidator validator = new LugEventValidator();
         public static EventValidator Validator
         {

@@ -15,6 +15,10 @@ namespace SCMLib.EventAnalysis.AuditTypes.MsiInstaller
     [Serializable]
     partial class AnalyzedEvent : AnalyzedEventBase<MsiEvent>
     {
+        public AnalyzedEvent(MsiEvent e) : base(e)
+        {
+        }
+
         protected string programName;
 
         /// <summary>

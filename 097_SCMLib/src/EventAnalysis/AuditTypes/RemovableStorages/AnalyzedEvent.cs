@@ -7,6 +7,10 @@ namespace SCMLib.EventAnalysis.AuditTypes.RemovableStorages
 	[Serializable]
 	class AnalyzedEvent : AnalyzedEventBase<DeviceEvent>
 	{
+		public AnalyzedEvent(DeviceEvent e) : base(e)
+		{
+		}
+
 
 		#region Constants
 		internal const string ObjectType = "Removable Storage Media";

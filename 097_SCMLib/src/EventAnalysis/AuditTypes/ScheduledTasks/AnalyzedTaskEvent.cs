@@ -7,6 +7,10 @@ namespace SCMLib.EventAnalysis.AuditTypes.ScheduledTasks
     [Serializable]
     class AnalyzedTaskEvent : AnalyzedEventBase<TaskEvent>
     {
+        public AnalyzedTaskEvent(TaskEvent e) : base(e)
+        {
+        }
+
         #region Fields
         protected string taskName;
         #endregion

@@ -14,6 +14,10 @@ namespace SCMLib.EventAnalysis.AuditTypes.ScheduledTasks
     [Serializable]
     public class AnalyzedW2k3TaskEvent : AnalyzedEventBase<FileEvent>
     {
+        public AnalyzedW2k3TaskEvent(FileEvent e) : base(e)
+        {
+        }
+
         protected string taskName;
 
         protected override void AnalyzeEvent()

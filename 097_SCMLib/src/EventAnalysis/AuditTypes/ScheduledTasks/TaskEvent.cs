@@ -9,6 +9,11 @@ namespace SCMLib.EventAnalysis.AuditTypes.ScheduledTasks
     /// </summary>
     class TaskEvent : TaskEventBase
     {
+        public TaskEvent(ParsedEventBase peb)
+            : base(peb)
+        {
+        }
+
         protected static EventValidator validator = new TaskEventValidator();
         class TaskEventValidator : EventValidator
         {

@@ -8,6 +8,15 @@ namespace SCMLib.EventAnalysis.AuditTypes.ScheduledTasks
     /// </summary>
     abstract class TaskEventBase : ParsedEventBase
     {
+        protected TaskEventBase(ParsedEventBase peb)
+            : base(peb)
+        {
+            InitUser();
+            InitDomain();
+            InitTaskName();
+            InitUserContext();
+        }
+
         protected string TaskNameKey;
         protected string CallerUserKey;
         protected string CallerDomainKey;

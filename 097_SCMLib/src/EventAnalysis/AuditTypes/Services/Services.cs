@@ -421,6 +421,10 @@ namespace SCMLib.EventAnalysis.AuditTypes.Services
         [Serializable]
         private sealed partial class AnalyzedEvent : AnalyzedEventBase<ServicesEvent>
         {
+            public AnalyzedEvent(ServicesEvent e) : base(e)
+            {
+            }
+
             private const string StateWithoutErrorName = "StateWithoutErrorName";
             private const string StateWithErrorNameFormat = "StateWithErrorName: {0}";
 

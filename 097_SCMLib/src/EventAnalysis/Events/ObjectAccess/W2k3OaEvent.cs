@@ -9,6 +9,11 @@ namespace SCMLib.EventAnalysis.Events.ObjectAccess
 	/// </summary>
 	internal abstract class W2k3OaEvent : OaEvent
 	{
+		protected W2k3OaEvent(ParsedEventBase peb)
+			: base(peb)
+		{
+		}
+
 		protected override void SetKeys()
 		{
 			if (EventId == 560)

@@ -6,6 +6,11 @@ namespace SCMLib.EventAnalysis.Events.ObjectAccess
 {
 	internal abstract class W2k8OaEvent : OaEvent
 	{
+		protected W2k8OaEvent(ParsedEventBase peb)
+			: base(peb)
+		{
+		}
+
 		/// <summary>
 		/// Handles are hex here. A fixed prefix is removed first because AllowHexSpecifier rejects
 		/// it; for example "0x1a4" becomes 420.

@@ -5,6 +5,11 @@ namespace SCMLib.EventAnalysis.Events.ObjectAccess
 {
 	internal abstract class W2kOaEvent : OaEvent
 	{
+		protected W2kOaEvent(ParsedEventBase peb)
+			: base(peb)
+		{
+		}
+
 		/// <summary>
 		/// Like the next format but without event 567, so this format never sets a used mask.
 		/// </summary>

@@ -3,6 +3,12 @@ namespace SCMLib.EventAnalysis.Events.ObjectAccess.RegistryAccess
 {
 	internal class W2k8RegistryEvent : W2k8OaEvent
 	{
+		public W2k8RegistryEvent(ParsedEventBase peb)
+			: base(peb)
+		{
+			InitRegistryValueChanged();
+		}
+
 		protected string ValueNameKey;
 
 		protected string OldValueTypeKey;

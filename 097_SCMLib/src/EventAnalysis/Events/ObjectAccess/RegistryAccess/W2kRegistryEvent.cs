@@ -3,6 +3,11 @@ namespace SCMLib.EventAnalysis.Events.ObjectAccess.RegistryAccess
 {
 	internal class W2kRegistryEvent : W2kOaEvent
 	{
+		public W2kRegistryEvent(ParsedEventBase peb)
+			: base(peb)
+		{
+		}
+
 		/// <summary>
 		/// Uses the registry reading of the access mask for this log format as well.
 		/// </summary>
