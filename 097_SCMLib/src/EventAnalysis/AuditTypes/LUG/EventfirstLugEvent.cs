@@ -134,9 +134,9 @@ public class EventfirstLugEvent : BaseLugEvent
         public LugValidator()
         {
             ValidEvents.Clear();
-            // The valid ids come from the collector's security filter for "LUG", so ids handled
+            // The valid ids come from the collector's account management filter, so ids handled
             // here must also appear there.
-            foreach (int eventId in NewEventLogCollector.EventFilterHelper.Security["LUG"])
+            foreach (int eventId in Impl.NewEventLogCollector.EventFilterHelper.Security["1. Account management"])
             {
                 ValidEvents.Add(new QualifiedEvent(eventId, "Security"));
             }

@@ -5,6 +5,11 @@ namespace SCMLib.EventAnalysis.Events.ObjectAccess.FileAccess
     /// </summary>
     internal class W2k3FileEvent : W2k3OaEvent
     {
+        public W2k3FileEvent(ParsedEventBase peb)
+            : base(peb)
+        {
+        }
+
         protected override int ParseAccessMask(string accessMask)
         {
             return AdevtParser.ParseFileAccess(accessMask);

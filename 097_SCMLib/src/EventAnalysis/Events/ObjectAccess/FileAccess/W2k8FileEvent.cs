@@ -2,6 +2,11 @@ namespace SCMLib.EventAnalysis.Events.ObjectAccess.FileAccess
 {
     internal class W2k8FileEvent : W2k8OaEvent
     {
+        public W2k8FileEvent(ParsedEventBase peb)
+            : base(peb)
+        {
+        }
+
         /// <summary>
         /// Event-data key names differ by event id, so each id sets only the keys its record
         /// carries. 4658 sets no object or mask keys, and any other id sets none at all.

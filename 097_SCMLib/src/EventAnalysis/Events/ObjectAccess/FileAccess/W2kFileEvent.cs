@@ -5,6 +5,11 @@ namespace SCMLib.EventAnalysis.Events.ObjectAccess.FileAccess
     /// </summary>
     internal class W2kFileEvent : W2kOaEvent
     {
+        public W2kFileEvent(ParsedEventBase peb)
+            : base(peb)
+        {
+        }
+
         protected override int ParseAccessMask(string accessMask)
         {
             return AdevtParser.ParseFileAccess(accessMask);
