@@ -76,12 +76,12 @@ namespace SCMLib.EventAnalysis
                     string path = Funcs.Combine(m_snapshotDir, m_snapshotFile.FileName);
                     switch (m_snapshotFile.FileType)
                     {
-                        case SnapshotFileType.Snapshot:
+                        case SnapshotFileType.File:
                             // Opening happens inside the wrapper so the caller can control how the
                             // file open runs; without one the action just runs directly.
                             m_fileOpenWrapper(()=> m_stream = new GZipStream(path, CompressionMode.Decompress, CompressionLevel.Default));
                             break;
-                        case SnapshotFileType.LegacySnapshot:
+                        case SnapshotFileType.Archive:
                             m_fileOpenWrapper(()=>
                                 {
                                     // The legacy format is a zip archive; only its first entry is
@@ -231,7 +231,7 @@ namespace SCMLib.EventAnalysis
                 // read only when the queue is empty.
                 if (m_objects.Count == 0)
                 {
-                    m_objects = new Queue<ScObject>(TryReadPortion(m_snapshotFile.FileType));
+                    m_objects = new Queue<ScObject>(TryReadPortion((int)m_snapshotFile.FileType));
                     if (m_objects.Count == 0)
                     {
                         // Null signals the end of the snapshot to the consumer.

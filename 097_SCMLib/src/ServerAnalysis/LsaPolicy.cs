@@ -23,6 +23,13 @@ namespace SCMLib.ServerAnalysis {
             this.access = desiredAccess;
         }
 
+        /// <summary>
+        /// Opens the policy for reading the local information (the domain names and SIDs).
+        /// </summary>
+        public LsaPolicy(string serverName)
+            : this(serverName, PolicyObjectAccessRights.POLICY_VIEW_LOCAL_INFORMATION) {
+        }
+
         public string ServerName => _serverName;
 
         /// <summary>

@@ -578,7 +578,7 @@ namespace SCMLib.ServerAnalysis
 				// listener drops all lookup errors.
 				BaseNode localnode = ServerHelper.CollectNodeInfo(GetLocalFqdn(), ServerDiscoveryOptions.NoRetry, new DummyExceptionListener());
      
-				bool result = new NodeComparerByServerSidOrServerName().Equals(localnode, node);
+				bool result = new NodeComparerByServerSidOrServerName<BaseNode>().Equals(localnode, node);
 
  				return result;
             }
@@ -703,6 +703,27 @@ namespace SCMLib.ServerAnalysis
             }
 
             return ret;
+        }
+
+        /// <summary>
+        /// The objectSid of a directory search result (SearchResult.Properties or
+        /// SearchResultEntry.Attributes), or null when it has none.
+        /// </summary>
+        public static SecurityIdentifier GetObjectSidProperty(IDictionary properties)
+        {
+            if (properties == null)
+                return null;
+            foreach (DictionaryEntry entry in properties)
+            {
+                if (!string.Equals(entry.Key as string, "objectSid", StringComparison.OrdinalIgnoreCase))
+                    continue;
+                foreach (object value in (IEnumerable)entry.Value)
+                {
+                    if (value is byte[] bytes)
+                        return new SecurityIdentifier(bytes, 0);
+                }
+            }
+            return null;
         }
     }
 }

@@ -6,7 +6,7 @@ namespace SCMLib.EventAnalysis.Events
     /// An event counts as valid only if its exact id and source pair was registered in ValidEvents
     /// by a subclass.
     /// </summary>
-    public abstract class EventValidator
+    public class EventValidator
     {
         protected ICollection<QualifiedEvent> ValidEvents { get; } = new HashSet<QualifiedEvent>();
 

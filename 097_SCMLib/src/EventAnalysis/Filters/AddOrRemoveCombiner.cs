@@ -18,6 +18,11 @@ namespace SCMLib.EventAnalysis.Filters
     /// </summary>
     public partial class AddOrRemoveCombiner : FilterWithHashedBuffer<ScEvent>
     {
+        public AddOrRemoveCombiner(int bufferSize, IEqualityComparer<ScEvent> comparer)
+            : base(bufferSize, comparer)
+        {
+        }
+
         protected override FilterCore CreateFilterCore()
         {
             return new FilterCoreImpl(this.BufferSize, this.Comparer);
@@ -25,6 +30,11 @@ namespace SCMLib.EventAnalysis.Filters
 
         sealed partial class FilterCoreImpl : FilterCore
         {
+            public FilterCoreImpl(int bufferSize, IEqualityComparer<ScEvent> comparer)
+                : base(bufferSize, comparer)
+            {
+            }
+
             public override void Put(ScEvent t)
             {
                 if (this.Buffer.Contains(t))

@@ -12,9 +12,19 @@ namespace SCMLib.EventAnalysis.Filters
     /// </summary>
     internal partial class DetailCombiner : FilterWithHashedBuffer<ScEvent>
 	{
+		public DetailCombiner(int bufferSize, IEqualityComparer<ScEvent> comparer)
+			: base(bufferSize, comparer)
+		{
+		}
+
 		// Buffer based core of the filter
 		private sealed partial class CombiningCore : FilterCore
 		{
+			public CombiningCore(int bufferSize, IEqualityComparer<ScEvent> comparer)
+				: base(bufferSize, comparer)
+			{
+			}
+
             public override void Put(ScEvent item)
             {
                 // Buffer merging assumes at most one subject per event.

@@ -11,6 +11,11 @@ namespace SCMLib.EventAnalysis.Filters
     /// </summary>
     public class ModifyCombiner : FilterWithHashedBuffer<ScEvent>
     {
+        public ModifyCombiner(int bufferSize, IEqualityComparer<ScEvent> comparer)
+            : base(bufferSize, comparer)
+        {
+        }
+
         private sealed class ModifyCombinerFilterCore : FilterCore
         {
             /// <summary>
