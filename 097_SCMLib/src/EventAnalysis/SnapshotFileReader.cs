@@ -170,9 +170,9 @@ namespace SCMLib.EventAnalysis
 
                 foreach (var extChange in WMIChangeBuilder.ProcessChanges(m_ruleDict, m_parser, change, wmiObj, null))
                 {
-                    // A rule whose flags name no category drops its change; rules with no flags
+                    // A rule whose flags are set to false drops its change; rules with no flags
                     // value are kept.
-                    if (extChange.Rule != null && extChange.Rule.flags != null && extChange.Rule.flags == 0)
+                    if (extChange.Rule != null && extChange.Rule.flags != null && !(bool)extChange.Rule.flags)
                     {
                         continue;
                     }

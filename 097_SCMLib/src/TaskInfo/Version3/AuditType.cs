@@ -66,6 +66,14 @@ namespace SCMLib.TaskInfo.Version3
             return FromBits((ulong)flags);
         }
 
+        /// <summary>
+        /// True when the set names any area.
+        /// </summary>
+        public static explicit operator bool(AuditType audit)
+        {
+            return (ulong)audit != 0;
+        }
+
         public static implicit operator ulong(AuditType audit)
         {
             return audit == null ? 0UL : audit.flags.Aggregate(0UL, (bits, f) => bits | (ulong)f);

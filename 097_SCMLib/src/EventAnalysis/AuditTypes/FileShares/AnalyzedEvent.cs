@@ -173,8 +173,8 @@ namespace SCMLib.EventAnalysis.AuditTypes.FileShares
 
             foreach (var extChange in WMIChangeBuilder.ProcessChanges(wp, change, fullObj, null))
             {
-                // Changes whose matched rule has flags naming no category are skipped.
-                if (extChange.Rule != null && extChange.Rule.flags != null && extChange.Rule.flags == 0)
+                // Changes whose matched rule has flags set to false are skipped.
+                if (extChange.Rule != null && extChange.Rule.flags != null && !(bool)extChange.Rule.flags)
                 {
                     continue;
                 }
