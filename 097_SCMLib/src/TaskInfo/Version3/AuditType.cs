@@ -61,9 +61,17 @@ namespace SCMLib.TaskInfo.Version3
             return result;
         }
 
-        public static explicit operator AuditType(ReportFlags flags)
+        public static implicit operator AuditType(ReportFlags flags)
         {
             return FromBits((ulong)flags);
+        }
+
+        /// <summary>
+        /// True when the set names any area.
+        /// </summary>
+        public static explicit operator bool(AuditType audit)
+        {
+            return (ulong)audit != 0;
         }
 
         public static implicit operator ulong(AuditType audit)
