@@ -5,5 +5,6 @@ namespace SCMLib.HostImpl
 {
     public interface IAgentIdSubmitter
     {
+        void Submit(string agentId);
     }
 }

@@ -135,8 +135,8 @@ namespace SCMLib.HostImpl
                     // happens once neither the activity nor the SIT queue holds the server, so a
                     // server is never routed to two queues at once. A busy server is retried on a
                     // later pass.
-                    var activityCollected = !TryRemoveFromQueue<IReadOnlyServerTaskState>(ActivityQueue, ps, SCMLib.ServerSessions.StatusComponent.Activity);
-                    var sitCollected = !TryRemoveFromQueue<IReadOnlyServerTaskState>(SitQueue, ps, SCMLib.ServerSessions.StatusComponent.Sit);
+                    var activityCollected = !CheckAndDeleteFromProcessing<IReadOnlyServerTaskState>(ActivityQueue, ps, SCMLib.ServerSessions.StatusComponent.Activity);
+                    var sitCollected = !CheckAndDeleteFromProcessing<IReadOnlyServerTaskState>(SitQueue, ps, SCMLib.ServerSessions.StatusComponent.Sit);
                     // Propagate to Agent infrastructure
                     if (!activityCollected && !sitCollected && !AgentsQueue.Contains(ps))
                     {
@@ -155,8 +155,8 @@ namespace SCMLib.HostImpl
                 else if (mpInfo.AgentEnabled)
                 {
                     //propagate toAgent infrastructure
-                    var activityCollected = !TryRemoveFromQueue<IReadOnlyServerTaskState>(ActivityQueue, ps, SCMLib.ServerSessions.StatusComponent.Activity);
-                    var sitCollected = !TryRemoveFromQueue<IReadOnlyServerTaskState>(SitQueue, ps, SCMLib.ServerSessions.StatusComponent.Sit);
+                    var activityCollected = !CheckAndDeleteFromProcessing<IReadOnlyServerTaskState>(ActivityQueue, ps, SCMLib.ServerSessions.StatusComponent.Activity);
+                    var sitCollected = !CheckAndDeleteFromProcessing<IReadOnlyServerTaskState>(SitQueue, ps, SCMLib.ServerSessions.StatusComponent.Sit);
                     if (!activityCollected && !sitCollected && !AgentsQueue.Contains(ps))
                     {
                         // register IAgent runtime state
@@ -173,7 +173,7 @@ namespace SCMLib.HostImpl
                     // Moving back to direct collection works only once the agent queue has let go
                     // of the server. Until then, neither the activity queue nor the SIT queue is
                     // filled.
-                    var agentCollected = !TryRemoveFromQueue<IReadOnlyServerTaskState>(AgentsQueue, ps, SCMLib.ServerSessions.StatusComponent.Agents);
+                    var agentCollected = !CheckAndDeleteFromProcessing<IReadOnlyServerTaskState>(AgentsQueue, ps, SCMLib.ServerSessions.StatusComponent.Agents);
                     if (!agentCollected && !ActivityQueue.Contains(ps))
                     {
                         stsk.UpdateStateSync(ps, true);
@@ -193,7 +193,7 @@ namespace SCMLib.HostImpl
                     }
                     else
                     {
-                        TryRemoveFromQueue<IReadOnlyServerTaskState>(SitQueue, ps, SCMLib.ServerSessions.StatusComponent.Sit);
+                        CheckAndDeleteFromProcessing<IReadOnlyServerTaskState>(SitQueue, ps, SCMLib.ServerSessions.StatusComponent.Sit);
                     }
                 }
                 // Only one of the two main components is relevant to the server's current route. A
@@ -490,7 +490,7 @@ namespace SCMLib.HostImpl
                     if (items.Count == 0)
                         break;
                     var changes = AuditArchive.AcNodeBinarySerializer.ConvertFromBinary<IACNode>(items, binarySerializer);
-                    emailBuilder.AddChangesData(AuditArchive.AcNodeBinarySerializer.NormalizeName(NormalizeItemNames(changes)));
+                    emailBuilder.AddChangesData(AuditArchive.AcNodeBinarySerializer.NormalizeName(DisposeAfterEnumeration(changes)));
                 }
 
                 //if config is still the same, send email

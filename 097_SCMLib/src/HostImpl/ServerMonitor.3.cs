@@ -277,7 +277,7 @@ namespace SCMLib.HostImpl
                         planId,
                         planInfo.SummaryStatus
                     });
-                    this.ehq(planId, planInfo.SummaryStatus, cancellationToken, firstRun, !this.efr, text, errorListener);
+                    this.SendActivitySummaryEmail(planId, planInfo.SummaryStatus, cancellationToken, firstRun, !this.efr, text, errorListener);
                     if (taskInfo.EmailAddresses.Count == 0)
                     {
                         Tracer.TraceFormatInfo("[SUMMARY] Summary for plan '{0}' does not tag email adresses - Activity Summary processing is disabled", new object[]
@@ -512,7 +512,7 @@ namespace SCMLib.HostImpl
                     timeSpan,
                     state.LastSavedAuditData.ToString("O")
                 });
-                this.ehd(planServer, now, false);
+                this.UpdateLastAttempt(planServer, now, false);
                 if (!queue.MoveFromWaitingToDiscoveryQueue(planServer))
                 {
                     Tracer.TraceFormatInfo("Discovery for plan '{0}' on server '{1}' failed to be placed on the queue head for forced update.", new object[]
@@ -544,7 +544,7 @@ namespace SCMLib.HostImpl
                     timeSpan2,
                     state.LastSavedSitData.ToString("O")
                 });
-                this.eha(planServer, now, false);
+                this.UpdateSitTimes(planServer, now, false);
                 if (!queue.MoveFromWaitingToDiscoveryQueue(planServer))
                 {
                     Tracer.TraceFormatInfo("Forced SIT for plan '{0}' on server '{1}' failed to be placed on the queue head for forced update.", new object[]

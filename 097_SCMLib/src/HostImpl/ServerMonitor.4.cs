@@ -438,7 +438,7 @@ namespace SCMLib.HostImpl
             ServerProcessor serverProcessor)
         {
             var currentTime = DateTime.UtcNow;
-            this.UpdateMonitoringTimes(server, currentTime, true);
+            this.UpdateLastAttempt(server, currentTime, true);
         }
 
         #endregion

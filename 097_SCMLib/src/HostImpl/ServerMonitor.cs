@@ -36,8 +36,8 @@ namespace SCMLib.HostImpl
                 }
                 // Returning true stops the check-for-start callback for this server in this pass.
                 return true;
-            }, this.CheckActivityServerForStart);
-            this.MoveFromWaitingToDiscoveryQueue<IReadOnlyServerTaskState>(this.SitQueue, (queue, server, now, state) => false, this.CheckSitServerForStart);
+            }, this.TryForceDiscovery);
+            this.MoveFromWaitingToDiscoveryQueue<IReadOnlyServerTaskState>(this.SitQueue, (queue, server, now, state) => false, this.TryForceSit);
             this.MoveFromWaitingToDiscoveryQueue<IReadOnlyServerTaskState>(this.AgentsQueue, (queue, server, now, state) =>
             {
                 // An agent name with no agent state is treated as a hard error and propagates out
@@ -323,9 +323,9 @@ namespace SCMLib.HostImpl
         {
             // Finished discoveries are collected before new ones start, so slots freed here can be
             // reused in the same pass.
-            ServerMonitor.MoveFromDiscoveryToProcessingQueue<IReadOnlyServerTaskState>(this.ActivityQueue, this.OnActivityServerOnline, this.OnActivityDiscoveryFailed);
-            ServerMonitor.MoveFromDiscoveryToProcessingQueue<IReadOnlyServerTaskState>(this.SitQueue, _ => { }, this.OnSitDiscoveryFailed);
-            ServerMonitor.MoveFromDiscoveryToProcessingQueue<IReadOnlyServerTaskState>(this.AgentsQueue, _ => { }, this.OnAgentDiscoveryFailed);
+            ServerMonitor.MoveFromDiscoveryToProcessingQueue<IReadOnlyServerTaskState>(this.ActivityQueue, this.OnDiscoverySucceeded, this.OnDiscoveryFailed);
+            ServerMonitor.MoveFromDiscoveryToProcessingQueue<IReadOnlyServerTaskState>(this.SitQueue, _ => { }, this.OnSitFailed);
+            ServerMonitor.MoveFromDiscoveryToProcessingQueue<IReadOnlyServerTaskState>(this.AgentsQueue, _ => { }, this.OnAgentDeploymentFailed);
             ServerMonitor.MoveFromDiscoveryQueueToDiscovery<IReadOnlyServerTaskState>(this.ActivityQueue, this.efy, (serverId, _) => null);
             ServerMonitor.MoveFromDiscoveryQueueToDiscovery<IReadOnlyServerTaskState>(this.SitQueue, this.efy, (serverId, _) => null);
             // Only agent discovery targets a deployment server. The other queues connect to the
@@ -370,14 +370,14 @@ namespace SCMLib.HostImpl
         {
             // Ended workers are cleared before new ones start, so their slots count as free for
             // this pass.
-            ServerMonitor.MoveFromProcessingToWaiting<IReadOnlyServerTaskState>(this.ActivityQueue, this.OnActivityProcessingFinished);
+            ServerMonitor.MoveFromProcessingToWaiting<IReadOnlyServerTaskState>(this.ActivityQueue, this.OnDiscoveryCompleted);
             ServerMonitor.MoveFromProcessingToWaiting<IReadOnlyServerTaskState>(this.SitQueue, (key, thread) =>
             {
                 ServerSitProcessor serverSitProcessor = thread as ServerSitProcessor;
                 UpdateComponentStatus(StatusComponent.Sit, key, serverSitProcessor.Status, true);
                 this.UpdateCriticalErrorsStatus(key, true);
             });
-            ServerMonitor.MoveFromProcessingToWaiting<IReadOnlyServerTaskState>(this.AgentsQueue, this.OnAgentProcessingFinished);
+            ServerMonitor.MoveFromProcessingToWaiting<IReadOnlyServerTaskState>(this.AgentsQueue, this.OnAgentDeploymentCompleted);
             this.ProcessActivity(cancelationToken, activatorManager);
             this.ProcessSit(cancelationToken);
             this.ProcessAgentSit(cancelationToken);
@@ -385,17 +385,17 @@ namespace SCMLib.HostImpl
 
         private void ProcessActivity(ICancellationToken cancelationToken, RemoteActivatorManager connectionManager)
         {
-            this.ProcessPlans<ServerProcessor>(this.ActivityQueue, this.efx, (serverId, state, planInfo) => HostProcessor.StartProcessor(serverId, state, planInfo, cancelationToken, connectionManager), (serverId, state, planInfo, processor) => { });
+            this.ProcessPlans<ServerProcessor>(this.ActivityQueue, this.efx, (serverId, state, planInfo) => this.ServerProcessorFactory(serverId, state, planInfo, cancelationToken, connectionManager), (serverId, state, planInfo, processor) => { });
         }
 
         private void ProcessSit(ICancellationToken cancelationToken)
         {
-            this.ProcessPlans<ServerSitProcessor>(this.SitQueue, this.efx, (serverId, state, planInfo) => HostProcessor.StartSitProcessor(serverId, state, planInfo, cancelationToken), (serverId, state, planInfo, processor) => { });
+            this.ProcessPlans<ServerSitProcessor>(this.SitQueue, this.efx, (serverId, state, planInfo) => this.SitServerProcessorFactory(serverId, state, planInfo, cancelationToken), (serverId, state, planInfo, processor) => { });
         }
 
         private void ProcessAgentSit(ICancellationToken cancelationToken)
         {
-            this.ProcessPlans<ServerAgentProcessor>(this.AgentsQueue, this.efx, (serverId, state, planInfo) => HostProcessor.StartAgentProcessor(serverId, state, planInfo, cancelationToken), (serverId, state, planInfo, processor) => { });
+            this.ProcessPlans<ServerAgentProcessor>(this.AgentsQueue, this.efx, (serverId, state, planInfo) => this.AgentServerProcessorFactory(serverId, state, planInfo, cancelationToken), (serverId, state, planInfo, processor) => { });
         }
 
         private void ProcessPlans<TProcessor>(

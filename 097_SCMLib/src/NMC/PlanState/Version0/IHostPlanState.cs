@@ -11,5 +11,6 @@ namespace SCMLib.NMC.PlanState.Version0
     {
         DataCollectionStatus SummaryStatus { get; set; }
         DataCollectionStatus UiSummaryStatus { get; set; }
+        System.Collections.Generic.IDictionary<string, DataCollectionStatus> GetItemStatuses();
     }
 }
