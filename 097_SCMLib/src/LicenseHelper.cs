@@ -87,12 +87,12 @@ namespace SCMLib
             if (!n.ChildrenDict.TryGetValue(auditedSystemGuid, out IACNode node2))
             {
                 node2 = n.AddChild(auditedSystemGuid);
-                configServer.Store(n, Ellavan.AuditCore.EnumStoreMode.Create);
+                configServer.Store(n, Ellavan.AuditCore.EnumStoreMode.esmUpdate);
             }
             if (!node2.ChildrenDict.TryGetValue(scopeName, out IACNode node3))
             {
                 node3 = node2.AddChild(scopeName);
-                configServer.Store(node2, Ellavan.AuditCore.EnumStoreMode.Create);
+                configServer.Store(node2, Ellavan.AuditCore.EnumStoreMode.esmUpdate);
             }
             return node3;
         }
@@ -109,7 +109,7 @@ namespace SCMLib
             node2.SetAttribute("LicenseCount", counter.LicenseCount);
             // Each call overwrites the same TotalLicenseCount child, so repeated writes keep only
             // the latest count.
-            configServer.Store(node, Ellavan.AuditCore.EnumStoreMode.Add);
+            configServer.Store(node, Ellavan.AuditCore.EnumStoreMode.esmUpdate);
         }
     }
 }

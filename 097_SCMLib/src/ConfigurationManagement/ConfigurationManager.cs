@@ -525,7 +525,7 @@ namespace SCMLib.ConfigurationManagement
             var reportingSettingHandler = CreateCommonReportingSettingsHandler();
             // Object and Value options on the common reporting node, with depth 1. The handler
             // ignores modifications whose path differs from commonReportingSettingsPath.
-            _reportingSettingsSubscr = _subscriptionsMgr.CreateSubscription(EnumSubscribeOptions.Object | EnumSubscribeOptions.Value, EnumNodeModifyContent.All, commonReportingSettingsPath, 1, reportingSettingHandler);
+            _reportingSettingsSubscr = _subscriptionsMgr.CreateSubscription(EnumSubscribeOptions.ecsoSendModifiedData, EnumNodeModifyContent.enmcAllChanges, commonReportingSettingsPath, 1, reportingSettingHandler);
             _reportingSettingsSubscr.Start();
 
             Tracer.TraceFormatInfo(string.Format("Reporting setting subscribtion id is {0}", _reportingSettingsSubscr.Id));
@@ -628,15 +628,15 @@ namespace SCMLib.ConfigurationManagement
             // Two subscriptions share one handler type: one on the credentials node (depth 1) and
             // one on the archive settings node. Each branch of the handler applies only to its own
             // path.
-            _ltsArchiveSubscr = _subscriptionsMgr.CreateSubscription(EnumSubscribeOptions.Object | EnumSubscribeOptions.Value,
-                EnumNodeModifyContent.All, commonLtsSettingsPath, 1, ltsArchivePathHandler);
+            _ltsArchiveSubscr = _subscriptionsMgr.CreateSubscription(EnumSubscribeOptions.ecsoSendModifiedData,
+                EnumNodeModifyContent.enmcAllChanges, commonLtsSettingsPath, 1, ltsArchivePathHandler);
             _ltsArchiveSubscr.Start();
 
             Tracer.TraceFormatInfo(string.Format("LTS Arhive subscribtion id is {0}", _ltsArchiveSubscr.Id));
 
             Tracer.TraceFormatInfo("Creating subscription for LTS Archive account settings.");
             var ltsArchiveAccHandler = CreateLtsArchiveSettingsHandler();
-            _ltsArchiveAccountSubscr = _subscriptionsMgr.CreateSubscription(EnumSubscribeOptions.Object | EnumSubscribeOptions.Value, EnumNodeModifyContent.All, ltsArchiveSettingsPath, ltsArchiveAccHandler);
+            _ltsArchiveAccountSubscr = _subscriptionsMgr.CreateSubscription(EnumSubscribeOptions.ecsoSendModifiedData, EnumNodeModifyContent.enmcAllChanges, ltsArchiveSettingsPath, ltsArchiveAccHandler);
             _ltsArchiveAccountSubscr.Start();
 
             Tracer.TraceFormatInfo(string.Format("LTS Arhive account subscription id is {0}", _ltsArchiveAccountSubscr.Id));
@@ -740,8 +740,8 @@ namespace SCMLib.ConfigurationManagement
                     _licenseChanged?.Invoke();
                 };
 
-            EnumSubscribeOptions options = EnumSubscribeOptions.Node | EnumSubscribeOptions.Value;
-            EnumNodeModifyContent newAndModified = EnumNodeModifyContent.All;
+            EnumSubscribeOptions options = EnumSubscribeOptions.ecsoSendModifiedData;
+            EnumNodeModifyContent newAndModified = EnumNodeModifyContent.enmcAllChanges;
             _licenseStateSubscr = _subscriptionsMgr.CreateSubscription(options, newAndModified, metaInfoPath, licenseChangedHandler);
             _licenseStateLegacySubscr = _subscriptionsMgr.CreateSubscription(options, newAndModified, licStatePath, licenseChangedHandler);
             _licenseStateSubscr.Start();
@@ -801,8 +801,8 @@ namespace SCMLib.ConfigurationManagement
             // ModifyAttribs only: the handler reacts to attribute changes, not to node creation or
             // deletion.
             _activityRecordCountSubscr = _subscriptionsMgr.CreateSubscription(
-                EnumSubscribeOptions.Object | EnumSubscribeOptions.Value,
-                EnumNodeModifyContent.ModifyAttribs,
+                EnumSubscribeOptions.ecsoSendModifiedData,
+                EnumNodeModifyContent.enmcAttributesModified,
                 activitySettingsPath,
                 1,
                 handler);
@@ -863,8 +863,8 @@ namespace SCMLib.ConfigurationManagement
                 }
             };
             _databaseVersionSubscr = _subscriptionsMgr.CreateSubscription(
-                EnumSubscribeOptions.Object | EnumSubscribeOptions.Value,
-                EnumNodeModifyContent.ModifyAttribs,
+                EnumSubscribeOptions.ecsoSendModifiedData,
+                EnumNodeModifyContent.enmcAttributesModified,
                 databaseSettingsPath,
                 1,
                 handler);
@@ -903,7 +903,7 @@ namespace SCMLib.ConfigurationManagement
                         // A new plan is loaded and subscribed only if its audit plan node already
                         // exists. Otherwise it waits for its EnableAudit node to appear (the next
                         // case).
-                        if (modification.ModifyMask == EnumNodeModifyContent.NewAttribs && modification.ModifiedData.GetNodeType().Equals(Constants.NodeTypeMp))
+                        if (modification.ModifyMask == EnumNodeModifyContent.enmcNodeCreated && modification.ModifiedData.GetNodeType().Equals(Constants.NodeTypeMp))
                         {
                             string nodePath = @"\" + baseNodePath + @"\" + modification.ModifiedData.Name + @"\" + Constants.NodeNameAuditPlan;
                             IACNode node = this.ConfigurationServer.RetrieveByPathIfExists(nodePath);
@@ -926,7 +926,7 @@ namespace SCMLib.ConfigurationManagement
                             ConfigurationHelper.DisposeNode(ref node);
                         }
 
-                        if (modification.ModifyMask == EnumNodeModifyContent.NewAttribs
+                        if (modification.ModifyMask == EnumNodeModifyContent.enmcNodeCreated
                             && modification.ModifiedData.GetNodeType().Equals(Constants.NodeTypeEnableAudit)
                             && modification.Path.EndsWith(@"\" + Constants.NodeNameEnableAudit))
                         {
@@ -1004,7 +1004,7 @@ namespace SCMLib.ConfigurationManagement
                             }
                         }
 
-                        if (modification.ModifyMask == EnumNodeModifyContent.ModifyAttribs && modification.ModifiedData.GetNodeType().Equals(Constants.NodeTypeMp))
+                        if (modification.ModifyMask == EnumNodeModifyContent.enmcAttributesModified && modification.ModifiedData.GetNodeType().Equals(Constants.NodeTypeMp))
                         {
                             string nodePath = @"\" + baseNodePath + @"\" + modification.ModifiedData.Name + @"\" + Constants.NodeNameAuditPlan;
                             IACNode node = this.ConfigurationServer.RetrieveByPathIfExists(nodePath);
@@ -1034,7 +1034,7 @@ namespace SCMLib.ConfigurationManagement
                     }
                 };
 
-            _configServerRestartedSubs = _subscriptionsMgr.CreateSubscription(EnumSubscribeOptions.Node | EnumSubscribeOptions.Value, EnumNodeModifyContent.All, baseNodePath, 3, configServerRestarted);
+            _configServerRestartedSubs = _subscriptionsMgr.CreateSubscription(EnumSubscribeOptions.ecsoSendModifiedData, EnumNodeModifyContent.enmcAllChanges, baseNodePath, 3, configServerRestarted);
             _configServerRestartedSubs.Start();
             Tracer.TraceFormatInfo(string.Format("ConfigServerRestarted subscription id is {0}", _configServerRestartedSubs.Id));
         }
@@ -1074,8 +1074,8 @@ namespace SCMLib.ConfigurationManagement
             // Watches the audit plan node. The callback finds its plan by subscription Id, so the
             // subscription must be added to _mpSubscriptions before Start.
             IConfigServerSubscription oprModeSubscr = _subscriptionsMgr.CreateSubscription(
-                EnumSubscribeOptions.Object | EnumSubscribeOptions.Value,
-                EnumNodeModifyContent.All,
+                EnumSubscribeOptions.ecsoSendModifiedData,
+                EnumNodeModifyContent.enmcAllChanges,
                 opModeNodePath,
                 OnMpStateChanged);
             lock (this._mpSubscriptions)
@@ -1109,7 +1109,7 @@ namespace SCMLib.ConfigurationManagement
                 {
                     // State and mode changes are applied only when the value actually differs, so
                     // unchanged attributes raise no events.
-                    if (modification.ModifyMask == EnumNodeModifyContent.ModifyAttribs && modification.ModifiedData.GetName().Equals(Constants.NodeNameEnableAudit))
+                    if (modification.ModifyMask == EnumNodeModifyContent.enmcAttributesModified && modification.ModifiedData.GetName().Equals(Constants.NodeNameEnableAudit))
                     {
                         bool configureAuditOnServers = modification.ModifiedData.GetAttributeBool(Constants.AttributeNameConfigureAuditOnServers);
                         bool enabled = modification.ModifiedData.GetAttributeBool(Constants.AttributeNameEnabled);
@@ -1131,7 +1131,7 @@ namespace SCMLib.ConfigurationManagement
                     // Deleting the EnableAudit attributes unregisters the plan. Its subscriptions
                     // are removed first, then the entry, and then AuditSystemRemoved fires with
                     // the guid saved beforehand.
-                    if (modification.ModifyMask == EnumNodeModifyContent.DelAttribs && modification.ModifiedData.GetName().Equals(Constants.NodeNameEnableAudit) && mpPair.Key != null)
+                    if (modification.ModifyMask == EnumNodeModifyContent.enmcNodeDeleted && modification.ModifiedData.GetName().Equals(Constants.NodeNameEnableAudit) && mpPair.Key != null)
                     {
                         foreach (IConfigServerSubscription configServerSubscription in _mpSubscriptions[mpPair])
                         {
@@ -1242,8 +1242,8 @@ namespace SCMLib.ConfigurationManagement
                 _auditedPlacesChanged?.Invoke(mpPair.Value);
             };
 
-            IConfigServerSubscription auditFlagsSubscr = _subscriptionsMgr.CreateSubscription(EnumSubscribeOptions.Node | EnumSubscribeOptions.Value,
-                EnumNodeModifyContent.All, auditFlagsNodePath, 1, auditFlagsHandler);
+            IConfigServerSubscription auditFlagsSubscr = _subscriptionsMgr.CreateSubscription(EnumSubscribeOptions.ecsoSendModifiedData,
+                EnumNodeModifyContent.enmcAllChanges, auditFlagsNodePath, 1, auditFlagsHandler);
             lock (this._mpSubscriptions)
             {
                 this.AddAuditedPlace(auditedPlace, mpGuid, auditFlagsSubscr);
@@ -1286,8 +1286,8 @@ namespace SCMLib.ConfigurationManagement
                 _agentStatusChanged?.Invoke(mpPair.Value);
             };
 
-            IConfigServerSubscription agntStsSubscr = _subscriptionsMgr.CreateSubscription(EnumSubscribeOptions.Node | EnumSubscribeOptions.Value,
-                EnumNodeModifyContent.All, agnrStatusNodePath, agentStatusHandler);
+            IConfigServerSubscription agntStsSubscr = _subscriptionsMgr.CreateSubscription(EnumSubscribeOptions.ecsoSendModifiedData,
+                EnumNodeModifyContent.enmcAllChanges, agnrStatusNodePath, agentStatusHandler);
             lock (this._mpSubscriptions)
             {
                 this.AddAuditedPlace(auditedPlace, mpGuid, agntStsSubscr);
@@ -1309,8 +1309,8 @@ namespace SCMLib.ConfigurationManagement
 
             string scopeItemNodePath1 = @"\" + mp2016BaseNodePath + @"\" + mpGuid + @"\" + Constants.NodeNameScopeItems;
             IConfigServerSubscription scopeItemsSubscr = _subscriptionsMgr.CreateSubscription(
-                EnumSubscribeOptions.Node | EnumSubscribeOptions.Value,
-                EnumNodeModifyContent.All,
+                EnumSubscribeOptions.ecsoSendModifiedData,
+                EnumNodeModifyContent.enmcAllChanges,
                 scopeItemNodePath1,
                 OnScopeItemsChanged);
 
@@ -1364,8 +1364,8 @@ namespace SCMLib.ConfigurationManagement
 
             string sitSettingsNodePath = @"\" + mp2016BaseNodePath + @"\" + mpGuid + @"\" + Constants.NodeNameSessionInterceptor;
             IConfigServerSubscription sitSettingsSubscr = _subscriptionsMgr.CreateSubscription(
-                EnumSubscribeOptions.Object | EnumSubscribeOptions.Value,
-                EnumNodeModifyContent.All,
+                EnumSubscribeOptions.ecsoSendModifiedData,
+                EnumNodeModifyContent.enmcAllChanges,
                 sitSettingsNodePath,
                 1,
                 OnSitSettingsChanged);
@@ -1410,7 +1410,7 @@ namespace SCMLib.ConfigurationManagement
         {
             Tracer.TraceFormatInfo("Creating configuration subscription for reporting settings for audited system " + mpGuid);
             string reportingSettingNodePath = @"\" + mp2016BaseNodePath + @"\" + mpGuid + @"\" + Constants.NodeNameReporting;
-            IConfigServerSubscription repotSubscr = _subscriptionsMgr.CreateSubscription(EnumSubscribeOptions.Node | EnumSubscribeOptions.Value, EnumNodeModifyContent.ModifyAttribs, reportingSettingNodePath, 1, new SubscriptionCallback_t((subscription, isOverflow, modifications) =>
+            IConfigServerSubscription repotSubscr = _subscriptionsMgr.CreateSubscription(EnumSubscribeOptions.ecsoSendModifiedData, EnumNodeModifyContent.enmcAttributesModified, reportingSettingNodePath, 1, new SubscriptionCallback_t((subscription, isOverflow, modifications) =>
             {
                 lock (this._mpSubscriptions)
                 {
@@ -1459,7 +1459,7 @@ namespace SCMLib.ConfigurationManagement
             Tracer.TraceFormatInfo("Creating configuration subscription for service account settings for audited system " + mpGuid);
 
             string serviceAccSettingNodePath = @"\" + mp2016BaseNodePath + @"\" + mpGuid + @"\AccountInfo";
-            IConfigServerSubscription repotSubscr = _subscriptionsMgr.CreateSubscription(EnumSubscribeOptions.Node | EnumSubscribeOptions.Value, EnumNodeModifyContent.ModifyAttribs, serviceAccSettingNodePath, 1, new SubscriptionCallback_t((subscription, isOverflow, modifications) =>
+            IConfigServerSubscription repotSubscr = _subscriptionsMgr.CreateSubscription(EnumSubscribeOptions.ecsoSendModifiedData, EnumNodeModifyContent.enmcAttributesModified, serviceAccSettingNodePath, 1, new SubscriptionCallback_t((subscription, isOverflow, modifications) =>
             {
                 lock (this._mpSubscriptions)
                 {
@@ -1522,7 +1522,7 @@ namespace SCMLib.ConfigurationManagement
             string omitsSettingNodePath = @"\" + mp2016BaseNodePath + @"\" + mpGuid + @"\" + Constants.NodeNameOmits;
             // ChildrenTree also delivers changes in descendant nodes. Each modification replaces
             // the whole omit list, so the last one in a batch wins.
-            IConfigServerSubscription omitsSubs = _subscriptionsMgr.CreateSubscription(EnumSubscribeOptions.Node | EnumSubscribeOptions.Value | EnumSubscribeOptions.ChildrenTree, EnumNodeModifyContent.All, omitsSettingNodePath, new SubscriptionCallback_t((subscription, isOverflow, modifications) =>
+            IConfigServerSubscription omitsSubs = _subscriptionsMgr.CreateSubscription(EnumSubscribeOptions.ecsoSendModifiedData | EnumSubscribeOptions.ecsoRecursiveAddRemove, EnumNodeModifyContent.enmcAllChanges, omitsSettingNodePath, new SubscriptionCallback_t((subscription, isOverflow, modifications) =>
             {
                 lock (this._mpSubscriptions)
                 {
@@ -1842,7 +1842,7 @@ namespace SCMLib.ConfigurationManagement
                         // With a deletion, a handler is called with null when its own path
                         // contains the deleted path, so deleting an ancestor also counts. Other
                         // changes reach a handler only when the path matches exactly.
-                        if (modification.ModifyMask == EnumNodeModifyContent.DelAttribs)
+                        if (modification.ModifyMask == EnumNodeModifyContent.enmcNodeDeleted)
                         {
                             if (handlerPath.Contains(modification.Path))
                                 handler.OnNodeChange(null, taskInfo);
@@ -1885,7 +1885,7 @@ namespace SCMLib.ConfigurationManagement
                 {
                     try
                     {
-                        if (modification.ModifyMask == EnumNodeModifyContent.DelAttribs)
+                        if (modification.ModifyMask == EnumNodeModifyContent.enmcNodeDeleted)
                         {
                             if (handlerPath.Contains(modification.Path))
                                 handler.OnNodeChange(null, mpGuid);
@@ -1947,8 +1947,8 @@ namespace SCMLib.ConfigurationManagement
                     if (!_externalSubscriptions.ContainsKey(nodePath))
                     {
                         Tracer.TraceFormatInfo("Creating new subscription for subpath '" + nodePath + "'.");
-                        IConfigServerSubscription newConfigServerSubscription = _subscriptionsMgr.CreateSubscription(EnumSubscribeOptions.Node | EnumSubscribeOptions.Value,
-                            EnumNodeModifyContent.All, nodePath,
+                        IConfigServerSubscription newConfigServerSubscription = _subscriptionsMgr.CreateSubscription(EnumSubscribeOptions.ecsoSendModifiedData,
+                            EnumNodeModifyContent.enmcAllChanges, nodePath,
                             delegate(IConfigServerSubscription subscription, bool isOverflow, IEnumerable<ISubscribeModification> modifications)
                             {
                                 // The callback finds its handlers by subscription Id at call time,
@@ -1964,7 +1964,7 @@ namespace SCMLib.ConfigurationManagement
                                             IACNode node = modifiedNode;
 
                                             // Callback is much more useful when deleted node results in call with null node.
-                                            if (modification.ModifyMask == EnumNodeModifyContent.DelAttribs)
+                                            if (modification.ModifyMask == EnumNodeModifyContent.enmcNodeDeleted)
                                                 node = null;
 
                                             foreach (ExternalSettingHandler callback in configurationSubscriptionHandler)

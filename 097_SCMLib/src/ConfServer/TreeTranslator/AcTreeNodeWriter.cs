@@ -56,7 +56,7 @@ namespace SCMLib.ConfServer.TreeTranslator
                 }
             }
 
-            UpdateCs(child, EnumStoreMode.AddNodeWithAttrs);
+            UpdateCs(child, EnumStoreMode.esmUpdate);
 
             return child;
         }
@@ -129,7 +129,7 @@ namespace SCMLib.ConfServer.TreeTranslator
                 default: throw new ArgumentOutOfRangeException(type.ToString());
             }
 
-            UpdateCs(parent, EnumStoreMode.Update);
+            UpdateCs(parent, EnumStoreMode.esmUpdate);
         }
 
         /// <summary>

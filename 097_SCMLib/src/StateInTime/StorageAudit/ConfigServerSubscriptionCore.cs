@@ -95,8 +95,8 @@ namespace SCMLib.StateInTime.StorageAudit
         {
             // Only name or data changes trigger handling; icon, link and structural bits alone are
             // subscribed to but dropped here.
-            return IsMaskSet(modification.ModifyMask, EnumNodeModifyContent.Name)
-                || IsMaskSet(modification.ModifyMask, EnumNodeModifyContent.Data);
+            return IsMaskSet(modification.ModifyMask, EnumNodeModifyContent.enmcNodeCreated)
+                || IsMaskSet(modification.ModifyMask, EnumNodeModifyContent.enmcAttributesModified);
         }
 
         public void Unsubscribe()
@@ -118,8 +118,8 @@ namespace SCMLib.StateInTime.StorageAudit
         private IConfigServerSubscription CreateSubscription(IConfigSubscriptionsMgr configSubscriptionsMgr, SubscriptionCallback_t subscribeCallback)
         {
             return configSubscriptionsMgr.CreateSubscription(
-                EnumSubscribeOptions.Insertions | EnumSubscribeOptions.All,
-                EnumNodeModifyContent.StructuralChanges | EnumNodeModifyContent.Name | EnumNodeModifyContent.Data | EnumNodeModifyContent.Icon | EnumNodeModifyContent.Link,
+                EnumSubscribeOptions.ecsoRecursiveAddRemove | EnumSubscribeOptions.ecsoSendModifiedData,
+                EnumNodeModifyContent.enmcAllChanges,
                 this.path,
                 subscribeCallback);
         }

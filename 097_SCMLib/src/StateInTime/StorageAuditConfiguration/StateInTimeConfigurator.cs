@@ -158,7 +158,7 @@ namespace SCMLib.StateInTime.StorageAuditConfiguration
             IACNode stateNode = GetStateNode();
 
             SetStatusDateTimeCore(stateNode, statusDateTime);
-            configServer.Store(stateNode, EnumStoreMode.smCreateIfNotPresented);
+            configServer.Store(stateNode, EnumStoreMode.esmUpdate);
         }
 
         /// <summary>
@@ -169,7 +169,7 @@ namespace SCMLib.StateInTime.StorageAuditConfiguration
             IACNode stateNode = GetStateNode();
 
             SetStatusAndDescription(stateNode, status, description);
-            configServer.Store(stateNode, EnumStoreMode.smCreateIfNotPresented);
+            configServer.Store(stateNode, EnumStoreMode.esmUpdate);
         }
 
         /// <summary>
@@ -210,7 +210,7 @@ namespace SCMLib.StateInTime.StorageAuditConfiguration
             trace.TraceVerbose("Will be stored:" + GetStateNode().ToStringPresentation(true));
 
             // GetStateNode returns the cached node here, so this stores what UpdateState built.
-            configServer.Store(GetStateNode(), EnumStoreMode.smUpdateOrCreate);
+            configServer.Store(GetStateNode(), EnumStoreMode.esmUpdate);
         }
 
         private IACNode ContainerToNode(StateInTimeContainerInfo container)
