@@ -363,6 +363,16 @@ namespace SCMLib.Agent
         public const string AgentNameAcrux = "Windows Server Change Reporter Agent";
         public const string AgentName = "Windows Server Compression Service";
         public const string LocalReposRegValueName = "LocalRepository";
+        public const string CSLocalRepository = "Compression Service";
+        public const string BinariesRootIn11 = VendorName;
+        public const string PathToCommonAppData = "ProgramData";
+        public const string PathToUNCAdminShare = @"C$\ProgramData";
+        public const string CommunicationRegSection = "Communication";
+        public const string DefaultHostNameKey = "DefaultHostName";
+        public const string DefaultHostPortKey = "DefaultHostPort";
+        public const string AgentTokens = "Tokens";
+        public const string AgentToken = "Token_";
+        public const string AgentThumbprint = "Thumbprint_";
         public const string AgentPlansFolderName = "Plans";
         public const string AgentPlanConfigFileName = "PlanConfig.xml";
         public const string AgentPlanStateFileName = "PlanState.xml";

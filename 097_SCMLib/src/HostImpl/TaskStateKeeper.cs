@@ -14,7 +14,7 @@ namespace SCMLib.HostImpl
     /// <typeparam name="K">Read only type</typeparam>
     abstract class TaskStateKeeper<M, T, K>      
         where M : T, K
-        where T : IBaseTaskState
+        where T : SCMLib.ServerSessions.TaskState.Version0.IServerTaskState
         where K : IReadOnlyBaseTaskState
     {
         /// <summary>

@@ -14,6 +14,8 @@ namespace SCMLib.HostImpl
         /// </summary>
         public string Path => MONITORING_PLAN_AGENT_CONFIGURED_TYPE_PATH;
 
+        private const string MONITORING_PLAN_AGENT_CONFIGURED_TYPE_PATH = @"/WsaConfig";
+
         public void OnNodeChange(Ellavan.AuditCore.IACNode node, CTaskInfo taskInfo)
         {
             // With no node, the default WsaConfig is used, so every field below is still written

@@ -10,6 +10,8 @@ namespace SCMLib.HostImpl
 
         public string Path => MONITORING_PLAN_STATE_IN_TIME_REPORTING_PATH;
 
+        private const string MONITORING_PLAN_STATE_IN_TIME_REPORTING_PATH = @"/StateInTimeReporting";
+
         public void OnNodeChange(Ellavan.AuditCore.IACNode node, CTaskInfo taskInfo)
         {
             // With no node, the snapshot period comes from the StateInTimeReporting section of the

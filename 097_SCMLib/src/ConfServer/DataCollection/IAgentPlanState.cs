@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 
 namespace SCMLib.ConfServer.DataCollection
 {
-    public interface IAgentPlanState
+    public interface IAgentPlanState : SCMLib.ServerSessions.IBasePlanState
     {
         void ShiftLastCompletedForcedLaunch();
         DateTime ForcedLaunchCallerTime { get; set; }

@@ -23,6 +23,12 @@ namespace SCMLib.NMC.PlanState.Version0
         private StatusComponentData componentStatuses;
         private ItemStatusData itemStatuses;
         private string monitoringPlanId;
+
+        /// <summary>Used for XML deserialization.</summary>
+        protected BasePlanState()
+        {
+        }
+
         public BasePlanState(string mpId)
             : this()
         {

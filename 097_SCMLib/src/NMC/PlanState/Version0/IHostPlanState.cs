@@ -7,10 +7,9 @@ using System.Diagnostics;
 
 namespace SCMLib.NMC.PlanState.Version0
 {
-    public interface IHostPlanState
+    public interface IHostPlanState : SCMLib.ServerSessions.IBasePlanState
     {
         DataCollectionStatus SummaryStatus { get; set; }
         DataCollectionStatus UiSummaryStatus { get; set; }
-        System.Collections.Generic.IDictionary<string, DataCollectionStatus> GetItemStatuses();
     }
 }

@@ -6,6 +6,12 @@ namespace SCMLib.ServerSessions.TaskState.Version0
     {
         string AgentServerName { get; set; }
         DateTime SavingAuditData { get; set; }
+        DateTime SavingSitData { get; set; }
+        DateTime UploadingAuditData { get; set; }
+        DateTime LastUploadedAuditData { get; set; }
+        DateTime LastReportedDiscoveryFailure { get; set; }
+        DateTime LastDiscoverySuccess { get; set; }
+        DateTime LastAuditAutoConf { get; set; }
         bool StateSyncRequired { get; set; }
         bool SetComponentStatus(StatusComponent sc, EllaVan.ChangeReporterConfigurator.DataCollectionStatus.State status);
     }

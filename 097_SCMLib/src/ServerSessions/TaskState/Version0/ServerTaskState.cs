@@ -40,6 +40,24 @@ namespace SCMLib.ServerSessions.TaskState.Version0
         public DateTime SavingAuditData { get; set; }
 
         /// <summary>
+        /// The time of the SIT data being saved now.
+        /// </summary>
+        public DateTime SavingSitData { get; set; }
+
+        /// <summary>
+        /// The time of the audit data being uploaded now, and of the last upload that finished.
+        /// </summary>
+        public DateTime UploadingAuditData { get; set; }
+
+        public DateTime LastUploadedAuditData { get; set; }
+
+        public DateTime LastReportedDiscoveryFailure { get; set; }
+
+        public DateTime LastDiscoverySuccess { get; set; }
+
+        public DateTime LastAuditAutoConf { get; set; }
+
+        /// <summary>
         /// Set when the state is to be synchronized with the agent's.
         /// </summary>
         public bool StateSyncRequired { get; set; }
