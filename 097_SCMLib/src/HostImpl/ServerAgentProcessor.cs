@@ -305,9 +305,9 @@ namespace SCMLib.HostImpl
 
         private void PerformAgentActions(BaseNode node, AgentModeActions actions, Ellavan.WSA.Common.ICancellationToken ct)
         {
-            // Runs for either Install or Update; if the agent id cannot be obtained, errors are
+            // Runs for either Deploy or Signal; if the agent id cannot be obtained, errors are
             // already reported and no settings are sent.
-            if ((actions & (AgentModeActions.Install | AgentModeActions.Update)) > 0)
+            if ((actions & (AgentModeActions.Deploy | AgentModeActions.Signal)) > 0)
             {
                 AgentId = BuildAgent(errorList);
                 if (AgentId == null)

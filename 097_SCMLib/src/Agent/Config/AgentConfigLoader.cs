@@ -8,6 +8,12 @@ namespace SCMLib.Agent.Config
 {
     public class AgentConfigLoader : ConfigLoader<AgentConfig>
     {
+        /// <summary>Files are written as version 0 of the data.</summary>
+        private AgentConfigLoader()
+            : base(0, new SerializerProvider())
+        {
+        }
+
         /// <summary>
         /// Current and legacy types are the same class, so the second entry overwrites the first in
         /// the dictionary.

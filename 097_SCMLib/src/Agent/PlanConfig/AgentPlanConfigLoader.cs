@@ -6,6 +6,12 @@ namespace SCMLib.Agent.PlanConfig
 {
     public class AgentPlanConfigLoader : ConfigLoader<Version3.AgentPlanConfig>
 	{
+        /// <summary>Files are written as version 3 of the data.</summary>
+        private AgentPlanConfigLoader()
+            : base(3, new SerializerProvider())
+        {
+        }
+
         static AgentPlanConfigLoader instance = null;
 
         /// <summary>

@@ -8,6 +8,12 @@ namespace SCMLib.Agent.PlanState
 {
     public class AgentPlanStateLoader : ConfigLoader<AgentPlanState>
     {
+        /// <summary>Files are written as version 0 of the data.</summary>
+        private AgentPlanStateLoader()
+            : base(0, new SerializerProvider())
+        {
+        }
+
         private static AgentPlanStateLoader instance;
 
         public static AgentPlanStateLoader Instance

@@ -9,6 +9,12 @@ namespace SCMLib.Agent.TaskState
 {
     public class AgentTaskStateLoader : ConfigLoader<AgentTaskState>
     {
+        /// <summary>Files are written as version 0 of the data.</summary>
+        private AgentTaskStateLoader()
+            : base(0, new SerializerProvider())
+        {
+        }
+
         private static AgentTaskStateLoader instance;
 
         public static AgentTaskStateLoader Instance

@@ -7,6 +7,12 @@ namespace SCMLib.NMC.PlanState
 {
     public class HostPlanStateLoader : ConfigLoader<HostPlanState>
     {
+        /// <summary>Files are written as version 0 of the data.</summary>
+        private HostPlanStateLoader()
+            : base(0, new HostPlanStateSerializerProvider())
+        {
+        }
+
         /// <summary>
         /// Both the current and the legacy type are Version0.HostPlanState, so saved plan states in
         /// either form are read with the same layout.

@@ -3,6 +3,7 @@ using System.Net;
 using System.Threading;
 using System.Collections.Generic;
 using SCMLib.HostImpl;
+using SCMLib.ServerSessions.AgentState;
 using Ellavan.WSA.Common;
 using SCMLib.ThreadManagement;
 using System.Linq;
@@ -123,9 +124,9 @@ namespace SCMLib.Agent.Http.Impl
 
                     switch (m_AgentMap.CheckToken(Convert.FromBase64String(val)))
                     {
-                        case TokenQuality.Valid:
+                        case TokenQuality.GoodOrNotChecked:
                             return true;
-                        case TokenQuality.OutOfDate:
+                        case TokenQuality.Stale:
                             Tracer.TraceFormatInfo(
                                 String.Format("Agent (token Valid but out of date): {0} using server {1}", context.Request.RemoteEndPoint, val));
                             return true;
