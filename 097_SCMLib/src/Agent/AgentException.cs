@@ -14,6 +14,10 @@ namespace SCMLib.Agent
         public AgentException(string message) : base(message)
         {
         }
+
+        public AgentException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
     }
 
     /// <summary>
@@ -31,5 +35,22 @@ namespace SCMLib.Agent
         public TokenNotFoundException(string message) : base(message)
         {
         }
+    }
+
+    /// <summary>
+    /// The session with the agent is not (or no longer) usable.
+    /// </summary>
+    public class AgentConnectionException : AgentException
+    {
+        public AgentConnectionException(Exception innerException) : base(innerException.Message, innerException)
+        {
+        }
+    }
+
+    /// <summary>
+    /// The agent has too little free disk space for the work asked of it.
+    /// </summary>
+    public class DiskSpaceLimitsException : AgentException
+    {
     }
 }

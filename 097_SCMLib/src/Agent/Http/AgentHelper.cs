@@ -11,6 +11,10 @@ namespace SCMLib.Agent.Http
     /// </summary>
     class AgentHelper : AgentHelper<ClientSession, HostSession>
     {
+        public AgentHelper(ClientSession session) : base(session)
+        {
+        }
+
         /// <summary>
         /// The agent id comes from AgentConfigurator rather than a parameter, so plans are pulled
         /// for the configured agent only.

@@ -119,7 +119,7 @@ namespace SCMLib.Agent.Http
             // malformed value ends the search with no id.
             foreach (Cookie cookie in m_cookieContainer.GetCookies(servicePointUri.Uri))
             {
-                if (cookie.Name == SessionIdCookieName)
+                if (cookie.Name == HostSession.SessionCookieName)
                 {
                     try
                     {
@@ -278,7 +278,7 @@ namespace SCMLib.Agent.Http
                 var str = Encoding.UTF8.GetString(bytes);
                 // A body that does not parse into an AgentMessage gives null, traced with the raw
                 // text.
-                var res = XmlHelper.XmlStr2Obj<AgentMessage>(str, Session.xs, true);
+                var res = XmlHelper.XmlDeserialize<AgentMessage>(str, Session.xs);
                 if (res == null)
                 {
                     Tracer.TraceFormatInfo(string.Format("[{0}] Unknown response: body = [{1}]", sessionId, str));
@@ -315,7 +315,7 @@ namespace SCMLib.Agent.Http
             byte[] msgBytes = new byte[0];
             if (message != null)
             {
-                msgBytes = Encoding.UTF8.GetBytes(XmlHelper.Obj2XmlStr(message, Session.xs));
+                msgBytes = Encoding.UTF8.GetBytes(XmlHelper.XmlSerialize(message, Session.xs));
             }
 
             if (httpWebRequest != null)

@@ -161,7 +161,7 @@ namespace SCMLib.Agent.Http
 				byte[] data = new byte[0];
 				if (message != null)
 				{
-					data = Encoding.UTF8.GetBytes(XmlHelper.Obj2XmlStr(message, xs));
+					data = Encoding.UTF8.GetBytes(XmlHelper.XmlSerialize(message, xs));
 				}
 
 				writtenData = data;
@@ -234,7 +234,7 @@ namespace SCMLib.Agent.Http
 			}
 
 			var str = Encoding.UTF8.GetString(buffer);
-			var res = SCMLib.XmlHelper.XmlStr2Obj<AgentMessage>(str, xs, true);
+			var res = SCMLib.XmlHelper.XmlDeserialize<AgentMessage>(str, xs);
 			if (res == null)
 			{
 				Tracer.TraceFormatInfo(string.Format("SessionId: {0}. Wrong formatted agent mesage:' {1}'", this.sessionId, str), Array.Empty<object>());
@@ -265,7 +265,7 @@ namespace SCMLib.Agent.Http
 			if (message == null)
 				return new byte[0];
 
-			return Encoding.UTF8.GetBytes(XmlHelper.Obj2XmlStr(message, xs));
+			return Encoding.UTF8.GetBytes(XmlHelper.XmlSerialize(message, xs));
 		}
 
 		private static void SendAgentResponse(AgentMessage agentMessage, System.IO.Stream stream)

@@ -9,6 +9,10 @@ namespace SCMLib.Agent.NamedPipe
     /// </summary>
     internal class AgentHelper : SCMLib.Agent.AgentHelper<ClientSession, HostSession>
     {
+        public AgentHelper(ClientSession session) : base(session)
+        {
+        }
+
         #region Misc
 
         public string GetAgentVersion()

@@ -33,6 +33,11 @@ namespace SCMLib.Agent.NamedPipe
         #endregion
 
         #region Cosntructor
+        public ClientSession(string serverName, string pipeName)
+            : this(serverName, pipeName, new TransportLevelPacketParser())
+        {
+        }
+
         public ClientSession(string serverName, string pipeName, ITransportLevelPacketParser parser)
         {
             this.serverName = serverName;
@@ -86,7 +91,7 @@ namespace SCMLib.Agent.NamedPipe
             {
                 var message = Encoding.UTF8.GetString(_buffer.ToArray());
                 // A null result means the XML did not parse; it is traced and passed on as null.
-                var msg = XmlHelper.XmlStr2Obj<AgentMessage>(message, xs, true);
+                var msg = XmlHelper.XmlDeserialize<AgentMessage>(message, xs);
                 if (msg == null)
                 {
                     Tracer.TraceFormatInfo($"Session[{sessionId}] receive invalid message: \r\n{message}");
@@ -107,7 +112,7 @@ namespace SCMLib.Agent.NamedPipe
 
             var messageBytes = new byte[0];
             if (message != null)
-                messageBytes = Encoding.UTF8.GetBytes(XmlHelper.Obj2XmlStr(message, xs));
+                messageBytes = Encoding.UTF8.GetBytes(XmlHelper.XmlSerialize(message, xs));
 
             // Each packet plus its parser overhead fits in 65536 bytes; with an overhead of 16,
             // each payload carries at most 65520 bytes.

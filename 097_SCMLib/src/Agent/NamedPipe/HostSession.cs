@@ -97,12 +97,14 @@ namespace SCMLib.Agent.NamedPipe
         }
         #endregion
 
+        public bool IsConnected => _pipe.IsConnected;
+
         #region Constructor
 
         public HostSession(NamedPipeServerStream pipe, ITransportLevelPacketParser parser = null)
         {
             _pipe = pipe;
-            _parser = parser;
+            _parser = parser ?? new TransportLevelPacketParser();
         }
 
         /// <summary>
@@ -163,7 +165,7 @@ namespace SCMLib.Agent.NamedPipe
                 while (!parsedPacket.IsEndOfMessage);
 
                 var xmlString = Encoding.UTF8.GetString(bufferStream.ToArray());
-                AgentMessage agentMessage = XmlHelper.XmlStr2Obj<AgentMessage>(xmlString, xs, true);
+                AgentMessage agentMessage = XmlHelper.XmlDeserialize<AgentMessage>(xmlString, xs);
 
                 if (agentMessage == null)
                     Tracer.TraceFormatInfo(
@@ -214,7 +216,7 @@ namespace SCMLib.Agent.NamedPipe
 
             var messageBytes = new byte[0];
             if (message != null)
-                messageBytes = Encoding.UTF8.GetBytes(XmlHelper.Obj2XmlStr(message, xs));
+                messageBytes = Encoding.UTF8.GetBytes(XmlHelper.XmlSerialize(message, xs));
 
             // Same packet limit as the client, so both sides split messages the same way.
             int maxPayloadSize = 65536 - _parser.PacketOverhead;

@@ -7,6 +7,10 @@ namespace SCMLib.Agent.Operations
     [ApprovedSecureOperation]
     class AbortingOperation<T> : QuickOperation<Guid, NotRequired>, IOpManagement<T> where T : Session
     {
+        public AbortingOperation(Guid sessionId) : base(sessionId)
+        {
+        }
+
         public IOpManager<T> MessageHandler
         {
             get

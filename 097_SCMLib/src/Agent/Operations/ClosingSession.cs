@@ -9,6 +9,10 @@ namespace SCMLib.Agent.Operations
     /// </summary>
     abstract class ClosingSession<T> : QuickOperation<NotRequired, NotRequired>, IOpManagement<T> where T : Session
     {
+        protected ClosingSession(Guid sessionId) : base(sessionId)
+        {
+        }
+
         public IOpManager<T> MessageHandler
         {
             get

@@ -1,3 +1,4 @@
+using System;
 using SCMLib.Agent;
 
 namespace SCMLib.Agent.Operations
@@ -5,6 +6,10 @@ namespace SCMLib.Agent.Operations
     [ApprovedSecureOperation]
     class InvalidOperation : QuickOperation<NotRequired, NotRequired>
     {
+        public InvalidOperation(Guid sessionId) : base(sessionId)
+        {
+        }
+
         protected override void PerformInternal(NotRequired aParam)
         {
             // Always throws, so a message naming this type never succeeds.

@@ -1,3 +1,5 @@
+using System;
+
 namespace SCMLib.Agent.Operations
 {
     /// <summary>
@@ -5,6 +7,10 @@ namespace SCMLib.Agent.Operations
     /// </summary>
     abstract class LongOperation<TParam, TResult> : Operation<TParam, TResult>, ILongOperation
     {
+        protected LongOperation(Guid sessionId) : base(sessionId)
+        {
+        }
+
         public abstract void Abort();
 
         public abstract OperationStatusType OperationStatus { get; }

@@ -8,6 +8,10 @@ namespace SCMLib.Agent.Operations
 	/// </summary>
 	[ApprovedSecureOperation]
 	internal class NoOperation : QuickOperation<NotRequired, NotRequired> {
+		public NoOperation(Guid sessionId) : base(sessionId)
+		{
+		}
+
 		protected override void PerformInternal(NotRequired a) {
             operationResult.Status.Result = ResultType.Success;
         }

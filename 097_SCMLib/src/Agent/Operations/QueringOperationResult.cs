@@ -5,6 +5,10 @@ namespace SCMLib.Agent.Operations
 	[ApprovedSecureOperation]
 	class QueringOperationResult<TSession,TOperationResult> : QuickOperation<Guid, TOperationResult>, IOpManagement<TSession> where TSession : Session where TOperationResult : OperationResult
 	{
+		public QueringOperationResult(Guid sessionId) : base(sessionId)
+		{
+		}
+
 		IOpManager<TSession> messageHandler;
 		public IOpManager<TSession> MessageHandler { get { return messageHandler; } set { messageHandler = value; } }
 

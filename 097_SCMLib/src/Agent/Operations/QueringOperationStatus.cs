@@ -6,6 +6,10 @@ namespace SCMLib.Agent.Operations
 	[ApprovedSecureOperation]
 	class QueringOperationStatus<T> : QuickOperation<Guid, OperationStatusType>, IOpManagement<T> where T : Session
 	{
+		public QueringOperationStatus(Guid sessionId) : base(sessionId)
+		{
+		}
+
 		IOpManager<T> messageHandler;
 		public IOpManager<T> MessageHandler { get { return messageHandler; } set { messageHandler = value; } }
 

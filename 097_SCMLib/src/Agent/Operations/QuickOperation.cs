@@ -1,7 +1,13 @@
+using System;
+
 namespace SCMLib.Agent.Operations
 {
 	abstract class QuickOperation<TParam, TResult> : Operation<TParam, TResult>
 	{
+		protected QuickOperation(Guid sessionId) : base(sessionId)
+		{
+		}
+
 		/// <summary>
 		/// Quick operations run inline, so the result is ready as soon as Perform returns.
 		/// </summary>

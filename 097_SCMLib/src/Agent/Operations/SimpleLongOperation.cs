@@ -4,6 +4,10 @@ namespace SCMLib.Agent.Operations
 {
 	abstract class SimpleLongOperation<TParam, TResult> : LongOperation<TParam, TResult>
 	{
+		protected SimpleLongOperation(Guid sessionId) : base(sessionId)
+		{
+		}
+
 
 		protected OperationThreadBase<TResult> thread;
 		protected abstract OperationThreadBase<TResult> GetImpl();

@@ -5,6 +5,10 @@ namespace SCMLib.Agent.Http.Impl
 {
 	internal class HttpActivityBulkOutput : HttpBulkOutput
 	{
+		internal HttpActivityBulkOutput(string host, int port, string mpId) : base(host, port, mpId)
+		{
+		}
+
 		protected override void Write_(IEnumerable<byte[]> recordsSet)
 		{
 			SendAuditDataOperation.AuditDataPayload payload = new SendAuditDataOperation.AuditDataPayload();

@@ -5,6 +5,10 @@ namespace SCMLib.Agent.Http.Impl
 {
 	class HttpHealthBulkOutput : HttpBulkOutput
 	{
+		internal HttpHealthBulkOutput(string host, int port, string mpId) : base(host, port, mpId)
+		{
+		}
+
 		protected override void Write_(IEnumerable<byte[]> recordsSet)
 		{
 			SendHealthDataOperation.HealthDataPayload payload = new SendHealthDataOperation.HealthDataPayload();

@@ -10,6 +10,10 @@ namespace SCMLib.Agent.Http.Operations
     [ApprovedSecureOperation]
     internal class PlanStateSyncOperation : QuickOperation<PlanStateSyncOperation.PlanStateSyncInfo, NotRequired>
     {
+        public PlanStateSyncOperation(Guid sessionId) : base(sessionId)
+        {
+        }
+
         protected override void PerformInternal(PlanStateSyncInfo param)
         {
             try

@@ -10,6 +10,10 @@ namespace SCMLib.Agent.Http.Operations
     [ApprovedSecureOperation]
     internal class PullPlansOperation : QuickOperation<string, ConfigForceInfo>
     {
+        public PullPlansOperation(Guid sessionId) : base(sessionId)
+        {
+        }
+
         protected override void PerformInternal(string param)
         {
             try

@@ -1,3 +1,4 @@
+using System;
 using SCMLib.Agent.Operations;
 
 // ReSharper disable once CheckNamespace
@@ -10,5 +11,9 @@ namespace SCMLib.Agent.Http.Operations
     abstract class ReceiveDataStreamOperation<T, TResult> : QuickOperation<T, TResult>
         where T : ReceiveDataRequest
     {
+        protected ReceiveDataStreamOperation(Guid sessionId) : base(sessionId)
+        {
+        }
+
     }
 }

@@ -9,6 +9,10 @@ namespace SCMLib.Agent.Http.Operations
     [ApprovedSecureOperation]
     internal class ReceiveSessionDataOperation : ReceiveDataStreamOperation<ReceiveSessionDataOperation.SessionDataRequest, ReceiveDataPayload>, IOpManagement<HostSession>
     {
+        public ReceiveSessionDataOperation(Guid sessionId) : base(sessionId)
+        {
+        }
+
         private IOpManager<HostSession> m_MessageHandler;
         public IOpManager<HostSession> MessageHandler
         {

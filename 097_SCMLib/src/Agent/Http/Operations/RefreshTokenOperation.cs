@@ -9,6 +9,10 @@ namespace SCMLib.Agent.Http.Operations
     [ApprovedSecureOperation]
     internal class RefreshTokenOperation : QuickOperation<RefreshTokenOperation.RefreshTokenRequest, RefreshTokenOperation.RefreshTokenResult>
     {
+        public RefreshTokenOperation(Guid sessionId) : base(sessionId)
+        {
+        }
+
         protected override void PerformInternal(RefreshTokenRequest param)
         {
             try

@@ -9,6 +9,10 @@ namespace SCMLib.Agent.Http.Operations
     [ApprovedSecureOperation]
     internal class SendAuditDataOperation : QuickOperation<SendAuditDataOperation.AuditDataPayload, NotRequired>
     {
+        public SendAuditDataOperation(Guid sessionId) : base(sessionId)
+        {
+        }
+
         protected override void PerformInternal(AuditDataPayload param)
         {
             try

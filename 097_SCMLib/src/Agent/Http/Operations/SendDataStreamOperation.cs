@@ -10,6 +10,10 @@ namespace SCMLib.Agent.Http.Operations
     abstract class SendDataStreamOperation<T> : QuickOperation<T, NotRequired>
         where T : SendDataStreamOperation<T>.DataPayload
     {
+        protected SendDataStreamOperation(Guid sessionId) : base(sessionId)
+        {
+        }
+
         [Serializable]
         internal class DataPayload
         {

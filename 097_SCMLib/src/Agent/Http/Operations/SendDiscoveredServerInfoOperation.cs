@@ -12,6 +12,10 @@ namespace SCMLib.Agent.Http.Operations
 	[ApprovedSecureOperation]
 	class SendDiscoveredServerInfoOperation : QuickOperation<SendDiscoveredServerInfoOperation.DiscoveryDataPayload, NotRequired >
 	{
+		public SendDiscoveredServerInfoOperation(Guid sessionId) : base(sessionId)
+		{
+		}
+
 		protected override void PerformInternal(DiscoveryDataPayload data)
 		{
 			try

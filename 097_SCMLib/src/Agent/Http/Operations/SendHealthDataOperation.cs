@@ -11,6 +11,10 @@ namespace SCMLib.Agent.Http.Operations
 	[ApprovedSecureOperation]
 	class SendHealthDataOperation : QuickOperation<SendHealthDataOperation.HealthDataPayload, NotRequired>
 	{
+		public SendHealthDataOperation(Guid sessionId) : base(sessionId)
+		{
+		}
+
 
 		protected override void PerformInternal(HealthDataPayload data)
 		{

@@ -11,6 +11,10 @@ namespace SCMLib.Agent.Http.Operations
 	[ApprovedSecureOperation]
 	class SendSessionDataOperation : SendDataStreamOperation<SendSessionDataOperation.SessionDataPayload>, IOpManagement<HostSession>
 	{
+		public SendSessionDataOperation(Guid sessionId) : base(sessionId)
+		{
+		}
+
 		private IOpManager<HostSession> sessionManager;
 
 		public IOpManager<HostSession> MessageHandler

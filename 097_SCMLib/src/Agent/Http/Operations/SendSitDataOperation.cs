@@ -11,6 +11,10 @@ namespace SCMLib.Agent.Http.Operations
 	[ApprovedSecureOperation]
 	class SendSitDataOperation : SendDataStreamOperation<SendSitDataOperation.SitDataPayload>, IOpManagement<HostSession>
 	{
+		public SendSitDataOperation(Guid sessionId) : base(sessionId)
+		{
+		}
+
 		private IOpManager<HostSession> sessionManager;
 
 		public IOpManager<HostSession> MessageHandler

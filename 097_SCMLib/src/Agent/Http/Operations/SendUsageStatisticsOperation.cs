@@ -12,6 +12,10 @@ namespace SCMLib.Agent.Http.Operations
 	[ApprovedSecureOperation]
 	class SendUsageStatisticsOperation : QuickOperation<SendUsageStatisticsOperation.StatisticsDataPayload, NotRequired>
 	{
+		public SendUsageStatisticsOperation(Guid sessionId) : base(sessionId)
+		{
+		}
+
 		protected override void PerformInternal(SendUsageStatisticsOperation.StatisticsDataPayload data)
 		{
 			try

@@ -13,6 +13,10 @@ namespace SCMLib.Agent.NamedPipe.Operations
     [ApprovedSecureOperation]
     class AgentIdOperation : QuickOperation<NotRequired, string>
     {
+        public AgentIdOperation(Guid sessionId) : base(sessionId)
+        {
+        }
+
         protected override void PerformInternal(NotRequired a)
         {
             try

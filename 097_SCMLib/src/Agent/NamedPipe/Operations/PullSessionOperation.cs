@@ -10,6 +10,10 @@ namespace SCMLib.Agent.NamedPipe.Operations
 	[ApprovedSecureOperation]
 	class PullSessionOperation : SimpleLongOperation<PullSessionOperation.SessionInfo, NotRequired>
 	{
+		public PullSessionOperation(Guid sessionId) : base(sessionId)
+		{
+		}
+
 		/// <summary>
 		/// Each call builds a new worker bound to this operation, so the worker reads Param from
 		/// this instance.
@@ -29,6 +33,10 @@ namespace SCMLib.Agent.NamedPipe.Operations
 
 		private sealed class Impl : SimpleLongOperation<PullSessionOperation.SessionInfo, NotRequired>.OperationThread<PullSessionOperation>
 		{
+			public Impl(PullSessionOperation operation) : base(operation)
+			{
+			}
+
 			protected override void ThreadImpl()
 			{
 				SessionInfo param = this.operation.Param;

@@ -8,6 +8,10 @@ namespace SCMLib.Agent.NamedPipe.Operations
 	[ApprovedSecureOperation]
 	class PushPlansOperation : QuickOperation<ConfigForceInfo, NotRequired>
 	{
+		public PushPlansOperation(Guid sessionId) : base(sessionId)
+		{
+		}
+
 		protected override void PerformInternal(ConfigForceInfo a)
 		{
 			try

@@ -10,6 +10,10 @@ namespace SCMLib.Agent.NamedPipe.Operations
 	[ApprovedSecureOperation]
 	class ResetAgentTokenOperation : SimpleLongOperation<ResetAgentTokenOperation.ResetAgentTokenRequest, string>
 	{
+		public ResetAgentTokenOperation(Guid sessionId) : base(sessionId)
+		{
+		}
+
 		protected override OperationThreadBase<string> GetImpl()
 		{
             ResetAgentTokenOperation.Impl impl = new ResetAgentTokenOperation.Impl(this);
@@ -27,6 +31,10 @@ namespace SCMLib.Agent.NamedPipe.Operations
 
         private sealed class Impl:SimpleLongOperation<ResetAgentTokenOperation.ResetAgentTokenRequest, string>.OperationThread<ResetAgentTokenOperation>
 		{
+            public Impl(ResetAgentTokenOperation operation) : base(operation)
+            {
+            }
+
             protected override void ThreadImpl()
             {
                 try
@@ -48,9 +56,9 @@ namespace SCMLib.Agent.NamedPipe.Operations
                         AgentConfigurator.RegisterThumbprint(s.HostAddress, s.CertificateThumbprint);
                     }
 
-                    using (ClientSession session = new ClientSession(s.HostAddress, s.HostPort, true, AgentConfigurator.UseSSL2Host))
+                    using (Http.ClientSession session = new Http.ClientSession(s.HostAddress, s.HostPort, true, AgentConfigurator.UseSSL2Host))
                     {
-                        AgentHelper ah = new AgentHelper(session);
+                        Http.AgentHelper ah = new Http.AgentHelper(session);
 
                         // If RefreshToken throws, the temporary token set above stays stored and
                         // the catch reports Failure.

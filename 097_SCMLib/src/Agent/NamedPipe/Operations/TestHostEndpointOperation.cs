@@ -9,6 +9,10 @@ namespace SCMLib.Agent.NamedPipe.Operations
 	[ApprovedSecureOperation]
 	class TestHostEndpointOperation : SimpleLongOperation<string, TestHostEndpointOperation.TestHostEndpointResult>
 	{
+		public TestHostEndpointOperation(Guid sessionId) : base(sessionId)
+		{
+		}
+
 		protected override OperationThreadBase<TestHostEndpointOperation.TestHostEndpointResult> GetImpl()
 		{
             TestHostEndpointOperation.Impl impl = new TestHostEndpointOperation.Impl(this);
@@ -24,6 +28,10 @@ namespace SCMLib.Agent.NamedPipe.Operations
 
 		private sealed class Impl : SimpleLongOperation<string, TestHostEndpointOperation.TestHostEndpointResult>.OperationThread<TestHostEndpointOperation>
 		{
+			public Impl(TestHostEndpointOperation operation) : base(operation)
+			{
+			}
+
 			protected override void ThreadImpl()
 			{
                 // Item1 becomes Code and Item2 becomes Message.

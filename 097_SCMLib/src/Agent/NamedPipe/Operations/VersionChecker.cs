@@ -9,6 +9,10 @@ namespace SCMLib.Agent.NamedPipe.Operations
     [ApprovedSecureOperation]
     class VersionChecker : QuickOperation<NotRequired, string>
     {
+        public VersionChecker(Guid sessionId) : base(sessionId)
+        {
+        }
+
         protected override void PerformInternal(NotRequired a)
         {
             // A failure here is returned as status and is not traced, unlike the other quick

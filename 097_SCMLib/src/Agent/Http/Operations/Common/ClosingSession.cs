@@ -12,6 +12,10 @@ namespace SCMLib.Agent.Http.Operations.Common
     [ApprovedSecureOperation]
     internal class ClosingSession : SCMLib.Agent.Operations.ClosingSession<HostSession>
     {
+        public ClosingSession(Guid sessionId) : base(sessionId)
+        {
+        }
+
         protected override void PerformInternal(NotRequired param)
         {
             HostSession session = MessageHandler.SearchSessionByGuid(SessionId);

@@ -12,6 +12,10 @@ namespace SCMLib.Agent.NamedPipe.Operations.Common
 	[ApprovedSecureOperation]
 	class ClosingSession : Agent.Operations.ClosingSession<HostSession>
 	{
+		public ClosingSession(Guid sessionId) : base(sessionId)
+		{
+		}
+
 		protected override void PerformInternal(NotRequired a)
 		{
             Guid guid = base.SessionId;
