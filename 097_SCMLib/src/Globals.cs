@@ -14,7 +14,7 @@ namespace SCMLib
         public const string AgentServiceDisplayName = "Ellavan Compression Service";
         public const string ObsoleteAgentServiceName = "SccrAgent";
         public const string ClientServiceName = "EllavanWsaCollector";
-        public const string AgentPipeName = "EllavanWsaAgentPipe";
+        public const string AgentPipeName = "EllavanNWAgentUL";
 
         /// <summary>
         /// The vendor and product folder below the common application data folder.

@@ -441,9 +441,9 @@ namespace SCMLib.HostImpl {
             // The agent's mode follows AgentEnabled, the same flag that enables the self-alias
             // match above.
             if (this.TaskInfo.AgentEnabled)
-                res.TransitionMode = SCMLib.Agent.TransitionMode.AgentMode;
+                res.TransitionMode = SCMLib.Agent.PlanConfig.TransitionMode.AgentMode;
             else
-                res.TransitionMode = SCMLib.Agent.TransitionMode.AgentLess;
+                res.TransitionMode = SCMLib.Agent.PlanConfig.TransitionMode.AgentLess;
             return res;
         }
 

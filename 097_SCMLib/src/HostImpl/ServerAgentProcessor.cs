@@ -205,7 +205,7 @@ namespace SCMLib.HostImpl
 
                 // A new, empty set is used for each run, so within a single call the duplicate
                 // check never finds a match.
-                var n = PerformDiscovery(ServerName, new HashSet20<BaseNode>(new NodeComparerByAccountDomainSidAndServerSid()), opt, errorList);
+                var n = PerformDiscovery(ServerName, new HashSet20<BaseNode>(new NodeComparerByAccountDomainSidAndServerSid<BaseNode>()), opt, errorList);
                 node = n;
             }
             catch (Exception e)

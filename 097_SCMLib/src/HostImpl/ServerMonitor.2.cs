@@ -458,13 +458,13 @@ namespace SCMLib.HostImpl
                 reportDir = new TempPathCleaner(workingDir);
                 System.IO.Directory.CreateDirectory(reportDir.TempDirectoryPath);
 
-                var collectionState = Mail.CollectionState.None;
+                var collectionState = NMC.NmcSessions.CollectionState.None;
                 if (collectionStatus == DataCollectionStatus.Completed)
-                    collectionState = Mail.CollectionState.None;
+                    collectionState = NMC.NmcSessions.CollectionState.None;
                 else if (collectionStatus == DataCollectionStatus.PartialCompleted)
-                    collectionState = Mail.CollectionState.Warning;
+                    collectionState = NMC.NmcSessions.CollectionState.Warning;
                 else if (collectionStatus == DataCollectionStatus.Failed)
-                    collectionState = Mail.CollectionState.Error;
+                    collectionState = NMC.NmcSessions.CollectionState.Error;
 
                 emailBuilder = new Mail.Email(
                     new Mail.EmailData

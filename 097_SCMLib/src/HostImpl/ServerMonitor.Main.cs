@@ -43,7 +43,7 @@ namespace SCMLib.HostImpl
         private readonly UsageStatisticUpdater egk;
         private readonly IServerSessionConsumer egl;
         private readonly SCMLib.ThreadManagement.CancellationTokenSource egj = new SCMLib.ThreadManagement.CancellationTokenSource();
-        private readonly Uploader<IACNode> egi;
+        private readonly AuditArchiveUploader auditArchiveUploader = new AuditArchiveUploader();
         private readonly IErrorListener egf;
 
         private readonly PlanInfoKeeper pik = new PlanInfoKeeper();
@@ -90,7 +90,6 @@ namespace SCMLib.HostImpl
             ege = eventLog;
             egl = repository;
             egk = statUpdater;
-            egi = new Uploader<IACNode>("AuditArchive", egj.Token);
             psik = new PlanStorageInfoKeeper(egi);
             egf = new SCMLib.LogManagement.EventLogListener(ege, null, new ItemNameProvider(null));
             egh.MpChanged += UpdateSpecificTaskMonitoringPlanInfo;
@@ -109,11 +108,14 @@ namespace SCMLib.HostImpl
 
         private ErrorAggregatorByMpAndServer SeverityNoneErrorsAggregator => egm;
 
+        /// <summary>The audit archive's uploader, which every plan storage feeds.</summary>
+        private Uploader<IACNode> egi => auditArchiveUploader.Uploader;
+
         protected override void ThreadImpl()
         {
             var activatorManager = new RemoteActivatorManager(Environment.Is64BitProcess ? HostProcessPlatform.x64 : HostProcessPlatform.x86);
             var lastPopulation = DateTime.MinValue;
-            egi.Start();
+            auditArchiveUploader.Start();
             try
             {
                 while (!IsStopRequested)
@@ -154,8 +156,8 @@ namespace SCMLib.HostImpl
                 lock (forcedUpdateList)
                     foreach (var forced in forcedUpdateList.Values)
                         forced.CancelCompletitionRoutine();
-                egi.Stop();
-                egi.Join(30000);
+                auditArchiveUploader.Stop();
+                auditArchiveUploader.Join(30000);
             }
         }
 
@@ -171,7 +173,7 @@ namespace SCMLib.HostImpl
             egj.Cancel();
             psik.Dispose();
             pik.Dispose();
-            egi.Dispose();
+            auditArchiveUploader.Dispose();
             efn.Close();
         }
         #region Server state and timing

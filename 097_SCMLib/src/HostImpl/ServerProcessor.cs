@@ -315,7 +315,7 @@ namespace SCMLib.HostImpl
                 // A fresh node list is used for each run, so the duplicate check in
                 // PerformDiscovery only applies within this call.
                 node = PerformDiscovery(ServerName,
-                    new HashSet20<BaseNode>(new NodeComparerByAccountDomainSidAndServerSid()), discoveryOptions, errorListener);
+                    new HashSet20<BaseNode>(new NodeComparerByAccountDomainSidAndServerSid<BaseNode>()), discoveryOptions, errorListener);
             }
             catch (Exception ex)
             {
@@ -405,7 +405,7 @@ namespace SCMLib.HostImpl
                 }
 
                 var sidTranslator = new SCMLib.Agent.SidTranslator(
-                        new ServerSessions.Version3.SidResolver(resolvers));
+                        new SidResolver(resolvers));
                 var nameResolver = new SCMLib.EventAnalysis.Filters.NameResolver(resolvers);
 
                 // If a session was saved in the analysis stage, collection is skipped and analysis
@@ -443,7 +443,7 @@ namespace SCMLib.HostImpl
                 serverSession.SessionStage = SessionStageType.DataAnalysis;
                 // Saved before analysis starts, so a restart after this point goes straight to
                 // analysis.
-                serverSession.SaveSession();
+                serverSession.SaveSession(false);
                 var da = new DataAnalyzer(options.Config, sidTranslator, nameResolver,
                     omitListProvider.GetCustomRegistryKeysList(), errorListener, options.UseDotNetToCollectEventLogs);
                 try
@@ -485,8 +485,8 @@ namespace SCMLib.HostImpl
                 serverSession.LastCustomRegistryKeys = omitListProvider.GetCustomRegistryKeysList()
                         .GetRegistryKeys(serverSession.ServerName);
                 serverSession.CloseSession();
-                serverSession.SaveSession();
-                if (options.UseDotNetToCollectEventLogs && Tracer.TraceLevel == TraceLevelEnum.TraceDevMax)
+                serverSession.SaveSession(true);
+                if (options.UseDotNetToCollectEventLogs && Tracer.TraceLevel == (uint)Tracer.Level.Level100)
                 {
                     serverSession.TraceTimings();
                 }
@@ -532,7 +532,7 @@ namespace SCMLib.HostImpl
         {
             Tracer.TraceInfo(Resources.STR_PULLING_SESSION_FROM_AGENT + ServerName + "\t" + Environment.MachineName + "\t");
 
-            using (var clientSession = new SCMLib.Agent.NamedPipe.ClientSession(ServerName, Ellavan.AuditAdapters.FileAuditProviderSettings.StrAgentPipeName))
+            using (var clientSession = new SCMLib.Agent.NamedPipe.ClientSession(ServerName, Globals.AgentPipeName))
             {
                 var ah = new SCMLib.Agent.NamedPipe.AgentHelper(clientSession);
                 ah.PullSession(MonitoringPlanId, ServerName);
@@ -588,7 +588,7 @@ namespace SCMLib.HostImpl
                 }
 
                 var unpackPath = Funcs.Combine(outerTempPath.TempDirectoryPath, "Unpack_Dir");
-                SCMLib.Streams.Util.SitDataReceiver.UnpackFiles(tempFile, unpackPath);
+                SitDataReceiver.UnpackFiles(tempFile, unpackPath);
 
                 foreach (var filePath in System.IO.Directory.GetFiles(unpackPath))
                 {
@@ -619,7 +619,7 @@ namespace SCMLib.HostImpl
             }
             else if (previousSession != null)
             {
-                session.LoadSession(previousSession);
+                session.LoadSession(previousSession, true);
             }
 
             session.Node = Funcs.DeepCopy(node);

@@ -193,7 +193,7 @@ namespace SCMLib.HostImpl
                 // A fresh list per run means the duplicate check in PerformDiscovery only matters
                 // when a list is shared.
                 baseNode = PerformDiscovery(targetServerName,
-                    new HashSet20<BaseNode>(new NodeComparerByAccountDomainSidAndServerSid()), options, errorListener);
+                    new HashSet20<BaseNode>(new NodeComparerByAccountDomainSidAndServerSid<BaseNode>()), options, errorListener);
             }
             catch (Exception ex)
             {

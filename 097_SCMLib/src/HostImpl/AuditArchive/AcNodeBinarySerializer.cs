@@ -9,7 +9,7 @@ using SCMLib.Streams.Util;
 namespace SCMLib.HostImpl.AuditArchive
 {
     /// <summary>
-    /// Reads and writes audit nodes in the BinV1 format; the same format is used in both directions
+    /// Reads and writes audit nodes in the binary format; the same format is used in both directions
     /// so output can be read back.
     /// </summary>
     public class AcNodeBinarySerializer : IBinarySerializer<IACNode>, IDisposable
@@ -18,19 +18,19 @@ namespace SCMLib.HostImpl.AuditArchive
         private IACNodeDeserializer deserializer;
         public AcNodeBinarySerializer()
         {
-            serializer = ACNodeFactory.MakeSerializer(NodeSerializationFormat.BinV1);
-            deserializer = ACNodeFactory.MakeDeserializer(NodeSerializationFormat.BinV1);
+            serializer = ACNodeFactory.MakeSerializer(NodeSerializationFormat.nsfBinary);
+            deserializer = ACNodeFactory.MakeDeserializer(NodeSerializationFormat.nsfBinary);
 
         }
 
         public IEnumerable<IACNode> ReadFromStream(Stream stream)
         {
-            return deserializer.Deserialize(stream);
+            return deserializer.Deserialize(stream, NodeDeSerializationOpts.None);
         }
 
         public byte[] ToByteArray(IACNode obj)
         {
-            return serializer.Serialize(obj).GetData();
+            return serializer.Serialize(obj, NodeSerializationOpts.None, true).GetData();
 
         }
         public void Dispose()

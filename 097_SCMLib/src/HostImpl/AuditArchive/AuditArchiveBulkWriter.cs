@@ -10,7 +10,7 @@ namespace SCMLib.HostImpl.AuditArchive
 	/// Collects nodes in memory and hands the whole queue to the archive output on Flush; the queue
 	/// has no locking, so Write, Flush and Clear must run on one thread.
 	/// </summary>
-	internal sealed class AuditArchiveBulkWriter : IBulkOutputConveyer<IACNode>
+	internal sealed class AuditArchiveBulkWriter : IBulkOutputConveyer<IACNode>, IDisposable
 	{
 		ArchiveBulkOutput output = new ArchiveBulkOutput();
 		Queue<IACNode> activities = new Queue<IACNode>();

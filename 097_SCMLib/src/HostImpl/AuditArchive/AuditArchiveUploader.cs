@@ -6,8 +6,7 @@ using System;
 namespace SCMLib.HostImpl.AuditArchive
 {
 	/// <summary>
-	/// Owns an uploader thread fed by ApiFuncs.GetActivities and the cancellation source passed to
-	/// it.
+	/// Owns the audit archive's uploader thread and the cancellation source passed to it.
 	/// </summary>
 	public sealed class AuditArchiveUploader : IDisposable
 	{
@@ -20,7 +19,7 @@ namespace SCMLib.HostImpl.AuditArchive
 		{
 			this.cts = new SCMLib.ThreadManagement.CancellationTokenSource();
 
-			this.uploader = new Uploader<IACNode>(ApiFuncs.GetActivities, cts.Token);
+			this.uploader = new Uploader<IACNode>(TraceSourceId, cts.Token);
 		}
 
 		public int Start()

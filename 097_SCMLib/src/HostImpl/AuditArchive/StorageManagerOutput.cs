@@ -41,7 +41,7 @@ namespace SCMLib.HostImpl.AuditArchive
 		{
 			// Items are serialized under the buffer lock; if AddItems throws, the buffer is not
 			// cleared and the same items are sent again next time.
-			this.tsm.AddItems(AcNodeBinarySerializer.ConvertToBinary(this.buffer, serializer));
+			this.tsm.AddItems(new List<byte[]>(AcNodeBinarySerializer.ConvertToBinary(this.buffer, serializer)));
 			this.buffer.Clear();
 		}
 

@@ -144,6 +144,9 @@ namespace SCMLib.HostImpl.AuditArchive
         private readonly ICollection<string> mPausedIds = new HashSet<string>(StringComparer.Ordinal);
         private readonly IDictionary<string, Pipe> mIdToPipe = new Dictionary<string, Pipe>();
         private readonly string mThreadLogSource;
+
+        /// <summary>Starts this uploader's trace lines.</summary>
+        private string TracePrefix => "[" + mThreadLogSource + "] ";
         private readonly ICancellationToken mCancellationToken;
         /// <summary> Event indicating new items pushed to input queue.</summary>
         private readonly AutoResetEvent mkItemsPushedEvent = new AutoResetEvent(true);
@@ -483,5 +486,15 @@ namespace SCMLib.HostImpl.AuditArchive
         }
 
         #endregion
+    }
+
+    /// <summary>
+    /// An uploader output could not be flushed.
+    /// </summary>
+    public class OutputWriteException : Exception
+    {
+        public OutputWriteException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
     }
 }

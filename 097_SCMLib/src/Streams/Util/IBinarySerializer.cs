@@ -8,7 +8,7 @@ namespace SCMLib.Streams.Util
     /// <summary>
     /// Stores items as bytes and reads back the items a stream holds.
     /// </summary>
-    public interface IBinarySerializer<T>
+    public interface IBinarySerializer<T> : IBinaryProvider<T>
     {
         byte[] ToByteArray(T obj);
         IEnumerable<T> ReadFromStream(Stream stream);

@@ -21,10 +21,9 @@ namespace SCMLib.Agent.Config.Version0
 		}
 
         /// <summary>
-        /// Null by default; nothing in this class creates the engine, so callers must handle a
-        /// missing one.
+        /// Auto by default, until the host's plan config names an engine.
         /// </summary>
-        private CpuLimitEngine m_cpuRateLimitEngine = null;
+        private CpuLimitEngine m_cpuRateLimitEngine = CpuLimitEngine.Auto;
 		/// <summary>
 		/// Движок лимитирования процессорного времени
 		/// </summary>

@@ -581,7 +581,7 @@ namespace SCMLib.Agent.PlanConfig.Version1
                 // Each plan item is upgraded on its own through ConfigHelper; the changed flag is
                 // required by the call but is not used here, since every item is added whatever
                 // its result.
-                MonitoringPlanItem newTargetElement = (MonitoringPlanItem)ConfigHelper.Convert<MonitoringPlanItem>(oldTarget, ref changed);
+                MonitoringPlanItem newTargetElement = (MonitoringPlanItem)ConfigHelper.Convert<MonitoringPlanItem>(oldTarget, out changed);
                 newConfig.ItemList.Add(newTargetElement);
             }
             // The filter lists have getters only, so they cannot go in the initializer above and

@@ -207,7 +207,7 @@ namespace SCMLib.Agent.PlanConfig.Version3
             // Source order is kept.
             foreach (Version2.MonitoringPlanItem monitoringPlanItem in tmpAgentPlanConfig.ItemList)
             {
-                Version2.MonitoringPlanItem newItem = ConfigHelper.Convert<Version2.MonitoringPlanItem>(monitoringPlanItem, ref converted);
+                Version2.MonitoringPlanItem newItem = ConfigHelper.Convert<Version2.MonitoringPlanItem>(monitoringPlanItem, out converted);
                 newAgentPlanConfig.ItemList.Add(newItem);
             }
 
