@@ -93,6 +93,7 @@ namespace SCMLib.HostImpl
             psik = new PlanStorageInfoKeeper(egi);
             egf = new SCMLib.LogManagement.EventLogListener(ege, null, new ItemNameProvider(null));
             egh.MpChanged += UpdateSpecificTaskMonitoringPlanInfo;
+            HostServices.Instance.AgentPlanManager = new AgentPlanManager(this);
         }
 
         /// <summary>Set once the plans have been read for the first time.</summary>

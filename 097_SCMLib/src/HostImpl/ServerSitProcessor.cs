@@ -240,7 +240,7 @@ namespace SCMLib.HostImpl
                 {
                     try
                     {
-                        list.Add(SidTranslator.GetGlobalCatalogNameByDomain(dataSaver.Node.ServerData.DomainDnsName));
+                        list.Add(SCMLib.Agent.SidTranslator.GetGlobalCatalogNameByDomain(dataSaver.Node.ServerData.DomainDnsName));
                     }
                     catch (Exception ex3)
                     {
@@ -251,7 +251,7 @@ namespace SCMLib.HostImpl
                     }
                 }
 
-                var sidTranslator = new SidTranslator(new SidResolver(list));
+                var sidTranslator = new SCMLib.Agent.SidTranslator(new SidResolver(list));
                 var nameResolver = new NameResolver(list);
                 try
                 {

@@ -202,7 +202,10 @@ namespace SCMLib.Agent.Impl
             // Discovery errors reach both the plan's error output and the status listener, so
             // health-log severities also update each item's discovery status.
             var fullErrorListener = ErrorOutputToListener.CreateCompositeErrorListener(planInfo.ErrorListener, statusListener);
-            planInfo.OmitListProvider = new AgentOmitListProvider(agentPlanConfig, fullErrorListener);
+            planInfo.OmitListProvider = new AgentOmitListProvider(agentPlanConfig.MonitoringPlanName,
+                agentPlanConfig.OmitReportLines, agentPlanConfig.OmitStoreLines, agentPlanConfig.CustomRegistryKeyLines,
+                agentPlanConfig.OmitCollectLines, agentPlanConfig.OmitSitCollectLines, agentPlanConfig.OmitErrorLines,
+                agentPlanConfig.CompressionListLines, fullErrorListener);
 
 
 
