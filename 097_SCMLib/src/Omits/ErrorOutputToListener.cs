@@ -31,7 +31,7 @@ namespace SCMLib.Omits
 		/// </summary>
 		/// <param name="elArray">Массив слушателей ошибок</param>
 		/// <returns>Композитный слушатель ошибок</returns>
-		public static IErrorListener CreateCompositeErrorListener(ICollection<IErrorListener> elArray)
+		public static IErrorListener CreateCompositeErrorListener(params IErrorListener[] elArray)
 		{
 			IErrorListener el = null;
 			List<IOutputConveyer<Error>> oArray = new List<IOutputConveyer<Error>>();
