@@ -372,9 +372,9 @@ namespace SCMLib.HostImpl
                 ItemType = displayInfo.Type,
                 ItemDisplayName = displayInfo.DisplayName
             };
-            // A state sync request switches the processor to Scm sync mode; otherwise the enum
+            // A state sync request makes the processor pull the session from the agent; otherwise the enum
             // default is used.
-            options.SyncMode = serverState.State.StateSyncRequired ? SyncModeType.Scm : default(SyncModeType);
+            options.SyncMode = serverState.State.StateSyncRequired ? SyncModeType.FromAgentToHost : default(SyncModeType);
 
             Tracer.TraceFormatInfo("Creating server processor for [{0}], user {1}. Errors moni", server.ServerName, credential.UserName);
 
