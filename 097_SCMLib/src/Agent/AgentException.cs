@@ -2,55 +2,23 @@ using System;
 
 namespace SCMLib.Agent
 {
-    /// <summary>
-    /// An agent could not be deployed, reached or answered as expected.
-    /// </summary>
-    public class AgentException : Exception
-    {
-        public AgentException()
-        {
-        }
+	/// <summary>
+	/// A failure of the agent on a server (installing, updating, reaching it).
+	/// </summary>
+	public class AgentException : ApplicationException
+	{
+		public AgentException()
+		{
+		}
 
-        public AgentException(string message) : base(message)
-        {
-        }
+		public AgentException(string message)
+			: base(message)
+		{
+		}
 
-        public AgentException(string message, Exception innerException) : base(message, innerException)
-        {
-        }
-    }
-
-    /// <summary>
-    /// The agent's service is not installed on the server.
-    /// </summary>
-    public class AgentServiceNotFoundException : AgentException
-    {
-    }
-
-    /// <summary>
-    /// No authentication token is kept for the client; the agent side handles this silently.
-    /// </summary>
-    public class TokenNotFoundException : AgentException
-    {
-        public TokenNotFoundException(string message) : base(message)
-        {
-        }
-    }
-
-    /// <summary>
-    /// The session with the agent is not (or no longer) usable.
-    /// </summary>
-    public class AgentConnectionException : AgentException
-    {
-        public AgentConnectionException(Exception innerException) : base(innerException.Message, innerException)
-        {
-        }
-    }
-
-    /// <summary>
-    /// The agent has too little free disk space for the work asked of it.
-    /// </summary>
-    public class DiskSpaceLimitsException : AgentException
-    {
-    }
+		public AgentException(string message, Exception innerException)
+			: base(message, innerException)
+		{
+		}
+	}
 }
