@@ -205,7 +205,7 @@ namespace SCMLib.HostImpl
 
                 // A new, empty set is used for each run, so within a single call the duplicate
                 // check never finds a match.
-                var n = PerformDiscovery(ServerName, new HashSet20<BaseNode>(new NodeComparerByAccountDomainSidAndServerSid()), opt, errorList);
+                var n = PerformDiscovery(ServerName, new HashSet20<BaseNode>(new NodeComparerByAccountDomainSidAndServerSid<BaseNode>()), opt, errorList);
                 node = n;
             }
             catch (Exception e)
@@ -305,9 +305,9 @@ namespace SCMLib.HostImpl
 
         private void PerformAgentActions(BaseNode node, AgentModeActions actions, Ellavan.WSA.Common.ICancellationToken ct)
         {
-            // Runs for either Install or Update; if the agent id cannot be obtained, errors are
+            // Runs for either Deploy or Signal; if the agent id cannot be obtained, errors are
             // already reported and no settings are sent.
-            if ((actions & (AgentModeActions.Install | AgentModeActions.Update)) > 0)
+            if ((actions & (AgentModeActions.Deploy | AgentModeActions.Signal)) > 0)
             {
                 AgentId = BuildAgent(errorList);
                 if (AgentId == null)

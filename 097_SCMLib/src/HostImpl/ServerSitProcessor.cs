@@ -193,7 +193,7 @@ namespace SCMLib.HostImpl
                 // A fresh list per run means the duplicate check in PerformDiscovery only matters
                 // when a list is shared.
                 baseNode = PerformDiscovery(targetServerName,
-                    new HashSet20<BaseNode>(new NodeComparerByAccountDomainSidAndServerSid()), options, errorListener);
+                    new HashSet20<BaseNode>(new NodeComparerByAccountDomainSidAndServerSid<BaseNode>()), options, errorListener);
             }
             catch (Exception ex)
             {
@@ -240,7 +240,7 @@ namespace SCMLib.HostImpl
                 {
                     try
                     {
-                        list.Add(SidTranslator.GetGlobalCatalogNameByDomain(dataSaver.Node.ServerData.DomainDnsName));
+                        list.Add(SCMLib.Agent.SidTranslator.GetGlobalCatalogNameByDomain(dataSaver.Node.ServerData.DomainDnsName));
                     }
                     catch (Exception ex3)
                     {
@@ -251,7 +251,7 @@ namespace SCMLib.HostImpl
                     }
                 }
 
-                var sidTranslator = new SidTranslator(new SidResolver(list));
+                var sidTranslator = new SCMLib.Agent.SidTranslator(new SidResolver(list));
                 var nameResolver = new NameResolver(list);
                 try
                 {

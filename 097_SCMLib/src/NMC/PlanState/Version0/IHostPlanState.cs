@@ -7,7 +7,7 @@ using System.Diagnostics;
 
 namespace SCMLib.NMC.PlanState.Version0
 {
-    public interface IHostPlanState
+    public interface IHostPlanState : SCMLib.ServerSessions.IBasePlanState
     {
         DataCollectionStatus SummaryStatus { get; set; }
         DataCollectionStatus UiSummaryStatus { get; set; }
