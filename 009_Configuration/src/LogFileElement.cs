@@ -5,6 +5,11 @@ using System.Configuration;
 /// </summary>
 internal sealed partial class LogFileElement : ConfigurationElement
 {
+    // System.Configuration makes the element with this constructor when the section is read.
+    public LogFileElement()
+    {
+    }
+
     public LogFileElement(string name, string level)
     {
         Name = name;

@@ -9,6 +9,11 @@ internal sealed class LoggerElement : ConfigurationElement
     /// The defaults below apply only when the element is read from configuration with attributes
     /// missing.
     /// </summary>
+    // System.Configuration makes the element with this constructor when the section is read.
+    public LoggerElement()
+    {
+    }
+
     public LoggerElement(string level, int logSize, int filesCount)
     {
         Level = level;

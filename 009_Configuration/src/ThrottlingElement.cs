@@ -6,6 +6,11 @@ using System.Configuration;
 /// </summary>
 internal sealed class ThrottlingElement : ConfigurationElement
 {
+    // System.Configuration makes the element with this constructor when the section is read.
+    public ThrottlingElement()
+    {
+    }
+
     public ThrottlingElement(int throttlingInterval)
     {
         ThrottlingInterval = throttlingInterval;

@@ -16,6 +16,9 @@ namespace Ellavan.Common.Logger.Client
     public static class Logger
     {
         private static TraceLevel level = TraceLevel.Info;
+        private static DirectoryListenerInfo lastListener;
+        private static readonly System.Collections.Generic.Dictionary<string, TraceLevel> sourceLevels =
+            new System.Collections.Generic.Dictionary<string, TraceLevel>();
 
         public static bool IsDebug()
         {
@@ -52,10 +55,54 @@ namespace Ellavan.Common.Logger.Client
         public static void AddDirectoryListener(DirectoryListenerInfo info)
         {
             level = info.Level;
+            lastListener = info;
             if (string.IsNullOrEmpty(info.Path))
                 return;
             Directory.CreateDirectory(info.Path);
             string file = Path.Combine(info.Path, FileName(info.Name, string.Empty));
+            RollOver(info, file);
+            Trace.Listeners.Add(info.HeaderOptions == null
+                ? new TextWriterTraceListener(file, info.Name)
+                : new HeaderTraceListener(file, info.Name, info.HeaderOptions));
+            Trace.AutoFlush = true;
+        }
+
+        /// <summary>
+        /// Sets how many files the last directory listener keeps and how large each grows; its
+        /// file starts over at once when it is already past the new size.
+        /// </summary>
+        public static void UpdateDirectoryListener(int filesCount, int logSize)
+        {
+            if (lastListener == null)
+                return;
+            lastListener.FilesCount = filesCount;
+            lastListener.LogSize = logSize;
+            if (!string.IsNullOrEmpty(lastListener.Path))
+                RollOver(lastListener, Path.Combine(lastListener.Path, FileName(lastListener.Name, string.Empty)));
+        }
+
+        public static void Update(TraceLevel traceLevel)
+        {
+            level = traceLevel;
+        }
+
+        /// <summary>
+        /// Sets the level of one trace source apart from the logger's own.
+        /// </summary>
+        public static void AddOrUpdateSource(TraceSourceId sourceId, TraceLevel traceLevel)
+        {
+            lock (sourceLevels)
+                sourceLevels[sourceId.Name] = traceLevel;
+        }
+
+        public static TraceLevel GetSourceLevel(TraceSourceId sourceId)
+        {
+            lock (sourceLevels)
+                return sourceLevels.TryGetValue(sourceId.Name, out var sourceLevel) ? sourceLevel : level;
+        }
+
+        private static void RollOver(DirectoryListenerInfo info, string file)
+        {
             if (File.Exists(file) && new FileInfo(file).Length >= info.LogSize)
             {
                 for (int i = info.FilesCount - 1; i >= 1; i--)
@@ -68,8 +115,6 @@ namespace Ellavan.Common.Logger.Client
                         File.Move(newer, older);
                 }
             }
-            Trace.Listeners.Add(new TextWriterTraceListener(file, info.Name));
-            Trace.AutoFlush = true;
         }
 
         /// <summary>

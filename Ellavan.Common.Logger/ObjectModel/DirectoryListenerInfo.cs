@@ -1,3 +1,5 @@
+using Ellavan.Common.Logger.ObjectModel.HeaderFormatting;
+
 namespace Ellavan.Common.Logger.ObjectModel
 {
     /// <summary>
@@ -15,5 +17,10 @@ namespace Ellavan.Common.Logger.ObjectModel
         public string Path { get; set; }
 
         public string Name { get; set; } = "Trace";
+
+        /// <summary>
+        /// When set, the listener writes a header line as the options say.
+        /// </summary>
+        public HeaderOptions HeaderOptions { get; set; }
     }
 }

@@ -11,6 +11,19 @@ namespace Ellavan.SQLA.Common.Helpers
         /// </summary>
         public static string GetShortTermPath()
         {
+            return ResolveDataPath(WellKnownDataPath.ShortTerm);
+        }
+
+        /// <summary>
+        /// The Logs data folder, resolved the same way.
+        /// </summary>
+        public static string GetLogPath()
+        {
+            return ResolveDataPath(WellKnownDataPath.Logs);
+        }
+
+        private static string ResolveDataPath(string folder)
+        {
             IDataPathResolver resolver;
             try
             {
@@ -20,7 +33,7 @@ namespace Ellavan.SQLA.Common.Helpers
             {
                 resolver = DefaultDataPathResolver.Instance;
             }
-            return resolver.ResolveDataPath(WellKnownDataPath.ShortTerm);
+            return resolver.ResolveDataPath(folder);
         }
     }
 }

@@ -1,0 +1,9 @@
+namespace Ellavan.Common.Sit.Cancellation
+{
+    public interface ICancellationTokenSource
+    {
+        bool IsCancellationRequested { get; }
+
+        void Cancel();
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Ellavan.Common.Sit.Service
+{
+    public interface IService : IDisposable
+    {
+        void Start();
+
+        void Stop();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ellavan.Common.Sit.Status.Calculator
+{
+    public interface IStatusCalculator
+    {
+        StatusState CalculateCurrentStatus();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ellavan.Common.Sit
+{
+    public enum StatusLevel
+    {
+        Information,
+        Warning,
+        Error
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+using System.ServiceModel;
+using Ellavan.SQLA.Common.Services.DataClassification;
+
+namespace Ellavan.SQLA.Common.Services.Interfaces
+{
+    /// <summary>
+    /// What the collector asks of the host service's data classification.
+    /// </summary>
+    [ServiceContract]
+    public interface IDataClassificationService
+    {
+        [OperationContract]
+        void StartCollect(string moId, List<ServerInfo> servers, DataClassificationConfiguration configuration);
+
+        [OperationContract]
+        List<StatusInfo> GetStatus(string moId, TimeSpan delay);
+
+        [OperationContract]
+        void RemoveMo(string moId);
+    }
+}
