@@ -20,7 +20,7 @@ using Ellavan.SQLA.Library.DatabaseManagment;
 using Ellavan.SQLA.Library.DataClassification;
 using Ellavan.SQLA.Library.ServerSessions.Version2;
 using Ellavan.SQLA.Sit.Manager;
-using CancellationToken = Ellavan.SQLA.Common.CancellationToken;
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 
 /// <summary>
 /// Runs one audit task for the container: initializes task state, connects, collects in parallel,

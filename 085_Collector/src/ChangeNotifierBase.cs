@@ -1,3 +1,4 @@
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 using System;
 using System.Collections;
 using System.Collections.Generic;

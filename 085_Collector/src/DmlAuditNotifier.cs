@@ -1,3 +1,4 @@
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 using Ellavan.SQLA.Common.ErrorReporting;
 using Ellavan.SQLA.Common.ScopeProvider;
 using Ellavan.SQLA.Collector.Omits;
@@ -31,7 +32,7 @@ internal sealed class DmlAuditNotifier : ChangeNotifierBase
     private readonly Dictionary<IServer,DMLAuditCollector> _collectors =new Dictionary<IServer, DMLAuditCollector>();
     public DmlAuditNotifier(TaskInfo transferObject, IHealthProvider healthProvider,
         AuditNodeBuffer auditNodeBuffer, ConnectionFactory connectionFactory,
-        INodePatcher nodePatcher, IEnumerable<OmitElement> omits, Ellavan.SQLA.Common.CancellationToken cancellationToken)
+        INodePatcher nodePatcher, IEnumerable<OmitElement> omits, Ellavan.Spa.Common.CancellationToken cancellationToken)
         : base( transferObject, healthProvider, auditNodeBuffer, connectionFactory, nodePatcher, omits, cancellationToken)
     {
         // Each server is added once; a duplicate server instance from the scope provider would

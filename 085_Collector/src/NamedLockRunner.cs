@@ -1,3 +1,4 @@
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 using System;
 using Ellavan.SQLA.Common;
 using Ellavan.SQLA.Common.Helpers;

@@ -1,4 +1,5 @@
 #define TRACE
+using CancellationTokenSource = Ellavan.Spa.Common.CancellationTokenSource;
 using System;
 using System.Configuration;
 using System.Diagnostics;

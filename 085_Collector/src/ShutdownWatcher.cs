@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Threading;
-using CancellationTokenSource = Ellavan.SQLA.Common.CancellationTokenSource;
+using CancellationTokenSource = Ellavan.Spa.Common.CancellationTokenSource;
 
 /// <summary>
 /// Background thread that turns a signaled shutdown event into cancellation of the shared source.

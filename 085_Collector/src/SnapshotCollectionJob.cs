@@ -9,7 +9,7 @@ using Ellavan.SQLA.Library.DatabaseManagment;
 using Ellavan.SQLA.Library.ServerSessions.Version2;
 using Ellavan.SQLA.Library.SQLSnapshot;
 using Ellavan.SQLA.Library.TxtConfig;
-using CancellationToken = Ellavan.SQLA.Common.CancellationToken;
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 
 /// <summary>
 /// Collects snapshots for every data saver in parallel on the thread pool and waits for all of them

@@ -11,7 +11,7 @@ using Ellavan.SQLA.Common;
 using Ellavan.SQLA.Common.ErrorReporting;
 using Ellavan.SQLA.Common.StateProvider;
 using Ellavan.SQLA.Library.ServerSessions.Version2;
-using CancellationToken = Ellavan.SQLA.Common.CancellationToken;
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 
 internal sealed class TaskRunner
 {

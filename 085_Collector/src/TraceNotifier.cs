@@ -4,7 +4,7 @@ using Ellavan.SQLA.EventsLibrary.TraceConfig;
 using Ellavan.SQLA.Helper.CS.ChangeProcessing.Interfaces;
 using Ellavan.SQLA.Library.DatabaseManagment;
 using Ellavan.SQLA.Library.ServerSessions.Version2;
-using CancellationToken = Ellavan.SQLA.Common.CancellationToken;
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 
 /// <summary>
 /// Wires the trace session, the collector and the registrar for trace-based change events.
