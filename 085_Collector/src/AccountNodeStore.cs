@@ -1,3 +1,4 @@
+using AccountInfo = Ellavan.SQLA.Common.ScopeProvider.AccountInfo;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

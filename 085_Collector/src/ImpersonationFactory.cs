@@ -1,8 +1,9 @@
+using AccountInfo = Ellavan.SQLA.Common.ScopeProvider.AccountInfo;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using Ellavan.SQLA.Common.ErrorReporting;
-using Ellavan.SQLA.Common.Impersonation;
+using ELMLib.Impersonation;
 using Ellavan.SQLA.Common.StateProvider;
 using Ellavan.SQLA.Helper.CS.Configuration;
 using Ellavan.SQLA.Library.Properties;
@@ -19,7 +20,7 @@ internal static class ImpersonationFactory
         {
             try
             {
-                var tokenProvider = new LogonTokenProvider(account.Value.UserName, account.Value.Password);
+                var tokenProvider = new SQLTokenProvider(account.Value.UserName, account.Value.Password);
                 tokens.Add(account.Key, tokenProvider.CreateToken());
             }
             catch (Exception e)
@@ -43,7 +44,7 @@ internal static class ImpersonationFactory
 
         try
         {
-            var tokenProvider = new LogonTokenProvider(accountInfo.UserName, accountInfo.Password);
+            var tokenProvider = new SQLTokenProvider(accountInfo.UserName, accountInfo.Password);
             token = tokenProvider.CreateToken();
         }
         catch (Exception e)

@@ -1,3 +1,4 @@
+using AccountInfo = Ellavan.SQLA.Common.ScopeProvider.AccountInfo;
 using System.Collections.Generic;
 using Ellavan.SQLA.Collector.Configuration.Host.Common;
 using Ellavan.SQLA.Helper.CS.Configuration;

@@ -6,7 +6,7 @@ using System.Linq;
 using Ellavan.SQLA.Collector.Configuration.Host.Common;
 using Ellavan.SQLA.Common;
 using Ellavan.SQLA.Common.ErrorReporting;
-using Ellavan.SQLA.Common.Impersonation;
+using ELMLib.Impersonation;
 using Ellavan.SQLA.Common.ScopeProvider;
 using Ellavan.SQLA.Common.Services;
 using Ellavan.SQLA.Common.Services.Interfaces;

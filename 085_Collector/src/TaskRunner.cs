@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading;
 using Ellavan.AuditCore;
 using Ellavan.Interop.PublicTypes;
-using Ellavan.Interop.PublicTypes.Client.StateManager;
 using Ellavan.SQLA.Common;
 using Ellavan.SQLA.Common.ErrorReporting;
 using Ellavan.SQLA.Common.StateProvider;

@@ -23,6 +23,14 @@ namespace Ellavan.SQLA.Common.ScopeProvider
         }
 
         /// <summary>
+        /// An account node of its own (a collector's stored account); the account takes it over.
+        /// </summary>
+        public AccountInfo(IACNode accountNode)
+        {
+            acNode = accountNode;
+        }
+
+        /// <summary>
         /// The default account of a managed object: its streams node, as the scope provider's items
         /// fall back to.
         /// </summary>

@@ -1,3 +1,5 @@
+using System;
+
 namespace Ellavan.SQLA.Common.ErrorReporting.Common
 {
     /// <summary>
@@ -13,5 +15,15 @@ namespace Ellavan.SQLA.Common.ErrorReporting.Common
         public string ManagedObject { get; set; }
 
         public string[] Parameters { get; set; }
+
+        /// <summary>The collection task (notifier) that reported it.</summary>
+        public string Task { get; set; }
+
+        /// <summary>The server or item it concerns; null for the task as a whole.</summary>
+        public string Target { get; set; }
+
+        public string Message { get; set; }
+
+        public DateTime Time { get; set; } = DateTime.UtcNow;
     }
 }
