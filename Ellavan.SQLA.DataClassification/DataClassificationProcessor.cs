@@ -4,6 +4,7 @@ using System.ServiceModel;
 using Ellavan.SQLA.Common.ErrorReporting.Common;
 using Ellavan.SQLA.Common.Services.DataClassification;
 using Ellavan.SQLA.Common.Services.Interfaces;
+using Ellavan.SQLA.Common.Services.Interfaces;
 
 namespace Ellavan.SQLA.DataClassification
 {

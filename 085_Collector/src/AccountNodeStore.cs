@@ -102,7 +102,7 @@ internal sealed class AccountNodeStore : IAccountStore
     }
 
 
-    public void DeleteItems(IEnumerable<ItemKey> items)
+    public void RemoveAccounts(IEnumerable<ItemKey> items)
     {
         lock (_lockObject)
         {

@@ -324,9 +324,9 @@ internal sealed class DatabaseScopeScanner
 
                         if (audited)
                         {
-                            if (!result.ais().Contains(qualifiedTable))
+                            if (!result.GetObjectNames().Contains(qualifiedTable))
                             {
-                                result.ais().Add(qualifiedTable);
+                                result.GetObjectNames().Add(qualifiedTable);
                             }
                         }
                     }
@@ -334,7 +334,7 @@ internal sealed class DatabaseScopeScanner
             }
         }
 
-        result.SetEnabled(result.ais().Any());
+        result.SetEnabled(result.GetObjectNames().Any());
         return result;
     }
 

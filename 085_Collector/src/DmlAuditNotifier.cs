@@ -50,7 +50,7 @@ internal sealed class DmlAuditNotifier : ChangeNotifierBase
         return _collectors.Keys;
     }
 
-    protected override string TemporalFileCopyDestination()
+    protected override string CreateTempFolderPath()
     {
         return Path.Combine(Task.GetBuffersPath(), "ChangeEventConsumer.ContextInfo");
     }
@@ -96,7 +96,7 @@ internal sealed class DmlAuditNotifier : ChangeNotifierBase
 
     }
 
-    protected override IEnumerable<ChangeContext> CollectChanges(IServer server)
+    protected override IEnumerable<ChangeContext> GetChangeDetails(IServer server)
     {
         var collector = _collectors[server];
         return LoadServerChanges(collector).Select(c=>CreateItem(server,c));

@@ -1,3 +1,6 @@
+using ClassificationPatchSettings = Ellavan.SQLA.Common.Services.Interfaces.ClassificationPatchSettings;
+using DcReceiverSettings = Ellavan.SQLA.Common.Services.Interfaces.DcReceiverSettings;
+using RestApiDcReceiverSettings = Ellavan.SQLA.Common.Services.Interfaces.RestApiDcReceiverSettings;
 using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 using System;
 using System.Collections.Generic;

@@ -57,7 +57,7 @@ internal sealed class SessionSaveTask : ChangeNotifierBase
         return dataSavers.Keys.Where(s => s.IsAgEndPoint || !s.IsAgMember);
     }
 
-    protected override string GetBuffersFolderPath()
+    protected override string CreateTempFolderPath()
     {
         return Task.GetBuffersPath();
     }
@@ -112,7 +112,7 @@ internal sealed class SessionSaveTask : ChangeNotifierBase
         }
     }
 
-    protected override IEnumerable<ChangeContext> LoadChanges(IServer server)
+    protected override IEnumerable<ChangeContext> GetChangeDetails(IServer server)
     {
         var dataSaver = dataSavers[server];
         return LoadChanges(dataSaver);

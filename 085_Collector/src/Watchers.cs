@@ -379,7 +379,7 @@ internal sealed class RestoreHistoryCollector : ChangeNotifierBase
         return _restoreBackupCollectors.Keys;
     }
 
-    protected override string GetCheckpointsFolder()
+    protected override string CreateTempFolderPath()
     {
         // History checkpoints go in their own "History" subfolder under the task's buffers path.
         return Path.Combine(Task.GetBuffersPath(), "History");
@@ -425,12 +425,12 @@ internal sealed class RestoreHistoryCollector : ChangeNotifierBase
         }
     }
 
-    protected override IEnumerable<ChangeContext> GetChanges(Ellavan.SQLA.Common.ScopeProvider.IServer server)
+    protected override IEnumerable<ChangeContext> GetChangeDetails(Ellavan.SQLA.Common.ScopeProvider.IServer server)
     {
         return _restoreBackupCollectors[server].GetHistoryChanges().Select(change => CreateItem(server, change));
     }
 
-    protected override void SaveCheckpoints()
+    protected override void OnAfterRunning()
     {
         // Every collector's position is saved, including those that found no changes.
         foreach (var collector in _restoreBackupCollectors.Values)

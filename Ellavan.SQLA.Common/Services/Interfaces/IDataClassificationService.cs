@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
-using Ellavan.SQLA.Common.Services.DataClassification;
 
 namespace Ellavan.SQLA.Common.Services.Interfaces
 {

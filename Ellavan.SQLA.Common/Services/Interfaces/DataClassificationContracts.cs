@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
-namespace Ellavan.SQLA.Common.Services.DataClassification
+namespace Ellavan.SQLA.Common.Services.Interfaces
 {
     /// <summary>
     /// A server handed to data classification, with the databases found on it.
