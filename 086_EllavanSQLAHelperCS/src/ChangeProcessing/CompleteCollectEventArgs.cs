@@ -6,5 +6,8 @@ namespace Ellavan.SQLA.Helper.CS.ChangeProcessing {
 	/// </summary>
 	public class CompleteCollectEventArgs : EventArgs {
 		public string NotifierId { get; set; }
+
+		/// <summary>How reading each source ended.</summary>
+		public System.Collections.Generic.IEnumerable<Common.SourceCollectResult> CollectResults { get; set; }
 	}
 }

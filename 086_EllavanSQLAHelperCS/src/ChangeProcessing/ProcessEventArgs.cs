@@ -12,5 +12,8 @@ namespace Ellavan.SQLA.Helper.CS.ChangeProcessing {
 		public ISourceInfo SourceInfo { get; set; }
 
 		public IPositionInfo PositionInfo { get; set; }
+
+		/// <summary>The activity record of the change read.</summary>
+		public Ellavan.Common.AuditCore.AuditArchive.Interfaces.IReadOnlyActivityRecord Change { get; set; }
 	}
 }
