@@ -48,7 +48,7 @@ internal sealed class AccountNodeStore : IAccountStore
 
                         // Storing the item node persists both a newly created item node and its
                         // replaced account child in one call.
-                        _configServer.Store(accountsParentNode);
+                        _configServer.Store(accountsParentNode, EnumStoreMode.esmUpdate);
                     }
                 }
 
@@ -204,7 +204,7 @@ internal sealed class AccountNodeStore : IAccountStore
 
                     // Each created step is stored at once, so a failure further down leaves the
                     // steps made so far in the tree.
-                    _configServer.Store(parentNode);
+                    _configServer.Store(parentNode, EnumStoreMode.esmUpdate);
                 }
 
                 parentNode = repositoryRootNode;

@@ -298,7 +298,7 @@ internal sealed class AuditCollectionJob : IDisposable
 		// Without error-throttling configuration the cache time frame is zero.
 		if (config?.ErrorsThrottling != null)
 		{
-			timeFrame = TimeSpan.FromMilliseconds(config.ErrorsThrottling.TimeFrame);
+			timeFrame = TimeSpan.FromMilliseconds(config.ErrorsThrottling.ThrottlingInterval);
 		}
 
 		// Unknown task types pass a null cache to health.
@@ -572,7 +572,7 @@ internal sealed class AuditCollectionJob : IDisposable
 		bool restoreRequired = IsOperationSupported(OperationType.RestoreBackup);
 		if (restoreRequired)
 		{
-			notifierList.Add(RestoreHistoryCollector.NotifierId);
+			notifierList.Add(RestoreHistoryCollector.TaskId);
 		}
 
 		IEnumerable<string> result = notifierList;

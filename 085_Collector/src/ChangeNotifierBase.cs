@@ -494,7 +494,7 @@ internal abstract class ChangeNotifierBase : INotifier
             {
                 notFiltered = true;
                 notFiltered &= !OmitsHelper.FilterNullOmitValue(sqlChange.ApplicationName, item.Application);
-                notFiltered &= !OmitsHelper.FilterWhoValue(sqlChange.who, item.Who);
+                notFiltered &= !OmitsHelper.FilterWhoValue(sqlChange.ChangedBy, item.Who);
                 notFiltered &= !OmitsHelper.FilterNullOmitValue(sqlChange.Workstation, item.Workstation);
 
                 if (notFiltered)
@@ -515,7 +515,7 @@ internal abstract class ChangeNotifierBase : INotifier
             {
                 var filtered = false;
                 filtered |= OmitsHelper.FilterNullOmitValue(sqlChange.ApplicationName, item.Application);
-                filtered |= OmitsHelper.FilterWhoValue(sqlChange.who, item.Who);
+                filtered |= OmitsHelper.FilterWhoValue(sqlChange.ChangedBy, item.Who);
                 filtered |= OmitsHelper.FilterNullOmitValue(sqlChange.Workstation, item.Workstation);
 
                 if (!filtered)
@@ -542,7 +542,7 @@ internal abstract class ChangeNotifierBase : INotifier
             filtered |= OmitsHelper.FilterNotNullOmitValue(managedObjectName, item.Server);
             filtered |= OmitsHelper.FilterNotNullOmitValue(sqlChange.strObjectType, item.Event);
             filtered |= OmitsHelper.FilterNullOmitValue(sqlChange.ApplicationName, item.ApplicationName);
-            filtered |= OmitsHelper.FilterWhoValue(sqlChange.who, item.Account);
+            filtered |= OmitsHelper.FilterWhoValue(sqlChange.ChangedBy, item.Account);
             filtered |= OmitsHelper.FilterNullOmitValue(sqlChange.Workstation, item.Workstation);
 
             if (filtered)

@@ -411,7 +411,7 @@ internal sealed class CollectorSync : IDatabaseLoader
         if (accountInfo == null)
             return;
 
-        var tokenHolder = ImpersonationFactory.CreateAccountImpersonateToken(item.ItemKey.ItemValue, accountInfo, null);
+        var tokenHolder = ImpersonationFactory.CreateToken(item.ItemKey.ItemValue, accountInfo, null);
         if (tokenHolder == null)
         {
             return;

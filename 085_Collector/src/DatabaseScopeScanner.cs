@@ -281,12 +281,12 @@ internal sealed class DatabaseScopeScanner
         {
             if (AD_Utils.IsInWildcards(databaseName, rule.DatabaseName))
             {
-                if (rule.Type == DMLRuleType.DenyRule)
+                if (rule.Type == DMLRuleType.Exclude)
                 {
                     return result;
                 }
 
-                if (rule.Type == DMLRuleType.AllowRule)
+                if (rule.Type == DMLRuleType.Include)
                 {
                     allowsWholeDatabase = true;
                 }
@@ -314,12 +314,12 @@ internal sealed class DatabaseScopeScanner
                         bool audited = allowsWholeDatabase;
                         if (!audited)
                         {
-                            audited = matchingRules.Any((DMLRule rule) => rule.Type == DMLRuleType.AllowRule && MatchesTableAndColumn(rule, qualifiedTable, column));
+                            audited = matchingRules.Any((DMLRule rule) => rule.Type == DMLRuleType.Include && MatchesTableAndColumn(rule, qualifiedTable, column));
                         }
 
                         if (audited)
                         {
-                            audited = !matchingRules.Any((DMLRule rule) => rule.Type == DMLRuleType.DenyRule && MatchesTableAndColumn(rule, qualifiedTable, column));
+                            audited = !matchingRules.Any((DMLRule rule) => rule.Type == DMLRuleType.Exclude && MatchesTableAndColumn(rule, qualifiedTable, column));
                         }
 
                         if (audited)

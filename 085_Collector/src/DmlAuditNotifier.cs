@@ -55,9 +55,11 @@ internal sealed class DmlAuditNotifier : ChangeNotifierBase
         return Path.Combine(Task.GetBuffersPath(), "ChangeEventConsumer.ContextInfo");
     }
 
-    protected override OmitActionType GetOmitAction() => OmitActionType.Change;
+    protected override OmitActionType GetOmitAction() => OmitActionType.Dml;
 
-    public override string NotifierId => "DML";
+    public const string TaskId = "DML";
+
+    public override string NotifierId => TaskId;
 
     protected override void OnStarting()
     {

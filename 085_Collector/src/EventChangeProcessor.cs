@@ -12,7 +12,6 @@ using Ellavan.Common.AuditCore.AuditArchive.Storages;
 
 using Ellavan.SQLA.Library.Monitoring;
 using Ellavan.SQLA.Library.ServerSessions;
-using Ellavan.SQLA.Library.Reporting;
 using Ellavan.SQLA.Library.ServerSessions.Version2;
 
 using Ellavan.SQLA.Common;

@@ -108,12 +108,12 @@ internal sealed class OmitResolver
             case EventType.ADRemove:
             case EventType.ADModification:
             case EventType.ADOperation:
-                return dict[OmitActionType.FolderOrAccountActions];
+                return dict[OmitActionType.Changes];
             case EventType.FSWrite:
             case EventType.FSAttributes:
-                return dict[OmitActionType.FileActions];
+                return dict[OmitActionType.Changes];
             case EventType.FSRead:
-                return dict[OmitActionType.ReadActions];
+                return dict[OmitActionType.Reads];
             default:
                 return new List<IOmitValue>();
         }

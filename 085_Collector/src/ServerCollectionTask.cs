@@ -190,7 +190,7 @@ internal sealed class ServerCollectionTask
 
         // Impersonation tokens are built once for every Fixed and Saved server. Every later
         // connection goes through this factory.
-        var impersonationTokens = ImpersonationFactory.GetImpersonationTokens(_currentServerItems.Values.ToDictionary(k => k.GetName(), v => v.GetAccount()), _eventWriter);
+        var impersonationTokens = ImpersonationFactory.CreateTokens(_currentServerItems.Values.ToDictionary(k => k.GetName(), v => v.GetAccount()), _eventWriter);
         _connectionFactory = new ConnectionFactory(impersonationTokens);
     }
 
@@ -476,7 +476,7 @@ internal sealed class ServerCollectionTask
 
         // An AG uses the token of its own item account, not one of the server tokens built in
         // RegisterServers.
-        var agToken = ImpersonationFactory.GetImpersonationToken(serverName, (AccountInfo)item.AccountInfo, _eventWriter);
+        var agToken = ImpersonationFactory.CreateToken(serverName, (AccountInfo)item.AccountInfo, _eventWriter);
         if (agToken == null)
         {
             System.Diagnostics.Trace.TraceError("[FindAgList] Server: " + serverName + " SQL Token error");
@@ -583,7 +583,7 @@ internal sealed class ServerCollectionTask
                     // The old key is removed before the replacement is added, so the store never
                     // holds two entries for one group id.
                     _agItemsProvider.RemoveKeys(agsToClear);
-                    _tokenProvider.ClearTokensForItemKey(agsToClear);
+                    _tokenProvider.RemoveAccounts(agsToClear);
                     _agItemsProvider.Add(agToUpdate);
                 }
                 else

@@ -10,6 +10,11 @@ using Ellavan.SQLA.Common.Helpers;
 /// </summary>
 internal sealed class ServerItemStore : FileBackedStore<ServerItem>
 {
+    public ServerItemStore(string rootPath)
+        : base(rootPath)
+    {
+    }
+
     protected override string GetFileName()
     {
         return StringTable.jk(-128511865);

@@ -64,10 +64,12 @@ internal sealed class SessionSaveTask : ChangeNotifierBase
 
     protected override OmitActionType GetOmitAction()
     {
-        return OmitActionType.CheckIfServerNameContains;
+        return OmitActionType.Changes;
     }
 
-    public override string NotifierId => Constants.OnDemandAuditingTaskType;
+    public const string TaskId = Constants.OnDemandAuditingTaskType;
+
+    public override string NotifierId => TaskId;
 
     protected override string GetProcessorId()
     {
@@ -88,7 +90,7 @@ internal sealed class SessionSaveTask : ChangeNotifierBase
             // Snapshots are collected before sessions are saved, because SaveSessions finalizes
             // the current session state.
             var loader = new SnapshotCollectionJob(Task, dataSavers.Values.ToList(), Events, Connections, CancelToken);
-            loader.Run();
+            loader.Execute();
 
             // An empty scope only writes a warning; sessions are still saved, which with no savers
             // does nothing.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using Ellavan.SQLA.Common;
 using Ellavan.SQLA.Common.ErrorReporting;
 using Ellavan.SQLA.Library;
 using Ellavan.SQLA.Library.DatabaseManagment;

@@ -53,6 +53,13 @@ internal sealed class TaskRunner
         new Thread(SetStatesInBackground) { IsBackground = true, Name = "Background thread to set agent\\targets state" }.Start();
     }
 
+    /// <summary>
+    /// Publishes the run's task state: the agent's and each target's.
+    /// </summary>
+    public void ComputeMessage(IList<Ellavan.SQLA.Common.ErrorReporting.Common.Event> events, TaskState state) {
+        PublishState(state.State, state.Targets.ToDictionary(t => t.Name, t => t.State, StringComparer.OrdinalIgnoreCase));
+    }
+
     public void PublishState(State agentState, IDictionary<string, State> targetStates) {
         try {
             lock (_locker) {
@@ -129,7 +136,7 @@ internal sealed class TaskRunner
                         targetsNode.Dispose();
                 }
 
-                _configServer.Store(nodeAgent, EnumStoreMode.COMMIT_MODE_WRITE_IF_EXIST);
+                _configServer.Store(nodeAgent, EnumStoreMode.esmUpdate);
                 Trace.TraceInformation("[StateSetter] updated status for agent " + _agentName + " to '" + agentStateMessage + "' with timestamp " + timeStamp);
             }
             finally {

@@ -32,9 +32,11 @@ internal sealed class TraceNotifier : IEventNotifier, INotifier
         traceCollector.ReadTraces();
     }
 
+    public static readonly string TaskId = StringTable.jk(-128501350);
+
     public string NotifierId
     {
-        get { return StringTable.jk(-128501350); }
+        get { return TaskId; }
     }
 
     public IEventCollector GetEventCollector()

@@ -387,12 +387,14 @@ internal sealed class RestoreHistoryCollector : ChangeNotifierBase
 
     protected override OmitActionType GetOmitAction()
     {
-        return OmitActionType.HistoryAndExcludeItemState;
+        return OmitActionType.Backup;
     }
+
+    public const string TaskId = "HistoryWatcher";
 
     public override string NotifierId
     {
-        get { return "HistoryWatcher"; }
+        get { return TaskId; }
     }
 
     protected override void OnStarting()

@@ -51,12 +51,12 @@ namespace Ellavan.SQLA.Common.ErrorReporting
             managedObjectName = name;
         }
 
-        public void WriteErrorEvent(string message, Exception error, string taskId = null)
+        public void WriteErrorEvent(string message, Exception error = null, string taskId = null)
         {
             Write(2, null, message, error, taskId);
         }
 
-        public void WriteWarningEvent(string message, Exception error, string taskId = null)
+        public void WriteWarningEvent(string message, Exception error = null, string taskId = null)
         {
             Write(1, null, message, error, taskId);
         }

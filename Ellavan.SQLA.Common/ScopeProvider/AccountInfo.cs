@@ -43,6 +43,14 @@ namespace Ellavan.SQLA.Common.ScopeProvider
             }
         }
 
+        /// <summary>
+        /// A copy of the account's node, to be stored elsewhere.
+        /// </summary>
+        public IACNode GetNode()
+        {
+            return acNode.CloneNode(true);
+        }
+
         public string UserName => acNode.GetAttributeString("UserName", string.Empty);
 
         public string Password => acNode.GetAttributeString("Password", string.Empty);

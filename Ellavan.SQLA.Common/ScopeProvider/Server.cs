@@ -16,6 +16,24 @@ namespace Ellavan.SQLA.Common.ScopeProvider
             Name = name;
         }
 
+        /// <summary>
+        /// A replica of an availability group.
+        /// </summary>
+        public Server(string name, string groupId)
+            : this(name)
+        {
+            GroupId = groupId;
+        }
+
+        /// <summary>
+        /// An availability group's endpoint (the listener) when isAgEndPoint is set.
+        /// </summary>
+        public Server(string name, string groupId, bool isAgEndPoint)
+            : this(name, groupId)
+        {
+            IsAgEndPoint = isAgEndPoint;
+        }
+
         public string Name { get; }
 
         public string GroupId { get; }

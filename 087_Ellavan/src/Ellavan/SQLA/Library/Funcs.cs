@@ -26,6 +26,14 @@ namespace Ellavan.SQLA.Library
             return Path.Combine(Path.GetDirectoryName(typeof(Funcs).Assembly.Location), fileName);
         }
 
+        /// <summary>
+        /// The folder name the collected changes are kept under.
+        /// </summary>
+        public static string GetChangesName()
+        {
+            return "Changes";
+        }
+
         public static string UnescapeString(string value)
         {
             return AD_Utils.UnescapeString(value);

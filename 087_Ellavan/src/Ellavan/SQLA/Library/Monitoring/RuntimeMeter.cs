@@ -5,7 +5,7 @@ namespace Ellavan.SQLA.Library.Monitoring
 {
     public interface IMeter : IDisposable
     {
-        void Execute(Action action);
+        void Execute(Action action, int count);
     }
 
     /// <summary>
@@ -23,7 +23,10 @@ namespace Ellavan.SQLA.Library.Monitoring
             this.category = category;
         }
 
-        public void Execute(Action action)
+        /// <summary>
+        /// Runs the action, timing it as count runs.
+        /// </summary>
+        public void Execute(Action action, int count)
         {
             total.Start();
             try
@@ -33,7 +36,7 @@ namespace Ellavan.SQLA.Library.Monitoring
             finally
             {
                 total.Stop();
-                count++;
+                this.count += count;
             }
         }
 

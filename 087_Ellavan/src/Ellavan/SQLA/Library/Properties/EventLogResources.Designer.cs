@@ -56,6 +56,30 @@ namespace Ellavan.SQLA.Library.Properties
             }
         }
 
+        public static string LoadChangesFailed
+        {
+            get
+            {
+                return ResourceManager.GetString("LoadChangesFailed", resourceCulture);
+            }
+        }
+
+        public static string MO_NET_PATH_NOT_AVAILABLE
+        {
+            get
+            {
+                return ResourceManager.GetString("MO_NET_PATH_NOT_AVAILABLE", resourceCulture);
+            }
+        }
+
+        public static string CANT_LOAD_DDL_BUFFER
+        {
+            get
+            {
+                return ResourceManager.GetString("CANT_LOAD_DDL_BUFFER", resourceCulture);
+            }
+        }
+
         public static string MO_NOT_CONTAIN_ELEMENTS
         {
             get
