@@ -5,6 +5,11 @@ using System.Configuration;
 /// </summary>
 internal sealed class ThrottlingConfigElement : ConfigurationElement
 {
+    // System.Configuration makes the element with this constructor when the section is read.
+    public ThrottlingConfigElement()
+    {
+    }
+
     /// <summary>
     /// Initializes a new instance of the <see cref="ThrottlingConfigElement"/> class.
     /// </summary>

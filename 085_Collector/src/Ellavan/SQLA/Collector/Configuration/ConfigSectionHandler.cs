@@ -7,6 +7,11 @@ using System.Configuration;
 /// </summary>
 internal sealed class LoggerElement : ConfigurationElement
 {
+    // System.Configuration makes the element with this constructor when the section is read.
+    public LoggerElement()
+    {
+    }
+
     /// <summary>
     /// Sets values through the indexer, so an instance built in code carries these values instead
     /// of the declared defaults.
