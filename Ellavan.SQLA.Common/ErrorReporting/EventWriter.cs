@@ -44,6 +44,11 @@ namespace Ellavan.SQLA.Common.ErrorReporting
         }
 
         /// <summary>
+        /// The task (notifier) the writer reports for.
+        /// </summary>
+        public string TaskId => task;
+
+        /// <summary>
         /// Names the managed object in the events written from now on.
         /// </summary>
         public void Configure(string name, IScopeProvider scopeProvider)

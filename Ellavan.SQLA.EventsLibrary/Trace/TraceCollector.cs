@@ -50,6 +50,11 @@ namespace Ellavan.SQLA.EventsLibrary.Trace
             this.cancellationToken = cancellationToken;
         }
 
+        /// <summary>
+        /// The notifier the collector reads for: the task its event writer reports for.
+        /// </summary>
+        private string NotifierId => eventWriter?.TaskId ?? config.SessionName;
+
         public event EventHandler<ProcessEventArgs> CompleteEvent;
 
         public event EventHandler<CompleteCollectEventArgs> CompleteCollect;
@@ -98,7 +103,7 @@ namespace Ellavan.SQLA.EventsLibrary.Trace
                 }
                 results.Add(result);
             }
-            CompleteCollect?.Invoke(this, new CompleteCollectEventArgs { NotifierId = config.SessionName, CollectResults = results });
+            CompleteCollect?.Invoke(this, new CompleteCollectEventArgs { NotifierId = NotifierId, CollectResults = results });
         }
 
         private TracePosition Read(Registration registration)
@@ -127,7 +132,7 @@ namespace Ellavan.SQLA.EventsLibrary.Trace
             foreach (var record in registration.Processor.TakeRecords())
                 CompleteEvent?.Invoke(this, new ProcessEventArgs
                 {
-                    HotifierId = config.SessionName,
+                    HotifierId = NotifierId,
                     SourceInfo = registration.Source,
                     PositionInfo = position,
                     Change = record
