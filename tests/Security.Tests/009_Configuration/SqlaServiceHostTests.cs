@@ -104,6 +104,35 @@ namespace Security.Tests.SqlaServiceHost
             }
         }
 
+        sealed class EventWriterSpy : Ellavan.Common.Sit.Status.EventViewer.ISitEventWriter
+        {
+            public readonly System.Collections.Generic.List<string> Events = new System.Collections.Generic.List<string>();
+
+            public void WriteStatusChanged(string containerName, string itemName, StatusLevel level, string message) =>
+                Events.Add(containerName + "/" + itemName + ":" + level);
+        }
+
+        [Fact]
+        public void AChangedLevelIsReportedAfterTheDelayOrAtOnceWhenForced()
+        {
+            var writer = new EventWriterSpy();
+            var manager = new Ellavan.SQLA.Sit.Manager.SqlaSitManagerService(new Ellavan.Common.Sit.Tracer.TracerStub(), null,
+                FunctionCreationPolicy.Create<Ellavan.Common.Sit.Status.EventViewer.ISitEventWriter>(() => writer), type => true,
+                false, TimeSpan.FromHours(1), new Ellavan.Common.Sit.Cancellation.SitCancellationTokenSource());
+            var id = Guid.NewGuid();
+            var container = new ContainerKey(id, "Finance SQL");
+            var state = new StatusState();
+            state.ContainersStatusesLevels[container] = StatusLevel.Information;
+            state.ItemsStatusesLevels[new ItemKey(container, "SQL01")] = StatusLevel.Error;
+
+            manager.Report(state, new Guid[0]);
+            Assert.Empty(writer.Events);
+            manager.Report(state, new[] { id });
+            Assert.Equal(new[] { "Finance SQL/SQL01:Error" }, writer.Events);
+            manager.Report(state, new[] { id });
+            Assert.Single(writer.Events);
+        }
+
         [Fact]
         public void SitServiceRefusesItsCalculatorBeforeStart()
         {
