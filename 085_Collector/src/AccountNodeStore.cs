@@ -1,3 +1,4 @@
+using AccountInfo = Ellavan.SQLA.Common.ScopeProvider.AccountInfo;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -47,7 +48,7 @@ internal sealed class AccountNodeStore : IAccountStore
 
                         // Storing the item node persists both a newly created item node and its
                         // replaced account child in one call.
-                        _configServer.Store(accountsParentNode);
+                        _configServer.Store(accountsParentNode, EnumStoreMode.esmUpdate);
                     }
                 }
 
@@ -101,7 +102,7 @@ internal sealed class AccountNodeStore : IAccountStore
     }
 
 
-    public void DeleteItems(IEnumerable<ItemKey> items)
+    public void RemoveAccounts(IEnumerable<ItemKey> items)
     {
         lock (_lockObject)
         {
@@ -203,7 +204,7 @@ internal sealed class AccountNodeStore : IAccountStore
 
                     // Each created step is stored at once, so a failure further down leaves the
                     // steps made so far in the tree.
-                    _configServer.Store(parentNode);
+                    _configServer.Store(parentNode, EnumStoreMode.esmUpdate);
                 }
 
                 parentNode = repositoryRootNode;

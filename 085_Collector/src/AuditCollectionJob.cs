@@ -20,7 +20,7 @@ using Ellavan.SQLA.Library.DatabaseManagment;
 using Ellavan.SQLA.Library.DataClassification;
 using Ellavan.SQLA.Library.ServerSessions.Version2;
 using Ellavan.SQLA.Sit.Manager;
-using CancellationToken = Ellavan.SQLA.Common.CancellationToken;
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 
 /// <summary>
 /// Runs one audit task for the container: initializes task state, connects, collects in parallel,
@@ -298,7 +298,7 @@ internal sealed class AuditCollectionJob : IDisposable
 		// Without error-throttling configuration the cache time frame is zero.
 		if (config?.ErrorsThrottling != null)
 		{
-			timeFrame = TimeSpan.FromMilliseconds(config.ErrorsThrottling.TimeFrame);
+			timeFrame = TimeSpan.FromMilliseconds(config.ErrorsThrottling.ThrottlingInterval);
 		}
 
 		// Unknown task types pass a null cache to health.
@@ -572,7 +572,7 @@ internal sealed class AuditCollectionJob : IDisposable
 		bool restoreRequired = IsOperationSupported(OperationType.RestoreBackup);
 		if (restoreRequired)
 		{
-			notifierList.Add(RestoreHistoryCollector.NotifierId);
+			notifierList.Add(RestoreHistoryCollector.TaskId);
 		}
 
 		IEnumerable<string> result = notifierList;

@@ -281,12 +281,12 @@ internal sealed class DatabaseScopeScanner
         {
             if (AD_Utils.IsInWildcards(databaseName, rule.DatabaseName))
             {
-                if (rule.Type == DMLRuleType.DenyRule)
+                if (rule.Type == DMLRuleType.Exclude)
                 {
                     return result;
                 }
 
-                if (rule.Type == DMLRuleType.AllowRule)
+                if (rule.Type == DMLRuleType.Include)
                 {
                     allowsWholeDatabase = true;
                 }
@@ -314,19 +314,19 @@ internal sealed class DatabaseScopeScanner
                         bool audited = allowsWholeDatabase;
                         if (!audited)
                         {
-                            audited = matchingRules.Any((DMLRule rule) => rule.Type == DMLRuleType.AllowRule && MatchesTableAndColumn(rule, qualifiedTable, column));
+                            audited = matchingRules.Any((DMLRule rule) => rule.Type == DMLRuleType.Include && MatchesTableAndColumn(rule, qualifiedTable, column));
                         }
 
                         if (audited)
                         {
-                            audited = !matchingRules.Any((DMLRule rule) => rule.Type == DMLRuleType.DenyRule && MatchesTableAndColumn(rule, qualifiedTable, column));
+                            audited = !matchingRules.Any((DMLRule rule) => rule.Type == DMLRuleType.Exclude && MatchesTableAndColumn(rule, qualifiedTable, column));
                         }
 
                         if (audited)
                         {
-                            if (!result.ais().Contains(qualifiedTable))
+                            if (!result.GetObjectNames().Contains(qualifiedTable))
                             {
-                                result.ais().Add(qualifiedTable);
+                                result.GetObjectNames().Add(qualifiedTable);
                             }
                         }
                     }
@@ -334,7 +334,7 @@ internal sealed class DatabaseScopeScanner
             }
         }
 
-        result.SetEnabled(result.ais().Any());
+        result.SetEnabled(result.GetObjectNames().Any());
         return result;
     }
 

@@ -1,3 +1,4 @@
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 using System;
 using System.IO;
 using System.Linq;
@@ -11,7 +12,6 @@ using Ellavan.Common.AuditCore.AuditArchive.Storages;
 
 using Ellavan.SQLA.Library.Monitoring;
 using Ellavan.SQLA.Library.ServerSessions;
-using Ellavan.SQLA.Library.Reporting;
 using Ellavan.SQLA.Library.ServerSessions.Version2;
 
 using Ellavan.SQLA.Common;

@@ -1,3 +1,4 @@
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -56,17 +57,19 @@ internal sealed class SessionSaveTask : ChangeNotifierBase
         return dataSavers.Keys.Where(s => s.IsAgEndPoint || !s.IsAgMember);
     }
 
-    protected override string GetBuffersFolderPath()
+    protected override string CreateTempFolderPath()
     {
         return Task.GetBuffersPath();
     }
 
     protected override OmitActionType GetOmitAction()
     {
-        return OmitActionType.CheckIfServerNameContains;
+        return OmitActionType.Changes;
     }
 
-    public override string NotifierId => Constants.OnDemandAuditingTaskType;
+    public const string TaskId = Constants.OnDemandAuditingTaskType;
+
+    public override string NotifierId => TaskId;
 
     protected override string GetProcessorId()
     {
@@ -87,7 +90,7 @@ internal sealed class SessionSaveTask : ChangeNotifierBase
             // Snapshots are collected before sessions are saved, because SaveSessions finalizes
             // the current session state.
             var loader = new SnapshotCollectionJob(Task, dataSavers.Values.ToList(), Events, Connections, CancelToken);
-            loader.Run();
+            loader.Execute();
 
             // An empty scope only writes a warning; sessions are still saved, which with no savers
             // does nothing.
@@ -111,7 +114,7 @@ internal sealed class SessionSaveTask : ChangeNotifierBase
         }
     }
 
-    protected override IEnumerable<ChangeContext> LoadChanges(IServer server)
+    protected override IEnumerable<ChangeContext> GetChangeDetails(IServer server)
     {
         var dataSaver = dataSavers[server];
         return LoadChanges(dataSaver);

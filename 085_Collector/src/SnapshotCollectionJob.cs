@@ -3,13 +3,14 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using Ellavan.SQLA.Common;
 using Ellavan.SQLA.Common.ErrorReporting;
 using Ellavan.SQLA.Library;
 using Ellavan.SQLA.Library.DatabaseManagment;
 using Ellavan.SQLA.Library.ServerSessions.Version2;
 using Ellavan.SQLA.Library.SQLSnapshot;
 using Ellavan.SQLA.Library.TxtConfig;
-using CancellationToken = Ellavan.SQLA.Common.CancellationToken;
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 
 /// <summary>
 /// Collects snapshots for every data saver in parallel on the thread pool and waits for all of them

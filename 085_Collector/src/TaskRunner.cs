@@ -6,12 +6,11 @@ using System.Linq;
 using System.Threading;
 using Ellavan.AuditCore;
 using Ellavan.Interop.PublicTypes;
-using Ellavan.Interop.PublicTypes.Client.StateManager;
 using Ellavan.SQLA.Common;
 using Ellavan.SQLA.Common.ErrorReporting;
 using Ellavan.SQLA.Common.StateProvider;
 using Ellavan.SQLA.Library.ServerSessions.Version2;
-using CancellationToken = Ellavan.SQLA.Common.CancellationToken;
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 
 internal sealed class TaskRunner
 {
@@ -52,6 +51,13 @@ internal sealed class TaskRunner
         }
 
         new Thread(SetStatesInBackground) { IsBackground = true, Name = "Background thread to set agent\\targets state" }.Start();
+    }
+
+    /// <summary>
+    /// Publishes the run's task state: the agent's and each target's.
+    /// </summary>
+    public void ComputeMessage(IList<Ellavan.SQLA.Common.ErrorReporting.Common.Event> events, TaskState state) {
+        PublishState(state.State, state.Targets.ToDictionary(t => t.Name, t => t.State, StringComparer.OrdinalIgnoreCase));
     }
 
     public void PublishState(State agentState, IDictionary<string, State> targetStates) {
@@ -130,7 +136,7 @@ internal sealed class TaskRunner
                         targetsNode.Dispose();
                 }
 
-                _configServer.Store(nodeAgent, EnumStoreMode.COMMIT_MODE_WRITE_IF_EXIST);
+                _configServer.Store(nodeAgent, EnumStoreMode.esmUpdate);
                 Trace.TraceInformation("[StateSetter] updated status for agent " + _agentName + " to '" + agentStateMessage + "' with timestamp " + timeStamp);
             }
             finally {

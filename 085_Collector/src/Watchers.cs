@@ -1,3 +1,4 @@
+using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 using System;
 using System.Diagnostics;
 using System.Collections.Generic;
@@ -378,7 +379,7 @@ internal sealed class RestoreHistoryCollector : ChangeNotifierBase
         return _restoreBackupCollectors.Keys;
     }
 
-    protected override string GetCheckpointsFolder()
+    protected override string CreateTempFolderPath()
     {
         // History checkpoints go in their own "History" subfolder under the task's buffers path.
         return Path.Combine(Task.GetBuffersPath(), "History");
@@ -386,12 +387,14 @@ internal sealed class RestoreHistoryCollector : ChangeNotifierBase
 
     protected override OmitActionType GetOmitAction()
     {
-        return OmitActionType.HistoryAndExcludeItemState;
+        return OmitActionType.Backup;
     }
+
+    public const string TaskId = "HistoryWatcher";
 
     public override string NotifierId
     {
-        get { return "HistoryWatcher"; }
+        get { return TaskId; }
     }
 
     protected override void OnStarting()
@@ -424,12 +427,12 @@ internal sealed class RestoreHistoryCollector : ChangeNotifierBase
         }
     }
 
-    protected override IEnumerable<ChangeContext> GetChanges(Ellavan.SQLA.Common.ScopeProvider.IServer server)
+    protected override IEnumerable<ChangeContext> GetChangeDetails(Ellavan.SQLA.Common.ScopeProvider.IServer server)
     {
         return _restoreBackupCollectors[server].GetHistoryChanges().Select(change => CreateItem(server, change));
     }
 
-    protected override void SaveCheckpoints()
+    protected override void OnAfterRunning()
     {
         // Every collector's position is saved, including those that found no changes.
         foreach (var collector in _restoreBackupCollectors.Values)
