@@ -70,6 +70,22 @@ namespace SCMLib
                 return (T)serializer.Deserialize(reader);
         }
 
+        public static object XmlStr2Obj(string xml, XmlSerializer serializer, bool throwException = false)
+        {
+            try
+            {
+                using (var reader = new StringReader(xml))
+                    return serializer.Deserialize(reader);
+            }
+            catch (Exception ex)
+            {
+                Tracer.TraceFormatInfo("Cannot read XML: {0}", ex.Message);
+                if (throwException)
+                    throw;
+                return null;
+            }
+        }
+
         public static string XmlSerialize(object data, XmlSerializer serializer)
         {
             var sb = new StringBuilder();

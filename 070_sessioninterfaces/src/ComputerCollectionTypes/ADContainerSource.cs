@@ -15,6 +15,7 @@ namespace sessioninterfaces.ComputerCollectionTypes
         private ComputerType computerType;
         private bool asynchronous;
         private List<string> excludeContainers = new List<string>();
+        private List<string> excludeServers = new List<string>();
         private int pageSize = 1000;
         private TimeSpan timeout = TimeSpan.Zero;
 
@@ -43,6 +44,15 @@ namespace sessioninterfaces.ComputerCollectionTypes
         {
             get { return excludeContainers; }
             set { excludeContainers = value; }
+        }
+
+        /// <summary>
+        /// Names of computers left out.
+        /// </summary>
+        public List<string> ExcludeServers
+        {
+            get { return excludeServers; }
+            set { excludeServers = value; }
         }
 
         public int PageSize
@@ -77,6 +87,7 @@ namespace sessioninterfaces.ComputerCollectionTypes
         {
             ADContainerSource copy = (ADContainerSource)MemberwiseClone();
             copy.excludeContainers = new List<string>(excludeContainers);
+            copy.excludeServers = new List<string>(excludeServers);
             return copy;
         }
 

@@ -64,7 +64,7 @@ namespace SCMLib.ConfigVersion
         /// </summary>
         public string WriteData(object o, XmlSerializer xs)
         {
-            return XmlHelper.Obj2XmlStr(o, xs);
+            return XmlHelper.XmlSerialize(o, xs);
         }
 
         /// <summary>

@@ -7,5 +7,6 @@ namespace SCMLib.ConfigurationManagement
     {
         public string UserName { get; set; }
         public string Password { get; set; }
+        public bool DefaultAccount { get; set; }
     }
 }

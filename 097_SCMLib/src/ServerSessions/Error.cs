@@ -17,6 +17,12 @@ namespace SCMLib.ServerSessions
             Time = time;
         }
 
+        public Error(SeverityLevel severity, string serverName, string text)
+            : this(severity, serverName)
+        {
+            Text = text;
+        }
+
         protected Error(SeverityLevel severity, string serverName)
             : this()
         {

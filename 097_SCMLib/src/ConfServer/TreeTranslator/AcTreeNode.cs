@@ -18,6 +18,11 @@ namespace SCMLib.ConfServer.TreeTranslator
             acnode = ACNodeFactory.CreateNode(name);
         }
 
+        internal AcTreeNode(IACNode node)
+        {
+            acnode = node;
+        }
+
         /// <summary>
         /// The caller decides ownership. Pass false when the node's lifetime is managed elsewhere,
         /// so disposing this wrapper leaves it alive.
@@ -112,7 +117,7 @@ namespace SCMLib.ConfServer.TreeTranslator
 
         public string BranchToXml()
         {
-            byte[] data = ACNodeFactory.MakeSerializer(NodeSerializationFormat.XML).Serialize(acnode, NodeSerializationOpts.IncludeDefaultChildren, true).GetData();
+            byte[] data = ACNodeFactory.MakeSerializer(NodeSerializationFormat.nsfXml).Serialize(acnode, NodeSerializationOpts.None, true).GetData();
             // The serializer's bytes are decoded as UTF-8 text.
             return System.Text.Encoding.UTF8.GetString(data);
         }

@@ -133,6 +133,121 @@ namespace SCMLib.ConfServer.TreeTranslator
         }
 
         /// <summary>
+        /// Writes a collection of simple values as one multi-valued attribute; a null collection
+        /// writes nothing, as WritePrimitive does.
+        /// </summary>
+        public void WriteMultiPrimitive(Type itemType, string name, System.Collections.IEnumerable values, AcTreeNode parent)
+        {
+            if (values == null)
+                return;
+
+            var atr = parent.AddAttribute(name);
+
+            switch (Type.GetTypeCode(itemType))
+            {
+                case TypeCode.Boolean:
+                    atr.SetValue(Map<bool>(values));
+                    break;
+                case TypeCode.Byte:
+                case TypeCode.UInt16:
+                case TypeCode.Int16:
+                case TypeCode.SByte:
+                case TypeCode.Int32:
+                    atr.SetValue(Map<object, int>(values, v => Convert.ToInt32(v)));
+                    break;
+                case TypeCode.Char:
+                    atr.SetValue(Map<char, string>(values, PrimitiveToStringValue));
+                    break;
+                case TypeCode.DateTime:
+                    atr.SetValue(Map<DateTime, long>(values, PrimitiveToInt64));
+                    break;
+                case TypeCode.Double:
+                    atr.SetValue(Map<double, long>(values, BitConverter.DoubleToInt64Bits));
+                    break;
+                case TypeCode.Int64:
+                    atr.SetValue(Map<long>(values));
+                    break;
+                case TypeCode.Single:
+                    atr.SetValue(Map<float, int>(values, PrimitiveToInt32));
+                    break;
+                case TypeCode.String:
+                    atr.SetValue(Map<string>(values));
+                    break;
+                case TypeCode.UInt32:
+                    atr.SetValue(Map<uint>(values));
+                    break;
+                case TypeCode.UInt64:
+                    atr.SetValue(Map<ulong>(values));
+                    break;
+                default: throw new ArgumentOutOfRangeException(itemType.ToString());
+            }
+
+            UpdateCs(parent, EnumStoreMode.Update);
+        }
+
+        /// <summary>
+        /// Reads a multi-valued attribute back as values of itemType; false when it is missing.
+        /// </summary>
+        public bool TryReadMultiPrimitive(Type itemType, string name, AcTreeNode parent, out System.Collections.IEnumerable result)
+        {
+            result = null;
+
+            IACNodeAttribute atr;
+            if (!parent.TryGetAttributeByName(name, out atr))
+                return false;
+
+            switch (Type.GetTypeCode(itemType))
+            {
+                case TypeCode.Boolean:
+                    result = atr.GetMVBool();
+                    break;
+                case TypeCode.Byte:
+                    result = Map<int, Byte>(atr.GetMVInt32(), v => (Byte)v);
+                    break;
+                case TypeCode.UInt16:
+                    result = Map<int, UInt16>(atr.GetMVInt32(), v => (UInt16)v);
+                    break;
+                case TypeCode.Int16:
+                    result = Map<int, Int16>(atr.GetMVInt32(), v => (Int16)v);
+                    break;
+                case TypeCode.SByte:
+                    result = Map<int, SByte>(atr.GetMVInt32(), v => (SByte)v);
+                    break;
+                case TypeCode.Int32:
+                    result = atr.GetMVInt32();
+                    break;
+                case TypeCode.Char:
+                    result = Map<string, char>(atr.GetMVString(), StringToPrimitive32);
+                    break;
+                case TypeCode.DateTime:
+                    result = Map<long, DateTime>(atr.GetMVInt64(), Int64ToPrimitive64);
+                    break;
+                case TypeCode.Double:
+                    result = Map<long, double>(atr.GetMVInt64(), BitConverter.Int64BitsToDouble);
+                    break;
+                case TypeCode.Int64:
+                    result = atr.GetMVInt64();
+                    break;
+                case TypeCode.Single:
+                    result = Map<int, float>(atr.GetMVInt32(), Int32ToPrimitive32);
+                    break;
+                case TypeCode.String:
+                    result = atr.GetMVString();
+                    break;
+                case TypeCode.UInt32:
+                    result = atr.GetMVUInt32();
+                    break;
+                case TypeCode.UInt64:
+                    result = atr.GetMVUInt64();
+                    break;
+                default:
+                    throw new ArgumentOutOfRangeException(itemType.ToString());
+            }
+
+            return true;
+        }
+
+        /// <summary>
         /// Returns false with result null when the attribute is missing; a present attribute of an
         /// unsupported type throws instead.
         /// </summary>
