@@ -20,6 +20,7 @@ namespace Ellavan.Win32Api
             Dacl = 0x00000004,
             Sacl = 0x00000008,
             UnprotectedSacl = 0x10000000,
+            ProtectedSacl = 0x40000000,
         }
 
         public enum SE_OBJECT_TYPE

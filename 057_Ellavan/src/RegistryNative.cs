@@ -41,6 +41,9 @@ internal static class RegistryNative
     public static extern int QueryValueEx(IntPtr hKey, string lpValueName, IntPtr lpReserved, out RegistryValueKind lpType,
                                           byte[] lpData, ref int lpcbData);
 
+    [DllImport("advapi32.dll", EntryPoint = "RegConnectRegistryW", CharSet = CharSet.Unicode)]
+    public static extern int ConnectRegistry(string lpMachineName, IntPtr hKey, out IntPtr phkResult);
+
     [DllImport("advapi32.dll", EntryPoint = "RegOpenKeyExW", CharSet = CharSet.Unicode)]
     public static extern int OpenKeyEx(IntPtr hKey, string lpSubKey, int ulOptions, REGSAM samDesired, out IntPtr phkResult);
 
