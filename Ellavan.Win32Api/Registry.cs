@@ -30,6 +30,13 @@ namespace Ellavan.Win32Api
         public static extern int RegCloseKey(IntPtr hKey);
 
         [DllImport("advapi32.dll", CharSet = CharSet.Unicode)]
+        public static extern int RegOpenKeyEx(IntPtr hKey, string lpSubKey, int ulOptions, int samDesired, out IntPtr phkResult);
+
+        [DllImport("advapi32.dll", CharSet = CharSet.Unicode)]
+        public static extern int RegQueryValueEx(IntPtr hKey, string lpValueName, IntPtr lpReserved, out int lpType,
+                                                 byte[] lpData, ref int lpcbData);
+
+        [DllImport("advapi32.dll", CharSet = CharSet.Unicode)]
         public static extern int RegLoadKey(IntPtr hKey, string lpSubKey, string lpFile);
 
         [DllImport("advapi32.dll", CharSet = CharSet.Unicode)]

@@ -415,11 +415,11 @@ namespace SCMLib.Impl
             // Older systems are checked per category through LSA.
             if (osVersion.Major >= 6)
             {
-                SCMLib.LocalPolicyEditor.AuditPolVersion auditPolVersion;
+                global::LocalPolicyEditor.AuditPolVersion auditPolVersion;
                 try
                 {
                     auditPolVersion
-                        = SCMLib.LocalPolicyEditor.AuditPolicyList.GetAuditPolVersion(realMachineName);
+                        = global::LocalPolicyEditor.AuditPolicyList.GetAuditPolVersion(realMachineName);
                 }
                 catch (ArgumentOutOfRangeException)
                 {
@@ -671,8 +671,8 @@ namespace SCMLib.Impl
             if (CTaskInfo.IsRegistryNeed(ti) || ti.Audit[ReportFlags.ScheduledTasks])
             {
                 var state = new AuditState();
-                state.Category = SCMLib.LocalPolicyEditor.AuditPolicyList.GetCategoryByCategoryName(global::SCMLib.Properties.Resources.LogonEvents);
-                state.State = global::SCMLib.LocalPolicyEditor.AuditEventOption.Success;
+                state.Category = global::LocalPolicyEditor.AuditPolicyList.GetCategoryByCategoryName(global::SCMLib.Properties.Resources.LogonEvents);
+                state.State = global::LocalPolicyEditor.AuditEventOption.Success;
                 result.Map.Add(state);
             }
 
@@ -680,8 +680,8 @@ namespace SCMLib.Impl
             {
                 var state = new AuditState();
                 state.Category
-                        = SCMLib.LocalPolicyEditor.AuditPolicyList.GetCategoryByCategoryName(global::SCMLib.Properties.Resources.PrivilegeUse);
-                state.State = global::SCMLib.LocalPolicyEditor.AuditEventOption.Success;
+                        = global::LocalPolicyEditor.AuditPolicyList.GetCategoryByCategoryName(global::SCMLib.Properties.Resources.PrivilegeUse);
+                state.State = global::LocalPolicyEditor.AuditEventOption.Success;
                 result.Map.Add(state);
             }
 
@@ -702,14 +702,14 @@ namespace SCMLib.Impl
             {
                 var state = new AuditState();
                 state.Category
-                    = SCMLib.LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.AuditRegistryName);
-                state.State = global::SCMLib.LocalPolicyEditor.AuditEventOption.Success;
+                    = global::LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.AuditRegistryName);
+                state.State = global::LocalPolicyEditor.AuditEventOption.Success;
                 result.Map.Add(state);
 
                 state = new AuditState();
                 state.Category
-                    = SCMLib.LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.AuditSACName);
-                state.State = global::SCMLib.LocalPolicyEditor.AuditEventOption.Success;
+                    = global::LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.AuditSACName);
+                state.State = global::LocalPolicyEditor.AuditEventOption.Success;
                 result.Map.Add(state);
             }
 
@@ -717,8 +717,8 @@ namespace SCMLib.Impl
             {
                 var state = new AuditState();
                 state.Category
-                    = SCMLib.LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.LogonLogoffName);
-                state.State = global::SCMLib.LocalPolicyEditor.AuditEventOption.Success;
+                    = global::LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.LogonLogoffName);
+                state.State = global::LocalPolicyEditor.AuditEventOption.Success;
                 result.Map.Add(state);
             }
 
@@ -726,14 +726,14 @@ namespace SCMLib.Impl
             {
                 var state = new AuditState();
                 state.Category
-                    = SCMLib.LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.SpecialLogonName);
-                state.State = global::SCMLib.LocalPolicyEditor.AuditEventOption.Success;
+                    = global::LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.SpecialLogonName);
+                state.State = global::LocalPolicyEditor.AuditEventOption.Success;
                 result.Map.Add(state);
 
                 state = new AuditState();
                 state.Category
-                    = SCMLib.LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.AccountManagementName);
-                state.State = global::SCMLib.LocalPolicyEditor.AuditEventOption.Success;
+                    = global::LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.AccountManagementName);
+                state.State = global::LocalPolicyEditor.AuditEventOption.Success;
                 result.Map.Add(state);
             }
 
@@ -741,8 +741,8 @@ namespace SCMLib.Impl
             {
                 var state = new AuditState();
                 state.Category
-                    = SCMLib.LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.PolicyChangeName);
-                state.State = global::SCMLib.LocalPolicyEditor.AuditEventOption.Success;
+                    = global::LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.PolicyChangeName);
+                state.State = global::LocalPolicyEditor.AuditEventOption.Success;
                 result.Map.Add(state);
             }
 
@@ -750,8 +750,8 @@ namespace SCMLib.Impl
             {
                 var state = new AuditState();
                 state.Category
-                    = SCMLib.LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.DetailFilesystemName);
-                state.State = global::SCMLib.LocalPolicyEditor.AuditEventOption.Success;
+                    = global::LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.DetailFilesystemName);
+                state.State = global::LocalPolicyEditor.AuditEventOption.Success;
                 result.Map.Add(state);
             }
 

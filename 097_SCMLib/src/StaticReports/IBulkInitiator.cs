@@ -5,7 +5,7 @@ using System;
 
 namespace SCMLib.StaticReports
 {
-    public interface IBulkInitiator
+    public interface IBulkInitiator : IDisposable
     {
         void InitBulkOperation();
     }

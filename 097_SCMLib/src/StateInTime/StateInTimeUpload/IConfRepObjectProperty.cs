@@ -7,5 +7,6 @@ namespace SCMLib.StateInTime.StateInTimeUpload
     {
         string ObjectPropertyName { get; set; }
         string ObjectOriginalPropertyName { get; set; }
+        bool IsSingleValued { get; set; }
     }
 }

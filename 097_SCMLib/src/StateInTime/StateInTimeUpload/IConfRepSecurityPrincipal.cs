@@ -5,5 +5,6 @@ namespace SCMLib.StateInTime.StateInTimeUpload
 {
     public interface IConfRepSecurityPrincipal
     {
+        System.Security.Principal.SecurityIdentifier SID { get; set; }
     }
 }

@@ -7,6 +7,11 @@ namespace SCMLib.StaticReports.DataBase
 		/// <summary>
 		/// Arguments are stored as given, with no checks, so any of them may be null.
 		/// </summary>
+		public ConfRepObjectPropertyValue(IConfRepObjectProperty ObjectProperty, string Value)
+			: this(ObjectProperty, Value, null)
+		{
+		}
+
 		public ConfRepObjectPropertyValue(IConfRepObjectProperty ObjectProperty, string Value, string BeforeValue)
 		{
 			this.ObjectProperty = ObjectProperty;

@@ -17,7 +17,7 @@ using System.Threading;
 
 namespace SCMLib.StaticReports.DataBase
 {
-    public interface IBulkDataManager
+    public interface IBulkDataManager : IDisposable
     {
         void DeleteHiddenObjects();
         void UpdateSessionDateTime(DateTime sessionDate);

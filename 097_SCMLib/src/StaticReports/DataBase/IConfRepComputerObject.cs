@@ -4,7 +4,7 @@ using SCMLib.StateInTime.StateInTimeUpload;
 
 namespace SCMLib.StaticReports.DataBase
 {
-    public interface IConfRepComputerObject
+    public interface IConfRepComputerObject : IConfRepObject2
     {
         string ComputerName { get; set; }
         int Size { get; }

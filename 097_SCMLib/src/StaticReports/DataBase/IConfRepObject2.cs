@@ -8,6 +8,7 @@ namespace SCMLib.StaticReports.DataBase
     public interface IConfRepObject2
     {
         IConfRepItem Item { get; set; }
+        IConfRepSession Session { get; set; }
         string ObjectGUID { get; set; }
         bool Hidden { get; set; }
         string ObjectType { get; set; }

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 
 namespace SCMLib.StaticReports.DataBase
 {
-    public interface IConfRepObjectValueImporter
+    public interface IConfRepObjectValueImporter : IDisposable
     {
         void Flush();
         void Import(IEnumerable<IConfRepObjectValue2> confRepObjectValueCollection);
