@@ -14,6 +14,14 @@ namespace LocalPolicyEditor
         protected string server;
         protected NetworkCredential cred;
 
+        /// <summary>
+        /// The policy of the local machine.
+        /// </summary>
+        public GranularPolicy()
+            : this(null)
+        {
+        }
+
         public GranularPolicy(string srv)
         {
             this.server = srv;

@@ -11,6 +11,12 @@ namespace SCMLib
     {
         private const string CategoryName = "Ellavan Server Collector";
 
+        // Names of the state-in-time snapshot counters (files made, snapshot taken, differences
+        // found). Their texts were not shipped, so each holds its own name.
+        public const string ExceptState = "ExceptState";
+        public const string NewState = "NewState";
+        public const string Now = "Now";
+
         internal enum QueueState
         {
             Total,

@@ -220,7 +220,7 @@ namespace SCMLib.AuditConfigurator
         public static AuditCategoryMap GetPolicyViaLsa(string serverName)
         {
             var acm = new AuditCategoryMap();
-            using (var policy = new LocalPolicyEditor.Policy(serverName, LocalPolicyEditor.Policy.AccessMask.POLICY_VIEW_AUDIT_INFORMATION))
+            using (var policy = new LocalPolicyEditor.Policy(serverName, LocalPolicyEditor.Policy.AccessMask.ViewAuditInformation))
             {
                 foreach (var t in policy.AuditEventTypes)
                 {

@@ -381,7 +381,7 @@ namespace SCMLib.Impl
                 // An exception from the worker thread is captured and rethrown here on the calling
                 // thread, wrapped as EventLogException with the original as the inner exception.
                 if (thisEx != null)
-                    throw new EventLogException(thisEx.Message, thisEx);
+                    throw new System.Diagnostics.Eventing.Reader.EventLogException(thisEx.Message, thisEx);
             }
             return collectedLogs;
         }

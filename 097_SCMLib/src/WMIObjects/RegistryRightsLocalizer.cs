@@ -5,6 +5,7 @@ using System.Text;
 using System.ComponentModel;
 using System.Resources;
 using SCMLib.Properties;
+using SCMLib.EventAnalysis.Locales;
 using System.Reflection.Emit;
 
 namespace SCMLib.WMIObjects

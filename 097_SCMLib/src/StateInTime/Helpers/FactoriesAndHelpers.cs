@@ -325,21 +325,21 @@ namespace SCMLib.StateInTime.Helpers
         /// <summary>
         /// Compares with minute precision
         /// </summary>
-        public static bool CompareWithMinutePrecision(DateTime dt1, DateTime dt2)
+        public static bool CompareWithMinutePrecision(this DateTime dt1, DateTime dt2)
         {
             // Seconds and smaller parts are ignored, so 10:15:59 and 10:15:02 on the same day are
             // treated as equal.
             return dt1.Date == dt2.Date && dt1.Hour == dt2.Hour && dt1.Minute == dt2.Minute;
         }
 
-        public static DateTime DiscardSeconds(DateTime dateTime)
+        public static DateTime DiscardSeconds(this DateTime dateTime)
         {
             // Only whole seconds are removed, so milliseconds and ticks remain; for example,
             // 10:15:42.300 becomes 10:15:00.300.
             return dateTime - TimeSpan.FromSeconds(dateTime.Second);
         }
 
-        public static string FormatItemDatabaseDisplayName(string itemName, string itemType)
+        public static string FormatItemDatabaseDisplayName(this string itemName, string itemType)
         {
             // With no type, the name is returned unchanged; any unlisted type throws.
             if (string.IsNullOrEmpty(itemType)) return itemName;

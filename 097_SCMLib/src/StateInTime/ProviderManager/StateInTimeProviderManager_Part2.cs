@@ -769,7 +769,7 @@ namespace SCMLib.StateInTime.ProviderManager
         private IServerSessionProvider CreateServerSessionProvider(string monitoringPlanId, string sessionFolder, string fileName)
         {
             // The -1 is passed as it stands. Its meaning is defined by ServerSessionProvider.
-            return new ServerSessionProvider(monitoringPlanId, fileName, new SitSessionStorage(sessionFolder, Ellavan.SessionFile.FileExtension), -1);
+            return new ServerSessionProvider(monitoringPlanId, fileName, new SitSessionStorage(sessionFolder, Globals.SessionFileExtension), -1);
         }
 
         private void ScheduleDatabaseOptimization(IContainerConfiguration container)

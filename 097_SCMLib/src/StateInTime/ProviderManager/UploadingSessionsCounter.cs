@@ -109,6 +109,21 @@ namespace SCMLib.StateInTime.ProviderManager
             });
         }
 
+        public bool IncrementIfValueIsInCondition(SCMLib.StateInTime.Library.Common.ContextTaskExecutor.SitTaskContext context, System.Func<int, bool> condition)
+        {
+            return ExecuteLocked(() => TryIncrementCore(context, condition));
+        }
+
+        public bool DecrementIfValueIsInCondition(SCMLib.StateInTime.Library.Common.ContextTaskExecutor.SitTaskContext context, System.Func<int, bool> condition)
+        {
+            return ExecuteLocked(() => TryDecrementCore(context, condition));
+        }
+
+        public bool IsAnySessions(System.Func<SCMLib.StateInTime.Library.Common.ContextTaskExecutor.SitTaskContext, bool> predicate)
+        {
+            return ExecuteLocked(() => AnyContextCore(predicate));
+        }
+
         /// <summary>
         /// Captures the result inside the locked action; default(T) is returned only if func never
         /// runs.

@@ -5,6 +5,7 @@ namespace SCMLib.StateInTime.Library.Common
     public static partial class DateTimeFunctions
     {
         public const string UnderscoreDateTimeFormat = "yyyy_MM_dd_HH_mm_ss"; // example: 2019_02_10_15_55_10
+        public const string Iso8601StringFormat = "yyyy-MM-ddTHH:mm:ssK"; // example: 2019-02-10T15:55:10Z
         public const string FullUnderscoreDateTimeFormat = "yyyy_MM_dd_HH_mm_ss_fffff"; // example: 2019_02_10_15_55_10_12345
         public static readonly DateTime Win32FileTimeMinValue = new DateTime(1601, 1, 1);
 
@@ -53,7 +54,7 @@ namespace SCMLib.StateInTime.Library.Common
             return dateTime.ToUniversalTime().ToString(FullUnderscoreDateTimeFormat);
         }
 
-        public static string DateTimeToIso8601String(DateTime dateTime)
+        public static string DateTimeToIso8601String(this DateTime dateTime)
         {
             return dateTime.ToUniversalTime().ToString(Iso8601StringFormat);
         }

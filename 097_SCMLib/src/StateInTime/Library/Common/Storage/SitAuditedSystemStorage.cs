@@ -12,6 +12,14 @@ namespace SCMLib.StateInTime.Library.Common.Storage
     /// </summary>
     public class SitAuditedSystemStorage : PermanentStorage
     {
+        /// <summary>
+        /// The storage is named by the last folder of its path.
+        /// </summary>
+        public SitAuditedSystemStorage(string path)
+            : base(path, System.IO.Path.GetFileName(path.TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar)))
+        {
+        }
+
         public override IFileStorage GetFileStorage()
         {
             throw new NotSupportedException();

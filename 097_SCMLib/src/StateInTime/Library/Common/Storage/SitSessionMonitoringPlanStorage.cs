@@ -10,6 +10,11 @@ namespace SCMLib.StateInTime.Library.Common.Storage
     /// </summary>
     public class SitSessionMonitoringPlanStorage : ConstantPathStorage
     {
+        public SitSessionMonitoringPlanStorage(string path, string name)
+            : base(path, name)
+        {
+        }
+
         #region overrides
 
         public override void Delete()
