@@ -14,6 +14,7 @@ using SCMLib.StateInTime.Library.EllavanLogging;
 using SCMLib.StateInTime.SessionProvider;
 using SCMLib.StaticReports;
 using SCMLib.StaticReports.DataBase;
+using SCMLib.StaticReports.DataBase.ConfRep.Provider;
 
 namespace SCMLib.StateInTime.ProviderManager
 {
@@ -975,7 +976,7 @@ namespace SCMLib.StateInTime.ProviderManager
         {
             return () =>
                 ExecuteWithStatus(
-                    () => ExecuteZeroSessionUpload(creationTime, prevTempDbServerSessionProviders, noZeroSessionServerProviders,
+                    () => UploadZeroSessionToDatabase(creationTime, prevTempDbServerSessionProviders, noZeroSessionServerProviders,
                         deletedStorageDbServerProviders, container, currentTempStorageDatabaseSession),
                     StatusComponent.SitManagerUploadZeroSessionToDb,
                     container.Id.ToString());
@@ -994,7 +995,7 @@ namespace SCMLib.StateInTime.ProviderManager
         {
             return () =>
                 ExecuteWithStatus(
-                    () => ExecuteLtsSessionCreation(creationTime, ltsDbServerSessionProviders, sitSessionProvider, container),
+                    () => CreateLtsSession(creationTime, ltsDbServerSessionProviders, sitSessionProvider, container),
                     StatusComponent.SitManagerCreateSessionForLts,
                     container.Id.ToString());
         }

@@ -19,7 +19,7 @@ namespace SCMLib.StateInTime.SessionProvider
         /// null and is forwarded to the base reader.
         /// </summary>
         public ItemServerSnapshotReader(string itemName, string serverName, string snapshotDir, SystemSnapshotFile fssf, Action<Action> fileOpenWrapper = null)
-            : base(snapshotDir, fssf, fileOpenWrapper)
+            : base(snapshotDir, fssf, SCMLib.TaskInfo.Version3.AuditType.AllSettings, fileOpenWrapper)
         {
             _itemName = itemName;
             _serverName = serverName; 

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 
 namespace SCMLib.StateInTime.StateInTimeUpload
 {
     public interface IBulkCopyManager
     {
+        void WriteToDatabase(DataTable[] Tables, string[] destinations);
     }
 }

@@ -328,7 +328,7 @@ namespace SCMLib.StateInTime.StorageAudit
             // known.
             if (this.IsRunning)
             {
-                if (commandsConfiguration.CommandName.Equals(StateInTimeCommands.StopUpdateCommand,
+                if (commandsConfiguration.CommandName.Equals(StateInTimeConfigStorePaths.StopCommandName,
                     StringComparison.OrdinalIgnoreCase))
                 {
                     tracer.TraceInformation("State in time; Stop update received");

@@ -185,6 +185,14 @@ namespace SCMLib.StateInTime.StorageAuditConfiguration
 
         #region Converters
 
+        private static void FlushNodeChildren(IACNode node)
+        {
+            foreach (IACNode child in node.ChildrenDict.Values.ToList())
+            {
+                node.RemoveChild(child);
+            }
+        }
+
         private static void SetStatusDateTimeCore(IACNode stateNode, DateTime statusDateTime)
         {
             // The value is stored as local time in ISO 8601, so UTC input is converted before

@@ -385,7 +385,7 @@ namespace SCMLib.StateInTime.Library.Common.ConfigurationProvider
         private static int GetSettingsValue(IACNode node, string attributeName, int defaultValue)
         {
             var attribute = node.CheckAttribute(attributeName);
-            if (attribute == null || attribute.ValueType != AttributeType.SINGLE)
+            if (attribute == null || attribute.ValueType != AttributeType.atInt32)
                 return defaultValue;
 
             // No range check is made: zero or negative stored values are returned as they are.

@@ -64,6 +64,11 @@ namespace SCMLib.StateInTime.Library.Common.Threading
 		/// The dictionary is not copied; the caller must stop using it directly after passing it
 		/// in.
 		/// </summary>
+		public ThreadSafeDictionary()
+			: this(new Dictionary<TKey, TValue>())
+		{
+		}
+
 		public ThreadSafeDictionary(IDictionary<TKey, TValue> dictionary)
 		{
 			this._dictionary = dictionary;
