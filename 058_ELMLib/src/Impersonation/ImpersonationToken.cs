@@ -9,7 +9,7 @@ namespace ELMLib.Impersonation
     {
         private readonly IntPtr _tokenHandle;
 
-        internal ImpersonationToken(IntPtr tokenHandle)
+        public ImpersonationToken(IntPtr tokenHandle)
         {
             _tokenHandle = tokenHandle;
         }

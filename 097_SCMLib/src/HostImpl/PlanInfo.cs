@@ -119,7 +119,7 @@ namespace SCMLib.HostImpl {
         /// cached token usable. Returns false when the server is unmapped or its credential has no
         /// cached token.
         /// </summary>
-        public bool TryCopyImpersonationTokenByServer(string serverName, out SCMLib.Impersonation.ImpersonationToken token)
+        public bool TryCopyImpersonationTokenByServer(string serverName, out ImpersonationToken token)
         {
             token = null;
             System.Net.NetworkCredential credential;
