@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace SCMLib.DataCollecting
 {
-    public class ErrorHandler
-    {
-    }
+    /// <summary>
+    /// Receives an error a data provider met on a record (its message, Win32 or hashed code, the
+    /// record and the provider's name); true asks the provider to trace it too.
+    /// </summary>
+    public delegate bool ErrorHandler(string message, int errorCode, RecordBuilder recordBuilder, string errSource);
 }

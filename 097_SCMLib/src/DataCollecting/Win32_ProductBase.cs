@@ -107,7 +107,7 @@ namespace SCMLib.DataCollecting
                 string msg = string.Format(Resources.SoftwareInstallationRemovalProviderError, ex.Message, key);
                 // The handler decides whether the error is also traced; its return value is used
                 // only for that.
-                if (ehp(msg, ex.GetVaildErrorCodeFromException()))
+                if (ehp(msg, ServerInfoProvider.GetVaildErrorCodeFromException(ex)))
                 {
                     Tracer.TraceFormatInfo("{0}Unknown Error while installed software enumirating: {1}, Path: [{2}] Server: {3}", Environment.NewLine, ex.ToString(), key, sourceCollectServer);
                 }
@@ -147,7 +147,7 @@ namespace SCMLib.DataCollecting
                         catch (Exception ex)
                         {
                             string msg = string.Format(Resources.SoftwareInstallationRemovalProviderError, ex.Message, rootKeyName);
-                            if (ehp(msg, ex.GetVaildErrorCodeFromException()))
+                            if (ehp(msg, ServerInfoProvider.GetVaildErrorCodeFromException(ex)))
                             {
                                 Tracer.TraceFormatInfo("{0}Unknown Error while installed software enumirating: {1}, Path: [{2}] Server: {3} , Key: {4}", Environment.NewLine, ex.ToString(), rootKeyName, sourceCollectServer, uninstallKey);
                             }

@@ -9,6 +9,11 @@ namespace SCMLib.EventLogManagement
 {
 	internal class EtwZipXmlReader : ZipReader<string>
 	{
+		public EtwZipXmlReader(string fileName)
+			: base(fileName, new StringDeserializer())
+		{
+		}
+
 		private sealed class StringDeserializer : IBinarySerializer2<string>, IBinaryProvider<string>
 		{
 			public IDisposableInputConveyer<string> GetInputConveyer(Stream stream)
