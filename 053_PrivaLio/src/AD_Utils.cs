@@ -47,6 +47,24 @@ namespace PrivaLio
             return sb.ToString();
         }
 
+        /// <summary>
+        /// Puts a backslash before each character of value that is one of charsToEscape (as in a
+        /// WMI object path: EscapeString(name, "\\\"")).
+        /// </summary>
+        public static string EscapeString(string value, string charsToEscape)
+        {
+            if (string.IsNullOrEmpty(value) || string.IsNullOrEmpty(charsToEscape))
+                return value;
+            StringBuilder sb = new StringBuilder(value.Length);
+            foreach (char c in value)
+            {
+                if (charsToEscape.IndexOf(c) >= 0)
+                    sb.Append('\\');
+                sb.Append(c);
+            }
+            return sb.ToString();
+        }
+
         public static string EscapeString(string value)
         {
             return EscapeString(value, true);

@@ -279,7 +279,7 @@ namespace SCMLib.DataCollecting
 		{
 			var collectedZones = new List<DnssrvRpcZoneW2K>();
 			IntPtr rpcHandle;
-			int errorcode = NativeMethods.Create(host_name, out rpcHandle);
+			int errorcode = DNS_Api.NativeMethods._ctor(host_name, out rpcHandle);
 			if (errorcode != 0)
 			{
 				System.Runtime.InteropServices.Marshal.ThrowExceptionForHR(errorcode);
@@ -287,7 +287,7 @@ namespace SCMLib.DataCollecting
 			IntPtr zones = IntPtr.Zero;
 			try
 			{
-				errorcode = NativeMethods.EnumZones(rpcHandle, host_name, flags, out zones);
+				errorcode = DNS_Api.NativeMethods.EnumZones(rpcHandle, host_name, flags, out zones);
 				if (errorcode != 0)
 				{
 					System.Runtime.InteropServices.Marshal.ThrowExceptionForHR(errorcode);
@@ -311,7 +311,7 @@ namespace SCMLib.DataCollecting
 			finally
 			{
 				// The handle is released even when the enumeration call fails.
-				NativeMethods.Finalizer(rpcHandle);
+				DNS_Api.NativeMethods.Finalizer(rpcHandle);
 				if (zones != IntPtr.Zero)
 				{
 					System.Runtime.InteropServices.Marshal.FreeHGlobal(zones);
@@ -364,7 +364,7 @@ namespace SCMLib.DataCollecting
 		private IntPtr QueryZoneInfoPtr(string zone, ClientMajorVersion version)
 		{
 			IntPtr rpc_handle;
-			int errorcode = NativeMethods.Create(this.Host, out rpc_handle);
+			int errorcode = DNS_Api.NativeMethods._ctor(this.Host, out rpc_handle);
 			if (errorcode != 0)
 			{
 				Marshal.ThrowExceptionForHR(errorcode);
@@ -374,11 +374,11 @@ namespace SCMLib.DataCollecting
 			{
 				if (version == 0)
 				{
-					errorcode = NativeMethods.QueryZoneInfo(rpc_handle, this.Host, zone, out zoneInformationPointer);
+					errorcode = DNS_Api.NativeMethods.QueryZoneInfo(rpc_handle, this.Host, zone, out zoneInformationPointer);
 				}
 				else if (version == ClientMajorVersion.Longhorn)
 				{
-					errorcode = NativeMethods.QueryZoneInfo2(rpc_handle, this.Host, zone, out zoneInformationPointer);
+					errorcode = DNS_Api.NativeMethods.QueryZoneInfo2(rpc_handle, this.Host, zone, out zoneInformationPointer);
 				}
 				else
 				{
@@ -392,7 +392,7 @@ namespace SCMLib.DataCollecting
 			}
 			finally
 			{
-				NativeMethods.Finalizer(rpc_handle);
+				DNS_Api.NativeMethods.Finalizer(rpc_handle);
 			}
 		}
 

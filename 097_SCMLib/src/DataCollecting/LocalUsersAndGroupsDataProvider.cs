@@ -21,7 +21,7 @@ namespace SCMLib.DataCollecting
 
         public override string NameSpace => @"root\cimv2";
 
-        public override string[] WMIClassList => new[] { Win32_UserAccount.WMIClassName, Win32_GroupUser.WMIClassName, Win32_Group.WMIClassName };
+        public override string[] WMIClassList => new[] { Win32_UserAccount.ClassName, Win32_GroupUser.ClassName, Win32_Group.ClassName };
 
         public override void Init()
         {
@@ -47,7 +47,7 @@ namespace SCMLib.DataCollecting
 
             var accounts = new Dictionary<System.Security.Principal.SecurityIdentifier, Win32_UserAccount>();
 
-            if (!IsObjMatchToOmit(Win32_UserAccount.WMIClassName))
+            if (!IsObjMatchToOmit(Win32_UserAccount.ClassName))
             {
                 try
                 {
@@ -67,20 +67,20 @@ namespace SCMLib.DataCollecting
             {
                 // An omitted class is still reported as one failed record carrying only the
                 // computer, namespace and class name.
-                RecordBuilder rb = new RecordBuilder(_serverData.ServerName, @"root\cimv2", Win32_UserAccount.WMIClassName);
+                RecordBuilder rb = new RecordBuilder(_serverData.ServerName, @"root\cimv2", Win32_UserAccount.ClassName);
                 rb.IsFailed = true;
                 yield return rb;
             }
         
-            if (IsObjMatchToOmit(Win32_Group.WMIClassName))
+            if (IsObjMatchToOmit(Win32_Group.ClassName))
             {
-                RecordBuilder rb = new RecordBuilder(_serverData.ServerName, @"root\cimv2", Win32_Group.WMIClassName);
+                RecordBuilder rb = new RecordBuilder(_serverData.ServerName, @"root\cimv2", Win32_Group.ClassName);
                 rb.IsFailed = true;
                 yield return rb;
             }
             else
             {
-                var groupErrorRecord = new RecordBuilder(_serverData.ServerName, @"root\cimv2", Win32_Group.WMIClassName);
+                var groupErrorRecord = new RecordBuilder(_serverData.ServerName, @"root\cimv2", Win32_Group.ClassName);
                 // Errors raised while enumerating groups are reported against groupErrorRecord, a
                 // bare Win32_Group record that is never yielded.
                 foreach (var group in Win32_Group.EnumLocalGroups(_serverData, new ErrorHandlerWithPredefinedProvider((msg, code) => _errorHandler(msg, code, groupErrorRecord, ToString()))))
@@ -91,9 +91,9 @@ namespace SCMLib.DataCollecting
 
                     if (!groupHasToBeIgnored)
                     {
-                        if (!IsObjMatchToOmit(Win32_GroupUser.WMIClassName))
+                        if (!IsObjMatchToOmit(Win32_GroupUser.ClassName))
                         {
-                            var memberErrorRecord = new RecordBuilder(_serverData.ServerName, @"root\cimv2", Win32_Group.WMIClassName);
+                            var memberErrorRecord = new RecordBuilder(_serverData.ServerName, @"root\cimv2", Win32_Group.ClassName);
                             var errorHandler = new ErrorHandlerWithPredefinedProvider(
                                 (msg, code) => _errorHandler(msg, code, 
                                     memberErrorRecord, 
@@ -121,7 +121,7 @@ namespace SCMLib.DataCollecting
                                     // true; either way enumeration goes on with the next member.
                                     if (_errorHandler(string.Format(Properties.Resources.LocalGroupsProvdierError, whatever.Message, group.Caption),
                                                       GetVaildErrorCodeFromException(whatever),
-                                                      new RecordBuilder(_serverData.ServerName, @"root\cimv2", Win32_UserAccount.WMIClassName),
+                                                      new RecordBuilder(_serverData.ServerName, @"root\cimv2", Win32_UserAccount.ClassName),
                                                       ToString()))
                                     {
                                         Tracer.TraceInfo(message);
@@ -146,7 +146,7 @@ namespace SCMLib.DataCollecting
                         }
                         else
                         {
-                            var rb = new RecordBuilder(_serverData.ServerName, @"root\cimv2", Win32_GroupUser.WMIClassName);
+                            var rb = new RecordBuilder(_serverData.ServerName, @"root\cimv2", Win32_GroupUser.ClassName);
                             rb.IsFailed = true;
                             yield return rb;
                         }

@@ -17,6 +17,8 @@ using SCMLib.StateInTime.Library.Common.Retry;
 using SCMLib.TaskInfo.Version3;
 using Ellavan.Registry;
 using Ellavan.WSA.Common;
+using SCMLib.Win32Api;
+using SCMLib.DataCollecting.Common;
 
 namespace SCMLib.DataCollecting
 {
@@ -394,8 +396,8 @@ namespace SCMLib.DataCollecting
 			base.Init();
 			// Forces the 64-bit registry view, so a 32-bit process reads the native keys and not
 			// the WOW64 redirected ones.
-			this.HKLM.DefaultREGSAM |= REGSAM.Wow64_64Key;
-			this.Users.DefaultREGSAM |= REGSAM.Wow64_64Key;
+			this.HKLM.DefaultREGSAM |= REGSAM.KEY_WOW64_64KEY;
+			this.Users.DefaultREGSAM |= REGSAM.KEY_WOW64_64KEY;
 			// Each key is copied from the remote machine to a file and reopened locally. A key
 			// that does not exist leaves its field null, and every user of these fields checks for
 			// null.
@@ -491,7 +493,7 @@ namespace SCMLib.DataCollecting
 			// for example C:\Users\x becomes \\server\C$\Users\x.
 			if (!this.Users.SubKeyExist(sid))
 			{
-				using (WinAPIRegistryKeyBase winAPIRegistryKeyBase2 = profileListKey.OpenSubKeyBase(sid, REGSAM.Read, false))
+				using (WinAPIRegistryKeyBase winAPIRegistryKeyBase2 = profileListKey.OpenSubKeyBase(sid, REGSAM.KEY_READ, false))
 				{
 					text = Path.Combine(winAPIRegistryKeyBase2.GetValue("profileImagePath").ToString(), "NTUSER.DAT");
 				}

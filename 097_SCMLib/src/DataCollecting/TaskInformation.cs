@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using EllaVan.Win32.TaskScheduler;
 using SCMLib.TaskScheduler.Interop;
+using SCMLib.Win32Api;
 
 namespace SCMLib.DataCollecting
 {

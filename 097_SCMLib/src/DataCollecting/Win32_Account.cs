@@ -4,6 +4,8 @@ using System.DirectoryServices;
 using System.Security.Principal;
 using PrivaLio;
 using SCMLib.ServerAnalysis;
+using SCMLib.Win32Api;
+using SCMLib.Diagnostics;
 
 namespace SCMLib.DataCollecting
 {

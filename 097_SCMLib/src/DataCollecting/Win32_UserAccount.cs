@@ -7,6 +7,7 @@ using System.Collections;
 using static SCMLib.ServerAnalysis.Native.NativeMethods;
 using SCMLib.ServerAnalysis;
 using ActiveDs;
+using SCMLib.Win32Api;
 
 namespace SCMLib.DataCollecting
 {

@@ -81,12 +81,31 @@ namespace Ellavan.Registry
         {
             get
             {
+                if (path.Length == 0)
+                    return HiveName(hive);
                 int i = path.LastIndexOf('\\');
                 return i < 0 ? path : path.Substring(i + 1);
             }
         }
 
         public override string Path { get { return path; } }
+
+        /// <summary>
+        /// The name a hive's root key has in Microsoft.Win32.RegistryKey ("HKEY_LOCAL_MACHINE").
+        /// </summary>
+        private static string HiveName(RegistryHive hive)
+        {
+            switch (hive)
+            {
+                case RegistryHive.ClassesRoot: return "HKEY_CLASSES_ROOT";
+                case RegistryHive.CurrentUser: return "HKEY_CURRENT_USER";
+                case RegistryHive.LocalMachine: return "HKEY_LOCAL_MACHINE";
+                case RegistryHive.Users: return "HKEY_USERS";
+                case RegistryHive.PerformanceData: return "HKEY_PERFORMANCE_DATA";
+                case RegistryHive.CurrentConfig: return "HKEY_CURRENT_CONFIG";
+                default: return hive.ToString();
+            }
+        }
 
         public override WinAPIRegistryKeyBase ParentBase { get { return parent; } }
 

@@ -42,7 +42,7 @@ namespace SCMLib.DataCollecting.DNS_Api
 			IntPtr handle;
 
 			//open the server.
-			int err = NativeMethods.OpenServer(server, out handle);
+			int err = NativeMethods._ctor(server, out handle);
 
 			// A nonzero result from opening the server becomes an exception before any
 			// enumeration, and no handle is released in that case.
@@ -97,7 +97,7 @@ namespace SCMLib.DataCollecting.DNS_Api
 			IntPtr result;
 
 			//open the server.
-			int err = NativeMethods.OpenServer(container.Host, out result);
+			int err = NativeMethods._ctor(container.Host, out result);
 
 			if (err != 0)
 				Marshal.ThrowExceptionForHR(err);
