@@ -5,6 +5,7 @@ using System.ServiceProcess;
 using Microsoft.Win32;
 using Ellavan.Registry;
 using Ellavan.RegistryKey;
+using Ellavan.Utils;
 using Ellavan.WSA;
 using Ellavan.WSA.Common;
 using SCMLib.DataCollecting;
@@ -145,7 +146,7 @@ namespace SCMLib.DataCollecting
                 // The copy is retried every second for up to a minute while FileNotFoundException
                 // is raised, because the saved file may not be visible through the share right
                 // away.
-                RetryHelper.ExecuteWithPeriodicRetryOnException(() => { __returnedVal = CopyHiveFileToLocalTempAndOpenItLocally(remoteKey.HiveBase, useBackupPrivilege, tempFilePathForSave, offline, server); }, "Запись ключа реестра в файл на ", 1000, 60000, _cancel ,typeof(FileNotFoundException));
+                RetryHelper.ExecuteWithPeriodicRetryOnException(() => { __returnedVal = CopyHiveFileToLocalTempAndOpenItLocally(remoteKey.HiveBase, useBackupPrivilege, tempFilePathForSave, offline, server); }, "Запись ключа реестра в файл на ", 1000, 60000, _cancel ,new[] { typeof(FileNotFoundException) });
             }
             finally
             {
@@ -174,7 +175,7 @@ namespace SCMLib.DataCollecting
 
             // The wrapper deletes the local hive copy when the returned key is disposed, so the
             // caller owns the file's lifetime.
-            return new WinAPIRegistry.WinAPIRegistryKeySatteliteDisposablesWrapper(localHiveRegistryKey, new FileRemoverOnDispose(temporaryHivePath));
+            return new WinAPIRegistry.WinAPIRegistryKeySatteliteDisposablesWrapper(localHiveRegistryKey, new IDisposable[] { new FileRemoverOnDispose(temporaryHivePath) });
         }
 
         /// <summary>
