@@ -7,6 +7,14 @@ namespace SCMLib.ServerSessions.AgentState
 	public class RemoteAgentStateLoader : ConfigLoader<Version1.RemoteAgentState>
 	{
 		/// <summary>
+		/// Files are written as version 1, the current state type.
+		/// </summary>
+		public RemoteAgentStateLoader()
+			: base(1, new ConfigSerializerProviderClass())
+		{
+		}
+
+		/// <summary>
 		/// Lazy creation without a lock, so concurrent first calls may each construct an instance.
 		/// </summary>
 		public static RemoteAgentStateLoader Instance

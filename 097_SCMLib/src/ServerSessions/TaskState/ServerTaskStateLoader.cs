@@ -12,6 +12,14 @@ namespace SCMLib.ServerSessions.TaskState
 	/// </summary>
 	public class ServerTaskStateLoader : ConfigLoader<SCMLib.ServerSessions.TaskState.Version0.ServerTaskState>
 	{
+		/// <summary>
+		/// Files are written as version 0, the only state type.
+		/// </summary>
+		public ServerTaskStateLoader()
+			: base(0, new Provider())
+		{
+		}
+
 		private sealed class Provider : ConfigSerializerProvider
 		{
 			public Provider()
