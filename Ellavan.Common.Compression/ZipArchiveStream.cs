@@ -17,6 +17,11 @@ namespace Ellavan.Common.Compression
 		private IEnumerator<System.IO.Compression.ZipArchiveEntry> _entries;
 		private Stream _current;
 
+		public ZipArchiveStream(string fileName, CompressionMode mode)
+			: this(fileName, mode, false)
+		{
+		}
+
 		/// <summary>
 		/// The stream owns the archive file and closes it on Dispose; leaveOpen does not change that.
 		/// </summary>

@@ -22,7 +22,10 @@ namespace SCMLib
 
             Level50 = 50,
 
-            Level100 = 100
+            Level100 = 100,
+
+            /// <summary>Progress of a long operation (a session saved), at the default level.</summary>
+            PROGRESS = DefaultLevel
         }
 
         private static Dictionary<string, TraceSourceId> strIdTable = new Dictionary<string, TraceSourceId>(StringComparer.Ordinal);

@@ -1,3 +1,4 @@
+using System;
 using Ellavan.AuditCore;
 
 namespace Ellavan.Interop.Interfaces
@@ -7,7 +8,7 @@ namespace Ellavan.Interop.Interfaces
     /// summary data nodes), the recipients and the changes as configuration nodes, and sends,
     /// answering with a result node (status, status_code, invalid_addresses).
     /// </summary>
-    public interface IEmailNotificationClient
+    public interface IEmailNotificationClient : IDisposable
     {
         uint MaxChangesPerProcessingChunk();
 

@@ -101,5 +101,13 @@ namespace EmailNotificationClient
             subject = null;
             body = null;
         }
+
+        /// <summary>
+        /// Nothing is held open between sends; what was gathered is dropped.
+        /// </summary>
+        public void Dispose()
+        {
+            Clear();
+        }
     }
 }

@@ -17,6 +17,10 @@ namespace SCMLib.AuditConfigurator
         /// <param name="state">
         /// The state.
         /// </param>
+        public AuditState()
+        {
+        }
+
         public AuditState(Guid category, LocalPolicyEditor.AuditEventOption state)
         {
             // Category holds either a top-level category GUID or a subcategory GUID.

@@ -195,11 +195,11 @@ namespace SCMLib.Impl
             if (_options.UseDotNetToCollectEventLogs)
                 if (timeInterval != null)
                 {
-                    var eventCollector = new NewEventLogCollector.DotNetECRunnerForWindows(machineName, _taskInfo,
+                    var dotNetCollector = new NewEventLogCollector.DotNetECRunnerForWindows(machineName, _taskInfo,
                         _reallyUseHostName, credential, cancellation, _options.PercentageEventLogSizeToUsePreExport);
                     try
                     {
-                        return eventCollector.EventCollect(timeInterval, checkPoints, resultFileNamePrefix, errors);
+                        return dotNetCollector.EventCollect(timeInterval, checkPoints, resultFileNamePrefix, errors);
                     }
                     catch (OperationCanceledException)
                     {
@@ -406,7 +406,7 @@ namespace SCMLib.Impl
 
             // The set is keyed by Category only, through AuditStateComparer. One entry per
             // category is kept, and lookups ignore State.
-            var compPolMap = new HashSet20<AuditState>(new AuditStateComparer());
+            var compPolMap = new SCMLib.Streams.Util.HashSet20<AuditState>(new AuditStateComparer());
 
             var osVersion
                 = Funcs.GetOsVersion(realMachineName);

@@ -6,6 +6,7 @@ using Resources=SCMLib.Properties.Resources;
 using SCMLib.ServerAnalysis;
 using SCMLib.ServerSessions.Version4;
 using SCMLib.ConfigVersion;
+using TimeInterval = SCMLib.TaskInfo.Version3.TimeInterval;
 
 namespace SCMLib.ServerSessions
 {

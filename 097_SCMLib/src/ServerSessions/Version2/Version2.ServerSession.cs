@@ -9,6 +9,9 @@ using SCMLib.ServerSessions.Version0;
 
 namespace SCMLib.ServerSessions.Version2
 {
+    // A version 2 session lists its event log files as version 0 entries (the version 3 converter reads them so).
+    using EventLogFile = SCMLib.ServerSessions.Version0.EventLogFile;
+
     /// <summary>
     /// Represent session (snapshot item) registered in snapshot directory.
     /// Defines snapshot items ordering by start time. 

@@ -71,6 +71,22 @@ namespace SCMLib.TaskInfo.Version3
             return audit == null ? 0UL : audit.flags.Aggregate(0UL, (bits, f) => bits | (ulong)f);
         }
 
+        /// <summary>
+        /// True when any area is set.
+        /// </summary>
+        public static explicit operator bool(AuditType audit)
+        {
+            return (ulong)audit != 0;
+        }
+
+        /// <summary>
+        /// Every area that is not set.
+        /// </summary>
+        public static AuditType operator ~(AuditType a)
+        {
+            return FromBits(~(ulong)a);
+        }
+
         public static AuditType operator |(AuditType a, AuditType b)
         {
             return FromBits((ulong)a | (ulong)b);
