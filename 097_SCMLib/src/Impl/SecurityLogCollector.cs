@@ -15,6 +15,7 @@ using SCMLib.EventAnalysis.Streams;
 using SCMLib.ThreadManagement;
 using SCMLib.TaskInfo.Version3;
 using SCMLib.Properties;
+using SCMLib.Privileges;
 
 #region Aliases
 using LogType = SCMLib.AuditConfigurator.LogType;

@@ -129,7 +129,7 @@ namespace SCMLib.Throttling
 		private void SetThreadPause(int rate)
 		{
 			// The helper process must match this process's bitness to act on its threads.
-			var hostProcessPlatform = IntPtr.Size == 4 ? HostProcessPlatform.X86 : HostProcessPlatform.X64; 
+			var hostProcessPlatform = IntPtr.Size == 4 ? HostProcessPlatform.x86 : HostProcessPlatform.x64; 
 
 			// The helper and its remote object are created once and reused; later calls only
 			// change the rate.
@@ -219,7 +219,7 @@ namespace SCMLib.Throttling
 					ReleaseThreadPause();
 				}
 
-				if (this._jobHandle != IntPtr.Zero) UFunctions.CloseHandle(this._jobHandle);
+				if (this._jobHandle != IntPtr.Zero) CpuLimiter.NativeMethods.CloseHandle(this._jobHandle);
 
 				this._disposed = true;
 			}
