@@ -212,7 +212,7 @@ namespace SCMLib
 				{
 					// The same length variables are passed to every computer, so after a retry
 					// they hold the sizes reported by an earlier machine.
-					if ( AdvApiWrapper.NativeMethods.LookupAccountSid( computer, bytes, name0, ref cchName, domainName, ref cchDomainName, out sidType ) )
+					if ( SCMLib.ServerAnalysis.Native.NativeMethods.AdvApiWrapper.LookupAccountSid( computer, bytes, name0, ref cchName, domainName, ref cchDomainName, out sidType ) )
 					{
 						retVal = true;
 						break;
@@ -227,7 +227,7 @@ namespace SCMLib
 						domainName.EnsureCapacity( ( int ) cchDomainName );
 						name0.EnsureCapacity( ( int ) cchName );
 
-						if ( AdvApiWrapper.NativeMethods.LookupAccountSid( computer, bytes, name0, ref cchName, domainName, ref cchDomainName, out sidType ) )
+						if ( SCMLib.ServerAnalysis.Native.NativeMethods.AdvApiWrapper.LookupAccountSid( computer, bytes, name0, ref cchName, domainName, ref cchDomainName, out sidType ) )
 						{
 							retVal = true;
 							break;

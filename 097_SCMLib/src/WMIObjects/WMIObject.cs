@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using SCMLib.Logging;
 
 namespace SCMLib.WMIObjects
 {

@@ -15,6 +15,13 @@ namespace SCMLib.WMIObjects
         private string _propertyOldValue;
       
       /// <summary>
+      /// A property with no name or value yet (a slot a lookup fills).
+      /// </summary>
+      public WMIObjectProperty()
+      {
+      }
+
+      /// <summary>
       /// Old value stays null until SetStrOldValue is called.
       /// </summary>
       public WMIObjectProperty(string strPropName, string strPropValue)

@@ -92,7 +92,7 @@ namespace EllaVan.Win32.TaskScheduler
             {
                 // Each read builds a new wrapper, so two reads of Current for the same element
                 // give distinct objects.
-                get { return CreateAction((IAction) enumerator.Current); }
+                get { return Action.CreateAction((IAction) enumerator.Current); }
             }
 
             object System.Collections.IEnumerator.Current
@@ -135,6 +135,10 @@ namespace EllaVan.Win32.TaskScheduler
     /// </summary>
     internal sealed partial class ExecAction : Action
     {
+        internal ExecAction(IExecAction iAction) : base(iAction)
+        {
+        }
+
         /// <summary>Gets the path to an executable file.</summary>
         /// <value>The path to an executable file.</value>
         public string Path

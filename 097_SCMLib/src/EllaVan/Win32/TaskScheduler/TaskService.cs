@@ -84,7 +84,7 @@ namespace EllaVan.Win32.TaskScheduler
         /// </summary>
         public static Version GetLocalVersion()
         {
-            using (var local = new TaskService(null))
+            using (var local = new TaskService((string)null))
                 return local.GetVersion();
         }
 
