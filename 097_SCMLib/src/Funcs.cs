@@ -191,7 +191,7 @@ namespace SCMLib
             return (Convert.ToUInt64(value, CultureInfo.InvariantCulture) & bitsToCheck) != 0;
         }
 
-        public static string Formatter(string format, params object[] arg)
+        public static string Formatter(this string format, params object[] arg)
         {
             return CultureFormatter(CultureInfo.InvariantCulture, format, arg);
         }

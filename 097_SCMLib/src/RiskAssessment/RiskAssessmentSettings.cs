@@ -6,6 +6,8 @@ using SCMLib.ConfigurationManagement;
 using SCMLib.StateInTime.Library;
 using SCMLib.StateInTime.Library.EllavanLogging;
 using SCMLib.RiskAssessment.Calculators;
+using EllaVan.CommonHelper.IO;
+using Ellavan.Interop.Storages;
 
 namespace SCMLib.RiskAssessment
 {

@@ -110,7 +110,7 @@ namespace SCMLib.Impl.NewEventLogCollector
                 // The trace source id is thread-local, so it is captured here and reassigned
                 // inside the new thread.
                 string threadLocalSourceIdagent = Tracer.ThreadLocalSourceId;
-                Thread thread = new Thread(delegate
+                Thread thread = new Thread(delegate ()
                 {
                     try
                     {
@@ -235,11 +235,11 @@ namespace SCMLib.Impl.NewEventLogCollector
                     EventRecord firstEvent = null;
 
                     bool ok = eventReader.TryGetEventLogInfo(
-                        eventLogName: filter.EventLogName,
+                        logPath: filter.EventLogName,
                         pathType: PathType.LogName,
-                        handleException: makeCause,
-                        eventLogInfo: out eventLogInfo,
-                        firstEvent: out firstEvent);
+                        processLogAccessException: makeCause,
+                        logInfo: out eventLogInfo,
+                        newestRecord: out firstEvent);
 
                     if (!ok) continue;
 
@@ -252,7 +252,7 @@ namespace SCMLib.Impl.NewEventLogCollector
                         if (filter.FromTimeBorder == DateTime.MinValue)
                         {
                             eventLogFile = eventReader.GetEventLogInitialPosition(
-                                eventLogName: filter.EventLogName,
+                                logPath: filter.EventLogName,
                                 pathType: PathType.LogName);
                         }
                         else if (IsItPossibleToQueryEventByBookmark(filter.EventLogName, lastEventLogInfos, eventLogInfo, firstEvent))

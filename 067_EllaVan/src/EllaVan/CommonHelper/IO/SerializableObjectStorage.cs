@@ -29,6 +29,17 @@ namespace EllaVan.CommonHelper.IO
         }
 
         /// <summary>
+        /// Writes the object to the file, replacing what was there.
+        /// </summary>
+        public void Write(T obj)
+        {
+            using (var stream = new FileStream(this.filePath, FileMode.Create, FileAccess.Write, FileShare.None))
+            {
+                this.serializer.Serialize(stream, obj);
+            }
+        }
+
+        /// <summary>
         /// Nothing is held open between reads.
         /// </summary>
         public void Dispose()
