@@ -92,7 +92,7 @@ namespace SCMLib.DataCollecting
 			{
 				while (enumerator2.MoveNext())
 				{
-					Win32_Class product = enumerator2.Current;
+					RecordBuilder product = (RecordBuilder)(Win32_Class)enumerator2.Current;
 					// Every product is checked against the omit list one at a time. A product that
 					// matches is still returned, but marked as failed.
 					product.IsFailed = this.IsObjMatchToOmit(product);

@@ -4,6 +4,11 @@ namespace SCMLib.DataCollecting
 {
     internal class TerminalServicesDataProvider : WMIDataProvider
     {
+        public TerminalServicesDataProvider(string computerName, System.Net.NetworkCredential credential, ErrorHandler handler, SCMLib.Omits.OmitCollectList omits, Ellavan.WSA.Common.ICancellationToken cancellationToken)
+            : base(computerName, credential, handler, "Win32_TerminalServiceSetting", omits, cancellationToken)
+        {
+        }
+
         public override void Init()
         {
             base.Init();

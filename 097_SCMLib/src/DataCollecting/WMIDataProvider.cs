@@ -19,6 +19,14 @@ namespace SCMLib.DataCollecting
 
 		private List<string> _classList = new List<string>();
 
+		/// <summary>
+		/// Every instance of each listed class (no condition).
+		/// </summary>
+		public WMIDataProvider(string computerName, NetworkCredential credential, ErrorHandler handler, string wmiClass, OmitCollectList omits, ICancellationToken cancellationToken)
+			: this(computerName, credential, handler, wmiClass, omits, null, cancellationToken)
+		{
+		}
+
 		public WMIDataProvider( string computerName, NetworkCredential credential, ErrorHandler handler, string wmiClass, OmitCollectList omits, string query, ICancellationToken cancellationToken)
 			: base(computerName, handler, omits, cancellationToken) 
         {

@@ -14,6 +14,11 @@ namespace SCMLib.DataCollecting
 	{
 		public const string className = "Win32_NonMSIProduct";
 
+		public Win32_NonMSIProduct(WinAPIRegistryKeyBase key, string sourceCollectServer)
+			: base(key, sourceCollectServer)
+		{
+		}
+
 		public override string ClassName => af.xh(-1182991538);
 
 		/// <summary>
@@ -60,6 +65,11 @@ namespace SCMLib.DataCollecting
 	internal class Win32_Product : Win32_ProductBase
 	{
 		public const string className = "win32_product";
+
+		public Win32_Product(WinAPIRegistryKeyBase key, string sourceCollectServer)
+			: base(key, sourceCollectServer)
+		{
+		}
 
 		public override string ClassName => af.xh(-1182992180);
 
