@@ -112,7 +112,7 @@ namespace SCMLib.DataCollecting.DHCP
 
                 if (firstEnqueued.Change != null)
                 {
-                    if (MatchChanges(firstEnqueued.Change, change.Change, false))
+                    if (MatchChanges(firstEnqueued.Change.Change, change.Change, false))
                     {
                         // A queued 107 opens a multi-step creation: a 106 is queued, then a 116
                         // once a 106 is at index 1. A 108 ends the sequence, so the queue is
@@ -144,13 +144,13 @@ namespace SCMLib.DataCollecting.DHCP
 
                         // A remove that matches a queued modify has its details combined into the
                         // queued change and is not written separately.
-                        if (firstEnqueued.Change.ChangeType == ChangeType.modify && change.Change.ChangeType == ChangeType.remove)
+                        if (firstEnqueued.Change.Change.ChangeType == ChangeType.modify && change.Change.ChangeType == ChangeType.remove)
                         {
-                            DetailCombiner.CombineDetails(firstEnqueued.Change, change.Change);
+                            DetailCombiner.CombineDetails(firstEnqueued.Change.Change, change.Change);
                             return false;
                         }
 
-                        if (firstEnqueued.Change.ChangeType == ChangeType.modify && change.Change.ChangeType == ChangeType.user)
+                        if (firstEnqueued.Change.Change.ChangeType == ChangeType.modify && change.Change.ChangeType == ChangeType.user)
                         {
                             _enqueuedChanges.Add((change, ev));
                             return false;
@@ -163,12 +163,12 @@ namespace SCMLib.DataCollecting.DHCP
                 // two parts. The queued change becomes a rename whose "IP Address" detail goes
                 // from the 145 path's last segment to the 147 path's last segment.
                 if (firstEnqueued.Change != null && firstEnqueued.ParsedEvent.EventId == 147 && ev.EventId == 145 &&
-                    MatchChanges(firstEnqueued.Change, change.Change, true))
+                    MatchChanges(firstEnqueued.Change.Change, change.Change, true))
 
                 {
                     //they are the same event, just came separately
 
-                    var modChange = firstEnqueued.Change;
+                    var modChange = firstEnqueued.Change.Change;
 
                     //fixing the detail
                     modChange.ChangeType = ChangeType.rename;

@@ -239,6 +239,17 @@ namespace SCMLib.DataCollecting.DHCP
             Value4 = Funcs.UnescapeString(val);
         }
 
+        /// <summary>
+        /// The scope event of an event already parsed: its parts copied, then the scope and the
+        /// raw fields read as SetLine reads them.
+        /// </summary>
+        public DhcpScopeEvent(ParsedEventBase peb)
+            : base(peb)
+        {
+            InitScope();
+            StoreEventData();
+        }
+
         public override void SetLine(string line)
         {
             // strParts and EventId are read only after the base parse has run, so this call must
