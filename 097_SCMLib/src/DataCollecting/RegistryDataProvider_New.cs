@@ -12,6 +12,7 @@ using Ellavan.WSA.Common;
 using PrivaLio;
 using SCMLib.HostImpl;
 using static Ellavan.Win32Api.Security;
+using Ellavan.Common.Wmi;
 
 namespace SCMLib.DataCollecting
 {
