@@ -15,6 +15,7 @@ using SCMLib.EventAnalysis.Streams;
 using SCMLib.ThreadManagement;
 using SCMLib.TaskInfo.Version3;
 using SCMLib.Properties;
+using SCMLib.Privileges;
 
 #region Aliases
 using LogType = SCMLib.AuditConfigurator.LogType;
@@ -195,11 +196,11 @@ namespace SCMLib.Impl
             if (_options.UseDotNetToCollectEventLogs)
                 if (timeInterval != null)
                 {
-                    var eventCollector = new NewEventLogCollector.DotNetECRunnerForWindows(machineName, _taskInfo,
+                    var dotNetCollector = new NewEventLogCollector.DotNetECRunnerForWindows(machineName, _taskInfo,
                         _reallyUseHostName, credential, cancellation, _options.PercentageEventLogSizeToUsePreExport);
                     try
                     {
-                        return eventCollector.EventCollect(timeInterval, checkPoints, resultFileNamePrefix, errors);
+                        return dotNetCollector.EventCollect(timeInterval, checkPoints, resultFileNamePrefix, errors);
                     }
                     catch (OperationCanceledException)
                     {
@@ -381,7 +382,7 @@ namespace SCMLib.Impl
                 // An exception from the worker thread is captured and rethrown here on the calling
                 // thread, wrapped as EventLogException with the original as the inner exception.
                 if (thisEx != null)
-                    throw new EventLogException(thisEx.Message, thisEx);
+                    throw new System.Diagnostics.Eventing.Reader.EventLogException(thisEx.Message, thisEx);
             }
             return collectedLogs;
         }
@@ -406,7 +407,7 @@ namespace SCMLib.Impl
 
             // The set is keyed by Category only, through AuditStateComparer. One entry per
             // category is kept, and lookups ignore State.
-            var compPolMap = new HashSet20<AuditState>(new AuditStateComparer());
+            var compPolMap = new SCMLib.Streams.Util.HashSet20<AuditState>(new AuditStateComparer());
 
             var osVersion
                 = Funcs.GetOsVersion(realMachineName);
@@ -415,11 +416,11 @@ namespace SCMLib.Impl
             // Older systems are checked per category through LSA.
             if (osVersion.Major >= 6)
             {
-                SCMLib.LocalPolicyEditor.AuditPolVersion auditPolVersion;
+                global::LocalPolicyEditor.AuditPolVersion auditPolVersion;
                 try
                 {
                     auditPolVersion
-                        = SCMLib.LocalPolicyEditor.AuditPolicyList.GetAuditPolVersion(realMachineName);
+                        = global::LocalPolicyEditor.AuditPolicyList.GetAuditPolVersion(realMachineName);
                 }
                 catch (ArgumentOutOfRangeException)
                 {
@@ -671,8 +672,8 @@ namespace SCMLib.Impl
             if (CTaskInfo.IsRegistryNeed(ti) || ti.Audit[ReportFlags.ScheduledTasks])
             {
                 var state = new AuditState();
-                state.Category = SCMLib.LocalPolicyEditor.AuditPolicyList.GetCategoryByCategoryName(global::SCMLib.Properties.Resources.LogonEvents);
-                state.State = global::SCMLib.LocalPolicyEditor.AuditEventOption.Success;
+                state.Category = global::LocalPolicyEditor.AuditPolicyList.GetCategoryByCategoryName(global::SCMLib.Properties.Resources.LogonEvents);
+                state.State = global::LocalPolicyEditor.AuditEventOption.Success;
                 result.Map.Add(state);
             }
 
@@ -680,8 +681,8 @@ namespace SCMLib.Impl
             {
                 var state = new AuditState();
                 state.Category
-                        = SCMLib.LocalPolicyEditor.AuditPolicyList.GetCategoryByCategoryName(global::SCMLib.Properties.Resources.PrivilegeUse);
-                state.State = global::SCMLib.LocalPolicyEditor.AuditEventOption.Success;
+                        = global::LocalPolicyEditor.AuditPolicyList.GetCategoryByCategoryName(global::SCMLib.Properties.Resources.PrivilegeUse);
+                state.State = global::LocalPolicyEditor.AuditEventOption.Success;
                 result.Map.Add(state);
             }
 
@@ -702,14 +703,14 @@ namespace SCMLib.Impl
             {
                 var state = new AuditState();
                 state.Category
-                    = SCMLib.LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.AuditRegistryName);
-                state.State = global::SCMLib.LocalPolicyEditor.AuditEventOption.Success;
+                    = global::LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.AuditRegistryName);
+                state.State = global::LocalPolicyEditor.AuditEventOption.Success;
                 result.Map.Add(state);
 
                 state = new AuditState();
                 state.Category
-                    = SCMLib.LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.AuditSACName);
-                state.State = global::SCMLib.LocalPolicyEditor.AuditEventOption.Success;
+                    = global::LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.AuditSACName);
+                state.State = global::LocalPolicyEditor.AuditEventOption.Success;
                 result.Map.Add(state);
             }
 
@@ -717,8 +718,8 @@ namespace SCMLib.Impl
             {
                 var state = new AuditState();
                 state.Category
-                    = SCMLib.LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.LogonLogoffName);
-                state.State = global::SCMLib.LocalPolicyEditor.AuditEventOption.Success;
+                    = global::LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.LogonLogoffName);
+                state.State = global::LocalPolicyEditor.AuditEventOption.Success;
                 result.Map.Add(state);
             }
 
@@ -726,14 +727,14 @@ namespace SCMLib.Impl
             {
                 var state = new AuditState();
                 state.Category
-                    = SCMLib.LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.SpecialLogonName);
-                state.State = global::SCMLib.LocalPolicyEditor.AuditEventOption.Success;
+                    = global::LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.SpecialLogonName);
+                state.State = global::LocalPolicyEditor.AuditEventOption.Success;
                 result.Map.Add(state);
 
                 state = new AuditState();
                 state.Category
-                    = SCMLib.LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.AccountManagementName);
-                state.State = global::SCMLib.LocalPolicyEditor.AuditEventOption.Success;
+                    = global::LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.AccountManagementName);
+                state.State = global::LocalPolicyEditor.AuditEventOption.Success;
                 result.Map.Add(state);
             }
 
@@ -741,8 +742,8 @@ namespace SCMLib.Impl
             {
                 var state = new AuditState();
                 state.Category
-                    = SCMLib.LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.PolicyChangeName);
-                state.State = global::SCMLib.LocalPolicyEditor.AuditEventOption.Success;
+                    = global::LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.PolicyChangeName);
+                state.State = global::LocalPolicyEditor.AuditEventOption.Success;
                 result.Map.Add(state);
             }
 
@@ -750,8 +751,8 @@ namespace SCMLib.Impl
             {
                 var state = new AuditState();
                 state.Category
-                    = SCMLib.LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.DetailFilesystemName);
-                state.State = global::SCMLib.LocalPolicyEditor.AuditEventOption.Success;
+                    = global::LocalPolicyEditor.AuditPolicyList.GetSubcategoryBySubcategoryName(global::SCMLib.Properties.Resources.DetailFilesystemName);
+                state.State = global::LocalPolicyEditor.AuditEventOption.Success;
                 result.Map.Add(state);
             }
 

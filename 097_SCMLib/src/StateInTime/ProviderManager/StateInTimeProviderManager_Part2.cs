@@ -14,6 +14,7 @@ using SCMLib.StateInTime.Library.EllavanLogging;
 using SCMLib.StateInTime.SessionProvider;
 using SCMLib.StaticReports;
 using SCMLib.StaticReports.DataBase;
+using SCMLib.StaticReports.DataBase.ConfRep.Provider;
 
 namespace SCMLib.StateInTime.ProviderManager
 {
@@ -769,7 +770,7 @@ namespace SCMLib.StateInTime.ProviderManager
         private IServerSessionProvider CreateServerSessionProvider(string monitoringPlanId, string sessionFolder, string fileName)
         {
             // The -1 is passed as it stands. Its meaning is defined by ServerSessionProvider.
-            return new ServerSessionProvider(monitoringPlanId, fileName, new SitSessionStorage(sessionFolder, Ellavan.SessionFile.FileExtension), -1);
+            return new ServerSessionProvider(monitoringPlanId, fileName, new SitSessionStorage(sessionFolder, Globals.SessionFileExtension), -1);
         }
 
         private void ScheduleDatabaseOptimization(IContainerConfiguration container)
@@ -975,7 +976,7 @@ namespace SCMLib.StateInTime.ProviderManager
         {
             return () =>
                 ExecuteWithStatus(
-                    () => ExecuteZeroSessionUpload(creationTime, prevTempDbServerSessionProviders, noZeroSessionServerProviders,
+                    () => UploadZeroSessionToDatabase(creationTime, prevTempDbServerSessionProviders, noZeroSessionServerProviders,
                         deletedStorageDbServerProviders, container, currentTempStorageDatabaseSession),
                     StatusComponent.SitManagerUploadZeroSessionToDb,
                     container.Id.ToString());
@@ -994,7 +995,7 @@ namespace SCMLib.StateInTime.ProviderManager
         {
             return () =>
                 ExecuteWithStatus(
-                    () => ExecuteLtsSessionCreation(creationTime, ltsDbServerSessionProviders, sitSessionProvider, container),
+                    () => CreateLtsSession(creationTime, ltsDbServerSessionProviders, sitSessionProvider, container),
                     StatusComponent.SitManagerCreateSessionForLts,
                     container.Id.ToString());
         }
