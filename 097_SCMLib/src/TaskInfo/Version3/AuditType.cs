@@ -80,14 +80,6 @@ namespace SCMLib.TaskInfo.Version3
         }
 
         /// <summary>
-        /// True when any area is set.
-        /// </summary>
-        public static explicit operator bool(AuditType audit)
-        {
-            return (ulong)audit != 0;
-        }
-
-        /// <summary>
         /// Every area that is not set.
         /// </summary>
         public static AuditType operator ~(AuditType a)
