@@ -203,17 +203,9 @@ namespace Security.Tests.VmaHost
         public void TheUsageStatisticsSwitchAloneSendsTheCollectorSettingsChangesOnlyWhenEnabled()
         {
             StoreHost(25);
-            string saved = Environment.GetEnvironmentVariable("ALLUSERSPROFILE");
-            Environment.SetEnvironmentVariable("ALLUSERSPROFILE", Path.Combine(Dir, "data"));
-            string dataPath;
-            try
-            {
-                dataPath = CollectorConfigStorePaths.GetCollectorOwnPath(RegistryDataPathResolver.CreateInstance().ResolveDataPath(WellKnownDataPath.ShortTerm));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("ALLUSERSPROFILE", saved);
-            }
+            // The host's short-term folder under its ALLUSERSPROFILE (the default resolver keeps the first
+            // base path this process resolved, so it is not asked here).
+            string dataPath = CollectorConfigStorePaths.GetCollectorOwnPath(Path.Combine(Dir, "data", "Ellavan Auditor", "Data360Dsp", "ShortTerm"));
             // The collector's settings as last sent: without the history setting that bin's copy has.
             Directory.CreateDirectory(dataPath);
             File.WriteAllLines(Path.Combine(dataPath, "VMwareDataCollector.exe.config.bkp"),
