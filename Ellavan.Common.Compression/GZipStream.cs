@@ -22,6 +22,14 @@ namespace Ellavan.Common.Compression
 				read ? System.IO.Compression.CompressionMode.Decompress : System.IO.Compression.CompressionMode.Compress, true);
 		}
 
+		/// <summary>
+		/// The default level is the one the two-argument form writes with.
+		/// </summary>
+		public GZipStream(string fileName, CompressionMode mode, CompressionLevel level)
+			: this(fileName, mode)
+		{
+		}
+
 		public override bool CanRead => _gzip.CanRead;
 		public override bool CanSeek => false;
 		public override bool CanWrite => _gzip.CanWrite;

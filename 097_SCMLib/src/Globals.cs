@@ -31,9 +31,9 @@ namespace SCMLib
         public const string MultiValueDelim = "; ";
 
         /// <summary>
-        /// Separates the name/value pairs of a property list.
+        /// Separates the name from the value in each pair of a property list ("name=value;").
         /// </summary>
-        public static readonly string[] PropDelim = { ";" };
+        public static readonly string[] PropDelim = { "=" };
 
         /// <summary>
         /// The version whose sessions stored security descriptors as SDDL text.

@@ -6,25 +6,14 @@ namespace SCMLib.DatabaseManagement
     /// A property whose value changed from OldValue to NewValue.
     /// </summary>
     [Serializable]
-    public class PropertyChange : IScDetail
+    public class PropertyChange : PropertyNameChange
     {
-        public string Name { get; set; }
         public string OldValue { get; set; }
         public string NewValue { get; set; }
 
-        public virtual ScDetailsTypes DetailType
+        public override ScDetailsTypes DetailType
         {
             get { return ScDetailsTypes.PropertyChange; }
-        }
-
-        public PropertyChange Clone()
-        {
-            return (PropertyChange)MemberwiseClone();
-        }
-
-        public override string ToString()
-        {
-            return Name;
         }
     }
 
@@ -60,9 +49,14 @@ namespace SCMLib.DatabaseManagement
     {
         public string Name { get; set; }
 
-        public ScDetailsTypes DetailType
+        public virtual ScDetailsTypes DetailType
         {
             get { return ScDetailsTypes.PropertyName; }
+        }
+
+        public object Clone()
+        {
+            return MemberwiseClone();
         }
 
         public override string ToString()
@@ -75,20 +69,11 @@ namespace SCMLib.DatabaseManagement
     /// A multi-valued property: the values removed (OldValue) and added (NewValue).
     /// </summary>
     [Serializable]
-    public class PropertyMultipleChange : IScDetail
+    public class PropertyMultipleChange : PropertyChange
     {
-        public string Name { get; set; }
-        public string OldValue { get; set; }
-        public string NewValue { get; set; }
-
-        public ScDetailsTypes DetailType
+        public override ScDetailsTypes DetailType
         {
             get { return ScDetailsTypes.PropertyMultipleChange; }
-        }
-
-        public override string ToString()
-        {
-            return Name;
         }
     }
 
@@ -96,19 +81,13 @@ namespace SCMLib.DatabaseManagement
     /// A property of the changed object and its value, for the record's context.
     /// </summary>
     [Serializable]
-    public class PropertyNameValue : IScDetail
+    public class PropertyNameValue : PropertyNameChange
     {
-        public string Name { get; set; }
         public string Value { get; set; }
 
-        public ScDetailsTypes DetailType
+        public override ScDetailsTypes DetailType
         {
             get { return ScDetailsTypes.PropertyNameValue; }
-        }
-
-        public override string ToString()
-        {
-            return Name;
         }
     }
 }

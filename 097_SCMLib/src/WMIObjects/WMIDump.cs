@@ -286,7 +286,7 @@ namespace SCMLib.WMIObjects
                 }
                 // SIDs are joined with ';' and the trailing separator removed, e.g. two SIDs give
                 // "S1;S2".
-                var prop = new WMIObjectProperty("GroupMembers", strMembers.ToString().TrimEnd(';'));
+                var prop = new WMIObjectProperty(WMIParser.Property_GroupMembers, strMembers.ToString().TrimEnd(';'));
                 WMIObject obj = new WMIObject(item.Value);
                 WMIObjectProperty wmiProp = obj.FindPropertyNoCase(@"Name");
                 if (wmiProp != null)

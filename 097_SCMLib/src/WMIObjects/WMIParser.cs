@@ -221,6 +221,43 @@ namespace SCMLib.WMIObjects
 			return template.Generate(values.ToArray());
 		}
 
+		/// <summary>
+		/// Turns one changed property of an object into its change records, one ExtChange each:
+		/// security descriptors and share flags become one record per section or flag, value lists
+		/// one per inner value, member lists one per member when multi is set; any other property
+		/// is one record under the rule's display names.
+		/// </summary>
+		public List<ExtChange> ParsePropertyModified(Rule rule, string propName, string oldValue, string newValue, bool multi, ChangeType changeType)
+		{
+			var cng = new PropertyChange { Name = propName, OldValue = oldValue, NewValue = newValue };
+			IEnumerable<IScDetail> details;
+			switch (propName)
+			{
+				case RootPropertyNames.RegSecurityDescriptor:
+					details = ParseSecurity(cng, _translator);
+					break;
+				case Property_ShareSecurityDescriptor:
+					details = ParseSharePermissions(cng, _translator);
+					break;
+				case Property_ShareFlags:
+					details = ParseShiFlags(cng);
+					break;
+				case RootPropertyNames.RegValues:
+					details = ArrayInnerPropsCompare(oldValue, newValue);
+					break;
+				case Property_GroupMembers:
+					var members = ParseStringArray(cng, ";", multi);
+					HandleDisplayNames(members, rule);
+					details = members;
+					break;
+				default:
+					HandleDisplayNames(cng, rule);
+					details = new IScDetail[] { cng };
+					break;
+			}
+			return details.Select(detail => new ExtChange(detail) { Rule = rule }).ToList();
+		}
+
 		private void HandleDisplayNames(IEnumerable<PropertyChange> cng, Rule rule)
 		{
 			foreach (var change in cng)
@@ -538,6 +575,14 @@ namespace SCMLib.WMIObjects
 		public const String Property_ShareEncryption = "Encryption";
 		public const String Property_ShareBranchCache = "BranchCache";
 		public const String Property_ShareContinuousAvailability = "ShareCA";
+		public const String Property_ShareSecurityDescriptor = "ShareSecurityDescriptor";
+		public const String Property_ShareFlags = "ShareFlags";
+		public const String Property_GroupMembers = "GroupMembers";
+
+		public const String DeviceClassProperty = "Device class";
+		public const String DeviceClassDescriptionProperty = "Device class description";
+		public const String DeviceClassGuidProperty = "Device class GUID";
+		public const String DeviceClassDriverDateProperty = "Driver date";
 
 		private IIdentityTranslator _translator;
 		private Version _prevVersion;

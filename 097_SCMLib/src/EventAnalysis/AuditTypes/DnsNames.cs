@@ -25,4 +25,14 @@ namespace SCMLib.EventAnalysis.AuditTypes
         internal const string DnsZone = "DNS Zone";
         internal const string SuppressStatus = "Suppress Status";
     }
+
+    /// <summary>
+    /// The values of a DNS record an event's path is made of: the zone the record belongs to (the
+    /// whole path of an SOA record, as of a zone change) and the record's own text.
+    /// </summary>
+    internal static class DnsRecordConst
+    {
+        internal const string ACTUALRECORD = SCMLib.DataCollecting.DNS_Api.Constants.ZoneKey;
+        internal const string SOADATA = SCMLib.DataCollecting.DNS_Api.Constants.TextKey;
+    }
 }
