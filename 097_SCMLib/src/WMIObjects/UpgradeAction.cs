@@ -75,7 +75,7 @@ namespace SCMLib.WMIObjects
                 foreach (var item in scce.Details)
                 {
                     PropertyNameChange pnc = item as PropertyNameChange;
-                    // Details that are not property-name changes are always kept.
+                    // Details that name no property (container details) are always kept.
                     if (pnc == null || !Regex.IsMatch(pnc.Name, PropertyName, RegexOptions.IgnoreCase))
                     {
                         splicelist.Add(item);
