@@ -27,9 +27,9 @@ namespace SCMLib.DataCollecting
             // A category goes to the first group when the chosen scope covers its flags; otherwise
             // it goes to the second group only when the flags fall within all settings, and any
             // other category is left out.
-            if (auditType.Flags.Contains<AuditFlags>(category.flags))
+            if (auditType.Flags.Contains<ReportFlags>(category.flags))
               collection1.Add(regPathInfo);
-            else if (AuditType.AllSettings.Flags.Contains<AuditFlags>(category.flags))
+            else if (AuditType.AllSettings.Flags.Contains<ReportFlags>(category.flags))
               collection2.Add(regPathInfo);
           }
         }

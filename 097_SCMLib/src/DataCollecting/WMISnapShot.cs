@@ -215,7 +215,7 @@ namespace SCMLib.DataCollecting
 
                         // Suppressed errors still ask for the full trace when diagnostics tracing
                         // is on.
-                        return Tracer.TraceLevel == TraceLevel.Diagnostics;
+                        return Tracer.TraceLevel >= (uint)Tracer.Level.Level100;
                     }
                     errCntVsWmiErrCodeDict[errorCode]--;
                 }

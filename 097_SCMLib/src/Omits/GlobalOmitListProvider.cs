@@ -30,7 +30,7 @@ namespace SCMLib.Omits
 			if (this.sav == null)
 			{
 				// пытаемся загрузить файл
-				string fileName = Funcs.Combine(Funcs.GetSCMLibDirectory(), AgentInstaller.SupportedAgentVersionsFileName);
+				string fileName = Funcs.Combine(Funcs.GetSCMLibDirectory(), InstallHelper.SupportedAgentVersionsFile);
 
 				try
 				{

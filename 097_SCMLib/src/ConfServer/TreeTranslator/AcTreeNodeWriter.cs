@@ -182,7 +182,7 @@ namespace SCMLib.ConfServer.TreeTranslator
                 default: throw new ArgumentOutOfRangeException(itemType.ToString());
             }
 
-            UpdateCs(parent, EnumStoreMode.Update);
+            UpdateCs(parent, EnumStoreMode.esmUpdate);
         }
 
         /// <summary>

@@ -17,6 +17,11 @@ namespace SCMLib.DataCollectors.EventLog
 		protected string serverName;
 		protected string productName;
 
+		// The class ids of the collect engine's COM classes.
+		protected static readonly string guidStr_CollectEngine = typeof(CollectEngineLib.CollectEngineClass).GUID.ToString();
+		protected static readonly string guidStrTaskResult = typeof(EventCollectorLib.TaskResultClass).GUID.ToString();
+		protected static readonly string guidStr_TaskConfig = typeof(EventCollectorLib.TaskConfigClass).GUID.ToString();
+
 		public abstract ICollection<EventLogFile> EventCollect(ICollection<LastEventInfo> lastEvents, string savePath, IErrorListener errors);
 
 		public EcRunner(string serverName_, string productName_)

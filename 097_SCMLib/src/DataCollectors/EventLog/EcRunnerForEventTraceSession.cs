@@ -132,7 +132,7 @@ namespace SCMLib.DataCollectors.EventLog
 						// unique only within a log.
 						ulong startingRecordNumber = isFirstLog ? lastPosition.RecordNumber + 1 : 1;
 						isFirstLog = false;
-						xmlEvents = new EtwRecordXmlEnumerator(new OpenHandleInfo(log), startPos, Direction.Forward, Direction.Forward, true);
+						xmlEvents = new EtwRecordXmlEnumerator(new OpenHandleInfo(log), startPos, Direction.Forward, Direction.Forward, true, true);
 						while (xmlEvents.MoveNext())
 						{
 							// If needed, fake a record number unique per log
