@@ -10,6 +10,16 @@ namespace SCMLib.DataCollecting
     {
         protected string host;
 
+        /// <summary>
+        /// Receives the errors met while reading the item.
+        /// </summary>
+        internal ErrorHandlerWithPredefinedProvider handler;
+
+        /// <summary>
+        /// Set when the omit list leaves the item out; its record is then marked failed.
+        /// </summary>
+        internal bool isOmitted;
+
         protected DNSItem2(string host)
         {
             this.host = host;
@@ -65,6 +75,13 @@ namespace SCMLib.DataCollecting
         /// <summary>
         /// The items below the container: its records of every type, read from the DNS server.
         /// </summary>
+        public override RecordBuilder GetSnapshotRecord()
+        {
+            var result = new RecordBuilder(Host, @"ROOT\MicrosoftDNS", ClassName, isOmitted);
+            result.SetKeyProperty(@"DNS Server Object", Path);
+            return result;
+        }
+
         public virtual IEnumerable<DNSItem2> ChildItems
         {
             get { return DNS_Api.DnsRecord.GetRecords(this, DNS_Api.DnsType.None, DNS_Api.RecordSelectFlag.AuthorityData); }
