@@ -275,3 +275,11 @@ namespace Ellavan.Spa.Common.Services
 		void ProvideFault(Type serviceType, Type defaultExceptionType, Exception exception, MessageVersion version, ref Message fault);
 	}
 }
+
+namespace Ellavan.Spa.Common.Holder
+{
+	public interface IHolder<T> : Ellavan.Spa.Common.Provider.IProvider<T>
+	{
+		void Set(T value);
+	}
+}
