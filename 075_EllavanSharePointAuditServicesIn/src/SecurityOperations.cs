@@ -39,5 +39,11 @@ namespace Ellavan.SharePoint.Audit.Services.Interfaces
         /// </summary>
         [EnumMember]
         All = 0x7ff,
+        /// <summary>
+        /// The Spa core's PermissionsOnly (the role flags, 0x10 through 0x400), so the two enums keep
+        /// mapping number for number.
+        /// </summary>
+        [EnumMember]
+        PermissionsOnly = 0x7f0,
     }
 }

@@ -36,7 +36,12 @@ namespace Ellavan.Spa.Services.Interfaces
 		/// <summary>
 		/// Not cast from any level enum, so it gets the previous value plus one, which is 19.
 		/// </summary>
-		ReceiverError
+		ReceiverError,
+
+		/// <summary>
+		/// The agent's ListUpdated (20), so the two enums keep mapping number for number.
+		/// </summary>
+		ListUpdated
 	}
 
 	/// <summary>
