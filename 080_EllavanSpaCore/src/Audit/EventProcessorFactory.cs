@@ -59,7 +59,7 @@ namespace Ellavan.Spa.Core.Audit
         /// Static so duplicate detection spans every chain built by any factory instance; entries
         /// expire after 60 seconds.
         /// </summary>
-        private static readonly ISetCache<Event> processedWebs = CreateSetCache<Event>(TimeSpan.FromSeconds(60), null);
+        private static readonly ISetCache<Event> processedWebs = CreateSetCache<Event>(TimeSpan.FromSeconds(60), new DuplicateEventEqualityComparer());
         /// <summary>
         /// Shared across chains for the same reason; a null comparer means the key type's default
         /// equality is used.

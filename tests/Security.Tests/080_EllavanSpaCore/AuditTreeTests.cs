@@ -14,6 +14,12 @@ using SharePointObjectType = Ellavan.Spa.Services.Interfaces.SharePointObjectTyp
 
 namespace Security.Tests.SpaCore
 {
+    internal sealed class Clock : IDateTimeProvider
+    {
+        public DateTime UtcNow => new DateTime(2026, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        public DateTime Now => UtcNow;
+    }
+
     public class AuditTreeTests
     {
         private static readonly Guid FarmId = Guid.NewGuid(), CentralAdminId = Guid.NewGuid(), IntranetId = Guid.NewGuid();
@@ -64,12 +70,6 @@ namespace Security.Tests.SpaCore
                 }
                 return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
             }
-        }
-
-        private sealed class Clock : IDateTimeProvider
-        {
-            public DateTime UtcNow => new DateTime(2026, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            public DateTime Now => UtcNow;
         }
 
         [Fact]
