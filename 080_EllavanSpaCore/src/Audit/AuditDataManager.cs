@@ -176,13 +176,14 @@ namespace Ellavan.Spa.Core.Audit
         }
 
         /// <summary>
-        /// Makes the snapshot the default one, replacing the previous default, and deletes the
-        /// uncompressed snapshots the other manager keeps.
+        /// Makes the snapshot the default one of the attach manager (the repository; this manager
+        /// without one), replacing the previous default, and deletes the uncompressed snapshots the
+        /// attach manager keeps.
         /// </summary>
         public void MoveToDefaultSnapshot(SPSnapshot snapshot, AuditDataManager source)
         {
             if (snapshot == null) throw new ArgumentNullException("snapshot");
-            snapshot.MoveTo(GetDefaultSnapshot());
+            snapshot.MoveTo((source ?? this).GetDefaultSnapshot());
             if (source != null)
             {
                 foreach (var x in source.GetSnapshots())

@@ -21,7 +21,7 @@ namespace Security.Tests.SpaCore
         /// The farm as the agent's data service describes it: one farm of the given version, no
         /// servers or web applications.
         /// </summary>
-        private sealed class FarmService : RealProxy
+        internal sealed class FarmService : RealProxy
         {
             private static readonly Guid FarmId = new Guid("0d2a4a0e-1111-4c22-9333-444455556666");
             private readonly Version version;
