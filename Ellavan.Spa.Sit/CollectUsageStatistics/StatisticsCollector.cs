@@ -5,7 +5,7 @@ using CancellationTokenSource = System.Threading.CancellationTokenSource;
 using Task = System.Threading.Tasks.Task;
 using System.Threading.Tasks;
 using Common.Logging;
-using Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime;
+using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Core.Configurations;
 using ServiceHelper = Ellavan.Spa.Core.Services.ServiceHelper;
@@ -13,8 +13,9 @@ using ServiceHelper = Ellavan.Spa.Core.Services.ServiceHelper;
 namespace Ellavan.Spa.Sit.CollectUsageStatistics
 {
     /// <summary>
-    /// Collects an item's usage statistics in the background: the number of its site collections,
-    /// read from the agent's state-in-time service. A failed run finishes with the figures unknown.
+    /// Collects an item's usage statistics in the background from the agent's data service: the
+    /// number of its site collections, their storage and the SharePoint build. A failed run
+    /// finishes with the figures unknown.
     /// </summary>
     public class StatisticsCollector : IStatisticsCollector
     {
@@ -61,16 +62,22 @@ namespace Ellavan.Spa.Sit.CollectUsageStatistics
             var statistics = new SPAUsageStatistics { ItemId = _itemId.ToString() };
             try
             {
-                using (CustomResourceWrapper<IStateInTimeService> wrapper = ServiceHelper.GetSharePointServiceProvider(_configuration).GetStateInTimeService())
+                using (CustomResourceWrapper<ISharePointDataService> wrapper = ServiceHelper.GetSharePointServiceProvider(_configuration).GetDataService())
                 {
-                    IStateInTimeService service = wrapper.Get();
-                    long count = 0;
-                    foreach (var webApp in service.GetWebApplications())
+                    ISharePointDataService service = wrapper.Get();
+                    long count = 0, storage = 0;
+                    foreach (var webApp in service.GetWebApplications(service.GetFarm().Id))
                     {
                         token.ThrowIfCancellationRequested();
-                        count += service.GetSiteCollections(webApp.Id).Count;
+                        foreach (var site in service.GetSites(webApp.Id))
+                        {
+                            count++;
+                            storage += site.StorageUsage;
+                        }
                     }
                     statistics.SiteCollectionsCount = count;
+                    statistics.StorageUsage = storage;
+                    statistics.SharePointVersion = service.GetSharePointBuildVersion()?.ToString();
                 }
             }
             catch (OperationCanceledException)
