@@ -13,7 +13,7 @@ using Ellavan.Spa.Common;
 using Ellavan.Spa.Services.Interfaces.StateInTime;
 using Ellavan.Spa.Sit.GroupMembers;
 using Ellavan.Spa.Sit.Snapshot.Processor;
-using Ellavan.Spa.Sit.StatusStorage;
+using Ellavan.Spa.Common.Sit.StatusStorage;
 using AgentSitConfiguration = Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime.Configuration.SitConfiguration;
 
 namespace Ellavan.Spa.Sit.Collect

@@ -4,7 +4,7 @@ using Ellavan.Spa.Common;
 using Ellavan.Spa.Core.Configurations;
 using Ellavan.Spa.Services.Interfaces.StateInTime;
 using Ellavan.Spa.Sit.GroupMembers;
-using Ellavan.Spa.Sit.StatusStorage;
+using Ellavan.Spa.Common.Sit.StatusStorage;
 
 namespace Ellavan.Spa.Sit.Collect
 {

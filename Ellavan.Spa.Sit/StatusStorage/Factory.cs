@@ -7,6 +7,7 @@ using Ellavan.Spa.Common.Core.Logging;
 using Ellavan.Spa.Common.Data;
 using Ellavan.Spa.Common.Holder;
 using Ellavan.Spa.Common.Provider;
+using Ellavan.Spa.Common.Sit.StatusStorage;
 
 namespace Ellavan.Spa.Sit.StatusStorage
 {

@@ -23,6 +23,7 @@ using Ellavan.Spa.Sit.GroupMembers;
 using Ellavan.Spa.Sit.GroupMembers.Helpers;
 using Ellavan.Spa.Sit.Snapshot.Processor;
 using Ellavan.Spa.Sit.StatusStorage;
+using Ellavan.Spa.Common.Sit.StatusStorage;
 using Security.Tests.SpaCommonData;
 using Xunit;
 using AgentSitConfiguration = Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime.Configuration.SitConfiguration;
