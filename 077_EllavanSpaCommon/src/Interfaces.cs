@@ -275,3 +275,29 @@ namespace Ellavan.Spa.Common.Services
 		void ProvideFault(Type serviceType, Type defaultExceptionType, Exception exception, MessageVersion version, ref Message fault);
 	}
 }
+
+namespace Ellavan.Spa.Common.Holder
+{
+	public interface IHolder<T> : Ellavan.Spa.Common.Provider.IProvider<T>
+	{
+		void Set(T value);
+	}
+}
+
+namespace Ellavan.Spa.Common.Sit.StatusStorage
+{
+	/// <summary>
+	/// The state-in-time collection's status: its warnings and failure go to the health log, and
+	/// the run's worst level is kept in the status file.
+	/// </summary>
+	public interface ICollectStatus
+	{
+		void NotifyCollectionStarted();
+
+		void NotifyCollectFinished();
+
+		void AddCollectWarning(string warning);
+
+		void AddCollectFailed(string error);
+	}
+}
