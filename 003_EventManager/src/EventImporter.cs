@@ -1,3 +1,4 @@
+using LogonSessionManagement.Events;
 using ELMLib;
 using ELMLib.Helpers;
 using EventManager;
@@ -30,8 +31,8 @@ internal sealed class EventImporter
     private static string importToDbPath;
     private static bool writeDescriptions;
     private DateTime historyStartTime;
-    private OSInfo osInfo;
-    private readonly ELMLib.Logging.IHealthDataProvider healthDataProvider;
+    private EventManager.OSInfo osInfo;
+    private readonly ELMLib.IHealthDataProvider healthDataProvider;
     private static string cachedDomainName = string.Empty;
 
     /// <summary>
@@ -39,7 +40,7 @@ internal sealed class EventImporter
     /// sourceName and the record fields keep their defaults, so later matching runs against a null
     /// or empty source.
     /// </summary>
-    public EventImporter(ELMLib.Logging.IHealthDataProvider healthProvider, string sFile, string sLog, TaskInfo newTaskInfo, string sRuleName, OSInfo oi)
+    public EventImporter(ELMLib.IHealthDataProvider healthProvider, string sFile, string sLog, TaskInfo newTaskInfo, string sRuleName, EventManager.OSInfo oi)
     {
         taskInfo = newTaskInfo;
         filePath = sFile;
@@ -55,8 +56,8 @@ internal sealed class EventImporter
         {
             // ParseEventFileName returning false is turned into an exception only so the catch
             // below can log it in the same way as a real parse failure.
-            bool b = SafeRepository.ParseEventFileName(sLog, logName, ref sourceName, ref recordNumber, ref lastRecordTime, ref recordVersion,
-                                                       ref firstRecordTime);
+            bool b = SafeRepository.ParseEventFileName(sLog, logName, out sourceName, out recordNumber, out lastRecordTime, out recordVersion,
+                                                       out firstRecordTime);
             if (!b)
             {
                 throw new ArgumentException(sRuleName, sLog);
@@ -570,7 +571,7 @@ internal sealed class EventImporter
         }
         else
         {
-            bool flag2 = this.IsFlagSet(rule.Flags, FilterFlags.EventID) &&
+            bool flag2 = this.IsFlagSet(rule.Flags, FilterFlags.FILTER_USE_EVENT_ID) &&
                          !this.ContainsEventId(record.EventID, rule.EventID);
             if (flag2)
             {
@@ -578,7 +579,7 @@ internal sealed class EventImporter
             }
             else
             {
-                bool flag3 = this.IsFlagSet(rule.Flags, FilterFlags.Computer);
+                bool flag3 = this.IsFlagSet(rule.Flags, FilterFlags.FILTER_USE_COMPUTER);
                 if (flag3)
                 {
                     bool flag4 = string.IsNullOrEmpty(rule.Computer);
@@ -601,7 +602,7 @@ internal sealed class EventImporter
                         new object[0]);
                 }
 
-                bool flag6 = this.IsFlagSet(rule.Flags, FilterFlags.Category) &&
+                bool flag6 = this.IsFlagSet(rule.Flags, FilterFlags.FILTER_USE_CATEGORY) &&
                              record.EventCategory != (ushort)rule.EventCategory;
                 if (flag6)
                 {
@@ -609,8 +610,8 @@ internal sealed class EventImporter
                 }
                 else
                 {
-                    bool flag7 = this.IsFlagSet(rule.Flags, FilterFlags.Level) ||
-                                 this.IsFlagSet(rule.Flags, FilterFlags.FullEventType);
+                    bool flag7 = this.IsFlagSet(rule.Flags, FilterFlags.FILTER_USE_LEVEL) ||
+                                 this.IsFlagSet(rule.Flags, FilterFlags.FILTER_USE_EVENT_TYPE);
                     if (flag7)
                     {
                         // The type check is skipped when the record's type bits are all within the
@@ -663,7 +664,7 @@ internal sealed class EventImporter
                         }
                     }
 
-                    bool flag17 = this.IsFlagSet(rule.Flags, FilterFlags.Source);
+                    bool flag17 = this.IsFlagSet(rule.Flags, FilterFlags.FILTER_USE_SOURCE);
                     if (flag17)
                     {
                         bool flag18 = string.IsNullOrEmpty(rule.Source);
@@ -679,7 +680,7 @@ internal sealed class EventImporter
                         }
                     }
 
-                    bool flag20 = this.IsFlagSet(rule.Flags, FilterFlags.Username);
+                    bool flag20 = this.IsFlagSet(rule.Flags, FilterFlags.FILTER_USE_USER);
                     if (flag20)
                     {
                         bool flag21 = string.IsNullOrEmpty(rule.User);
@@ -750,7 +751,7 @@ internal sealed class EventImporter
                         }
                     }
 
-                    bool flag31 = this.IsFlagSet(rule.Flags, FilterFlags.InsertionStrings);
+                    bool flag31 = this.IsFlagSet(rule.Flags, FilterFlags.FILTER_USE_STRINGS);
                     if (flag31)
                     {
                         // Insertion string indexes are 1-based. An index beyond the record's
@@ -1002,7 +1003,7 @@ internal sealed class EventImporter
             bool flag4 = num2 % message.GetRule().AlertsPerMassage == 0;
             if (flag4)
             {
-                EmailSender emailSender = new EmailSender(this.healthDataProvider, this.taskInfo, stringBuilder2.ToString());
+                EventManager.EmailSender emailSender = new EventManager.EmailSender(this.healthDataProvider, this.taskInfo, stringBuilder2.ToString());
                 int num3 = emailSender.RealTimeMailing(to, this.BuildSubject(message), this.taskInfo.SmtpUserFrom, Encoding.UTF8);
                 num += num3 * message.GetRule().AlertsPerMassage;
                 num2 = 0;
@@ -1023,7 +1024,7 @@ internal sealed class EventImporter
         bool flag6 = stringBuilder2.Length != 0;
         if (flag6)
         {
-            EmailSender emailSender2 = new EmailSender(this.healthDataProvider, this.taskInfo, stringBuilder2.ToString());
+            EventManager.EmailSender emailSender2 = new EventManager.EmailSender(this.healthDataProvider, this.taskInfo, stringBuilder2.ToString());
             int num4 = emailSender2.RealTimeMailing(to, this.BuildSubject(message), this.taskInfo.SmtpUserFrom,
                 Encoding.UTF8);
             num += num4 * num2;
@@ -1088,11 +1089,11 @@ internal sealed class EventImporter
                 eventType = "Critical";
                 break;
 
-            case NewEventLogRecord.EventTypeList.FailureAudit:
+            case NewEventLogRecord.EventTypeList.AuditFaulire:
                 eventType = "Failure Audit";
                 break;
 
-            case NewEventLogRecord.EventTypeList.SuccessAudit:
+            case NewEventLogRecord.EventTypeList.AuditSuccess:
                 eventType = "Success Audit";
                 break;
         }

@@ -1,3 +1,4 @@
+using LogonSessionManagement.Events;
 using System.Collections.Generic;
 using RepositoryLib;
 using ELMLib;

@@ -8,7 +8,7 @@ using System.Threading;
 using System.Globalization;
 using System.Windows.Forms;
 using ELMLib.License;
-using ELMLib.Logging;
+using LogEventLevel = Ellavan.UAVR.Common.EventLog.LogEventLevel;
 using ELMLib.Impersonation;
 using ELMLib.Configuration;
 using ELMLib;
@@ -319,20 +319,20 @@ static class Launcher
     /// </summary>
     static void GenerateFinishMessage(IHealthDataProvider logWriter)
     {
-        if (logWriter.GetLogEventsSummary().ContainsKey(LogEventLevel.ERROR))
+        if (logWriter.GetLogEventsSummary().ContainsKey(LogEventLevel.Error))
         {
-            ((IHealthLogWriter)logWriter).AppendRecord(EventsHelper.GetTaskCompletedWithErrorsEvent());
+            ((IEventLogWriter)logWriter).AppendRecord(EventsHelper.GetTaskCompletedWithErrorsEvent());
             Trace.TraceInformation("Task completed with errors");
         }
 
-        else if (!logWriter.GetLogEventsSummary().ContainsKey(LogEventLevel.ERROR) && logWriter.GetLogEventsSummary().ContainsKey(LogEventLevel.WARNING))
+        else if (!logWriter.GetLogEventsSummary().ContainsKey(LogEventLevel.Error) && logWriter.GetLogEventsSummary().ContainsKey(LogEventLevel.Warn))
         {
-            ((IHealthLogWriter)logWriter).AppendRecord(EventsHelper.GetTaskCompletedWithWarningsEvent());
+            ((IEventLogWriter)logWriter).AppendRecord(EventsHelper.GetTaskCompletedWithWarningsEvent());
             Trace.TraceInformation("Task completed with warnings");
         }
         else
         {
-            ((IHealthLogWriter)logWriter).AppendRecord(EventsHelper.GetTaskSuccessfullyCompletedEvent());
+            ((IEventLogWriter)logWriter).AppendRecord(EventsHelper.GetTaskSuccessfullyCompletedEvent());
             Trace.TraceInformation("Task successfully completed");
         }
     }

@@ -8,6 +8,7 @@ using EventManager;
 using System.Runtime.InteropServices;
 using System.IO;
 using PrivaLio;
+using Filter = ELMLib.Filter;
 
 /// <summary>
 /// Turns configured rules into native collection filters for one server, expanding catch-all

@@ -14,7 +14,9 @@ using ELMLib;
 using ELMLib.Configuration;
 using ELMLib.Helpers;
 using ELMLib.Impersonation;
-using ELMLib.Logging;
+using IImpersonator = Ellavan.UAVR.Common.Impersonation.IImpersonator;
+using LogEventLevel = Ellavan.UAVR.Common.EventLog.LogEventLevel;
+using Filter = ELMLib.Filter;
 using EventManager;
 using RepositoryLib;
 using sessioninterfaces;
@@ -29,7 +31,7 @@ internal sealed class ServerReportCollector
     private int _include_filters_count;
     private readonly Session _session = new Session();
     private readonly List<string> _sub_repos = new List<string>();
-    private PrivaLio.HashSet<string> _wildcard_exception_patterns = new PrivaLio.HashSet<string>();
+    private System.Collections.Generic.HashSet<string> _wildcard_exception_patterns = new System.Collections.Generic.HashSet<string>();
     private readonly LogsInfoManager _logs_info_manager;
     private readonly IHealthDataProvider _healhDataProvider;
     private readonly bool _isNotifierForceSending;
@@ -123,7 +125,7 @@ internal sealed class ServerReportCollector
             bool success = failed_servers == 0 && junk_servers == 0;
             if ( success )
             {
-                _session.Status = SessionStatus.Succeeded;
+                _session.Status = SessionStatus.ssSuccess;
             }
             else
             {
@@ -132,15 +134,15 @@ internal sealed class ServerReportCollector
                 bool error = failed_servers == reports.Count;
                 if ( error )
                 {
-                    _session.Status = SessionStatus.Failed;
+                    _session.Status = SessionStatus.ssError;
                 }
                 else
                 {
-                    _session.Status = SessionStatus.Warning;
+                    _session.Status = SessionStatus.ssWarning;
                 }
             }
 
-            if ( _session.Status != SessionStatus.Succeeded )
+            if ( _session.Status != SessionStatus.ssSuccess )
             {
                 _session.ErrorText = ResourceStrings.GetString10( );
             }
@@ -149,7 +151,7 @@ internal sealed class ServerReportCollector
         else
         {
             _session.ErrorText = EncodedStringTable.GetString( -1020366773 );
-            _session.Status = SessionStatus.NoData;
+            _session.Status = SessionStatus.ssNoData;
         }
 
         Trace.TraceInformation( EncodedStringTable.GetString( -1020366828 ) );
@@ -466,45 +468,45 @@ internal sealed class ServerReportCollector
     private void ChangeSessionStatus(Session session)
     {
         // A critical entry in the daily summary wins outright and marks the session Failed.
-        bool critical = _healhDataProvider.GetDailyLogEventsSummary().ContainsKey(LogEventLevel.CRITICAL);
+        bool critical = _healhDataProvider.GetDailyLogEventsSummary().ContainsKey(LogEventLevel.Fatal);
         if (critical)
         {
-            session.Status = SessionStatus.Failed;
+            session.Status = SessionStatus.ssError;
             session.ErrorText = ResourceStrings.GetString10();
         }
         else
         {
             // Daily warnings alone, with no critical or warning entries in the current summary,
             // count as Succeeded with an empty error text.
-            bool inactive = _healhDataProvider.GetDailyLogEventsSummary().ContainsKey(LogEventLevel.WARNING)
-                && (_healhDataProvider.GetLogEventsSummary().ContainsKey(LogEventLevel.CRITICAL) == false)
-                && (_healhDataProvider.GetLogEventsSummary().ContainsKey(LogEventLevel.WARNING) == false);
+            bool inactive = _healhDataProvider.GetDailyLogEventsSummary().ContainsKey(LogEventLevel.Warn)
+                && (_healhDataProvider.GetLogEventsSummary().ContainsKey(LogEventLevel.Fatal) == false)
+                && (_healhDataProvider.GetLogEventsSummary().ContainsKey(LogEventLevel.Warn) == false);
             if (inactive)
             {
-                session.Status = SessionStatus.Succeeded;
+                session.Status = SessionStatus.ssSuccess;
                 session.ErrorText = String.Empty;
             }
             else
             {
                 // Otherwise the current summary decides: critical gives Failed, warning gives
                 // Warning, and neither gives Succeeded.
-                bool isHealthStatusCriticalExisted = _healhDataProvider.GetLogEventsSummary().ContainsKey(LogEventLevel.CRITICAL);
+                bool isHealthStatusCriticalExisted = _healhDataProvider.GetLogEventsSummary().ContainsKey(LogEventLevel.Fatal);
                 if (isHealthStatusCriticalExisted)
                 {
-                    session.Status = SessionStatus.Failed;
+                    session.Status = SessionStatus.ssError;
                     session.ErrorText = ResourceStrings.GetString10();
                 }
                 else
                 {
-                    bool isHealthStatusWarningExisted = _healhDataProvider.GetLogEventsSummary().ContainsKey(LogEventLevel.WARNING);
+                    bool isHealthStatusWarningExisted = _healhDataProvider.GetLogEventsSummary().ContainsKey(LogEventLevel.Warn);
                     if (isHealthStatusWarningExisted)
                     {
-                        session.Status = SessionStatus.Warning;
+                        session.Status = SessionStatus.ssWarning;
                         session.ErrorText = ResourceStrings.GetString10();
                     }
                     else
                     {
-                        session.Status = SessionStatus.Succeeded;
+                        session.Status = SessionStatus.ssSuccess;
                         session.ErrorText = String.Empty;
                     }
                 }
@@ -650,32 +652,32 @@ internal sealed class ServerReportCollector
             foreach ( LogStatusString log in computer.LogsList )
             {
                 // NoData counts as a failed log here.
-                if ( log.Status == SessionStatus.Warning )
+                if ( log.Status == SessionStatus.ssWarning )
                     ++warning_logs;
-                else if ( log.Status == SessionStatus.Failed || log.Status == SessionStatus.NoData )
+                else if ( log.Status == SessionStatus.ssError || log.Status == SessionStatus.ssNoData )
                     ++failed_logs;
             }
 
             if ( failed_logs == 0 && warning_logs == 0 )
-                computer.Status = SessionStatus.Succeeded;
+                computer.Status = SessionStatus.ssSuccess;
             else if ( failed_logs >= computer.LogsList.Count )
             {
-                computer.Status = SessionStatus.Failed;
+                computer.Status = SessionStatus.ssError;
                 ++failed_computers;
             }
             else
             {
-                computer.Status = SessionStatus.Warning;
+                computer.Status = SessionStatus.ssWarning;
                 ++warning_computers;
             }
         }
 
         if ( failed_computers == 0 && warning_computers == 0 )
-            session.Status = SessionStatus.Succeeded;
+            session.Status = SessionStatus.ssSuccess;
         else if ( failed_computers >= session.Computers.Count )
-            session.Status = SessionStatus.Failed;
+            session.Status = SessionStatus.ssError;
         else
-            session.Status = SessionStatus.Warning;
+            session.Status = SessionStatus.ssWarning;
     }
     #endregion
 
@@ -747,8 +749,8 @@ internal sealed class ServerReportCollector
         {
             _session.AddRecord( string.Empty, ResourceStrings.GetString10( ), Shared_Methods.ConvertEncodedManObjNameToNormal( _task.Profile ), EncodedStringTable.GetString( -1020378180 ), -1 );
             _session.ErrorText = ResourceStrings.GetString10( );
-            if ( _session.Status != SessionStatus.Failed )
-				_session.Status = SessionStatus.Warning;
+            if ( _session.Status != SessionStatus.ssError )
+				_session.Status = SessionStatus.ssWarning;
         }
 
         RemoveDbImportErrors( );
@@ -1412,7 +1414,7 @@ internal sealed class ServerReportCollector
     private void LoadExceptions( string wildcard_exceptions_file_name )
     {
         // Patterns are reset first, so a missing file leaves no patterns and excludes nothing.
-        _wildcard_exception_patterns = new PrivaLio.HashSet<string>( ); // exceptions processing
+        _wildcard_exception_patterns = new System.Collections.Generic.HashSet<string>( ); // exceptions processing
         bool userExceptionFileNotExists = !File.Exists( wildcard_exceptions_file_name );
         if ( userExceptionFileNotExists )
         {

@@ -134,6 +134,12 @@ namespace PrivaLio {
         }
 
         /// <summary>
+        /// A bar with its Cancel button, showing percents or not.
+        /// </summary>
+        public ProgressBarF(bool toPercent) : this(toPercent, false) {
+        }
+
+        /// <summary>
         /// Constructor.
         /// </summary>
         /// <param name="_toPercent">Define should be shown position as progress bar or as percents</param>

@@ -646,6 +646,17 @@ namespace PrivaLio
 			Cursor.Current = CursorToRestore;
 		}
 
+		/// <summary>
+		/// Sends the test message with the SMTP account when authentication is on, else without one.
+		/// </summary>
+		public static void SmartMailVerify(string To, string SmtpServer, string SmtpPort, string From, string ProductName, string SmtpUser, string SmtpPassword, bool UseAuth, bool SSL, bool Impliced)
+		{
+			if (UseAuth)
+				MailVerify(To, SmtpServer, SmtpPort, From, ProductName, SmtpUser, SmtpPassword, SSL, Impliced);
+			else
+				MailVerify(To, SmtpServer, SmtpPort, From, ProductName, SSL, Impliced);
+		}
+
 		public static void MailVerify(string To, string SmtpServer, string SmtpPort, string From, string ProductName, bool SSL, bool Impliced)
 		{
 			To = To.Replace(",", SEPARATOR);

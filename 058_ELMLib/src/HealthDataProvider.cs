@@ -71,6 +71,11 @@ namespace ELMLib
 			}
 		}
 
+		public void SetWarning()
+		{
+			Count(this.logEventsSummary, LogEventLevel.Warn);
+		}
+
 		public IDictionary<LogEventLevel, uint> GetLogEventsSummary()
 		{
 			return this.logEventsSummary;

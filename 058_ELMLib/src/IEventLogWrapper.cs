@@ -26,5 +26,10 @@ namespace ELMLib
 		IDictionary<LogEventLevel, uint> GetDailyLogEventsSummary();
 
 		void ClearDailyLogEventsSummary();
+
+		/// <summary>
+		/// Counts a warning for this run without writing an event.
+		/// </summary>
+		void SetWarning();
 	}
 }

@@ -55,5 +55,15 @@ namespace ELMLib
                 Trace.TraceInformation(str);
             return traced;
         }
+
+        public static bool TraceInfo(uint level, string format, params object[] args)
+        {
+            return TraceInfo(level, args.Length == 0 ? format : string.Format(format, args));
+        }
+
+        public static bool TraceWarning(uint level, string format, params object[] args)
+        {
+            return TraceWarning(level, args.Length == 0 ? format : string.Format(format, args));
+        }
     }
 }

@@ -20,6 +20,10 @@ namespace sessioninterfaces
         espVMI3 = 90,
         espSCM = 100,
         espSPCR = 110,
-        espUB = 120
+        espUB = 120,
+        // Kinds of the event log manager's session stores and its export progress variable (003).
+        CPReports = 130,
+        tpSessionsManDirectory = 140,
+        PBAR_EXPORT_EVT = 150
     }
 }

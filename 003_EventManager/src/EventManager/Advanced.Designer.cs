@@ -4,12 +4,12 @@ namespace EventManager
     {
         private System.Windows.Forms.Button btnOK;
         private System.Windows.Forms.Button btnCancel;
-        private PrivaLio.HLine hLine1;
+        private PrivaLio.Controls.HLine hLine1;
         private System.Windows.Forms.DateTimePicker dtpDailyTime;
         private System.Windows.Forms.Label lblDailyDeliveryTime;
         private System.Windows.Forms.Label lblSendHTML;
         private System.Windows.Forms.Label lblMailerReportOptions;
-        private PrivaLio.HLine h_line_mailer;
+        private PrivaLio.Controls.HLine h_line_mailer;
         private System.Windows.Forms.MaskedTextBox txtPassword;
         private System.Windows.Forms.Label lblPassword;
         private System.Windows.Forms.MaskedTextBox txtUser;
@@ -139,12 +139,12 @@ namespace EventManager
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Advanced));
             this.btnOK = new System.Windows.Forms.Button();
             this.btnCancel = new System.Windows.Forms.Button();
-            this.hLine1 = new PrivaLio.HLine();
+            this.hLine1 = new PrivaLio.Controls.HLine();
             this.dtpDailyTime = new System.Windows.Forms.DateTimePicker();
             this.lblDailyDeliveryTime = new System.Windows.Forms.Label();
             this.lblSendHTML = new System.Windows.Forms.Label();
             this.lblMailerReportOptions = new System.Windows.Forms.Label();
-            this.h_line_mailer = new PrivaLio.HLine();
+            this.h_line_mailer = new PrivaLio.Controls.HLine();
             this.txtPassword = new System.Windows.Forms.MaskedTextBox();
             this.lblPassword = new System.Windows.Forms.Label();
             this.txtUser = new System.Windows.Forms.MaskedTextBox();

@@ -1,3 +1,4 @@
+using LogonSessionManagement.Events;
 using System;
 using System.Collections.Generic;
 using System.Collections;

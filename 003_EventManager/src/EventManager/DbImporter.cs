@@ -13,7 +13,8 @@ using ELMLib;
 using ELMLib.Configuration;
 using ELMLib.Helpers;
 using ELMLib.Impersonation;
-using ELMLib.Logging;
+using IImpersonator = Ellavan.UAVR.Common.Impersonation.IImpersonator;
+using LogonSessionManagement.Events;
 
 using EventManager.UI;
 

@@ -1,5 +1,9 @@
-namespace EventManager { using System; using System.Collections.Generic; using System.Linq; using System.Text; using System.Threading.Tasks; using System.Data; using ELMLib; using ELMLib.Impersonation; using PrivaLio; using RepositoryLib; using EventCollectorLib; using CollectEngineLib; using System.IO;  public class ElmDataBaseImporter : DataBaseImporter
+namespace EventManager { using System; using System.Collections.Generic; using System.Linq; using System.Text; using System.Threading.Tasks; using System.Data; using ELMLib; using LogonSessionManagement.Events; using ELMLib.Impersonation; using PrivaLio; using RepositoryLib; using EventCollectorLib; using CollectEngineLib; using System.IO;  public class ElmDataBaseImporter : DataBaseImporter
  {
+	    public ElmDataBaseImporter(string tempDir) : base(tempDir)
+	    {
+	    }
+
 	    #region Overrides
 	    /// <summary>
 	    /// Parsing is delegated to NewEventLogRecord so that FillAdvancedRows can cast the record

@@ -1,4 +1,4 @@
-namespace EventManager {  using ELMLib.Logging; using PrivaLio; using System; using System.Collections.Generic; using System.Linq; using System.Net; using System.Text; using System.Text.RegularExpressions; using ELMLib;  public class EmailSender
+namespace EventManager { using ELMLib; using PrivaLio; using System; using System.Collections.Generic; using System.Linq; using System.Net; using System.Text; using System.Text.RegularExpressions; using ELMLib;  public class EmailSender
  {
 	    #region Protected Members
 	    readonly string mBody;

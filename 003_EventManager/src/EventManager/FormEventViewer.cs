@@ -1,7 +1,7 @@
 namespace EventManager
 {
     using ELMLib;
-    using ELMLib.Logging;
+    using LogonSessionManagement.Events;
     using PrivaLio;
     using RepositoryLib;
     using sessioninterfaces;
@@ -201,7 +201,7 @@ namespace EventManager
                     {
                         fileName = path;
                     }
-                    if (!SafeRepository.ParseEventFileName(fileName, server, ref logName, ref firstRecord, ref firstDate, ref lastRecord, ref lastDate))
+                    if (!SafeRepository.ParseEventFileName(fileName, server, out logName, out firstRecord, out firstDate, out lastRecord, out lastDate))
                     {
                         throw new ArgumentException(server, fileName);
                     }
@@ -439,7 +439,7 @@ namespace EventManager
                     {
                         fileName = files[i];
                     }
-                    if (!SafeRepository.ParseEventFileName(fileName, server, ref logName, ref firstRecord, ref firstDate, ref lastRecord, ref lastDate))
+                    if (!SafeRepository.ParseEventFileName(fileName, server, out logName, out firstRecord, out firstDate, out lastRecord, out lastDate))
                     {
                         throw new ArgumentException(server, fileName);
                     }
@@ -582,25 +582,25 @@ namespace EventManager
             // falls back to Success.
             if ((keywords & 0x20000000000000L) == 0x20000000000000L)
             {
-                return EventType.AuditSuccess;
+                return EventType.EVENTLOG_AUDIT_SUCCESS;
             }
             if ((keywords & 0x10000000000000L) == 0x10000000000000L)
             {
-                return EventType.AuditFailure;
+                return EventType.EVENTLOG_AUDIT_FAILURE;
             }
             switch (event_type)
             {
                 case 0:
                 case 4:
-                    return EventType.Information;
+                    return EventType.EVENTLOG_INFORMATION_TYPE;
 
                 case 2:
-                    return EventType.Error;
+                    return EventType.EVENTLOG_ERROR_TYPE;
 
                 case 3:
-                    return EventType.Warning;
+                    return EventType.EVENTLOG_WARNING_TYPE;
             }
-            return EventType.Success;
+            return EventType.NONE;
         }
 
         protected override void Dispose(bool disposing)

@@ -21,5 +21,11 @@ namespace PrivaLio.Controls
                 _toolTip.SetToolTip(this, _toolTipText);
             }
         }
+
+        /// <summary>
+        /// Set by designer code; a picture has nothing to scroll.
+        /// </summary>
+        [DefaultValue(false)]
+        public bool AutoScroll { get; set; }
     }
 }

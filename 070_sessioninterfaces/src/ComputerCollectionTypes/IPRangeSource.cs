@@ -97,6 +97,14 @@ namespace sessioninterfaces.ComputerCollectionTypes
             set { endIP = value; }
         }
 
+        /// <summary>
+        /// A range holds at least one address and does not start at 0.0.0.0.
+        /// </summary>
+        public bool Validate()
+        {
+            return startIP.Value != 0 && startIP.CompareTo(endIP) <= 0;
+        }
+
         public bool Contains(IP ip)
         {
             return startIP.CompareTo(ip) <= 0 && ip.CompareTo(endIP) <= 0;
@@ -116,6 +124,16 @@ namespace sessioninterfaces.ComputerCollectionTypes
     {
         private IPRange includeRange = new IPRange();
         private List<IPRange> excludeRanges = new List<IPRange>();
+
+        public IPRangeSource()
+        {
+        }
+
+        public IPRangeSource(IPRange includeRange, List<IPRange> excludeRanges)
+        {
+            this.includeRange = includeRange;
+            this.excludeRanges = excludeRanges;
+        }
 
         public IPRange IncludeRange
         {
@@ -142,6 +160,13 @@ namespace sessioninterfaces.ComputerCollectionTypes
         public override string SourceTypeName
         {
             get { return "IP address range"; }
+        }
+
+        public override bool Validate(out string str)
+        {
+            bool isValid = includeRange.Validate();
+            str = isValid ? string.Empty : "The address range is not valid: " + includeRange;
+            return isValid;
         }
 
         public override object Clone()

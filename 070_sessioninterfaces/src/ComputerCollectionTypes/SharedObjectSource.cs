@@ -20,6 +20,22 @@ namespace sessioninterfaces.ComputerCollectionTypes
         public abstract string SourceTypeName { get; }
 
         public abstract object Clone();
+
+        /// <summary>
+        /// True when the source can be used; otherwise false and the reason in str. A kind of
+        /// source that checks nothing is always usable.
+        /// </summary>
+        public virtual bool Validate(out string str)
+        {
+            str = string.Empty;
+            return true;
+        }
+
+        public bool Validate()
+        {
+            string str;
+            return Validate(out str);
+        }
     }
 
     /// <summary>
@@ -47,7 +63,7 @@ namespace sessioninterfaces.ComputerCollectionTypes
         /// <summary>
         /// True when the name can be used; otherwise false and the reason in str.
         /// </summary>
-        public virtual bool Validate(out string str)
+        public override bool Validate(out string str)
         {
             bool isValid = !string.IsNullOrEmpty(Name);
             str = isValid ? string.Empty : "The name is empty.";

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using EventManager.UI.DiscoveryControls;
 using sessioninterfaces.ComputerCollectionTypes;
+using EllaVan.CommonHelper;
 namespace EventManager.UI
 {
     /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Ellavan.ELM.Common;
+using Ellavan.Elm.Common;
 
 namespace EventManager.UI
 {

@@ -33,7 +33,7 @@ namespace EventManager.UI
 		private System.Windows.Forms.TabPage tabGeneralSettings;
 		private System.Windows.Forms.TabPage tabEmail;
 		private System.Windows.Forms.TextBox tbPassword;
-		private PrivaLio.HLine hLine1;
+		private PrivaLio.Controls.HLine hLine1;
 		private System.Windows.Forms.Label lbAccountInfo;
 		private System.Windows.Forms.TextBox tbUN;
 		private System.Windows.Forms.Label lbPassword;
@@ -56,7 +56,7 @@ namespace EventManager.UI
 		private System.Windows.Forms.CheckBox chkWriteDesc;
 		private System.Windows.Forms.CheckBox chkEnableWrintToDB;
 		private System.Windows.Forms.Label lbSQLAuthenticationCaption;
-		private PrivaLio.HLine hLine2;
+		private PrivaLio.Controls.HLine hLine2;
 		private System.Windows.Forms.Label lbSQLServerCaption;
 		private System.Windows.Forms.Label lbSQLSettings;
 		private System.Windows.Forms.Label lbSQLDatabaseCaption;
@@ -102,7 +102,7 @@ namespace EventManager.UI
 			this.tabControl = new System.Windows.Forms.TabControl();
 			this.tabGeneralSettings = new System.Windows.Forms.TabPage();
 			this.tbPassword = new System.Windows.Forms.TextBox();
-			this.hLine1 = new PrivaLio.HLine();
+			this.hLine1 = new PrivaLio.Controls.HLine();
 			this.lbAccountInfo = new System.Windows.Forms.Label();
 			this.tbUN = new System.Windows.Forms.TextBox();
 			this.lbPassword = new System.Windows.Forms.Label();
@@ -128,7 +128,7 @@ namespace EventManager.UI
 			this.lbSQLUserNameCaption = new System.Windows.Forms.Label();
 			this.lbSQLDatabaseCaption = new System.Windows.Forms.Label();
 			this.lbSQLAuthenticationCaption = new System.Windows.Forms.Label();
-			this.hLine2 = new PrivaLio.HLine();
+			this.hLine2 = new PrivaLio.Controls.HLine();
 			this.lbSQLServerCaption = new System.Windows.Forms.Label();
 			this.lbSQLSettings = new System.Windows.Forms.Label();
 			this.chkEnableWrintToDB = new System.Windows.Forms.CheckBox();

@@ -277,6 +277,17 @@ namespace EventManager.UI
 		/// Отображает диалоговое окно с информацией об ошибке в конфигурации.
 		/// </summary>
 		/// <param name="message">текст ошибки</param>
+		/// <summary>
+		/// Changing the task and testing its mail are for administrators.
+		/// </summary>
+		private bool IsOperationPermitted()
+		{
+			if (AdminAccountClass.IsThisUserAdmin())
+				return true;
+			ShowError("Administrator rights are required for this operation.");
+			return false;
+		}
+
 		private void ShowError(string message)
 		{
 			DialogResult dlgResult = MessageBox.Show(message, Messages.GetMessage020(), MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -367,7 +378,7 @@ namespace EventManager.UI
 							{
 								PELVEVO.ComputerCollectionTypes.ComputerNameSource source = new PELVEVO.ComputerCollectionTypes.ComputerNameSource(line.Trim());
 								PELVEVO.ComputerCollectionTypes.Platform p = PELVEVO.ComputerCollectionTypes.PlatformCollection.DefaulCollection[4];
-								PELVEVO.ComputerCollectionTypes.DiscoverySharedObject s = new PELVEVO.ComputerCollectionTypes.DiscoverySharedObject(p, source);
+								PELVEVO.ComputerCollectionTypes.DiscoverySharedObject s = PELVEVO.ComputerCollectionTypes.DiscoverySharedObject.CreateDiscoverySharedObject(p, source);
 								if (!ConatainsNameSoureInScopeForm(source))
 								{
 									FillScopeList(s);
@@ -688,7 +699,7 @@ namespace EventManager.UI
 			AddScopeItemForm asif = new AddScopeItemForm(addedObjects, this.tbUN.Text, this.tbPassword.Text);
 			if (asif.ShowDialog() == DialogResult.OK)
 			{
-				FillScopeList(new PELVEVO.ComputerCollectionTypes.DiscoverySharedObject(winPlatform, asif.ScopeItem));
+				FillScopeList(PELVEVO.ComputerCollectionTypes.DiscoverySharedObject.CreateDiscoverySharedObject(winPlatform, asif.ScopeItem));
 			}			
 		}
 

@@ -28,7 +28,7 @@ namespace EventManager.UI.DiscoveryControls
         private String m_Username;
         private String m_Password;
         private String m_Domain;
-        private PrivaLio.HashSet<String> m_excludedContainers = new PrivaLio.HashSet<String>();
+        private System.Collections.Generic.HashSet<String> m_excludedContainers = new System.Collections.Generic.HashSet<String>();
 
         private CheckBox checkComputers;
         private CheckBox checkServers;
@@ -52,7 +52,7 @@ namespace EventManager.UI.DiscoveryControls
             m_Password = password;
             // Takes a copy of the source's exclusions, so edits here reach the source only when
             // Source is read.
-            m_excludedContainers = new PrivaLio.HashSet<string>(m_ADSource.ExcludeContainers);
+            m_excludedContainers = new System.Collections.Generic.HashSet<string>(m_ADSource.ExcludeContainers);
             
             textContainer.Text = source.CanonicalName;
             checkComputers.Checked = m_ADSource.ComputerType.IsSet(ComputerType.AD_WORKSTATION);
@@ -141,7 +141,7 @@ namespace EventManager.UI.DiscoveryControls
             // containerName goes in as the current value and comes back changed; the box is
             // updated only when the browse ends with OK.
             BrowseDialog.BrowseResult result = ContainerPicker.ShowBrowseError(ContainerPicker.BrowseForDistinguishedName(Handle, Messages.GetMessage005(), Messages.GetMessage004(), m_Domain, m_Username, m_Password, ref containerName), m_Password);
-            if (result == BrowseDialog.BrowseResult.OK)
+            if (result == BrowseDialog.BrowseResult.Ok)
             {
                 SetCanonicalName(containerName);
             }

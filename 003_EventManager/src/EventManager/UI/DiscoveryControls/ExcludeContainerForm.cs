@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.DirectoryServices;
+using System.Collections.Generic;
 using PrivaLio;
 using EventManager.Utilities;
 

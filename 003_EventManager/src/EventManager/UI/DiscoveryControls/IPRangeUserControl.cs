@@ -52,7 +52,7 @@ namespace EventManager.UI.DiscoveryControls
       public bool ValidateSource()
       {
          string error = string.Empty;
-         if (!Source.Validate(ref error))
+         if (!Source.Validate(out error))
          {
             MessageBox.Show(error, ResourceStrings.GetString07(), MessageBoxButtons.OK, MessageBoxIcon.Hand);
             return false;
@@ -69,8 +69,8 @@ namespace EventManager.UI.DiscoveryControls
       public bool ValidateRangeSize(uint max)
       {
          // Both values come from a fresh Source built from the current text boxes.
-         uint startIp = (Source as sessioninterfaces.ComputerCollectionTypes.IPRangeSource).IncludeRange.StartIP.UInt;
-         uint endIp = (Source as sessioninterfaces.ComputerCollectionTypes.IPRangeSource).IncludeRange.EndIP.UInt;
+         uint startIp = (Source as sessioninterfaces.ComputerCollectionTypes.IPRangeSource).IncludeRange.StartIP.Value;
+         uint endIp = (Source as sessioninterfaces.ComputerCollectionTypes.IPRangeSource).IncludeRange.EndIP.Value;
 
          bool valid = endIp - startIp < max;
          if (!valid)

@@ -64,7 +64,7 @@ namespace Ellavan.SQLA.Library
             Trace.TraceInformation("Reading compressed file `{0}`", fileName);
 
             using ( FileStream fileStream = new FileStream( fileName, FileMode.Open, FileAccess.Read, FileShare.Read ))
-            using ( GZipStream archive = new GZipStream(fileStream, System.IO.Compression.CompressionMode.Decompress))
+            using ( System.IO.Compression.GZipStream archive = new System.IO.Compression.GZipStream(fileStream, System.IO.Compression.CompressionMode.Decompress))
             using (StreamReader sr = new StreamReader(archive, encoding))
             {
                 String line = sr.ReadLine();

@@ -3,9 +3,9 @@ using System.ComponentModel;
 using System.Runtime.InteropServices;
 
 /// <summary>
-/// Windows calls of the collector UI.
+/// Windows calls of the collectors' task windows (007, 003).
 /// </summary>
-internal static class Win32SDK
+public static class Win32SDK
 {
     private const int LOGON32_LOGON_BATCH = 4;
     private const int LOGON32_PROVIDER_DEFAULT = 0;
