@@ -1,0 +1,65 @@
+extern alias EventManagerExe;
+
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Security.Tests.PEA;
+
+namespace Security.Tests.EventManager
+{
+    /// <summary>
+    /// The event log manager's folders: the product's data folder, the scheduler stand-in, the
+    /// configuration store and the health event log in files; Main runs in this process.
+    /// </summary>
+    public abstract class EventManagerRun : ProductFoldersTest
+    {
+        protected const string SingleTaskSwitch = "-1020364840"; // the hidden marker's id
+        protected string EventLogDir => Path.Combine(Dir, "eventlog");
+
+        protected EventManagerRun()
+        {
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + EventLogDir);
+        }
+
+        public new void Dispose()
+        {
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", null);
+            base.Dispose();
+        }
+
+        /// <summary>
+        /// Runs Main and gives back what it traced.
+        /// </summary>
+        protected static string RunMain(params string[] args)
+        {
+            var writer = new StringWriter();
+            var listener = new TextWriterTraceListener(writer);
+            Trace.Listeners.Add(listener);
+            try
+            {
+                typeof(EventManagerExe::EventManager.UI.SingeUI).Assembly.EntryPoint.Invoke(null, new object[] { args });
+            }
+            finally
+            {
+                Trace.Listeners.Remove(listener);
+            }
+            return writer.ToString();
+        }
+
+        /// <summary>
+        /// The ids of the health events written, in order.
+        /// </summary>
+        protected List<long> HealthEvents()
+        {
+            string log = Path.Combine(EventLogDir, "EllaVan IAC Management Native");
+            if (!Directory.Exists(log))
+                return new List<long>();
+            return Directory.GetFiles(log, "*.log")
+                .OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f)))
+                .Select(f => long.Parse(File.ReadAllLines(f).First(l => l.StartsWith("InstanceID: ")).Substring(12)))
+                .ToList();
+        }
+    }
+}
