@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using Ellavan.AuditCore;
 using Security.Tests.PEA;
 
 namespace Security.Tests.EventManager
@@ -27,6 +28,23 @@ namespace Security.Tests.EventManager
         {
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", null);
             base.Dispose();
+        }
+
+        /// <summary>
+        /// The store's managed-objects root and the archive settings the configuration reads.
+        /// </summary>
+        protected void StoreManagedObjectsRoot()
+        {
+            using (IACNode system = ACNodeFactory.CreateNode("System"))
+            {
+                system.AddChild("LongTermStorage").AddChild("ActiveStorage").SetAttribute("Username", "CORP\\archiver");
+                IACNode auditor = system.AddChild("Ellavan_Auditor");
+                auditor.AddChild("ManagedObjects");
+                IACNode archive = auditor.AddChild("Common Settings").AddChild("AuditArchive");
+                archive.SetAttribute("Path", System.IO.Path.Combine(Dir, "LongTerm"));
+                archive.SetAttribute("RetentionPeriodForAuditedData", 120);
+                Server.Store(system, EnumStoreMode.esmUpdate);
+            }
         }
 
         /// <summary>

@@ -22,16 +22,7 @@ namespace Security.Tests.EventManager
         [Fact]
         public void ADueDailyReportWritesStartAndFinishAroundTheLicenceCheck()
         {
-            using (IACNode system = ACNodeFactory.CreateNode("System"))
-            {
-                system.AddChild("LongTermStorage").AddChild("ActiveStorage").SetAttribute("Username", "CORP\\archiver");
-                IACNode auditor = system.AddChild("Ellavan_Auditor");
-                auditor.AddChild("ManagedObjects");
-                IACNode archive = auditor.AddChild("Common Settings").AddChild("AuditArchive");
-                archive.SetAttribute("Path", System.IO.Path.Combine(Dir, "LongTerm"));
-                archive.SetAttribute("RetentionPeriodForAuditedData", 120);
-                Server.Store(system, EnumStoreMode.esmUpdate);
-            }
+            StoreManagedObjectsRoot();
             TaskInfo task = TaskInfo.Default(new ConfigServerCommonConfiguration());
             task.Profile = moGuid.ToString();
             task.DailyReportTime = TimeSpan.Zero;
