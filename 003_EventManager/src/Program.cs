@@ -423,7 +423,7 @@ static class Launcher
             string prm = task.Parameters;
             // Same parsing as in Main: the text after the first '=' in the task parameters is
             // taken as the object id.
-            string mo_guid = prm.Substring(prm.IndexOf('=') + 1);
+            string mo_guid = prm.Substring(prm.IndexOf('=') + 1).Trim('"');
             result.Add(TaskInfo.Load(mo_guid, config));
         }
 

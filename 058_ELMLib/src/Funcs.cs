@@ -44,7 +44,8 @@ namespace ELMLib
                 {
                     if (!name.StartsWith("ELM {", StringComparison.OrdinalIgnoreCase))
                         continue;
-                    Task task = tasks.OpenTask(name);
+                    // The scheduler lists tasks by file name (with .job) and opens them by task name.
+                    Task task = tasks.OpenTask(System.IO.Path.GetFileNameWithoutExtension(name));
                     if (task != null)
                         result.Add(task);
                 }

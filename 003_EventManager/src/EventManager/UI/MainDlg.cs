@@ -274,10 +274,6 @@ namespace EventManager.UI
 		}
 
 		/// <summary>
-		/// Отображает диалоговое окно с информацией об ошибке в конфигурации.
-		/// </summary>
-		/// <param name="message">текст ошибки</param>
-		/// <summary>
 		/// Changing the task and testing its mail are for administrators.
 		/// </summary>
 		private bool IsOperationPermitted()
@@ -288,6 +284,10 @@ namespace EventManager.UI
 			return false;
 		}
 
+		/// <summary>
+		/// Отображает диалоговое окно с информацией об ошибке в конфигурации.
+		/// </summary>
+		/// <param name="message">текст ошибки</param>
 		private void ShowError(string message)
 		{
 			DialogResult dlgResult = MessageBox.Show(message, Messages.GetMessage020(), MessageBoxButtons.OK, MessageBoxIcon.Error);
