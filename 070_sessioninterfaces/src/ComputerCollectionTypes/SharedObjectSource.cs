@@ -1,4 +1,5 @@
 using System;
+using System.Xml.Serialization;
 
 namespace sessioninterfaces.ComputerCollectionTypes
 {
@@ -7,6 +8,8 @@ namespace sessioninterfaces.ComputerCollectionTypes
     /// an address range, a list file or a file server.
     /// </summary>
     [Serializable]
+    // The kinds the event log manager's scope list holds (003), so that its settings file can be written and read back.
+    [XmlInclude(typeof(ComputerNameSource)), XmlInclude(typeof(IPRangeSource)), XmlInclude(typeof(ADContainerSource))]
     public abstract class SharedObjectSource : ICloneable
     {
         /// <summary>

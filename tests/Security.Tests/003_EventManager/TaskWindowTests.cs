@@ -1,0 +1,87 @@
+extern alias EventManagerExe;
+
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using ELMLib;
+using ELMLib.Configuration;
+using ELMLib.Helpers;
+using Security.Tests.Collectors;
+using sessioninterfaces.ComputerCollectionTypes;
+using Xunit;
+using MainDlg = EventManagerExe::EventManager.UI.MainDlg;
+using SingeUI = EventManagerExe::EventManager.UI.SingeUI;
+
+namespace Security.Tests.EventManager
+{
+    [Collection("WinForms")]
+    public class TaskWindowTests : EventManagerRun
+    {
+        private const string WindowMutex = "-1020363917"; // the hidden mutex name's id
+
+        public TaskWindowTests()
+        {
+            StoreManagedObjectsRoot();
+        }
+
+        // A task as the window keeps it: its settings file and its scheduled task.
+        private static void StoreTask(string name, int smtpPort)
+        {
+            TaskInfo task = TaskInfo.Default(new ConfigServerCommonConfiguration());
+            task.Profile = name;
+            task.SmtpSettings.Server = "127.0.0.1";
+            task.SmtpSettings.Port = smtpPort;
+            task.SmtpSettings.From = "elm@corp.example";
+            task.SmtpSettings.UseSSL = false;
+            task.SmtpSettings.Emails.Add("admin@corp.example");
+            task.SharedObjectList.Add(DiscoverySharedObject.CreateDiscoverySharedObject(PlatformCollection.DefaulCollection[4], new ComputerNameSource("srv1")));
+            task.Save();
+            ScheduledTasksWraper.UpdateTask(Helper.GetScheduledTaskName(task.MoGuid), name, true, CmdLineParser.GenerateCmdLine(task));
+        }
+
+        [Fact]
+        public void TheWindowListsTheTaskAndShowsItsSettings()
+        {
+            {
+                StoreTask("Plan1", 2525);
+                string[] listed = null;
+                string server = null, scope = null, traces;
+                using (var driver = new FormDriver()
+                    .On<SingeUI>(f =>
+                    {
+                        listed = f.TasksList.Items.Cast<string>().ToArray();
+                        f.GetType().GetMethod("OpenSelected", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, null);
+                    })
+                    .On<MainDlg>(f =>
+                    {
+                        server = FormDriver.Field<TextBox>(f, "tbSMTPServer").Text;
+                        ListView scopeList = FormDriver.Field<ListView>(f, "scopeList");
+                        scope = scopeList.Items.Count > 0 ? scopeList.Items[0].Text : null;
+                        f.Close();
+                    })
+                    .On<SingeUI>(f => f.Close()))
+                {
+                    traces = RunMain();
+                    Assert.True(driver.Done, driver.Stuck + traces);
+                }
+
+                Assert.Equal(new[] { "Plan1" }, listed);
+                Assert.Equal("127.0.0.1", server);
+                Assert.Equal("srv1", scope);
+            }
+        }
+
+        [Fact]
+        public void ASecondInstanceFindsTheWindowTakenAndReturns()
+        {
+            using (var held = new Mutex(false, WindowMutex))
+            using (var driver = new FormDriver().On<Form>(f => f.Close()))
+            {
+                string traces = RunMain();
+                Assert.False(driver.Done);
+                Assert.Contains("mutex isn't available", traces);
+            }
+        }
+    }
+}
