@@ -1,4 +1,5 @@
 using System;
+using System.Xml.Serialization;
 
 namespace sessioninterfaces.ComputerCollectionTypes
 {
@@ -7,6 +8,8 @@ namespace sessioninterfaces.ComputerCollectionTypes
     /// an address range, a list file or a file server.
     /// </summary>
     [Serializable]
+    // The kinds the event log manager's scope list holds (003), so that its settings file can be written and read back.
+    [XmlInclude(typeof(ComputerNameSource)), XmlInclude(typeof(IPRangeSource)), XmlInclude(typeof(ADContainerSource))]
     public abstract class SharedObjectSource : ICloneable
     {
         /// <summary>
@@ -20,6 +23,22 @@ namespace sessioninterfaces.ComputerCollectionTypes
         public abstract string SourceTypeName { get; }
 
         public abstract object Clone();
+
+        /// <summary>
+        /// True when the source can be used; otherwise false and the reason in str. A kind of
+        /// source that checks nothing is always usable.
+        /// </summary>
+        public virtual bool Validate(out string str)
+        {
+            str = string.Empty;
+            return true;
+        }
+
+        public bool Validate()
+        {
+            string str;
+            return Validate(out str);
+        }
     }
 
     /// <summary>
@@ -47,7 +66,7 @@ namespace sessioninterfaces.ComputerCollectionTypes
         /// <summary>
         /// True when the name can be used; otherwise false and the reason in str.
         /// </summary>
-        public virtual bool Validate(out string str)
+        public override bool Validate(out string str)
         {
             bool isValid = !string.IsNullOrEmpty(Name);
             str = isValid ? string.Empty : "The name is empty.";
