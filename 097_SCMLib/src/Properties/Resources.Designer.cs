@@ -524,6 +524,12 @@ namespace SCMLib.Properties {
             }
         }
         
+        public static string PoliciesWereFixed {
+            get {
+                return ResourceManager.GetString("PoliciesWereFixed", resourceCulture);
+            }
+        }
+        
         public static string PolicyAutoconfigurationFail {
             get {
                 return ResourceManager.GetString("PolicyAutoconfigurationFail", resourceCulture);
