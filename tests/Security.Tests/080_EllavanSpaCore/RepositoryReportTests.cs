@@ -29,7 +29,10 @@ namespace Security.Tests.SpaCore
         {
             Store();
             var item = new SpaServiceConfiguration(new HostItemKey { ContainerId = "farm1", ItemId = "item1", ItemValue = Url }) { FolderName = "item1" };
-            Environment.SetEnvironmentVariable("ALLUSERSPROFILE", Dir);
+            // 067's default resolver reads ALLUSERSPROFILE once a process: point the one instance at this folder.
+            var dataPath = typeof(Ellavan.Common.DataPathResolver.DefaultDataPathResolver).GetField("dataPath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            object savedPath = dataPath.GetValue(Ellavan.Common.DataPathResolver.DefaultDataPathResolver.Instance);
+            dataPath.SetValue(Ellavan.Common.DataPathResolver.DefaultDataPathResolver.Instance, Path.Combine(Dir, "Ellavan Auditor", "Data360Dsp") + Path.DirectorySeparatorChar);
             var console = new ProxyConsoleConfigurationProvider(new RootNode(Server), item, Dir, new NoLockPolicy());
             // The item's repository folder, as the service's start leaves it.
             Directory.CreateDirectory(console.DataPath);
@@ -69,7 +72,7 @@ namespace Security.Tests.SpaCore
             }
             finally
             {
-                Environment.SetEnvironmentVariable("ALLUSERSPROFILE", null);
+                dataPath.SetValue(Ellavan.Common.DataPathResolver.DefaultDataPathResolver.Instance, savedPath);
             }
         }
     }
