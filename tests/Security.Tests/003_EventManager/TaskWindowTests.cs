@@ -12,6 +12,7 @@ using sessioninterfaces.ComputerCollectionTypes;
 using Xunit;
 using MainDlg = EventManagerExe::EventManager.UI.MainDlg;
 using SingeUI = EventManagerExe::EventManager.UI.SingeUI;
+using AddScopeItemForm = EventManagerExe::EventManager.UI.AddScopeItemForm;
 
 namespace Security.Tests.EventManager
 {
@@ -26,7 +27,7 @@ namespace Security.Tests.EventManager
         }
 
         // A task as the window keeps it: its settings file and its scheduled task.
-        private static void StoreTask(string name, int smtpPort)
+        private static System.Guid StoreTask(string name, int smtpPort)
         {
             TaskInfo task = TaskInfo.Default(new ConfigServerCommonConfiguration());
             task.Profile = name;
@@ -38,6 +39,7 @@ namespace Security.Tests.EventManager
             task.SharedObjectList.Add(DiscoverySharedObject.CreateDiscoverySharedObject(PlatformCollection.DefaulCollection[4], new ComputerNameSource("srv1")));
             task.Save();
             ScheduledTasksWraper.UpdateTask(Helper.GetScheduledTaskName(task.MoGuid), name, true, CmdLineParser.GenerateCmdLine(task));
+            return task.MoGuid;
         }
 
         [Fact]
@@ -70,6 +72,63 @@ namespace Security.Tests.EventManager
                 Assert.Equal("127.0.0.1", server);
                 Assert.Equal("srv1", scope);
             }
+        }
+
+        [Fact]
+        public void AChangeIsSavedBack()
+        {
+            System.Guid moGuid = StoreTask("Plan1", 2525);
+            // The managed object's legacy node, which the product's console keeps in the store.
+            using (Ellavan.AuditCore.IACNode system = Ellavan.AuditCore.ACNodeFactory.CreateNode("System"))
+            {
+                system.AddChild("Ellavan_Auditor").AddChild("ManagedObjects").AddChild("{8985e910-9c18-405e-9963-f150b1c4079e}")
+                    .AddChild("1").AddChild("0").AddChild(moGuid.ToString());
+                Server.Store(system, Ellavan.AuditCore.EnumStoreMode.esmUpdate);
+            }
+            string traces;
+            using (var driver = new FormDriver()
+                .On<SingeUI>(f => f.GetType().GetMethod("OpenSelected", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, null))
+                .On<MainDlg>(f =>
+                {
+                    FormDriver.Field<TextBox>(f, "tbSMTPServer").Text = "localhost";
+                    FormDriver.Call(f, "btnOK_Click");
+                })
+                .Answer(DialogResult.Yes) // the account this machine cannot check: kept
+                .Answer(DialogResult.OK)  // saved
+                .On<SingeUI>(f => f.Close()))
+            {
+                traces = RunMain();
+                Assert.True(driver.Done, driver.Stuck + traces);
+            }
+            Assert.Equal("localhost", TaskInfo.Load("Plan1", new ConfigServerCommonConfiguration()).SmtpSettings.Server);
+        }
+
+        [Fact]
+        public void AnIpRangeItsSourceRejectsIsRefusedWithAMessage()
+        {
+            StoreTask("Plan1", 2525);
+            int scopeItems = -1;
+            string traces;
+            using (var driver = new FormDriver()
+                .On<SingeUI>(f => f.GetType().GetMethod("OpenSelected", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, null))
+                .On<MainDlg>(f => FormDriver.Call(f, "btnAddScope_Click"))
+                .On<AddScopeItemForm>(f =>
+                {
+                    FormDriver.Field<RadioButton>(f, "rbIpRange").Checked = true;
+                    Control range = FormDriver.Field<Control>(f, "rangeUC");
+                    FormDriver.Field<TextBox>(range, "txtFrom").Text = "10.0.0.9";
+                    FormDriver.Field<TextBox>(range, "txtTo").Text = "10.0.0.1";
+                    FormDriver.Field<Button>(f, "btnOK").PerformClick();
+                })
+                .Answer(DialogResult.OK)
+                .On<AddScopeItemForm>(f => f.Close())
+                .On<MainDlg>(f => { scopeItems = FormDriver.Field<ListView>(f, "scopeList").Items.Count; f.Close(); })
+                .On<SingeUI>(f => f.Close()))
+            {
+                traces = RunMain();
+                Assert.True(driver.Done, driver.Stuck + traces);
+            }
+            Assert.Equal(1, scopeItems);
         }
 
         [Fact]
