@@ -16,7 +16,7 @@ namespace SCMLib.Agent.PlanConfig
 
         /// <summary>
         /// Registers one XmlSerializer per plan config version; Version3 is the current type,
-        /// Version2 the legacy type, and Version1 is only reachable through the dictionary.
+        /// Version2 the legacy type, and Version0/Version1 are only reachable through the dictionary.
         /// </summary>
         private sealed class SerializerProvider : ConfigSerializerProvider
 		{
@@ -31,6 +31,7 @@ namespace SCMLib.Agent.PlanConfig
                 System.Type oldType = typeof(Version1.AgentPlanConfig);
 				System.Xml.Serialization.XmlSerializer oldSerializer = new System.Xml.Serialization.XmlSerializer(oldType);
 				this.serializers[oldType] = oldSerializer;
+				this.serializers[typeof(Version0.AgentPlanConfig)] = new System.Xml.Serialization.XmlSerializer(typeof(Version0.AgentPlanConfig));
 
                 this.legacyType = typeof(Version2.AgentPlanConfig);
 				System.Xml.Serialization.XmlSerializer legacySerializer = new System.Xml.Serialization.XmlSerializer(this.legacyType);
