@@ -23,6 +23,9 @@ namespace SCMLib.ServerSessions
         private string logName;
         private string fileName;
 
+        // For XmlSerializer: the session files list these.
+        private EventLogFile() { }
+
         /// <summary>
         /// Constructor.
         /// </summary>

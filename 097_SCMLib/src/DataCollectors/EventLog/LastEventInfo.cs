@@ -7,6 +7,9 @@ namespace SCMLib.DataCollectors.EventLog
     [Serializable]
     public class LastEventInfo
     {
+        // For XmlSerializer: the session files hold these positions.
+        private LastEventInfo() { }
+
         public LastEventInfo(EventLogPosition elp, string logName, string serverName)
         {
             this.LogName = logName;

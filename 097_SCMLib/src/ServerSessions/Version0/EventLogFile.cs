@@ -5,6 +5,9 @@ namespace SCMLib.ServerSessions.Version0
     [Serializable]
     public class EventLogFile
     {
+        // For XmlSerializer: the old session files list these.
+        private EventLogFile() { }
+
         /// <summary>
         /// The file type is expected to be V0 or V1, but any int is accepted.
         /// </summary>
