@@ -40,7 +40,7 @@ namespace SCMLib.Storage
             _storageDir = Directory.Exists(storagePath) ? new DirectoryInfo(storagePath) : Directory.CreateDirectory(storagePath);
             // The file name must be exactly name, underscore, sequence number, underscore, size;
             // name is inserted unescaped, so regex metacharacters in it change what matches.
-            _genericFileNamePattern = new Regex(string.Format(CultureInfo.InvariantCulture, @"^{0}_(\d+)_(\d+)$", name));
+            _genericFileNamePattern = new Regex(string.Format(CultureInfo.InvariantCulture, @"^(\d+)-(\d+)-{0}\.txt$", name));
             _bufNew = new LinkedList<IDataStorage<T>>();
             _bufOld = new LinkedList<IDataStorage<T>>();
             LoadStorageList();
@@ -107,7 +107,7 @@ namespace SCMLib.Storage
         void LoadStorageList()
         {
             SortedDictionary<int, GenericFileStorage<T>> sorted = new SortedDictionary<int, GenericFileStorage<T>>();
-            foreach (FileInfo fi in _storageDir.GetFiles(string.Format(CultureInfo.InvariantCulture, @"{0}_*", _name), SearchOption.TopDirectoryOnly))
+            foreach (FileInfo fi in _storageDir.GetFiles(string.Format(CultureInfo.InvariantCulture, @"*-{0}.txt", _name), SearchOption.TopDirectoryOnly))
             {
                 Match match = _genericFileNamePattern.Match(fi.Name);
                 if (match.Success &&
@@ -125,8 +125,8 @@ namespace SCMLib.Storage
                         _errorHandler.HandleOpenStorageError(ex);
                     }
                     // The highest sequence seen is kept even when opening that file failed, so
-                    // CreateStorage never reuses a number already on disk. Example: files x_3_10
-                    // and x_7_0 leave _seqNo at 7 and the next storage is number 8.
+                    // CreateStorage never reuses a number already on disk. Example: files 3-10-x.txt
+                    // and 7-0-x.txt leave _seqNo at 7 and the next storage is number 8.
                     if (seq > _seqNo)
                         _seqNo = seq;
                 }
