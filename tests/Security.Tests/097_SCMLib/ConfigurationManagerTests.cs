@@ -25,5 +25,19 @@ namespace Security.Tests.SCMLib
 
             Assert.Equal(250, manager.ActivityRecordCount);
         }
+
+        [Fact]
+        public void ListsThePlansWhoseCollectorEnablesAudit()
+        {
+            IConfigServer server = ConfigServerFactory.GetInstance();
+            using (IACNode plans = ACNodeFactory.CreateNode("OldMonitoringPlans"))
+            {
+                plans.AddChild("mpA").AddChild("NodeNameCollector").AddChild("NodeNameEnableAudit");
+                plans.AddChild("mpB").AddChild("NodeNameCollector");
+                server.Store(plans, EnumStoreMode.esmUpdate);
+            }
+
+            Assert.Equal(new[] { "mpA" }, new ConfigurationManager(false, server, null).GetGuidsMoWithAS());
+        }
     }
 }
