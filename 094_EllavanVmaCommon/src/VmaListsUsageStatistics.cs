@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Ellavan.Vma.Common.UsageStatistics;
+using ResourceFilesChangesTracker = Ellavan.Common.UsageStatistics.ResourceFilesChangesTracker;
 
 namespace Ellavan.Vma.Common
 {
@@ -66,7 +67,7 @@ namespace Ellavan.Vma.Common
                 // encoded.
                 var record = encodingFunction == null
                     ? change
-                    : (change.Item1, encodingFunction(change.Item2));
+                    : new ResourceFilesChangesTracker.LineChange(change.Change, encodingFunction(change.Line));
                 var statisticsRecord = CreateUsageStatisticsRecord(record);
                 // ConfigName is added after the record is built, so every record can be traced
                 // back to its source file.
@@ -75,14 +76,14 @@ namespace Ellavan.Vma.Common
             }
         }
 
-        private UsageStatisticsRecord CreateUsageStatisticsRecord((ResourceFilesChangesTracker.Change, string) change)
+        private UsageStatisticsRecord CreateUsageStatisticsRecord(ResourceFilesChangesTracker.LineChange change)
         {
             return new UsageStatisticsRecord("ResourceFileChange")
             {
                 AdditionalColumns =
                     {
-                        {"Action", change.Item1.ToString()},
-                        {"Replaced", change.Item2}
+                        {"Action", change.Change.ToString()},
+                        {"Replaced", change.Line}
                     }
             };
         }
