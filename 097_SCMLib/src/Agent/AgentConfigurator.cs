@@ -26,9 +26,9 @@ namespace SCMLib.Agent
                 // SOFTWARE view, so both builds use the same physical key. The two branches also
                 // differ in whether "Microsoft" sits in the path.
                 if (IntPtr.Size != 4)
-                    return Funcs.Combine(@"SOFTWARE\Wow6432Node", VendorRegistryName, AgentName);
+                    return Funcs.Combine(@"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node", VendorRegistryName, AgentName);
                 else
-                    return Funcs.Combine(@"SOFTWARE\Microsoft\", VendorRegistryName, AgentName);
+                    return Funcs.Combine(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\", VendorRegistryName, AgentName);
             }
         }
 
