@@ -2,7 +2,11 @@ namespace SCMLib.Impl;
 
 using SCMLib.Agent;
 using SCMLib.DatabaseManagement;
+using SCMLib.DataCollectors.EventLog;
+using SCMLib.EventAnalysis.AuditTypes.ScheduledTasks;
+using SCMLib.EventAnalysis.Events;
 using SCMLib.EventAnalysis.Filters;
+using SCMLib.EventLogManagement;
 using SCMLib.Omits;
 using SCMLib.ServerSessions;
 using SCMLib.ServerSessions.Listeners;
@@ -48,10 +52,13 @@ internal class SnapshotAnalysis
         ICollection<string> customKeys = m_ckl != null ? m_ckl.GetRegistryKeys(m_serverName) : new List<string>();
         WMIChangeBuilder builder = new WMIChangeBuilder(m_cfg, previous.LastConfiguration ?? m_cfg, current.Version, m_sidTranslator, m_serverName, customKeys);
 
+        AuditType planAudit = m_cfg != null ? m_cfg.Audit : AuditType.AllSettings;
         List<ExtChange> changes;
         try
         {
             changes = builder.Compare(dir, previous.SystemSnapshots[0], current.SystemSnapshots[0]);
+            if (planAudit[ReportFlags.ScheduledTasks])
+                AnalyseTaskEvents(dir, current, changes);
         }
         catch (Exception ex)
         {
@@ -59,7 +66,6 @@ internal class SnapshotAnalysis
             return;
         }
 
-        AuditType planAudit = m_cfg != null ? m_cfg.Audit : AuditType.AllSettings;
         DateTime lastFlush = DateTime.UtcNow;
         foreach (ExtChange change in changes)
         {
@@ -75,5 +81,25 @@ internal class SnapshotAnalysis
         }
         eventSink.Flush();
         onFlush?.Invoke(current.SessionTime != null ? current.SessionTime.End : DateTime.UtcNow);
+    }
+
+    /// <summary>
+    /// Runs the scheduled tasks audit over the event trace records the session collected (the
+    /// period's Security log records), so the snapshot's task changes get who made them and when.
+    /// </summary>
+    internal static void AnalyseTaskEvents(string dir, ServerSession current, ICollection<ExtChange> changes)
+    {
+        IOutputConveyer<_ParsedEventBase> tasks = new ScheduledTasks().Analyze(new NullOutput<ExtChange>(), changes);
+        foreach (EventLogFile log in current.EventLogs)
+        {
+            if (log.LogName != EcRunnerForEventTraceSession.LogName)
+                continue;
+            using (IDisposableInputConveyer<string> records = new EtwZipXmlReader(Funcs.Combine(dir, log.FileName)).CreateInput())
+            {
+                for (string xml = records.Read(); xml != null; xml = records.Read())
+                    tasks.Write(ParsedEventBase.ParseXml(xml));
+            }
+        }
+        tasks.Flush();
     }
 }

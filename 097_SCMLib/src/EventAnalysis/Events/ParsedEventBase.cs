@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Xml;
 using SCMLib.DatabaseManagement;
 
 namespace SCMLib.EventAnalysis.Events
@@ -92,6 +93,33 @@ namespace SCMLib.EventAnalysis.Events
 		{
 			PlainParsedEvent parsedEvent = new PlainParsedEvent();
 			parsedEvent.SetLine(line);
+			return parsedEvent;
+		}
+
+		/// <summary>
+		/// Parses an event record's XML, as the event trace session's files hold it: the common
+		/// fields go under the keys they are read by, each EventData value under its name.
+		/// </summary>
+		public static ParsedEventBase ParseXml(string xml)
+		{
+			XmlEventBase record = XmlEventBase.Parse(xml);
+			var parts = new Dictionary<string, string>();
+			XmlElement data = record.EventXml["Event"]["EventData"];
+			if (data != null)
+			{
+				foreach (XmlNode node in data.ChildNodes)
+				{
+					XmlAttribute name = node.Attributes?["Name"];
+					if (name != null)
+						parts[name.Value] = Funcs.EscapeString(node.InnerText);
+				}
+			}
+			parts[af.xh(-1183044922)] = record.EventId.ToString(CultureInfo.InvariantCulture);
+			parts[af.xh(-1183044919)] = Funcs.EscapeString(record.EventSource);
+			parts[af.xh(-1183046311)] = ((long)(record.Time - new DateTime(1970, 1, 1)).TotalSeconds).ToString("X", CultureInfo.InvariantCulture);
+			parts[af.xh(-1183044891)] = record.Time.ToString(TimeWrittenFormats[0], CultureInfo.InvariantCulture);
+			PlainParsedEvent parsedEvent = new PlainParsedEvent();
+			parsedEvent.SetParts(parts);
 			return parsedEvent;
 		}
 
