@@ -104,6 +104,27 @@ namespace Security.Tests.EventManager
         }
 
         [Fact]
+        public void TheSmtpTestMailsEachRecipient()
+        {
+            using (var smtp = new Security.Tests.PEA.SmtpListener())
+            {
+                StoreTask("Plan1", smtp.Port);
+                string traces;
+                using (var driver = new FormDriver()
+                    .On<SingeUI>(f => f.GetType().GetMethod("OpenSelected", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, null))
+                    .On<MainDlg>(f => FormDriver.Call(f, "btnTestSmtp_Click"))
+                    .Answer(DialogResult.OK) // the result
+                    .On<MainDlg>(f => f.Close())
+                    .On<SingeUI>(f => f.Close()))
+                {
+                    traces = RunMain();
+                    Assert.True(driver.Done, driver.Stuck + traces);
+                }
+                Assert.Equal(new[] { "administrator@company.example", "admin@corp.example" }, smtp.Messages.SelectMany(m => m.To).ToArray());
+            }
+        }
+
+        [Fact]
         public void AnIpRangeItsSourceRejectsIsRefusedWithAMessage()
         {
             StoreTask("Plan1", 2525);

@@ -649,7 +649,7 @@ namespace EventManager.UI
 			{
 				// Implicit TLS is passed only when TLS itself is checked, matching the checkbox
 				// enable rule.
-				VerifyMail.SmartMailVerify(tbMailReceive.Text, tbSMTPServer.Text, tbSMTPPort.Text, tbMailSend.Text,
+				VerifyMail.SmartMailVerify(tbMailReceive.Text.Replace(SEPARATOR, VerifyMail.SEPARATOR), tbSMTPServer.Text, tbSMTPPort.Text, tbMailSend.Text,
 					ProductInfo.GetProductInfo().ProductName, tbSMTPUserName.Text, tbSMTPPassword.Text, chkUseAuth.Checked, chkUseTLS.Checked,  chkUseTLSImplicit.Checked&&chkUseTLS.Checked);
 			}
 		}
