@@ -177,7 +177,7 @@ namespace EventManager
             {
                 return;
             }
-            string[] files = Directory.GetFiles(serverDirectory, "*.log", SearchOption.TopDirectoryOnly);
+            string[] files = Directory.GetFiles(serverDirectory, "*.adevt", SearchOption.TopDirectoryOnly);
             this.comboBoxEventLog.Items.Clear();
             if (files.Length == 0)
             {
@@ -417,7 +417,7 @@ namespace EventManager
                 // record's own date.
                 file = new EvtFile(this.exportFilePath, this.exportFrom.ToUniversalTime(), this.exportTo.ToUniversalTime());
             }
-            string[] files = Directory.GetFiles(string.Concat(this.repositoryPath, EncodedStringTable.GetString(-1020372286), this.comboBoxServer.Text), "*.log", SearchOption.TopDirectoryOnly);
+            string[] files = Directory.GetFiles(string.Concat(this.repositoryPath, EncodedStringTable.GetString(-1020372286), this.comboBoxServer.Text), "*.adevt", SearchOption.TopDirectoryOnly);
             int count = 0;
             int processed = 0;
             string logName = null;

@@ -60,6 +60,13 @@ namespace Security.Tests.Collectors
             return this;
         }
 
+        public FormDriver On(Func<Form, bool> accepts, Action<Form> action)
+        {
+            steps.Add(accepts);
+            actions.Add(action);
+            return this;
+        }
+
         public FormDriver Answer(DialogResult result)
         {
             steps.Add(f => f.GetType().Name == "MessageBoxForm");
