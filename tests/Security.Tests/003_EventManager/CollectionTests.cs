@@ -51,7 +51,7 @@ namespace Security.Tests.EventManager
             }
             // Listing the server's logs creates the engine's COM object, which Mono refuses (no ole32).
             Assert.Contains("srv1-1020375194ole32.dll", writer.ToString());
-            // After it the run ends where Mono refuses a Windows-only file operation.
+            // After it the run ends where the alert keeper's named mutex gets its access rules, which Mono refuses.
             Assert.IsType<PlatformNotSupportedException>(end);
         }
     }

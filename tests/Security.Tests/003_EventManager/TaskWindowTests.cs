@@ -13,6 +13,7 @@ using Xunit;
 using MainDlg = EventManagerExe::EventManager.UI.MainDlg;
 using SingeUI = EventManagerExe::EventManager.UI.SingeUI;
 using AddScopeItemForm = EventManagerExe::EventManager.UI.AddScopeItemForm;
+using FormRules = EventManagerExe::EventManager.FormRules;
 
 namespace Security.Tests.EventManager
 {
@@ -37,6 +38,9 @@ namespace Security.Tests.EventManager
             task.SmtpSettings.UseSSL = false;
             task.SmtpSettings.Emails.Add("admin@corp.example");
             task.SharedObjectList.Add(DiscoverySharedObject.CreateDiscoverySharedObject(PlatformCollection.DefaulCollection[4], new ComputerNameSource("srv1")));
+            task.RuleCollection.FolderPath = System.IO.Path.Combine(ProductInfo.GetProductInfo().LocalStorage, ProductInfo.GetProductInfo().RuleDirName, name);
+            task.RuleCollection.Add(new Rule { Name = "Logons", Type = RuleType.User });
+            task.RuleCollection.SaveAll();
             task.Save();
             ScheduledTasksWraper.UpdateTask(Helper.GetScheduledTaskName(task.MoGuid), name, true, CmdLineParser.GenerateCmdLine(task));
             return task.MoGuid;
@@ -47,7 +51,7 @@ namespace Security.Tests.EventManager
         {
             {
                 StoreTask("Plan1", 2525);
-                string[] listed = null;
+                string[] listed = null, rules = null;
                 string server = null, scope = null, traces;
                 using (var driver = new FormDriver()
                     .On<SingeUI>(f =>
@@ -60,8 +64,14 @@ namespace Security.Tests.EventManager
                         server = FormDriver.Field<TextBox>(f, "tbSMTPServer").Text;
                         ListView scopeList = FormDriver.Field<ListView>(f, "scopeList");
                         scope = scopeList.Items.Count > 0 ? scopeList.Items[0].Text : null;
+                        FormDriver.Call(f, "btnAddRules_Click");
+                    })
+                    .On<FormRules>(f =>
+                    {
+                        rules = FormDriver.Field<ListView>(f, "lvRules").Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
                         f.Close();
                     })
+                    .On<MainDlg>(f => f.Close())
                     .On<SingeUI>(f => f.Close()))
                 {
                     traces = RunMain();
@@ -71,6 +81,7 @@ namespace Security.Tests.EventManager
                 Assert.Equal(new[] { "Plan1" }, listed);
                 Assert.Equal("127.0.0.1", server);
                 Assert.Equal("srv1", scope);
+                Assert.Equal(new[] { "Logons" }, rules);
             }
         }
 
