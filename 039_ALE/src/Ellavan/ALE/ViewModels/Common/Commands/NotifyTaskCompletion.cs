@@ -15,7 +15,7 @@ namespace Ellavan.ALE.ViewModels.Common.Commands
             if (!task.IsCompleted)
                 TaskCompletion = WatchTaskAsync(task);
             else
-                TaskCompletion = task;
+                TaskCompletion = System.Threading.Tasks.Task.CompletedTask;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
