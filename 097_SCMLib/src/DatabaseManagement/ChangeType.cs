@@ -2,7 +2,9 @@ namespace SCMLib.DatabaseManagement
 {
     /// <summary>
     /// What a change record says happened to its object; the number goes to the audit archive as the
-    /// record's action. Lower-case and upper-case names are the older spellings of the same kinds.
+    /// record's action. Lower-case and upper-case names are the older spellings of the same kinds, and
+    /// Create and Delete name the kinds Add and Remove (the snapshot comparison makes Add and Delete,
+    /// the audit types merge Create, Modify and Delete into them).
     /// </summary>
     public enum ChangeType
     {
@@ -10,8 +12,8 @@ namespace SCMLib.DatabaseManagement
         Add = 1,
         Remove = 2,
         Modify = 3,
-        Create = 4,
-        Delete = 5,
+        Create = Add,
+        Delete = Remove,
         Moved = 6,
         Renamed = 7,
         Added = 8,

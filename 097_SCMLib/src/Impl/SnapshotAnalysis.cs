@@ -87,7 +87,7 @@ internal class SnapshotAnalysis
     /// Runs the scheduled tasks audit over the event trace records the session collected (the
     /// period's Security log records), so the snapshot's task changes get who made them and when.
     /// </summary>
-    internal static void AnalyseTaskEvents(string dir, ServerSession current, ICollection<ExtChange> changes)
+    private static void AnalyseTaskEvents(string dir, ServerSession current, ICollection<ExtChange> changes)
     {
         IOutputConveyer<_ParsedEventBase> tasks = new ScheduledTasks().Analyze(new NullOutput<ExtChange>(), changes);
         foreach (EventLogFile log in current.EventLogs)

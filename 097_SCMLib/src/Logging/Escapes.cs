@@ -6,8 +6,10 @@ namespace SCMLib.Logging
     internal static class Escapes
     {
         /// <summary>
-        /// What follows the server in a directory group's path ("\\srv\root\directory\LDAP:CN=...").
+        /// What follows the server in a snapshot record's path ("\\srv\root\cimv2:Win32_Service.Name=..."),
+        /// so that the record's key is the class and its key values, as the audit set and the rules
+        /// name them.
         /// </summary>
-        public const string Group = @"\root\directory\LDAP:";
+        public const string Group = @"\root\cimv2:";
     }
 }
