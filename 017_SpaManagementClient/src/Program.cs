@@ -5,6 +5,10 @@ using Ellavan.Spa.Services.Interfaces.HostManagement;
 /// </summary>
 internal sealed class HostManagementClient : Ellavan.Spa.Common.Services.ClientBaseEx<IHostManagement>, IHostManagement
 {
+    public HostManagementClient(System.Configuration.Configuration configuration) : base(configuration)
+    {
+    }
+
     public void ForceCollectSit(string impersonationLogin, string impersonationPassword)
     {
         // Credentials are passed through unchanged for the service to act as.
