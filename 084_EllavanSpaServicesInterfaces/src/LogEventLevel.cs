@@ -12,5 +12,6 @@ namespace Ellavan.Spa.Services.Interfaces
 		Warn,
 		Error,
 		Fatal,
+		UnreachableService = 8,
 	}
 }

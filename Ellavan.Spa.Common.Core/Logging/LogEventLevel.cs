@@ -13,6 +13,8 @@ namespace Ellavan.Spa.Common.Core.Logging
         Warning,
         Error,
         Fatal,
-        Critical = Fatal
+        Critical = Fatal,
+        Exception = 7,
+        UnreachableService = 8
     }
 }

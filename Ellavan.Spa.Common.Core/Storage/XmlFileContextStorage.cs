@@ -50,7 +50,7 @@ namespace Ellavan.Spa.Common.Core.Storage
     /// <summary>
     /// Binds a storage to one context, so callers load and save without naming it.
     /// </summary>
-    public class ContextStorageDecorator<C, T> : IContextStorage<C, T>, IProvider<T>
+    public class ContextStorageDecorator<C, T> : IContextStorage<C, T>, IProvider<T>, IStorage<T>
     {
         private readonly IContextStorage<C, T> storage;
         private readonly C context;

@@ -1,0 +1,2 @@
+// 001 names the host configuration types (HostItemKey, IHostConfigurationManager) that 094 holds, as 080 does.
+global using Ellavan.Vma.Common.Configurations.Host;
