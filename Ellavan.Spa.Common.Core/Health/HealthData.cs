@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 using Ellavan.Spa.Common.Core.Logging;
 using Ellavan.Spa.Common.Core.Storage;
 using Ellavan.Spa.Common.Core.Tasks;
-using TaskStatus = Ellavan.Spa.Common.Core.Tasks.TaskStatus;
 using Ellavan.Spa.Common.Data;
 
 // The health of the SPA collectors: per container or item, the count of the health events logged
@@ -36,7 +35,7 @@ namespace Ellavan.Spa.Common.Core.Health
 
         IDictionary<LogEventLevel, uint> GetLogEventsSummary();
 
-        void SetDefaultDataCollectionTaskStatus(TaskStatus status, HashSet<LogEventLevel> completedLevels);
+        void SetDefaultDataCollectionTaskStatus(Tasks.TaskStatus status, HashSet<LogEventLevel> completedLevels);
 
         bool IsDailyTaskHasBeenCompleted();
 
@@ -159,13 +158,13 @@ namespace Ellavan.Spa.Common.Core.Health
             return Read(e => e.Counts.GroupBy(c => c.Level).ToDictionary(g => g.Key, g => (uint)g.Sum(c => c.Count)));
         }
 
-        public void SetDefaultDataCollectionTaskStatus(TaskStatus status, HashSet<LogEventLevel> completedLevels)
+        public void SetDefaultDataCollectionTaskStatus(Tasks.TaskStatus status, HashSet<LogEventLevel> completedLevels)
         {
             Update(e =>
             {
-                e.DailyTaskRunning = status == TaskStatus.Running;
-                e.DailyTaskCompleted = status == TaskStatus.Completed;
-                if (status == TaskStatus.Completed && completedLevels != null)
+                e.DailyTaskRunning = status == Tasks.TaskStatus.Running;
+                e.DailyTaskCompleted = status == Tasks.TaskStatus.Completed;
+                if (status == Tasks.TaskStatus.Completed && completedLevels != null)
                 {
                     e.Counts.RemoveAll(c => completedLevels.Contains(c.Level) && c.Count == 0);
                 }
@@ -339,7 +338,7 @@ namespace Ellavan.Spa.Common.Core.Health
 
         public IDictionary<LogEventLevel, uint> GetLogEventsSummary() => target.GetLogEventsSummary();
 
-        public void SetDefaultDataCollectionTaskStatus(TaskStatus status, HashSet<LogEventLevel> completedLevels) => target.SetDefaultDataCollectionTaskStatus(status, completedLevels);
+        public void SetDefaultDataCollectionTaskStatus(Tasks.TaskStatus status, HashSet<LogEventLevel> completedLevels) => target.SetDefaultDataCollectionTaskStatus(status, completedLevels);
 
         public bool IsDailyTaskHasBeenCompleted() => target.IsDailyTaskHasBeenCompleted();
 
