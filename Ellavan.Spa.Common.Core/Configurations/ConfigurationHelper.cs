@@ -60,6 +60,17 @@ namespace Ellavan.Spa.Common.Core.Configurations
         /// The items of source keyed as target keys an equal item, else by keySelector; items of
         /// target that source lacks are left out.
         /// </summary>
+        /// <summary>
+        /// The collector's workstation (logon) setting.
+        /// </summary>
+        public static bool CollectWorkstation(ICollectorNode node, bool itemsRequired, bool defaultValue)
+        {
+            using (IACNode workstation = node.GetWorkstationNode(false))
+            {
+                return GetAttributeBoolCore(workstation, InstanceSettingsTemplate<Workstation>.GetDefault().Enabled, itemsRequired, defaultValue);
+            }
+        }
+
         public static IDictionary<Guid, T> CopyItems<T>(IEnumerable<T> source, IDictionary<Guid, T> target, Func<T, Guid> keySelector)
         {
             var result = new Dictionary<Guid, T>();
@@ -82,7 +93,7 @@ namespace Ellavan.Spa.Common.Core.Configurations
         /// <summary>
         /// The managed object's display name, else its node name.
         /// </summary>
-        protected string GetManagedObjectName(IManagedObjectNode node)
+        public string GetManagedObjectName(IManagedObjectNode node)
         {
             using (IACNode source = node.GetNode())
             {

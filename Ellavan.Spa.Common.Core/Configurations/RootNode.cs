@@ -12,6 +12,10 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
         IACNode GetLicensesNode();
 
         IACNode GetProductLicenseStateNode();
+
+        IACNode GetConfigurationNode();
+
+        IACNode GetAuditArchiveNode();
     }
 
     public class RootNode : IRootNode
@@ -35,6 +39,16 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
         public IACNode GetProductLicenseStateNode()
         {
             return configServer.RetrieveByPathIfExists(Constants.ProductLicenseStatePath);
+        }
+
+        public IACNode GetConfigurationNode()
+        {
+            return configServer.RetrieveByPath(Interfaces.Nodes.ManagedObjects.Root);
+        }
+
+        public IACNode GetAuditArchiveNode()
+        {
+            return configServer.RetrieveByPathIfExists(Interfaces.Nodes.AuditArchiveRoot.Path);
         }
     }
 }

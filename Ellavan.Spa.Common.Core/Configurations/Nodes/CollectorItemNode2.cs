@@ -21,6 +21,16 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
 
         protected IACNode Source { get; }
 
+        public string ItemId
+        {
+            get { return Source.Name; }
+        }
+
+        public string ItemValue
+        {
+            get { return Source.GetAttributeString(ScopeItem.Value, Source.Name); }
+        }
+
         public IACNode GetAccountNode()
         {
             return Source.CheckChildByName(ScopeItem.Account.Name);

@@ -42,6 +42,17 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
         /// <summary>
         /// Scope items of any node type; a collector that knows its item type narrows this.
         /// </summary>
+        /// <summary>
+        /// The collector's scope item nodes of the given type.
+        /// </summary>
+        public ICollection<IACNode> GetItemNodesByType(string nodeType)
+        {
+            using (IACNode items = Source.CheckChildByName(ManagedObjects.Item.AuditedSystems.Item.ScopeItems.Name))
+            {
+                return items == null ? new List<IACNode>() : new List<IACNode>(System.Linq.Enumerable.Where(items.GetChildrenDict().Values, x => x.NodeType == nodeType));
+            }
+        }
+
         protected virtual ICollection<IACNode> GetItemNodesCore(string itemValue)
         {
             return NodeUtils.GetItemNodes(this, itemValue, null);
