@@ -8,7 +8,7 @@ using Ellavan.Spa.Common.Data;
 
 namespace Ellavan.Spa.Common.Core.Logging
 {
-    public static class LogUtils
+    public static partial class LogUtils
     {
         private static readonly global::Common.Logging.ILog Log = global::Common.Logging.LogManager.GetLogger(typeof(LogUtils));
 
