@@ -134,6 +134,19 @@ namespace Ellavan.Spa.Common.Core
     /// </summary>
     public static class ProductConfigurationHelper
     {
+        /// <summary>
+        /// The product's registry key under HKEY_LOCAL_MACHINE, named in the host's log.
+        /// </summary>
+        public static string RootRegistryPath
+        {
+            get { return GetProductRootRegistryKey(); }
+        }
+
+        /// <summary>
+        /// The data path resolver the host sets at start (StartUtils.Init) and its parts read.
+        /// </summary>
+        public static Ellavan.Common.DataPathResolver.IDataPathResolver DataPathResolver { get; set; }
+
         public static string GetProductRootRegistryKey()
         {
             return @"SOFTWARE\Ellavan";
