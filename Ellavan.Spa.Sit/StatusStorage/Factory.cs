@@ -15,7 +15,7 @@ namespace Ellavan.Spa.Sit.StatusStorage
     /// The collect status, the collect period and the last run's level, all kept in one status
     /// file as "Name=Value" lines.
     /// </summary>
-    public static class Factory
+    public static partial class Factory
     {
         private const string LevelName = "Level";
         private const string PeriodName = "Period";
@@ -51,6 +51,14 @@ namespace Ellavan.Spa.Sit.StatusStorage
                 {
                     string value;
                     return Load().TryGetValue(name, out value) ? value : null;
+                }
+            }
+
+            public Dictionary<string, string> ReadAll()
+            {
+                lock (Locker)
+                {
+                    return Load();
                 }
             }
 
