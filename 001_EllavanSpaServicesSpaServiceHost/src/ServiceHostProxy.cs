@@ -35,6 +35,7 @@ namespace Ellavan.Spa.Services.SpaServiceHost
 	using Ellavan.Spa.Services.SpaServiceHost.Tasks;
 	using Ellavan.Spa.Sit.Config;
 	using Ellavan.Spa.Sit.Host;
+	using LogEventLevel = Ellavan.Spa.Common.Core.Logging.LogEventLevel;
 
 	/// <summary>
 	/// Builds the shared services for the data-collection service on first use, creates the service
@@ -557,6 +558,22 @@ namespace Ellavan.Spa.Services.SpaServiceHost
 
 		#region Constructors
 
+		/// <summary>
+		/// The host on the configuration server of this machine; its services are made on first use.
+		/// </summary>
+		internal ServiceHostProxy(
+			IHostConfigurationManager<HostItemKey, SpaServiceConfiguration> spaServiceConfigurationManager,
+			ICreationPolicy<IEventLogWriter> eventLogWriterFactory,
+			ICreationPolicy<IEventLogWriter> stateInTimeEventLogWriterFactory,
+			IServicePingConfiguration hostPingConfiguration,
+			IHostManagementCommandProvider hostManagementCommandProvider,
+			TimeSpan throttlingPeriod,
+			Ellavan.Spa.Common.CancellationToken cancellationToken)
+			: this(spaServiceConfigurationManager, ConfigServerFactory.GetInstance, ConfigSubscriptionsMgrFactory.GetInstance, null,
+				eventLogWriterFactory, stateInTimeEventLogWriterFactory, hostPingConfiguration, hostManagementCommandProvider, throttlingPeriod, cancellationToken)
+		{
+		}
+
 		internal ServiceHostProxy(
 			IHostConfigurationManager<HostItemKey, SpaServiceConfiguration> spaServiceConfigurationManager,
 			Func<IConfigServer> getConfigServer,
@@ -1075,6 +1092,7 @@ namespace Ellavan.Spa.Services.SpaServiceHost
 				new CreationPolicyAdapter<IInitializationData>(
 					() => this.m_contextWrapper.Get()),
 				eventLog,
+				new CreationPolicyAdapter<ITimerTaskScheduler>(() => new TimerTaskScheduler()),
 				this.m_cancellationToken);
 
 			// On a manual default collection the proxy caches are cleared before failed items of

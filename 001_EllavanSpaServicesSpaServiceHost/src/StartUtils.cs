@@ -22,6 +22,8 @@ namespace Ellavan.Spa.Services.SpaServiceHost
 
     using Ellavan.Spa.Common.Core.Configurations.Interfaces;
     using Ellavan.Common.DataPathResolver;
+    using ConfigurationManager = System.Configuration.ConfigurationManager;
+    using ProductConfigurationHelper = Ellavan.Spa.Common.Core.ProductConfigurationHelper;
     /// <summary>
     /// Startup helpers that prepare data and log paths, read service settings from the application
     /// configuration section, and build the event-log writer factories and the host settings store.

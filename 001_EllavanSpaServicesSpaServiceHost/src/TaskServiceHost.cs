@@ -12,6 +12,7 @@ namespace Ellavan.Spa.Services.SpaServiceHost
     using Ellavan.Spa.Common.Core.Logging;
     using Ellavan.Spa.Common.Core.Configurations.Interfaces;
     using Ellavan.Spa.Core.Logging;
+    using Nodes = Ellavan.Spa.Common.Core.Configurations.Interfaces.Nodes;
 
     /// <summary>
     /// Subscribes to one data-collection command path on the configuration server and raises
@@ -151,8 +152,8 @@ namespace Ellavan.Spa.Services.SpaServiceHost
 
             ms_Log.InfoFormat(CultureInfo.InvariantCulture, "Subscribing to the path {0}", taskId);
 
-            return mgr.CreateSubscription(EnumSubscribeOptions.Subscription_Create
-                , EnumNodeModifyContent.AllChanges, taskId, callback);
+            return mgr.CreateSubscription(EnumSubscribeOptions.ecsoRecursiveAddRemove
+                , EnumNodeModifyContent.enmcAllChanges, taskId, callback);
         }
 
         #endregion

@@ -6,7 +6,7 @@ using Common.Logging;
 namespace Ellavan.Spa.Common
 {
 
-    public static class ExceptionHelper
+    public static partial class ExceptionHelper
     {
         public static string GetDetailsMessage(Exception ex)
         {

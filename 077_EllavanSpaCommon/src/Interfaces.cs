@@ -203,7 +203,7 @@ namespace Ellavan.Spa.Common
 		ILog GetLogger(Type type);
 	}
 
-	public interface IEventLogWriter
+	public interface IEventLogWriter : IDisposable
 	{
 		void WriteEvent(long id, int category, EventLogEntryType type, string[] parameters);
 	}

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Ellavan.Spa.Common
 {
-    public static class DictionaryExtensions
+    public static partial class DictionaryExtensions
     {
         /// <summary>
         /// Returns true when the key was added and false when an existing value was replaced.

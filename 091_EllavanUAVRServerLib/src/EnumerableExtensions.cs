@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Ellavan.Spa.Common
 {
-	public static class EnumerableExtensions
+	public static partial class EnumerableExtensions
 	{
 		public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
 		{

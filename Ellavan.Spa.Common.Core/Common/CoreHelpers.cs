@@ -36,6 +36,14 @@ namespace Ellavan.Spa.Common.Core
         /// <summary>
         /// The function's value, or the type's default where it fails.
         /// </summary>
+        /// <summary>
+        /// Runs the action; an exception it throws is logged with the message.
+        /// </summary>
+        public static bool ExecuteNoThrowAction(Action action, string errorMessage, global::Common.Logging.ILog log)
+        {
+            return ExecuteNoThrowAction(action, ex => log.Error(errorMessage, ex));
+        }
+
         public static T ExecuteNoThrowFunction<T>(Func<T> function, Action<Exception> onError, params Type[] rethrownTypes)
         {
             T result = default(T);

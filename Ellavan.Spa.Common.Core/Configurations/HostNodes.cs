@@ -232,6 +232,12 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
     {
     }
 
+}
+
+namespace Ellavan.Spa.Common.Sit.Config.Provider
+{
+    using Ellavan.Spa.Common.Core.Configurations.Nodes;
+
     public sealed class ConfigurationNodesHolder : IConfigurationNodesHolder
     {
         private readonly ILog log;
@@ -276,6 +282,10 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
             auditArchiveRootNode?.Dispose();
         }
     }
+}
+
+namespace Ellavan.Spa.Common.Core.Configurations.Nodes
+{
 
     /// <summary>
     /// The common settings node (/_CONFIGURATION/Common).

@@ -7,7 +7,7 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
     /// <summary>
     /// The configuration server's root nodes the Spa services read.
     /// </summary>
-    public interface IRootNode
+    public interface IRootNode : IDisposable
     {
         IACNode GetLicensesNode();
 
@@ -44,6 +44,10 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
         public IACNode GetConfigurationNode()
         {
             return configServer.RetrieveByPath(Interfaces.Nodes.ManagedObjects.Root);
+        }
+
+        public void Dispose()
+        {
         }
 
         public IACNode GetAuditArchiveNode()

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using Ellavan.Spa.Common.Core.Logging;
 using Ellavan.Spa.Common.Core.Storage;
+using Ellavan.Spa.Common.Storage;
 using Ellavan.Spa.Common.Core.Tasks;
 using Ellavan.Spa.Common.Data;
 

@@ -199,6 +199,11 @@ namespace Ellavan.Spa.Common.Core.Logging
                 this.resetEventId = resetEventId;
             }
 
+            public void Dispose()
+            {
+                writer.Dispose();
+            }
+
             public void WriteEvent(long id, int category, EventLogEntryType type, string[] parameters)
             {
                 lock (written)

@@ -101,6 +101,10 @@ namespace Ellavan.Spa.Common.Core.Services
         }
     }
 
+}
+
+namespace Ellavan.Spa.Common.Core.Services.Wrappers
+{
     /// <summary>
     /// The console mode's window: the program's title and its start and stop lines on the console.
     /// </summary>
@@ -116,7 +120,10 @@ namespace Ellavan.Spa.Common.Core.Services
             Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0} stopped", AppDomain.CurrentDomain.FriendlyName));
         }
     }
+}
 
+namespace Ellavan.Spa.Common.Core.Logging
+{
     public static class SystemInfoLogger
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(SystemInfoLogger));

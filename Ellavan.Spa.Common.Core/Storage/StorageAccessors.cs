@@ -1,7 +1,7 @@
 using System;
 using Ellavan.Spa.Common.Storage;
 
-namespace Ellavan.Spa.Common.Core.Storage
+namespace Ellavan.Spa.Common.Storage
 {
     /// <summary>
     /// One stored value, loaded and saved as a whole.
@@ -12,7 +12,10 @@ namespace Ellavan.Spa.Common.Core.Storage
 
         void Save(T instance);
     }
+}
 
+namespace Ellavan.Spa.Common.Core.Health
+{
     /// <summary>
     /// A stored value read and replaced under the accessor's lock.
     /// </summary>

@@ -171,6 +171,17 @@ namespace Ellavan.Spa.Sit.Host
     }
 }
 
+
 namespace Ellavan.Spa.Sit.Config
 {
+    /// <summary>
+    /// The holder of the configuration nodes the state-in-time side reads.
+    /// </summary>
+    public static class ConfigurationProviderFactory
+    {
+        public static IConfigurationNodesHolder GetConfigurationNodesHolder(ILog log, ILockPolicy lockPolicy)
+        {
+            return new Ellavan.Spa.Common.Sit.Config.Provider.ConfigurationNodesHolder(log, lockPolicy);
+        }
+    }
 }

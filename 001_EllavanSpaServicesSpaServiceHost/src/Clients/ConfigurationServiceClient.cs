@@ -12,6 +12,11 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Clients
     internal class ConfigurationServiceClient 
         : ClientBaseEx<IConfigurationService>, IConfigurationService, IPingService
     {
+    	public ConfigurationServiceClient(System.Configuration.Configuration configuration)
+    		: base(configuration)
+    	{
+    	}
+
 
         #region Fields
 

@@ -14,6 +14,11 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Clients
     internal class HealthServiceClient 
         : ClientBaseEx<IHealthService>, IHealthService, IPingService
     {
+    	public HealthServiceClient(System.Configuration.Configuration configuration)
+    		: base(configuration)
+    	{
+    	}
+
 
         #region Fields
 

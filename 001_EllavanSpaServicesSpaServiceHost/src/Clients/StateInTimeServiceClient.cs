@@ -15,6 +15,11 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Clients
 	/// </summary>
 	internal class StateInTimeServiceClient : ClientBaseEx<IStateInTimeService>, IStateInTimeService
 	{
+		public StateInTimeServiceClient(System.Configuration.Configuration configuration)
+			: base(configuration)
+		{
+		}
+
 		private static readonly ILog log = LogManager.GetCurrentClassLogger();
 
 		/// <summary>

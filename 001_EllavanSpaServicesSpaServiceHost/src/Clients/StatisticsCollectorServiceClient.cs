@@ -12,6 +12,11 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Clients
 	/// </summary>
 	internal class StatisticsCollectorServiceClient : ClientBaseEx<IStatisticsCollectorService>, IStatisticsCollectorService
 	{
+		public StatisticsCollectorServiceClient(System.Configuration.Configuration configuration)
+			: base(configuration)
+		{
+		}
+
 		public void StartCollect(Guid sitId)
 		{
 			Channel.StartCollect(sitId);

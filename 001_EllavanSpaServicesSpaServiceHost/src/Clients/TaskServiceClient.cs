@@ -13,6 +13,11 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Clients
 	/// </summary>
 	internal class TaskServiceClient : ClientBaseEx<ITaskService>, ITaskService
 	{
+		public TaskServiceClient(System.Configuration.Configuration configuration)
+			: base(configuration)
+		{
+		}
+
 		private static readonly ILog log = LogManager.GetCurrentClassLogger();
 
 		public ChangeSummaryReportParameters ScheduleDefaultDataCollectionTask(TimeSpan frequency, bool enabled)

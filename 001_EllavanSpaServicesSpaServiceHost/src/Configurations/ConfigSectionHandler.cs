@@ -8,6 +8,11 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Configurations
 	/// </summary>
 	internal class ConfigSectionHandler : ConfigurationSection
 	{
+		/// <summary>
+		/// The section's name in SpaServiceHost.exe.config.
+		/// </summary>
+		public const string ConfigSectionName = "spaServiceHostConfiguration";
+
 		[ConfigurationProperty("errorsThrottling", IsRequired = false)]
 		public ErrorsThrottlingElement ErrorsThrottling
 		{

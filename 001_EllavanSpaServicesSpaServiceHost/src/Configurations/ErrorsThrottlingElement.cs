@@ -11,6 +11,10 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Configurations
 		/// Sets the interval through the configuration indexer, so it is stored like a configured
 		/// value.
 		/// </summary>
+		public ErrorsThrottlingElement()
+		{
+		}
+
 		public ErrorsThrottlingElement(int interval)
 		{
 			ThrottlingInterval = interval;

@@ -10,7 +10,7 @@ using Ellavan.Spa.Services.SpaServiceHost.HostManagement;
 
 namespace Ellavan.Spa.Services.SpaServiceHost.Services
 {
-    internal class HostManagementService : ServiceHost
+    internal class HostManagementService : System.ServiceModel.ServiceHost
     {
         private HostManagementParams _params;
 

@@ -45,6 +45,7 @@ using LogEventLevel = Ellavan.Spa.Common.Core.Logging.LogEventLevel;
 using ServiceLogEventLevel = Ellavan.Spa.Services.Interfaces.LogEventLevel;
 using ServiceConfiguration = Ellavan.Spa.Core.Configurations.Interfaces.Configuration;
 using TaskStatus = Ellavan.Spa.Services.Interfaces.TaskStatus;
+using EmailReportType = Ellavan.Spa.Common.Core.Configurations.Interfaces.EmailReportType;
 
 namespace Ellavan.Spa.Services.SpaServiceHost.Services
 {
@@ -172,7 +173,7 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Services
 
 			var reportConfiguration = GetReportConfiguration();
 			var recipients = new HashSet<string>(reportConfiguration.Recipients.Where(x => x.Value.Enabled).Select(x => x.Value.Email), StringComparer.OrdinalIgnoreCase);
-			var emailDataFolder = GetEmailDataFolder(m_RepositoryConfiguration.Path, m_ContainerId);
+			var emailDataFolder = GetEmailDataFolder(m_RepositoryConfiguration.StoreDataPath, m_ContainerId);
 
 			// When the license is not valid, the expiry notice may be sent and collection is
 			// skipped entirely, returning no reported levels.
@@ -316,7 +317,7 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Services
 		private bool IsDataCollectionFinished(IServiceProvider serviceProvider, HostItemKey key)
 		{
 			var status = GetDefaultDataCollectionTaskStatus(serviceProvider, key);
-			return !status.HasValue || status.Value != TaskStatus.InProgress;
+			return !status.HasValue || status.Value != TaskStatus.Running;
 		}
 
 		private ChangeSummaryReportParameters RunDataCollectionTask(IServiceProvider serviceProvider, TimeSpan timerInterval, bool tryAgentDeploy, HostItemKey key)
@@ -436,7 +437,7 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Services
 		{
 			if (m_ActiveTasks.Contains(m_ContainerId))
 			{
-				return TaskStatus.InProgress;
+				return TaskStatus.Running;
 			}
 
 			if (m_HealthDataProvider.IsDailyTaskHasBeenCompleted())
@@ -480,13 +481,13 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Services
 		{
 			if (m_UnreachableServices.Contains(key))
 			{
-				return TaskStatus.InProgress;
+				return TaskStatus.Running;
 			}
 
 			var status = GetDefaultDataCollectionTaskStatus(serviceProvider, key);
-			if (status == TaskStatus.InProgress)
+			if (status == TaskStatus.Running)
 			{
-				return TaskStatus.InProgress;
+				return TaskStatus.Running;
 			}
 
 			if (status == TaskStatus.Completed)

@@ -40,6 +40,8 @@ using HostConfigurationHelper = Ellavan.Spa.Services.SpaServiceHost.Configuratio
 using ICoreBackgroundTaskManager = Ellavan.Spa.Common.Core.Tasks.IBackgroundTaskManager;
 using ServiceTaskStatus = Ellavan.Spa.Services.Interfaces.TaskStatus;
 using SpaTask = Ellavan.Spa.Common.Task;
+using ManagedObjectNode2 = Ellavan.Spa.Core.Common.Configurations.Nodes.ManagedObjectNode2;
+using ProductConfigurationHelper = Ellavan.Spa.Core.ProductConfigurationHelper;
 
 namespace Ellavan.Spa.Services.SpaServiceHost.Tasks
 {

@@ -12,6 +12,8 @@ using Ellavan.Spa.Common.Core.Logging;
 using Ellavan.Spa.Common.Core.Tasks;
 using Ellavan.Spa.Common.Data;
 using Ellavan.Spa.Core.Logging;
+using ConfigurationHelper = Ellavan.Spa.Common.Core.Configurations.ConfigurationHelper;
+using ManagedObjectNode2 = Ellavan.Spa.Core.Common.Configurations.Nodes.ManagedObjectNode2;
 namespace Ellavan.Spa.Services.SpaServiceHost.Tasks
 {
     internal sealed class ContainerLogWriterFactory : IDisposable

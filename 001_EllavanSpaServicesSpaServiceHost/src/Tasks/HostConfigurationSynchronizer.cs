@@ -28,6 +28,10 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Tasks
     using Ellavan.Spa.Core.Configurations.Interfaces;
 
     using global::Common.Logging;
+    using Ellavan.Spa.Common.Core.Logging;
+    using IManagedObjectNode = Ellavan.Spa.Core.Common.Configurations.Nodes.IManagedObjectNode;
+    using HostConfigurationHelper = Ellavan.Spa.Services.SpaServiceHost.Configurations.HostConfigurationHelper;
+    using ConfigurationHelper = Ellavan.Spa.Core.Common.Configurations.ConfigurationHelper;
 
     /// <summary>
     /// Keeps locally installed per-object services in step with the configuration tree. Upgrades

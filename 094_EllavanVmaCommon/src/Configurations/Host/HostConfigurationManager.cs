@@ -71,6 +71,28 @@ namespace Ellavan.Vma.Common.Configurations.Host
             }
         }
 
+        /// <summary>
+        /// Replaces the item of the key; false (the file unchanged) where there is none.
+        /// </summary>
+        public bool TryUpdateItem(TKey key, TItemConfiguration item)
+        {
+            using (new AutoLock(_lockPolicy))
+            {
+                var hostConfiguration = LoadConfiguration();
+                var existing = SearchByKey(hostConfiguration.Items, key).ToList();
+                if (!existing.Any())
+                {
+                    return false;
+                }
+
+                int index = hostConfiguration.Items.IndexOf(existing[0]);
+                existing.ForEach(x => hostConfiguration.Items.Remove(x));
+                hostConfiguration.Items.Insert(System.Math.Min(index, hostConfiguration.Items.Count), item);
+                SaveConfiguration(hostConfiguration);
+                return true;
+            }
+        }
+
         public bool TryRemoveItem(TKey key)
         {
             using (new AutoLock(_lockPolicy))

@@ -7,6 +7,17 @@ namespace Ellavan.Vma.Common.Configurations.Host
     /// </summary>
     public class HostItemKey : IEquatable<HostItemKey>
     {
+        public HostItemKey()
+        {
+        }
+
+        public HostItemKey(HostItemKey other)
+        {
+            ContainerId = other.ContainerId;
+            ItemValue = other.ItemValue;
+            ItemId = other.ItemId;
+        }
+
         #region Public Properties
 
         /// <summary>

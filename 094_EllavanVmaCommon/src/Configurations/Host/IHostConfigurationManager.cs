@@ -14,6 +14,8 @@ namespace Ellavan.Vma.Common.Configurations.Host
 
         bool TryRemoveItem(TKey key);
 
+        bool TryUpdateItem(TKey key, TItemConfiguration item);
+
         IEnumerable<TItemConfiguration> GetItems();
 
         TItemConfiguration TryGetItemByKey(TKey key);
