@@ -33,6 +33,11 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Services
             // another process.
             var configFile = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), ConfigFile);
 
+            // .NET names a service's configuration after its type (ServiceBehavior's default); Mono
+            // leaves the name empty, so it is given that default here.
+            if (string.IsNullOrEmpty(Description.ConfigurationName))
+                Description.ConfigurationName = Description.ServiceType.FullName;
+
             LoadConfigurationSectionFromFile(configFile);
             // The returned behaviours are discarded; these calls only ensure each behaviour
             // exists, adding a default one when configuration supplied none.

@@ -97,7 +97,7 @@ namespace Ellavan.Vma.Common.Configurations.Host
         {
             using (new AutoLock(_lockPolicy))
             {
-                var hostConfiguration = XmlUtils.LoadObject<HostConfiguration<TItemConfiguration>>(_fileName);
+                var hostConfiguration = LoadConfiguration();
                 var removedItems = SearchByKey(hostConfiguration.Items, key).ToList();
                 // Every item with a matching key is removed, and the file is saved even when
                 // nothing matched.
@@ -115,7 +115,7 @@ namespace Ellavan.Vma.Common.Configurations.Host
             {
                 // Returns the deserialized collection; later changes to it are not written back to
                 // the file.
-                return XmlUtils.LoadObject<HostConfiguration<TItemConfiguration>>(_fileName).Items;
+                return LoadConfiguration().Items;
             }
         }
 
