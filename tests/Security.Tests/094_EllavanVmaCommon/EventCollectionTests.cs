@@ -37,6 +37,10 @@ namespace Security.Tests.VmaCommon
             {
                 Entries.Add(parameters);
             }
+
+            public void Dispose()
+            {
+            }
         }
 
         VCenterServer StartVCenter(int events)
