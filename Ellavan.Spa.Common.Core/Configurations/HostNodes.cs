@@ -52,6 +52,34 @@ namespace Ellavan.Spa.Common.Core.Configurations.Interfaces.Nodes
         public static readonly string Items = "Items";
     }
 
+    public static class ConfigServerPaths
+    {
+        /// <summary>
+        /// Stores an empty node for each missing node of the path (the store keeps no node
+        /// without its parent).
+        /// </summary>
+        public static void EnsurePath(IConfigServer configServer, string path)
+        {
+            string parent = "";
+            foreach (string name in path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string current = parent + "/" + name;
+                using (IACNode existing = configServer.RetrieveByPathIfExists(current, 0))
+                {
+                    if (existing == null)
+                    {
+                        using (IACNode node = ACNodeFactory.CreateNode(name))
+                        {
+                            node.SetPath(current);
+                            configServer.Store(node, EnumStoreMode.esmUpdate);
+                        }
+                    }
+                }
+                parent = current;
+            }
+        }
+    }
+
     public static class CommonSettings
     {
         public static readonly string Name = "Common";
@@ -353,7 +381,8 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
         {
             using (IACNode node = ACNodeFactory.CreateNode(key))
             {
-                node.SetPath(AccountsCache.Path);
+                ConfigServerPaths.EnsurePath(configServer, AccountsCache.Path);
+                node.SetPath(AccountsCache.Path + "/" + key);
                 node.SetAttribute(AccountsCache.UserName, account.UserName ?? string.Empty);
                 node.SetAttribute(AccountsCache.Password, account.Password ?? string.Empty);
                 configServer.Store(node, EnumStoreMode.esmUpdate);

@@ -231,7 +231,7 @@ namespace Ellavan.Spa.Common.Core.Tasks
         {
             using (IACNode node = ACNodeFactory.CreateNode(containerId))
             {
-                node.SetPath(Path);
+                node.SetPath(Path + "/" + containerId);
                 node.SetAttribute(StatusesRoot.State, status.State ?? string.Empty);
                 node.SetAttribute(StatusesRoot.Description, status.Description ?? string.Empty);
                 node.SetAttribute(StatusesRoot.Time, status.Time.ToString("o", CultureInfo.InvariantCulture));
@@ -250,6 +250,7 @@ namespace Ellavan.Spa.Common.Core.Tasks
                         }
                     }
                 }
+                ConfigServerPaths.EnsurePath(configServer, Path);
                 configServer.DeleteByPath(Path + "/" + containerId);
                 configServer.Store(node, EnumStoreMode.esmUpdate);
             }

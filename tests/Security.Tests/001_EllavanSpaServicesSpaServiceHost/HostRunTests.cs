@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Ellavan.AuditCore;
+using Ellavan.Spa.Common;
+using Ellavan.Spa.Common.Configurations;
+using Ellavan.Spa.Common.Core.Configurations.Interfaces.Nodes;
+using Ellavan.Spa.Core.Configurations;
+using Ellavan.Spa.Core.Configurations.Interfaces.Nodes.AuditedSystems;
+using Ellavan.Spa.Services.SpaServiceHost;
+using Ellavan.Spa.Services.SpaServiceHost.HostManagement;
+using Security.Tests.SpaCoreCommonConfigurations;
+using Security.Tests.VmaCommon;
+using Xunit;
+
+namespace Security.Tests.SpaServiceHost
+{
+    /// <summary>
+    /// The host as the console mode runs it (ServiceHostProxy over the store of farm1, its SPA
+    /// collector and its scope item; no licence stored), with the store's SMTP settings naming a
+    /// listener on loopback.
+    /// </summary>
+    [Collection("AuditCore store")]
+    public class HostRunTests : SpaStore
+    {
+        private static bool WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 200 && !condition(); i++)
+                Thread.Sleep(100);
+            return condition();
+        }
+
+        private void RunHost(Action run)
+        {
+            using (IACNode root = ManagedObject.GetParent().GetParent())
+            {
+                IACNode smtp = root.AddChild("Common").AddChild("SmtpSettings");
+                smtp.SetAttribute("SmtpServer", "127.0.0.1");
+                smtp.SetAttribute("SmtpPort", Smtp.Port);
+                smtp.SetAttribute("SmtpFromAddress", "auditor@example.com");
+            }
+            Store();
+            var hostConfiguration = HostConfigurationManagerFactory.Create(Path.Combine(Dir, "Ellavan.Host.map"), new MonitorResourceLock());
+            hostConfiguration.Create();
+            var events = new CreationPolicyAdapter<IEventLogWriter>(() => new Ellavan.Vma.Common.Logging.EventLogWrapper("Spa", "Ellavan Spa Application"));
+            using (var cancellation = new Ellavan.Spa.Common.CancellationTokenSource())
+            using (var proxy = new ServiceHostProxy(hostConfiguration, events, events, new ServicePingConfiguration { Attempts = 1 },
+                (IHostManagementCommandProvider)null, TimeSpan.FromMinutes(1), cancellation.Token))
+            {
+                proxy.Open();
+                try
+                {
+                    run();
+                }
+                finally
+                {
+                    cancellation.Cancel();
+                    proxy.Close(TimeSpan.FromSeconds(30));
+                }
+            }
+        }
+
+        private readonly NotificationTests.SmtpListener Smtp = new NotificationTests.SmtpListener();
+
+        private string StatusPath => StatusesRoot.Name + "/" + SpaCollectorNode.Name + "/farm1";
+
+        [Fact]
+        public void TheContainersStatusIsWrittenToItsCollectorStatusNode()
+        {
+            RunHost(() =>
+            {
+                Assert.True(WaitFor(() => { using (IACNode node = Server.RetrieveByPathIfExists(StatusPath)) return node != null; }));
+                using (IACNode status = Server.RetrieveByPath(StatusPath))
+                {
+                    Assert.Equal("Idle", status.GetAttributeString(StatusesRoot.State));
+                    Assert.NotNull(status.GetAttributeString(StatusesRoot.Time, null));
+                }
+            });
+        }
+
+        [Fact]
+        public void ACommandNodeStartsTheContainersCollectionWhichMailsTheLicenceExpiredReport()
+        {
+            RunHost(() =>
+            {
+                string commands = CommandsRoot.Name + "/" + CommandsRoot.ManagedObjectsDataCollectionCommand.Name + "/" + SpaCollectorNode.Name;
+                Assert.True(WaitFor(() => { using (IACNode node = Server.RetrieveByPathIfExists(StatusPath)) return node != null; }));
+                using (IACNode command = ACNodeFactory.CreateNode("farm1", CommandsRoot.ManagedObjectsDataCollectionCommand.AuditSystem.Command.NodeType))
+                {
+                    ConfigServerPaths.EnsurePath(Server, commands);
+                    command.SetPath(commands + "/farm1");
+                    command.SetAttribute("Command", "Start");
+                    Server.Store(command, EnumStoreMode.esmUpdate);
+                }
+
+                Assert.True(WaitFor(() => { lock (Smtp.Messages) return Smtp.Messages.Count > 0; }));
+                string mail;
+                lock (Smtp.Messages) mail = Smtp.Messages.Single();
+                Assert.Contains("admin@example.com", mail);
+                Assert.True(WaitFor(() => { using (IACNode node = Server.RetrieveByPath(StatusPath)) return node.GetAttributeString(StatusesRoot.LastDataCollectionTime, null) != null; }));
+            });
+        }
+    }
+}
