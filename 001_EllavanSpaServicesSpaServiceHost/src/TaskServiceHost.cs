@@ -152,7 +152,7 @@ namespace Ellavan.Spa.Services.SpaServiceHost
 
             ms_Log.InfoFormat(CultureInfo.InvariantCulture, "Subscribing to the path {0}", taskId);
 
-            return mgr.CreateSubscription(EnumSubscribeOptions.ecsoRecursiveAddRemove
+            return mgr.CreateSubscription(EnumSubscribeOptions.ecsoSendModifiedData | EnumSubscribeOptions.ecsoRecursiveAddRemove
                 , EnumNodeModifyContent.enmcAllChanges, taskId, callback);
         }
 

@@ -154,10 +154,15 @@ namespace Ellavan.Spa.Common.Core.Tasks
             return Utils.ExecuteWithLock(tasksLock, () => tasks.Values.Select(v => { v.Value.AddRef(); return v.Value; }).ToList());
         }
 
+        /// <summary>
+        /// Waits for the tasks scheduled or running now (not the runs a periodic task schedules
+        /// after them); false when the timeout passes first.
+        /// </summary>
         public bool WaitAllTasks(TimeSpan timeout, CancellationToken cancellationToken)
         {
             DateTime end = DateTime.UtcNow + timeout;
-            while (!IsEmpty)
+            List<SpaTask> current = Utils.ExecuteWithLock(tasksLock, () => tasks.Keys.ToList());
+            while (Utils.ExecuteWithLock(tasksLock, () => current.Any(tasks.ContainsKey)))
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 if (DateTime.UtcNow >= end)
@@ -217,8 +222,16 @@ namespace Ellavan.Spa.Common.Core.Tasks
             }
             if (found)
             {
-                // The scheduler is disposed off its own timer thread, which may be the caller's.
-                System.Threading.ThreadPool.QueueUserWorkItem(_ => { entry.Key.Dispose(); entry.Value.Release(); });
+                // The scheduler is disposed off its own timer thread, which may be the caller's; the
+                // task once it has run (a task removed before it ran is only dropped).
+                System.Threading.ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    entry.Key.Dispose();
+                    if (task.Status != Ellavan.Spa.Common.TaskStatus.Created && task.Wait(TimeSpan.FromMinutes(1)))
+                    {
+                        entry.Value.Release();
+                    }
+                });
             }
         }
     }

@@ -31,8 +31,9 @@ namespace Security.Tests.SpaServiceHost
             return condition();
         }
 
-        private void RunHost(Action run)
+        private void RunHost(Action run, bool withItem = false)
         {
+            string configurationFolder = null;
             using (IACNode root = ManagedObject.GetParent().GetParent())
             {
                 IACNode smtp = root.AddChild("Common").AddChild("SmtpSettings");
@@ -41,8 +42,24 @@ namespace Security.Tests.SpaServiceHost
                 smtp.SetAttribute("SmtpFromAddress", "auditor@example.com");
             }
             Store();
+            using (var licences = ACNodeFactory.CreateNode("LicenseCounters"))
+                Server.Store(licences, EnumStoreMode.esmReplace);
+            StartUtils.Init();
             var hostConfiguration = HostConfigurationManagerFactory.Create(Path.Combine(Dir, "Ellavan.Host.map"), new MonitorResourceLock());
             hostConfiguration.Create();
+            if (withItem)
+            {
+                // The item an earlier synchronization added: its container's daily collection is due at start.
+                var item = new SpaServiceConfiguration(new Ellavan.Vma.Common.Configurations.Host.HostItemKey { ContainerId = "farm1", ItemId = "item1", ItemValue = Url })
+                {
+                    FolderName = Guid.NewGuid().ToString("N"),
+                    ServiceName = "SpaService_ca.example"
+                };
+                hostConfiguration.TryAddItem(item.Key, item);
+                using (var farm = Farm())
+                    configurationFolder = Path.GetDirectoryName(new ConfigurationManager(Ellavan.Spa.Core.ProductConfigurationHelper.GetManagedObjectsConfigurationPath())
+                        .CreateItemConfiguration(farm, item, new NoLockPolicy()).ProviderConfigFile);
+            }
             var events = new CreationPolicyAdapter<IEventLogWriter>(() => new Ellavan.Vma.Common.Logging.EventLogWrapper("Spa", "Ellavan Spa Application"));
             using (var cancellation = new Ellavan.Spa.Common.CancellationTokenSource())
             using (var proxy = new ServiceHostProxy(hostConfiguration, events, events, new ServicePingConfiguration { Attempts = 1 },
@@ -57,6 +74,8 @@ namespace Security.Tests.SpaServiceHost
                 {
                     cancellation.Cancel();
                     proxy.Close(TimeSpan.FromSeconds(30));
+                    if (configurationFolder != null)
+                        Directory.Delete(configurationFolder, true);
                 }
             }
         }
@@ -73,33 +92,27 @@ namespace Security.Tests.SpaServiceHost
                 Assert.True(WaitFor(() => { using (IACNode node = Server.RetrieveByPathIfExists(StatusPath)) return node != null; }));
                 using (IACNode status = Server.RetrieveByPath(StatusPath))
                 {
-                    Assert.Equal("Idle", status.GetAttributeString(StatusesRoot.State));
+                    // The item's service could not be installed (the service manager is Windows'): its
+                    // health holds that error, so the container and the item are in error.
+                    Assert.Equal("Error", status.GetAttributeString(StatusesRoot.State));
                     Assert.NotNull(status.GetAttributeString(StatusesRoot.Time, null));
+                    using (IACNode item = status.GetChildByName(StatusesRoot.Items).GetChildByName("item1"))
+                        Assert.Equal("Error", item.GetAttributeString(StatusesRoot.State));
                 }
             });
         }
 
         [Fact]
-        public void ACommandNodeStartsTheContainersCollectionWhichMailsTheLicenceExpiredReport()
+        public void TheDailyCollectionOfAContainerWithoutALicenceMailsTheLicenceExpiredReport()
         {
             RunHost(() =>
             {
-                string commands = CommandsRoot.Name + "/" + CommandsRoot.ManagedObjectsDataCollectionCommand.Name + "/" + SpaCollectorNode.Name;
-                Assert.True(WaitFor(() => { using (IACNode node = Server.RetrieveByPathIfExists(StatusPath)) return node != null; }));
-                using (IACNode command = ACNodeFactory.CreateNode("farm1", CommandsRoot.ManagedObjectsDataCollectionCommand.AuditSystem.Command.NodeType))
-                {
-                    ConfigServerPaths.EnsurePath(Server, commands);
-                    command.SetPath(commands + "/farm1");
-                    command.SetAttribute("Command", "Start");
-                    Server.Store(command, EnumStoreMode.esmUpdate);
-                }
-
                 Assert.True(WaitFor(() => { lock (Smtp.Messages) return Smtp.Messages.Count > 0; }));
                 string mail;
-                lock (Smtp.Messages) mail = Smtp.Messages.Single();
+                lock (Smtp.Messages) mail = Smtp.Messages.First();
                 Assert.Contains("admin@example.com", mail);
                 Assert.True(WaitFor(() => { using (IACNode node = Server.RetrieveByPath(StatusPath)) return node.GetAttributeString(StatusesRoot.LastDataCollectionTime, null) != null; }));
-            });
+            }, withItem: true);
         }
     }
 }

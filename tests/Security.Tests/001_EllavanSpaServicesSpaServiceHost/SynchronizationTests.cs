@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using Ellavan.AuditCore;
 using Ellavan.Common.DataPathResolver;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core.Configurations.Nodes;
