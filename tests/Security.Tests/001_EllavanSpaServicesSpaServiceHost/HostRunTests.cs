@@ -34,6 +34,10 @@ namespace Security.Tests.SpaServiceHost
         private void RunHost(Action run, bool withItem = false)
         {
             string configurationFolder = null;
+            // The host keeps its health in the product's configuration folder: each run starts without it.
+            string hostHealth = Ellavan.Spa.Common.Core.HostHealth.HostHealthDataProviderFactory.GetDefaultFileName(
+                Ellavan.Spa.Core.ProductConfigurationHelper.GetManagedObjectsConfigurationPath());
+            File.Delete(hostHealth);
             using (IACNode root = ManagedObject.GetParent().GetParent())
             {
                 IACNode smtp = root.AddChild("Common").AddChild("SmtpSettings");
@@ -76,6 +80,7 @@ namespace Security.Tests.SpaServiceHost
                     proxy.Close(TimeSpan.FromSeconds(30));
                     if (configurationFolder != null)
                         Directory.Delete(configurationFolder, true);
+                    File.Delete(hostHealth);
                 }
             }
         }
@@ -89,17 +94,20 @@ namespace Security.Tests.SpaServiceHost
         {
             RunHost(() =>
             {
-                Assert.True(WaitFor(() => { using (IACNode node = Server.RetrieveByPathIfExists(StatusPath)) return node != null; }));
+                // The item's service does not answer (005 is not running): its health summary holds
+                // that error, so the container and the item come to be in error.
+                Assert.True(WaitFor(() =>
+                {
+                    using (IACNode node = Server.RetrieveByPathIfExists(StatusPath))
+                        return node != null && node.GetAttributeString(StatusesRoot.State) == "Error";
+                }));
                 using (IACNode status = Server.RetrieveByPath(StatusPath))
                 {
-                    // The item's service could not be installed (the service manager is Windows'): its
-                    // health holds that error, so the container and the item are in error.
-                    Assert.Equal("Error", status.GetAttributeString(StatusesRoot.State));
                     Assert.NotNull(status.GetAttributeString(StatusesRoot.Time, null));
                     using (IACNode item = status.GetChildByName(StatusesRoot.Items).GetChildByName("item1"))
                         Assert.Equal("Error", item.GetAttributeString(StatusesRoot.State));
                 }
-            });
+            }, withItem: true);
         }
 
         [Fact]
