@@ -7,11 +7,15 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
     /// <summary>
     /// The configuration server's root nodes the Spa services read.
     /// </summary>
-    public interface IRootNode
+    public interface IRootNode : IDisposable
     {
         IACNode GetLicensesNode();
 
         IACNode GetProductLicenseStateNode();
+
+        IACNode GetConfigurationNode();
+
+        IACNode GetAuditArchiveNode();
     }
 
     public class RootNode : IRootNode
@@ -35,6 +39,20 @@ namespace Ellavan.Spa.Common.Core.Configurations.Nodes
         public IACNode GetProductLicenseStateNode()
         {
             return configServer.RetrieveByPathIfExists(Constants.ProductLicenseStatePath);
+        }
+
+        public IACNode GetConfigurationNode()
+        {
+            return configServer.RetrieveByPath(Interfaces.Nodes.ManagedObjects.Root);
+        }
+
+        public void Dispose()
+        {
+        }
+
+        public IACNode GetAuditArchiveNode()
+        {
+            return configServer.RetrieveByPathIfExists(Interfaces.Nodes.AuditArchiveRoot.Path);
         }
     }
 }

@@ -10,7 +10,7 @@ using Ellavan.Spa.Services.SpaServiceHost.HostManagement;
 
 namespace Ellavan.Spa.Services.SpaServiceHost.Services
 {
-    internal class HostManagementService : ServiceHost
+    internal class HostManagementService : System.ServiceModel.ServiceHost
     {
         private HostManagementParams _params;
 
@@ -32,6 +32,11 @@ namespace Ellavan.Spa.Services.SpaServiceHost.Services
             // directory, so the host reads this executable's configuration even when loaded from
             // another process.
             var configFile = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), ConfigFile);
+
+            // .NET names a service's configuration after its type (ServiceBehavior's default); Mono
+            // leaves the name empty, so it is given that default here.
+            if (string.IsNullOrEmpty(Description.ConfigurationName))
+                Description.ConfigurationName = Description.ServiceType.FullName;
 
             LoadConfigurationSectionFromFile(configFile);
             // The returned behaviours are discarded; these calls only ensure each behaviour
