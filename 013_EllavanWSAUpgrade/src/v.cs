@@ -184,7 +184,7 @@ internal sealed class InstallerUpgradeSteps
 
             // Each profile is stored once after all of its flags are handled, even when nothing
             // changed.
-            configServer.Store(registryAuditNode, EnumStoreMode.Smart);
+            configServer.Store(registryAuditNode, EnumStoreMode.esmOverride);
         }
 
         // Both nodes of every pair are disposed only after all profiles are stored, since the

@@ -7,6 +7,7 @@ using SCMLib;
 using SCMLib.Agent;
 using System.ServiceProcess;
 using SCMLib.ServiceManagement;
+using ServiceController = System.ServiceProcess.ServiceController;
 
 public static partial class AgentServiceSetup
 {

@@ -101,6 +101,19 @@ namespace Ellavan.Common.Logger.Client
             return source == null ? string.Empty : "[" + source.Name + "] ";
         }
 
+        /// <summary>
+        /// A directory listener with the defaults, in the "Logs" folder beside the program, named
+        /// after the program.
+        /// </summary>
+        public static void AddDirectoryListener()
+        {
+            var entry = System.Reflection.Assembly.GetEntryAssembly();
+            var info = new DirectoryListenerInfo { Path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs") };
+            if (entry != null)
+                info.Name = entry.GetName().Name;
+            AddDirectoryListener(info);
+        }
+
         public static void AddDirectoryListener(DirectoryListenerInfo info)
         {
             level = info.Level;

@@ -23,6 +23,21 @@ namespace SCMLib.TaskInfo.Version3
             get { return sitAudit; }
             set { sitAudit = value; }
         }
+
+        /// <summary>
+        /// The registry areas of the audit (general keys, their default values, inherited
+        /// permissions of subkeys).
+        /// </summary>
+        public static AuditType RegistryAudit
+        {
+            get
+            {
+                return new AuditType
+                {
+                    Flags = { ReportFlags.RegistryGeneral, ReportFlags.RegistryDefaultValues, ReportFlags.SubinheritRegistryPermissions }
+                };
+            }
+        }
     }
 
     /// <summary>
