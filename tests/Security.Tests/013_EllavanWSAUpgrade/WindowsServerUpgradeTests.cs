@@ -84,6 +84,7 @@ namespace Security.Tests.WSAUpgrade
                 Assert.True(stored.GetAttributeBool("SubinheritRegistryPermissions"));
             }
             Assert.Empty(File.ReadAllLines(Path.Combine(InstallPath, RegistryFile)));
+            Assert.DoesNotContain(session.LogLines, l => l.Contains("FAILED"));
         }
 
         [Fact]
