@@ -1,4 +1,3 @@
-extern alias SCMLib;
 using System;
 using System.IO;
 using System.Linq;
@@ -7,7 +6,6 @@ using Ellavan.AuditCore;
 using Ellavan.WSA.Upgrade;
 using Microsoft.Deployment.WindowsInstaller;
 using Security.Tests.AuditCore;
-using SCMLib::SCMLib.EventAnalysis.Rules;
 using Xunit;
 
 namespace Security.Tests.WSAUpgrade
@@ -56,7 +54,7 @@ namespace Security.Tests.WSAUpgrade
                 mo.SetAttribute(KeyName, "srv1");
                 IACNode registry = mo.AddChild("Options").AddChild("WSA Options").AddChild(Configuration).AddChild(RegistryNode);
                 registry.SetAttribute("RegistryGeneral", true);
-                registry.SetAttribute("RegistryDefaultValues", false);
+                registry.SetAttribute("RegistryDefaultValues", true);
                 registry.SetAttribute("SubinheritRegistryPermissions", true);
                 mos.AddChild("mo2").AddChild("Options");
                 server.Store(mos, EnumStoreMode.esmUpdate);
@@ -70,20 +68,21 @@ namespace Security.Tests.WSAUpgrade
             Assert.Equal(new byte[] { 0xEF, 0xBB, 0xBF }, bytes.Take(3));
             Assert.Equal(new[] { "first", "-336613957", "keep -336613782", "-336613652" }, File.ReadAllLines(path));
 
-            // Only the WSA profile is converted, and its node stored again. The audit set as shipped lists no
-            // recursive registry paths, so a set flag is logged as not found and kept, and no omit line is added;
-            // the inherited-permissions flag is no profile flag and stays.
+            // Only the WSA profile is converted: each set flag becomes the recursive registry omit lines of its audit set
+            // category (key name, separator id, escaped path) and leaves the stored node; the inherited-permissions flag
+            // is no profile flag and stays.
             Assert.Equal(new[] { "[Upgrade_SetRecursiveModeForRegistryAudit] WSA Profile [WSA Options]" },
                 session.LogLines.Where(l => l.Contains("WSA Profile")));
-            Assert.Empty(AuditSet.GetRecursiveRegistryPaths());
-            Assert.Single(session.LogLines, l => l.StartsWith("[Upgrade_SetRecursiveModeForRegistryAudit][Flag [RegistryGeneral] not found]"));
             using (IACNode stored = server.RetrieveByPath(ManagedObjects + "/mo1/Options/WSA Options/" + Configuration + "/" + RegistryNode))
             {
-                Assert.True(stored.GetAttributeBool("RegistryGeneral"));
-                Assert.False(stored.GetAttributeBool("RegistryDefaultValues"));
+                Assert.Null(stored.CheckAttribute("RegistryGeneral"));
+                Assert.Null(stored.CheckAttribute("RegistryDefaultValues"));
                 Assert.True(stored.GetAttributeBool("SubinheritRegistryPermissions"));
             }
-            Assert.Empty(File.ReadAllLines(Path.Combine(InstallPath, RegistryFile)));
+            Assert.Equal(new[] { "",
+                @"srv1-336614089HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run",
+                @"srv1-336614089HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\ NT\\CurrentVersion\\Winlogon" },
+                File.ReadAllLines(Path.Combine(InstallPath, RegistryFile)));
             Assert.DoesNotContain(session.LogLines, l => l.Contains("FAILED"));
         }
 
