@@ -34,11 +34,11 @@ namespace Ellavan.SharePoint.Audit
                 CustomEventName eventName;
                 if (string.Equals(entry.EventName, "Item declared as a record"))
                 {
-                    eventName = CustomEventName.ItemDeclaredAsARecord;
+                    eventName = CustomEventName.Declare;
                 }
                 else if (string.Equals(entry.EventName, "Item undeclared as a record"))
                 {
-                    eventName = CustomEventName.ItemUndeclaredAsARecord;
+                    eventName = CustomEventName.Undeclare;
                 }
                 else
                 {

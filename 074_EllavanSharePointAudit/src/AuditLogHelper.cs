@@ -392,7 +392,7 @@ namespace Ellavan.SharePoint.Audit
 		{
 			// Any item with a file, in a document library, counts as a document; all others are
 			// list items.
-			return item.File != null ? ListItemType.Document : ListItemType.ListItem;
+			return item.File != null ? ListItemType.Document : ListItemType.Item;
 		}
 
 		public string GetDefaultUrl(SPAuditEntry spEntry)
@@ -491,7 +491,7 @@ namespace Ellavan.SharePoint.Audit
 
 			foreach (var permission in EnumExtensions.GetValues<RolePermissions>())
 			{
-				if ((permission != RolePermissions.None) && ((premissionsMask & (ulong)permission) == (ulong)permission))
+				if ((permission != RolePermissions.EmptyMask) && ((premissionsMask & (ulong)permission) == (ulong)permission))
 					result.Add(permission);
 			}
 			return result;

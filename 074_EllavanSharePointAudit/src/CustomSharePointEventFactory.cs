@@ -47,13 +47,13 @@ namespace Ellavan.SharePoint.Audit
                 case SPAuditItemType.Web:
                     return AuditEventItemType.Web;
                 case SPAuditItemType.List:
-                    return AuditEventItemType.Lists;
+                    return AuditEventItemType.List;
                 case SPAuditItemType.Folder:
                     return AuditEventItemType.Folder;
                 case SPAuditItemType.ListItem:
-                    return AuditEventItemType.ListItems;
+                    return AuditEventItemType.ListItem;
                 case SPAuditItemType.Document:
-                    return AuditEventItemType.Documents;
+                    return AuditEventItemType.Document;
                 default:
                     return AuditEventItemType.Unknown;
             }

@@ -87,7 +87,7 @@ namespace Ellavan.SharePoint.Audit
 
         public string RootFolderUrl { get; set; }
 
-        public override AuditEventItemType ItemType { get { return AuditEventItemType.Lists; } }
+        public override AuditEventItemType ItemType { get { return AuditEventItemType.List; } }
 
         public override void Accept(IEntryItemVisitor visitor)
         {
@@ -113,7 +113,7 @@ namespace Ellavan.SharePoint.Audit
 
         public string ListRootFolderUrl { get; set; }
 
-        public override AuditEventItemType ItemType { get { return AuditEventItemType.ListItems; } }
+        public override AuditEventItemType ItemType { get { return AuditEventItemType.ListItem; } }
 
         public override void Accept(IEntryItemVisitor visitor)
         {
@@ -129,7 +129,7 @@ namespace Ellavan.SharePoint.Audit
     {
         public DocumentEntryItem(ListItemKey key) : base(key) { }
 
-        public override AuditEventItemType ItemType { get { return AuditEventItemType.Documents; } }
+        public override AuditEventItemType ItemType { get { return AuditEventItemType.Document; } }
 
         public override void Accept(IEntryItemVisitor visitor)
         {

@@ -78,7 +78,7 @@ namespace Ellavan.SharePoint.Audit
 					{
 						try
 						{
-							this.taskScheduler.SafeExecute(new Task(this.ProcessEvents), shouldBlock: true);
+							this.taskScheduler.SafeExecute(new Task(this.ProcessEvents));
 							// Marks the worker as running while events remain, so later
 							// HandleEvent calls do not schedule another.
 							if (!this.isProcessingRunning && this.eventQueue.Any())
@@ -221,7 +221,7 @@ namespace Ellavan.SharePoint.Audit
 				// to direct database writes.
 				this.timeout.Stop();
 
-				eventService.DisposeManagedResourceIfNeeded(releaseConnection: true);
+				Utils.DisposeManagedResourceIfNeeded(eventService, true);
 			}
 			catch (FaultException<EventProcessingException> ex)
 			{

@@ -264,76 +264,76 @@ namespace Ellavan.SharePoint.Audit
         {
             return new Dictionary<AuditOperation, HashSet<SPEventReceiverType>>
                 {
-                    [AuditOperation.DeleteSite] = new HashSet<SPEventReceiverType>
+                    [AuditOperation.SiteDeleted] = new HashSet<SPEventReceiverType>
                         {
                             SPEventReceiverType.SiteDeleting,
                             SPEventReceiverType.SiteDeleted
                         },
-                    [AuditOperation.AddWeb] = new HashSet<SPEventReceiverType>
+                    [AuditOperation.WebAdding] = new HashSet<SPEventReceiverType>
                         {
                             SPEventReceiverType.WebAdding
                         },
-                    [AuditOperation.ProvisionWeb] = new HashSet<SPEventReceiverType>
+                    [AuditOperation.WebProvisioned] = new HashSet<SPEventReceiverType>
                         {
                             SPEventReceiverType.WebProvisioned
                         },
-                    [AuditOperation.DeleteWeb] = new HashSet<SPEventReceiverType>
+                    [AuditOperation.WebDeleted] = new HashSet<SPEventReceiverType>
                         {
                             SPEventReceiverType.WebDeleting,
                             SPEventReceiverType.WebDeleted
                         },
-                    [AuditOperation.EditWeb] = new HashSet<SPEventReceiverType>
+                    [AuditOperation.WebMoved] = new HashSet<SPEventReceiverType>
                         {
                             SPEventReceiverType.WebMoved
                         },
-                    [AuditOperation.CreateList] = new HashSet<SPEventReceiverType>
+                    [AuditOperation.ListAdded] = new HashSet<SPEventReceiverType>
                         {
                             SPEventReceiverType.ListAdded
                         },
-                    [AuditOperation.DeleteList] = new HashSet<SPEventReceiverType>
+                    [AuditOperation.ListDeleted] = new HashSet<SPEventReceiverType>
                         {
                             SPEventReceiverType.ListDeleting,
                             SPEventReceiverType.ListDeleted
                         },
-                    [AuditOperation.AddItem] = new HashSet<SPEventReceiverType>
+                    [AuditOperation.ItemAdded] = new HashSet<SPEventReceiverType>
                         {
                             SPEventReceiverType.ItemAdded
                         },
-                    [AuditOperation.EditItem] = new HashSet<SPEventReceiverType>
+                    [AuditOperation.ItemUpdated] = new HashSet<SPEventReceiverType>
                         {
                             SPEventReceiverType.ItemUpdating,
                             SPEventReceiverType.ItemUpdated
                         },
-                    [AuditOperation.DeleteItem] = new HashSet<SPEventReceiverType>
+                    [AuditOperation.ItemDeleted] = new HashSet<SPEventReceiverType>
                         {
                             SPEventReceiverType.ItemDeleting,
                             SPEventReceiverType.ItemDeleted
                         },
-                    [AuditOperation.AddAttachment] = new HashSet<SPEventReceiverType>
+                    [AuditOperation.ItemAttachmentAdded] = new HashSet<SPEventReceiverType>
                         {
                             SPEventReceiverType.ItemAttachmentAdded
                         },
-                    [AuditOperation.DeleteAttachment] = new HashSet<SPEventReceiverType>
+                    [AuditOperation.ItemAttachmentDeleted] = new HashSet<SPEventReceiverType>
                         {
                             SPEventReceiverType.ItemAttachmentDeleted
                         },
-                    [AuditOperation.CheckInItem] = new HashSet<SPEventReceiverType>
+                    [AuditOperation.ItemCheckedIn] = new HashSet<SPEventReceiverType>
                         {
                             SPEventReceiverType.ItemCheckedIn
                         },
-                    [AuditOperation.CheckOutItem] = new HashSet<SPEventReceiverType>
+                    [AuditOperation.ItemCheckedOut] = new HashSet<SPEventReceiverType>
                         {
                             SPEventReceiverType.ItemCheckedOut
                         },
-                    [AuditOperation.ConvertItem] = new HashSet<SPEventReceiverType>
+                    [AuditOperation.ItemFileConverted] = new HashSet<SPEventReceiverType>
                         {
                             SPEventReceiverType.ItemFileConverted
                         },
-                    [AuditOperation.MoveItem] = new HashSet<SPEventReceiverType>
+                    [AuditOperation.ItemFileMoved] = new HashSet<SPEventReceiverType>
                         {
                             SPEventReceiverType.ItemFileMoved
                         },
-                    [AuditOperation.UndoCheckOutItem] = new HashSet<SPEventReceiverType>
+                    [AuditOperation.ItemUncheckedOut] = new HashSet<SPEventReceiverType>
                         {
                             SPEventReceiverType.ItemUncheckedOut
                         },

@@ -8,7 +8,6 @@ using Microsoft.SharePoint.Administration;
 using Ellavan.SharePoint.Audit.Configurations;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Configurations;
-using Ellavan.Spa.Common.Utils;
 using Ellavan.Spa.Services.Interfaces;
 
 namespace Ellavan.SharePoint.Audit

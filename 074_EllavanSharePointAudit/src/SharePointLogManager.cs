@@ -6,7 +6,6 @@ using Common.Logging;
 using NLog.Config;
 using NLog.Targets;
 using Ellavan.Spa.Common;
-using Ellavan.Spa.Common.Utils;
 using Ellavan.SharePoint.Diagnostics;
 using LogManager = Common.Logging.LogManager;
 using Common.Logging.NLog;
@@ -91,7 +90,7 @@ namespace Ellavan.SharePoint.Audit
 
                 var target = new Ellavan.SharePoint.Diagnostics.NLog.SharePointLogTarget
                 {
-                    CategoryName = LoggingService.GetCategoryName( SharePointCategoryId.DefaultLogging ),
+                    CategoryName = LoggingService.GetCategoryName( SharePointCategoryId.Spa ),
                     Layout = layout,
                 };
                 config.AddTarget( "SharePointLog", target );

@@ -267,17 +267,17 @@ namespace Ellavan.SharePoint.Audit
         {
             if (site.ReadOnly)
             {
-                return SiteLockStatus.LockedByAdmin;
+                return SiteLockStatus.ReadOnly;
             }
 
             if (site.WriteLocked)
             {
-                return SiteLockStatus.WriteLocked;
+                return SiteLockStatus.AddContentPrevented;
             }
 
             // Read-only is checked first and reported as an admin lock even when write-locked too.
             // A site that is only read-locked falls through to Unknown.
-            return !site.ReadLocked && !site.WriteLocked ? SiteLockStatus.Unlock : SiteLockStatus.Unknown;
+            return !site.ReadLocked && !site.WriteLocked ? SiteLockStatus.NoLocked : SiteLockStatus.Unknown;
         }
 
         public IEnumerable<FeatureData> GetFarmFeatureInstances(CultureInfo cultureInfo)
@@ -291,7 +291,7 @@ namespace Ellavan.SharePoint.Audit
 
                 var featureData = new FeatureData(
                     feature.Id,
-                    definition == null ? FeatureStatus.Disabled : FeatureStatus.Enabled);
+                    definition == null ? FeatureStatus.Deactivated : FeatureStatus.Activated);
 
                 SetObjectProperties(featureData, feature,
                     (dest, sourceFeature) => { SetFeatureProperties(dest, sourceFeature, cultureInfo); });
@@ -363,7 +363,7 @@ namespace Ellavan.SharePoint.Audit
 
             if (windowsService != null && !collection.ContainsKey(service.Id))
             {
-                var result = new ServiceData(windowsService.Id, ServiceType.Windows);
+                var result = new ServiceData(windowsService.Id, ServiceType.WindowsService);
 
                 if (SetServiceProperties(result, windowsService))
                 {
@@ -408,7 +408,7 @@ namespace Ellavan.SharePoint.Audit
                         var account = new SharePointAccount(item.ProcessAccount.SecurityIdentifier,
                             item.ProcessAccount.LookupName());
                         collection.Add(item.Id,
-                            new ServiceData(item.Id, ServiceType.WebApplication)
+                            new ServiceData(item.Id, ServiceType.WebService)
                             {
                                 Account = account,
                                 Name = item.DisplayName
@@ -438,7 +438,7 @@ namespace Ellavan.SharePoint.Audit
                             var account = new SharePointAccount(applicationPool.ProcessAccount.SecurityIdentifier,
                                 applicationPool.ProcessAccount.LookupName());
                             collection.Add(applicationPool.Id,
-                                new ServiceData(applicationPool.Id, ServiceType.Iis) {Account = account, Name = applicationPool.DisplayName});
+                                new ServiceData(applicationPool.Id, ServiceType.IssService) {Account = account, Name = applicationPool.DisplayName});
                         }
                     }
                 }

@@ -130,6 +130,11 @@ namespace Ellavan.SharePoint.Audit.Services.Interfaces
         [EnumMember]
         HealthRules = 1220,
         [EnumMember]
-        HealthReports = 1221
+        HealthReports = 1221,
+        /// <summary>
+        /// A template the agent does not map (InvalidType or one it doesn't know).
+        /// </summary>
+        [EnumMember]
+        UnsupportedList = -2
     }
 }

@@ -59,6 +59,22 @@ namespace Ellavan.Spa.Common
         }
 
         /// <summary>
+        /// Runs the action; an exception of the given type goes to the handler instead of the caller.
+        /// </summary>
+        public static void ExecuteWithHandleException<TException>(Action action, Action<TException> handler)
+            where TException : Exception
+        {
+            try
+            {
+                action();
+            }
+            catch (TException ex)
+            {
+                handler(ex);
+            }
+        }
+
+        /// <summary>
         /// Cached types that callers can use to compare exception types without repeating the
         /// typeof calls.
         /// </summary>

@@ -8,7 +8,7 @@ namespace Ellavan.Spa.Common
 		/// Matches the whole string against a pattern where * stands for any run of characters and
 		/// ? for one character, ignoring case.
 		/// </summary>
-		public static bool IsMatchWildcard(string pattern, string str)
+		public static bool IsMatchWildcard(this string pattern, string str)
 		{
 			string regex = "^" + Regex.Escape(pattern).Replace(@"\*", ".*").Replace(@"\?", ".") + "$";
 			return Regex.IsMatch(str, regex, RegexOptions.IgnoreCase | RegexOptions.Singleline);

@@ -32,7 +32,7 @@ namespace Ellavan.Spa.Common
         /// Items missing from dest are copied in; items already present are merged into the
         /// matching dest item using dest's comparer.
         /// </summary>
-        public static void MergeSet<T>(HashSet<T> source, HashSet<T> dest, 
+        public static void MergeSet<T>(this HashSet<T> source, HashSet<T> dest, 
                                        Func<T, T> copyElementStrategy, Action<T, T, IEqualityComparer<T>> mergeElementStrategy)
         {
             if (source == null)

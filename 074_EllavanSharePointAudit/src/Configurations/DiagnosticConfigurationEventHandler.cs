@@ -105,7 +105,7 @@ namespace Ellavan.SharePoint.Audit.Configurations
                 CultureInfo.InvariantCulture,
                 "Processing item '{0}' failed. Farm with id '{1}' not found.",
                 objectKey,
-                ToString(ex.Id));
+                ToString(ex.FarmId));
             this.LogObjectNotFoundError(msg, ex);
             return true;
         }
@@ -120,7 +120,7 @@ namespace Ellavan.SharePoint.Audit.Configurations
                 CultureInfo.InvariantCulture, 
                 "Processing item '{0}' failed. Web application with id '{1}' not found.",
                 objectKey,
-                ToString(ex.Id));
+                ToString(ex.WebApplicationId));
             this.LogObjectNotFoundError(msg, ex);
             return true;
         }
@@ -135,7 +135,7 @@ namespace Ellavan.SharePoint.Audit.Configurations
                 CultureInfo.InvariantCulture, 
                 "Processing item '{0}' failed. Site with id '{1}' not found.",
                 objectKey,
-                ToString(ex.Id));
+                ToString(ex.SiteKey));
             this.LogObjectNotFoundError(msg, ex);
             return true;
         }
@@ -150,7 +150,7 @@ namespace Ellavan.SharePoint.Audit.Configurations
                 CultureInfo.InvariantCulture, 
                 "Processing item '{0}' failed. Web site with id '{1}' not found.",
                 objectKey,
-                ToString(ex.Id));
+                ToString(ex.WebSiteKey));
             this.LogObjectNotFoundError(msg, ex);
             return true;
         }
@@ -165,7 +165,7 @@ namespace Ellavan.SharePoint.Audit.Configurations
                 CultureInfo.InvariantCulture, 
                 "Processing item '{0}' failed. List with id '{1}' not found.",
                 objectKey,
-                ToString(ex.Id));
+                ToString(ex.ListKey));
             this.LogObjectNotFoundError(msg, ex);
             return true;
         }
@@ -180,7 +180,7 @@ namespace Ellavan.SharePoint.Audit.Configurations
                 CultureInfo.InvariantCulture, 
                 "Processing item '{0}' failed. List item with id '{1}' not found.",
                 objectKey,
-                ToString(ex.Id));
+                ToString(ex.ListItemKey));
             this.LogObjectNotFoundError(msg, ex);
             return true;
         }

@@ -7,15 +7,7 @@ using System.Web;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Client.ServerRuntime;
 
-using Ellavan.SharePoint.Audit.Configuration;
-using Ellavan.SharePoint.Audit.Diagnostics;
 using Ellavan.Spa.Common;
-using Ellavan.Spa.Common.Settings;
-using Ellavan.Spa.Sit.GroupMembers.Helpers;
-using Ellavan.Spa.Common.Settings.AuditPolicy.Levels;
-using Ellavan.Spa.Common.Settings.AuditPolicy.Levels.MonitoringPlan;
-using Ellavan.Spa.Common.Settings.CollectDataSettings;
-using Ellavan.Spa.Common.Settings.CollectDataSettings.Events.SharePoint.AdPermissions;
 using SharePointConnection = Ellavan.Spa.Sit.GroupMembers.SharePointConnection;
 
 namespace Ellavan.SharePoint.Audit.EventReceivers

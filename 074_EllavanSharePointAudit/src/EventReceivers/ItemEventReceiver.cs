@@ -7,7 +7,6 @@ using System.Web;
 using Common.Logging;
 using Microsoft.SharePoint;
 using Ellavan.Spa.Common;
-using Ellavan.SharePoint.Audit.EventReceivers.SchemaTemporaryDeleteUtils;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
 
 

@@ -72,7 +72,7 @@ namespace Ellavan.SharePoint.Audit.EventReceivers
         {
             // An added list is checked in ValidateParameters, so hidden lists and lists that
             // cannot be resolved produce no record.
-            ProcessEvent(properties, SPEventReceiverType.ListAdded, base.ListAdded, p => this.GetListEvent(p, ListAuditOperation.Created));
+            ProcessEvent(properties, SPEventReceiverType.ListAdded, base.ListAdded, p => this.GetListEvent(p, ListAuditOperation.ListAdded));
         }
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace Ellavan.SharePoint.Audit.EventReceivers
             {
                 // ListDeleted is passed as the operation so the record reads as a deletion. The
                 // base call still matches the ListDeleting event being handled.
-                ProcessEvent(properties, SPEventReceiverType.ListDeleted, base.ListDeleting, p => this.GetListEvent(p, ListAuditOperation.Deleted));
+                ProcessEvent(properties, SPEventReceiverType.ListDeleted, base.ListDeleting, p => this.GetListEvent(p, ListAuditOperation.ListDeleted));
             }
         }
 
@@ -295,7 +295,7 @@ namespace Ellavan.SharePoint.Audit.EventReceivers
                 return null;
             }
 
-            var listEvent = this.GetListEvent(properties, ListAuditOperation.Deleted);
+            var listEvent = this.GetListEvent(properties, ListAuditOperation.ListDeleted);
             // These replace whatever SetDefaultProperty found, because the deleted list can no
             // longer supply them.
             listEvent.Url = data.Url;

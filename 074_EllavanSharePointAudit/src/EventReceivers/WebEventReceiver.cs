@@ -105,7 +105,7 @@ namespace Ellavan.SharePoint.Audit.EventReceivers
         {
             // WebAdding and WebProvisioned both use GetWebSiteEvent, so both need properties.Web
             // to be readable.
-            ProcessWebSiteEvent(properties, SPEventReceiverType.WebAdding, base.WebAdding, p => this.GetWebSiteEvent(p, WebAuditOperation.Created));
+            ProcessWebSiteEvent(properties, SPEventReceiverType.WebAdding, base.WebAdding, p => this.GetWebSiteEvent(p, WebAuditOperation.WebAdding));
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace Ellavan.SharePoint.Audit.EventReceivers
         /// <param name="properties">Web properties</param>
         public override void WebProvisioned(SPWebEventProperties properties)
         {
-            ProcessWebSiteEvent(properties, SPEventReceiverType.WebProvisioned, base.WebProvisioned, p => this.GetWebSiteEvent(p, WebAuditOperation.Provisioned));
+            ProcessWebSiteEvent(properties, SPEventReceiverType.WebProvisioned, base.WebProvisioned, p => this.GetWebSiteEvent(p, WebAuditOperation.WebProvisioned));
         }
 
         /// <summary>
@@ -131,7 +131,7 @@ namespace Ellavan.SharePoint.Audit.EventReceivers
             }
             else
             {
-                ProcessWebSiteEvent(properties, SPEventReceiverType.WebDeleted, base.WebDeleting, p => this.GetWebSiteEvent(p, WebAuditOperation.Deleted));
+                ProcessWebSiteEvent(properties, SPEventReceiverType.WebDeleted, base.WebDeleting, p => this.GetWebSiteEvent(p, WebAuditOperation.WebDeleted));
             }
         }
 
@@ -143,7 +143,7 @@ namespace Ellavan.SharePoint.Audit.EventReceivers
         {
             // A move yields a single record that holds both RelativeUrl and NewRelativeUrl, both
             // set in SetDefaultProperty.
-            ProcessWebSiteEvent(properties, SPEventReceiverType.WebMoved, base.WebMoved, p => this.GetWebSiteEvent(p, WebAuditOperation.Moved));
+            ProcessWebSiteEvent(properties, SPEventReceiverType.WebMoved, base.WebMoved, p => this.GetWebSiteEvent(p, WebAuditOperation.WebMoved));
         }
 
         /// <summary>
@@ -317,7 +317,7 @@ namespace Ellavan.SharePoint.Audit.EventReceivers
             // exists.
             var key = new WebSiteKey(data.UniquieId, new SiteKey(data.SiteId, data.WebApplicationId));
 
-            var e = this.GetWebSiteEventCore(key, properties, WebAuditOperation.Deleted);
+            var e = this.GetWebSiteEventCore(key, properties, WebAuditOperation.WebDeleted);
             // The address from the current request takes priority; the one captured at WebDeleting
             // is used only when none is available now.
             if (string.IsNullOrEmpty(e.UserHostAddress))
@@ -413,7 +413,7 @@ namespace Ellavan.SharePoint.Audit.EventReceivers
 
             // The key comes from cached ids, because the site collection is gone by the time
             // SiteDeleted runs.
-            var e = new SiteCollectionEvent(new SiteKey(data.UniquieId, data.WebApplicationId), SiteAuditOperation.Deleted);
+            var e = new SiteCollectionEvent(new SiteKey(data.UniquieId, data.WebApplicationId), SiteAuditOperation.SiteDeleted);
             this.SetDefaultProperty(e, properties);
 
             if (string.IsNullOrEmpty(e.UserHostAddress))

@@ -316,7 +316,7 @@ namespace Ellavan.SharePoint.Audit.Omits
         protected HashSet<OmitRule> GetChangesOmits()
         {
             return this.omitRules.Where(
-                    rule => rule.Action == OmitAction.Changes || rule.Action == OmitAction.ChangesAndReads)
+                    rule => rule.Action == OmitAction.Change || rule.Action == OmitAction.All)
                                .ConvertToHashSet();
         }
 
@@ -327,7 +327,7 @@ namespace Ellavan.SharePoint.Audit.Omits
         protected HashSet<OmitRule> GetReadsOmits()
         {
             return this.omitRules.Where(
-                    rule => rule.Action == OmitAction.ChangesAndReads || rule.Action == OmitAction.Reads)
+                    rule => rule.Action == OmitAction.All || rule.Action == OmitAction.Read)
                                .ConvertToHashSet();
         }
     }

@@ -9,10 +9,6 @@ using Microsoft.SharePoint.Client.Services;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Services;
 using Ellavan.SharePoint.Audit.Configurations;
-using Ellavan.SharePoint.Audit.Configurations.Filters;
-using Ellavan.SharePoint.Audit.Configurations.PowerShell;
-using Ellavan.SharePoint.Audit.Diagnostics.FarmServers;
-using Ellavan.SharePoint.Audit.Diagnostics.IIS;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
 
 namespace Ellavan.SharePoint.Audit.Services
@@ -32,7 +28,7 @@ namespace Ellavan.SharePoint.Audit.Services
         /// Done means a new background update may start; Start and InProgress mean one is running.
         /// All reads and writes go through syncSetAuditOperation.
         /// </summary>
-        private static AsyncState setAuditOperationState = AsyncState.Idle;
+        private static AsyncState setAuditOperationState = AsyncState.Ready;
 
         /// <summary>
         /// Written by the worker thread without the lock; callers read it only after the state
@@ -101,13 +97,13 @@ namespace Ellavan.SharePoint.Audit.Services
             {
                 // Only one background update runs across the process. A second request while one
                 // is running does not queue; it gets back the current state.
-                if (SetAuditOperationState != AsyncState.Idle 
-                    && SetAuditOperationState != AsyncState.Done)
+                if (SetAuditOperationState != AsyncState.Ready 
+                    && SetAuditOperationState != AsyncState.Finished)
                     return SetAuditOperationState;
 
                 // The state is set to Start before the thread exists, so a poll made in the gap
                 // already sees the operation as running.
-                SetAuditOperationState = AsyncState.Start;
+                SetAuditOperationState = AsyncState.Starting;
                 // Results from an earlier run are cleared here, so a new run never returns the
                 // previous outcome.
                 setAuditOperationError = null;
@@ -120,7 +116,7 @@ namespace Ellavan.SharePoint.Audit.Services
                     );
                 setAuditOperationThr.Start();
                 logger.Info("Set audit configuration async start");
-                return AsyncState.Start;
+                return AsyncState.Starting;
             }
         }
 
@@ -134,12 +130,12 @@ namespace Ellavan.SharePoint.Audit.Services
             lock (syncSetAuditOperation)
             {
                 // Null means "not finished yet" and must not be read as an empty result.
-                if (SetAuditOperationState != AsyncState.Done)
+                if (SetAuditOperationState != AsyncState.Finished)
                     return null;
 
                 // The result can be collected only once. Resetting to Idle before the throw means
                 // a failed run is also consumed, and the next call returns null.
-                SetAuditOperationState = AsyncState.Idle;
+                SetAuditOperationState = AsyncState.Ready;
                 if (setAuditOperationError != null)
                 {
                     // The worker's exception is rethrown on the caller's thread, where the
@@ -183,7 +179,7 @@ namespace Ellavan.SharePoint.Audit.Services
         {
             // If the thread starts late, the state stays Start until this line runs, and pollers
             // see Start meanwhile.
-            SetAuditOperationState = AsyncState.InProgress;
+            SetAuditOperationState = AsyncState.Working;
             try
             {
                 setAuditOperationResult =
@@ -199,7 +195,7 @@ namespace Ellavan.SharePoint.Audit.Services
             }
             // This is set after the result or error has been stored, so a reader that sees Done
             // always finds the outcome of this run.
-            SetAuditOperationState = AsyncState.Done;
+            SetAuditOperationState = AsyncState.Finished;
         }
 
         /// <summary>

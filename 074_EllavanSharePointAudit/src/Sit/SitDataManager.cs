@@ -12,11 +12,9 @@ using Microsoft.SharePoint.Administration.Claims;
 using Microsoft.SharePoint.Utilities;
 using EllaVan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
-using Ellavan.SharePoint.Audit.Services.Interfaces.Snapshot;
 using Ellavan.SharePoint.Diagnostics;
 using Ellavan.Spa.Common;
 using Common.Logging;
-using EllaVan.Sit.Common.Interfaces;
 using Ellavan.Spa.Common.Helpers;
 
 namespace Ellavan.SharePoint.Audit.Sit
@@ -232,9 +230,9 @@ namespace Ellavan.SharePoint.Audit.Sit
             // an entry with no user policies.
             if (!IsEmptyPolicies(allZone))
             {
-                // The web-application-wide policies are stored under UrlZone.All with
-                // AnonymousAllowedState.Missing, because they belong to no single IIS zone.
-                result.Add(GetAllZonesPolicies(allZone,UrlZone.All, permissionPolicies));
+                // The web-application-wide policies are stored under UrlZone.AllZones with
+                // AnonymousAllowedState.NotSupported, because they belong to no single IIS zone.
+                result.Add(GetAllZonesPolicies(allZone,UrlZone.AllZones, permissionPolicies));
             }
 
             foreach (SPUrlZone zone in EnumExtensions.GetValues<SPUrlZone>())
@@ -256,14 +254,14 @@ namespace Ellavan.SharePoint.Audit.Sit
 
         private static KeyValuePair<UrlZone, Services.Interfaces.ZonePolicy> GetAllZonesPolicies(SPPolicyCollection policies, UrlZone zone, HashSet<Guid> permissionPolicies)
         {
-            Services.Interfaces.AnonymousAllowedState isAllonymousAllowed = Services.Interfaces.AnonymousAllowedState.Missing;
+            Services.Interfaces.AnonymousAllowedState isAllonymousAllowed = Services.Interfaces.AnonymousAllowedState.NotSupported;
             return GetZonePolicies(policies, zone, permissionPolicies, isAllonymousAllowed);
         }
 
         private static KeyValuePair<UrlZone, Services.Interfaces.ZonePolicy> GetZonePolicies(SPPolicyCollection policies, UrlZone zone, HashSet<Guid> permissionPolicies, SPIisSettings iisSettings)
         {
             Services.Interfaces.AnonymousAllowedState isAllonymousAllowed 
-                = iisSettings.AllowAnonymous ? Services.Interfaces.AnonymousAllowedState.Allowed : Services.Interfaces.AnonymousAllowedState.Denied;
+                = iisSettings.AllowAnonymous ? Services.Interfaces.AnonymousAllowedState.Enabled : Services.Interfaces.AnonymousAllowedState.Disabled;
             return GetZonePolicies(policies, zone, permissionPolicies, isAllonymousAllowed);
         }
 
@@ -384,7 +382,7 @@ namespace Ellavan.SharePoint.Audit.Sit
                     // For blocked or unknown lock states only the key, URL, lock status and
                     // feature flag are filled in. Name, root site, share-by-link and
                     // administrators keep their defaults.
-                    if (lockStatus == Services.Interfaces.StateInTime.Common.LockStatus.LocalAccess
+                    if (lockStatus == Services.Interfaces.StateInTime.Common.LockStatus.NoAccess
                         || lockStatus == Services.Interfaces.StateInTime.Common.LockStatus.Unknown)
                     {
                         // site blocked
@@ -652,7 +650,7 @@ namespace Ellavan.SharePoint.Audit.Sit
 
                 // Sites whose lock status is LocalAccess or Unknown give no webs, so the result
                 // stays empty for them.
-                if (!(lockStatus == Services.Interfaces.StateInTime.Common.LockStatus.LocalAccess || lockStatus == Services.Interfaces.StateInTime.Common.LockStatus.Unknown))
+                if (!(lockStatus == Services.Interfaces.StateInTime.Common.LockStatus.NoAccess || lockStatus == Services.Interfaces.StateInTime.Common.LockStatus.Unknown))
                 {
                     // These two flags track root webs seen during the flat pass. Only the second
                     // root web found sets isListRecursive.
@@ -1034,12 +1032,12 @@ namespace Ellavan.SharePoint.Audit.Sit
                 {
                     return site.ReadOnly
                                ? Services.Interfaces.StateInTime.Common.LockStatus.ReadOnly
-                               : Services.Interfaces.StateInTime.Common.LockStatus.NoAdditions;
+                               : Services.Interfaces.StateInTime.Common.LockStatus.AddContentPrevented;
                 }
 
                 return site.ReadOnly
                            ? Services.Interfaces.StateInTime.Common.LockStatus.ReadOnly
-                           : Services.Interfaces.StateInTime.Common.LockStatus.Unlock;
+                           : Services.Interfaces.StateInTime.Common.LockStatus.NoLocked;
             }
             catch (Exception ex)
             {
@@ -1051,7 +1049,7 @@ namespace Ellavan.SharePoint.Audit.Sit
                     && ((System.Runtime.InteropServices.COMException)ex.InnerException).ErrorCode == -2130575247)
                 {
                     logger.InfoFormat("Blocked site, id = {0}", site.ID);
-                    return Services.Interfaces.StateInTime.Common.LockStatus.LocalAccess;
+                    return Services.Interfaces.StateInTime.Common.LockStatus.NoAccess;
                 }
                 logger.WarnFormat("Error get site lockStatus, id = {0}; {1}", site.ID, ex);
                 return Services.Interfaces.StateInTime.Common.LockStatus.Unknown;
