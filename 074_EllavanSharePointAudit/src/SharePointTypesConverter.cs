@@ -11,25 +11,25 @@ namespace Ellavan.SharePoint.Audit
   /// </summary>
   internal static class SharePointTypesConverter
   {
-    public static UrlZone ConvertType(SPUrlZone urlZone)
+    public static UrlZone ConvertType(this SPUrlZone urlZone)
     {
       // Lookup goes through a map built once from matching enum members; a value with no mapping
       // fails with the given message instead of passing through.
       return Utils.GetKeyValue(urlZoneMap, urlZone, "Invalid url zone value.");
     }
 
-    public static ObjectStatus ConvertType(SPObjectStatus status)
+    public static ObjectStatus ConvertType(this SPObjectStatus status)
     {
       return Utils.GetKeyValue(objectTypeMap, status, "Invalid object status value.");
     }
 
-    public static AnonymousPolicy ConvertType(SPAnonymousPolicy policy)
+    public static AnonymousPolicy ConvertType(this SPAnonymousPolicy policy)
     {
       return Utils.GetKeyValue(policiesMap, policy, "Invalid policy value.");
     }
 
     public static SolutionDeploymentState ConvertType(
-      SPSolutionDeploymentState deploymentState)
+      this SPSolutionDeploymentState deploymentState)
     {
       return Utils.GetKeyValue(deploymentStatesMap, deploymentState, "Invalid deployment state.");
     }
@@ -39,8 +39,8 @@ namespace Ellavan.SharePoint.Audit
     /// counts only when fully granted.
     /// </summary>
     public static RolePermissions ConvertType(
-      Microsoft.SharePoint.SPBasePermissions source,
-      bool ignoreFullMask)
+      this Microsoft.SharePoint.SPBasePermissions source,
+      bool ignoreFullMask = false)
     {
       // The 64-bit permission mask is reinterpreted across signed and unsigned types, which must
       // not raise overflow checks.

@@ -15,7 +15,7 @@ namespace Ellavan.Spa.Common
         /// </summary>
         /// <param name="url">URL to process</param>
         /// <returns>URL without slash</returns>
-        public static string GetUrlWithoutLastSlash(string url)
+        public static string GetUrlWithoutLastSlash(this string url)
         {
             if (string.IsNullOrEmpty(url))
             {

@@ -14,6 +14,10 @@ namespace Common.Logging.NLog
         {
         }
 
+        public NLogLoggerFactoryAdapter(Common.Logging.Configuration.NameValueCollection properties)
+        {
+        }
+
         protected override ILog CreateLogger(string name)
         {
             return new NLogLogger(global::NLog.LogManager.GetLogger(name));

@@ -91,6 +91,9 @@ namespace Microsoft.SharePoint.Administration
 
     public class SPApplicationPool : SPPersistedObject
     {
+        public SPProcessAccount ProcessAccount { get; set; } = new SPProcessAccount();
+        public bool IsCredentialUpdateEnabled { get; set; }
+        public bool IsCredentialDeploymentEnabled { get; set; }
         public SPManagedAccount ManagedAccount { get; set; }
         public string Username { get { return ManagedAccount != null ? ManagedAccount.Username : null; } }
     }
@@ -111,8 +114,16 @@ namespace Microsoft.SharePoint.Administration
 
     public class SPProcessAccount
     {
-        public string LookupName { get; set; }
-        public SecurityIdentifier SecurityIdentifier { get; set; }
+        public string Username { get; set; } = "EXAMPLE\\spfarm";
+        public SecurityIdentifier SecurityIdentifier { get; set; } = new SecurityIdentifier(WellKnownSidType.NetworkServiceSid, null);
+        public SecurityIdentifier CurrentSecurityIdentifier { get { return SecurityIdentifier; } }
+        public bool IsCredentialUpdateEnabled { get; set; }
+        public bool IsCredentialDeploymentEnabled { get; set; }
+
+        public string LookupName()
+        {
+            return Username;
+        }
     }
 
     public class SPServiceInstance : SPPersistedObject
@@ -138,6 +149,12 @@ namespace Microsoft.SharePoint.Administration
         public Guid SolutionId { get { return Id; } }
         public SPSolutionDeploymentState DeploymentState { get; set; } = SPSolutionDeploymentState.Deployed;
         public DateTime LastOperationEndTime { get; set; }
+    }
+
+    public class SPSolutionCollection : List<SPSolution>
+    {
+        public SPSolution this[Guid id] { get { return this.FirstOrDefault(s => s.Id == id); } }
+        public SPSolution this[string name] { get { return this.FirstOrDefault(s => s.Name == name); } }
     }
 
     public class SPFeatureDefinition : SPPersistedObject
@@ -205,6 +222,7 @@ namespace Microsoft.SharePoint.Administration
 
     public class SPQuotaTemplate
     {
+        public ushort QuotaID { get; set; }
         public string Name { get; set; }
         public long StorageMaximumLevel { get; set; }
     }
@@ -233,6 +251,8 @@ namespace Microsoft.SharePoint.Administration
 
         public SPSite this[Guid id] { get { return new SPSite(Data.First(d => d.Id == id)); } }
 
+        public string[] Names { get { return Data.Select(d => new Uri(d.Url).AbsolutePath.TrimStart('/')).ToArray(); } }
+
         public IEnumerator<SPSite> GetEnumerator()
         {
             return Data.ToList().Select(d => new SPSite(d)).GetEnumerator();
@@ -259,7 +279,7 @@ namespace Microsoft.SharePoint.Administration
         public SPBasePermissions RightsMask { get; set; } = SPBasePermissions.FullMask;
         public List<SPContentDatabase> ContentDatabases { get; } = new List<SPContentDatabase>();
         public List<string> BlockedFileExtensions { get; } = new List<string>();
-        public int MaxItemsPerThrottledOperation { get; set; } = 5000;
+        public uint MaxItemsPerThrottledOperation { get; set; } = 5000;
         public SPApplicationPool ApplicationPool { get; set; } = new SPApplicationPool();
         public virtual bool IsAdministrationWebApplication { get { return false; } }
         public SPFeatureCollection Features { get; } = new SPFeatureCollection();
@@ -297,6 +317,7 @@ namespace Microsoft.SharePoint.Administration
         public SPWebApplicationCollection WebApplications { get; } = new SPWebApplicationCollection();
         public List<SPApplicationPool> ApplicationPools { get; } = new List<SPApplicationPool>();
         public SPFeatureCollection Features { get; } = new SPFeatureCollection();
+        public SPQuotaTemplateCollection QuotaTemplates { get; } = new SPQuotaTemplateCollection();
 
         public static SPWebService ContentService { get { return SPFarm.Local.ContentService; } }
 
@@ -344,7 +365,7 @@ namespace Microsoft.SharePoint.Administration
         public Version BuildVersion { get; set; } = new Version(15, 0, 4569, 1000);
         public List<SPService> Services { get; } = new List<SPService>();
         public List<SPServer> Servers { get; } = new List<SPServer>();
-        public List<SPSolution> Solutions { get; } = new List<SPSolution>();
+        public SPSolutionCollection Solutions { get; } = new SPSolutionCollection();
         public List<SPFeatureDefinition> FeatureDefinitions { get; } = new List<SPFeatureDefinition>();
         public List<SPManagedAccount> ManagedAccounts { get; } = new List<SPManagedAccount>();
         public SPProcessAccount DefaultServiceAccount { get; set; } = new SPProcessAccount();

@@ -75,7 +75,7 @@ namespace Microsoft.SharePoint
         private static void LoadSite(SPWebApplication app, XElement s)
         {
             var site = new SiteData { Id = G(s), Url = A(s, "url").TrimEnd('/'), WebApplication = app };
-            site.Audit = new SPAudit(site, string.Empty, SPAuditItemType.Site, () => site.Id.ToString());
+            site.Audit = new SPAudit(site, string.Empty, SPAuditItemType.Site, () => site.Id);
             foreach (var u in s.Elements("user"))
                 site.Users.Add(new SPUser { ID = int.Parse(A(u, "id")), LoginName = A(u, "login"), Name = A(u, "name", A(u, "login")), Sid = A(u, "sid"), IsDomainGroup = A(u, "domainGroup") == "true" });
             foreach (var g in s.Elements("group"))
@@ -151,7 +151,7 @@ namespace Microsoft.SharePoint.Administration
             web.SiteData = site ?? parent.SiteData;
             web.ParentWeb = parent;
             var data = web.SiteData;
-            web.Audit = new SPAudit(data, web.ServerRelativeUrl.TrimStart('/'), SPAuditItemType.Web, () => web.ID.ToString());
+            web.Audit = new SPAudit(data, web.ServerRelativeUrl.TrimStart('/'), SPAuditItemType.Web, () => web.ID);
         }
 
         /// <summary>Joins a list to its web: its root folder and audit settings.</summary>
@@ -160,7 +160,7 @@ namespace Microsoft.SharePoint.Administration
             list.ParentWeb = web;
             var url = web.ServerRelativeUrl.TrimEnd('/') + (list.BaseTemplate == SPListTemplateType.DocumentLibrary ? "/" : "/Lists/") + list.Title.Replace(" ", string.Empty);
             list.RootFolder = new SPFolder(list, url, null);
-            list.Audit = new SPAudit(web.SiteData, url.TrimStart('/'), SPAuditItemType.List, () => list.ID.ToString());
+            list.Audit = new SPAudit(web.SiteData, url.TrimStart('/'), SPAuditItemType.List, () => list.ID);
         }
     }
 }

@@ -102,7 +102,7 @@ namespace Microsoft.SharePoint
     public class SPAuditEntry
     {
         public Guid SiteId { get; set; }
-        public string ItemId { get; set; }
+        public Guid ItemId { get; set; }
         public SPAuditItemType ItemType { get; set; }
         public int UserId { get; set; }
         public string DocLocation { get; set; }
@@ -129,7 +129,7 @@ namespace Microsoft.SharePoint
         }
 
         public uint RowLimit { get; set; }
-        public bool HasMoreItems { get; internal set; }
+        public bool? HasMoreItems { get; internal set; }
 
         public void AddEventRestriction(SPAuditEventType type) { Events.Add(type); }
         public void SetRangeStart(DateTime start) { Start = start; }
@@ -142,9 +142,9 @@ namespace Microsoft.SharePoint
         private readonly SiteData site;
         private readonly string location;
         private readonly SPAuditItemType itemType;
-        private readonly Func<string> itemId;
+        private readonly Func<Guid> itemId;
 
-        internal SPAudit(SiteData site, string location, SPAuditItemType itemType, Func<string> itemId)
+        internal SPAudit(SiteData site, string location, SPAuditItemType itemType, Func<Guid> itemId)
         {
             this.site = site;
             this.location = location;
@@ -248,9 +248,14 @@ namespace Microsoft.SharePoint.Administration.Claims
     {
         public static SPClaimProviderManager Local { get; } = new SPClaimProviderManager();
 
-        public bool IsEncodedClaim(string value)
+        public static bool IsEncodedClaim(string value)
         {
             return value != null && value.Length > 5 && value[1] == ':' && value.IndexOf('|') > 0;
+        }
+
+        public string ConvertClaimToIdentifier(string encodedClaim)
+        {
+            return IsEncodedClaim(encodedClaim) ? DecodeClaim(encodedClaim).Value : encodedClaim;
         }
 
         public SPClaim DecodeClaim(string encodedClaim)
@@ -283,9 +288,10 @@ namespace Microsoft.SharePoint.Utilities
 {
     public static class SPUtility
     {
-        public static string MapWebToIcon(SPWeb web)
+        /// <summary>The icon file of the web's template and its alternate text.</summary>
+        public static System.Web.UI.Pair MapWebToIcon(SPWeb web)
         {
-            return "/_layouts/images/" + (web.IsRootWeb ? "sts_site16.gif" : "sts_web16.gif");
+            return new System.Web.UI.Pair(web.IsRootWeb ? "sts_site16.gif" : "sts_web16.gif", web.Title);
         }
     }
 }

@@ -79,7 +79,17 @@ namespace Microsoft.SharePoint
         public UsageInfo Usage { get { return new UsageInfo(); } }
         public AdministrationSiteType AdministrationSiteType { get { return Data.WebApplication.IsAdministrationWebApplication ? AdministrationSiteType.CentralAdministration : AdministrationSiteType.None; } }
 
-        public IEnumerable<SPWeb> AllWebs { get { return Walk(Data.RootWeb).ToList(); } }
+        public SPWebCollection AllWebs { get { var all = new SPWebCollection(null); all.Items.AddRange(Walk(Data.RootWeb)); return all; } }
+
+        public IEnumerable<SPWebTemplate> GetWebTemplates(uint lcid)
+        {
+            return Walk(Data.RootWeb).Select(w => w.WebTemplate + "#" + w.Configuration).Distinct().Select(n => new SPWebTemplate { Name = n, Title = n });
+        }
+
+        public IEnumerable<SPWebTemplate> GetCustomWebTemplates(uint lcid)
+        {
+            return Enumerable.Empty<SPWebTemplate>();
+        }
 
         private static IEnumerable<SPWeb> Walk(SPWeb web)
         {
@@ -118,6 +128,9 @@ namespace Microsoft.SharePoint
 
     public class SPQuota
     {
+        public ushort QuotaID { get; set; }
+        public double UserCodeMaximumLevel { get; set; }
+        public double UserCodeWarningLevel { get; set; }
         public long StorageMaximumLevel { get; set; }
         public long StorageWarningLevel { get; set; }
     }
@@ -164,6 +177,25 @@ namespace Microsoft.SharePoint
         public SPUserCollection SiteUsers { get { return new SPUserCollection(SiteData.Users); } }
         public SPRoleDefinitionCollection RoleDefinitions { get { return new SPRoleDefinitionCollection(SiteData.Roles); } }
         public SPUser CurrentUser { get; set; }
+        public SPUserCollection SiteAdministrators { get { return new SPUserCollection(SiteData.Users.Where(u => u.IsSiteAdmin).ToList()); } }
+
+        /// <summary>The hidden list of the site collection's users (an item per user, its Name the login).</summary>
+        public SPList SiteUserInfoList
+        {
+            get
+            {
+                var list = new SPList { Title = "User Information List", BaseTemplate = SPListTemplateType.UserInformation, Hidden = true };
+                SPFarm.Attach(list, SiteData.RootWeb);
+                foreach (var user in SiteData.Users)
+                {
+                    var item = new SPListItem { ParentList = list, ID = user.ID, ParentFolderUrl = list.RootFolder.ServerRelativeUrl };
+                    item.Title = user.Name;
+                    item["Name"] = user.LoginName;
+                    list.AllItems.Add(item);
+                }
+                return list;
+            }
+        }
 
         public SPList GetList(string serverRelativeUrl)
         {
@@ -217,8 +249,17 @@ namespace Microsoft.SharePoint
         public string Title { get; set; }
     }
 
+    public class SPWebInfo
+    {
+        public Guid Id { get; set; }
+        public string ServerRelativeUrl { get; set; }
+        public string Title { get; set; }
+    }
+
     public class SPWebCollection : IEnumerable<SPWeb>
     {
+        public List<SPWebInfo> WebsInfo { get { return Items.Select(w => new SPWebInfo { Id = w.ID, ServerRelativeUrl = w.ServerRelativeUrl, Title = w.Title }).ToList(); } }
+
         private readonly SPWeb parent;
         internal readonly List<SPWeb> Items = new List<SPWeb>();
 
@@ -265,7 +306,13 @@ namespace Microsoft.SharePoint
         }
 
         public int Count { get { return Items.Count; } }
+        public bool IncludeRootFolder { get; set; }
         public SPList this[Guid id] { get { return GetList(id, false); } }
+
+        public SPList TryGetList(string title)
+        {
+            return Items.FirstOrDefault(l => l.Title == title);
+        }
         public SPList this[string title] { get { return Items.First(l => l.Title == title); } }
 
         public SPList GetList(Guid id, bool fetchMetadata)
@@ -306,6 +353,7 @@ namespace Microsoft.SharePoint
 
         public Guid ID { get; set; } = Guid.NewGuid();
         public string Title { get; set; }
+        public string Description { get; set; }
         public SPListTemplateType BaseTemplate { get; set; } = SPListTemplateType.GenericList;
         public SPWeb ParentWeb { get; internal set; }
         public SPFolder RootFolder { get; internal set; }
@@ -464,6 +512,11 @@ namespace Microsoft.SharePoint
     public class SPFieldCollection : List<string>
     {
         internal SPFieldCollection(IEnumerable<string> names) : base(names) { }
+
+        public bool ContainsField(string name)
+        {
+            return this.Any(f => string.Equals(f, name, StringComparison.OrdinalIgnoreCase));
+        }
     }
 
     public class SPFile

@@ -116,7 +116,7 @@ namespace Ellavan.SharePoint.Audit.EventReceivers
         /// branching.
         /// </summary>
         public static TCacheData TryGetCacheData<TCacheData>(ConcurrentDictionary<Guid, TCacheData> cache,
-            SPEventReceiverType operation, TCacheData defaultValue)
+            SPEventReceiverType operation, TCacheData defaultValue = default(TCacheData))
         {
             TCacheData eventData = defaultValue;
             bool success = TryGetItemFromCache(cache, operation, ref eventData);

@@ -869,7 +869,7 @@ namespace Ellavan.SharePoint.Audit.Sit
 
         private IEnumerable<SPListItem> GetListItems(SPList list)
         {
-            int limit = this.config.RowLimit;
+            uint limit = this.config.RowLimit;
             SPQuery query = new SPQuery
             {
                 ViewFields = "<FieldRef Name='UniqueId'/>" +
