@@ -60,9 +60,9 @@ namespace Microsoft.SharePoint
 
 namespace Microsoft.SharePoint.Administration
 {
-    public enum SPObjectStatus { Online = 0, Disabled = 1, Offline = 2, Unprovisioning = 3, Provisioning = 4, Upgrading = 5 }
+    public enum SPObjectStatus { Online = 0, Disabled = 1, Offline = 2, Unprovisioning = 3, Provisioning = 4, Upgrading = 5, Patching = 6 }
 
-    public enum SPSolutionDeploymentState { NotDeployed = 0, GlobalDeployed = 1, WebApplicationDeployed = 2, GlobalAndWebApplicationDeployed = 3, Deployed = 4 }
+    public enum SPSolutionDeploymentState { NotDeployed = 0, GlobalDeployed = 1, WebApplicationDeployed = 2, GlobalAndWebApplicationDeployed = 3, Deployed = 0x10, DeploymentInProgress = 0x11, RetractionInProgress = 0x12, RetractionFailed = 0x13 }
 
     public enum SPUrlZone { Default = 0, Intranet = 1, Internet = 2, Custom = 3, Extranet = 4 }
 

@@ -19,6 +19,15 @@ namespace Microsoft.SharePoint.Client.Services
         protected override ServiceHost CreateServiceHost(Type serviceType, Uri[] baseAddresses)
         {
             var host = new ServiceHost(serviceType, baseAddresses);
+            // Mono's description takes only ServiceBehaviorAttribute from the service class; the
+            // class's own behavior attributes join it here, as WCF does (ASP.NET's compatibility
+            // requirement is the web server's to check, and Mono leaves it unimplemented).
+            foreach (var behavior in serviceType.GetCustomAttributes(true).OfType<IServiceBehavior>()
+                .Where(b => !b.GetType().Assembly.GetName().Name.StartsWith("System.", StringComparison.Ordinal)))
+            {
+                if (!host.Description.Behaviors.Any(b => b.GetType() == behavior.GetType()))
+                    host.Description.Behaviors.Add(behavior);
+            }
             var contracts = serviceType.GetInterfaces().Where(i => i.GetCustomAttributes(typeof(ServiceContractAttribute), true).Any());
             foreach (var address in baseAddresses)
             {
@@ -38,10 +47,10 @@ namespace Microsoft.SharePoint.Client.Services
             return host;
         }
 
-        /// <summary>Opens a host for the service type as IIS would for its .svc file.</summary>
-        public ServiceHost CreateHost(Type serviceType, params Uri[] baseAddresses)
+        /// <summary>The host for the service a .svc file names ("Type, Assembly"), as IIS asks for it.</summary>
+        public override ServiceHostBase CreateServiceHost(string constructorString, Uri[] baseAddresses)
         {
-            return CreateServiceHost(serviceType, baseAddresses);
+            return CreateServiceHost(Type.GetType(constructorString, true), baseAddresses);
         }
     }
 }
