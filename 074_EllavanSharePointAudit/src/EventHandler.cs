@@ -132,7 +132,15 @@ namespace Ellavan.SharePoint.Audit
 					var events = this.DequeueEvent(proccessedEventsBatchCount, out continueProcessing);
 					if (events.Count != 0)
 					{
-						this.HandleUnprocessedEvents(events);
+						// The Spa event service is tried unless a failed send's timeout still runs.
+						if (this.timeout.IsTimeoutReached)
+						{
+							this.SendEventsToService(events);
+						}
+						else
+						{
+							this.HandleUnprocessedEvents(events);
+						}
 					}
 				}
 			}
