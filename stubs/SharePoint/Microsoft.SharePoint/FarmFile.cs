@@ -4,6 +4,7 @@
 //     <activeFeature id="guid" />                                     (activated farm features)
 //     <solution id="guid" name="x.wsp" />
 //     <webApplication id="guid" name="" url="http://host:port/">
+//       <policy user="DOMAIN\\user" name="" grant="FullMask" deny="EmptyMask" />   (the web application's user policies)
 //       <site id="guid" url="http://host:port/sites/a">
 //         <user id="1" login="i:0#.w|DOMAIN\user" name="" sid="" />
 //         <group id="3" name=""><member login="" /></group>
@@ -57,6 +58,16 @@ namespace Microsoft.SharePoint
                 var app = new SPWebApplication { Id = G(w), Name = A(w, "name"), Farm = farm };
                 app.AlternateUrls.Add(new SPAlternateUrl(new Uri(A(w, "url")), SPUrlZone.Default));
                 app.IisSettings[SPUrlZone.Default] = new SPIisSettings();
+                foreach (var p in w.Elements("policy"))
+                {
+                    var role = new SPPolicyRole { Name = A(p, "grant", "EmptyMask"),
+                        GrantRightsMask = (SPBasePermissions)Enum.Parse(typeof(SPBasePermissions), A(p, "grant", "EmptyMask")),
+                        DenyRightsMask = (SPBasePermissions)Enum.Parse(typeof(SPBasePermissions), A(p, "deny", "EmptyMask")) };
+                    app.PolicyRoles.Add(role);
+                    var policy = new SPPolicy { UserName = A(p, "user"), DisplayName = A(p, "name", A(p, "user")) };
+                    policy.PolicyRoleBindings.Add(role);
+                    app.Policies.Add(policy);
+                }
                 farm.ContentService.WebApplications.Add(app);
                 foreach (var s in w.Elements("site"))
                     LoadSite(app, s);

@@ -58,10 +58,12 @@ namespace Security.Tests.SharePointAudit
   <feature id='003b998f-3b94-4a6e-969c-a64179cd8398' name='FarmFeature' receiver='Ellavan.SharePoint.Audit.Features.FarmFeature.FarmFeatureEventReceiver, Ellavan.SharePoint.Audit'>
     <property name='EventServiceConnectionConfiguration' value='' />
     <property name='EventReceiversConfiguration' value='' />
+    <property name='SitConfiguration' value='' />
   </feature>
   <activeFeature id='003b998f-3b94-4a6e-969c-a64179cd8398' />
   <solution id='b715181d-57dd-4d9f-9969-b79612dcbd54' name='ellavan.wsp' />
   <webApplication id='22222222-2222-2222-2222-222222222222' name='Portal' url='$URL/'>
+    <policy user='i:0#.w|EXAMPLE\spadmin' name='Farm admin' grant='FullMask' />
     <site id='33333333-3333-3333-3333-333333333333' url='$URL/sites/a'>
       <user id='1' login='i:0#.w|EXAMPLE\alice' name='Alice' sid='S-1-5-21-1-2-3-1001' />
       <group id='3' name='Owners'><member login='i:0#.w|EXAMPLE\alice' /></group>
@@ -69,7 +71,7 @@ namespace Security.Tests.SharePointAudit
       <web id='44444444-4444-4444-4444-444444444444' title='Team' url='/sites/a'>
         <assignment principal='Owners' roles='Full Control' />
         <list id='55555555-5555-5555-5555-555555555555' title='Tasks' template='Tasks'>
-          <item uniqueId='66666666-6666-6666-6666-666666666666' title='First task' />
+          <item uniqueId='66666666-6666-6666-6666-666666666666' title='First task'><assignment principal='i:0#.w|EXAMPLE\alice' roles='Full Control' /></item>
           <item uniqueId='66666666-6666-6666-6666-666666666667' title='Second task' />
         </list>
         <web id='77777777-7777-7777-7777-777777777777' title='Sub' url='/sites/a/sub' />
