@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
+using System.Threading;
 using Xunit;
 
 namespace Security.Tests.SharePointAudit
@@ -28,9 +29,14 @@ namespace Security.Tests.SharePointAudit
         protected readonly string Folder = Path.Combine(Path.GetTempPath(), "spfarm-" + Guid.NewGuid().ToString("N"));
         protected readonly Uri BaseAddress;
         private readonly List<ServiceHostBase> hosts;
+        private readonly int maxWorkers, maxPorts;
 
         protected SharePointFarm()
         {
+            // Mono's HTTP host and client run on the thread pool, which other parts' runs in this process
+            // may have capped (003's collector sets ten threads); the farm's calls get room for the test.
+            ThreadPool.GetMaxThreads(out maxWorkers, out maxPorts);
+            ThreadPool.SetMaxThreads(Math.Max(maxWorkers, 200), Math.Max(maxPorts, 200));
             Directory.CreateDirectory(Folder);
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -51,6 +57,7 @@ namespace Security.Tests.SharePointAudit
         public void Dispose()
         {
             hosts.ForEach(h => h.Abort());
+            ThreadPool.SetMaxThreads(maxWorkers, maxPorts);
             Directory.Delete(Folder, true);
         }
 
