@@ -4,7 +4,6 @@ using System;
 using System.Collections.Specialized;
 using Common.Logging;
 using Common.Logging.Factory;
-using Common.Logging.Simple;
 
 namespace Common.Logging.NLog
 {
@@ -50,7 +49,9 @@ namespace Common.Logging.NLog
 
         protected override void WriteInternal(LogLevel level, object message, Exception exception)
         {
-            var info = new global::NLog.LogEventInfo(Map(level), logger.Name, Convert.ToString(message)) { Exception = exception };
+            // The message object is NLog's parameter, formatted when a target renders it: a message that
+            // fails to format is NLog's to report, not the caller's.
+            var info = new global::NLog.LogEventInfo(Map(level), logger.Name, System.Globalization.CultureInfo.InvariantCulture, "{0}", new[] { message }, exception);
             logger.Log(typeof(NLogLogger), info);
         }
 

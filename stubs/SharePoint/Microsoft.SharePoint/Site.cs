@@ -345,7 +345,7 @@ namespace Microsoft.SharePoint
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    public partial class SPList : SPSecurableObject
+    public class SPList : SPSecurableObject
     {
         internal readonly List<SPListItem> AllItems = new List<SPListItem>();
         internal int NextId = 1;
@@ -564,9 +564,5 @@ namespace Microsoft.SharePoint
                 return parent != null ? parent.Folder : list.RootFolder;
             }
         }
-    }
-
-    public partial class SPList
-    {
     }
 }
