@@ -78,7 +78,7 @@ namespace Ellavan.SharePoint.Audit
 					{
 						try
 						{
-							this.taskScheduler.SafeExecute(new Task(this.ProcessEvents), shouldBlock: true);
+							this.taskScheduler.SafeExecute(new Task(this.ProcessEvents));
 							// Marks the worker as running while events remain, so later
 							// HandleEvent calls do not schedule another.
 							if (!this.isProcessingRunning && this.eventQueue.Any())
@@ -132,7 +132,15 @@ namespace Ellavan.SharePoint.Audit
 					var events = this.DequeueEvent(proccessedEventsBatchCount, out continueProcessing);
 					if (events.Count != 0)
 					{
-						this.HandleUnprocessedEvents(events);
+						// The Spa event service is tried unless a failed send's timeout still runs.
+						if (this.timeout.IsTimeoutReached)
+						{
+							this.SendEventsToService(events);
+						}
+						else
+						{
+							this.HandleUnprocessedEvents(events);
+						}
 					}
 				}
 			}
@@ -221,7 +229,7 @@ namespace Ellavan.SharePoint.Audit
 				// to direct database writes.
 				this.timeout.Stop();
 
-				eventService.DisposeManagedResourceIfNeeded(releaseConnection: true);
+				Utils.DisposeManagedResourceIfNeeded(eventService, true);
 			}
 			catch (FaultException<EventProcessingException> ex)
 			{
