@@ -4,6 +4,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using ELMLib;
 using ELMLib.Configuration;
 using ELMLib.Impersonation;
@@ -37,6 +38,9 @@ namespace Security.Tests.EventManager
             var listener = new TextWriterTraceListener(writer);
             Trace.Listeners.Add(listener);
             Exception end = null;
+            // RunReport caps the process's thread pool; the other tests share it.
+            ThreadPool.GetMaxThreads(out int workers, out int ports);
+            ThreadPool.GetMinThreads(out int minWorkers, out int minPorts);
             try
             {
                 collectorType.GetMethod("RunReport").Invoke(collector, new object[] { token, token, Path.Combine(Dir, "ShortTerm") });
@@ -48,6 +52,8 @@ namespace Security.Tests.EventManager
             finally
             {
                 Trace.Listeners.Remove(listener);
+                ThreadPool.SetMaxThreads(workers, ports);
+                ThreadPool.SetMinThreads(minWorkers, minPorts);
             }
             // Listing the server's logs creates the engine's COM object, which Mono refuses (no ole32).
             Assert.Contains("srv1-1020375194ole32.dll", writer.ToString());

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Ellavan.AuditCore;
 using Security.Tests.PEA;
 
@@ -55,6 +56,9 @@ namespace Security.Tests.EventManager
             var writer = new StringWriter();
             var listener = new TextWriterTraceListener(writer);
             Trace.Listeners.Add(listener);
+            // Main caps the process's thread pool; the other tests share it.
+            ThreadPool.GetMaxThreads(out int workers, out int ports);
+            ThreadPool.GetMinThreads(out int minWorkers, out int minPorts);
             try
             {
                 typeof(EventManagerExe::EventManager.UI.SingeUI).Assembly.EntryPoint.Invoke(null, new object[] { args });
@@ -62,6 +66,8 @@ namespace Security.Tests.EventManager
             finally
             {
                 Trace.Listeners.Remove(listener);
+                ThreadPool.SetMaxThreads(workers, ports);
+                ThreadPool.SetMinThreads(minWorkers, minPorts);
             }
             return writer.ToString();
         }
