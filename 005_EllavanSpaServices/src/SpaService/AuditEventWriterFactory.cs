@@ -11,6 +11,10 @@ namespace Ellavan.Spa.Services.SpaService
     /// </summary>
     class AuditEventWriterFactory : LazyFileDataSetWriterFactory<Event>
     {
+        public AuditEventWriterFactory(Func<string> getPath) : base(getPath)
+        {
+        }
+
         protected override IFileDataSetWriter<Event> CreateDataSetCore(string path)
         {
             if (path == null)

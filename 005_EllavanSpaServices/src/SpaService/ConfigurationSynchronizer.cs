@@ -6,7 +6,6 @@ using Ellavan.Spa.Common.Data;
 using Ellavan.Spa.Common.Services;
 using Ellavan.Spa.Core.Audit;
 using Ellavan.Spa.Core.Configurations;
-using Ellavan.Spa.Core.Localization;
 using Ellavan.Spa.Core.Logging;
 using Ellavan.Spa.Core.Services;
 using Ellavan.Spa.Services.Interfaces;

@@ -23,7 +23,8 @@ using Ellavan.Spa.Core.Services;
 using Ellavan.Spa.Services.Interfaces;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
 using CommonLogUtils = Ellavan.Spa.Common.Core.Logging.LogUtils;
-using CoreLogUtils = Ellavan.Spa.Core.Logging.LogUtils;
+using CoreLogUtils = Ellavan.Spa.Core.Logging.HostLogUtils;
+using LogEventLevel = Ellavan.Spa.Common.Core.Logging.LogEventLevel;
 
 namespace Ellavan.Spa.Services.SpaService
 {

@@ -8,6 +8,10 @@ namespace Ellavan.Spa.Services.SpaService
 {
     internal class SecurityEventWriterFactory : LazyFileDataSetWriterFactory<SecurityEvent>
     {
+        public SecurityEventWriterFactory(Func<string> getPath) : base(getPath)
+        {
+        }
+
 
         /// <summary>
         /// Rejects a null folder, then creates the writer with the local current time.

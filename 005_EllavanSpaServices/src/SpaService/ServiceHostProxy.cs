@@ -33,6 +33,7 @@ using Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager;
 using Ellavan.Spa.Sit;
 using Ellavan.Spa.Sit.CollectUsageStatistics;
 using Ellavan.Spa.Sit.StatusStorage;
+using IManagedObjectNode = Ellavan.Spa.Core.Common.Configurations.Nodes.IManagedObjectNode;
 
 namespace Ellavan.Spa.Services.SpaService
 {
@@ -914,9 +915,9 @@ namespace Ellavan.Spa.Services.SpaService
             return Factory.GetCollectStatusLevelProvider(statusFileName);
         }
 
-        private static IStateInTimeCollectLogEventFactory CreateStateInTimeCollectLogEventFactory(IEnumerable<int> excludedEventLogIds)
+        private static IStateInTimeLogEventFactory CreateStateInTimeCollectLogEventFactory(IEnumerable<int> excludedEventLogIds)
         {
-            return new StateInTimeCollectLogEventFactory(excludedEventLogIds);
+            return new StateInTimeLogEventFactory();
         }
 
         /// <summary>

@@ -10,6 +10,10 @@ namespace Ellavan.Spa.Services.SpaService
 {
     class ViewEventWriterFactory : LazyFileDataSetWriterFactory<ViewEvent>
     {
+        public ViewEventWriterFactory(Func<string> getPath) : base(getPath)
+        {
+        }
+
         protected override IFileDataSetWriter<ViewEvent> CreateDataSetCore(string dataSetPath)
         {
             // A null path is rejected before any AuditDataManager is created.

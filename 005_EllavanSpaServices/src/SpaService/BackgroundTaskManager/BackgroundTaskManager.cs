@@ -23,6 +23,7 @@ using Ellavan.Spa.Services.Interfaces;
 using Ellavan.Spa.Services.SpaService.Tasks.BackgroundTaskManager;
 
 using TaskStatus = Ellavan.Spa.Common.Core.Tasks.TaskStatus;
+using LogEventLevel = Ellavan.Spa.Common.Core.Logging.LogEventLevel;
 
 namespace Ellavan.Spa.Services.SpaService.BackgroundTaskManager
 {
@@ -197,7 +198,7 @@ namespace Ellavan.Spa.Services.SpaService.BackgroundTaskManager
             }
             catch (Exception exception)
             {
-                Ellavan.Spa.Core.Logging.LogUtils.LogUnexpectedError(GetLogEventWriter(), exception);
+                Ellavan.Spa.Core.Logging.HostLogUtils.LogUnexpectedError(GetLogEventWriter(), exception);
                 return false;
             }
         }
@@ -302,7 +303,7 @@ namespace Ellavan.Spa.Services.SpaService.BackgroundTaskManager
             catch (Exception exception)
             {
                 if (needLogUnexpectedError)
-                    Ellavan.Spa.Core.Logging.LogUtils.LogUnexpectedError(GetLogEventWriter(), exception);
+                    Ellavan.Spa.Core.Logging.HostLogUtils.LogUnexpectedError(GetLogEventWriter(), exception);
                 // Other exceptions propagate to the scheduled task after logging.
                 throw;
             }
@@ -500,7 +501,7 @@ namespace Ellavan.Spa.Services.SpaService.BackgroundTaskManager
             catch (Exception exception)
             {
                 if (needLogUnexpectedError)
-                    Ellavan.Spa.Core.Logging.LogUtils.LogUnexpectedError(healthProvider, exception);
+                    Ellavan.Spa.Core.Logging.HostLogUtils.LogUnexpectedError(healthProvider, exception);
                 throw;
             }
 
@@ -618,7 +619,7 @@ namespace Ellavan.Spa.Services.SpaService.BackgroundTaskManager
             catch (Exception exception)
             {
                 if (needLogUnexpectedError)
-                    Ellavan.Spa.Core.Logging.LogUtils.LogUnexpectedError(healthProvider, exception);
+                    Ellavan.Spa.Core.Logging.HostLogUtils.LogUnexpectedError(healthProvider, exception);
                 throw;
             }
             return synchronizationTaskCompleted;
@@ -775,7 +776,7 @@ namespace Ellavan.Spa.Services.SpaService.BackgroundTaskManager
             catch (Exception exception)
             {
                 if (needLogUnexpectedError)
-                    Ellavan.Spa.Core.Logging.LogUtils.LogUnexpectedError(healthProvider, exception);
+                    Ellavan.Spa.Core.Logging.HostLogUtils.LogUnexpectedError(healthProvider, exception);
                 throw;
             }
         }
@@ -1016,7 +1017,7 @@ namespace Ellavan.Spa.Services.SpaService.BackgroundTaskManager
             catch (Exception exception)
             {
                 Log.Error("Default data collection task has failed", exception);
-                Ellavan.Spa.Core.Logging.LogUtils.LogUnexpectedError(GetLogEventWriter(), exception);
+                Ellavan.Spa.Core.Logging.HostLogUtils.LogUnexpectedError(GetLogEventWriter(), exception);
                 ScheduleDefaultDataCollectionTask(rescheduleInterval);
             }
             finally

@@ -5,6 +5,7 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.BackgroundTaskManager
     using Ellavan.Spa.Common.Core.Configurations;
     using Ellavan.Spa.Common.Core.License;
     using Ellavan.Spa.Common.Core.Tasks;
+    using Ellavan.Spa.Common.Core.Health;
     using Ellavan.Spa.Common.Data;
     using Ellavan.Spa.Core.Audit;
     using Ellavan.Spa.Core.AuditArchive;

@@ -11,7 +11,6 @@ using Ellavan.Spa.Common.Core.Logging;
 using Ellavan.Spa.Common.Core.Tasks;
 using Ellavan.Spa.Common.Data;
 using Ellavan.Spa.Common.Threading;
-using Ellavan.Spa.Common.Utils.Interop;
 using Ellavan.Spa.Core.AuditArchive;
 using Ellavan.Spa.Core.Configurations;
 using Ellavan.Spa.Core.Logging;

@@ -3,6 +3,7 @@ using Common.Logging;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Services.Interfaces.StateInTime;
+using Ellavan.Spa.Common.Core.Health;
 
 namespace Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager
 {

@@ -5,6 +5,7 @@ using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Core;
 using Ellavan.Spa.Common.Data;
+using Ellavan.Spa.Common.Core.Health;
 
 namespace Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager
 {

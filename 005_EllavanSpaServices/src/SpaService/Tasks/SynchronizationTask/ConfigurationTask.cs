@@ -11,7 +11,6 @@ using Ellavan.Spa.Core.Configurations;
 using Ellavan.Spa.Core.Logging;
 using Ellavan.Spa.Core.Services;
 using Ellavan.Spa.Services.Interfaces;
-using Ellavan.Spa.Common.Utils;
 
 namespace Ellavan.Spa.Services.SpaService.Tasks.SynchronizationTask
 {
@@ -59,7 +58,7 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SynchronizationTask
                 catch (System.ServiceModel.CommunicationException e)
                 {
                     ExceptionHelper.LogException(logger, e, "Configuration synchronization task error");
-                    Ellavan.Spa.Core.Logging.LogUtils.LogUnexpectedError(healthDataProvider, e);
+                    Ellavan.Spa.Core.Logging.HostLogUtils.LogUnexpectedError(healthDataProvider, e);
                 }
             }
 

@@ -17,7 +17,7 @@ using Ellavan.Spa.Services.Interfaces;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime;
 using System.IO;
-using Ellavan.Spa.Common.Utils;
+using IStateInTimeService = Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime.IStateInTimeService;
 
 
 namespace Ellavan.Spa.Services.SpaService.Tasks.SynchronizationTask
@@ -65,7 +65,7 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SynchronizationTask
                 catch (CommunicationException e)
                 {
                     ExceptionHelper.LogException(logger, e, "Configuration synchronization task error");
-                    Ellavan.Spa.Core.Logging.LogUtils.LogUnexpectedError(healthDataProvider, e);
+                    Ellavan.Spa.Core.Logging.HostLogUtils.LogUnexpectedError(healthDataProvider, e);
                 }
             }
 

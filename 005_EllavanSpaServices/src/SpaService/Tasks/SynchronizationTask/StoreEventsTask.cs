@@ -5,13 +5,11 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.ServiceModel;
 using Common.Logging;
-using Ellavan.AuditCore.ConfigServer;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Common.Core.Configurations;
 using Ellavan.Spa.Common.Core.Configurations.Interfaces;
-using Ellavan.Spa.Common.Core.Credentials;
 using Ellavan.Spa.Common.Core.Health;
 using Ellavan.Spa.Common.Core.License;
 using Ellavan.Spa.Common.Data;
@@ -27,6 +25,7 @@ using Ellavan.Spa.Services.Interfaces;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.Spa.Core.Configurations;
 using LogEventInfo = Ellavan.Spa.Common.Core.Logging.LogEventInfo;
+using AuditConfiguration = Ellavan.Spa.Services.Interfaces.AuditConfiguration;
 
 namespace Ellavan.Spa.Services.SpaService.Tasks.SynchronizationTask
 {
