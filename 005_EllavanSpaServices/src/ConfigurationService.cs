@@ -30,6 +30,7 @@ using SharePointAuditOperationStatus = Ellavan.SharePoint.Audit.Services.Interfa
 using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.Spa.Common.Core.Logging;
 using IManagedObjectConfiguration = Ellavan.Spa.Core.Configurations.IManagedObjectConfiguration;
+using ServiceHelper = Ellavan.Spa.Core.Services.ServiceHelper;
 
 namespace Ellavan.Spa.Services
 {

@@ -9,6 +9,7 @@ namespace Ellavan.Spa.Services
 	using Ellavan.Spa.Common.Services;
 	using Ellavan.Spa.Core.Services;
 	using Ellavan.Spa.Services.SpaService;
+	using ServiceHelper = Ellavan.Spa.Core.Services.ServiceHelper;
 
 	/// <summary>
 	/// One instance per client session, so the wrapper obtained in the constructor is reused for

@@ -21,7 +21,7 @@ namespace Ellavan.Spa.Services
         /// </summary>
         private static SpaService.Tasks.SitInstanceManager.SitInstanceManager GetSitInstanceManager()
         {
-            Core.Configurations.ServiceParameters parameters = SpaService.CustomServiceHostBase.GetParameters(OperationContext.Current, true);
+            SpaService.HostParameters parameters = SpaService.CustomServiceHostBase.GetParameters(OperationContext.Current, true);
             return parameters.SitInstanceManager;
         }
 
@@ -41,10 +41,9 @@ namespace Ellavan.Spa.Services
         public LogEventLevel GetCollectStatusLevel()
         {
             TraceServiceCall("GetCollectStatusLevel");
-            // Converts the manager's level to the contract's LogEventLevel through the assignment
-            // on return.
+            // Converts the manager's level to the contract's LogEventLevel.
             Common.Core.Logging.LogEventLevel logLevel = GetSitInstanceManager().GetCollectStatusLevel();
-            return logLevel;
+            return Core.Services.TypeConverter.Convert(logLevel);
         }
 
         /// <summary>

@@ -39,9 +39,9 @@ namespace Ellavan.Spa.Services
             // A null or Succeeded status is reported as InProgress while a custom default data
             // collection task still exists, so clients do not treat collection as finished too
             // early.
-            if ((externalStatus == null || externalStatus == Common.Core.Tasks.TaskStatus.Succeeded) && this.taskManager.IsCustomDefaultDataCollectionTaskExists())
+            if ((externalStatus == null || externalStatus == Common.Core.Tasks.TaskStatus.Completed) && this.taskManager.IsCustomDefaultDataCollectionTaskExists())
             {
-                externalStatus = Common.Core.Tasks.TaskStatus.InProgress;
+                externalStatus = Common.Core.Tasks.TaskStatus.Running;
             }
 
             // Null means no status is known, for example when the task was never scheduled and no

@@ -22,6 +22,10 @@ namespace Ellavan.SharePoint.Audit.Services.Interfaces
         Working,
 
         [EnumMember]
-        Finished
+        Finished,
+
+        // The state 005 waits for beside Finished, when the last update ended in an error.
+        [EnumMember]
+        FinishedError
     }
 }

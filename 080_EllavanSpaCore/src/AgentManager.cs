@@ -46,6 +46,21 @@ namespace Ellavan.Spa.Core
 
         #region Constructor
 
+        /// <summary>
+        /// Deploys through RemExec from the installation's DeploymentFiles folder (005's tasks).
+        /// </summary>
+        public AgentManager(IManagedObjectConfiguration configuration,
+            IConsoleConfiguration consoleConfiguration,
+            Version currentProductVersion,
+            string productInstallPath,
+            ICreationPolicy<CustomResourceWrapper<ISharePointDataService>> serviceProvider,
+            ILockPolicy lockPolicy,
+            IDataSetWriter<LogEventInfo> logWriter)
+            : this(configuration, consoleConfiguration, currentProductVersion, productInstallPath,
+                GetRemExec(productInstallPath), serviceProvider, lockPolicy, logWriter)
+        {
+        }
+
         public AgentManager(IManagedObjectConfiguration configuration,
             IConsoleConfiguration consoleConfiguration,
             Version currentProductVersion,

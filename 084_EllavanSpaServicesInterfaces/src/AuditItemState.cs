@@ -14,6 +14,13 @@ namespace Ellavan.Spa.Services.Interfaces
 		None,
 		Enabled,
 		Started,
-		Warning
+		Warning,
+		// The states 005's configuration service moves a farm item through.
+		Active,
+		Monitored,
+		Inactive,
+		Error,
+		Removing,
+		RemovingError
 	}
 }

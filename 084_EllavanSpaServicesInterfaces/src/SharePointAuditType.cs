@@ -18,7 +18,11 @@ namespace Ellavan.Spa.Services.Interfaces
 		Web = 0x20,
 		SiteCollectionViews = View,
 		ViewOnly = View,
-		All = Content | Security | View | Errors
+		All = Content | Security | View | Errors,
+		// The kinds 005's configuration synchronizer excludes by.
+		AuditEvents = 0x40,
+		Omit = 0x80,
+		AuditView = 0x100
 	}
 
 	public enum SharePointObjectType

@@ -34,9 +34,6 @@ namespace Ellavan.Spa.Common.Core
         }
 
         /// <summary>
-        /// The function's value, or the type's default where it fails.
-        /// </summary>
-        /// <summary>
         /// Runs the action; an exception it throws is logged with the message.
         /// </summary>
         public static bool ExecuteNoThrowAction(Action action, string errorMessage, global::Common.Logging.ILog log)
@@ -44,10 +41,16 @@ namespace Ellavan.Spa.Common.Core
             return ExecuteNoThrowAction(action, ex => log.Error(errorMessage, ex));
         }
 
-        public static T ExecuteNoThrowFunction<T>(Func<T> function, Action<Exception> onError, params Type[] rethrownTypes)
+        /// <summary>
+        /// The function's value, or the fallback where it fails.
+        /// </summary>
+        public static T ExecuteNoThrowFunction<T>(Func<T> function, Action<Exception> onError, T fallback, params Type[] rethrownTypes)
         {
-            T result = default(T);
-            ExecuteNoThrowAction(() => result = function(), onError, rethrownTypes);
+            T result = fallback;
+            if (!ExecuteNoThrowAction(() => result = function(), onError, rethrownTypes))
+            {
+                result = fallback;
+            }
             return result;
         }
     }

@@ -23,9 +23,15 @@ namespace Ellavan.Spa.Common.Core.Health
         public ExcludeEventsFilter()
         {
             NotReportedEvents = new HashSet<int>();
+            ExcludeEvents = new HashSet<int>();
         }
 
         public HashSet<int> NotReportedEvents { get; private set; }
+
+        /// <summary>
+        /// Events (005's configured excluded ids) neither logged nor counted.
+        /// </summary>
+        public HashSet<int> ExcludeEvents { get; private set; }
     }
 
     public interface IHealthDataProvider : IDataSetWriter<LogEventInfo>
@@ -39,6 +45,15 @@ namespace Ellavan.Spa.Common.Core.Health
         void SetDefaultDataCollectionTaskStatus(Tasks.TaskStatus status, HashSet<LogEventLevel> completedLevels);
 
         bool IsDailyTaskHasBeenCompleted();
+
+        /// <summary>
+        /// The event synchronization task's state, kept like the daily task's (005).
+        /// </summary>
+        void SetSynchronizationTaskStatus(Tasks.TaskStatus status, HashSet<LogEventLevel> completedLevels);
+
+        bool IsSynchronizationTaskHasBeenCompleted();
+
+        ExcludeEventsFilter ExcludeFilter { get; set; }
 
         /// <summary>
         /// Marks the given levels reported (their counts are cleared) and returns those that had
@@ -67,6 +82,20 @@ namespace Ellavan.Spa.Common.Core.Health
         {
             Counts = new List<HealthCount>();
         }
+
+        public HealthData(int version) : this()
+        {
+            Version = version;
+        }
+
+        [XmlAttribute]
+        public int Version { get; set; }
+
+        [XmlAttribute]
+        public bool SynchronizationTaskRunning { get; set; }
+
+        [XmlAttribute]
+        public bool SynchronizationTaskCompleted { get; set; }
 
         [XmlAttribute]
         public string Key { get; set; }
@@ -135,11 +164,12 @@ namespace Ellavan.Spa.Common.Core.Health
         public void AppendRecord(LogEventInfo record)
         {
             if (record == null) return;
+            if (ExcludeFilter != null && ExcludeFilter.ExcludeEvents.Contains(record.Id)) return;
             if (logWriter != null && logWriter.Get() != null)
             {
                 logWriter.Get().AppendRecord(record);
             }
-            if (ExcludeFilter != null && ExcludeFilter.NotReportedEvents.Contains(record.Id))
+            if (ExcludeFilter != null && (ExcludeFilter.NotReportedEvents.Contains(record.Id) || ExcludeFilter.ExcludeEvents.Contains(record.Id)))
             {
                 return;
             }
@@ -175,6 +205,24 @@ namespace Ellavan.Spa.Common.Core.Health
         public bool IsDailyTaskHasBeenCompleted()
         {
             return Read(e => e.DailyTaskCompleted);
+        }
+
+        public void SetSynchronizationTaskStatus(Tasks.TaskStatus status, HashSet<LogEventLevel> completedLevels)
+        {
+            Update(e =>
+            {
+                e.SynchronizationTaskRunning = status == Tasks.TaskStatus.Running;
+                e.SynchronizationTaskCompleted = status == Tasks.TaskStatus.Completed;
+                if (status == Tasks.TaskStatus.Completed && completedLevels != null)
+                {
+                    e.Counts.RemoveAll(c => completedLevels.Contains(c.Level) && c.Count == 0);
+                }
+            });
+        }
+
+        public bool IsSynchronizationTaskHasBeenCompleted()
+        {
+            return Read(e => e.SynchronizationTaskCompleted);
         }
 
         public HashSet<LogEventLevel> SetReportedLogLevels(HashSet<LogEventLevel> levels)
@@ -280,6 +328,19 @@ namespace Ellavan.Spa.Common.Core.Health
             return new ContextStorageAccessor<string, HealthData>(new XmlFileContextStorage<HealthData>(), fileName, new MonitorResourceLock());
         }
 
+        /// <summary>
+        /// The health file a report folder keeps (005's daily report).
+        /// </summary>
+        public static string GetDefaultFileName(string folderPath)
+        {
+            return System.IO.Path.Combine(folderPath, "Health.xml");
+        }
+
+        public static IHealthDataProvider GetDefault(string fileName, IThreadingModel threadingModel, IDataSetWriter<LogEventInfo> logWriter)
+        {
+            return GetDefault(GetDefaultStorageAccessor(fileName), threadingModel, logWriter);
+        }
+
         public static IHealthDataProvider GetDefault(IStorageAccessor<HealthData> storage, IThreadingModel threadingModel, IDataSetWriter<LogEventInfo> logWriter)
         {
             return new HealthDataProvider<HealthData>(storage, d => d, null,
@@ -309,12 +370,8 @@ namespace Ellavan.Spa.Common.Core.Health
 
         public ExcludeEventsFilter ExcludeFilter
         {
-            get { return (target as HealthDataProvider<HostHealth.HostHealthData>)?.ExcludeFilter; }
-            set
-            {
-                var provider = target as HealthDataProvider<HostHealth.HostHealthData>;
-                if (provider != null) provider.ExcludeFilter = value;
-            }
+            get { return target.ExcludeFilter; }
+            set { target.ExcludeFilter = value; }
         }
 
         /// <summary>
@@ -342,6 +399,10 @@ namespace Ellavan.Spa.Common.Core.Health
         public void SetDefaultDataCollectionTaskStatus(Tasks.TaskStatus status, HashSet<LogEventLevel> completedLevels) => target.SetDefaultDataCollectionTaskStatus(status, completedLevels);
 
         public bool IsDailyTaskHasBeenCompleted() => target.IsDailyTaskHasBeenCompleted();
+
+        public void SetSynchronizationTaskStatus(Tasks.TaskStatus status, HashSet<LogEventLevel> completedLevels) => target.SetSynchronizationTaskStatus(status, completedLevels);
+
+        public bool IsSynchronizationTaskHasBeenCompleted() => target.IsSynchronizationTaskHasBeenCompleted();
 
         public HashSet<LogEventLevel> SetReportedLogLevels(HashSet<LogEventLevel> levels) => target.SetReportedLogLevels(levels);
 

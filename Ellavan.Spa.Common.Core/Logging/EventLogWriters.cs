@@ -15,7 +15,7 @@ namespace Ellavan.Spa.Common.Core.Logging
 {
     public static partial class LogUtils
     {
-        public static void LogOperationCanceled(ILog log)
+        public static void LogOperationCanceled(this ILog log)
         {
             log.Info("Operation has been canceled");
         }
@@ -23,6 +23,14 @@ namespace Ellavan.Spa.Common.Core.Logging
         public static void LogOperationCanceled(ILog log, string operation)
         {
             log.InfoFormat(CultureInfo.InvariantCulture, "{0} has been canceled", operation);
+        }
+
+        /// <summary>
+        /// Logs the failure with the message, as ExceptionHelper does (005's tasks).
+        /// </summary>
+        public static void LogException(this ILog log, Exception ex, string errorMessage)
+        {
+            Ellavan.Spa.Common.ExceptionHelper.LogException(log, ex, errorMessage);
         }
     }
 

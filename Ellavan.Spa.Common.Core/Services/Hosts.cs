@@ -145,5 +145,10 @@ namespace Ellavan.Spa.Common.Core.Properties
         {
             get { return "Press any key to stop..."; }
         }
+
+        public static string InvalidStartupParameters
+        {
+            get { return "Invalid startup parameters."; }
+        }
     }
 }

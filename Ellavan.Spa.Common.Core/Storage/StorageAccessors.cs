@@ -55,6 +55,66 @@ namespace Ellavan.Spa.Common.Core.Health
     }
 }
 
+namespace Ellavan.Spa.Common.Core.Health
+{
+    /// <summary>
+    /// Keeps the value in one file through a serializer (005's state-in-time status, as JSON);
+    /// with createIfNotExists a missing file reads as a new value.
+    /// </summary>
+    public class FileStorageAccessor<T> : IStorageAccessor<T> where T : class
+    {
+        private readonly string fileName;
+        private readonly System.Text.Encoding encoding;
+        private readonly Ellavan.Spa.Common.Data.IObjectSerializer<T> serializer;
+        private readonly bool createIfNotExists;
+        private readonly object sync = new object();
+
+        public FileStorageAccessor(string fileName, System.Text.Encoding encoding, Ellavan.Spa.Common.Data.IObjectSerializer<T> serializer, bool createIfNotExists)
+        {
+            if (fileName == null) throw new ArgumentNullException("fileName");
+            if (serializer == null) throw new ArgumentNullException("serializer");
+            this.fileName = fileName;
+            this.encoding = encoding;
+            this.serializer = serializer;
+            this.createIfNotExists = createIfNotExists;
+        }
+
+        public T Get()
+        {
+            lock (sync)
+            {
+                if (!System.IO.File.Exists(fileName))
+                {
+                    return createIfNotExists ? Activator.CreateInstance<T>() : null;
+                }
+                using (var stream = System.IO.File.OpenRead(fileName))
+                {
+                    return serializer.Deserialize(stream, encoding);
+                }
+            }
+        }
+
+        public void Set(T value)
+        {
+            lock (sync)
+            {
+                string folder = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(fileName));
+                System.IO.Directory.CreateDirectory(folder);
+                string temp = fileName + ".tmp";
+                using (var stream = System.IO.File.Create(temp))
+                {
+                    serializer.Serialize(stream, encoding, value);
+                }
+                if (System.IO.File.Exists(fileName))
+                {
+                    System.IO.File.Delete(fileName);
+                }
+                System.IO.File.Move(temp, fileName);
+            }
+        }
+    }
+}
+
 namespace Ellavan.Spa.Common.ContextProvider
 {
     /// <summary>

@@ -396,10 +396,10 @@ namespace Ellavan.Spa.Services.SpaService
         /// </summary>
         private static WebOperationsModel CreateWebOperationsModel(CommonConfiguration commonConfiguration)
         {
-            var viewFilter = WebLevelViewWebOperationFilters.ViewCurrentWebApp;
+            var viewFilter = WebLevelViewWebOperationFilters.ThisObject;
             if (commonConfiguration.ViewConfiguration.AuditChildWebSites)
             {
-                viewFilter |= WebLevelViewWebOperationFilters.ViewChildWebs;
+                viewFilter |= WebLevelViewWebOperationFilters.AllChildsObjects;
             }
 
             var webOperationsModel = AuditItemDefaultOperations.GetDefaultWebOperations();

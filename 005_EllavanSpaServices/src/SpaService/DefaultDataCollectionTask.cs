@@ -25,6 +25,7 @@ using Ellavan.SharePoint.Audit.Services.Interfaces;
 using CommonLogUtils = Ellavan.Spa.Common.Core.Logging.LogUtils;
 using CoreLogUtils = Ellavan.Spa.Core.Logging.HostLogUtils;
 using LogEventLevel = Ellavan.Spa.Common.Core.Logging.LogEventLevel;
+using ServiceHelper = Ellavan.Spa.Core.Services.ServiceHelper;
 
 namespace Ellavan.Spa.Services.SpaService
 {

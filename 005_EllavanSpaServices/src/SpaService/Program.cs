@@ -15,6 +15,8 @@ using Ellavan.Spa.Common.Core.Storage;
 using Ellavan.Spa.Core;
 using Ellavan.Spa.Core.Configurations;
 using Ellavan.Spa.Services.SpaService.Configurations;
+using ProductConfigurationHelper = Ellavan.Spa.Common.Core.ProductConfigurationHelper;
+using ConfigurationManager = System.Configuration.ConfigurationManager;
 
 namespace Ellavan.Spa.Services.SpaService
 {

@@ -34,6 +34,9 @@ using Ellavan.Spa.Sit;
 using Ellavan.Spa.Sit.CollectUsageStatistics;
 using Ellavan.Spa.Sit.StatusStorage;
 using IManagedObjectNode = Ellavan.Spa.Core.Common.Configurations.Nodes.IManagedObjectNode;
+using ProductConfigurationHelper = Ellavan.Spa.Core.ProductConfigurationHelper;
+using ManagedObjectNode = Ellavan.Spa.Core.Common.Configurations.Nodes.ManagedObjectNode;
+using ConfigurationHelper = Ellavan.Spa.Core.Common.Configurations.ConfigurationHelper;
 
 namespace Ellavan.Spa.Services.SpaService
 {
@@ -42,7 +45,7 @@ namespace Ellavan.Spa.Services.SpaService
     /// the WCF host. The remaining state (health, writers, cache, license) is built lazily on first
     /// use through GetInitializationData.
     /// </summary>
-    internal sealed class ServiceHostProxy : IServiceHost
+    internal sealed class ServiceHostProxy : IServiceHost, IDisposable
     {
         #region Private data
         ////////////////////////////////

@@ -37,6 +37,17 @@ namespace Ellavan.Spa.Core.Services
             return taskStatus.GetKeyValue(source, "TaskStatusСonverter(services => core)");
         }
 
+        private static readonly IDictionary<Ellavan.Spa.Common.Core.Tasks.TaskStatus, Ellavan.Spa.Services.Interfaces.TaskStatus> hostTaskStatus = EnumExtensions
+          .GetMappedValues<Ellavan.Spa.Common.Core.Tasks.TaskStatus, Ellavan.Spa.Services.Interfaces.TaskStatus>();
+
+        /// <summary>
+        /// The host task managers' status (005's TaskService) as the contract's.
+        /// </summary>
+        public static Ellavan.Spa.Services.Interfaces.TaskStatus Convert(Ellavan.Spa.Common.Core.Tasks.TaskStatus source)
+        {
+            return hostTaskStatus.GetKeyValue(source, "TaskStatusСonverter(host => services)");
+        }
+
         /// <summary>
         /// Copies flags one at a time, so only Summary and Attachment survive. For example,
         /// Summary|Attachment stays Summary|Attachment, and a value with neither becomes None.

@@ -20,5 +20,16 @@ namespace Ellavan.Spa.Services.Interfaces.StateInTime
 		Cancelled,
 		[System.Runtime.Serialization.EnumMemberAttribute]
 		Cancelling,
+		// The states 005's state-in-time instance manager keeps.
+		[System.Runtime.Serialization.EnumMemberAttribute]
+		Undefined,
+		[System.Runtime.Serialization.EnumMemberAttribute]
+		Idle,
+		[System.Runtime.Serialization.EnumMemberAttribute]
+		Collecting,
+		[System.Runtime.Serialization.EnumMemberAttribute]
+		Processing,
+		[System.Runtime.Serialization.EnumMemberAttribute]
+		Interrupted,
 	}
 }

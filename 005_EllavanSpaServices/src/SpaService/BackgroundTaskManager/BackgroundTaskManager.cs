@@ -24,9 +24,11 @@ using Ellavan.Spa.Services.SpaService.Tasks.BackgroundTaskManager;
 
 using TaskStatus = Ellavan.Spa.Common.Core.Tasks.TaskStatus;
 using LogEventLevel = Ellavan.Spa.Common.Core.Logging.LogEventLevel;
+using ProductConfigurationHelper = Ellavan.Spa.Core.ProductConfigurationHelper;
 
 namespace Ellavan.Spa.Services.SpaService.BackgroundTaskManager
 {
+    using ConfigurationProxy = Ellavan.Spa.Services.SpaService.Tasks.BackgroundTaskManager.ConfigurationProxy;
     internal sealed partial class BackgroundTaskManager : Tasks.BackgroundTaskManager.IBackgroundTaskManager, Ellavan.Spa.Common.Core.Tasks.IBackgroundTaskManager, IDisposable
     {
         #region Public with interface implementation
@@ -367,7 +369,7 @@ namespace Ellavan.Spa.Services.SpaService.BackgroundTaskManager
             }
 
             if (!healthProvider.HasWarnings)
-                result.Add(LogEventLevel.Warn);
+                result.Add(LogEventLevel.Warning);
 
             return result;
         }

@@ -71,6 +71,59 @@ namespace Ellavan.Spa.Services.SpaService.Properties {
 				return ResourceManager.GetString("SSLCertrificateNoAvailableMessage", resourceCulture);
 			}
 		}
+		
+		internal static string AsyncSetAuditConfigurationTimeoutExceptionMessage {
+			get {
+				return ResourceManager.GetString("AsyncSetAuditConfigurationTimeoutExceptionMessage", resourceCulture);
+			}
+		}
+		
+		internal static string CommonSetRemoteConfigurationErrorMessage {
+			get {
+				return ResourceManager.GetString("CommonSetRemoteConfigurationErrorMessage", resourceCulture);
+			}
+		}
+		
+		internal static string CouldNotAddFarmAsItIsAlreadyAuditing {
+			get {
+				return ResourceManager.GetString("CouldNotAddFarmAsItIsAlreadyAuditing", resourceCulture);
+			}
+		}
+		
+		internal static string CouldNotConnectToConfigurationService {
+			get {
+				return ResourceManager.GetString("CouldNotConnectToConfigurationService", resourceCulture);
+			}
+		}
+		
+		internal static string FailedToRemoveConfigurationFromSharePoint {
+			get {
+				return ResourceManager.GetString("FailedToRemoveConfigurationFromSharePoint", resourceCulture);
+			}
+		}
+		
+		internal static string FarmIsNotConfigured {
+			get {
+				return ResourceManager.GetString("FarmIsNotConfigured", resourceCulture);
+			}
+		}
+		
+		internal static string LicenseIsNotValid {
+			get {
+				return ResourceManager.GetString("LicenseIsNotValid", resourceCulture);
+			}
+		}
+		
+		internal static string SetAuditExceptionMessage {
+			get {
+				return ResourceManager.GetString("SetAuditExceptionMessage", resourceCulture);
+			}
+		}
+		
+		internal static string SetDeliverySettingExceptionMessage {
+			get {
+				return ResourceManager.GetString("SetDeliverySettingExceptionMessage", resourceCulture);
+			}
+		}
 	}
-
 }

@@ -18,6 +18,7 @@ using Ellavan.Spa.Core.Services;
 using Ellavan.Spa.Services.Interfaces;
 using Task = Ellavan.Spa.Common.Task;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
+using ServiceHelper = Ellavan.Spa.Core.Services.ServiceHelper;
 
 namespace Ellavan.Spa.Services.SpaService.Tasks.BackgroundTaskManager
 {

@@ -24,6 +24,7 @@ using Ellavan.Spa.Sit.Snapshot.Processor;
 
 using CancellationToken = Ellavan.Spa.Common.CancellationToken;
 using CancellationTokenSource = Ellavan.Spa.Common.CancellationTokenSource;
+using ServiceHelper = Ellavan.Spa.Core.Services.ServiceHelper;
 
 namespace Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager
 {
@@ -102,7 +103,7 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager
                     // calls cannot both start a collection; a call made while a run is active does
                     // nothing and still returns true.
                     InstanceTaskStates state = _statusProvider.GetState().State;
-                    if (state == InstanceTaskStates.Collecting || state == InstanceTaskStates.Processing || state == InstanceTaskStates.Canceling)
+                    if (state == InstanceTaskStates.Collecting || state == InstanceTaskStates.Processing || state == InstanceTaskStates.Cancelling)
                         return true;
 
                     _statusProvider.SetState(InstanceTaskStates.Collecting);
@@ -139,9 +140,9 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager
                 lock (_stateLocker)
                 {
                     InstanceTaskStates state = _statusProvider.GetState().State;
-                    if (state == InstanceTaskStates.Collecting || state == InstanceTaskStates.Processing || state == InstanceTaskStates.Canceling)
+                    if (state == InstanceTaskStates.Collecting || state == InstanceTaskStates.Processing || state == InstanceTaskStates.Cancelling)
                     {
-                        _statusProvider.SetState(InstanceTaskStates.Canceling);
+                        _statusProvider.SetState(InstanceTaskStates.Cancelling);
                     }
                     else if (state != InstanceTaskStates.Undefined)
                     {

@@ -66,7 +66,7 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager
                     return InstanceTaskStates.Failed;
                 case InstanceTaskStates.Processing:
                     return InstanceTaskStates.Failed;
-                case InstanceTaskStates.Canceling:
+                case InstanceTaskStates.Cancelling:
                     return InstanceTaskStates.Interrupted;
                 default:
                     return oldState.State;

@@ -18,6 +18,7 @@ using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime;
 using System.IO;
 using IStateInTimeService = Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime.IStateInTimeService;
+using ServiceHelper = Ellavan.Spa.Core.Services.ServiceHelper;
 
 
 namespace Ellavan.Spa.Services.SpaService.Tasks.SynchronizationTask

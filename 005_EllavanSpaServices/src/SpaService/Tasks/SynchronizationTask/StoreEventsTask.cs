@@ -26,6 +26,8 @@ using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.Spa.Core.Configurations;
 using LogEventInfo = Ellavan.Spa.Common.Core.Logging.LogEventInfo;
 using AuditConfiguration = Ellavan.Spa.Services.Interfaces.AuditConfiguration;
+using ServiceHelper = Ellavan.Spa.Core.Services.ServiceHelper;
+using LogUtils = Ellavan.Spa.Common.Core.Logging.LogUtils;
 
 namespace Ellavan.Spa.Services.SpaService.Tasks.SynchronizationTask
 {
@@ -78,7 +80,7 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SynchronizationTask
                 catch (CommunicationException ex)
                 {
                     ExceptionHelper.LogException(logger, ex, "Cannot process search request from SharePoint.");
-                    LogUtils.LogUnexpectedError(healthDataProvider, ex);
+                    HostLogUtils.LogUnexpectedError(healthDataProvider, ex);
                 }
 
                 // Memberships are collected even when event collection failed with a

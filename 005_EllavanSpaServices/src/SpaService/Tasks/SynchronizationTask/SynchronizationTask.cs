@@ -13,6 +13,8 @@ using Ellavan.Spa.Core.Services;
 using Ellavan.Spa.Services.Interfaces;
 
 using Common.Logging;
+using Ellavan.Spa.Services.SpaService.Properties;
+using System.Linq;
 
 namespace Ellavan.Spa.Services.SpaService.Tasks.SynchronizationTask
 {
@@ -114,7 +116,7 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SynchronizationTask
             }
             catch (Exception ex)
             {
-                healthDataProvider.LogUnexpectedError(ex);
+                HostLogUtils.LogUnexpectedError(healthDataProvider, ex);
                 throw;
             }
         }
