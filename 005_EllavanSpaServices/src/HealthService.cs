@@ -19,6 +19,13 @@ namespace Ellavan.Spa.Services
 		readonly Ellavan.Spa.Common.Core.Health.IHealthDataProvider provider;
         private static readonly ILog logger = LogManager.GetCurrentClassLogger();
 
+        /// <summary>
+        /// WCF makes the service per call: the provider is the serving host's.
+        /// </summary>
+        public HealthService() : this(CreateProvider(OperationContext.Current))
+        {
+        }
+
         public HealthService(Ellavan.Spa.Common.Core.Health.IHealthDataProvider provider)
         {
             this.provider = provider;

@@ -15,6 +15,13 @@ namespace Ellavan.Spa.Services
         private static readonly ILog log = LogManager.GetCurrentClassLogger();
         private readonly IBackgroundTaskManager taskManager;
 
+        /// <summary>
+        /// WCF makes the service per call: the task manager is the serving host's.
+        /// </summary>
+        public TaskService() : this(GetTaskManager(System.ServiceModel.OperationContext.Current))
+        {
+        }
+
         public TaskService(IBackgroundTaskManager taskManager)
         {
             this.taskManager = taskManager;

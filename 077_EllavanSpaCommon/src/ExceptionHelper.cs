@@ -25,7 +25,7 @@ namespace Ellavan.Spa.Common
             return errorMessage;
         }
 
-        public static string GetMessage(Exception ex)
+        public static string GetMessage(this Exception ex)
         {
             if (ex == null)
             {

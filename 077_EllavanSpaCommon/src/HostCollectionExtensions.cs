@@ -17,7 +17,7 @@ namespace Ellavan.Spa.Common
             return sources.SelectMany(x => x).Distinct();
         }
 
-        public static void AddRange<TKey, TValue>(IDictionary<TKey, TValue> target, IEnumerable<KeyValuePair<TKey, TValue>> items)
+        public static void AddRange<TKey, TValue>(this IDictionary<TKey, TValue> target, IEnumerable<KeyValuePair<TKey, TValue>> items)
         {
             foreach (KeyValuePair<TKey, TValue> item in items)
             {

@@ -46,7 +46,7 @@ namespace Ellavan.Spa.Core
         /// Not an extension method; the log writer defaults to null, so a caller may load with no
         /// log target.
         /// </summary>
-        public static bool TryLoadCollection<T>(IPersistentCollection<T> collection, string collectionName,
+        public static bool TryLoadCollection<T>(this IPersistentCollection<T> collection, string collectionName,
                 IDataSetWriter<Ellavan.Spa.Common.Core.Logging.LogEventInfo> logWriter = default(IDataSetWriter<Ellavan.Spa.Common.Core.Logging.LogEventInfo>)
          )
             => PersistentCollectionHelper.TryLoadCollection(collection, new Ellavan.Spa.Core.Logging.LogEventFactory(), collectionName, logWriter);

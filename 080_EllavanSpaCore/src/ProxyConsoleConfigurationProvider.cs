@@ -17,6 +17,14 @@ namespace Ellavan.Spa.Core
         private readonly ICollection<Range<Version>> _supportedAgents;
         private readonly string _supportedAgentsFolder;
 
+        /// <summary>
+        /// 005's form: the configuration is read under its own lock.
+        /// </summary>
+        public ProxyConsoleConfigurationProvider(IRootNode node, SpaServiceConfiguration holder, string supportedAgentsFolder)
+            : this(node, holder, supportedAgentsFolder, new MonitorResourceLock())
+        {
+        }
+
         internal ProxyConsoleConfigurationProvider(
             IRootNode node,
             SpaServiceConfiguration holder,
@@ -46,6 +54,22 @@ namespace Ellavan.Spa.Core
         /// <summary>
         ///     Gets full path to the file that contains supported Agent versions.
         /// </summary>
+        /// <summary>
+        /// The state-in-time collect status file of the item (005's host).
+        /// </summary>
+        public string SitCollectStatusFilename
+        {
+            get { return Path.Combine(SitDataPath, "CollectStatus.json"); }
+        }
+
+        /// <summary>
+        /// The folder of the SharePoint groups, roles and view events caches (005's host).
+        /// </summary>
+        public string ProviderStoreCacheDataPath
+        {
+            get { return Path.Combine(DataPath, "ProviderStoreCache"); }
+        }
+
         public string SupportedAgentsFileName
         {
             // Rebuilt on each read from the folder given to the constructor.

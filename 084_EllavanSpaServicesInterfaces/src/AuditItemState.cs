@@ -21,6 +21,9 @@ namespace Ellavan.Spa.Services.Interfaces
 		Inactive,
 		Error,
 		Removing,
-		RemovingError
+		RemovingError,
+		New,
+		Pending,
+		ViewSnapshotError
 	}
 }

@@ -42,7 +42,7 @@ namespace Ellavan.Spa.Common.Core.Logging
     {
         private readonly IEventLogWriter writer;
         private readonly ILockPolicy lockPolicy;
-        private readonly string[] extendedStrings;
+        private string[] extendedStrings;
 
         public EventLogAdapter(IEventLogWriter writer, ILockPolicy lockPolicy) : this(writer, lockPolicy, new string[0])
         {
@@ -54,6 +54,15 @@ namespace Ellavan.Spa.Common.Core.Logging
             this.writer = writer;
             this.lockPolicy = lockPolicy ?? new NoLockPolicy();
             this.extendedStrings = extendedStrings ?? new string[0];
+        }
+
+        /// <summary>
+        /// The strings added after each record's own (005 puts the item's and host's names here).
+        /// </summary>
+        public IEnumerable<string> ExtendedString
+        {
+            get { return extendedStrings; }
+            set { extendedStrings = value == null ? new string[0] : value.ToArray(); }
         }
 
         public void AppendRecord(LogEventInfo record)
@@ -234,6 +243,54 @@ namespace Ellavan.Spa.Common.Core.Logging
                 }
                 writer.WriteEvent(id, category, type, parameters);
             }
+        }
+    }
+}
+
+namespace Ellavan.Spa.Common.Core.Logging
+{
+    /// <summary>
+    /// Passes a record on unless one with the same id and level went through within the interval,
+    /// so a repeating failure is written once per interval.
+    /// </summary>
+    public class EventWriterThrottlingByTimeDecorator : IDataSetWriter<LogEventInfo>
+    {
+        private readonly IDataSetWriter<LogEventInfo> writer;
+        private readonly TimeSpan interval;
+        private readonly Dictionary<KeyValuePair<int, LogEventLevel>, DateTime> lastWritten = new Dictionary<KeyValuePair<int, LogEventLevel>, DateTime>();
+        private readonly object sync = new object();
+
+        public EventWriterThrottlingByTimeDecorator(IDataSetWriter<LogEventInfo> writer, TimeSpan interval)
+        {
+            if (writer == null) throw new ArgumentNullException("writer");
+            this.writer = writer;
+            this.interval = interval;
+        }
+
+        public void AppendRecord(LogEventInfo record)
+        {
+            if (record == null) return;
+            var key = new KeyValuePair<int, LogEventLevel>(record.Id, record.Level);
+            DateTime now = DateTime.UtcNow;
+            lock (sync)
+            {
+                DateTime last;
+                if (lastWritten.TryGetValue(key, out last) && now - last < interval)
+                {
+                    return;
+                }
+                lastWritten[key] = now;
+            }
+            writer.AppendRecord(record);
+        }
+
+        public void Flush()
+        {
+            writer.Flush();
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

@@ -47,6 +47,21 @@ namespace Ellavan.Spa.Services.SpaService
 
         #endregion
 
+        /// <summary>
+        /// The configuration task's form: the SPA configuration is set through this host's own
+        /// ConfigurationService over the farm's SharePoint configuration service.
+        /// </summary>
+        public ConfigurationSynchronizer(
+            IManagedObjectConfiguration managedObjectConfiguration,
+            ISharePointServiceProvider sharePointServiceProvider,
+            ICacheDataManager cacheDataManager, IDataSetWriter<LogEventInfo> logEventWriter,
+            CancellationToken cancellationToken)
+            : this(managedObjectConfiguration, sharePointServiceProvider,
+                new ConfigurationServicePolicy(sharePointServiceProvider, managedObjectConfiguration, logEventWriter),
+                cacheDataManager, logEventWriter, cancellationToken)
+        {
+        }
+
         public ConfigurationSynchronizer(
             IManagedObjectConfiguration managedObjectConfiguration,
             ISharePointServiceProvider sharePointServiceProvider,
@@ -747,7 +762,7 @@ namespace Ellavan.Spa.Services.SpaService
             var result = locked.ExcludedSiteCollections.ToDictionary(u => u, u => SharePointAuditType.AuditEvents | SharePointAuditType.Omit);
             // Only omits for the localized Everyone group count, and URLs already excluded as site
             // collections are skipped to avoid duplicate keys in AddRange.
-            var omitSite = locked.ExcludedUIOmits.Where(u => u.Action == OmitAction.SecurityAndEvent || u.Action == OmitAction.All)
+            var omitSite = locked.ExcludedUIOmits.Where(u => u.Action == OmitAction.Change || u.Action == OmitAction.All)
                 .Where(u => u.WhoOmit == ConstResources.GetEveryoneGroupLocalized() && !result.ContainsKey(u.UrlOmit))
                 .Select(u => u.UrlOmit)
                 .Distinct().ToDictionary(u => u, u => SharePointAuditType.AuditEvents | SharePointAuditType.Omit);
@@ -767,7 +782,7 @@ namespace Ellavan.Spa.Services.SpaService
                 }
             }
 
-            var exceptView = locked.ExcludedUIOmits.Where(u => (u.Action == OmitAction.AuditView || u.Action == OmitAction.All) && u.WhoOmit == ConstResources.GetEveryoneGroupLocalized())
+            var exceptView = locked.ExcludedUIOmits.Where(u => (u.Action == OmitAction.Read || u.Action == OmitAction.All) && u.WhoOmit == ConstResources.GetEveryoneGroupLocalized())
                 .Select(u => u.UrlOmit)
                 .ToHashSet();
             foreach (var viewExcluded in exceptView)

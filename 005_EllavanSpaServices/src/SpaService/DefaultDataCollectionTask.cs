@@ -109,7 +109,7 @@ namespace Ellavan.Spa.Services.SpaService
             catch (OperationCanceledException)
             {
                 CommonLogUtils.LogOperationCanceled(Logger);
-                return new DefaultDataCollectionTaskResult(isTerminated: true);
+                return new DefaultDataCollectionTaskResult(isCanceled: true);
             }
             catch (Exception exc)
             {
@@ -255,8 +255,7 @@ namespace Ellavan.Spa.Services.SpaService
                     fileEventWriters,
                     centralAdministrationUrl,
                     defaultChangeSummaryParameters,
-                    collectSnapshot,
-                    generateSnapshotLogSummary: false);
+                    collectSnapshot);
             }
 
             return result;
@@ -266,9 +265,8 @@ namespace Ellavan.Spa.Services.SpaService
             object sender,
             FileEventArgs fileEventArgs)
         {
-            // createIfNotExists is false, so the queue entry is not created when it does not
-            // already exist.
-            this.auditArchiveManager.AddFileToQueue(fileEventArgs.FileName, createIfNotExists: false);
+            // The file is queued where it is, not moved.
+            this.auditArchiveManager.AddFileToQueue(fileEventArgs.FileName, move: false);
         }
 
         private ISharePointServiceProvider GetSharePointService()

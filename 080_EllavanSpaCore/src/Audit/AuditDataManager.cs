@@ -114,6 +114,36 @@ namespace Ellavan.Spa.Core.Audit
             return CreateReportHolder(Path.Combine(dataPath, nameGenerator.GetFolderName(ReportTemplate, time)));
         }
 
+        /// <summary>
+        /// The audit archive folder read as one report (005's archive data), made where asked.
+        /// </summary>
+        public DatabaseDirectoryReportDataHolder GetAuditArchiveReport(string path, bool create)
+        {
+            var report = CreateReportHolder(path);
+            if (create)
+            {
+                report.Create();
+            }
+            return report;
+        }
+
+        /// <summary>
+        /// The archive's read positions, kept beside its files.
+        /// </summary>
+        public ILogDataHolder<string, string> GetAuditArchiveLogData(string path, bool create)
+        {
+            if (create)
+            {
+                Directory.CreateDirectory(path);
+            }
+            return new LogDataHolder(path, ".pos", dataSetFactory);
+        }
+
+        /// <summary>
+        /// The host's handler for a corrupt archive record (005 sets it).
+        /// </summary>
+        public EventHandler ReadLogDataErrorHandler { get; set; }
+
         public DatabaseDirectoryReportDataHolder CreateReport(DateTime time)
         {
             var report = GetReport(time);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.Spa.Common;
@@ -35,6 +36,24 @@ namespace Ellavan.Spa.Core.Audit
 		/// UTF-8 without a byte order mark.
 		/// </summary>
 		private readonly static Encoding _fileEncoding = new UTF8Encoding(false);
+
+		/// <summary>
+		/// The caches under the folder: the sites' groups and roles (each saved after the given
+		/// number of changes; read now where loadData is set) and the view events.
+		/// </summary>
+		public CacheDataManager(string cacheDirectory, int saveChangesLimit, bool loadData)
+		{
+			_cacheDirectory = cacheDirectory;
+			Directory.CreateDirectory(cacheDirectory);
+			_groupsFilePath = Path.Combine(cacheDirectory, GetGroupsCollectionName() + ".dat");
+			_rolesFilePath = Path.Combine(cacheDirectory, GetRolesCollectionName() + ".dat");
+			_siteGraphFilePath = Path.Combine(cacheDirectory, GetSiteGraphFileName());
+			_eventsDirectory = Path.Combine(cacheDirectory, GetEventsDirName());
+			var dataSetAccessorFactory = new DataSetAccessorFactory(_version, _fileEncoding);
+			_siteGroups = GetCollection<SiteKey, string, SharePointGroup>(dataSetAccessorFactory, SharePointGroup.IdSelector, _groupsFilePath, saveChangesLimit, loadData);
+			_siteRoles = GetCollection<SiteKey, long, SharePointRole>(dataSetAccessorFactory, r => r.Id, _rolesFilePath, saveChangesLimit, loadData);
+			_viewEvents = new EventCacheManager<ViewEvent, CustomSharePointEvent>(_eventsDirectory, "Tokens.dat", "CustomTokens.dat", "RangeTokens.dat", dataSetAccessorFactory, new MonitorResourceLock());
+		}
 
 		public IPersistentKeyedValueCollection<SiteKey, string, SharePointGroup> GetGroups()
 		{

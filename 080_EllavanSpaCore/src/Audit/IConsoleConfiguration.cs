@@ -13,6 +13,10 @@ namespace Ellavan.Spa.Core.Audit
 		string GetMembershipDatabaseFileName(string forestName);
 
         string SupportedAgentsFileName { get; }
+
+        string SitCollectStatusFilename { get; }
+
+        string ProviderStoreCacheDataPath { get; }
         /// <summary>
         /// Each Range bounds the agent versions this console accepts.
         /// </summary>

@@ -25,6 +25,15 @@ namespace Ellavan.Spa.Core.AuditArchive
         private readonly ILogDataHolder<string, string> positionDataHolder;
 
         private readonly bool lazyLoad;
+        /// <summary>
+        /// 005's form: the report holder also takes the files (it is the report's storage), and
+        /// the events are read when the data is made.
+        /// </summary>
+        public AuditArchiveDataFactory(IDatabaseReportData<string, long> reportHolder, ILogDataHolder<string, string> positionDataHolder)
+            : this(reportHolder, positionDataHolder, reportHolder as IFileStorage, false)
+        {
+        }
+
         public AuditArchiveDataFactory(IDatabaseReportData<string, long> reportHolder, ILogDataHolder<string, string> positionDataHolder,
                                        IFileStorage reportStorage, bool lazyLoad)
         {

@@ -57,7 +57,7 @@ namespace Ellavan.Spa.Core.Configurations
         /// </summary>
         /// <param name="source"></param>
         /// <param name="updateAction"></param>
-        public static void UpdateAuditItems(FarmAuditItem source, Action<SharePointAuditItem> updateAction)
+        public static void UpdateAuditItems(this FarmAuditItem source, Action<SharePointAuditItem> updateAction)
         {
             if (source == null)
             {

@@ -24,6 +24,14 @@ namespace Ellavan.Spa.Core.Configurations
 
         public FarmAuditItem Source { get; private set; }
 
+        /// <summary>
+        /// The source farm's snapshot item (005 updates its state with the others).
+        /// </summary>
+        public SnapshotAuditItem Snapshot
+        {
+            get { return Source == null ? null : Source.Snapshot; }
+        }
+
         public IDictionary<Guid, WebAppAuditItem> WebApps { get; private set; }
 
         public IDictionary<SiteKey, SiteAuditItem> Sites { get; private set; }

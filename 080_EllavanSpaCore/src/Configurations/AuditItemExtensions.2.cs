@@ -10,7 +10,7 @@ namespace Ellavan.Spa.Core.Configurations
         /// Removes from the farm tree every item of the type the predicate accepts, children
         /// before their parents, so a parent emptied by the removal can be removed in turn.
         /// </summary>
-        private static void RemoveChildIf<T>(FarmAuditItem item, Func<T, bool> predicate) where T : AuditItem
+        public static void RemoveChildIf<T>(this FarmAuditItem item, Func<T, bool> predicate) where T : AuditItem
         {
             foreach (var webApp in item.WebApps)
             {

@@ -240,6 +240,14 @@ namespace Ellavan.Spa.Core.Configurations
 
 		#region Find
 
+		/// <summary>
+		/// The farm's items with a status that the predicate accepts (005's synchronizer).
+		/// </summary>
+		public static IEnumerable<MonitoredAuditItem> FindChildIf(this FarmAuditItem item, Func<MonitoredAuditItem, bool> predicate)
+		{
+			return FindChildIf<MonitoredAuditItem>(item, predicate);
+		}
+
 		public static IEnumerable<T> FindChildIf<T>(this FarmAuditItem item, Func<T, bool> predicate)
 			where T : AuditItem
 		{

@@ -31,6 +31,15 @@ namespace Ellavan.Spa.Core.Configurations
             return x.ErrorMessages.Count > 0;
         }
 
+        /// <summary>
+        /// An update result fails where its removed or added side holds an error (005).
+        /// </summary>
+        public static bool IsContainsError(this AuditConfigurationItemUpdateResult x)
+        {
+            if (x == null) throw new ArgumentNullException("x");
+            return IsContainsError(x.RemovedConfiguration) || IsContainsError(x.AddedConfiguration);
+        }
+
         internal static bool IsContainsError(this AuditConfigurationItemStatus x)
         {
             if (x == null) throw new ArgumentNullException("x");

@@ -17,5 +17,11 @@ namespace Ellavan.Spa.Core.Configurations
         }
 
         public string ServiceName { get; set; }
+
+        /// <summary>
+        /// The SharePoint farm the item audits, stamped by 005's configuration task so that no two
+        /// items audit one farm.
+        /// </summary>
+        public System.Guid FarmId { get; set; }
     }
 }

@@ -108,6 +108,33 @@ namespace Ellavan.Spa.Core.Reports
         /// Creation, comparison and move failures are logged and reported as events instead of
         /// thrown, except operation cancellation, which propagates.
         /// </summary>
+        /// <summary>
+        /// Takes a snapshot of the farm and makes it the repository's baseline, without a report
+        /// (005's event task); collection errors go to the log writer where asked.
+        /// </summary>
+        public void CreateSnapshot(ISharePointDataService dataService, bool logCollectErrors)
+        {
+            try
+            {
+                createSnapshotLockPolicy.Lock();
+                var manager = new AuditDataManager(Utils.ExecuteWithLock(configuration, GetAuditDataFolder));
+                var errorMessages = new List<LogEventInfo>();
+                SPSnapshot snapshot = SnapshotUtils.Create(manager, dataService, DateTime.Now, errorMessages, cancellationToken);
+                if (logCollectErrors)
+                {
+                    errorMessages.ForEach(e => LogUtils.LogEvent(logWriter, e));
+                }
+                if (snapshot != null)
+                {
+                    SnapshotUtils.Move(manager, manager, snapshot);
+                }
+            }
+            finally
+            {
+                createSnapshotLockPolicy.Unlock();
+            }
+        }
+
         public void BuildSnapshotReport(ISharePointDataService dataService, IEnumerable<IFileEventWriter> eventWriters, string centralAdministrationUrl, DateTime time, AuditDataManager manager, AuditDataManager tempManager, DirectoryReportDataHolder tempReport)
         {
             SPSnapshot tempSnapshot = null;

@@ -12,7 +12,7 @@ namespace Ellavan.Spa.Core.Services
     /// </summary>
     public static class ServiceHelper
     {
-        public static ISharePointServiceProvider GetSharePointServiceProvider(IManagedObjectConfiguration configuration)
+        public static ISharePointServiceProvider GetSharePointServiceProvider(this IManagedObjectConfiguration configuration)
         {
             // Config file and account are read together under the configuration lock so the pair
             // stays consistent while another writer changes them.

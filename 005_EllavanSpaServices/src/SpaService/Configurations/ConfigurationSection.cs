@@ -18,6 +18,10 @@ namespace Ellavan.Spa.Services.SpaService.Configurations
 
     internal class ErrorsThrottlingElement : ConfigurationElement
     {
+        public ErrorsThrottlingElement()
+        {
+        }
+
         public ErrorsThrottlingElement(int throttlingInterval)
         {
             ThrottlingInterval = throttlingInterval;

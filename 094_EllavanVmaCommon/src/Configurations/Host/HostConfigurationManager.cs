@@ -93,6 +93,23 @@ namespace Ellavan.Vma.Common.Configurations.Host
             }
         }
 
+        /// <summary>
+        /// Replaces every item by what the update gives for it, in one locked read and write
+        /// (005 stamps its farm id this way; an exception leaves the file unchanged).
+        /// </summary>
+        public void UpdateItems(Func<TKey, TItemConfiguration, TItemConfiguration> update)
+        {
+            using (new AutoLock(_lockPolicy))
+            {
+                var hostConfiguration = LoadConfiguration();
+                for (int i = 0; i < hostConfiguration.Items.Count; i++)
+                {
+                    hostConfiguration.Items[i] = update(hostConfiguration.Items[i].Key, hostConfiguration.Items[i]);
+                }
+                SaveConfiguration(hostConfiguration);
+            }
+        }
+
         public bool TryRemoveItem(TKey key)
         {
             using (new AutoLock(_lockPolicy))

@@ -183,10 +183,9 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.BackgroundTaskManager
         /// <param name="parameters">Parameters.</param>
         public static void DisposeParameters(Parameters parameters)
         {
-            // Null-conditional calls let this run on partially built parameters; the cast throws
-            // InvalidCastException if HealthProvider is set but is not a DataSetWriterProxy.
+            // Null-conditional calls let this run on partially built parameters.
             parameters.AuditArchiveManager?.Dispose();
-            ((DataSetWriterProxy<LogEventInfo>)parameters.HealthProvider)?.Dispose();
+            parameters.HealthProvider?.Dispose();
         }
 
         #endregion DisposeParameters
