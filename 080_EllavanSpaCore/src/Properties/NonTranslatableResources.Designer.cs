@@ -74,7 +74,7 @@ namespace Ellavan.Spa.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ellavan_Spa_Core_ConfigurationService.
+        ///   Looks up a localized string similar to Ellavan.Spa.Services.ConfigurationService.
         /// </summary>
         internal static string SpaServiceConfigurationServiceClassName {
             get {
@@ -83,7 +83,7 @@ namespace Ellavan.Spa.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ellavan_Spa_Core_EventService.
+        ///   Looks up a localized string similar to Ellavan.Spa.Services.EventService.
         /// </summary>
         internal static string SpaServiceEventServiceClassName {
             get {
@@ -92,7 +92,7 @@ namespace Ellavan.Spa.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ellavan_Spa_Core_HealthService.
+        ///   Looks up a localized string similar to Ellavan.Spa.Services.HealthService.
         /// </summary>
         internal static string SpaServiceHealthServiceClassName {
             get {
@@ -101,7 +101,7 @@ namespace Ellavan.Spa.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ellavan_Spa_Core_ManagementService.
+        ///   Looks up a localized string similar to Ellavan.Spa.Services.ManagementService.
         /// </summary>
         internal static string SpaServiceManagementServiceClassName {
             get {
@@ -110,7 +110,7 @@ namespace Ellavan.Spa.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ellavan_Spa_Core_StateInTimeService.
+        ///   Looks up a localized string similar to Ellavan.Spa.Services.StateInTimeService.
         /// </summary>
         internal static string SpaServiceStateInTimeServiceClassName {
             get {
@@ -119,7 +119,7 @@ namespace Ellavan.Spa.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ellavan_Spa_Core_StatisticsCollectorService.
+        ///   Looks up a localized string similar to Ellavan.Spa.Services.StatisticsCollectorService.
         /// </summary>
         internal static string SpaServiceStatisticsCollectorServiceClassName {
             get {
@@ -128,7 +128,7 @@ namespace Ellavan.Spa.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ellavan_Spa_Core_TaskService.
+        ///   Looks up a localized string similar to Ellavan.Spa.Services.TaskService.
         /// </summary>
         internal static string SpaServiceTaskServiceClassName {
             get {

@@ -25,10 +25,10 @@ namespace Security.Tests.SpaCore
 
             var service = XDocument.Load(created.ServiceConfigFile);
             var endpoints = service.Descendants("service").ToDictionary(x => (string)x.Attribute("name"), x => x.Element("endpoint"));
-            Assert.StartsWith("net.pipe://localhost/", (string)endpoints["Ellavan_Spa_Core_TaskService"].Attribute("address"));
-            Assert.Equal("netNamedPipeBinding", (string)endpoints["Ellavan_Spa_Core_TaskService"].Attribute("binding"));
-            Assert.Matches("^net.tcp://[^/]+:6010/", (string)endpoints["Ellavan_Spa_Core_EventService"].Attribute("address"));
-            Assert.Equal("netTcpBinding", (string)endpoints["Ellavan_Spa_Core_EventService"].Attribute("binding"));
+            Assert.StartsWith("net.pipe://localhost/", (string)endpoints["Ellavan.Spa.Services.TaskService"].Attribute("address"));
+            Assert.Equal("netNamedPipeBinding", (string)endpoints["Ellavan.Spa.Services.TaskService"].Attribute("binding"));
+            Assert.Matches("^net.tcp://[^/]+:6010/", (string)endpoints["Ellavan.Spa.Services.EventService"].Attribute("address"));
+            Assert.Equal("netTcpBinding", (string)endpoints["Ellavan.Spa.Services.EventService"].Attribute("binding"));
             Assert.All(service.Descendants("client").Elements("endpoint"), x => Assert.StartsWith(Url + "/", (string)x.Attribute("address")));
             Assert.Equal("TransportCredentialOnly", (string)service.Descendants("binding").Single().Element("security").Attribute("mode"));
             Assert.All(XDocument.Load(created.ProviderConfigFile).Descendants("endpoint"), x => Assert.StartsWith("net.pipe://localhost/", (string)x.Attribute("address")));
