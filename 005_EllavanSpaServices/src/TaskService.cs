@@ -15,6 +15,13 @@ namespace Ellavan.Spa.Services
         private static readonly ILog log = LogManager.GetCurrentClassLogger();
         private readonly IBackgroundTaskManager taskManager;
 
+        /// <summary>
+        /// WCF makes the service per call: the task manager is the serving host's.
+        /// </summary>
+        public TaskService() : this(GetTaskManager(System.ServiceModel.OperationContext.Current))
+        {
+        }
+
         public TaskService(IBackgroundTaskManager taskManager)
         {
             this.taskManager = taskManager;
@@ -39,9 +46,9 @@ namespace Ellavan.Spa.Services
             // A null or Succeeded status is reported as InProgress while a custom default data
             // collection task still exists, so clients do not treat collection as finished too
             // early.
-            if ((externalStatus == null || externalStatus == Common.Core.Tasks.TaskStatus.Succeeded) && this.taskManager.IsCustomDefaultDataCollectionTaskExists())
+            if ((externalStatus == null || externalStatus == Common.Core.Tasks.TaskStatus.Completed) && this.taskManager.IsCustomDefaultDataCollectionTaskExists())
             {
-                externalStatus = Common.Core.Tasks.TaskStatus.InProgress;
+                externalStatus = Common.Core.Tasks.TaskStatus.Running;
             }
 
             // Null means no status is known, for example when the task was never scheduled and no

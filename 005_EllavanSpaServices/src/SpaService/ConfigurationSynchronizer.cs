@@ -6,7 +6,6 @@ using Ellavan.Spa.Common.Data;
 using Ellavan.Spa.Common.Services;
 using Ellavan.Spa.Core.Audit;
 using Ellavan.Spa.Core.Configurations;
-using Ellavan.Spa.Core.Localization;
 using Ellavan.Spa.Core.Logging;
 using Ellavan.Spa.Core.Services;
 using Ellavan.Spa.Services.Interfaces;
@@ -47,6 +46,21 @@ namespace Ellavan.Spa.Services.SpaService
         private readonly CancellationToken m_cancellationToken;
 
         #endregion
+
+        /// <summary>
+        /// The configuration task's form: the SPA configuration is set through this host's own
+        /// ConfigurationService over the farm's SharePoint configuration service.
+        /// </summary>
+        public ConfigurationSynchronizer(
+            IManagedObjectConfiguration managedObjectConfiguration,
+            ISharePointServiceProvider sharePointServiceProvider,
+            ICacheDataManager cacheDataManager, IDataSetWriter<LogEventInfo> logEventWriter,
+            CancellationToken cancellationToken)
+            : this(managedObjectConfiguration, sharePointServiceProvider,
+                new ConfigurationServicePolicy(sharePointServiceProvider, managedObjectConfiguration, logEventWriter),
+                cacheDataManager, logEventWriter, cancellationToken)
+        {
+        }
 
         public ConfigurationSynchronizer(
             IManagedObjectConfiguration managedObjectConfiguration,
@@ -397,10 +411,10 @@ namespace Ellavan.Spa.Services.SpaService
         /// </summary>
         private static WebOperationsModel CreateWebOperationsModel(CommonConfiguration commonConfiguration)
         {
-            var viewFilter = WebLevelViewWebOperationFilters.ViewCurrentWebApp;
+            var viewFilter = WebLevelViewWebOperationFilters.ThisObject;
             if (commonConfiguration.ViewConfiguration.AuditChildWebSites)
             {
-                viewFilter |= WebLevelViewWebOperationFilters.ViewChildWebs;
+                viewFilter |= WebLevelViewWebOperationFilters.AllChildsObjects;
             }
 
             var webOperationsModel = AuditItemDefaultOperations.GetDefaultWebOperations();
@@ -748,7 +762,7 @@ namespace Ellavan.Spa.Services.SpaService
             var result = locked.ExcludedSiteCollections.ToDictionary(u => u, u => SharePointAuditType.AuditEvents | SharePointAuditType.Omit);
             // Only omits for the localized Everyone group count, and URLs already excluded as site
             // collections are skipped to avoid duplicate keys in AddRange.
-            var omitSite = locked.ExcludedUIOmits.Where(u => u.Action == OmitAction.SecurityAndEvent || u.Action == OmitAction.All)
+            var omitSite = locked.ExcludedUIOmits.Where(u => u.Action == OmitAction.Change || u.Action == OmitAction.All)
                 .Where(u => u.WhoOmit == ConstResources.GetEveryoneGroupLocalized() && !result.ContainsKey(u.UrlOmit))
                 .Select(u => u.UrlOmit)
                 .Distinct().ToDictionary(u => u, u => SharePointAuditType.AuditEvents | SharePointAuditType.Omit);
@@ -768,7 +782,7 @@ namespace Ellavan.Spa.Services.SpaService
                 }
             }
 
-            var exceptView = locked.ExcludedUIOmits.Where(u => (u.Action == OmitAction.AuditView || u.Action == OmitAction.All) && u.WhoOmit == ConstResources.GetEveryoneGroupLocalized())
+            var exceptView = locked.ExcludedUIOmits.Where(u => (u.Action == OmitAction.Read || u.Action == OmitAction.All) && u.WhoOmit == ConstResources.GetEveryoneGroupLocalized())
                 .Select(u => u.UrlOmit)
                 .ToHashSet();
             foreach (var viewExcluded in exceptView)

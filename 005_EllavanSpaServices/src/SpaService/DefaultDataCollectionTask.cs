@@ -23,7 +23,9 @@ using Ellavan.Spa.Core.Services;
 using Ellavan.Spa.Services.Interfaces;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
 using CommonLogUtils = Ellavan.Spa.Common.Core.Logging.LogUtils;
-using CoreLogUtils = Ellavan.Spa.Core.Logging.LogUtils;
+using CoreLogUtils = Ellavan.Spa.Core.Logging.HostLogUtils;
+using LogEventLevel = Ellavan.Spa.Common.Core.Logging.LogEventLevel;
+using ServiceHelper = Ellavan.Spa.Core.Services.ServiceHelper;
 
 namespace Ellavan.Spa.Services.SpaService
 {
@@ -107,7 +109,7 @@ namespace Ellavan.Spa.Services.SpaService
             catch (OperationCanceledException)
             {
                 CommonLogUtils.LogOperationCanceled(Logger);
-                return new DefaultDataCollectionTaskResult(isTerminated: true);
+                return new DefaultDataCollectionTaskResult(isCanceled: true);
             }
             catch (Exception exc)
             {
@@ -253,8 +255,7 @@ namespace Ellavan.Spa.Services.SpaService
                     fileEventWriters,
                     centralAdministrationUrl,
                     defaultChangeSummaryParameters,
-                    collectSnapshot,
-                    generateSnapshotLogSummary: false);
+                    collectSnapshot);
             }
 
             return result;
@@ -264,9 +265,8 @@ namespace Ellavan.Spa.Services.SpaService
             object sender,
             FileEventArgs fileEventArgs)
         {
-            // createIfNotExists is false, so the queue entry is not created when it does not
-            // already exist.
-            this.auditArchiveManager.AddFileToQueue(fileEventArgs.FileName, createIfNotExists: false);
+            // The file is queued where it is, not moved.
+            this.auditArchiveManager.AddFileToQueue(fileEventArgs.FileName, move: false);
         }
 
         private ISharePointServiceProvider GetSharePointService()

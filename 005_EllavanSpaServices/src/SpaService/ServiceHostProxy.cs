@@ -33,6 +33,10 @@ using Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager;
 using Ellavan.Spa.Sit;
 using Ellavan.Spa.Sit.CollectUsageStatistics;
 using Ellavan.Spa.Sit.StatusStorage;
+using IManagedObjectNode = Ellavan.Spa.Core.Common.Configurations.Nodes.IManagedObjectNode;
+using ProductConfigurationHelper = Ellavan.Spa.Core.ProductConfigurationHelper;
+using ManagedObjectNode = Ellavan.Spa.Core.Common.Configurations.Nodes.ManagedObjectNode;
+using ConfigurationHelper = Ellavan.Spa.Core.Common.Configurations.ConfigurationHelper;
 
 namespace Ellavan.Spa.Services.SpaService
 {
@@ -41,7 +45,7 @@ namespace Ellavan.Spa.Services.SpaService
     /// the WCF host. The remaining state (health, writers, cache, license) is built lazily on first
     /// use through GetInitializationData.
     /// </summary>
-    internal sealed class ServiceHostProxy : IServiceHost
+    internal sealed class ServiceHostProxy : IServiceHost, IDisposable
     {
         #region Private data
         ////////////////////////////////
@@ -914,9 +918,9 @@ namespace Ellavan.Spa.Services.SpaService
             return Factory.GetCollectStatusLevelProvider(statusFileName);
         }
 
-        private static IStateInTimeCollectLogEventFactory CreateStateInTimeCollectLogEventFactory(IEnumerable<int> excludedEventLogIds)
+        private static IStateInTimeLogEventFactory CreateStateInTimeCollectLogEventFactory(IEnumerable<int> excludedEventLogIds)
         {
-            return new StateInTimeCollectLogEventFactory(excludedEventLogIds);
+            return new StateInTimeLogEventFactory();
         }
 
         /// <summary>

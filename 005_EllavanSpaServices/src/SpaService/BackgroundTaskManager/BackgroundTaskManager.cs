@@ -23,9 +23,12 @@ using Ellavan.Spa.Services.Interfaces;
 using Ellavan.Spa.Services.SpaService.Tasks.BackgroundTaskManager;
 
 using TaskStatus = Ellavan.Spa.Common.Core.Tasks.TaskStatus;
+using LogEventLevel = Ellavan.Spa.Common.Core.Logging.LogEventLevel;
+using ProductConfigurationHelper = Ellavan.Spa.Core.ProductConfigurationHelper;
 
 namespace Ellavan.Spa.Services.SpaService.BackgroundTaskManager
 {
+    using ConfigurationProxy = Ellavan.Spa.Services.SpaService.Tasks.BackgroundTaskManager.ConfigurationProxy;
     internal sealed partial class BackgroundTaskManager : Tasks.BackgroundTaskManager.IBackgroundTaskManager, Ellavan.Spa.Common.Core.Tasks.IBackgroundTaskManager, IDisposable
     {
         #region Public with interface implementation
@@ -197,7 +200,7 @@ namespace Ellavan.Spa.Services.SpaService.BackgroundTaskManager
             }
             catch (Exception exception)
             {
-                Ellavan.Spa.Core.Logging.LogUtils.LogUnexpectedError(GetLogEventWriter(), exception);
+                Ellavan.Spa.Core.Logging.HostLogUtils.LogUnexpectedError(GetLogEventWriter(), exception);
                 return false;
             }
         }
@@ -302,7 +305,7 @@ namespace Ellavan.Spa.Services.SpaService.BackgroundTaskManager
             catch (Exception exception)
             {
                 if (needLogUnexpectedError)
-                    Ellavan.Spa.Core.Logging.LogUtils.LogUnexpectedError(GetLogEventWriter(), exception);
+                    Ellavan.Spa.Core.Logging.HostLogUtils.LogUnexpectedError(GetLogEventWriter(), exception);
                 // Other exceptions propagate to the scheduled task after logging.
                 throw;
             }
@@ -366,7 +369,7 @@ namespace Ellavan.Spa.Services.SpaService.BackgroundTaskManager
             }
 
             if (!healthProvider.HasWarnings)
-                result.Add(LogEventLevel.Warn);
+                result.Add(LogEventLevel.Warning);
 
             return result;
         }
@@ -500,7 +503,7 @@ namespace Ellavan.Spa.Services.SpaService.BackgroundTaskManager
             catch (Exception exception)
             {
                 if (needLogUnexpectedError)
-                    Ellavan.Spa.Core.Logging.LogUtils.LogUnexpectedError(healthProvider, exception);
+                    Ellavan.Spa.Core.Logging.HostLogUtils.LogUnexpectedError(healthProvider, exception);
                 throw;
             }
 
@@ -618,7 +621,7 @@ namespace Ellavan.Spa.Services.SpaService.BackgroundTaskManager
             catch (Exception exception)
             {
                 if (needLogUnexpectedError)
-                    Ellavan.Spa.Core.Logging.LogUtils.LogUnexpectedError(healthProvider, exception);
+                    Ellavan.Spa.Core.Logging.HostLogUtils.LogUnexpectedError(healthProvider, exception);
                 throw;
             }
             return synchronizationTaskCompleted;
@@ -775,7 +778,7 @@ namespace Ellavan.Spa.Services.SpaService.BackgroundTaskManager
             catch (Exception exception)
             {
                 if (needLogUnexpectedError)
-                    Ellavan.Spa.Core.Logging.LogUtils.LogUnexpectedError(healthProvider, exception);
+                    Ellavan.Spa.Core.Logging.HostLogUtils.LogUnexpectedError(healthProvider, exception);
                 throw;
             }
         }
@@ -1016,7 +1019,7 @@ namespace Ellavan.Spa.Services.SpaService.BackgroundTaskManager
             catch (Exception exception)
             {
                 Log.Error("Default data collection task has failed", exception);
-                Ellavan.Spa.Core.Logging.LogUtils.LogUnexpectedError(GetLogEventWriter(), exception);
+                Ellavan.Spa.Core.Logging.HostLogUtils.LogUnexpectedError(GetLogEventWriter(), exception);
                 ScheduleDefaultDataCollectionTask(rescheduleInterval);
             }
             finally

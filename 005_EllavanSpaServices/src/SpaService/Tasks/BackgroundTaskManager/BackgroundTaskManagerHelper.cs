@@ -11,7 +11,6 @@ using Ellavan.Spa.Common.Core.Logging;
 using Ellavan.Spa.Common.Core.Tasks;
 using Ellavan.Spa.Common.Data;
 using Ellavan.Spa.Common.Threading;
-using Ellavan.Spa.Common.Utils.Interop;
 using Ellavan.Spa.Core.AuditArchive;
 using Ellavan.Spa.Core.Configurations;
 using Ellavan.Spa.Core.Logging;
@@ -19,6 +18,7 @@ using Ellavan.Spa.Core.Services;
 using Ellavan.Spa.Services.Interfaces;
 using Task = Ellavan.Spa.Common.Task;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
+using ServiceHelper = Ellavan.Spa.Core.Services.ServiceHelper;
 
 namespace Ellavan.Spa.Services.SpaService.Tasks.BackgroundTaskManager
 {
@@ -183,10 +183,9 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.BackgroundTaskManager
         /// <param name="parameters">Parameters.</param>
         public static void DisposeParameters(Parameters parameters)
         {
-            // Null-conditional calls let this run on partially built parameters; the cast throws
-            // InvalidCastException if HealthProvider is set but is not a DataSetWriterProxy.
+            // Null-conditional calls let this run on partially built parameters.
             parameters.AuditArchiveManager?.Dispose();
-            ((DataSetWriterProxy<LogEventInfo>)parameters.HealthProvider)?.Dispose();
+            parameters.HealthProvider?.Dispose();
         }
 
         #endregion DisposeParameters

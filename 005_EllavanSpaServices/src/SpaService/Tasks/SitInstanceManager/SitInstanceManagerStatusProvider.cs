@@ -3,6 +3,7 @@ using Common.Logging;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Services.Interfaces.StateInTime;
+using Ellavan.Spa.Common.Core.Health;
 
 namespace Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager
 {
@@ -65,7 +66,7 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SitInstanceManager
                     return InstanceTaskStates.Failed;
                 case InstanceTaskStates.Processing:
                     return InstanceTaskStates.Failed;
-                case InstanceTaskStates.Canceling:
+                case InstanceTaskStates.Cancelling:
                     return InstanceTaskStates.Interrupted;
                 default:
                     return oldState.State;

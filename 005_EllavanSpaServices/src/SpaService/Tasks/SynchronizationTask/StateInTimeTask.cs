@@ -17,7 +17,8 @@ using Ellavan.Spa.Services.Interfaces;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime;
 using System.IO;
-using Ellavan.Spa.Common.Utils;
+using IStateInTimeService = Ellavan.SharePoint.Audit.Services.Interfaces.StateInTime.IStateInTimeService;
+using ServiceHelper = Ellavan.Spa.Core.Services.ServiceHelper;
 
 
 namespace Ellavan.Spa.Services.SpaService.Tasks.SynchronizationTask
@@ -65,7 +66,7 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SynchronizationTask
                 catch (CommunicationException e)
                 {
                     ExceptionHelper.LogException(logger, e, "Configuration synchronization task error");
-                    Ellavan.Spa.Core.Logging.LogUtils.LogUnexpectedError(healthDataProvider, e);
+                    Ellavan.Spa.Core.Logging.HostLogUtils.LogUnexpectedError(healthDataProvider, e);
                 }
             }
 

@@ -5,13 +5,11 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.ServiceModel;
 using Common.Logging;
-using Ellavan.AuditCore.ConfigServer;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.Spa.Common;
 using Ellavan.Spa.Common.Core;
 using Ellavan.Spa.Common.Core.Configurations;
 using Ellavan.Spa.Common.Core.Configurations.Interfaces;
-using Ellavan.Spa.Common.Core.Credentials;
 using Ellavan.Spa.Common.Core.Health;
 using Ellavan.Spa.Common.Core.License;
 using Ellavan.Spa.Common.Data;
@@ -27,6 +25,9 @@ using Ellavan.Spa.Services.Interfaces;
 using Ellavan.SharePoint.Audit.Services.Interfaces;
 using Ellavan.Spa.Core.Configurations;
 using LogEventInfo = Ellavan.Spa.Common.Core.Logging.LogEventInfo;
+using AuditConfiguration = Ellavan.Spa.Services.Interfaces.AuditConfiguration;
+using ServiceHelper = Ellavan.Spa.Core.Services.ServiceHelper;
+using LogUtils = Ellavan.Spa.Common.Core.Logging.LogUtils;
 
 namespace Ellavan.Spa.Services.SpaService.Tasks.SynchronizationTask
 {
@@ -79,7 +80,7 @@ namespace Ellavan.Spa.Services.SpaService.Tasks.SynchronizationTask
                 catch (CommunicationException ex)
                 {
                     ExceptionHelper.LogException(logger, ex, "Cannot process search request from SharePoint.");
-                    LogUtils.LogUnexpectedError(healthDataProvider, ex);
+                    HostLogUtils.LogUnexpectedError(healthDataProvider, ex);
                 }
 
                 // Memberships are collected even when event collection failed with a
