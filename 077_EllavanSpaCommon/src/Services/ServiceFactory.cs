@@ -1,5 +1,4 @@
 using System;
-using System.ServiceModel;
 
 namespace Ellavan.Spa.Common.Services
 {
@@ -23,36 +22,7 @@ namespace Ellavan.Spa.Common.Services
             where TClientFactory : IContextCreationPolicy<TClient, TConfiguration>, new()
         {
             TService client = new TClientFactory().Create(configurationFactory.Create());
-            return new CustomResourceWrapper<TService>(client, (x, disposing) => Close(x));
-        }
-
-        private static void Close(object client)
-        {
-            var channel = client as ICommunicationObject;
-            if (channel == null)
-            {
-                (client as IDisposable)?.Dispose();
-                return;
-            }
-            try
-            {
-                if (channel.State == CommunicationState.Faulted)
-                {
-                    channel.Abort();
-                }
-                else
-                {
-                    channel.Close();
-                }
-            }
-            catch (CommunicationException)
-            {
-                channel.Abort();
-            }
-            catch (TimeoutException)
-            {
-                channel.Abort();
-            }
+            return new CustomResourceWrapper<TService>(client, WcfServiceUtils.DisposeService<TService>);
         }
     }
 }
